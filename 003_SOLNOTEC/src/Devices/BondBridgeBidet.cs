@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using SOLNOTEC.BaseClass;
+
+namespace SOLNOTEC.Devices
+{
+	///<summary>
+	///<para>Provides the interface to a single bidet device.</para>
+	/// </summary>
+	public class BondBridgeBidet : BaseClass.SOLNOTECRelayDevice, IBBDevice
+	{
+		/// <summary>Internal value used for SOLNOTECBondBridge.</summary>
+
+		private SOLNOTECBondBridge _Owner;
+		/// <summary>Internal value used for BondBridgeEntry.</summary>
+
+		private BondBridgeEntry _Device;
+		/// <summary>Internal value used for BondBridgeDeviceTypes.</summary>
+
+		private BondBridgeDeviceTypes _Type;
+
+		/// <summary>
+		/// The driver owner or parent class
+		///</summary>
+
+		public SOLNOTECBondBridge Owner { get => _Owner; set => _Owner = value; }
+
+		/// <summary>
+		///The device information
+		///</summary>
+
+		public BondBridgeEntry Device { get => _Device; set => _Device = value; }
+
+		/// <summary>
+		///Device Type (or group).
+		///</summary>
+
+		public BondBridgeDeviceTypes Type { get => _Type; set => _Type = value; }
+
+		/// <summary>
+		/// Class Constructor
+		/// </summary>
+
+		public BondBridgeBidet(SOLNOTECBondBridge owner, BondBridgeEntry device)
+			: base()
+		{
+			// Owner is kept so the power methods can send commands through it; it must not be null
+			// before any of them run.
+			Owner = owner;
+			Device = device;
+			// ID and Name come from the hub entry, so device must not be null.
+			ID = device.ID;
+			Name = device.Name;
+			Manufacturer = "SOLNOTEC.Devices.BondBridgeDevice";
+			Model = "BondBridgeBidet";
+			// Type is always bidet here, whatever the entry reports.
+			Type = BondBridgeDeviceTypes.bidet;
+		}
+
+		/// <summary>
+		/// Update state from json
+		/// </summary>
+		/// <param name="state"></param>
+		public void updateState(JToken state)
+		{
+			onConsole?.Invoke("Updating deviceState for device: " + Device.ID);
+
+			// A null token yields a null result, which applyState logs and then ignores.
+			var result = state?.ToObject<JSONBondBridgeBidetState>();
+
+			applyState(result);
+		}
+
+		/// <summary>
+		/// Apply a parsed state to the device
+		/// </summary>
+		/// <param name="result"></param>
+		private void applyState(JSONBondBridgeBidetState result)
+		{
+			onConsole?.Invoke("Updating deviceState for device: " + Device.ID + " : " + (result == null ? "NULL JSON" : string.Empty));
+
+			if (result == null) return;
+
+			// A state without a power field leaves isOn and state as they were.
+			if (result.power.HasValue)
+			{
+				// Only a power value of 1 counts as on; any other number reads as off.
+				isOn = result.power.GetValueOrDefault() == 1;
+				// An on bidet reports the open move state and an off one reports closed.
+				state = isOn ? BaseClass.SOLNOTECMoveState.open : BaseClass.SOLNOTECMoveState.closed;
+			}
+		}
+
+		/// <summary>
+		/// Event to turn on switch with off/on override
+		/// </summary>
+
+		public override void setClose()
+		{
+			// Close means current passes, so closing the relay turns the bidet on.
+			turnOnPower();
+		}
+
+		/// <summary>
+		/// Event to turn off switch with off/on override
+		/// </summary>
+
+		public override void setOpen()
+		{
+			// Open means current stops, so opening the relay turns the bidet off.
+			turnOffPower();
+		}
+
+		public void turnOnPower()
+		{
+			onConsole?.Invoke(@"Turning bidet on - " + Device.ID);
+			// isOn is set before the request goes out, so it shows the requested state until the
+			// next hub update.
+			isOn = true;
+			Owner.aPIPUT((IBBDevice)this, "", null);
+		}
+		public void turnOffPower()
+		{
+			onConsole?.Invoke(@"Turning bidet off - " + Device.ID);
+			isOn = false; 
+			Owner.aPIPUT((IBBDevice)this, "", null);
+		}
+		public void togglePower()
+		{
+			onConsole?.Invoke(@"Toggling bidet - " + Device.ID);
+			// Toggling flips the local flag, so a stale isOn sends the opposite of what the device
+			// really is.
+			isOn = !isOn; 
+			Owner.aPIPUT((IBBDevice)this, "", null);
+		}
+
+	}
+
+}

@@ -1,0 +1,179 @@
+using Crestron.SimplSharp;
+using SOLNOTEC.BaseClass;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+
+namespace SOLNOTEC.Devices
+{
+    /// <summary>
+    /// Fan device driven through the bridge; state reports also feed any light features held in
+    /// Lights.
+    /// </summary>
+    public class BondBridgeFan : SOLNOTECFanDevice, IBBDevice, IBBLights
+    {
+        private SOLNOTECBondBridge sOwner;
+        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
+
+        private BondBridgeEntry zDevice;
+        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
+
+        private BondBridgeDeviceTypes enType;
+        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+
+        private double scale = 50;
+        /// <summary>
+        /// Breeze variance is sent as the third SetBreeze parameter; it stays 50 until a state
+        /// report supplies one.
+        /// </summary>
+        public double breezeVariance { get { return scale; } set { scale = value; } }
+
+        public BondBridgeFan(SOLNOTECBondBridge owner, BondBridgeEntry device)
+        {
+            Owner = owner;
+
+            Device = device;
+            ID = device.ID;
+            Name = device.Name;
+
+            Manufacturer = @"Squiggle";
+            Model = @"Bond Bridge";
+            Type = BondBridgeDeviceTypes.fan;
+        }
+
+        private List<BondBridgeFeatureLight> zLights = new List<BondBridgeFeatureLight>();
+        public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
+        private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
+
+        public void updateState(JToken state)
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.updateState: " + Device.ID);
+            // A null token or a failed conversion reaches the overload below as null, and the
+            // whole report is then ignored.
+            __SetLights__(state?.ToObject<JSONBondBridgeFanState>());
+        }
+
+        private void __SetLights__(JSONBondBridgeFanState value)
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.updateState: " + Device.ID + ":" + (value == null ? @" no state" : string.Empty));
+            if (value == null) return;
+
+            // Each field is applied only when present, so a partial report leaves the other cached
+            // values as they were.
+            if (value.power != null)
+            {
+                isOn = value.power == 1;
+                // The fan reuses the move-state model: on maps to Open and off to Closed.
+                state = isOn ? SOLNOTECMoveState.Open : SOLNOTECMoveState.Closed;
+            }
+
+            if (value.speed != null) speed.value = (long)value.speed;
+            // Only -1 counts as reverse; any other direction value counts as forward.
+            if (value.direction != null) isReverse = value.direction == -1;
+
+            // Breeze arrives as [on, speed, variance]; shorter arrays update only the leading
+            // values they contain.
+            if (value.breeze != null && value.breeze.Length > 0)
+            {
+                breeze = value.breeze[0] == 1;
+                if (value.breeze.Length > 1) breezeSpeed.value = __Scale__(value.breeze[1]);
+                if (value.breeze.Length > 2) breezeVariance = __Scale__(value.breeze[2]);
+            }
+
+            // Light fields are passed on even when all are null, since each feature light skips
+            // null inputs.
+            BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+        }
+
+        /// <summary>
+        /// Fractions strictly between 0 and 1 become percentages, e.g. 0.35 becomes 35; 0, 1 and
+        /// larger values pass through unchanged.
+        /// </summary>
+        private static double __Scale__(double value)
+        {
+            return (value > 0) && (value < 1) ? value * 100 : value;
+        }
+
+        #region ICPLLCDevice
+
+        /// <summary>
+        /// In this mapping "close" turns the fan on and "open" turns it off, the reverse of what
+        /// the names suggest.
+        /// </summary>
+        public override void setClose()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.setClose: " + this.Device.ID);
+            this.isOn = true;
+            Owner.__Issue__(this, @"TurnOn");
+        }
+        public override void setOpen()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.setOff: " + this.Device.ID);
+            this.isOn = false;
+            Owner.__Issue__(this, @"TurnOff");
+        }
+
+        public void setToggle()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.setToggle: " + this.Device.ID);
+            // Local state flips before any report arrives; the bridge performs the real toggle.
+            this.isOn = !this.isOn;
+            Owner.__Issue__(this, @"Toggle");
+        }
+
+        public override void setFanSpeed(long value)
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setLevel: {0}[{1}]", Device.ID, value));
+            // Zero or a negative speed is treated as off rather than sent as a speed.
+            if (value <= 0)
+            {
+                this.setOpen();
+                return;
+            }
+
+            this.speed.value = value;
+            this.isOn = true;
+            // Setting a fixed speed clears breeze mode locally.
+            this.breeze = false;
+
+            Owner.__Issue__(this, @"SetSpeed", value);
+        }
+
+        public override void setFanDirection(bool reverse)
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setReverse: {0}->{1}", Device.ID, reverse));
+            // Uses an absolute direction when the device supports it; otherwise it only sends a
+            // toggle when the requested direction differs from the cached one, so a stale cache
+            // can leave the fan the wrong way round.
+            if (Device.has(@"SetDirection"))
+                Owner.__Issue__(this, @"SetDirection", reverse ? -1 : 1);
+            else
+            if (reverse != isReverse)
+                Owner.__Issue__(this, @"ToggleForward", null);
+
+            this.isReverse = reverse;
+        }
+
+        public override void setFanBreeze(bool on)
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setBreeze: {0}->{1}", Device.ID, on));
+            this.breeze = on;
+            if (on) this.isOn = true;
+
+            Owner.__Issue__(this, on ? @"BreezeOn" : @"BreezeOff", null);
+        }
+
+        public override void setFanBreezeSpeed(long value)
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setBreezeValue: {0}->{1}", Device.ID, value));
+            this.breezeSpeed.value = value;
+            this.breeze = true;
+            this.isOn = true;
+
+            // Breeze is sent as [1, speed, variance]; variance is truncated to an int, e.g. 50.7
+            // becomes 50.
+            Owner.__Issue__(this, @"SetBreeze", new int[] { 1, (int)value, (int)this.breezeVariance });
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,170 @@
+using Crestron.SimplSharp;
+using SOLNOTEC.BaseClass;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+
+namespace SOLNOTEC.Devices
+{
+    /// <summary>
+    /// Fireplace with power, flame, built-in fan and optional light features.
+    /// </summary>
+    public class BondBridgeFirePlace : SOLNOTECFirePlaceDevice, IBBDevice, IBBLights
+    {
+        private SOLNOTECBondBridge sOwner;
+        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
+
+        private BondBridgeEntry zDevice;
+        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
+
+        private BondBridgeDeviceTypes enType;
+        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+
+        public BondBridgeFirePlace(SOLNOTECBondBridge owner, BondBridgeEntry device)
+        {
+            Owner = owner;
+
+            Device = device;
+            ID = device.ID;
+            Name = device.Name;
+
+            Manufacturer = @"Squiggle";
+            Model = @"Bond FirePlace";
+            Type = BondBridgeDeviceTypes.fireplace;
+        }
+
+        private List<BondBridgeFeatureLight> zLights = new List<BondBridgeFeatureLight>();
+        public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
+        private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
+
+        public void updateState(JToken state)
+        {
+            if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID);
+            __SetLights__(state?.ToObject<JSONBondBridgeFirePlaceState>());
+        }
+
+        private void __SetLights__(JSONBondBridgeFirePlaceState value)
+        {
+            if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID + ":" + (value == null ? @" no state" : string.Empty));
+            if (value == null) return;
+
+            if (value.power != null)
+            {
+                isOn = value.power == 1;
+                // As with the fan, on maps to Open and off to Closed.
+                state = isOn ? SOLNOTECMoveState.Open : SOLNOTECMoveState.Closed;
+            }
+
+            if (value.flame != null)
+                flame.value = (long)value.flame;
+
+            if (value.fpfan_power != null)
+                fanIsOn = (long)value.fpfan_power == 1;
+
+            if (value.fpfan_speed != null)
+                fanSpeed.value = (long)value.fpfan_speed;
+
+            // Light fields are forwarded to every feature light; null fields are skipped per
+            // light.
+            BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+        }
+
+        #region ICPLLCDevice
+
+        /// <summary>
+        /// "Close" turns the fireplace on and "open" turns it off.
+        /// </summary>
+        public override void setClose()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setClose: " + this.Device.ID);
+            this.isOn = true;
+            Owner.__Issue__(this, @"TurnOn");
+        }
+        public override void setOpen()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setOff: " + this.Device.ID);
+            this.isOn = false;
+            Owner.__Issue__(this, @"TurnOff");
+        }
+
+        public void setToggle()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setToggle: " + this.Device.ID);
+            this.isOn = !this.isOn;
+            Owner.__Issue__(this, @"Toggle");
+        }
+
+        public void setStop()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setStop: " + this.Device.ID);
+            Owner.__Issue__(this, @"Stop");
+        }
+
+        public override void setFlame(long value)
+        {
+            if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlame: {0}[{1}]", Device.ID, value));
+            // Zero or a negative flame level turns the whole fireplace off.
+            if (value <= 0)
+            {
+                this.setOpen();
+                return;
+            }
+
+            this.flame.value = value;
+            this.isOn = true;
+
+            Owner.__Issue__(this, @"SetFlameByPercentage", value);
+        }
+
+        /// <summary>
+        /// Step size goes to the bridge unchanged; the cached flame value is not adjusted and waits
+        /// for a state report.
+        /// </summary>
+        public void setFlameUp(int amount = 1)
+        {
+            if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameUp: {0}:{1}", Device.ID, amount));
+            this.isOn = true;
+
+            Owner.__Issue__(this, @"MoveFlameUp", amount);
+        }
+        public void setFlameDown(int amount = 1)
+        {
+            // Unlike setFlameUp, this leaves isOn unchanged.
+            if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameDown:{0}:{1}", Device.ID, amount));
+            Owner.__Issue__(this, @"MoveFlameDown", amount);
+        }
+
+        public override void setFanOn()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);
+            this.fanIsOn = true;
+            Owner.__Issue__(this, @"TurnFlameFanOn");
+        }
+
+        public override void setFanOff()
+        {
+            if (onConsole != null) onConsole(@"FirePlace.setFanOff: " + this.Device.ID);
+            this.fanIsOn = false;
+            Owner.__Issue__(this, @"TurnFlameFanOff");
+        }
+
+        public override void setFanSpeed(long value)
+        {
+            if (onConsole != null) onConsole(string.Format(@"FirePlace.setFanSpeed: {0}[{1}]", Device.ID, value));
+            // Zero or a negative fan speed turns only the fireplace fan off; the flame is left as
+            // it is.
+            if (value <= 0)
+            {
+                this.setFanOff();
+                return;
+            }
+
+            this.fanSpeed.value = value;
+            this.fanIsOn = true;
+
+            Owner.__Issue__(this, @"SetFlameFanSpeed", value);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,244 @@
+using Crestron.SimplSharp;
+using SOLNOTEC.BaseClass;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+
+namespace SOLNOTEC.Devices
+{
+    /// <summary>
+    /// Standalone bridge light supporting dimming, colour temperature, HSV colour and brightness
+    /// ramps when its action list allows them.
+    /// </summary>
+    public class BondBridgeLight : SOLNOTECLightDevice, IBBDevice
+    {
+        private SOLNOTECBondBridge sOwner;
+        private BondBridgeEntry zDevice;
+        private BondBridgeDeviceTypes enType;
+
+        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
+        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
+        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+
+        public BondBridgeLight(SOLNOTECBondBridge owner, BondBridgeEntry device)
+        {
+            Owner = owner;
+
+            Device = device;
+            ID = device.ID;
+            Name = device.Name;
+
+            Manufacturer = @"Squiggle";
+            Model = @"Bond Light";
+            Type = BondBridgeDeviceTypes.light;
+        }
+
+        public bool Link()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.Link: " + Device.ID);
+            try
+            {
+                // Properties are fetched before the capability flags are set, so a failure here
+                // leaves the light uninitialized and Link returns false.
+                var remote = Owner.__GetProperties__(this);
+
+                this.isDimmable = Device.has(@"SetBrightness");
+                this.isCCT = Device.has(@"SetColorTemp");
+                this.isColor = Device.has(@"SetColor");
+                this.hasIntRamp = Device.has(@"StartIncreasingBrightness") && Device.has(@"StartDecreasingBrightness") && Device.has(@"Stop");
+
+                this.IScale.deviceMin = (long)0;
+                this.IScale.deviceMax = (long)100;
+
+                if (remote.min_color_temp != null) cct.min = ((long)remote.min_color_temp);
+                if (remote.max_color_temp != null) cct.max = ((long)remote.max_color_temp);
+                cct.step = 100;   // Bond JS have min and max but don't know what interpolation is allowed. Forcing Crestron-standard 100.
+
+                // Called with no argument, so this uses the base class's parameterless overload
+                // rather than the token overload below.
+                this.updateState();
+                this.isInitialized = true;
+
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                if (onException != null) onException(@"Bond Exception: ", e);
+            }
+            return false;
+        }
+
+        public void updateState(JToken state)
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.updateState: " + Device.ID);
+            __SetState__(state?.ToObject<JSONBondBridgeLightState>());
+        }
+
+        private void __SetState__(JSONBondBridgeLightState needState)
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.updateState: " + Device.ID + ":" + (needState == null ? @" no state" : string.Empty));
+            if (needState == null) return;
+
+            // The light field takes priority; power is used only when light is absent.
+            if (needState.light != null)
+                this.isOn = (bool)(needState.light == 1);
+            else
+            if (needState.power != null)
+                this.isOn = (bool)(needState.power == 1);
+
+            // Brightness is ignored while the light is off, so off always reports level 0.
+            if (this.isDimmable && needState.brightness != null) this.I = this.isOn ? this.IScale.fromDevice((long)needState.brightness) : 0;
+            else this.I = this.isOn ? 1 : 0;
+
+            // A colour temperature of zero or less is ignored.
+            if (this.isCCT) if ((needState.color_temp != null) && ((long)needState.color_temp > 0)) this.T = (long)needState.color_temp;
+            if (this.isColor && needState.hsv != null)
+            {
+                if (needState.hsv.h != null) this.H = this.HScale.fromDevice((long)needState.hsv.h);
+                if (needState.hsv.s != null) this.S = this.SScale.fromDevice((long)needState.hsv.s);
+            }
+        }
+
+        #region ICPLLCDevice
+
+        public override void setOn()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setOn: " + Device.ID);
+            this.isOn = true;
+            // Each command prefers the light-specific action and falls back to the generic one.
+            Owner.__Issue__(this, Device.has(@"TurnLightOn") ? @"TurnLightOn" : @"TurnOn");
+        }
+
+        public override void setOff()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setOff: " + Device.ID);
+            this.isOn = false;
+            Owner.__Issue__(this, Device.has(@"TurnLightOff") ? @"TurnLightOff" : @"TurnOff");
+        }
+
+        public void setToggle()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setToggle: " + Device.ID);
+            this.isOn = !this.isOn;
+            Owner.__Issue__(this, Device.has(@"ToggleLight") ? @"ToggleLight" : @"Toggle");
+        }
+
+        public override void setI()
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setLevel: {0}->{1}", Device.ID, I));
+
+            if (this.I <= 0)
+            {
+                this.setOff();
+                return;
+            }
+
+            if (!this.isDimmable)
+            {
+                this.setOn();
+                return;
+            }
+
+            this.isOn = true;
+            Owner.__Issue__(this, @"SetBrightness", this.__GetValue__(I));
+        }
+
+        public override void setT()
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setColorTemp: {0}->{1}", Device.ID, T));
+            if (!this.isCCT) return;
+            this.isOn = true;
+
+            Owner.__Issue__(this, @"SetColorTemp", this.__GetColorTemp__());
+        }
+        public override void setTV()
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setCCT: {0}->{1}:{2}", Device.ID, T, I));
+            // Colour temperature is sent first, then the level; a level of zero still sends the
+            // temperature before turning the light off.
+            this.setT();
+            this.setI();
+        }
+
+        public override void setH()
+        {
+            this.__SetHSV__(false);
+        }
+
+        public override void setS()
+        {
+            this.__SetHSV__(false);
+        }
+
+        public override void setHSV()
+        {
+            this.__SetHSV__(true);
+        }
+
+        public override void setIntUp()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setIntUp: " + Device.ID);
+            // Ramp commands are sent only when the device lists increasing, decreasing and Stop.
+            if (!this.hasIntRamp) return;
+            Owner.__Issue__(this, @"StartIncreasingBrightness");
+        }
+
+        public override void setIntDown()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setIntDown: " + Device.ID);
+            if (!this.hasIntRamp) return;
+            Owner.__Issue__(this, @"StartDecreasingBrightness");
+        }
+
+        public override void setIntStop()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeLight.setIntStop: " + Device.ID);
+            if (!this.hasIntRamp) return;
+            Owner.__Issue__(this,@"Stop");
+        }
+
+        private void __SetHSV__(bool light)
+        {
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.H:S.I: {0}->{1}:{2}:{3}", Device.ID, H, S, (light ? I.ToString() : string.Empty)));
+            if (!this.isColor) return;
+
+            // Hue wraps modulo 360, e.g. 360 becomes 0.
+            Dictionary<string, long> zHSV = new Dictionary<string, long>() { { @"h", this.HScale.toDevice(H) % 360 }, { @"s", this.SScale.toDevice(this.S) } };
+            if (light)
+            {
+                // With a value requested, a level of zero or less turns the light off instead of
+                // sending the colour.
+                if (this.I <= 0)
+                {
+                    this.setOff();
+                    return;
+                }
+
+                zHSV[@"v"] = this.__GetValue__(I);
+            }
+
+            this.isOn = true;
+
+            Owner.__Issue__(this, @"SetColor", zHSV);
+        }
+
+        #endregion
+
+        private long __GetValue__(double value)
+        {
+            // Sent levels are kept at least 1, e.g. a level that scales to 0 is sent as 1.
+            long temp = IScale.toDevice(value);
+            return temp < 1 ? (long)1 : temp;
+        }
+
+        /// <summary>
+        /// Bond expects color temperature in 100-Kelvin increments.
+        /// This method formats the device default to the Bond default.
+        /// </summary>
+        private int __GetColorTemp__()
+        {
+            // Clamps T to [cct.min, cct.max] and rounds to the nearest 100, e.g. 2749 becomes 2700
+            // and 2750 becomes 2800 (midpoints round to even hundreds).
+            return (int)(System.Math.Round((System.Math.Max(cct.min, System.Math.Min(cct.max, (double)T))) / 100) * 100);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Net.Http;
+using Crestron.SimplSharp;
+using SOLNOTEC.Support;
+
+namespace SOLNOTEC.Device
+{
+    public class Pushover
+    {
+        public Action<string> onConsole;
+        public Action<string, Exception> onException;
+        private PusheroverMessage _message { get; set; }
+        private HttpClient _client { get; set; } = new HttpClient();
+        private SOLNOTECHttp _restClient { get; set; } = new SOLNOTECHttp();
+        public Pushover()
+        {
+        }
+        public bool Link(string user, string title, string message, bool html = false)
+        {
+            onConsole?.Invoke($"Pushover Link {user}:{title}:{message}:{html}");
+            try
+            {
+                _message = new PusheroverMessage() {user = user, title = title, message = message, html = html ? "1" : "0"}; 
+                _restClient.onConsole += onConsole;
+                _restClient.onException += onException;
+                return _restClient.Link(_client, "https://api.pushover.net/", 180, "application/json");
+            }
+            catch(Exception ex)
+            {
+                onException.Invoke("Pushover Link", ex);
+            }
+            return false;
+        }
+        public void Send()
+        {
+            onConsole?.Invoke("send");
+            try
+            {
+                JSONPushoverResponse response = _restClient.postJSON<JSONPushoverResponse>("1/messages.json", _message, 3);
+            }
+            catch(Exception ex)
+            {
+                onException?.Invoke("Pushover Send", ex);
+            }
+        }
+    }
+    public class JSONPushoverResponse
+    {
+        public int status { get; set; }
+        public string request { get; set; }
+    }
+    public class PusheroverMessage
+    {
+        public string user { get; set; }
+        public string token { get; set; } = "YOUR_PUSHOVER_APP_TOKEN";
+        public string title { get; set; }
+        public string message { get; set; }
+        public string html { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+using System.IO;
+
+namespace SOLNOTEC.Support
+{
+    public class SOLNOTECFile
+    {
+        public const string getSOLNOTECDirectory = @"/user/Data/ThirdParty/SOLNOTEC/";
+        public const string getSOLNOTECLogger = @"/user/Data/ThirdParty/SOLNOTEC/logs/";
+
+        public SOLNOTECFile()
+        {
+        }
+
+        /// <summary>
+        /// Creates the parent directory before the child, since the child's existence is checked
+        /// first and only then are both made.
+        /// </summary>
+        public static void checkDirectory()
+        {
+            DirectoryInfo j = new DirectoryInfo(Strings.message0);
+            if (!j.Exists)
+            {
+                DirectoryInfo j1 = new DirectoryInfo(Strings.message4);
+                if (!j1.Exists) j1.Create();
+                if (!j.Exists) j.Create();
+            }
+        }
+
+    }
+}

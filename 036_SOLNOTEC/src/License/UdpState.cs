@@ -1,0 +1,11 @@
+using System.Net;
+using System.Net.Sockets;
+
+namespace SOLNOTEC.License
+{
+    public class UdpState
+    {
+        public UdpClient u;
+        public IPEndPoint e;
+    }
+}

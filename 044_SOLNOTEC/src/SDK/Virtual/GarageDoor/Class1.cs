@@ -1,0 +1,9 @@
+namespace SOLNOTEC.SDK.Virtual.GarageDoor
+{
+    /// <summary>
+    /// Represents the <see cref="Class1"/>
+    /// </summary>
+    public class Class1
+    {
+    }
+}

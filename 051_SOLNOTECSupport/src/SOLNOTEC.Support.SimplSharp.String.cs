@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace SOLNOTEC.Support {
+  public static class SOLNOTECString {
+    /// <summary>
+    /// Returns null for any text that TimeSpan.Parse rejects.
+    /// </summary>
+    public static TimeSpan? toDateTime(string input) {
+      try {
+        return TimeSpan.Parse(input);
+      } catch (Exception) { }
+      return null;
+    }
+
+    /// <summary>
+    /// Splits on backslashes and turns each "xHH" piece into one char, so "A\x0dB" gives A, CR, B;
+    /// an invalid hex pair makes the whole result null.
+    /// </summary>
+    public static string toString(string input) {
+      StringBuilder sb = new StringBuilder();
+      var entire = input.Split('\\');
+
+      foreach (string ele in entire) {
+        if (ele.Length == 3 && ele[0] == 'x') {
+          try {
+            byte _byte = Convert.ToByte(ele.Substring(1), 16);
+            sb.Append((char)_byte);
+          } catch (Exception) {
+            return null;
+          }
+        } else {
+          sb.Append(ele);
+        }
+      }
+      return sb.ToString();
+    }
+
+    /// <summary>
+    /// Expands "?1,3-5" to 1,3,4,5; bad ranges are skipped, and a reversed range such as "5-3" adds
+    /// nothing.
+    /// </summary>
+    public static List<int> toEvents(string input) {
+      try {
+        List<int> log = new List<int>();
+        string[] str = input.TrimStart('?').Split(',');
+        foreach (string command in str) {
+          if (!string.IsNullOrEmpty(command)) {
+            string[] commands = command.Split('-');
+            try {
+              short a = Convert.ToInt16(commands[0]);
+              short b = (commands.Length > 1) ? Convert.ToInt16(commands[1]) : a;
+              for (short c = a; c < b + 1; c++) log.Add(c);
+            } catch (Exception) { }
+          }
+        }
+        return log;
+      } catch (Exception) { }
+      return null;
+    }
+  }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace SOLNOTEC.Support
+{
+    /// <summary>
+    /// Single consumer queue: one thread takes items in order, one at a time, and passes each to
+    /// onDequeued.
+    /// </summary>
+    public class PCQueue<T>
+    {
+        public Action<T> onDequeued;
+        private readonly BlockingCollection<T> _queue = new BlockingCollection<T>();
+        public Action<string> onConsole; //console object
+        public Action<string, Exception> onException; //To be used as callback
+        string _name { get; set; }
+        Thread _thread { get; set; }
+        public PCQueue (string name)
+        {
+            _name = name; 
+            // The thread starts in the constructor. Take blocks until an item arrives, so handlers
+            // set later still see later items.
+            _thread = new Thread(handleDequeue);  //Start handleDequeue thread
+            _thread.Start();
+        }
+        public void Stop()
+        {
+            try
+            { if (_thread != null)_thread.Abort(); }
+            catch (Exception) { }
+        }
+        public void Enqueue(T item)
+        {
+            onConsole?.Invoke(string.Format("PCqueue {0} item added {1}", _name, item));
+            _queue.Add(item);
+        }
+        private void handleDequeue()
+        {
+            onConsole?.Invoke("Dequeue spun up");
+            while (true)
+            {
+                try
+                {
+                    // An exception thrown by a handler is reported and the loop goes on to the
+                    // next item.
+                    onDequeued?.Invoke(_queue.Take());
+                }
+                catch (ThreadAbortException) 
+                {
+                }
+                catch (Exception e)
+                {
+                    onException?.Invoke("PCQueue "+_name+ " handleDequeue", e);
+                }
+            }
+        }
+        public void Dispose()
+        {
+            try
+            {
+                _thread.Abort();
+            }
+            catch (Exception) { }
+        }
+    }
+}

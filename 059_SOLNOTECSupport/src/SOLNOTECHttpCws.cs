@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+namespace SOLNOTEC.Support
+{
+    /// <summary>
+    /// Receives webhook posts on a background thread and hands each body to a queue, so the HTTP
+    /// response is sent without waiting for onReceived to finish.
+    /// </summary>
+    public class SOLNOTECHttpCws
+    {
+        public Action<string> onConsole; //console object
+        public Action<string, Exception> onException; //To be used as callback
+        public Action<string> onReceived;
+        HttpListener _listener { get; set; }
+        Thread _thread { get; set; }
+        PCQueue<string> _queue { get; set; } = new PCQueue<string>("hooks");
+        public bool RemoveCRLF { get; set; } = false;
+        public bool IsSupported => HttpListener.IsSupported;
+        public bool IsListening => _listener.IsListening;
+        public SOLNOTECHttpCws() { }
+        public void Link(string url)
+        {
+            onConsole?.Invoke("HttpCws Link " + url);
+            try
+            {
+                _listener = new HttpListener();
+                if (!_listener.Prefixes.Contains(url)) _listener.Prefixes.Add(url);
+                else onConsole?.Invoke("HttpCws duplicate prefix " + url);
+                // Start must come after the prefix is added; a listener with no prefixes cannot
+                // start.
+                _listener.Start();
+                onConsole?.Invoke("HttpCws Listener started: " + url);
+                _thread = new Thread(Listen);
+                _thread.Start();
+                // Handlers are attached here, after the queue thread is already running, so a body
+                // queued before Link reaches this line is taken with no subscriber and dropped.
+                _queue.onDequeued += onReceived;  //Subscribe to queue
+                _queue.onException += onException; //Subscribe to queue
+
+            }
+            catch (Exception e)
+            {
+                onException?.Invoke("HttpCws Link", e);
+            }
+
+        }
+        public void UnLink()
+        {
+            try
+            {
+                onConsole?.Invoke("HttpCws UnLink");
+                _thread?.Abort();
+                _queue?.Dispose();
+                _listener?.Stop();
+            }
+            catch (Exception e)
+            {
+                onException?.Invoke("HttpCws UnLink", e);
+            }
+        }
+        /// <summary>
+        /// Runs forever on its own thread; GetContext blocks until a request arrives, and any
+        /// failure is reported and the loop carries on.
+        /// </summary>
+        void Listen()
+        {
+            while (true)
+            {
+                onConsole?.Invoke("HttpCws Listener Running");
+                try
+                {
+                    HttpListenerContext context = _listener.GetContext();
+                    string bytes = new StreamReader(context.Request.InputStream, context.Request.ContentEncoding).ReadToEnd();
+                    if (RemoveCRLF)
+                    {
+                        // Each CR and LF becomes a space rather than being removed, so the body
+                        // length stays the same.
+                        bytes = bytes.Replace('\n', ' ').Replace('\r', ' ');
+                    }
+                    onConsole?.Invoke("HttpCws RECEIVED [" + bytes + "]");
+                    // Queued before the response is closed, so the caller only gets 200 once the
+                    // body is held.
+                    _queue.Enqueue(bytes);
+                    context.Response.StatusCode = (int)HttpStatusCode.OK;
+                    context.Response.StatusDescription = "OK";
+                    context.Response.Close();
+                }
+                catch (Exception e)
+                {
+                    onException?.Invoke("HttpCws Listen", e);
+                }
+            }
+        }
+    }
+}
