@@ -13,6 +13,8 @@ namespace SOLNOTEC.Support
         public Action<string> onConsole; //console object
         public Action<string, Exception> onException; //To be used as callback
         public Action<string> onReceived;
+        public Action<string> onUrl;
+        public Action onDuplicate;
         HttpListener _listener { get; set; }
         Thread _thread { get; set; }
         PCQueue<string> _queue { get; set; } = new PCQueue<string>("hooks");
@@ -20,7 +22,7 @@ namespace SOLNOTEC.Support
         public bool IsSupported => HttpListener.IsSupported;
         public bool IsListening => _listener.IsListening;
         public SOLNOTECHttpCws() { }
-        public void Link(string url)
+        public bool Link(string url)
         {
             onConsole?.Invoke("HttpCws Link " + url);
             try
@@ -32,19 +34,28 @@ namespace SOLNOTEC.Support
                 // start.
                 _listener.Start();
                 onConsole?.Invoke("HttpCws Listener started: " + url);
-                _thread = new Thread(Listen);
+                // Handlers are read when each body is taken, so one set after Link is still called.
+                _queue.onDequeued += s => onReceived?.Invoke(s);  //Subscribe to queue
+                _queue.onException += (a, e) => onException?.Invoke(a, e); //Subscribe to queue
+                _thread = new Thread(Listen) { IsBackground = true };
                 _thread.Start();
-                // Handlers are attached here, after the queue thread is already running, so a body
-                // queued before Link reaches this line is taken with no subscriber and dropped.
-                _queue.onDequeued += onReceived;  //Subscribe to queue
-                _queue.onException += onException; //Subscribe to queue
-
+                return true;
+            }
+            catch (Exception e) when (e is HttpListenerException || e is System.Net.Sockets.SocketException)
+            {
+                // The port is already taken by another listener.
+                onConsole?.Invoke("HttpCws port in use " + url);
+                onDuplicate?.Invoke();
             }
             catch (Exception e)
             {
                 onException?.Invoke("HttpCws Link", e);
             }
-
+            return false;
+        }
+        public void Dispose()
+        {
+            UnLink();
         }
         public void UnLink()
         {
@@ -53,7 +64,7 @@ namespace SOLNOTEC.Support
                 onConsole?.Invoke("HttpCws UnLink");
                 _thread?.Abort();
                 _queue?.Dispose();
-                _listener?.Stop();
+                _listener?.Close();
             }
             catch (Exception e)
             {
@@ -80,6 +91,8 @@ namespace SOLNOTEC.Support
                         bytes = bytes.Replace('\n', ' ').Replace('\r', ' ');
                     }
                     onConsole?.Invoke("HttpCws RECEIVED [" + bytes + "]");
+                    // The path, without its leading '/', names what the request is for.
+                    onUrl?.Invoke(context.Request.Url.AbsolutePath.TrimStart('/'));
                     // Queued before the response is closed, so the caller only gets 200 once the
                     // body is held.
                     _queue.Enqueue(bytes);

@@ -9,11 +9,8 @@ using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
-using Crestron.RAD.Common.Transport;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
-using Crestron.RAD.Core;
 
-using SOLNOTEC.Helper.Lib1;
 
 namespace SOLNOTEC.Extensions
 {
@@ -361,8 +358,10 @@ namespace SOLNOTEC.Extensions
                 ((PropertyValue<string>)_properties["title"]).Value = _title;
                 ((PropertyValue<string>)_properties["onIcon"]).Value = _iconOn;
                 ((PropertyValue<string>)_properties["onLabel"]).Value = _labelOn;
+                ((PropertyValue<string>)_properties["onFeedback"]).Value = _feedbackOn;
                 ((PropertyValue<string>)_properties["offIcon"]).Value = _iconOff;
                 ((PropertyValue<string>)_properties["offLabel"]).Value = _labelOff;
+                ((PropertyValue<string>)_properties["offFeedback"]).Value = _feedbackOff;
 
                 ((PropertyValue<bool>)_properties["eoff"]).Value = _isToggled;
                 ((PropertyValue<bool>)_properties["eon"]).Value = !_isToggled;

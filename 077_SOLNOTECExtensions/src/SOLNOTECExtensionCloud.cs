@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using SOLNOTEC.License;
-using SOLNOTEC.UI;
 
 namespace SOLNOTEC.Extensions
 {

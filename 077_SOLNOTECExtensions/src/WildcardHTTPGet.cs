@@ -185,6 +185,7 @@ namespace SOLNOTEC.Extensions
             try
             {
                 Connected = true;
+                _license.Link(_licenseKey);
 
                 _restClient.onConsole += onConsole;
                 _restClient.onException += onException;

@@ -1,0 +1,170 @@
+// Stand-in for Crestron's SDK (Crestron.RAD.DeviceTypes.ExtensionDevice): the extension device base, its properties
+// and results. The host side is plain: attributes and committed property values are kept for the host to read, and
+// settings persist in one JSON file per driver.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Crestron.RAD.Common.BasicDriver;
+using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice;
+using Crestron.RAD.Common.Transports;
+using Newtonsoft.Json;
+
+namespace Crestron.RAD.DeviceTypes.ExtensionDevice
+{
+    public class OperationResult : IOperationResult
+    {
+        public OperationResultCode Result { get; }
+        public string Message { get; }
+        public OperationResult(OperationResultCode result, string message = "")
+        {
+            Result = result;
+            Message = message;
+        }
+        public override string ToString() { return string.IsNullOrEmpty(Message) ? Result.ToString() : Result + " " + Message; }
+    }
+
+    public class PropertyDefinition
+    {
+        public string Key { get; }
+        public string Label { get; }
+        public DevicePropertyType Type { get; }
+        public object Minimum { get; }
+        public object Maximum { get; }
+        public object Step { get; }
+
+        public PropertyDefinition(string key, string label, DevicePropertyType type)
+        {
+            Key = key;
+            Label = label;
+            Type = type;
+        }
+        public PropertyDefinition(string key, string label, DevicePropertyType type, object minimum, object maximum, object step)
+            : this(key, label, type)
+        {
+            Minimum = minimum;
+            Maximum = maximum;
+            Step = step;
+        }
+    }
+
+    public class PropertyValue<T> : IPropertyValue
+    {
+        public PropertyDefinition Definition { get; }
+        public string Key => Definition.Key;
+        public T Value { get; set; }
+        public object ObjectValue => Value;
+        public PropertyValue(PropertyDefinition definition) { Definition = definition; }
+    }
+
+    /// <summary>One user attribute as the driver declared it, for the host to show and set.</summary>
+    public class UserAttribute
+    {
+        public UserAttributeType Type { get; set; }
+        public string Id { get; set; }
+        public string Label { get; set; }
+        public string Description { get; set; }
+        public bool Persistent { get; set; }
+        public UserAttributeRequiredForConnectionType Required { get; set; }
+        public UserAttributeDataType DataType { get; set; }
+        public string DefaultValue { get; set; }
+        public string Data { get; set; }
+    }
+
+    public abstract class AExtensionDevice : IDisposable
+    {
+        /// <summary>Where each driver's settings file lives; CRESTRON_SETTINGS_DIR points it elsewhere.</summary>
+        public static string SettingsDirectory { get; set; } =
+            Environment.GetEnvironmentVariable("CRESTRON_SETTINGS_DIR") ?? "/user/Data/CrestronHome/Settings";
+
+        readonly List<UserAttribute> _attributes = new List<UserAttribute>();
+        readonly List<IPropertyValue> _created = new List<IPropertyValue>();
+        readonly Dictionary<string, object> _committed = new Dictionary<string, object>();
+        Dictionary<string, object> _settings;
+
+        public bool Connected { get; set; }
+        public ISerialTransport ConnectionTransport { get; set; }
+        public ABaseDriverProtocol DeviceProtocol { get; set; }
+        public object DriverData { get; set; }
+
+        /// <summary>Host side: the attributes declared so far.</summary>
+        public IList<UserAttribute> UserAttributes => _attributes.AsReadOnly();
+
+        /// <summary>Host side: each property's value as of the last Commit.</summary>
+        public IDictionary<string, object> CommittedProperties
+        {
+            get { lock (_committed) return new Dictionary<string, object>(_committed); }
+        }
+
+        public virtual void Connect() { Connected = true; }
+        public virtual void Disconnect() { Connected = false; }
+        public virtual void Dispose() { }
+
+        protected abstract IOperationResult DoCommand(string command, string[] parameters);
+        protected abstract IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value);
+        protected abstract IOperationResult SetDriverPropertyValue<T>(string objectId, string propertyKey, T value);
+
+        protected virtual string GetUiDefinition(string uiFolderPath)
+        {
+            return File.ReadAllText(Path.Combine(uiFolderPath, "UiDefinition.xml"));
+        }
+
+        protected void AddUserAttribute(UserAttributeType type, string id, string label, string description, bool persistent,
+            UserAttributeRequiredForConnectionType required, UserAttributeDataType dataType, string defaultValue, string data = null)
+        {
+            _attributes.RemoveAll(a => a.Id == id && !string.IsNullOrEmpty(id));
+            _attributes.Add(new UserAttribute
+            {
+                Type = type, Id = id, Label = label, Description = description, Persistent = persistent,
+                Required = required, DataType = dataType, DefaultValue = defaultValue, Data = data
+            });
+        }
+
+        protected PropertyValue<T> CreateProperty<T>(PropertyDefinition definition)
+        {
+            var value = new PropertyValue<T>(definition);
+            _created.RemoveAll(p => p.Key == definition.Key);
+            _created.Add(value);
+            return value;
+        }
+
+        protected void Commit()
+        {
+            lock (_committed)
+                foreach (var p in _created) _committed[p.Key] = p.ObjectValue;
+        }
+
+        string settingsFile => Path.Combine(SettingsDirectory, GetType().FullName + ".json");
+
+        Dictionary<string, object> settings
+        {
+            get
+            {
+                if (_settings != null) return _settings;
+                _settings = File.Exists(settingsFile)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(settingsFile)) ?? new Dictionary<string, object>()
+                    : new Dictionary<string, object>();
+                return _settings;
+            }
+        }
+
+        protected void SaveSetting(string key, object value)
+        {
+            lock (this)
+            {
+                settings[key] = value;
+                Directory.CreateDirectory(SettingsDirectory);
+                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(settings, Formatting.Indented));
+            }
+        }
+
+        protected object GetSetting(string key)
+        {
+            lock (this)
+            {
+                object value;
+                return settings.TryGetValue(key, out value) ? value : null;
+            }
+        }
+    }
+}

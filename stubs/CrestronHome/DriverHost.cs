@@ -1,0 +1,175 @@
+// Stand-in for the Crestron Home host: creates a part's entry class as the host does, applies its settings, connects
+// it, and runs tile commands, programmable operations and property changes; it keeps the events raised.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using Crestron.RAD.Common.Attributes.Programming;
+using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice;
+using Crestron.RAD.DeviceTypes.ExtensionDevice;
+
+namespace CrestronHome
+{
+    public class DriverHost : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        readonly List<string> _events = new List<string>();
+
+        public object Driver { get; private set; }
+        public AExtensionDevice Extension => Driver as AExtensionDevice;
+        public string UiFolder { get; }
+
+        public DriverHost(Type entryType)
+        {
+            var asm = entryType.Assembly;
+            UiFolder = Path.Combine(Path.GetDirectoryName(asm.Location), "UI", asm.GetName().Name);
+            Driver = Activator.CreateInstance(entryType);
+            Driver.GetType().GetMethod("Initialize", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(Driver, null);
+            foreach (var e in Driver.GetType().GetEvents(Any))
+            {
+                var attribute = e.GetCustomAttribute<ProgrammableEventAttribute>();
+                if (attribute != null) e.AddEventHandler(Driver, recorder(e.EventHandlerType, attribute.Name));
+            }
+        }
+
+        /// <summary>Loads a part (NNN_Name, optionally NNN_Name:ClassName, or a path to its dll) and creates its entry class.</summary>
+        public static DriverHost Load(string part)
+        {
+            var className = part.Contains(":") ? part.Substring(part.IndexOf(':') + 1) : null;
+            if (className != null) part = part.Substring(0, part.IndexOf(':'));
+            var dll = part.EndsWith(".dll") ? part : Path.Combine(RootFolder, part, "bin", "Debug", "net472", part + ".dll");
+            var asm = Assembly.LoadFrom(dll);
+            var candidates = asm.GetTypes().Where(t => t.IsPublic && !t.IsAbstract && typeof(AExtensionDevice).IsAssignableFrom(t)
+                && t.GetConstructor(Type.EmptyTypes) != null && (className == null || t.Name == className)).ToList();
+            if (candidates.Count == 0) throw new InvalidOperationException("No entry class in " + dll);
+            return new DriverHost(candidates[0]);
+        }
+
+        static string RootFolder
+        {
+            get
+            {
+                var dir = Path.GetDirectoryName(typeof(DriverHost).Assembly.Location);
+                while (dir != null && !File.Exists(Path.Combine(dir, "SOLNOTEC.sln"))) dir = Path.GetDirectoryName(dir);
+                return dir ?? Directory.GetCurrentDirectory();
+            }
+        }
+
+        Delegate recorder(Type handlerType, string name)
+        {
+            var invoke = handlerType.GetMethod("Invoke");
+            var parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
+            var call = Expression.Call(Expression.Constant(this), typeof(DriverHost).GetMethod(nameof(record), Any), Expression.Constant(name));
+            return Expression.Lambda(handlerType, call, parameters).Compile();
+        }
+
+        void record(string name)
+        {
+            lock (_events) _events.Add(name);
+            Console.WriteLine("EVENT " + name);
+        }
+
+        /// <summary>The programmable events raised so far, oldest first.</summary>
+        public IList<string> Events { get { lock (_events) return _events.ToList(); } }
+
+        /// <summary>Applies the settings (each attribute's default where none is given), then connects.</summary>
+        public void Start(IDictionary<string, string> settings = null)
+        {
+            foreach (var attribute in Extension.UserAttributes.ToList())
+            {
+                if (string.IsNullOrEmpty(attribute.Id)) continue;
+                string value;
+                if (settings == null || !settings.TryGetValue(attribute.Id, out value)) value = attribute.DefaultValue;
+                if (value != null) Set(attribute.Id, value);
+            }
+            Connect();
+        }
+
+        public void Connect() { Extension.Connect(); }
+
+        /// <summary>Sets a user attribute the way the host hands it to the driver: through its protocol, typed.</summary>
+        public void Set(string id, string value)
+        {
+            var attribute = Extension.UserAttributes.FirstOrDefault(a => a.Id == id);
+            var protocol = Extension.DeviceProtocol;
+            if (protocol == null) throw new InvalidOperationException("The driver has no DeviceProtocol to take " + id);
+            switch (attribute?.DataType)
+            {
+                case UserAttributeDataType.Boolean: case UserAttributeDataType.BOOLEAN: case UserAttributeDataType.Bool:
+                case UserAttributeDataType.BOOL: case UserAttributeDataType.BooleanType:
+                    protocol.SetUserAttribute(id, string.Equals(value, "true", StringComparison.OrdinalIgnoreCase) || value == "1");
+                    break;
+                case UserAttributeDataType.UShort: case UserAttributeDataType.Ushort: case UserAttributeDataType.UInt16:
+                case UserAttributeDataType.Number: case UserAttributeDataType.Numeric: case UserAttributeDataType.Unsigned:
+                case UserAttributeDataType.UnsignedInteger: case UserAttributeDataType.UINT: case UserAttributeDataType.Int16:
+                case UserAttributeDataType.Int: case UserAttributeDataType.Integer: case UserAttributeDataType.PositiveInteger:
+                    protocol.SetUserAttribute(id, string.IsNullOrEmpty(value) ? (ushort)0 : ushort.Parse(value));
+                    break;
+                default:
+                    protocol.SetUserAttribute(id, value);
+                    break;
+            }
+        }
+
+        /// <summary>A tile command (DoCommand).</summary>
+        public IOperationResult Command(string command, params string[] parameters)
+        {
+            var method = Driver.GetType().GetMethod("DoCommand", Any, null, new[] { typeof(string), typeof(string[]) }, null);
+            return (IOperationResult)invoke(method, command, parameters ?? new string[0]);
+        }
+
+        /// <summary>A tile property change (SetDriverPropertyValue), typed from the text.</summary>
+        public IOperationResult Property(string key, string text)
+        {
+            object value = text;
+            bool b; int i;
+            if (bool.TryParse(text, out b)) value = b;
+            else if (int.TryParse(text, out i)) value = i;
+            var method = Driver.GetType().GetMethods(Any).First(m => m.Name == "SetDriverPropertyValue" && m.GetParameters().Length == 2)
+                .MakeGenericMethod(value.GetType());
+            return (IOperationResult)invoke(method, key, value);
+        }
+
+        /// <summary>The programmable operations the driver offers, by name.</summary>
+        public IList<string> Operations => Driver.GetType().GetMethods(Any)
+            .Select(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name).Where(n => n != null).ToList();
+
+        /// <summary>Runs a programmable operation; each argument is converted to its parameter's type.</summary>
+        public object Operation(string name, params string[] args)
+        {
+            var method = Driver.GetType().GetMethods(Any).FirstOrDefault(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name == name);
+            if (method == null) throw new ArgumentException("No operation " + name);
+            var parameters = method.GetParameters();
+            var values = new object[parameters.Length];
+            for (var i = 0; i < parameters.Length; i++)
+            {
+                var type = parameters[i].ParameterType;
+                values[i] = i < args.Length ? (type.IsEnum ? Enum.Parse(type, args[i], true) : Convert.ChangeType(args[i], type))
+                    : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : (type.IsValueType ? Activator.CreateInstance(type) : null));
+            }
+            return invoke(method, values);
+        }
+
+        /// <summary>The tile's UI definition, as GetUiDefinition returns it for the part's UI folder.</summary>
+        public string Ui()
+        {
+            var method = Driver.GetType().GetMethod("GetUiDefinition", Any, null, new[] { typeof(string) }, null);
+            return (string)invoke(method, UiFolder);
+        }
+
+        /// <summary>Each property's value as of the driver's last Commit.</summary>
+        public IDictionary<string, object> Properties => Extension.CommittedProperties;
+
+        object invoke(MethodInfo method, params object[] args)
+        {
+            try { return method.Invoke(Driver, args); }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        public void Dispose() { (Driver as IDisposable)?.Dispose(); }
+    }
+}
