@@ -100,6 +100,7 @@ namespace SOLNOTEC.Support
                     context.Response.StatusDescription = "OK";
                     context.Response.Close();
                 }
+                catch (ThreadAbortException) { }
                 catch (Exception e)
                 {
                     onException?.Invoke("HttpCws Listen", e);

@@ -1,25 +1,110 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using CrestronHome;
-using SOLNOTEC.Extensions;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
+using SOLNOTEC.Extensions;
 using Xunit;
 
 public class ToggleTests
 {
-    static DriverHost start()
+    static DriverHost start(Dictionary<string, string> attributes = null)
     {
-        AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
         var host = new DriverHost(typeof(UITileToggleExtension));
-        host.Start();
+        host.Start(attributes);
         return host;
     }
 
     [Fact]
-    public void OnRaisesEventAndShowsOnState()
+    public void OnOffAndToggleRaiseEventsAndShowState()
     {
         var host = start();
         host.Operation("Toggle On");
-        Assert.Equal(new[] { "Toggle Is On" }, host.Events);
         Assert.Equal("icLightsOnRegular", host.Properties["mainIcon"]);
+        host.Command("off");
+        host.Command("toggle");
+        host.Operation("Toggle Toggle");
+        Assert.Equal(new[] { "Toggle Is On", "Toggle Is Off", "Toggle Is On", "Toggle Is Off" }, host.Events);
+        Assert.Equal("Off", host.Properties["mainStatus"]);
+    }
+
+    [Fact]
+    public void FeedbackSetsStateWithoutEventsAndOnlyFeedbackKeepsPressesOut()
+    {
+        var host = start(new Dictionary<string, string> { { "onlyFeedback", "true" } });
+        host.Operation("Toggle On");
+        Assert.Equal("icLightsOffRegular", host.Properties["mainIcon"]);
+        host.Operation("Toggle Feedback On");
+        Assert.Equal("icLightsOnRegular", host.Properties["mainIcon"]);
+        Assert.Equal(new[] { "Toggle Is On" }, host.Events);
+    }
+
+    [Fact]
+    public void DisabledTileShowsDisabledAndIgnoresOn()
+    {
+        var host = start();
+        host.Operation("Toggle Disable");
+        host.Operation("Toggle On");
+        Assert.Equal("^Disabled", host.Properties["mainStatus"]);
+        Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
+        host.Operation("Toggle Enable");
+        Assert.Equal(new[] { "Toggle Disabled", "Toggle Enabled" }, host.Events);
+    }
+
+    [Fact]
+    public void AppearanceSettingsBecomeProperties()
+    {
+        var host = start(new Dictionary<string, string> { { "title", "Pump" }, { "feedbackOn", "Running" }, { "feedbackOff", "Stopped" } });
+        Assert.Equal("Pump", host.Properties["title"]);
+        Assert.Equal("Running", host.Properties["onFeedback"]);
+        Assert.Equal("Stopped", host.Properties["offFeedback"]);
+        Assert.Equal("Stopped", host.Properties["mainStatus"]);
+    }
+
+    [Fact]
+    public void PinLocksCommandsUntilTheRightPinIsEntered()
+    {
+        var host = start(new Dictionary<string, string> { { "initialPin", "12" } });
+        Assert.Equal(true, host.Properties["keypad"]);
+        host.Command("keypress", "1");
+        host.Command("keypress", "3");
+        Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
+        host.Command("keypress", "11");
+        host.Command("keypress", "2");
+        Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
+        Assert.Equal(true, host.Properties["controls"]);
+        Assert.Equal(false, host.Properties["keypad"]);
+    }
+
+    [Fact]
+    public void ChangedPinIsSavedAndReplacesTheOld()
+    {
+        var host = start(new Dictionary<string, string> { { "initialPin", "12" } });
+        host.Command("keypress", "1");
+        host.Command("keypress", "2");
+        host.Command("change");
+        Assert.Equal(true, host.Properties["save"]);
+        host.Command("keypress", "9");
+        host.Command("save");
+        host.Command("keypress", "1");
+        host.Command("keypress", "2");
+        Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
+        host.Command("keypress", "10");
+        host.Command("keypress", "9");
+        Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
+    }
+
+    [Fact]
+    public void ExpiredLicenceRefusesCommands()
+    {
+        var host = start();
+        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
+        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        var result = host.Command("on");
+        Assert.Equal("License Expired", result.Message);
+        Assert.Empty(host.Events);
     }
 }

@@ -145,7 +145,7 @@ namespace SOLNOTEC.Extensions
                 _isInitialized = true;
 
                 _isEnabled = getSetting("isEnabled", true);
-                _isOpened = getSetting("isOpened", true);
+                _isOpened = getSetting("isOpened", false);
 
                 onUpdate();
             }
