@@ -61,6 +61,43 @@ namespace SOLNOTEC.Support
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
+        /// <summary>
+        /// Called when Link is given a base URL that is not a valid absolute URI.
+        /// </summary>
+        public Action onInvalidUri;
+
+        /// <summary>
+        /// The later form: no client until Link hands one in with the base URL.
+        /// </summary>
+        public SOLNOTECHttp() { }
+
+        /// <summary>
+        /// Points the given client at the base URL with a timeout of the given seconds; false when that fails.
+        /// </summary>
+        public bool Link(HttpClient client, string baseUrl, int seconds = 180, string mediaType = "application/json")
+        {
+            try
+            {
+                _client = client;
+                BaseURL = baseUrl;
+                onConsole?.Invoke("Http Link " + baseUrl);
+                _client.Timeout = TimeSpan.FromSeconds(seconds);
+                _client.BaseAddress = new Uri(baseUrl);
+                _client.DefaultRequestHeaders.Accept.Clear();
+                _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
+                return true;
+            }
+            catch (UriFormatException)
+            {
+                onInvalidUri?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke("Link", ex);
+            }
+            return false;
+        }
+
         public void AddDefaultHeader(string key, string value)
         {
             // Headers added here go on every later request from the shared client. Adding the same

@@ -20,10 +20,11 @@ namespace Crestron.RAD.Common.Enums
         Required, Serial, True, UserDefined, Yes
     }
 
+    // 001 casts (UserAttributeDataType)1 for its text attributes: 1 is String; the rest start at 100.
     public enum UserAttributeDataType
     {
-        BOOL, BOOLEAN, Bool, Boolean, BooleanType, ICON, Int, Int16, Integer, Number, Numeric, Password, PositiveInteger,
-        STRING, String, String2, StringLiteral, Text, UINT, UInt16, UShort, Unsigned, UnsignedInteger, Ushort
+        BOOL = 100, BOOLEAN, Bool, Boolean, BooleanType, ICON, Int, Int16, Integer, Number, Numeric, Password, PositiveInteger,
+        STRING, String = 1, String2, StringLiteral, Text, UINT, UInt16, UShort, Unsigned, UnsignedInteger, Ushort
     }
 
     public enum DevicePropertyType

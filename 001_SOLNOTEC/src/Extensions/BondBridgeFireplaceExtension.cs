@@ -289,6 +289,8 @@ namespace SOLNOTEC.Extensions
     {
       onConsole($"Fan Speed S:{speed} E:{_isEnabled} L:{_license.isLicensed}");
       if (!_license.isLicensed || !_isEnabled) return;
+      // Saved like the flame level, so Connect restores it.
+      SaveSetting("fanSpeed", speed);
       // Speeds map 1 to low, 2 to medium and 3 to high; other values leave the fan unchanged.
       switch (speed)
       {
