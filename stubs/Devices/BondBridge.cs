@@ -43,6 +43,12 @@ namespace Devices
                 Name = "Heater", Type = "GX",
                 Actions = new List<string> { "TurnOn", "TurnOff", "TogglePower" },
                 State = new Dictionary<string, int> { ["power"] = 0 }
+            },
+            ["ms01"] = new Device
+            {
+                Name = "Shades", Type = "MS",
+                Actions = new List<string> { "Open", "Close", "Hold" },
+                State = new Dictionary<string, int> { ["open"] = 0 }
             }
         };
 
@@ -143,6 +149,8 @@ namespace Devices
             var state = device.State;
             switch (action)
             {
+                case "Open": state["open"] = 1; break;
+                case "Close": state["open"] = 0; break;
                 case "TurnOn": state["power"] = 1; break;
                 case "TurnOff": state["power"] = 0; break;
                 case "TogglePower": state["power"] = 1 - state["power"]; break;

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CrestronHome;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice;
+using Crestron.RAD.DeviceTypes.ExtensionDevice;
+using Crestron.SimplSharp;
+using Devices;
+using SOLNOTEC.Extensions;
+using Xunit;
+
+public class DeviceTests : IDisposable
+{
+    readonly BondBridge _bridge = BondBridge.Start();
+    readonly string _settings = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+
+    public void Dispose() { _bridge.Dispose(); }
+
+    DriverHost start(string device = "gx01", string token = null, string address = null, string pin = "")
+    {
+        AExtensionDevice.SettingsDirectory = _settings;
+        var host = new DriverHost(typeof(BondBridgeDeviceExtension));
+        host.Start(new Dictionary<string, string>
+        {
+            ["httpAddress"] = address ?? "127.0.0.1:" + _bridge.Port, ["localToken"] = token ?? _bridge.Token,
+            ["deviceId"] = device, ["initialPin"] = pin
+        });
+        // The bridge is linked on its own thread; the tile leaves "Initializing" once that is done.
+        for (var n = 0; n < 100 && (!host.Properties.TryGetValue("mainStatus", out var s) || s == null || (string)s == "Initializing"); n++)
+            Thread.Sleep(50);
+        return host;
+    }
+
+    Dictionary<string, int> state => _bridge.Devices["gx01"].State;
+
+    [Fact]
+    public void LinkShowsBridgeNameAndPower()
+    {
+        state["power"] = 1;
+        var host = start();
+        Assert.Equal("Heater", host.Properties["mainTitle"]);
+        Assert.Equal("^On", host.Properties["mainStatus"]);
+        Assert.Equal("icPower", host.Properties["mainIcon"]);
+        Assert.Equal(true, host.Properties["controls"]);
+    }
+
+    [Fact]
+    public void OnAndToggleSwitchTheBridge()
+    {
+        var host = start();
+        host.Command("on");
+        Assert.Equal(1, state["power"]);
+        Assert.Equal("icCheckboxOn", host.Properties["onPowerIcon"]);
+        host.Operation("Device Toggle");
+        Assert.Equal(0, state["power"]);
+        Assert.Equal("gx01 TurnOff {}", _bridge.Received.Last());
+        Assert.Equal(new[] { "Device Is On", "Device Is Off" }, host.Events);
+    }
+
+    [Fact]
+    public void DisabledIgnoresCommandsAndStaysDisabled()
+    {
+        var host = start();
+        host.Operation("Disable");
+        host.Command("on");
+        Assert.Empty(_bridge.Received);
+        Assert.Equal("^Disabled", host.Properties["mainStatus"]);
+        Assert.Equal(false, host.Properties["controls"]);
+        Assert.Equal(new[] { "Disabled" }, host.Events);
+        Assert.Equal("^Disabled", start().Properties["mainStatus"]);
+    }
+
+    [Fact]
+    public void PinHidesControlsUntilTheRightPinIsEntered()
+    {
+        var host = start(pin: "42");
+        Assert.Equal(true, host.Properties["keypad"]);
+        Assert.Equal(false, host.Properties["controls"]);
+        host.Command("keypress", "4");
+        Assert.Equal(OperationResultCode.ExecutionError, host.Command("check").Result);
+        host.Command("keypress", "2");
+        host.Command("check");
+        Assert.Equal(true, host.Properties["controls"]);
+        Assert.Equal(false, host.Properties["keypad"]);
+    }
+
+    [Theory]
+    [InlineData("gx01", "wrong", null, "^TokenInvalid")]
+    [InlineData("zz99", null, null, "^DeviceInvalid")]
+    [InlineData("gx01", null, "127.0.0.1:1", "^HTTPInvalid")]
+    public void BadSettingsShowTheirError(string device, string token, string address, string status)
+    {
+        var host = start(device, token, address);
+        Assert.Equal(status, host.Properties["mainStatus"]);
+        Assert.Equal(false, host.Properties["controls"]);
+    }
+
+    [Fact]
+    public void RefusedActionShowsTheBridgeErrorAndLogsIt()
+    {
+        var host = start("ms01");
+        host.Command("on");
+        Assert.Equal("BondBridge getDevice StatusCode:BadRequest", host.Properties["mainStatus"]);
+        lock (ErrorLog.Entries) Assert.Contains(ErrorLog.Entries, e => e.Contains("BB setDevice BadRequest"));
+    }
+
+    [Fact]
+    public void WithoutLicenceNothingReachesTheBridge()
+    {
+        var host = start();
+        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
+        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        host.Command("on");
+        Assert.Empty(_bridge.Received);
+        Assert.Empty(host.Events);
+    }
+}
