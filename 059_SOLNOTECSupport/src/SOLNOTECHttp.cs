@@ -43,6 +43,70 @@ namespace SOLNOTEC.Support
 
         public bool RemoveCRLF { get; set; } = false;
 
+        /// <summary>
+        /// Raised by Link when the base URL cannot be parsed as a Uri.
+        /// </summary>
+        public Action onInvalidUri;
+
+        /// <summary>
+        /// Seconds the HttpClient given to Link waits for a reply.
+        /// </summary>
+        public int TimeOut { get; set; } = 30;
+
+        /// <summary>
+        /// For callers that hand over the client and base URL later, through Link.
+        /// </summary>
+        public SOLNOTECHttp()
+        {
+        }
+
+        /// <summary>
+        /// Must run before any request or header call, since those use _client without a null
+        /// check. Returns false and raises onInvalidUri when baseUrl cannot be parsed as a Uri.
+        /// </summary>
+        public bool Link(HttpClient client, string baseUrl, int seconds = 180, string mediaType = "application/json")
+        {
+            try
+            {
+                _client = client;
+
+                BaseURL = baseUrl;
+
+                onConsole?.Invoke("Linking to " + baseUrl);
+
+                TimeOut = seconds;
+                // HttpClient only accepts Timeout and BaseAddress before its first request, so a
+                // client that has already sent anything throws here and Link returns false.
+                client.Timeout = TimeSpan.FromSeconds(seconds);
+                client.BaseAddress = new Uri(baseUrl);
+                client.DefaultRequestHeaders.Accept.Clear();
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
+
+                // ServicePointManager settings are process-wide and affect every other HTTP user
+                // in the program, not just this client.
+                ServicePointManager.Expect100Continue = false;
+                ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
+                    | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+
+                return true;
+            }
+            catch (UriFormatException)
+            {
+                onInvalidUri?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke("Uncaught exception when linking", ex);
+            }
+
+            return false;
+        }
+
+        public void ClearDefaultHeaders()
+        {
+            _client.DefaultRequestHeaders.Clear();
+        }
+
         public SOLNOTECHttp(HttpClient client,string baseUrl, string mediaType = "application/json")
         {
             _client = client;

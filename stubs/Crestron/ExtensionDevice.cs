@@ -54,6 +54,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public string Key => Definition.Key;
         public T Value { get; set; }
         public object ObjectValue => Value;
+        object IPropertyValue.Value { get { return Value; } set { Value = (T)value; } }
         public PropertyValue(PropertyDefinition definition) { Definition = definition; }
     }
 
@@ -71,7 +72,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public string Data { get; set; }
     }
 
-    public abstract class AExtensionDevice : IDisposable
+    public abstract class AExtensionDevice : ABasicDriver, IDisposable
     {
         /// <summary>Where each driver's settings file lives; CRESTRON_SETTINGS_DIR points it elsewhere.</summary>
         public static string SettingsDirectory { get; set; } =

@@ -10,6 +10,7 @@ using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
+using Crestron.RAD.DeviceTypes.Gateway;
 
 namespace CrestronHome
 {
@@ -18,16 +19,29 @@ namespace CrestronHome
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         readonly List<string> _events = new List<string>();
+        readonly List<DriverHost> _children = new List<DriverHost>();
 
         public object Driver { get; private set; }
         public AExtensionDevice Extension => Driver as AExtensionDevice;
+        public AGateway Gateway => Driver as AGateway;
         public string UiFolder { get; }
 
-        public DriverHost(Type entryType)
+        /// <summary>For a device a gateway paired: what the gateway reports of it.</summary>
+        public GatewayPairedDeviceInformation Information { get; private set; }
+
+        public DriverHost(Type entryType) : this(Activator.CreateInstance(entryType)) { }
+
+        /// <summary>Hosts a driver already created: an entry class, or a device a gateway paired.</summary>
+        public DriverHost(object driver)
         {
-            var asm = entryType.Assembly;
+            var asm = driver.GetType().Assembly;
             UiFolder = Path.Combine(Path.GetDirectoryName(asm.Location), "UI", asm.GetName().Name);
-            Driver = Activator.CreateInstance(entryType);
+            Driver = driver;
+            if (Gateway != null)
+            {
+                Gateway.PairedDeviceAdded += paired;
+                Gateway.PairedDeviceRemoved += id => { lock (_children) _children.RemoveAll(c => c.Information.Id == id); };
+            }
             Driver.GetType().GetMethod("Initialize", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(Driver, null);
             foreach (var e in Driver.GetType().GetEvents(Any))
             {
@@ -43,7 +57,8 @@ namespace CrestronHome
             if (className != null) part = part.Substring(0, part.IndexOf(':'));
             var dll = part.EndsWith(".dll") ? part : Path.Combine(RootFolder, part, "bin", "Debug", "net472", part + ".dll");
             var asm = Assembly.LoadFrom(dll);
-            var candidates = asm.GetTypes().Where(t => t.IsPublic && !t.IsAbstract && typeof(AExtensionDevice).IsAssignableFrom(t)
+            var candidates = asm.GetTypes().Where(t => t.IsPublic && !t.IsAbstract
+                && (typeof(AExtensionDevice).IsAssignableFrom(t) || typeof(AGateway).IsAssignableFrom(t))
                 && t.GetConstructor(Type.EmptyTypes) != null && (className == null || t.Name == className)).ToList();
             if (candidates.Count == 0) throw new InvalidOperationException("No entry class in " + dll);
             return new DriverHost(candidates[0]);
@@ -79,7 +94,7 @@ namespace CrestronHome
         /// <summary>Applies the settings (each attribute's default where none is given), then connects.</summary>
         public void Start(IDictionary<string, string> settings = null)
         {
-            foreach (var attribute in Extension.UserAttributes.ToList())
+            foreach (var attribute in attributes.ToList())
             {
                 if (string.IsNullOrEmpty(attribute.Id)) continue;
                 string value;
@@ -89,13 +104,19 @@ namespace CrestronHome
             Connect();
         }
 
-        public void Connect() { Extension.Connect(); }
+        public void Connect()
+        {
+            if (Gateway != null) Gateway.Connect();
+            else Extension.Connect();
+        }
+
+        IList<UserAttribute> attributes => Gateway != null ? Gateway.UserAttributes : Extension.UserAttributes;
 
         /// <summary>Sets a user attribute the way the host hands it to the driver: through its protocol, typed.</summary>
         public void Set(string id, string value)
         {
-            var attribute = Extension.UserAttributes.FirstOrDefault(a => a.Id == id);
-            var protocol = Extension.DeviceProtocol;
+            var attribute = attributes.FirstOrDefault(a => a.Id == id);
+            var protocol = Gateway != null ? Gateway.Protocol : Extension.DeviceProtocol;
             if (protocol == null) throw new InvalidOperationException("The driver has no DeviceProtocol to take " + id);
             switch (attribute?.DataType)
             {
@@ -162,7 +183,28 @@ namespace CrestronHome
         }
 
         /// <summary>Each property's value as of the driver's last Commit.</summary>
-        public IDictionary<string, object> Properties => Extension.CommittedProperties;
+        public IDictionary<string, object> Properties => Extension?.CommittedProperties ?? new Dictionary<string, object>();
+
+        /// <summary>The devices a gateway has paired, each hosted as a driver of its own.</summary>
+        public IList<DriverHost> Children { get { lock (_children) return _children.ToList(); } }
+
+        /// <summary>The paired device with that id.</summary>
+        public DriverHost Child(string id)
+        {
+            var child = Children.FirstOrDefault(c => c.Information.Id == id);
+            if (child == null) throw new ArgumentException("No paired device " + id);
+            return child;
+        }
+
+        /// <summary>As the host does with a device a gateway pairs: starts it as a driver (Initialize, settings, Connect).</summary>
+        void paired(GatewayPairedDevice device)
+        {
+            var child = new DriverHost((object)device.Driver) { Information = device.Information };
+            lock (_children) _children.Add(child);
+            Console.WriteLine("PAIRED " + device.Information.Id + " (" + device.Information.Name + ")");
+            try { child.Start(); }
+            catch (Exception e) { Console.WriteLine("error: starting " + device.Information.Id + ": " + e.Message); }
+        }
 
         object invoke(MethodInfo method, params object[] args)
         {
@@ -170,6 +212,10 @@ namespace CrestronHome
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
-        public void Dispose() { (Driver as IDisposable)?.Dispose(); }
+        public void Dispose()
+        {
+            foreach (var child in Children) child.Dispose();
+            (Driver as IDisposable)?.Dispose();
+        }
     }
 }

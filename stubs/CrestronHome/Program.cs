@@ -22,6 +22,9 @@ namespace CrestronHome
   console <text>              type a processor console command
   errors                      show the error log
   wait <seconds>              wait (for timers and devices)
+  children                    list the devices a gateway has paired
+  child <id> <command...>     run one of these commands on a paired device (set, connect, command, prop, op, ops,
+                              props, ui, events), e.g. child Shade 1 op Shades Open
   help                        this text
   quit                        dispose the driver and leave";
 
@@ -90,6 +93,16 @@ namespace CrestronHome
                 case "console": if (!CrestronConsole.RunCommand(rest)) Console.WriteLine("error: no console command " + rest); break;
                 case "errors": lock (ErrorLog.Entries) foreach (var e in ErrorLog.Entries) Console.WriteLine(e); break;
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest) * 1000)); break;
+                case "children":
+                    foreach (var c in host.Children)
+                        Console.WriteLine(c.Information.Id + " : " + c.Information.Name + " (" + c.Driver.GetType().Name + ")");
+                    break;
+                case "child":
+                    // The longest paired-device id that starts the line wins (ids may hold spaces); the rest is the command.
+                    var child = host.Children.Where(c => rest.StartsWith(c.Information.Id + " ")).OrderByDescending(c => c.Information.Id.Length).FirstOrDefault();
+                    if (child == null) { Console.WriteLine("error: no paired device in " + rest + " (children lists them)"); break; }
+                    Run(child, rest.Substring(child.Information.Id.Length).Trim());
+                    break;
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;

@@ -24,6 +24,11 @@ namespace SOLNOTEC.Devices
     HttpClient _client { get; set; } = new HttpClient();
     public string GatewayID { get; set; }
     private const string _url = "https://prod-bcs-qm-shadecloud-app.azurewebsites.net/";
+    /// <summary>
+    /// The cloud address Link uses; the platform's cloudUrl setting changes it, and it defaults to
+    /// the address above.
+    /// </summary>
+    public string Url { get; set; } = _url;
     private SOLNOTECHttp _restClient { get; set; } = new SOLNOTECHttp();
     public List<QMotionDevice> Devices { get; set; }
     public List<QMotionGroup> Groups { get; set; }
@@ -117,7 +122,7 @@ namespace SOLNOTEC.Devices
         // appear twice.
         _restClient.onConsole += onConsole;
         _restClient.onException += onException;
-        _restClient.Link(_client, _url, 180, "application/json");
+        _restClient.Link(_client, Url, 180, "application/json");
 
         return true;
       }

@@ -9,11 +9,18 @@ namespace SOLNOTEC.Gateway
 {
     /// <summary>
     /// Callbacks the platform raises and each extension subscribes to when it is constructed.
+    /// Built once (in 059_SOLNOTECSupport) for every gateway part: the licence, debug and disconnect
+    /// events stand as the other gateway parts (008, 009, 019, 060) declare them, and onError carries
+    /// an error message to every extension.
     /// </summary>
     public interface IPlatform
     {
-        Action<Boolean> onLicense { get; set; }
-        Action<Boolean> onDebug { get; set; }
+        event sendBool onPlatformLicense;
+        event sendBool onPlatformDebug;
+        event sendNothing onPlatformDisconnect;
+
+        bool isDebugging { get; set; }
+
         Action<String> onError { get; set; }
     }
 }

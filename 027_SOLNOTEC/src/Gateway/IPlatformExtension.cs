@@ -18,10 +18,17 @@ namespace SOLNOTEC.Gateway
 {
     /// <summary>
     /// Contract the platform uses to list extensions and exchange events with them; the on*
-    /// callbacks are set by the platform, and extensions call them.
+    /// callbacks are set by the platform, and extensions call them. Built once (in
+    /// 059_SOLNOTECSupport) for every gateway part: the onExtension* events are the same messages as
+    /// the on* callbacks, in the form the other gateway parts (008, 009, 019, 060) subscribe to.
     /// </summary>
     public interface IPlatformExtension
     {
+        event sendString onExtensionConsole;
+        event sendException onExtensionException;
+        event sendIPlatformExt onExtensionDisconnect;
+        event sendString onExtensionSend;
+
         Action<String> onConsole { get; set; }
         Action<String, Exception> onException { get; set; }
         Action<IPlatformExtension> onConnect { get; set; }
@@ -47,4 +54,10 @@ namespace SOLNOTEC.Gateway
 
         void Dispose();
     }
+
+    public delegate void sendString(string message);
+    public delegate void sendBool(bool state);
+    public delegate void sendNothing();
+    public delegate void sendException(string area, Exception ex);
+    public delegate void sendIPlatformExt(IPlatformExtension ext);
 }

@@ -5,6 +5,7 @@ using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using System.Globalization;
 using System.IO;
@@ -16,13 +17,32 @@ namespace SOLNOTEC.Gateway
         /// <summary>
         /// Base class for paired tiles: keeps license, error and initializing state, the optional
         /// PIN lock and the placement attributes, and forwards log output through events.
+        /// Built once, in 059_SOLNOTECSupport, for every gateway part; it also carries what
+        /// 027_SOLNOTEC's copy adds (the on* callbacks, onCreatePairs, Linked, Extension).
         /// </summary>
-        public class SOLNOTECGatewayExtension : AExtensionDevice, IPlatformExtension
+        public class SOLNOTECGatewayExtension : AExtensionDevice, ICloudConnected, ISerial, IPlatformExtension
         {
                 public event sendString onExtensionConsole;
                 public event sendException onExtensionException;
                 public event sendIPlatformExt onExtensionDisconnect;
                 public event sendString onExtensionSend;
+
+                /// <summary>
+                /// The platform adds its handlers to these; each starts out raising the matching
+                /// onExtension* event, so platforms may subscribe either way.
+                /// </summary>
+                public Action<string> onConsole { get; set; }
+                public Action<string, Exception> onException { get; set; }
+                public Action<IPlatformExtension> onConnect { get; set; }
+                public Action<IPlatformExtension> onDisconnect { get; set; }
+                public Action<string> onSend { get; set; }
+                /// <summary>
+                /// Raised by an extension (the QMotion hub) once authorization succeeds, so the
+                /// platform can create the remaining pairs.
+                /// </summary>
+                public Action onCreatePairs { get; set; }
+                public bool Linked { get; set; }
+                protected string Extension { get; set; }
 
                 #region extended properties
 
@@ -74,7 +94,14 @@ namespace SOLNOTEC.Gateway
                 /// <summary>
                 /// Runs in the constructor only so _isDebugging follows _isTesting from the start.
                 /// </summary>
-                protected SOLNOTECGatewayExtension() { onDebug(_isTesting); }
+                protected SOLNOTECGatewayExtension()
+                {
+                        onConsole = message => onExtensionConsole?.Invoke(message);
+                        onException = (area, ex) => onExtensionException?.Invoke(area, ex);
+                        onDisconnect = ext => onExtensionDisconnect?.Invoke(ext);
+                        onSend = message => onExtensionSend?.Invoke(message);
+                        onDebug(_isTesting);
+                }
 
                 #endregion
 
@@ -313,6 +340,7 @@ namespace SOLNOTEC.Gateway
                 {
                         try
                         {
+                                onConnect?.Invoke(this);
                                 onConsole("Extension Initialize");
                                 ConnectionTransport = new HttpTransport();
                                 DeviceProtocol = new GatewayProtocol(ConnectionTransport, 1);
@@ -408,8 +436,10 @@ namespace SOLNOTEC.Gateway
                                 var path = uiFolderPath + "/" + xmlVersion;
                                 onConsole(string.Format("Extension getUIDefinition C:{0} H:{1} R:{2} F:{3}", _onClick, _onHome, _onRoom, path));
                                 var read = File.ReadAllText(path);
+                                // A tile-only extension has its navigation to the pages removed.
+                                var stile = _onlyTile ? read.Replace("navigation=\"show:MainPage\"", "") : read;
                                 // An unclickable tile has its toggle action attribute removed.
-                                var sclick = _onClick ? read : read.Replace("action=\"command:toggle\"", "");
+                                var sclick = _onClick ? stile : stile.Replace("action=\"command:toggle\"", "");
                                 // The replacements only turn placement on; the file must contain
                                 // the #false forms for these options to have any effect.
                                 var shome = _onHome ? sclick.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : sclick;
@@ -423,10 +453,6 @@ namespace SOLNOTEC.Gateway
 
                 #region local
 
-                protected void onConsole(string message) { onExtensionConsole?.Invoke(message); }
-                protected void onException(string area, Exception ex) { onExtensionException?.Invoke(area, ex); }
-                protected void onDisconnect(IPlatformExtension ext) { onExtensionDisconnect?.Invoke(ext); }
-                protected void onSend(string message) { onExtensionSend?.Invoke(message); }
                 protected bool _hasError { get; set; }
                 protected void onErrorLog(string message)
                 {

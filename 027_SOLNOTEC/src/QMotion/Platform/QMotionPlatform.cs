@@ -38,10 +38,15 @@ namespace SOLNOTEC.QMotion.Platform
     "SOLNOTEC does offer a site license that simplifies budgeting and license key management.  Once a site license is installed, " +
     "the current catalog, as well as any future additions are automatically licensed.  No additional license keys are required.";
 
+    private const string cGateway = "The id of the QzHub3 gateway, as the QMotion cloud lists it; shades and groups are listed for this gateway.";
+    private const string cCloud = "The address of the QMotion shade cloud.";
+
     private const string cLicense = "A purchased license key must be obtained by clicking the above link and entered here. The extension will function 100% without a license key for 2 hours.";
 
-    public Action<bool> onLicense { get; set; }
-    public Action<bool> onDebug { get; set; }
+    public event sendBool onPlatformLicense;
+    public event sendBool onPlatformDebug;
+    public event sendNothing onPlatformDisconnect;
+    public bool isDebugging { get { return _isDebugging; } set { _isDebugging = value; } }
     public Action<string> onError { get; set; }
 
     /// <summary>
@@ -53,8 +58,6 @@ namespace SOLNOTEC.QMotion.Platform
     protected bool _isTesting { get; set; } = false;
 
     private readonly SOLNOTEC.Devices.QMotion _device = new SOLNOTEC.Devices.QMotion();
-
-    private Dictionary<int, IPlatformDevice> _extensions { get; set; } = new Dictionary<int, IPlatformDevice>();
 
     public QMotionPlatform()
     {
@@ -80,7 +83,7 @@ namespace SOLNOTEC.QMotion.Platform
       onConsole("Platform establishPlatformLicense");
 
       _license.onException += onException;
-      _license.onLicensed += onPlatformLicense;
+      _license.onLicensed += onPlatformLicensed;
       _license.onDebugging += onPlatformDebugging;
       _license.onCommand += onPlatformCommand;
       _license.onDispose += onPlatformDispose;
@@ -100,13 +103,13 @@ namespace SOLNOTEC.QMotion.Platform
       _license.onDispose = null;
     }
 
-    private void onPlatformLicense()
+    private void onPlatformLicensed()
     {
       onConsole($"Platform onPlatformLicense {_license.isLicensed}:{_isInitialized}");
       // License changes that arrive before Connect are not forwarded, so listeners are not told
       // before the driver is running.
       if (!_isInitialized) return;
-      onLicense?.Invoke(_license.isLicensed);
+      onPlatformLicense?.Invoke(_license.isLicensed);
     }
 
     private void onPlatformDebugging()
@@ -114,7 +117,7 @@ namespace SOLNOTEC.QMotion.Platform
       onConsole($"Platform onPlatformDebugging {_license.isDebugging}");
       _isDebugging = _isTesting || _license.isDebugging;
       onPlatformDebugStateChanged(_isDebugging);
-      onDebug?.Invoke(_isDebugging);
+      onPlatformDebug?.Invoke(_isDebugging);
     }
 
     protected virtual void onPlatformDebugStateChanged(bool state) { }
@@ -125,6 +128,8 @@ namespace SOLNOTEC.QMotion.Platform
     {
       AddUserAttribute(UserAttributeType.DescriptionTextBlock, "", "Obtain License Key", cObtain, true, UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, "https://solnotec.example/", "SOLNOTEC.example");
       AddUserAttribute(UserAttributeType.TextBox, "licenseKey", "Enter License Key", cLicense, true, UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, "");
+      AddUserAttribute(UserAttributeType.TextBox, "gatewayId", "Gateway ID", cGateway, true, UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, "");
+      AddUserAttribute(UserAttributeType.TextBox, "cloudUrl", "Cloud URL", cCloud, true, UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, _device.Url);
     }
 
     #region AGateway
@@ -152,9 +157,9 @@ namespace SOLNOTEC.QMotion.Platform
         };
 
         Protocol = protocol;
-        protocol.onStringChanged += onStrings;
-        protocol.onBoolChanged += onBools;
-        protocol.onUShortChanged += onUShorts;
+        protocol.onString += onStrings;
+        protocol.onBool += onBools;
+        protocol.onUShort += onUShorts;
         protocol.onConsole += onConsole;
         protocol.onException += onException;
       }
@@ -169,6 +174,8 @@ namespace SOLNOTEC.QMotion.Platform
       switch (key)
       {
         case "licenseKey": _licenseKey = value; break;
+        case "gatewayId": _device.GatewayID = value; break;
+        case "cloudUrl": _device.Url = value; break;
       }
     }
 

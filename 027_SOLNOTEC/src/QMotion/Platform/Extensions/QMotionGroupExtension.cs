@@ -18,6 +18,7 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
     public class QMotionGroupExtension:SOLNOTECGatewayExtension
     {
         private QMotionGroup _group { get; set; }
+        private SOLNOTEC.Devices.QMotion _device { get; set; }
 
         private Boolean _isOpened { get; set; } = false;
 
@@ -25,7 +26,7 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
         /// Subscribes to the platform's debug, licence and error callbacks, so licence changes
         /// reach _isLicensed before any command runs.
         /// </summary>
-        public QMotionGroupExtension(IPlatform platform, QMotion device, QMotionGroup group)
+        public QMotionGroupExtension(IPlatform platform, SOLNOTEC.Devices.QMotion device, QMotionGroup group)
         {
             ID = group.ID;
             Name = group.Name;
@@ -34,8 +35,8 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
             Model = "QMotion Shade";
             DeviceType = DeviceTypes.Gateway.ToString();
             _platform = platform;
-            _platform.onDebug += onDebug;
-            _platform.onLicense += onLicense;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
             _platform.onError += onErrorMessage;
             Extension = "Group";
             Linked = false;
@@ -89,8 +90,6 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
         /// </summary>
         protected override IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
         {
-            // Uses Invoke without a null check, so onConsole must be assigned before the platform
-            // sets a property.
             onConsole.Invoke(string.Format("SDPV {0}:{1}", propertyKey, value));
             if (!_isLicensed) return new OperationResult(OperationResultCode.Error, "License Expired");
             switch (propertyKey)

@@ -17,7 +17,9 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
     public class QMotionHubExtension:SOLNOTECGatewayExtension
     {
         #region Constructor
-        public QMotionHubExtension(string id, IPlatform platform, QMotion device)
+        private SOLNOTEC.Devices.QMotion _device { get; set; }
+
+        public QMotionHubExtension(string id, IPlatform platform, SOLNOTEC.Devices.QMotion device)
         {
             ID = id;
             Name = id;
@@ -26,8 +28,8 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
             Model = "QMotion QzHub3";
             DeviceType = DeviceTypes.Gateway.ToString();
             _platform = platform;
-            _platform.onDebug += onDebug;
-            _platform.onLicense += onLicense;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
             _platform.onError += onErrorMessage;
             Extension = "Hub";
             Linked = false;
@@ -138,13 +140,13 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
         protected override void onUpdate()
         {
             onConsole?.Invoke(string.Format("{0} onUpdate {1} {2}", Extension, _initializing, _hasError));
-            // When the token was just fetched, _initializing is not cleared here, so this tile
-            // stays unpublished until a later Connect finds the token.
+            // onEnd clears _initializing after the token request; the hub shows Authorized only
+            // once a token is held, and otherwise asks for the code by its name.
             if (_initializing || _hasError) return;
 
             _properties["mainIcon"].Value = "icShadesClosed";
             _properties["secIcon"].Value = "";
-            _properties["mainStatus"].Value = "Authorized";
+            _properties["mainStatus"].Value = String.IsNullOrEmpty(_device.Token) ? Name : "Authorized";
 
             Commit();
         }

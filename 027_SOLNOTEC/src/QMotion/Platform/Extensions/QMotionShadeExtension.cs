@@ -17,8 +17,9 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
     public class QMotionShadeExtension:SOLNOTECGatewayExtension
     {
         private QMotionDevice _shade { get; set; }
+        private SOLNOTEC.Devices.QMotion _device { get; set; }
         private Boolean _isOpened { get; set; } = false;
-        public QMotionShadeExtension(IPlatform platform, QMotion device, QMotionDevice shade)
+        public QMotionShadeExtension(IPlatform platform, SOLNOTEC.Devices.QMotion device, QMotionDevice shade)
         {
             ID = shade.ID;
             Name = shade.Name;
@@ -27,8 +28,8 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
             Model = "QMotion Shade";
             DeviceType = DeviceTypes.Gateway.ToString();
             _platform = platform;
-            _platform.onDebug += onDebug;
-            _platform.onLicense += onLicense;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
             _platform.onError += onErrorMessage;
             Extension = "Shade";
             Linked = false;

@@ -1,0 +1,170 @@
+// Stand-in for Crestron's SDK (Crestron.RAD.DeviceTypes.Gateway): a gateway driver and the protocol through which it
+// pairs child devices with the host. The host side is plain: the paired devices are kept, and the host is told of each
+// one added or removed, so it can start it as a driver of its own.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Crestron.RAD.Common.BasicDriver;
+using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.Transports;
+using Crestron.RAD.DeviceTypes.ExtensionDevice;
+using Newtonsoft.Json;
+
+namespace Crestron.RAD.DeviceTypes.Gateway
+{
+    /// <summary>What a gateway reports of one paired device.</summary>
+    public class GatewayPairedDeviceInformation
+    {
+        public string Id { get; }
+        public string Name { get; }
+        public string Description { get; }
+        public string Manufacturer { get; }
+        public string Model { get; }
+        public string DeviceType { get; }
+        public string DeviceSubType { get; }
+
+        public GatewayPairedDeviceInformation(string id, string name, string description, string manufacturer, string model,
+            string deviceType, string deviceSubType)
+        {
+            Id = id;
+            Name = name;
+            Description = description;
+            Manufacturer = manufacturer;
+            Model = model;
+            DeviceType = deviceType;
+            DeviceSubType = deviceSubType;
+        }
+    }
+
+    /// <summary>One paired device: its information and the driver that runs it.</summary>
+    public class GatewayPairedDevice
+    {
+        public GatewayPairedDeviceInformation Information { get; set; }
+        public ABasicDriver Driver { get; set; }
+    }
+
+    public abstract class AGatewayProtocol : ABaseDriverProtocol
+    {
+        readonly List<GatewayPairedDevice> _paired = new List<GatewayPairedDevice>();
+
+        public bool EnableLogging { get; set; }
+        public Action<string> CustomLogger { get; set; }
+
+        /// <summary>Host side: told of each device paired and of each device's id when it is removed.</summary>
+        public event Action<GatewayPairedDevice> PairedDeviceAdded;
+        public event Action<string> PairedDeviceRemoved;
+
+        /// <summary>Host side: the devices paired now.</summary>
+        public IList<GatewayPairedDevice> PairedDevices { get { lock (_paired) return _paired.ToArray(); } }
+
+        protected AGatewayProtocol(ISerialTransport transport, byte id) : base(transport, id) { }
+
+        protected void AddPairedDevice(GatewayPairedDeviceInformation information, ABasicDriver driver)
+        {
+            var device = new GatewayPairedDevice { Information = information, Driver = driver };
+            lock (_paired) _paired.Add(device);
+            PairedDeviceAdded?.Invoke(device);
+        }
+
+        protected void RemoveAllPairedDevices()
+        {
+            GatewayPairedDevice[] removed;
+            lock (_paired)
+            {
+                removed = _paired.ToArray();
+                _paired.Clear();
+            }
+            foreach (var device in removed) PairedDeviceRemoved?.Invoke(device.Information.Id);
+        }
+
+        protected override void ConnectionChangedEvent(bool connection) { IsConnected = connection; }
+        protected override void ChooseDeconstructMethod(ValidatedRxData validatedData) { }
+
+        public virtual void Dispose() { }
+    }
+
+    public abstract class AGateway : ABasicDriver, IDisposable
+    {
+        readonly List<UserAttribute> _attributes = new List<UserAttribute>();
+        Dictionary<string, object> _settings;
+        AGatewayProtocol _protocol;
+
+        public byte Id { get; } = 1;
+        public bool Connected { get; set; }
+        public bool InternalEnableLogging { get; set; }
+        public Action<string> InternalCustomLogger { get; set; }
+        public bool InternalEnableRxDebug { get; set; }
+        public bool InternalEnableTxDebug { get; set; }
+        public ISerialTransport ConnectionTransport { get; set; }
+
+        public AGatewayProtocol Protocol
+        {
+            get { return _protocol; }
+            set
+            {
+                _protocol = value;
+                if (value == null) return;
+                value.PairedDeviceAdded += d => PairedDeviceAdded?.Invoke(d);
+                value.PairedDeviceRemoved += id => PairedDeviceRemoved?.Invoke(id);
+            }
+        }
+
+        /// <summary>Host side: the attributes declared so far.</summary>
+        public IList<UserAttribute> UserAttributes => _attributes.AsReadOnly();
+
+        /// <summary>Host side: told of each device the gateway pairs or removes, whichever protocol it runs.</summary>
+        public event Action<GatewayPairedDevice> PairedDeviceAdded;
+        public event Action<string> PairedDeviceRemoved;
+
+        /// <summary>Host side: the devices paired now.</summary>
+        public IList<GatewayPairedDevice> PairedDevices => _protocol?.PairedDevices ?? new GatewayPairedDevice[0];
+
+        public virtual void Connect() { Connected = true; }
+        public virtual void Disconnect() { Connected = false; }
+        public virtual void Dispose() { }
+
+        protected void AddUserAttribute(UserAttributeType type, string id, string label, string description, bool persistent,
+            UserAttributeRequiredForConnectionType required, UserAttributeDataType dataType, string defaultValue, string data = null)
+        {
+            _attributes.RemoveAll(a => a.Id == id && !string.IsNullOrEmpty(id));
+            _attributes.Add(new UserAttribute
+            {
+                Type = type, Id = id, Label = label, Description = description, Persistent = persistent,
+                Required = required, DataType = dataType, DefaultValue = defaultValue, Data = data
+            });
+        }
+
+        string settingsFile => Path.Combine(AExtensionDevice.SettingsDirectory, GetType().FullName + ".json");
+
+        Dictionary<string, object> settings
+        {
+            get
+            {
+                if (_settings != null) return _settings;
+                _settings = File.Exists(settingsFile)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(settingsFile)) ?? new Dictionary<string, object>()
+                    : new Dictionary<string, object>();
+                return _settings;
+            }
+        }
+
+        protected void SaveSetting(string key, object value)
+        {
+            lock (this)
+            {
+                settings[key] = value;
+                Directory.CreateDirectory(AExtensionDevice.SettingsDirectory);
+                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(settings, Formatting.Indented));
+            }
+        }
+
+        protected object GetSetting(string key)
+        {
+            lock (this)
+            {
+                object value;
+                return settings.TryGetValue(key, out value) ? value : null;
+            }
+        }
+    }
+}
