@@ -81,7 +81,7 @@ public class QMotionTests : IDisposable
     [InlineData("unknown", "^InvalidCode")]
     [InlineData("expired", "^Unauthorized")]
     [InlineData("used", "^AccessForbidden")]
-    public void RefusedCodeShowsItsErrorOnTheTiles(string kind, string message)
+    public void RefusedCodeShowsItsErrorOnTheHubTile(string kind, string message)
     {
         var code = kind == "unknown" ? "000000" : kind == "expired" ? _cloud.IssueCode(DateTime.UtcNow.AddMinutes(-11)) : _cloud.IssueCode();
         if (kind == "used")
