@@ -131,9 +131,9 @@ namespace SOLNOTEC.Extensions
                 _isEnabled = true;
                 base.SaveSetting("isEnabled", _isEnabled);
 
-                // With a PIN set, only the fourth section is shown, which keeps the controls
-                // hidden until the PIN is entered.
-                displaySections(!_enabledPin, !_enabledPin, false, _enabledPin);
+                // With a PIN set, the keypad and check sections are shown, which keeps the
+                // controls hidden until the PIN is entered.
+                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
                 onUpdate();
 
                 DoorLockEnabled?.Invoke();
@@ -291,8 +291,8 @@ namespace SOLNOTEC.Extensions
                 // _license.isLicensed.
                 _license.Link(_licenseKey);
 
-                // The stored PIN defaults to the current in-memory value when no setting exists.
-                _currentPin = base.getSetting("currentPin", _currentPin);
+                // The stored PIN defaults to the Starting PIN Code attribute when no setting exists.
+                _currentPin = base.getSetting("currentPin", _initialPin);
 
                 _isEnabled = base.getSetting("isEnabled", true);
                 if (_isEnabled) DoorLockEnable(); else DoorLockDisable();
