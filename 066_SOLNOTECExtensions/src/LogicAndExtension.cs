@@ -1,7 +1,6 @@
 using System;
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Enums;
-using Crestron.RAD.Common.Events;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 
@@ -244,10 +243,10 @@ namespace SOLNOTEC.Extensions
             _numSeconds -= 1;
             var time = TimeSpan.FromSeconds(_numSeconds);
 
-            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("{0} {1:c}", _open, time);
+            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("{0:c}", time);
             // Without a PIN the pinCode field doubles as a status line, so it mirrors the
             // countdown too.
-            if (!_enabledPin) ((PropertyValue<string>)_properties["pinCode"]).Value = string.Format("{0} {1:c}", _open, time);
+            if (!_enabledPin) ((PropertyValue<string>)_properties["pinCode"]).Value = string.Format("{0:c}", time);
 
             Commit();
         }
