@@ -6,14 +6,12 @@ using System.Threading.Tasks;  // .NET Framework Async Task support
 #region ========== CRESTRON REFERENCES ===========
 using Crestron.SimplSharp; // For Basic SIMPL# Classes
 using Crestron.RAD.Common.Interfaces;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice; // IOperationResult, OperationResultCode
 using Crestron.RAD.Common.Enums; // [JOIN|COMMAND]_[ATTRIBUTE|SCOPE|TYPE].[INPUT|OUTPUT|BIDIRECTIONAL]
 using Crestron.RAD.Common.Attributes.Programming; // [ProgrammableOperation|Event]Attribute, [Join]Attribute, etc
 using Crestron.RAD.DeviceTypes.ExtensionDevice; // ExtensionDeviceProperties, ExtensionDevicePropertiesFactory, OperationResult
-using Crestron.RAD.Common.Attributes.CrestronUI;// ProgrammableUITypeAttribute, ProgrammableUITypeData
-using Crestron.RAD.ProgramConfiguration;// License
 #endregion
 #region ========== SOLNOTEC REFERENCES ===============
-using SOLNOTEC.Emulator; // base Extension Support and Attributes
 using SOLNOTEC.Support; // useful solnotec Support Stuff
 #endregion
 
@@ -151,7 +149,7 @@ namespace SOLNOTEC.Extensions {
                 onConsole(string.Format("autoCloseCountdown {0}", _numSeconds));
                 // The countdown is started only after the door is fully open, so the displayed
                 // time counts down the open period.
-                _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1000, false);
+                _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1, true);
             }
             onUpdate();
             SaveSetting("isOpened", _isOpened);
