@@ -135,15 +135,16 @@ namespace SOLNOTEC.Extensions
         {
             onConsole(String.Format("Open E:{0} L:{1}", _isEnabled, _license.isLicensed));
             if (!_isEnabled || !_license.isLicensed) return;
+            // Open and Close are ignored during travel, as the panel's disabled buttons show; Stop
+            // ends the travel.
+            if (_isMoving) return;
 
-            // When the cover is already open the timer still runs, for a tenth of a second, so the
-            // Opening then Opened sequence and its save always happen. Otherwise it waits the
-            // configured travel time, e.g. movingOpen of 10 gives a 10 second timer.
-            double useTime = _isOpened == true ? 0.1 : (double)_movingOpen;
+            // When the cover is already open, or movingOpen is 0, the timer still runs, for a tenth
+            // of a second, so the Opening then Opened sequence and its save always happen. Otherwise
+            // it waits the configured travel time, e.g. movingOpen of 10 gives a 10 second timer.
+            double useTime = _isOpened == true || _movingOpen == 0 ? 0.1 : (double)_movingOpen;
             // _isMoving is set before onUpdate so the panel shows the spinner during travel.
             _isMoving = true;
-            // Each Open creates a new timer without disposing the previous one, so calling Open
-            // twice during travel leaves both timers pending.
             _timerOpen = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(this.PoolCoverIsOpened), useTime, false);
             onUpdate();
             PoolCoverOpening?.Invoke();
@@ -191,9 +192,10 @@ namespace SOLNOTEC.Extensions
         {
             onConsole(String.Format("Close E:{0} L:{1}", _isEnabled, _license.isLicensed));
             if (!_isEnabled || !_license.isLicensed) return;
-            // Mirrors the open case: if the cover is already closed the timer runs for 0.1 seconds
-            // instead of the movingClose travel time.
-            double useTime = _isOpened == false ? 0.1 : _movingClose;
+            if (_isMoving) return;
+            // Mirrors the open case: if the cover is already closed, or movingClose is 0, the timer
+            // runs for 0.1 seconds instead of the movingClose travel time.
+            double useTime = _isOpened == false || _movingClose == 0 ? 0.1 : _movingClose;
             _isMoving = true;
             _timerClose = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(this.PoolCoverIsClosed), useTime, false);
             onUpdate();
