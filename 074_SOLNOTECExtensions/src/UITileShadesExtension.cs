@@ -11,11 +11,9 @@ using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.Common.Attributes.Programming;
 using SOLNOTEC.Extensions;
 using Newtonsoft.Json;
-using SOLNOTEC.Common;
 using Crestron.RAD.Common.Transports;
 using Crestron.SimplSharp;
 using SOLNOTEC.Support;
-using SOLNOTEC.Messaging;
 
 namespace SOLNOTEC.Extensions
 {
@@ -213,7 +211,8 @@ namespace SOLNOTEC.Extensions
             if (_numSeconds != 0)
             {
                 onConsole(string.Format("autoCloseCountdown {0}", _numSeconds));
-                _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1000, false);
+                // Ticks once a second until the auto close disposes it.
+                _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1, true);
             }
 
         }
