@@ -141,12 +141,14 @@ namespace SOLNOTEC.License
         {
             if (!command.StartsWith(_desc))
                 return;
+            isDebugging = _entry.Debugging;
             onDebugChanged?.Invoke(_entry.Debugging);
         }
         private void handleConsoleExpired(string command)
         {
             if (!command.StartsWith(_desc))
                 return;
+            isLicensed = false;
             onLicenseExpired?.Invoke();
         }
         public void Remove()

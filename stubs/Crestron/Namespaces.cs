@@ -4,3 +4,4 @@ namespace Crestron.RAD.Common { internal class NamespaceMarker { } }
 namespace Crestron.RAD.Common.ExtensionBase { internal class NamespaceMarker { } }
 namespace Crestron.RAD.Common.Logging { internal class NamespaceMarker { } }
 namespace Crestron.SimplSharpPro { internal class NamespaceMarker { } }
+namespace Crestron.RAD.Common.Exceptions { internal class NamespaceMarker { } }
