@@ -56,6 +56,8 @@ namespace SOLNOTEC.UITiles
                 // Defaults used until the configuration delivers values; autoClose is read once,
                 // in Connect.
                 _values.Add<ushort>("autoClose", 600);
+                AddUserAttribute(UserAttributeType.Property, "licenseKey", "Enter License Key", "License key for this processor", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.String, "");
+                AddUserAttribute(UserAttributeType.Property, "autoClose", "Auto Off Seconds", "Seconds a tap on the tile keeps the sprinkler on (0: until switched off)", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.UShort, "600");
 
                 _properties["mainIcon"] = CreateProperty<string>(new PropertyDefinition("mainIcon", "", DevicePropertyType.String));
                 _properties["mainStatus"] = CreateProperty<string>(new PropertyDefinition("mainStatus", "", DevicePropertyType.String));
@@ -305,9 +307,16 @@ namespace SOLNOTEC.UITiles
                 _autoClose = _values.Value<ushort>("autoClose");
 
                 // Restoring runs doOpen or doClose so the tile and events match the saved state; a
-                // restored on state has no auto-off.
+                // restored on state has no auto-off. A tile saved as disabled shows so and replays nothing.
                 _isOpened = establishBool("isOn", false);
-                if (_isOpened)
+                _isEnabled = establishBool("isEnabled", true);
+                if (!_isEnabled)
+                {
+                    ((PropertyValue<String>)_properties["mainIcon"]).Value = "icRemoteButtonRed";
+                    ((PropertyValue<String>)_properties["mainStatus"]).Value = "^Disabled";
+                    Commit();
+                }
+                else if (_isOpened)
                 {
                     doOpen();
                 }
@@ -315,11 +324,6 @@ namespace SOLNOTEC.UITiles
                 {
                     doClose();
                 }
-
-                // Enabled is restored only after the on state, so open or close is replayed
-                // against the default enabled value rather than the saved one.
-                _isEnabled = establishBool("isEnabled", true);
-
 
             }
             catch (Exception e)
