@@ -222,10 +222,10 @@ namespace SOLNOTEC.Extensions
                         displaySections(false, false, false, true);
                         handleUpdate();
 
-                        // The in-memory _currentPin is left unchanged here and _enabledPin is not
-                        // recomputed. The new PIN only takes effect after the next Connect reads
-                        // "currentPin" back from settings. Saving an empty buffer then disables
-                        // the PIN on that reconnect.
+                        // The new PIN takes effect at once and is kept for the next Connect.
+                        // Saving an empty buffer disables the PIN.
+                        _currentPin = _pinCode;
+                        _enabledPin = !string.IsNullOrEmpty(_currentPin);
                         SaveSetting("currentPin", _pinCode);
                         _pinCode = "";
 
@@ -271,10 +271,9 @@ namespace SOLNOTEC.Extensions
         }
         private void timerExpired(object sender, ElapsedEventArgs args)
         {
-            // The timer raises Elapsed on a thread-pool thread and only changes the section flags.
-            // No handleUpdate or Commit happens, so the panel shows the keypad only on the next
-            // update.
+            // The timer raises Elapsed on a thread-pool thread; the panel shows the keypad again.
             displaySections(true, true, false, false);
+            handleUpdate();
         }
 
         protected override IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
@@ -302,9 +301,8 @@ namespace SOLNOTEC.Extensions
             _isEnabled = true;
             SaveSetting("isEnabled", _isEnabled);
 
-            // Re-enabling shows the controls only if a PIN was already accepted. _acceptedPin is
-            // never set in this class, so this always shows the keypad.
-            displaySections(!_acceptedPin, !_acceptedPin, false, _acceptedPin);
+            // Re-enabling shows the keypad when a PIN is configured, else the controls.
+            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
             handleUpdate();
 
             DoorLockEnabled?.Invoke();
