@@ -38,6 +38,11 @@ namespace SOLNOTEC.Extensions
                 _license.onCommand += handleLicenseCommand;
                 _isDebugging = _license.isDebugging;
 
+                AddUserAttribute(UserAttributeType.Property, "licenseKey", "Enter License Key", "License key for this processor", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.String, "");
+                AddUserAttribute(UserAttributeType.Property, "pinCode", "Starting PIN Code", "Enter initial numeric PIN code.  Leave blank to disable PIN.", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.String, "");
+                AddUserAttribute(UserAttributeType.Property, "isVisible", "Show in Home Screen", "Checked to show on Home screen", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.Boolean, "false");
+                AddUserAttribute(UserAttributeType.Property, "isClickable", "Check to make Clickable", "Indicates if the extension is clickable when the tile is touched", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.Boolean, "true");
+
                 _timer.Stop();
                 _timer.Elapsed += timerExpired;
                 _timer.AutoReset = false;
@@ -84,6 +89,11 @@ namespace SOLNOTEC.Extensions
                 switch (command)
                 {
                     case "toggle":
+                        // A tap unlocks under the same PIN rule as "unlock".
+                        if (!controlsAccessible())
+                        {
+                            return new OperationResult(OperationResultCode.Error, "Pin Code Required");
+                        }
                         if (_isLocked) DoorLockUnlock();
                         break;
                     case "keypress":
@@ -196,6 +206,7 @@ namespace SOLNOTEC.Extensions
         private void timerExpired(object sender, ElapsedEventArgs args)
         {
             displaySections(true, true, false, false);
+            handleUpdate();
         }
 
         protected override IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
@@ -215,7 +226,7 @@ namespace SOLNOTEC.Extensions
             if (!_license.isLicensed || _isEnabled) return;
             _isEnabled = true;
             SaveSetting("isEnabled", _isEnabled);
-            displaySections(!_acceptedPin, !_acceptedPin, false, _acceptedPin);
+            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
             handleUpdate();
             DoorLockEnabled?.Invoke();
         }
@@ -374,7 +385,7 @@ namespace SOLNOTEC.Extensions
                 _isAutoOn = getSetting("isAutoOn", false);
                 if (_isAutoOn) DoorLockAutoOn(); else DoorLockAutoOff();
                 _isLocked = getSetting("isLocked", false);
-                if (!_isLocked) DoorLockUnlock();
+                if (_isLocked) DoorLockSensorLocked(); else DoorLockSensorUnlocked();
 
                 handleConsole($"E:{_isEnabled} O:{_isLocked} A:{_isAutoOn} V:{_isVisible} CP:{(string.IsNullOrEmpty(_currentPin) ? "" : "***")}");
 
