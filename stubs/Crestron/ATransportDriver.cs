@@ -11,6 +11,7 @@ namespace Crestron.RAD.Common.Transports
         public bool EnableRxDebug { get; set; }
         public bool EnableTxDebug { get; set; }
         public Action<string> DataReceived { get; set; }
+        public bool IsConnected { get; set; }
 
         public void Send(string message, object[] parameters) { SendMethod(message, parameters); }
 
