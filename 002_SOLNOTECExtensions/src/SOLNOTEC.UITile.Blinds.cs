@@ -15,8 +15,6 @@ using Newtonsoft.Json;
 
 using Crestron.SimplSharp;
 
-using SOLNOTEC.Abstracts;
-using SOLNOTEC.Interfaces;
 using SOLNOTEC.Support;
 
 namespace SOLNOTEC.Extensions
@@ -142,7 +140,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Blinds Disable")]
         public void BlindsDisable()
         {
-            onConsole($@"doEnable E:{_isEnabled} L:{_license.isLicensed}");
+            onConsole($@"doDisable E:{_isEnabled} L:{_license.isLicensed}");
             // This does nothing when it is already disabled.
             if (!_license.isLicensed || !_isEnabled) return;
 
@@ -238,7 +236,7 @@ namespace SOLNOTEC.Extensions
             // A zero _numSeconds means a plain open with no auto close, so there is no countdown.
             if(_numSeconds==0) return;
             onConsole($@"autoCloseCountdown {_numSeconds}");
-            _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1000, false);
+            _timerCountDown = new SOLNOTECTimer(doUIUpdate, 1, true);
         }
 
         private void doAutoClose()

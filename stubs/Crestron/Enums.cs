@@ -57,5 +57,6 @@ namespace Crestron.RAD.Common.Interfaces.ExtensionDevice
     {
         string Key { get; }
         object ObjectValue { get; }
+        object Value { get; set; }
     }
 }

@@ -54,6 +54,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public string Key => Definition.Key;
         public T Value { get; set; }
         public object ObjectValue => Value;
+        object IPropertyValue.Value { get { return Value; } set { Value = (T)value; } }
         public PropertyValue(PropertyDefinition definition) { Definition = definition; }
     }
 

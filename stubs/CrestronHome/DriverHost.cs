@@ -26,7 +26,8 @@ namespace CrestronHome
         public DriverHost(Type entryType)
         {
             var asm = entryType.Assembly;
-            UiFolder = Path.Combine(Path.GetDirectoryName(asm.Location), "UI", asm.GetName().Name);
+            // CodeBase, not Location: a test runner may run a shadow copy of the assembly, without its UI folder.
+            UiFolder = Path.Combine(Path.GetDirectoryName(new Uri(asm.CodeBase).LocalPath), "UI", asm.GetName().Name);
             Driver = Activator.CreateInstance(entryType);
             Driver.GetType().GetMethod("Initialize", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(Driver, null);
             foreach (var e in Driver.GetType().GetEvents(Any))
