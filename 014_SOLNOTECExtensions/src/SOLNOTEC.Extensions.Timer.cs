@@ -204,10 +204,9 @@ namespace SOLNOTEC.Extensions {
         private void doDisable() {
             onConsole($"Disable L:{_license.isLicensed}");
 
-            // The timers are disposed before the licence check, so they stop even when the licence
-            // is no longer valid.
-            _clockTimer?.Dispose();
-            _seconds?.Dispose();
+            // The timers are disposed and the countdown cleared before the licence check, so they
+            // stop even when the licence is no longer valid.
+            doReset();
 
             // Check Licensing
             if (!_license.isLicensed)

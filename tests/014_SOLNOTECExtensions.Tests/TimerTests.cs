@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CrestronHome;
+using SOLNOTEC.Extensions;
+using SOLNOTEC.License;
+using Crestron.RAD.Common.Interfaces.ExtensionDevice;
+using Crestron.RAD.DeviceTypes.ExtensionDevice;
+using Xunit;
+
+public class TimerTests
+{
+    static DriverHost start(string defaultSeconds = "2", string autoReset = "false", string settings = null)
+    {
+        AExtensionDevice.SettingsDirectory = settings ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        var host = new DriverHost(typeof(TimerExtension));
+        host.Start(new Dictionary<string, string> { { "defaultSeconds", defaultSeconds }, { "autoReset", autoReset } });
+        return host;
+    }
+
+    static void waitFor(Func<bool> done, double seconds = 3)
+    {
+        var until = DateTime.Now.AddSeconds(seconds);
+        while (!done() && DateTime.Now < until) Thread.Sleep(20);
+        Assert.True(done());
+    }
+
+    static string status(DriverHost host) => (string)host.Properties["mainStatus"];
+    static IEnumerable<string> after(DriverHost host, int skip) => host.Events.Skip(skip);
+
+    [Fact]
+    public void StartCountsDownFromDefaultSeconds()
+    {
+        using (var host = start("2"))
+        {
+            host.Command("start");
+            Assert.Equal(new[] { "Enabled", "(Re)Started" }, host.Events);
+            Assert.Equal("icSpinner", host.Properties["mainIcon"]);
+            Assert.Equal("00:00:02", status(host));
+            waitFor(() => status(host) == "00:00:01", 1.5);
+        }
+    }
+
+    [Fact]
+    public void RestartReplacesTheRunningCountdown()
+    {
+        using (var host = start())
+        {
+            host.Operation("(Re)Start", "3");
+            Thread.Sleep(500);
+            host.Operation("(Re)Start", "3");
+            Thread.Sleep(1200);
+            Assert.Equal("00:00:02", status(host));
+            Assert.DoesNotContain("Expired", host.Events);
+        }
+    }
+
+    [Fact]
+    public void ToggleStopsAndCancelCancelsARunningTimer()
+    {
+        using (var host = start("5"))
+        {
+            host.Command("toggle");
+            host.Command("toggle");
+            host.Operation("(Re)Start", "5");
+            host.Operation("Cancel");
+            Assert.Equal(new[] { "(Re)Started", "Stopped", "(Re)Started", "Cancelled" }, after(host, 1));
+            Assert.Equal("icTimer", host.Properties["mainIcon"]);
+            Assert.Equal("^CurrentState", status(host));
+        }
+    }
+
+    [Fact]
+    public void ExpiryRaisesExpiredAndIdles()
+    {
+        using (var host = start())
+        {
+            host.Operation("(Re)Start", "1");
+            waitFor(() => host.Events.Contains("Expired"), 2);
+            Assert.Equal(new[] { "(Re)Started", "Expired" }, after(host, 1));
+            Assert.Equal("icTimer", host.Properties["mainIcon"]);
+        }
+    }
+
+    [Fact]
+    public void AutoResetRestartsWithTheOriginalLength()
+    {
+        using (var host = start(autoReset: "true"))
+        {
+            host.Operation("(Re)Start", "1");
+            waitFor(() => host.Events.Contains("Expired"), 2);
+            Assert.Equal("icSpinner", host.Properties["mainIcon"]);
+            Assert.Equal("00:00:01", status(host));
+        }
+    }
+
+    [Fact]
+    public void DisablingARunningTimerStopsItAndIsRestoredOnConnect()
+    {
+        using (var host = start("5"))
+        {
+            host.Command("start");
+            host.Operation("Disable");
+            Assert.Equal("icTimeDisabled", host.Properties["mainIcon"]);
+            host.Command("toggle");
+            Assert.Equal(new[] { "(Re)Started", "Disabled" }, after(host, 1));
+            using (var again = start(settings: AExtensionDevice.SettingsDirectory))
+            {
+                Assert.Equal(new[] { "Disabled" }, again.Events);
+                Assert.Equal("^DisabledState", status(again));
+            }
+            host.Command("enable");
+            Assert.Equal("Enabled", host.Events.Last());
+            Assert.Equal("icTimer", host.Properties["mainIcon"]);
+        }
+    }
+
+    [Fact]
+    public void LapsedLicenceRefusesCommandsAndOperations()
+    {
+        using (var host = start())
+        {
+            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(host.Driver);
+            license.isLicensed = false;
+            var result = host.Command("start");
+            Assert.Equal(OperationResultCode.ERROR, result.Result);
+            Assert.Equal("License Expired", result.Message);
+            host.Operation("(Re)Start", "1");
+            host.Operation("Disable");
+            Assert.Equal(new[] { "Enabled" }, host.Events);
+        }
+    }
+}
