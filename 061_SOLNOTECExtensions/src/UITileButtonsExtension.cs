@@ -741,8 +741,8 @@ namespace SOLNOTEC.Extensions
                 else
                     ButtonsDisable();
 
-                // The saved PIN replaces the current value only when one was stored.
-                _currentPin = getSetting<string>("currentPin", _currentPin);
+                // The saved PIN applies when one was stored; otherwise the Starting PIN Code does.
+                _currentPin = getSetting<string>("currentPin", _initialPin);
 
                 // A PIN counts as active only when it is non-empty. An empty or null PIN leaves
                 // the buttons unprotected.

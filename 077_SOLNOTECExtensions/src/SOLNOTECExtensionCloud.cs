@@ -32,8 +32,8 @@ namespace SOLNOTEC.Extensions
         protected string _ei { get; set; }
 
         protected readonly Dictionary<string, IPropertyValue> _properties = new Dictionary<string, IPropertyValue>();
-        protected LicenseKey _license { get; set; } = new LicenseKey(Assembly.GetExecutingAssembly(), 60);
-        protected FillIns _fillIns  { get; set; }= new FillIns(Assembly.GetExecutingAssembly(), "");
+        protected LicenseKey _license { get; set; }
+        protected FillIns _fillIns  { get; set; }
         protected bool _isInitialized { get; set; } = false;
         protected bool _isDebugging { get; set; } = false;
         protected bool _isTesting { get; set; } = false;
@@ -47,6 +47,9 @@ namespace SOLNOTEC.Extensions
 
         protected SOLNOTECExtensionCloud(string id, string name, bool testing)
         {
+            // The extension's own assembly names its licence and fill-ins: this base is built once, in 077, for every tile.
+            _license = new LicenseKey(GetType().Assembly, 60);
+            _fillIns = new FillIns(GetType().Assembly, "");
             _isTesting = testing;
             _isDebugging = testing;
             _ei = id;

@@ -90,9 +90,9 @@ public class TimerTests
         using (var host = start(autoReset: "true"))
         {
             host.Operation("(Re)Start", "1");
-            waitFor(() => host.Events.Contains("Expired"), 2);
+            waitFor(() => host.Events.Count(e => e == "Expired") == 2, 4);
+            Assert.Equal(new[] { "(Re)Started", "(Re)Started", "Expired", "(Re)Started", "Expired" }, after(host, 1).Take(5));
             Assert.Equal("icSpinner", host.Properties["mainIcon"]);
-            Assert.Equal("00:00:01", status(host));
         }
     }
 
