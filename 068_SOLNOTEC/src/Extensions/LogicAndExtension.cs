@@ -3,7 +3,6 @@ using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
-using SOLNOTEC.Extensions.Interfaces;
 using SOLNOTEC.Support;
 
 namespace SOLNOTEC.Extensions
@@ -156,7 +155,7 @@ namespace SOLNOTEC.Extensions
             SaveSetting("isOn", false);
         }
         [ProgrammableOperation("Heater On w/Auto Off")]
-        public void HeaterOnAutoOff([Display("Minutes")][Unit(Crestron.RAD.Common.Attributes.Programming.Unit.Time)][Default(30)][Min(1)][Max(600)] int minutes = 0)
+        public void HeaterOnAutoOff([Display("Minutes")][Unit(Unit.Time)][Default(30)][Min(1)][Max(600)] int minutes = 0)
         {
             onConsole(string.Format("On E:{0} L:{1} {2}", _isEnabled, _license.isLicensed, minutes));
             // The enabled check comes before the licence check, so a disabled tile ignores the
@@ -200,11 +199,11 @@ namespace SOLNOTEC.Extensions
             // "00:04:59" in TimeSpan's constant "c" format.
             _numSeconds--;
             TimeSpan t = TimeSpan.FromSeconds(_numSeconds);
-            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("{0} {1:c}", _open, t);
+            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("{0:c}", t);
             // Without a PIN, the pinCode field also shows the countdown.
             if (!_enabledPin)
             {
-                ((PropertyValue<string>)_properties["pinCode"]).Value = string.Format("{0} {1:c}", _open, t);
+                ((PropertyValue<string>)_properties["pinCode"]).Value = string.Format("{0:c}", t);
             }
             Commit();
         }

@@ -1,0 +1,13 @@
+// Stand-in for Crestron's SDK (Crestron.RAD.Common.Attributes.Programming): describes a programmable operation's
+// parameter to the host.
+using System;
+
+namespace Crestron.RAD.Common.Attributes.Programming
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public class MaxAttribute : Attribute
+    {
+        public double Value { get; }
+        public MaxAttribute(double value) { Value = value; }
+    }
+}
