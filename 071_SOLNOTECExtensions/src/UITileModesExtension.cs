@@ -5,7 +5,6 @@ using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.RAD.Common.Attributes.ExtensionDevice;
-using SOLNOTEC.SMW.Licensing;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.RAD.Common.Attributes.Programming;
@@ -439,7 +438,9 @@ namespace SOLNOTEC.Extensions
                 _isEnabled = this.getSetting<bool>("isEnabled", true);
 
                 // Each mode is shown only when its descriptive text is non-empty; the icon alone
-                // does not make a mode visible.
+                // does not make a mode visible. The list is rebuilt on each connect, so its
+                // position plus one stays the mode number.
+                _buttons.Clear();
                 _buttons.Add(new Button { Index = 1, Icon = _icon1, Text = _mode1, 
                     Display = !String.IsNullOrEmpty(_mode1) });
                 _buttons.Add(new Button { Index = 2, Icon = _icon2, Text = _mode2,
@@ -493,7 +494,8 @@ namespace SOLNOTEC.Extensions
                     ((PropertyValue<string>)_properties[string.Format("B{0:00}", x.Index)]).Value = x.Text;
                     ((PropertyValue<bool>)_properties[string.Format("V{0:00}", x.Index)]).Value = x.Display && _isEnabled;
                 }
-                ((PropertyValue<string>)_properties["mainIcon"]).Value = _mi;
+                // The tile icon stands in until a mode with an icon is chosen.
+                ((PropertyValue<string>)_properties["mainIcon"]).Value = string.IsNullOrEmpty(_mi) ? _tileicon : _mi;
                 ((PropertyValue<string>)_properties["secIcon"]).Value = (_isEnabled ? "" : "icRemoteButtonYellow");
                 ((PropertyValue<string>)_properties["mainStatus"]).Value = _ms;
                 ((PropertyValue<string>)_properties["header"]).Value = _header;

@@ -51,6 +51,8 @@ namespace SOLNOTEC.Extensions
             _isDebugging = testing;
             _ei = id;
             _en = name;
+            // Built once for every tile: the fill-ins file is named after the tile's own assembly.
+            _fillIns = new FillIns(GetType().Assembly, "");
             _license.setID(id);
             establishLicense();
         }

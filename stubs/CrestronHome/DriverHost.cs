@@ -144,6 +144,9 @@ namespace CrestronHome
             var method = Driver.GetType().GetMethods(Any).FirstOrDefault(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name == name);
             if (method == null) throw new ArgumentException("No operation " + name);
             var parameters = method.GetParameters();
+            // Words beyond the parameters belong to a last text parameter (a choice such as "Movie Night").
+            if (args.Length > parameters.Length && parameters.Length > 0 && parameters[parameters.Length - 1].ParameterType == typeof(string))
+                args = args.Take(parameters.Length - 1).Concat(new[] { string.Join(" ", args.Skip(parameters.Length - 1)) }).ToArray();
             var values = new object[parameters.Length];
             for (var i = 0; i < parameters.Length; i++)
             {
@@ -152,6 +155,17 @@ namespace CrestronHome
                     : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : (type.IsValueType ? Activator.CreateInstance(type) : null));
             }
             return invoke(method, values);
+        }
+
+        /// <summary>The choices the host offers for an operation's parameter marked DynamicAvailableValues: it calls the
+        /// method the attribute names on the driver.</summary>
+        public IList<string> Values(string operation)
+        {
+            var method = Driver.GetType().GetMethods(Any).FirstOrDefault(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name == operation);
+            var attribute = method?.GetParameters().Select(p => p.GetCustomAttribute<DynamicAvailableValuesAttribute>()).FirstOrDefault(a => a != null);
+            if (attribute == null) throw new ArgumentException("No operation with dynamic values " + operation);
+            var values = invoke(Driver.GetType().GetMethod(attribute.MethodName, Any, null, Type.EmptyTypes, null)) as System.Collections.IEnumerable;
+            return values == null ? new List<string>() : values.Cast<object>().Select(v => v?.ToString()).ToList();
         }
 
         /// <summary>The tile's UI definition, as GetUiDefinition returns it for the part's UI folder.</summary>

@@ -16,6 +16,7 @@ namespace CrestronHome
   prop <key> <value>          change a tile property (SetDriverPropertyValue)
   op <operation> [args...]    run a programmable operation (ops lists them)
   ops                         list the programmable operations
+  values <operation>          list the choices the driver offers for an operation's parameter
   props                       show every property as last committed
   ui                          show the tile's UI definition
   events                      show the programmable events raised so far
@@ -84,6 +85,7 @@ namespace CrestronHome
                     var result = host.Operation(name, rest.Substring(name.Length).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                     Console.WriteLine(result == null ? "ok" : result.ToString());
                     break;
+                case "values": foreach (var v in host.Values(rest)) Console.WriteLine(v); break;
                 case "props": foreach (var p in host.Properties) Console.WriteLine(p.Key + " = " + p.Value); break;
                 case "ui": Console.WriteLine(host.Ui()); break;
                 case "events": foreach (var e in host.Events) Console.WriteLine(e); break;
