@@ -5,9 +5,6 @@ using Crestron.SimplSharp;
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Newtonsoft.Json;
-using Solnotec.Converters;
-using Solnotec.PortalMessages;
-using RadCloudExtension;
 
 namespace SOLNOTEC.Extensions
 {
@@ -76,7 +73,7 @@ namespace SOLNOTEC.Extensions
 
                 switch (command)
                 {
-                    case "lock": break;
+                    case "lock": PinLock(); break;
                     default: break;
                 }
             }
@@ -121,9 +118,11 @@ namespace SOLNOTEC.Extensions
             // so repeated calls raise the event each time.
             if (!_isEnabled || !_license.isLicensed) return;
             _isOpened = false;
-            if (update) onUpdate();
+            // onUpdate takes the state from the sections shown, so a lock from outside shows the keypad first (as
+            // Connect does); onUpdate then raises the event and saves the state.
+            if (update) { timerStop(); displaySections(_enabledPin, _enabledPin, false, !_enabledPin); onUpdate(); return; }
             PinLocked?.Invoke();
-            SaveSetting("isOn", true);
+            SaveSetting("isOn", false);
         }
 
         [ProgrammableOperation("Pin Unlock")]
@@ -132,9 +131,10 @@ namespace SOLNOTEC.Extensions
             onConsole("Unlock E:" + _isEnabled + " L:" + _license.isLicensed + " O:" + _isOpened);
             if (!_isEnabled || !_license.isLicensed) return;
             _isOpened = true;
-            if (update) onUpdate();
+            // As in PinLock: the controls are shown first, so onUpdate keeps the tile unlocked.
+            if (update) { displaySections(false, false, false, true); onUpdate(); return; }
             PinUnlocked?.Invoke();
-            SaveSetting("isOn", false);
+            SaveSetting("isOn", true);
         }
 
         [ProgrammableEvent("Pin Enabled")]
@@ -194,8 +194,7 @@ namespace SOLNOTEC.Extensions
                 _currentPin = getSetting<string>("currentPin", _initialPin);
 
                 _isEnabled = getSetting<bool>("isEnabled", true);
-                // "isOn" holds the opened state, while the lock methods save the inverse: PinLock
-                // saves true and PinUnlock saves false.
+                // "isOn" holds the opened state: PinUnlock saves true and PinLock saves false.
                 _isOpened = getSetting<bool>("isOn", false);
 
                 // Runs before _initializing is cleared, so the nested onUpdate calls return early;
@@ -220,7 +219,7 @@ namespace SOLNOTEC.Extensions
         }
 
         /// <summary>
-        /// Hides the keypad, pin and save controls and puts the message in the pin field; nothing
+        /// Hides the keypad, pin, save and lock controls and puts the message in the pin field; nothing
         /// is committed here.
         /// </summary>
         protected override void onClear(string message)
@@ -228,6 +227,7 @@ namespace SOLNOTEC.Extensions
             ((PropertyValue<bool>)_properties["keypad"]).Value = false;
             ((PropertyValue<bool>)_properties["pin"]).Value = false;
             ((PropertyValue<bool>)_properties["save"]).Value = false;
+            ((PropertyValue<bool>)_properties["controls"]).Value = false;
             ((PropertyValue<string>)_properties["pinCode"]).Value = message;
         }
 
@@ -244,6 +244,7 @@ namespace SOLNOTEC.Extensions
                 // onUpdate and the lock methods call each other; passing false keeps PinLock and
                 // PinUnlock from calling onUpdate again, which would recurse without end.
                 if (_showControls) PinUnlock(false); else PinLock(false);
+                ((PropertyValue<bool>)_properties["controls"]).Value = _showControls;
 
                 ((PropertyValue<bool>)_properties["keypad"]).Value = _showPin;
                 ((PropertyValue<bool>)_properties["pin"]).Value = _showCheck;
