@@ -74,22 +74,13 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
 
     public abstract class AExtensionDevice : ABasicDriver, IDisposable
     {
-        /// <summary>Where each driver's settings file lives; CRESTRON_SETTINGS_DIR points it elsewhere.</summary>
-        public static string SettingsDirectory { get; set; } =
-            Environment.GetEnvironmentVariable("CRESTRON_SETTINGS_DIR") ?? "/user/Data/CrestronHome/Settings";
-
-        readonly List<UserAttribute> _attributes = new List<UserAttribute>();
         readonly List<IPropertyValue> _created = new List<IPropertyValue>();
         readonly Dictionary<string, object> _committed = new Dictionary<string, object>();
-        Dictionary<string, object> _settings;
 
         public bool Connected { get; set; }
         public ISerialTransport ConnectionTransport { get; set; }
         public ABaseDriverProtocol DeviceProtocol { get; set; }
         public object DriverData { get; set; }
-
-        /// <summary>Host side: the attributes declared so far.</summary>
-        public IList<UserAttribute> UserAttributes => _attributes.AsReadOnly();
 
         /// <summary>Host side: each property's value as of the last Commit.</summary>
         public IDictionary<string, object> CommittedProperties
@@ -110,17 +101,6 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
             return File.ReadAllText(Path.Combine(uiFolderPath, "UiDefinition.xml"));
         }
 
-        protected void AddUserAttribute(UserAttributeType type, string id, string label, string description, bool persistent,
-            UserAttributeRequiredForConnectionType required, UserAttributeDataType dataType, string defaultValue, string data = null)
-        {
-            _attributes.RemoveAll(a => a.Id == id && !string.IsNullOrEmpty(id));
-            _attributes.Add(new UserAttribute
-            {
-                Type = type, Id = id, Label = label, Description = description, Persistent = persistent,
-                Required = required, DataType = dataType, DefaultValue = defaultValue, Data = data
-            });
-        }
-
         protected PropertyValue<T> CreateProperty<T>(PropertyDefinition definition)
         {
             var value = new PropertyValue<T>(definition);
@@ -133,39 +113,6 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         {
             lock (_committed)
                 foreach (var p in _created) _committed[p.Key] = p.ObjectValue;
-        }
-
-        string settingsFile => Path.Combine(SettingsDirectory, GetType().FullName + ".json");
-
-        Dictionary<string, object> settings
-        {
-            get
-            {
-                if (_settings != null) return _settings;
-                _settings = File.Exists(settingsFile)
-                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(settingsFile)) ?? new Dictionary<string, object>()
-                    : new Dictionary<string, object>();
-                return _settings;
-            }
-        }
-
-        protected void SaveSetting(string key, object value)
-        {
-            lock (this)
-            {
-                settings[key] = value;
-                Directory.CreateDirectory(SettingsDirectory);
-                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(settings, Formatting.Indented));
-            }
-        }
-
-        protected object GetSetting(string key)
-        {
-            lock (this)
-            {
-                object value;
-                return settings.TryGetValue(key, out value) ? value : null;
-            }
         }
     }
 }

@@ -85,8 +85,6 @@ namespace Crestron.RAD.DeviceTypes.Gateway
 
     public abstract class AGateway : ABasicDriver, IDisposable
     {
-        readonly List<UserAttribute> _attributes = new List<UserAttribute>();
-        Dictionary<string, object> _settings;
         AGatewayProtocol _protocol;
 
         public byte Id { get; } = 1;
@@ -109,9 +107,6 @@ namespace Crestron.RAD.DeviceTypes.Gateway
             }
         }
 
-        /// <summary>Host side: the attributes declared so far.</summary>
-        public IList<UserAttribute> UserAttributes => _attributes.AsReadOnly();
-
         /// <summary>Host side: told of each device the gateway pairs or removes, whichever protocol it runs.</summary>
         public event Action<GatewayPairedDevice> PairedDeviceAdded;
         public event Action<string> PairedDeviceRemoved;
@@ -122,49 +117,5 @@ namespace Crestron.RAD.DeviceTypes.Gateway
         public virtual void Connect() { Connected = true; }
         public virtual void Disconnect() { Connected = false; }
         public virtual void Dispose() { }
-
-        protected void AddUserAttribute(UserAttributeType type, string id, string label, string description, bool persistent,
-            UserAttributeRequiredForConnectionType required, UserAttributeDataType dataType, string defaultValue, string data = null)
-        {
-            _attributes.RemoveAll(a => a.Id == id && !string.IsNullOrEmpty(id));
-            _attributes.Add(new UserAttribute
-            {
-                Type = type, Id = id, Label = label, Description = description, Persistent = persistent,
-                Required = required, DataType = dataType, DefaultValue = defaultValue, Data = data
-            });
-        }
-
-        string settingsFile => Path.Combine(AExtensionDevice.SettingsDirectory, GetType().FullName + ".json");
-
-        Dictionary<string, object> settings
-        {
-            get
-            {
-                if (_settings != null) return _settings;
-                _settings = File.Exists(settingsFile)
-                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(settingsFile)) ?? new Dictionary<string, object>()
-                    : new Dictionary<string, object>();
-                return _settings;
-            }
-        }
-
-        protected void SaveSetting(string key, object value)
-        {
-            lock (this)
-            {
-                settings[key] = value;
-                Directory.CreateDirectory(AExtensionDevice.SettingsDirectory);
-                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(settings, Formatting.Indented));
-            }
-        }
-
-        protected object GetSetting(string key)
-        {
-            lock (this)
-            {
-                object value;
-                return settings.TryGetValue(key, out value) ? value : null;
-            }
-        }
     }
 }
