@@ -46,6 +46,8 @@ namespace SOLNOTEC.UITiles {
         _values.Add("licenseKey", "");
         _values.Add("autoClose", (ushort)600);
         _values.Add("isVisible", false);
+        AddUserAttribute(UserAttributeType.Property, "licenseKey", "Enter License Key", "License key for this processor", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.String, "");
+        AddUserAttribute(UserAttributeType.Property, "isVisible", "Show in Home Screen", "Checked to show on Home screen", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.Boolean, "false");
 
         _properties["mainIcon"] = CreateProperty<string>(new PropertyDefinition("mainIcon", "", DevicePropertyType.String));
         _properties["mainStatus"] = CreateProperty<string>(new PropertyDefinition("mainStatus", "", DevicePropertyType.String));
@@ -188,6 +190,8 @@ namespace SOLNOTEC.UITiles {
 
         // On first start no setting exists, so the default false (cooling) is saved.
         _isHeating = establishBool("isHeating", false);
+        // Read before the mode runs, since HVACHeat/HVACCool save isOn as true.
+        _isOn = establishBool("isOn", true);
 
         // The mode runs first so icon and events reflect it, then HVACOff overrides the display if
         // the unit was stored as off.
@@ -195,8 +199,6 @@ namespace SOLNOTEC.UITiles {
           HVACHeat();
         else
           HVACCool();
-
-        _isOn = establishBool("isOn", true);
 
         if ( !_isOn ) HVACOff();
       } catch (Exception ex) {
