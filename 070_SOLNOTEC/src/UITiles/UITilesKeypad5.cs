@@ -72,6 +72,10 @@ namespace SOLNOTEC.UITiles
                 // this is false.
                 _isDebugging = _license.isDebugging;
 
+                AddUserAttribute(UserAttributeType.Property, "licenseKey", "Enter License Key", "License key for this processor", true, UserAttributeRequiredForConnectionType.True, UserAttributeDataType.String, "");
+                for (var i = 1; i < 6; i++)
+                    AddUserAttribute(UserAttributeType.Property, $"button{i:00}", $"Button {i} Label", "Label of the button; leave blank to hide it", true, UserAttributeRequiredForConnectionType.None, UserAttributeDataType.String, "");
+
                 _properties["mainIcon"] = CreateProperty<string>(
                     new PropertyDefinition("mainIcon", "", DevicePropertyType.String));
                 _properties["secIcon"] = CreateProperty<string>(
