@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -15,7 +12,7 @@ using Xunit;
 public class FireplaceTests : IDisposable
 {
     readonly BondBridge _bridge = BondBridge.Start();
-    readonly string _settings = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+    readonly string _settings = TestSupport.NewSettingsDirectory();
 
     public void Dispose() { _bridge.Dispose(); }
 
@@ -30,8 +27,7 @@ public class FireplaceTests : IDisposable
         for (var i = 0; i + 1 < more.Length; i += 2) settings[more[i]] = more[i + 1];
         host.Start(settings);
         // The bridge is linked on its own thread; the tile leaves "Initializing" once that is done.
-        for (var n = 0; n < 100 && (!host.Properties.TryGetValue("mainStatus", out var s) || s == null || (string)s == "Initializing"); n++)
-            Thread.Sleep(50);
+        TestSupport.WaitFor(() => host.Properties.TryGetValue("mainStatus", out var s) && s != null && (string)s != "Initializing", 5);
         return host;
     }
 
@@ -169,8 +165,7 @@ public class FireplaceTests : IDisposable
     public void WithoutLicenceNothingReachesTheBridge()
     {
         var host = start();
-        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         host.Command("fpon");
         host.Operation("Fireplace Light On");
         Assert.Empty(_bridge.Received);

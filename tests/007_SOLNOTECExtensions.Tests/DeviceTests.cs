@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -15,7 +12,7 @@ using Xunit;
 public class DeviceTests : IDisposable
 {
     readonly BondBridge _bridge = BondBridge.Start();
-    readonly string _settings = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+    readonly string _settings = TestSupport.NewSettingsDirectory();
 
     public void Dispose() { _bridge.Dispose(); }
 
@@ -29,8 +26,7 @@ public class DeviceTests : IDisposable
             ["deviceId"] = device, ["initialPin"] = pin
         });
         // The bridge is linked on its own thread; the tile leaves "Initializing" once that is done.
-        for (var n = 0; n < 100 && (!host.Properties.TryGetValue("mainStatus", out var s) || s == null || (string)s == "Initializing"); n++)
-            Thread.Sleep(50);
+        TestSupport.WaitFor(() => host.Properties.TryGetValue("mainStatus", out var s) && s != null && (string)s != "Initializing", 5);
         return host;
     }
 
@@ -111,8 +107,7 @@ public class DeviceTests : IDisposable
     public void WithoutLicenceNothingReachesTheBridge()
     {
         var host = start();
-        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         host.Command("on");
         Assert.Empty(_bridge.Received);
         Assert.Empty(host.Events);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using CrestronHome;
 using SOLNOTEC.Extensions;
@@ -12,14 +11,11 @@ public class MotionBufferTests
 {
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
-        if (freshSettings) AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+        if (freshSettings) AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(MotionBufferExtension));
         host.Start(settings);
         return host;
     }
-
-    static LicenseKey license(DriverHost host) =>
-        (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
 
     [Fact]
     public void OccupancyAndVacancyRaiseOccupiedAndVacant()
@@ -71,7 +67,7 @@ public class MotionBufferTests
     {
         using (var host = start(new Dictionary<string, string> { { "licenseKey", "abc-123" } }))
         {
-            var key = typeof(LicenseKey).GetProperty("_key", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(license(host));
+            var key = typeof(LicenseKey).GetProperty("_key", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TestSupport.License(host));
             Assert.Equal("ABC-123", key);
         }
     }
@@ -81,7 +77,7 @@ public class MotionBufferTests
     {
         using (var host = start())
         {
-            license(host).isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = host.Command("toggle");
             host.Operation("Disable");
             host.Operation("Occupancy");

@@ -1,11 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using CrestronHome;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Xunit;
@@ -14,21 +11,11 @@ public class TimerTests
 {
     static DriverHost start(string defaultSeconds = "2", string autoReset = "false", string settings = null)
     {
-        AExtensionDevice.SettingsDirectory = settings ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = settings ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(TimerExtension));
         host.Start(new Dictionary<string, string> { { "defaultSeconds", defaultSeconds }, { "autoReset", autoReset } });
         return host;
     }
-
-    static void waitFor(Func<bool> done, double seconds = 3)
-    {
-        var until = DateTime.Now.AddSeconds(seconds);
-        while (!done() && DateTime.Now < until) Thread.Sleep(20);
-        Assert.True(done());
-    }
-
-    static string status(DriverHost host) => (string)host.Properties["mainStatus"];
-    static IEnumerable<string> after(DriverHost host, int skip) => host.Events.Skip(skip);
 
     [Fact]
     public void StartCountsDownFromDefaultSeconds()
@@ -38,8 +25,8 @@ public class TimerTests
             host.Command("start");
             Assert.Equal(new[] { "Enabled", "(Re)Started" }, host.Events);
             Assert.Equal("icSpinner", host.Properties["mainIcon"]);
-            Assert.Equal("00:00:02", status(host));
-            waitFor(() => status(host) == "00:00:01", 1.5);
+            Assert.Equal("00:00:02", TestSupport.Prop(host, "mainStatus"));
+            Assert.True(TestSupport.WaitFor(() => TestSupport.Prop(host, "mainStatus") == "00:00:01", 1.5));
         }
     }
 
@@ -52,7 +39,7 @@ public class TimerTests
             Thread.Sleep(500);
             host.Operation("(Re)Start", "3");
             Thread.Sleep(1200);
-            Assert.Equal("00:00:02", status(host));
+            Assert.Equal("00:00:02", TestSupport.Prop(host, "mainStatus"));
             Assert.DoesNotContain("Expired", host.Events);
         }
     }
@@ -66,9 +53,9 @@ public class TimerTests
             host.Command("toggle");
             host.Operation("(Re)Start", "5");
             host.Operation("Cancel");
-            Assert.Equal(new[] { "(Re)Started", "Stopped", "(Re)Started", "Cancelled" }, after(host, 1));
+            Assert.Equal(new[] { "(Re)Started", "Stopped", "(Re)Started", "Cancelled" }, TestSupport.EventsAfter(host, 1));
             Assert.Equal("icTimer", host.Properties["mainIcon"]);
-            Assert.Equal("^CurrentState", status(host));
+            Assert.Equal("^CurrentState", TestSupport.Prop(host, "mainStatus"));
         }
     }
 
@@ -78,8 +65,8 @@ public class TimerTests
         using (var host = start())
         {
             host.Operation("(Re)Start", "1");
-            waitFor(() => host.Events.Contains("Expired"), 2);
-            Assert.Equal(new[] { "(Re)Started", "Expired" }, after(host, 1));
+            Assert.True(TestSupport.WaitFor(() => host.Events.Contains("Expired"), 2));
+            Assert.Equal(new[] { "(Re)Started", "Expired" }, TestSupport.EventsAfter(host, 1));
             Assert.Equal("icTimer", host.Properties["mainIcon"]);
         }
     }
@@ -90,8 +77,8 @@ public class TimerTests
         using (var host = start(autoReset: "true"))
         {
             host.Operation("(Re)Start", "1");
-            waitFor(() => host.Events.Count(e => e == "Expired") == 2, 4);
-            Assert.Equal(new[] { "(Re)Started", "(Re)Started", "Expired", "(Re)Started", "Expired" }, after(host, 1).Take(5));
+            Assert.True(TestSupport.WaitFor(() => host.Events.Count(e => e == "Expired") == 2, 4));
+            Assert.Equal(new[] { "(Re)Started", "(Re)Started", "Expired", "(Re)Started", "Expired" }, TestSupport.EventsAfter(host, 1).Take(5));
             Assert.Equal("icSpinner", host.Properties["mainIcon"]);
         }
     }
@@ -105,11 +92,11 @@ public class TimerTests
             host.Operation("Disable");
             Assert.Equal("icTimeDisabled", host.Properties["mainIcon"]);
             host.Command("toggle");
-            Assert.Equal(new[] { "(Re)Started", "Disabled" }, after(host, 1));
+            Assert.Equal(new[] { "(Re)Started", "Disabled" }, TestSupport.EventsAfter(host, 1));
             using (var again = start(settings: AExtensionDevice.SettingsDirectory))
             {
                 Assert.Equal(new[] { "Disabled" }, again.Events);
-                Assert.Equal("^DisabledState", status(again));
+                Assert.Equal("^DisabledState", TestSupport.Prop(again, "mainStatus"));
             }
             host.Command("enable");
             Assert.Equal("Enabled", host.Events.Last());
@@ -122,8 +109,7 @@ public class TimerTests
     {
         using (var host = start())
         {
-            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(host.Driver);
-            license.isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = host.Command("start");
             Assert.Equal(OperationResultCode.ERROR, result.Result);
             Assert.Equal("License Expired", result.Message);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -19,7 +17,7 @@ public class QMotionTests : IDisposable
 
     public QMotionTests()
     {
-        AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
     }
 
     public void Dispose()
@@ -88,7 +86,7 @@ public class QMotionTests : IDisposable
         {
             // Exchanged on another processor first.
             enterCode(start(), code);
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         }
 
         var host = start();
@@ -151,9 +149,7 @@ public class QMotionTests : IDisposable
     {
         var host = authorized();
         Assert.Equal(OperationResultCode.Ok, host.Child(Hub).Property("level", "1").Result);
-        var license = (LicenseKey)typeof(QMotionPlatform).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-
-        license.isLicensed = false;
+        var license = (LicenseKey)TestSupport.LicenseOff(host);
         license.onLicensed();
 
         var shade = host.Child("shade-0001");

@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CrestronHome;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Xunit;
@@ -13,7 +11,7 @@ public class ButtonsTests
 {
     static DriverHost start(Dictionary<string, string> settings = null, string settingsDirectory = null)
     {
-        AExtensionDevice.SettingsDirectory = settingsDirectory ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = settingsDirectory ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileButtonsExtension));
         host.Start(settings ?? new Dictionary<string, string> { { "button01Text", "Movie" } });
         return host;
@@ -133,8 +131,7 @@ public class ButtonsTests
     {
         using (var host = start())
         {
-            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(host.Driver);
-            license.isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = host.Command("button01");
             Assert.Equal(OperationResultCode.FAIL, result.Result);
             Assert.Equal("License Expired", result.Message);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -12,17 +11,12 @@ public class DoorLockTests
     static DriverHost start(string pin = "", bool freshSettings = true, Dictionary<string, string> settings = null)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         settings = settings ?? new Dictionary<string, string>();
         settings["pinCode"] = pin;
         var host = new DriverHost(typeof(UITileDoorLock));
         host.Start(settings);
         return host;
-    }
-
-    static void type(DriverHost host, string digits)
-    {
-        foreach (var c in digits) host.Command("keypress", c.ToString());
     }
 
     [Fact]
@@ -48,13 +42,13 @@ public class DoorLockTests
         Assert.Equal(OperationResultCode.Error, host.Command("toggle").Result);
         Assert.Equal(OperationResultCode.Error, host.Command("unlockL").Result);
 
-        type(host, "129");
+        TestSupport.Keys(host, "129");
         host.Command("keypress", "11");
         Assert.Equal("12", host.Properties["pinCode"]);
-        type(host, "5");
+        TestSupport.Keys(host, "5");
         Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
         host.Command("keypress", "10");
-        type(host, "1234");
+        TestSupport.Keys(host, "1234");
         Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
         Assert.Equal(true, host.Properties["controls"]);
 
@@ -76,16 +70,16 @@ public class DoorLockTests
     public void ChangedPinCountsAtOnce()
     {
         var host = start("1234");
-        type(host, "1234");
+        TestSupport.Keys(host, "1234");
         host.Command("change");
         Assert.Equal(true, host.Properties["save"]);
-        type(host, "99");
+        TestSupport.Keys(host, "99");
         Assert.Equal(OperationResultCode.Success, host.Command("save").Result);
 
-        type(host, "1234");
+        TestSupport.Keys(host, "1234");
         Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
         host.Command("keypress", "10");
-        type(host, "99");
+        TestSupport.Keys(host, "99");
         Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
     }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -14,17 +13,12 @@ public class DoorUnlockTests
     static DriverHost start(string pin = "", bool freshSettings = true, Dictionary<string, string> settings = null)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         settings = settings ?? new Dictionary<string, string>();
         settings["pinCode"] = pin;
         var host = new DriverHost(typeof(UITileDoorUnLock));
         host.Start(settings);
         return host;
-    }
-
-    static void type(DriverHost host, string digits)
-    {
-        foreach (var c in digits) host.Command("keypress", c.ToString());
     }
 
     [Fact]
@@ -69,10 +63,10 @@ public class DoorUnlockTests
         Assert.Equal(OperationResultCode.Error, host.Command("toggle").Result);
         Assert.Equal(OperationResultCode.Error, host.Command("unlock").Result);
         Assert.Equal(OperationResultCode.Error, host.Command("autoon").Result);
-        type(host, "41");
+        TestSupport.Keys(host, "41");
         Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
         host.Command("keypress", "11");
-        type(host, "2");
+        TestSupport.Keys(host, "2");
         Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
 
         host.Command("toggle");
@@ -85,14 +79,14 @@ public class DoorUnlockTests
     {
         var host = start("42");
         Assert.Equal(OperationResultCode.Error, host.Command("save").Result);
-        type(host, "42");
+        TestSupport.Keys(host, "42");
         host.Command("change");
-        type(host, "7");
+        TestSupport.Keys(host, "7");
         host.Command("save");
-        type(host, "42");
+        TestSupport.Keys(host, "42");
         Assert.Equal(OperationResultCode.Error, host.Command("check").Result);
         host.Command("keypress", "10");
-        type(host, "7");
+        TestSupport.Keys(host, "7");
         Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
     }
 

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -12,7 +9,7 @@ public class FanTests
 {
     static DriverHost start(string settings = null, Dictionary<string, string> attributes = null)
     {
-        AExtensionDevice.SettingsDirectory = settings ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = settings ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileFanExtension));
         host.Start(attributes);
         return host;
@@ -46,7 +43,7 @@ public class FanTests
     [Fact]
     public void StateIsRestoredOnConnect()
     {
-        var settings = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        var settings = TestSupport.NewSettingsDirectory();
         var first = start(settings);
         first.Operation("Fan Start");
         first.Operation("Fan Disable");
@@ -70,8 +67,7 @@ public class FanTests
     public void ExpiredLicenceRefusesTheTile()
     {
         var host = start();
-        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         var result = host.Command("toggle");
         host.Operation("Fan Start");
         Assert.Equal(OperationResultCode.Error, result.Result);

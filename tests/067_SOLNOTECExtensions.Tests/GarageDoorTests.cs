@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using CrestronHome;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Xunit;
@@ -13,44 +10,42 @@ public class GarageDoorTests
 {
     static DriverHost start(string movingTime = "0", string dir = null)
     {
-        AExtensionDevice.SettingsDirectory = dir ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = dir ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileGarageDoorExtension));
         host.Start(new Dictionary<string, string> { { "movingTime", movingTime } });
         return host;
     }
-
-    static string prop(DriverHost host, string key) => host.Properties[key]?.ToString();
 
     [Fact]
     public void OpenMovesThenReportsOpened()
     {
         var host = start("1");
         host.Operation("Garage Door Open", "0");
-        Assert.Equal("icSpinner", prop(host, "mainIcon"));
-        Assert.Equal("^Opening", prop(host, "mainStatus"));
+        Assert.Equal("icSpinner", TestSupport.Prop(host, "mainIcon"));
+        Assert.Equal("^Opening", TestSupport.Prop(host, "mainStatus"));
         // A request during the travel is ignored.
         host.Command("toggle");
         Thread.Sleep(1300);
-        Assert.Equal("icGarageOpen", prop(host, "mainIcon"));
-        Assert.Equal("^Opened", prop(host, "mainStatus"));
+        Assert.Equal("icGarageOpen", TestSupport.Prop(host, "mainIcon"));
+        Assert.Equal("^Opened", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal(new[] { "Garage Door Opening", "Garage Door Opened" }, host.Events);
     }
 
     [Fact]
     public void ToggleClosesAnOpenDoorAndRestartKeepsThePosition()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+        var dir = TestSupport.NewSettingsDirectory();
         var host = start("0", dir);
         host.Command("toggle");
         Thread.Sleep(300);
         host.Dispose();
 
         var again = start("0", dir);
-        Assert.Equal("icGarageOpen", prop(again, "mainIcon"));
+        Assert.Equal("icGarageOpen", TestSupport.Prop(again, "mainIcon"));
         again.Command("toggle");
-        Assert.Equal("^Closing", prop(again, "mainStatus"));
+        Assert.Equal("^Closing", TestSupport.Prop(again, "mainStatus"));
         Thread.Sleep(300);
-        Assert.Equal("icGarageClosed", prop(again, "mainIcon"));
+        Assert.Equal("icGarageClosed", TestSupport.Prop(again, "mainIcon"));
         Assert.Equal(new[] { "Garage Door Closing", "Garage Door Closed" }, again.Events);
     }
 
@@ -60,9 +55,9 @@ public class GarageDoorTests
         var host = start();
         host.Operation("Garage Door Open w/Auto Close", "2");
         Thread.Sleep(1500);
-        Assert.Equal("Closing in 00:00:01", prop(host, "mainStatus"));
+        Assert.Equal("Closing in 00:00:01", TestSupport.Prop(host, "mainStatus"));
         Thread.Sleep(1000);
-        Assert.Equal("^Closed", prop(host, "mainStatus"));
+        Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal(new[] { "Garage Door Opening", "Garage Door Opened", "Garage Door Closing", "Garage Door Closed" }, host.Events);
     }
 
@@ -76,7 +71,7 @@ public class GarageDoorTests
         Thread.Sleep(300);
         host.Operation("Garage Door Open", "0");
         Thread.Sleep(1200);
-        Assert.Equal("^Opened", prop(host, "mainStatus"));
+        Assert.Equal("^Opened", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal(6, host.Events.Count);
     }
 
@@ -87,19 +82,18 @@ public class GarageDoorTests
         host.Operation("Garage Door Disable");
         host.Command("toggle");
         Thread.Sleep(300);
-        Assert.Equal("^Disabled", prop(host, "mainStatus"));
-        Assert.Equal("icRemoteButtonYellow", prop(host, "secIcon"));
+        Assert.Equal("^Disabled", TestSupport.Prop(host, "mainStatus"));
+        Assert.Equal("icRemoteButtonYellow", TestSupport.Prop(host, "secIcon"));
         Assert.Equal(new[] { "Garage Door Disabled" }, host.Events);
         host.Operation("Garage Door Enable");
-        Assert.Equal("^Closed", prop(host, "mainStatus"));
+        Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
     }
 
     [Fact]
     public void ExpiredLicenceRefusesTheTile()
     {
         var host = start();
-        var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.isLicensed = false;
+        TestSupport.LicenseOff(host);
         var result = host.Command("toggle");
         Assert.Equal(OperationResultCode.OperationFailed, result.Result);
         Assert.Equal("License Expired", result.Message);

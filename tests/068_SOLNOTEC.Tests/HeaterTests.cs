@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Xunit;
 
 public class HeaterTests
@@ -14,18 +11,13 @@ public class HeaterTests
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(LogicAndExtension));
         host.Start(settings);
         return host;
     }
 
     static Dictionary<string, string> pin() { return new Dictionary<string, string> { { "initialPin", "1234" } }; }
-
-    static void type(DriverHost host, string digits)
-    {
-        foreach (var d in digits) host.Command("keypress", d.ToString());
-    }
 
     [Fact]
     public void OnOffAndToggleSwitchTheHeater()
@@ -116,12 +108,12 @@ public class HeaterTests
         {
             Assert.Equal(true, host.Properties["keypad"]);
             Assert.Equal(false, host.Properties["controls"]);
-            type(host, "12");
+            TestSupport.Keys(host, "12");
             var wrong = host.Command("check");
             Assert.Equal(OperationResultCode.Error, wrong.Result);
             Assert.Equal("Invalid Pin Code", wrong.Message);
             host.Command("keypress", "10");
-            type(host, "1234");
+            TestSupport.Keys(host, "1234");
             Assert.Equal(OperationResultCode.Success, host.Command("check").Result);
             Assert.Equal(true, host.Properties["controls"]);
             Assert.Equal(false, host.Properties["keypad"]);
@@ -132,18 +124,18 @@ public class HeaterTests
     public void ChangedPinIsSavedAndReplacesTheInitialOne()
     {
         var host = start(pin());
-        type(host, "1234");
+        TestSupport.Keys(host, "1234");
         host.Command("change");
         Assert.Equal(true, host.Properties["save"]);
-        type(host, "99");
+        TestSupport.Keys(host, "99");
         host.Command("save");
         host.Dispose();
         using (var again = start(pin(), false))
         {
-            type(again, "1234");
+            TestSupport.Keys(again, "1234");
             Assert.Equal(OperationResultCode.Error, again.Command("check").Result);
             again.Command("keypress", "10");
-            type(again, "99");
+            TestSupport.Keys(again, "99");
             Assert.Equal(OperationResultCode.Success, again.Command("check").Result);
         }
     }
@@ -166,8 +158,7 @@ public class HeaterTests
     {
         using (var host = start())
         {
-            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-            license.isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = host.Command("on");
             Assert.Equal(OperationResultCode.Error, result.Result);
             Assert.Equal("License Expired", result.Message);

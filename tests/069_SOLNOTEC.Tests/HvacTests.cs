@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using CrestronHome;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.SimplSharp;
@@ -12,20 +10,18 @@ public class HvacTests
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileHVAC));
         host.Start(settings);
         return host;
     }
-
-    static string[] eventsAfter(DriverHost host, int count) => host.Events.Skip(count).ToArray();
 
     [Fact]
     public void HeatCommandShowsHeatingAndRaisesEvents()
     {
         var host = start();
         host.Command("heat");
-        Assert.Equal(new[] { "HVAC Cooling Off", "HVAC Heating On" }, eventsAfter(host, 2));
+        Assert.Equal(new[] { "HVAC Cooling Off", "HVAC Heating On" }, TestSupport.EventsAfter(host, 2));
         Assert.Equal("icHeatingRegular", host.Properties["mainIcon"]);
         Assert.Equal("^Heating", host.Properties["mainStatus"]);
     }
@@ -36,7 +32,7 @@ public class HvacTests
         var host = start();
         host.Operation("HVAC Heat");
         host.Operation("HVAC Cool");
-        Assert.Equal(new[] { "HVAC Heating Off", "HVAC Cooling On" }, eventsAfter(host, 4));
+        Assert.Equal(new[] { "HVAC Heating Off", "HVAC Cooling On" }, TestSupport.EventsAfter(host, 4));
         Assert.Equal("^Cooling", host.Properties["mainStatus"]);
     }
 
@@ -45,7 +41,7 @@ public class HvacTests
     {
         var host = start();
         host.Command("off");
-        Assert.Equal(new[] { "HVAC Turned Off", "HVAC Heating Off", "HVAC Cooling Off" }, eventsAfter(host, 2));
+        Assert.Equal(new[] { "HVAC Turned Off", "HVAC Heating Off", "HVAC Cooling Off" }, TestSupport.EventsAfter(host, 2));
         Assert.Equal("icPowerDisabled", host.Properties["mainIcon"]);
         Assert.Equal("^Off", host.Properties["mainStatus"]);
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using CrestronHome;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.SimplSharp;
@@ -11,7 +10,7 @@ public class KeypadTests
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITilesKeypad5));
         host.Start(settings);
         return host;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Xunit;
 
 public class ModesTests
@@ -24,7 +22,7 @@ public class ModesTests
     static DriverHost start(Dictionary<string, string> settings, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileModesExtension));
         host.Start(settings);
         return host;
@@ -170,8 +168,7 @@ public class ModesTests
     {
         using (var host = start(modes()))
         {
-            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-            license.isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = host.Command("button01");
             Assert.Equal(OperationResultCode.Error, result.Result);
             Assert.Equal("License Expired", result.Message);

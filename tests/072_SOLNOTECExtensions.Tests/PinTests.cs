@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using SOLNOTEC.Extensions;
-using SOLNOTEC.License;
 using Xunit;
 
 public class PinTests
@@ -14,7 +11,7 @@ public class PinTests
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(LogicAndExtension));
         host.Start(settings);
         return host;
@@ -167,8 +164,7 @@ public class PinTests
     {
         using (var host = start())
         {
-            var license = (LicenseKey)typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-            license.isLicensed = false;
+            TestSupport.LicenseOff(host);
             var result = enter(host, "1234");
             Assert.Equal(OperationResultCode.Error, result.Result);
             Assert.Equal("License Expired", result.Message);

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using CrestronHome;
 using SOLNOTEC.Extensions;
@@ -13,7 +10,7 @@ public class PoolCoverTests
 {
     static DriverHost start(string movingOpen = "1", string movingClose = "1", string initialPin = "", string folder = null)
     {
-        AExtensionDevice.SettingsDirectory = folder ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = folder ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(LogicAndExtension));
         host.Start(new Dictionary<string, string> { { "movingOpen", movingOpen }, { "movingClose", movingClose }, { "initialPin", initialPin } });
         return host;
@@ -21,7 +18,7 @@ public class PoolCoverTests
 
     static void waitFor(DriverHost host, string evt)
     {
-        for (var i = 0; i < 60 && !host.Events.Contains(evt); i++) Thread.Sleep(50);
+        TestSupport.WaitFor(() => host.Events.Contains(evt));
         Assert.Contains(evt, host.Events);
     }
 
@@ -125,8 +122,7 @@ public class PoolCoverTests
     public void CommandsRefusedWhenLicenceExpired()
     {
         var host = start();
-        var license = host.Driver.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         var result = host.Command("open");
         Assert.Equal(OperationResultCode.AccessDenied, result.Result);
         Assert.Equal("License Expired", result.Message);

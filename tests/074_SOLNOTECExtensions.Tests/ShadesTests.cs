@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using CrestronHome;
 using SOLNOTEC.Extensions;
@@ -14,7 +11,7 @@ public class ShadesTests
 {
     static DriverHost start(string movingTime, string folder = null)
     {
-        AExtensionDevice.SettingsDirectory = folder ?? Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = folder ?? TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileShadesExtension));
         host.Start(new Dictionary<string, string> { { "movingTime", movingTime } });
         return host;
@@ -22,7 +19,7 @@ public class ShadesTests
 
     static void waitFor(DriverHost host, string evt, int count = 1)
     {
-        for (var i = 0; i < 80 && host.Events.Count(e => e == evt) < count; i++) Thread.Sleep(50);
+        TestSupport.WaitFor(() => host.Events.Count(e => e == evt) >= count, 4);
         Assert.Equal(count, host.Events.Count(e => e == evt));
     }
 
@@ -102,8 +99,7 @@ public class ShadesTests
     public void ToggleRefusedWhenLicenceExpired()
     {
         var host = start("0");
-        var license = host.Driver.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         var result = host.Command("toggle");
         Assert.Equal(OperationResultCode.Fail, result.Result);
         Assert.Equal("License Expired", result.Message);

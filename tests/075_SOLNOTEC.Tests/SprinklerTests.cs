@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using CrestronHome;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -12,7 +11,7 @@ public class SprinklerTests
     static DriverHost start(Dictionary<string, string> settings = null, bool freshSettings = true)
     {
         if (freshSettings)
-            AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", System.Guid.NewGuid().ToString());
+            AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITilesSprinkler));
         host.Start(settings);
         return host;

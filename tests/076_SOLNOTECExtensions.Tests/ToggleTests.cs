@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -12,7 +9,7 @@ public class ToggleTests
 {
     static DriverHost start(Dictionary<string, string> attributes = null)
     {
-        AExtensionDevice.SettingsDirectory = Path.Combine(Path.GetTempPath(), "solnotec-tests", Guid.NewGuid().ToString());
+        AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new DriverHost(typeof(UITileToggleExtension));
         host.Start(attributes);
         return host;
@@ -101,8 +98,7 @@ public class ToggleTests
     public void ExpiredLicenceRefusesCommands()
     {
         var host = start();
-        var license = typeof(SOLNOTECExtensionCloud).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Driver);
-        license.GetType().GetProperty("isLicensed").SetValue(license, false);
+        TestSupport.LicenseOff(host);
         var result = host.Command("on");
         Assert.Equal("License Expired", result.Message);
         Assert.Empty(host.Events);
