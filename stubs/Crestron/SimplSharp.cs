@@ -22,10 +22,6 @@ namespace Crestron.SimplSharp
             OnLine?.Invoke(message);
         }
         public static void PrintLine(string format, params object[] args) { PrintLine(string.Format(format, args)); }
-        public static void Print(string message) { Console.Write(message); OnLine?.Invoke(message); }
-        public static void Print(string format, params object[] args) { Print(string.Format(format, args)); }
-        public static void ConsoleCommandResponse(string message) { Print(message); }
-        public static void ConsoleCommandResponse(string format, params object[] args) { Print(format, args); }
 
         public static bool AddNewConsoleCommand(SimplSharpProConsoleCmdFunction function, string name, string help, ConsoleAccessLevelEnum level)
         {
@@ -63,11 +59,6 @@ namespace Crestron.SimplSharp
         }
         public static void Error(string message) { write("Error", message); }
         public static void Error(string format, params object[] args) { write("Error", string.Format(format, args)); }
-        public static void Warn(string message) { write("Warning", message); }
-        public static void Warn(string format, params object[] args) { write("Warning", string.Format(format, args)); }
-        public static void Notice(string message) { write("Notice", message); }
-        public static void Notice(string format, params object[] args) { write("Notice", string.Format(format, args)); }
-        public static void Info(string message) { write("Info", message); }
         public static void Exception(string message, Exception ex) { write("Exception", message + " " + ex); }
     }
 }
