@@ -6,14 +6,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Devices
 {
-    public class BondBridge : IDisposable
+    public class BondBridge : JsonHttpDevice
     {
         /// <summary>One device behind the bridge: what it is, the actions it takes, and its state.</summary>
         public class Device
@@ -24,10 +23,8 @@ namespace Devices
             public Dictionary<string, int> State;
         }
 
-        readonly HttpListener _listener = new HttpListener();
         readonly List<string> _actions = new List<string>();
 
-        public int Port { get; }
         public string Token { get; set; } = "b0nd5e1fd5t4nd1n";
         public Dictionary<string, Device> Devices { get; } = new Dictionary<string, Device>
         {
@@ -55,13 +52,7 @@ namespace Devices
         /// <summary>The actions run so far, oldest first, as "device action body".</summary>
         public IList<string> Received { get { lock (_actions) return _actions.ToList(); } }
 
-        BondBridge(int port)
-        {
-            Port = port > 0 ? port : freePort();
-            _listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            _listener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
-        }
+        BondBridge(int port) : base(port) { }
 
         public static BondBridge Start(int port = 0) { return new BondBridge(port); }
 
@@ -75,28 +66,9 @@ namespace Devices
             }
         }
 
-        static int freePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
+        protected override JObject error(string message) { return new JObject { ["_error_msg"] = message }; }
 
-        void serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = _listener.GetContext(); }
-                catch (Exception) { return; }
-                try { answer(context); }
-                catch (Exception e) { reply(context, 500, new JObject { ["_error_msg"] = e.Message }); }
-            }
-        }
-
-        void answer(HttpListenerContext context)
+        protected override void answer(HttpListenerContext context)
         {
             var request = context.Request;
             if (request.Headers["Bond-Token"] != Token)
@@ -164,21 +136,6 @@ namespace Devices
                 case "DecreaseFlame": state["flame"] = Math.Max(1, state["flame"] - argument); break;
             }
             reply(context, 200, new JObject());
-        }
-
-        static void reply(HttpListenerContext context, int status, JObject body)
-        {
-            var bytes = System.Text.Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
-
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch (Exception) { }
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -15,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Devices
 {
-    public class QMotionCloud : IDisposable
+    public class QMotionCloud : JsonHttpDevice
     {
         public const string GatewayId = "qzhub3-0001";
         static readonly TimeSpan codeLifetime = TimeSpan.FromMinutes(10);
@@ -23,7 +22,6 @@ namespace Devices
         class Shade { public string Id, Name, Type; public int Lift; }
         class Group { public string Id, Name; public List<string> Devices; }
 
-        readonly HttpListener _listener = new HttpListener();
         readonly Dictionary<string, DateTime> _codes = new Dictionary<string, DateTime>();
         readonly HashSet<string> _usedCodes = new HashSet<string>();
         readonly HashSet<string> _tokens = new HashSet<string>();
@@ -37,9 +35,6 @@ namespace Devices
         {
             new Group { Id = "group-0001", Name = "All Shades", Devices = new List<string> { "shade-0001", "shade-0002" } },
         };
-
-        public int Port { get; }
-        public string Url => "http://127.0.0.1:" + Port + "/";
 
         /// <summary>Serves on 127.0.0.1 (port 8095 unless given) until killed; prints a fresh and an expired code.</summary>
         public static void Run(int port)
@@ -55,25 +50,10 @@ namespace Devices
         /// <summary>Serves on 127.0.0.1 at that port, or at a free one for 0.</summary>
         public static QMotionCloud Start(int port)
         {
-            return new QMotionCloud(port == 0 ? freePort() : port);
+            return new QMotionCloud(port);
         }
 
-        QMotionCloud(int port)
-        {
-            Port = port;
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
-        }
-
-        static int freePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
+        QMotionCloud(int port) : base(port) { }
 
         /// <summary>Issues an integration code, as the QMotion app does, at the time given (now by default).</summary>
         public string IssueCode(DateTime? issuedUtc = null)
@@ -89,19 +69,9 @@ namespace Devices
             lock (this) return _devices.First(d => d.Id == id).Lift;
         }
 
-        void serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = _listener.GetContext(); }
-                catch (Exception) { return; }
-                try { handle(context); }
-                catch (Exception e) { reply(context, 500, new JObject { ["message"] = e.Message }); }
-            }
-        }
+        protected override JObject error(string message) { return new JObject { ["message"] = message }; }
 
-        void handle(HttpListenerContext context)
+        protected override void answer(HttpListenerContext context)
         {
             var request = context.Request;
             var path = request.Url.AbsolutePath.Trim('/').Split('/');
@@ -204,22 +174,6 @@ namespace Devices
                 foreach (var shade in shades) shade.Lift = percentage.Value;
             }
             reply(context, 200, new JObject { ["clientId"] = json["clientId"] ?? 0, ["commandId"] = json["commandId"] ?? 0 });
-        }
-
-        static void reply(HttpListenerContext context, int status, JToken body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
         }
     }
 }
