@@ -169,9 +169,9 @@ namespace SOLNOTEC.Device
         public void handleOutletFilter(string filter)
         {
             Filter = filter;
-            var f = Filter.Split(',');
-
             var all = string.IsNullOrEmpty(Filter);
+            var f = all ? new string[0] : Filter.Split(',');
+
             for(var i=0;i<8;i++) 
                 Outlets[i].Display = all || f.Contains($"{i + 1}");
         }

@@ -245,6 +245,7 @@ namespace SOLNOTEC.Extensions
             _device.onHTTPNotFound += handleHTTPInvalid;
             _device.onInvalidLogin += handleLoginInvalid;
             _device.onErrorEncountered += onErrorLog;
+            _device.onOutletChanged += handleOutletChanged;
 
             // The filter is applied before Link and Refresh, so the first update already carries
             // the Display flags; a blank filter shows all outlets.
