@@ -239,7 +239,7 @@ namespace SOLNOTEC.Devices
             T x = default(T);
             try
             {
-                var p = (json == null) ? "{}" : json;
+                var p = json ?? new object();
 
                 x = _restClient.postJSON<T>(endpoint + ".json", p, 3);
                 switch (_restClient.Response.StatusCode)

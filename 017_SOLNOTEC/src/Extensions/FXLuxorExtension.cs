@@ -477,6 +477,10 @@ namespace SOLNOTEC.Extensions
                 Connected = true;
                 _license.Link(_licenseKey);
 
+                // A saved PIN takes precedence over the configured initial PIN; with neither the tile has no PIN.
+                _currentPin = getSetting("currentPin", _initialPin);
+                _enabledPin = !string.IsNullOrEmpty(_currentPin);
+
                 // Connect returns at once; linking to the controller runs on its own thread, so
                 // the tile is marked connected before any group or scene data exists.
                 Thread spinUpThread = new Thread(new ThreadStart(spinUp));
