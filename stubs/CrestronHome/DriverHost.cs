@@ -156,9 +156,16 @@ namespace CrestronHome
             return (IOperationResult)invoke(method, key, value);
         }
 
-        /// <summary>The programmable operations the driver offers, by name.</summary>
-        public IList<string> Operations => Driver.GetType().GetMethods(Any)
+        /// <summary>The programmable operations the driver offers, by name (those marked IsSupported only while the
+        /// driver's named method answers true).</summary>
+        public IList<string> Operations => Driver.GetType().GetMethods(Any).Where(supported)
             .Select(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name).Where(n => n != null).ToList();
+
+        bool supported(MemberInfo member)
+        {
+            var attribute = member.GetCustomAttribute<IsSupportedAttribute>();
+            return attribute == null || (bool)invoke(Driver.GetType().GetMethod(attribute.MethodName, Any, null, Type.EmptyTypes, null));
+        }
 
         /// <summary>Runs a programmable operation; each argument is converted to its parameter's type.</summary>
         public object Operation(string name, params string[] args)
