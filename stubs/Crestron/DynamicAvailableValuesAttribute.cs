@@ -4,7 +4,7 @@ using System;
 
 namespace Crestron.RAD.Common.Attributes.Programming
 {
-    public enum OperationType { Action, Array, Get, Method, Operation, Set }
+    public enum OperationType { Action, Array, Get, Method, Operation, Set, Button }
 
     [AttributeUsage(AttributeTargets.Parameter)]
     public class DynamicAvailableValuesAttribute : Attribute

@@ -210,7 +210,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Scene Release")]
         public void SceneRelease([DynamicAvailableValues("PharosExtension", "SceneNames", OperationType.Button)]String scene)
         {
-            onConsole(string.Format("Scene Pause: {0} {1}", scene, _license.isLicensed));
+            onConsole(string.Format("Scene Release: {0} {1}", scene, _license.isLicensed));
 
             if (!_license.isLicensed)
                 return;
@@ -350,6 +350,7 @@ namespace SOLNOTEC.Extensions
                 _device.onConsole += onConsole;
                 _device.onBegin += onBegin;
                 _device.onEnd += onEnd;
+                _device.onException += onException;
                 _device.onInvalidConnection += handleInvalidAddress;
                 _device.onInvalidUrl += handleInvalidAddress;
 
