@@ -44,8 +44,8 @@ public class FXLuxorTests : IDisposable
         var host = start();
         Assert.Equal("Luxor Garden", host.Properties["mainStatus"]);
         Assert.Equal(true, host.Properties["controls"]);
-        Assert.Equal("{Nameg=Path, Indexg=1} {Nameg=Trees, Indexg=2} {Nameg=Pool, Indexg=5}", host.Properties["groups"]);
-        Assert.Equal("{Namet=Evening, Indext=0} {Namet=Party, Indext=3}", host.Properties["themes"]);
+        Assert.Equal("[Nameg=Path, Indexg=1; Nameg=Trees, Indexg=2; Nameg=Pool, Indexg=5]", host.Properties["groups"].ToString());
+        Assert.Equal("[Namet=Evening, Indext=0; Namet=Party, Indext=3]", host.Properties["themes"].ToString());
         // Calls without arguments send an empty object.
         Assert.Equal(new[] { "ControllerName {}", "GroupListGet {}", "ThemeListGet {}", "ThemeGet {\"ThemeIndex\":0}", "ThemeGet {\"ThemeIndex\":3}" },
             _luxor.Received);
