@@ -9,6 +9,7 @@ using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.BasicDriver;
 using System.Runtime.CompilerServices;
 using Crestron.SimplSharp;
+using Crestron.RAD.ProTransports;
 
 namespace SOLNOTEC.Sony.Bravia
 {
@@ -50,6 +51,25 @@ namespace SOLNOTEC.Sony.Bravia
         }
 
         void handleLicenseCommand(String[] command) { }
+
+        public void Initialize(IComPort comPort)
+        {
+            try
+            {
+                ConnectionTransport = new CommonSerialComport(comPort)
+                {
+                    EnableLogging = InternalEnableLogging,
+                    CustomLogger = InternalCustomLogger,
+                    EnableRxDebug = InternalEnableRxDebug,
+                    EnableTxDebug = InternalEnableTxDebug
+                };
+                DisplayProtocol protocol = new DisplayProtocol(ConnectionTransport, Id) { Owner = this };
+                protocol.onStringChanged += handleLicenseKey;
+                protocol.Initialize(DriverData);
+                DisplayProtocol = protocol;
+            }
+            catch (Exception e) { CrestronConsole.PrintLine("Initialize Exception " + e.Message); }
+        }
 
         ComPortSpec ISerialComport.ComSpec
         {

@@ -24,6 +24,10 @@ namespace Crestron.RAD.Common.BasicDriver
 
     public class ValidatedRxData
     {
+        public ValidatedRxData() { }
+        public ValidatedRxData(bool ready, string data) { Ready = ready; Data = data; }
+        public bool Ready { get; set; }
+        public Crestron.RAD.Common.Enums.CommonCommandGroupType CommandGroup { get; set; }
         public string Data { get; set; }
     }
 

@@ -8,7 +8,11 @@ using System.Linq.Expressions;
 using System.Reflection;
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.BasicDriver;
+using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
+using Crestron.RAD.DeviceTypes.Display;
+using Crestron.RAD.ProTransports;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.Gateway;
 
@@ -24,6 +28,10 @@ namespace CrestronHome
         public object Driver { get; private set; }
         public AExtensionDevice Extension => Driver as AExtensionDevice;
         public AGateway Gateway => Driver as AGateway;
+        public ABasicVideoDisplay Display => Driver as ABasicVideoDisplay;
+
+        /// <summary>For a serial driver (ISerialComport): the COM port the host gave it.</summary>
+        public ComPort ComPort { get; private set; }
         public string UiFolder { get; }
 
         /// <summary>For a device a gateway paired: what the gateway reports of it.</summary>
@@ -59,7 +67,7 @@ namespace CrestronHome
             var dll = part.EndsWith(".dll") ? part : Path.Combine(RootFolder, part, "bin", "Debug", "net472", part + ".dll");
             var asm = Assembly.LoadFrom(dll);
             var candidates = asm.GetTypes().Where(t => t.IsPublic && !t.IsAbstract
-                && (typeof(AExtensionDevice).IsAssignableFrom(t) || typeof(AGateway).IsAssignableFrom(t))
+                && (typeof(AExtensionDevice).IsAssignableFrom(t) || typeof(AGateway).IsAssignableFrom(t) || typeof(ISerialComport).IsAssignableFrom(t))
                 && t.GetConstructor(Type.EmptyTypes) != null && (className == null || t.Name == className)).ToList();
             if (candidates.Count == 0) throw new InvalidOperationException("No entry class in " + dll);
             return new DriverHost(candidates[0]);
@@ -95,6 +103,17 @@ namespace CrestronHome
         /// <summary>Applies the settings (each attribute's default where none is given), then connects.</summary>
         public void Start(IDictionary<string, string> settings = null)
         {
+            // A serial driver gets its COM port first, set up as its ComSpec asks; the host setting comPort (the device
+            // stand-in's TCP port, or host:port) says what is attached to it.
+            var serial = Driver as ISerialComport;
+            if (serial != null && ComPort == null)
+            {
+                string address = null;
+                settings?.TryGetValue("comPort", out address);
+                ComPort = ComPort.Parse(address);
+                ComPort.SetComPortSpec(serial.ComSpec);
+                serial.Initialize(ComPort);
+            }
             foreach (var attribute in attributes.ToList())
             {
                 if (string.IsNullOrEmpty(attribute.Id)) continue;
@@ -108,16 +127,17 @@ namespace CrestronHome
         public void Connect()
         {
             if (Gateway != null) Gateway.Connect();
+            else if (Display != null) Display.Connect();
             else Extension.Connect();
         }
 
-        IList<UserAttribute> attributes => Gateway != null ? Gateway.UserAttributes : Extension.UserAttributes;
+        IList<UserAttribute> attributes => ((ABasicDriver)Driver).UserAttributes;
 
         /// <summary>Sets a user attribute the way the host hands it to the driver: through its protocol, typed.</summary>
         public void Set(string id, string value)
         {
             var attribute = attributes.FirstOrDefault(a => a.Id == id);
-            var protocol = Gateway != null ? Gateway.Protocol : Extension.DeviceProtocol;
+            var protocol = Gateway != null ? Gateway.Protocol : Display != null ? Display.DisplayProtocol : (ABaseDriverProtocol)Extension.DeviceProtocol;
             if (protocol == null) throw new InvalidOperationException("The driver has no DeviceProtocol to take " + id);
             switch (attribute?.DataType)
             {
@@ -141,7 +161,21 @@ namespace CrestronHome
         public IOperationResult Command(string command, params string[] parameters)
         {
             var method = Driver.GetType().GetMethod("DoCommand", Any, null, new[] { typeof(string), typeof(string[]) }, null);
+            if (method == null) return action(command, parameters ?? new string[0]);
             return (IOperationResult)invoke(method, command, parameters ?? new string[0]);
+        }
+
+        /// <summary>A driver without tile commands (a display): the host calls its public action of that name (PowerOn,
+        /// SetInputSource Hdmi1, ...), each argument converted to its parameter's type.</summary>
+        IOperationResult action(string name, string[] args)
+        {
+            var method = Driver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Length);
+            if (method == null) throw new ArgumentException("No action " + name + " taking " + args.Length + " argument(s)");
+            var parameters = method.GetParameters();
+            invoke(method, args.Select((a, i) => parameters[i].ParameterType.IsEnum ? Enum.Parse(parameters[i].ParameterType, a, true)
+                : Convert.ChangeType(a, parameters[i].ParameterType)).ToArray());
+            return new OperationResult(OperationResultCode.Success);
         }
 
         /// <summary>A tile property change (SetDriverPropertyValue), typed from the text.</summary>
@@ -198,7 +232,7 @@ namespace CrestronHome
         }
 
         /// <summary>Each property's value as of the driver's last Commit.</summary>
-        public IDictionary<string, object> Properties => Extension?.CommittedProperties ?? new Dictionary<string, object>();
+        public IDictionary<string, object> Properties => Extension?.CommittedProperties ?? Display?.State ?? new Dictionary<string, object>();
 
         /// <summary>The devices a gateway has paired, each hosted as a driver of its own.</summary>
         public IList<DriverHost> Children { get { lock (_children) return _children.ToList(); } }
@@ -231,6 +265,7 @@ namespace CrestronHome
         {
             foreach (var child in Children) child.Dispose();
             (Driver as IDisposable)?.Dispose();
+            ComPort?.Dispose();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace CrestronHome
         const string Help = @"commands:
   set <attribute> <value>     set a user attribute (a setting)
   connect                     connect the driver again
-  command <name> [params...]  run a tile command (DoCommand)
+  command <name> [params...]  run a tile command (DoCommand); on a display, its action (PowerOn, SetInputSource Hdmi1)
   prop <key> <value>          change a tile property (SetDriverPropertyValue)
   op <operation> [args...]    run a programmable operation (ops lists them)
   ops                         list the programmable operations
