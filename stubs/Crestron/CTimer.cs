@@ -14,5 +14,13 @@ namespace Crestron.SimplSharp
         {
             _timer = new Timer(_ => callbackFunction(null), null, dueTime, Timeout.Infinite);
         }
+
+        /// <summary>Calls back after dueTime ms, then every repeatPeriod ms until stopped.</summary>
+        public CTimer(CTimerCallbackFunction callbackFunction, object userSpecific, long dueTime, long repeatPeriod)
+        {
+            _timer = new Timer(_ => callbackFunction(userSpecific), null, dueTime, repeatPeriod);
+        }
+
+        public void Stop() { _timer.Change(Timeout.Infinite, Timeout.Infinite); }
     }
 }

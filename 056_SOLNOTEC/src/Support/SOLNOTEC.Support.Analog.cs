@@ -210,6 +210,8 @@ namespace SOLNOTEC.Support
         public void Ramp(ushort target)
         {
             Stop();
+            if (target == uShortValue)
+                return;
 
             _rampTarget = target;
             //find default/fastest ramping time:

@@ -9,6 +9,7 @@ using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.DeviceTypes;
 using Crestron.RAD.DeviceTypes.Display;
+using Crestron.RAD.ProTransports;
 using SOLNOTEC.Extensions.Helper;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -35,6 +36,37 @@ namespace SOLNOTEC.Generic.Display
         {
             if (_isDebugging)
                 CrestronConsole.PrintLine("DISPLAY CREATED");
+            // The installer's command strings, one per user attribute the driver JSON declares.
+            foreach (string key in new[] { "powerON", "powerOFF", "input01", "input02", "input03", "input04",
+                "volumeMINUS", "volumePLUS", "muteTOGGLE", "muteON", "muteOFF" })
+                Values.Add<string>(key, "");
+        }
+
+        public void Initialize(IComPort comPort)
+        {
+            try
+            {
+                ConnectionTransport = new CommonSerialComport(comPort)
+                {
+                    EnableLogging = InternalEnableLogging,
+                    CustomLogger = InternalCustomLogger,
+                    EnableRxDebug = InternalEnableRxDebug,
+                    EnableTxDebug = InternalEnableTxDebug
+                };
+                DisplayProtocol protocol = new DisplayProtocol(ConnectionTransport, Id) { Owner = this };
+                protocol.onStringChanged += handleLicenseKey;
+                protocol.Initialize(DriverData);
+                DisplayProtocol = protocol;
+
+                _license.onLicenseExpired += handleLicenseExpired;
+                _license.onDebugChanged += handleLicenseDebug;
+                _license.onCommand += words => handleCommand(string.Join(" ", words));
+                handleLicenseDebug(_license.isDebugging);
+            }
+            catch (Exception e)
+            {
+                CrestronConsole.PrintLine("Initialize Exception " + e.Message);
+            }
         }
 
         #region logicHandlers

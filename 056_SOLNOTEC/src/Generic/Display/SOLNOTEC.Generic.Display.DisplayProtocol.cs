@@ -143,7 +143,8 @@ namespace SOLNOTEC.Generic.Display
                 CrestronConsole.PrintLine("PSTS Exception : " + e.Message);
             }
 
-            // Sent through the base class once the command text is substituted.
+            // Sent through the base class once the command text is substituted, ended as constants.TXEOL says.
+            commandSet.Command += constants.TXEOL;
             return base.PrepareStringThenSend(commandSet);
         }
         #endregion
