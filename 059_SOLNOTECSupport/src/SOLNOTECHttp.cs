@@ -132,6 +132,12 @@ namespace SOLNOTEC.Support
             _client.DefaultRequestHeaders.Add(key, value);
         }
 
+        public void AddAcceptHeader(string value = "application/json")
+        {
+            _client.DefaultRequestHeaders.Accept.Clear();
+            _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(value));
+        }
+
         public void Dispose()
         {
             onConsole?.Invoke("Http Dispose");

@@ -31,6 +31,8 @@ namespace SOLNOTEC.Extensions {
         private const string cUsername = "Username used to log into the mobile Flo by Belratia app";
         private const string cPassword = "Password used to log into the mobile Flo by Belratia app";
         private const string cMAC = "MAC address of the Flo by Mone device being controlled";
+        private const string cAuthUrl = "Address of the Flo by Belratia cloud's login service";
+        private const string cApiUrl = "Address of the Flo by Belratia cloud's device service";
         private const string cPolling = "Number of minutes between polling requests to keep the extension in sync with the actual hardware. Set it to 0 if you wish to disable polling.";
 
         //
@@ -65,6 +67,8 @@ namespace SOLNOTEC.Extensions {
             AddUserAttribute(UserAttributeType.Other, "iotPassword", "Flo by Belratia Password", cPassword, true, UserAttributeRequiredForConnectionType.Disconnected, UserAttributeDataType.String, _fillIns.getParameter("password", ""));
             // The default shown has seven octets; the value is passed to Link unchanged.
             AddUserAttribute(UserAttributeType.Other, "iotMAC", "MAC Address of Device", cMAC, true, UserAttributeRequiredForConnectionType.Disconnected, UserAttributeDataType.String, _fillIns.getParameter("mac", "11:22:33:44:55:66:77"));
+            AddUserAttribute(UserAttributeType.Other, "authUrl", "Flo by Belratia Login URL", cAuthUrl, true, UserAttributeRequiredForConnectionType.Disconnected, UserAttributeDataType.String, _device.AuthUrl);
+            AddUserAttribute(UserAttributeType.Other, "apiUrl", "Flo by Belratia Device URL", cApiUrl, true, UserAttributeRequiredForConnectionType.Disconnected, UserAttributeDataType.String, _device.ApiUrl);
             _onClick = true;
             _onlyTile = true;
         }
@@ -163,6 +167,8 @@ namespace SOLNOTEC.Extensions {
                 case "iotUsername": _iotUsername = value; break;
                 case "iotPassword": _iotPassword = value; break;
                 case "iotMAC": _iotMAC = value; break;
+                case "authUrl": _device.AuthUrl = value; break;
+                case "apiUrl": _device.ApiUrl = value; break;
             }
         }
 

@@ -28,6 +28,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
         private string _locationID { get; set; }
         private FbyMgetUsers _users { get; set; }
         private HttpClient _client { get; set; } = new HttpClient();
+        private HttpClient _clientv2 { get; set; } = new HttpClient();
         private SOLNOTECHttp _restClientv1 { get; set; } = new SOLNOTECHttp();
         private SOLNOTECHttp _restClientv2 { get; set; } = new SOLNOTECHttp();
         private SOLNOTECTimer _timer { get; set; }
@@ -36,6 +37,13 @@ namespace SOLNOTEC.Device.FlobyBelratia
         public bool State { get; set; }
         public double Temperature { get; set; }
         public double Pressure { get; set; }
+
+        /// <summary>
+        /// The cloud's two addresses, for logging in and for the rest; the extension's settings
+        /// change them, and they default to the vendor's hosts.
+        /// </summary>
+        public string AuthUrl { get; set; } = "https://api.meetflo.com/api/";
+        public string ApiUrl { get; set; } = "https://api-gw.meetflo.com/api/";
 
 
         public SOLNOTECFloByBelratia()
@@ -51,6 +59,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
                 _restClientv2?.Dispose();
                 _timer?.Dispose();
                 _client?.Dispose();
+                _clientv2?.Dispose();
             }
             catch (Exception ex)
             {
@@ -72,13 +81,13 @@ namespace SOLNOTEC.Device.FlobyBelratia
                 _restClientv1.onException += onException;
                 _restClientv1.onInvalidConnection += onInvalidConnection;
                 _restClientv1.onInvalidUri += onInvalidConnection;
-                _restClientv1.Link(_client, "https://api.meetflo.com/api/",180,"application/json");
+                _restClientv1.Link(_client, AuthUrl,180,"application/json");
 
                 _restClientv2.onConsole += onConsole;
                 _restClientv2.onException += onException;
                 _restClientv2.onInvalidConnection += onInvalidConnection;
                 _restClientv2.onInvalidUri += onInvalidConnection;
-                _restClientv2.Link(_client, "https://api-gw.meetflo.com/api/",180,"application/json");
+                _restClientv2.Link(_clientv2, ApiUrl,180,"application/json");
 
                 // create a timer so we refresh every epoch
                 _timer = new SOLNOTECTimer(30.0, true);
