@@ -356,10 +356,6 @@ namespace SOLNOTEC.Support
             } while (Response != null && Response.StatusCode == 0 && ++tries < 3);
         }
 
-        /// <summary>
-        /// On the first path the reply is logged but never deserialized, so the method returns
-        /// default(T) unless the second attempt runs.
-        /// </summary>
         public T putJSON<T>(string url, object body, int retrys = 3)
         {
             onConsole?.Invoke($"PutJSON {retrys} {url}");
@@ -384,6 +380,7 @@ namespace SOLNOTEC.Support
                         task_ReadAsStringAsync.Wait();
                         string result = task_ReadAsStringAsync.Result.TrimEnd(_trim);
                         onConsole?.Invoke($"RESPONSE*A: K:{tries} SC:{Response.StatusCode} [{result}] ");
+                        answer = JsonConvert.DeserializeObject<T>(result,_settings);
                         task_ReadAsStringAsync.Dispose();
                     }
                     catch (Exception)

@@ -68,6 +68,12 @@ namespace SOLNOTEC.Devices
         public string Name { get; set; }
 
         public string Model { get; set; }
+
+        /// <summary>
+        /// The cloud address Link uses; the extension's cloudUrl setting changes it, and it
+        /// defaults to the vendor's host.
+        /// </summary>
+        public string Url { get; set; } = "https://home.sensibo.com";
         #endregion
 
         #region Constructors
@@ -107,7 +113,7 @@ namespace SOLNOTEC.Devices
                 _restClient.onInvalidConnection += onDeviceInvalid;
                 _restClient.onInvalidUri += onDeviceInvalid;
 
-                if (!_restClient.Link(_client, "https://home.sensibo.com", 180, "application/json"))
+                if (!_restClient.Link(_client, Url, 180, "application/json"))
                     return false;
 
                 onBegin?.Invoke();

@@ -268,4 +268,21 @@ namespace SOLNOTEC.Devices
         public string message { get; set; }
     }
 
+    public class SensiboJSONTempState
+    {
+        public bool on { get; set; }
+        public int targetTemperature { get; set; }
+        public string temperatureUnit { get; set; }
+        public string mode { get; set; }
+        public string fanLevel { get; set; }
+        public string swing { get; set; }
+    }
+
+    public class SensiboJSONSetACState
+    {
+        public bool on { get; set; }
+        public string mode { get; set; }
+        public string fanLevel { get; set; }
+        public int targetTemperature { get; set; }
+    }
 }

@@ -49,6 +49,8 @@ namespace SOLNOTEC.Extensions
             AddUserAttribute(UserAttributeType.Text, "minTemp", "Min Temperature", cMin, true, UserAttributeRequiredForConnectionType.Any, UserAttributeDataType.UnsignedInteger, _fillIns.getParameter("min", "0"));
             AddUserAttribute(UserAttributeType.Text, "maxTemp", "Max Temperature", cMax, true, UserAttributeRequiredForConnectionType.Any, UserAttributeDataType.UnsignedInteger, _fillIns.getParameter("max", "0"));
 
+            AddUserAttribute(UserAttributeType.Text, "cloudUrl", "Sensibo Cloud URL", cCloud, true, UserAttributeRequiredForConnectionType.Any, UserAttributeDataType.Text, _device.Url);
+
             _onClick = false;
             _onlyTile = false;
         }
@@ -411,6 +413,7 @@ namespace SOLNOTEC.Extensions
             {
                 case "deviceAPI": _deviceAPI = value; break;
                 case "deviceID": _deviceID = value; break;
+                case "cloudUrl": _device.Url = value; break;
             }
         }
         private ushort _pollSeconds { get; set; }
@@ -462,7 +465,11 @@ namespace SOLNOTEC.Extensions
                 // early when unlicensed.
                 _license.Link(_licenseKey);
 
-                _currentPin = getSetting("currentPin", _currentPin);
+                _currentPin = getSetting("currentPin", _initialPin);
+
+                // The PIN flag is set before the enable state is restored, so SensiboDisable
+                // below sees the saved PIN.
+                _enabledPin = !string.IsNullOrEmpty(_currentPin);
 
                 // Defaults to enabled when no setting has been saved. This path runs
                 // SensiboEnable, but since _isEnabled is already true it returns without firing
@@ -472,10 +479,6 @@ namespace SOLNOTEC.Extensions
                 else SensiboDisable();
 
                 onConsole($"E:{_isEnabled} CP:{_currentPin}");
-
-                // The PIN flag is set after the enable state is restored. Because of this,
-                // SensiboDisable above still sees the previous _enabledPin value.
-                _enabledPin = !string.IsNullOrEmpty(_currentPin);
 
                 // Linking to the cloud runs on a separate thread so Connect returns without
                 // waiting for the network.

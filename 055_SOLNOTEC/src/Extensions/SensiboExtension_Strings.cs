@@ -20,6 +20,7 @@ namespace SOLNOTEC.Extensions
         private const string cMax = "Maximum temperature which if the current temperature goes above will trigger the Maximum event. Leave set to zero if you do not wish to trigger the maximum temperature event.";
 
         private const string cAPI = "The Sensibo API authorization key.  This is obtained from the Sensibo account webpage. Also described in the release notes";
+        private const string cCloud = "The address of the Sensibo cloud.  Leave it as it is unless told otherwise.";
         private const string cDevice = "The Sensibo Device ID.  This is obtained from the Sensibo account webpage. Also described in the release notes";
         #endregion
         #endregion
