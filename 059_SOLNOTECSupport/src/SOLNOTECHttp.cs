@@ -132,6 +132,12 @@ namespace SOLNOTEC.Support
             _client.DefaultRequestHeaders.Add(key, value);
         }
 
+        public void AddAcceptHeader(string value = "application/json")
+        {
+            _client.DefaultRequestHeaders.Accept.Clear();
+            _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(value));
+        }
+
         public void Dispose()
         {
             onConsole?.Invoke("Http Dispose");
@@ -350,10 +356,6 @@ namespace SOLNOTEC.Support
             } while (Response != null && Response.StatusCode == 0 && ++tries < 3);
         }
 
-        /// <summary>
-        /// On the first path the reply is logged but never deserialized, so the method returns
-        /// default(T) unless the second attempt runs.
-        /// </summary>
         public T putJSON<T>(string url, object body, int retrys = 3)
         {
             onConsole?.Invoke($"PutJSON {retrys} {url}");
@@ -378,6 +380,7 @@ namespace SOLNOTEC.Support
                         task_ReadAsStringAsync.Wait();
                         string result = task_ReadAsStringAsync.Result.TrimEnd(_trim);
                         onConsole?.Invoke($"RESPONSE*A: K:{tries} SC:{Response.StatusCode} [{result}] ");
+                        answer = JsonConvert.DeserializeObject<T>(result,_settings);
                         task_ReadAsStringAsync.Dispose();
                     }
                     catch (Exception)
