@@ -368,6 +368,7 @@ namespace SOLNOTEC.Extensions
                 else
                 {
                     _properties["secIcon"].Value = "icRemoteButtonYellow";
+                    _properties["mainIcon"].Value = _isOpened ? _open : _close;
                     _properties["mainStatus"].Value = ("^Disabled");
                 }     
                 //CUSTOM - END

@@ -227,19 +227,18 @@ namespace SOLNOTEC.Extensions
 
             try
             {
-                // Handlers are added on every Connect and never removed in Disconnect, so they
-                // accumulate if Connect runs more than once on the same instance.
-                _device.onConsole += new Action<string>(onConsole);
-                _device.onBegin += new Action(onBegin);
-                _device.onEnd += new Action(onEnd);
-                _device.onException += new Action<string, Exception>(onException);
+                // Each Connect sets the handlers, replacing those of an earlier Connect.
+                _device.onConsole = new Action<string>(onConsole);
+                _device.onBegin = new Action(onBegin);
+                _device.onEnd = new Action(onEnd);
+                _device.onException = new Action<string, Exception>(onException);
                 // Bad address, token or device ID each map to a separate localized error message
                 // shown with the red icon.
-                _device.onInvalidAddress += new Action(handleHTTPInvalid);
-                _device.onInvalidToken += new Action(handleTokenInvalid);
-                _device.onInvalidDevice += new Action(handleDeviceInvalid);
-                _device.onErrorEncountered += new Action<string>(onErrorLog);
-                _device.onError += new Action<string>((string s) => { onError(s, "icRemoteButtonRed", true); });
+                _device.onInvalidAddress = new Action(handleHTTPInvalid);
+                _device.onInvalidToken = new Action(handleTokenInvalid);
+                _device.onInvalidDevice = new Action(handleDeviceInvalid);
+                _device.onErrorEncountered = new Action<string>(onErrorLog);
+                _device.onError = new Action<string>((string s) => { onError(s, "icRemoteButtonRed", true); });
 
                 Connected = true;
 
@@ -289,8 +288,8 @@ namespace SOLNOTEC.Extensions
             onConsole("spinUp");
 
             // With a PIN set, the keypad and check sections show and controls stay hidden; without
-            // one, controls show directly.
-            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+            // one, controls show directly. A disabled tile shows neither, as after Disable.
+            displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
 
             _device.Link(_httpAddress, _localToken, _deviceId);
         }

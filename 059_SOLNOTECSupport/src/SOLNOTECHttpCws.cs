@@ -27,6 +27,9 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("HttpCws Link " + url);
             try
             {
+                // A second Link (a connect again) stops the listener of the first.
+                _thread?.Abort();
+                _listener?.Close();
                 _listener = new HttpListener();
                 if (!_listener.Prefixes.Contains(url)) _listener.Prefixes.Add(url);
                 else onConsole?.Invoke("HttpCws duplicate prefix " + url);
@@ -35,8 +38,8 @@ namespace SOLNOTEC.Support
                 _listener.Start();
                 onConsole?.Invoke("HttpCws Listener started: " + url);
                 // Handlers are read when each body is taken, so one set after Link is still called.
-                _queue.onDequeued += s => onReceived?.Invoke(s);  //Subscribe to queue
-                _queue.onException += (a, e) => onException?.Invoke(a, e); //Subscribe to queue
+                _queue.onDequeued = s => onReceived?.Invoke(s);  //Subscribe to queue
+                _queue.onException = (a, e) => onException?.Invoke(a, e); //Subscribe to queue
                 _thread = new Thread(Listen) { IsBackground = true };
                 _thread.Start();
                 return true;
@@ -77,12 +80,13 @@ namespace SOLNOTEC.Support
         /// </summary>
         void Listen()
         {
+            var listener = _listener;
             while (true)
             {
                 onConsole?.Invoke("HttpCws Listener Running");
                 try
                 {
-                    HttpListenerContext context = _listener.GetContext();
+                    HttpListenerContext context = listener.GetContext();
                     string bytes = new StreamReader(context.Request.InputStream, context.Request.ContentEncoding).ReadToEnd();
                     if (RemoveCRLF)
                     {

@@ -750,8 +750,8 @@ namespace SOLNOTEC.Extensions
 
                 // The sections are set again from the PIN state just loaded. When a PIN exists,
                 // the keypad and check sections are shown and the controls are hidden; without a
-                // PIN, only the controls are shown.
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                // PIN, only the controls are shown. A disabled tile shows none, as after Disable.
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
 
                 // This pushes the restored state once the sections are set.
                 onUpdate();

@@ -309,9 +309,9 @@ namespace SOLNOTEC.Extensions
                 // _enabledPin is derived only here. An empty or null stored PIN turns PIN
                 // protection off.
                 _enabledPin = !String.IsNullOrEmpty(_currentPin);
-                // This runs last so it overrides the section visibility set by the enable and
-                // disable calls above.
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                // This runs last and shows the sections the enable and disable calls would: none
+                // while disabled.
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
                 onUpdate();
             }
             catch (Exception xEx)

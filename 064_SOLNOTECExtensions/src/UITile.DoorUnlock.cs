@@ -390,7 +390,7 @@ namespace SOLNOTEC.Extensions
                 handleConsole($"E:{_isEnabled} O:{_isLocked} A:{_isAutoOn} V:{_isVisible} CP:{(string.IsNullOrEmpty(_currentPin) ? "" : "***")}");
 
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
                 handleUpdate();
             }
             catch (Exception e)

@@ -133,6 +133,7 @@ namespace SOLNOTEC.Extensions
             if (_isEnabled) return;
 
             _isEnabled = true;
+            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
             onUpdate();
 
             FireplaceEnabled?.Invoke();
@@ -152,6 +153,7 @@ namespace SOLNOTEC.Extensions
             if (!_isEnabled) return;
 
             _isEnabled = false;
+            displaySections(false, false, false, false);
             onUpdate();
 
             FireplaceDisabled?.Invoke();
@@ -296,7 +298,7 @@ namespace SOLNOTEC.Extensions
                 // An empty or missing stored PIN turns PIN protection off.
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
 
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
                 onUpdate();
             }
             catch (Exception e)
@@ -331,8 +333,8 @@ namespace SOLNOTEC.Extensions
                 ((PropertyValue<bool>)_properties["save"]).Value = _showSave;
                 ((PropertyValue<bool>)_properties["controls"]).Value = _showControls;
 
-                // Disabled mode leaves the on/off buttons and the icon at their last values and
-                // changes only the status and secondary icon.
+                // Disabled mode leaves the on/off buttons at their last values and shows the
+                // icon, status and secondary icon.
                 if (_isEnabled)
                 {
                     ((PropertyValue<string>)_properties["secIcon"]).Value = "";
@@ -349,6 +351,7 @@ namespace SOLNOTEC.Extensions
                 } else
                 {
                     ((PropertyValue<string>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOn ? _open : _close;
                     ((PropertyValue<string>)_properties["mainStatus"]).Value = "^Disabled";
                 }
 

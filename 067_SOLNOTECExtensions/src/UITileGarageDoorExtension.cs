@@ -288,6 +288,7 @@ namespace SOLNOTEC.Extensions {
                     }
                 } else {
                     ((PropertyValue<String>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<String>)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
                     ((PropertyValue<String>)_properties["mainStatus"]).Value = "^Disabled";
                 }
                 // One commit sends all the property changes made above together.

@@ -250,8 +250,7 @@ namespace SOLNOTEC.Extensions
                 ((PropertyValue<bool>)_properties["pin"]).Value = _showCheck;
                 ((PropertyValue<bool>)_properties["save"]).Value = _showSave;
 
-                // When disabled, mainIcon is left as it was; only the secondary icon and the
-                // status text change.
+                // When disabled, the secondary icon and the status text show it.
                 if (_isEnabled)
                 {
                     ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOpened ? _unlockedIcon : _lockedIcon;
@@ -261,6 +260,7 @@ namespace SOLNOTEC.Extensions
                 else
                 {
                     ((PropertyValue<string>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOpened ? _unlockedIcon : _lockedIcon;
                     ((PropertyValue<string>)_properties["mainStatus"]).Value = "Disabled";
                 }
 

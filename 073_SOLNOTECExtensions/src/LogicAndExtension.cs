@@ -343,6 +343,7 @@ namespace SOLNOTEC.Extensions
                 else
                 {
                     ((PropertyValue<String>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<String>)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
                     ((PropertyValue<String>)_properties["mainStatus"]).Value = "^Disabled";
                     // A disabled tile hides the keypad, PIN, save and controls sections and puts
                     // the Disabled text in the pinCode field.

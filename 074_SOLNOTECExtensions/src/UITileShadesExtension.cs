@@ -371,6 +371,7 @@ namespace SOLNOTEC.Extensions
                 else
                 {
                     ((PropertyValue<string>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
                     ((PropertyValue<string>)_properties["mainStatus"]).Value = "^Disabled";
                 }
                 Commit();

@@ -217,6 +217,7 @@ namespace SOLNOTEC.Extensions
                 case "cancel":
                     ((PropertyValue<string>)_properties["pinCode"]).Value = "";
                     _pinCode = "";
+                    if (_showCheck) { Commit(); break; }
                     displaySections(false, false, false, true);
                     onUpdate();
                     Commit();

@@ -187,12 +187,12 @@ namespace SOLNOTEC.Extensions
                 Connected = true;
                 _license.Link(_licenseKey);
 
-                _restClient.onConsole += onConsole;
-                _restClient.onException += onException;
-                _restClient.onDuplicate += handleDuplicate;
+                _restClient.onConsole = onConsole;
+                _restClient.onException = onException;
+                _restClient.onDuplicate = handleDuplicate;
 
                 _restClient.RemoveCRLF = false;
-                _restClient.onUrl += handleEvents;
+                _restClient.onUrl = handleEvents;
                 var url = $"http://*:{_listenerPort}/";
                 onConsole($"URL: {url}");
                 if (!_restClient.Link(url)) return;

@@ -1,6 +1,6 @@
 // Stand-in for Crestron's SDK (Crestron.RAD.Common.BasicDriver.ABasicDriver): the common base of the drivers the host
 // loads; a gateway hands its paired devices to the host as ABasicDrivers. It keeps the user attributes a driver declares
-// for the host, and the driver's settings in one JSON file per driver class.
+// for the host, and the driver's settings in one JSON file per driver (its assembly and class, and a paired device's id).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,11 @@ namespace Crestron.RAD.Common.BasicDriver
             });
         }
 
-        string settingsFile => Path.Combine(SettingsDirectory, GetType().FullName + ".json");
+        /// <summary>For a device a gateway paired: its id, which keys its settings apart from its siblings'.</summary>
+        public string PairedDeviceId { get; internal set; }
+
+        string settingsFile => Path.Combine(SettingsDirectory,
+            GetType().Assembly.GetName().Name + "." + GetType().FullName + (PairedDeviceId == null ? "" : "." + PairedDeviceId) + ".json");
 
         Dictionary<string, object> settings
         {

@@ -61,6 +61,7 @@ namespace Crestron.RAD.DeviceTypes.Gateway
 
         protected void AddPairedDevice(GatewayPairedDeviceInformation information, ABasicDriver driver)
         {
+            driver.PairedDeviceId = information.Id;
             var device = new GatewayPairedDevice { Information = information, Driver = driver };
             lock (_paired) _paired.Add(device);
             PairedDeviceAdded?.Invoke(device);

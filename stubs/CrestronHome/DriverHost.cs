@@ -174,6 +174,7 @@ namespace CrestronHome
             {
                 var type = parameters[i].ParameterType;
                 values[i] = i < args.Length ? (type.IsEnum ? Enum.Parse(type, args[i], true) : Convert.ChangeType(args[i], type))
+                    : parameters[i].GetCustomAttribute<DefaultAttribute>() != null ? Convert.ChangeType(parameters[i].GetCustomAttribute<DefaultAttribute>().Value, type)
                     : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : (type.IsValueType ? Activator.CreateInstance(type) : null));
             }
             return invoke(method, values);

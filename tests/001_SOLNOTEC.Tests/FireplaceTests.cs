@@ -112,6 +112,7 @@ public class FireplaceTests : IDisposable
         Assert.Equal(new[] { "Disabled" }, host.Events);
         var again = start();
         Assert.Equal("^Disabled", again.Properties["mainStatus"]);
+        Assert.Equal(false, again.Properties["controls"]);
         again.Operation("Enable");
         Assert.Equal(new[] { "Enabled" }, again.Events);
         Assert.Equal("^Off", again.Properties["mainStatus"]);

@@ -85,7 +85,10 @@ public class BlindsTests
             host.Command("toggle");
             Assert.Equal(new[] { "Blinds Disabled" }, host.Events);
             using (var again = start(settings: AExtensionDevice.SettingsDirectory))
+            {
                 Assert.Equal("^Disabled", TestSupport.Prop(again, "mainStatus"));
+                Assert.Equal("icSheersTiltOpen", again.Properties["mainIcon"]);
+            }
             host.Operation("Blinds Enable");
             host.Operation("Blinds Enable");
             Assert.Equal(new[] { "Blinds Disabled", "Blinds Enabled" }, host.Events);

@@ -57,6 +57,18 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
+    public void ConnectAgainLinksTheBridgeAgain()
+    {
+        var host = start();
+        state["power"] = 1;
+        host.Connect();
+        Assert.True(TestSupport.WaitFor(() => (string)host.Properties["mainStatus"] == "^On", 5));
+        host.Command("off");
+        Assert.Equal(0, state["power"]);
+        Assert.Equal(new[] { "Device Is Off" }, host.Events);
+    }
+
+    [Fact]
     public void DisabledIgnoresCommandsAndStaysDisabled()
     {
         var host = start();
@@ -66,7 +78,9 @@ public class DeviceTests : IDisposable
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal(false, host.Properties["controls"]);
         Assert.Equal(new[] { "Disabled" }, host.Events);
-        Assert.Equal("^Disabled", start().Properties["mainStatus"]);
+        var again = start();
+        Assert.Equal("^Disabled", again.Properties["mainStatus"]);
+        Assert.Equal(false, again.Properties["controls"]);
     }
 
     [Fact]

@@ -31,6 +31,16 @@ public class TimerTests
     }
 
     [Fact]
+    public void RestartWithoutSecondsRunsTheDeclaredDefault()
+    {
+        using (var host = start())
+        {
+            host.Operation("(Re)Start");
+            Assert.Equal("00:10:00", TestSupport.Prop(host, "mainStatus"));
+        }
+    }
+
+    [Fact]
     public void RestartReplacesTheRunningCountdown()
     {
         using (var host = start())

@@ -98,6 +98,16 @@ public class QMotionTests : IDisposable
     }
 
     [Fact]
+    public void GoodCodeAfterARefusedOneShowsTheHubAuthorized()
+    {
+        var host = start();
+        enterCode(host, "000000");
+        enterCode(host, _cloud.IssueCode());
+        Assert.Equal(4, host.Children.Count);
+        Assert.Equal("Authorized", host.Child(Hub).Properties["mainStatus"]);
+    }
+
+    [Fact]
     public void ShadeMovesOpensAndStops()
     {
         var shade = authorized().Child("shade-0001");

@@ -40,6 +40,8 @@ public class ButtonsTests
             Assert.Equal(false, host.Properties["V01"]);
             Assert.Equal("Disabled", host.Properties["mainStatus"]);
             Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
+            using (var again = start(null, AExtensionDevice.SettingsDirectory))
+                Assert.Equal(false, again.Properties["controls"]);
             host.Command("button01");
             host.Operation("Buttons Enable");
             host.Operation("Buttons Enable");

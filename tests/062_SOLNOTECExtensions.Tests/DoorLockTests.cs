@@ -74,6 +74,7 @@ public class DoorLockTests
 
         var again = start(null, dir);
         Assert.Equal("^Disabled", TestSupport.Prop(again, "mainStatus"));
+        Assert.Equal(false, again.Properties["controls"]);
         again.Operation("Door Lock Enable");
         again.Operation("Door Lock Lock");
         Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Locked" }, again.Events);

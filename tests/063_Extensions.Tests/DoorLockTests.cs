@@ -92,6 +92,7 @@ public class DoorLockTests
         host.Operation("Door Lock Feedback Locked");
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal(false, host.Properties["controls"]);
+        Assert.Equal(false, start(freshSettings: false).Properties["controls"]);
 
         host.Operation("Door Lock Enable");
         Assert.Equal(new[] { "Door Lock Disabled", "Door Lock Enabled" }, host.Events);

@@ -97,6 +97,7 @@ public class DoorUnlockTests
         host.Operation("Door Unlock Disable");
         host.Operation("Door Unlock");
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
+        Assert.Equal(false, start(freshSettings: false).Properties["controls"]);
         host.Operation("Door Unlock Enable");
         Assert.Equal(new[] { started, "Door Unlock Disabled", "Door Unlock Enabled" }, host.Events);
         Assert.Equal(true, host.Properties["controls"]);

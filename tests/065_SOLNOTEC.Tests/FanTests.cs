@@ -50,6 +50,7 @@ public class FanTests
         first.Dispose();
         var second = start(settings);
         Assert.Equal("^Disabled", second.Properties["mainStatus"]);
+        Assert.Equal("icFanOn", second.Properties["mainIcon"]);
         second.Operation("Fan Enable");
         Assert.Equal("icFanOn", second.Properties["mainIcon"]);
     }

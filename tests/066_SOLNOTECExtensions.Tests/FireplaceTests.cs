@@ -83,6 +83,10 @@ public class FireplaceTests
         host.Command("on");
         Assert.Equal("^Disabled", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal("icRemoteButtonYellow", TestSupport.Prop(host, "secIcon"));
+        Assert.Equal(false, host.Properties["controls"]);
+        var again = start(null, AExtensionDevice.SettingsDirectory);
+        Assert.Equal(false, again.Properties["controls"]);
+        Assert.Equal("icFireplaceOff", again.Properties["mainIcon"]);
         host.Operation("Fireplace Enable");
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal(new[] { "Fireplace Turned Off", "Fireplace Disabled", "Fireplace Enabled" }, host.Events);

@@ -85,6 +85,7 @@ public class GarageDoorTests
         Assert.Equal("^Disabled", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal("icRemoteButtonYellow", TestSupport.Prop(host, "secIcon"));
         Assert.Equal(new[] { "Garage Door Disabled" }, host.Events);
+        Assert.Equal("icGarageClosed", start("0", AExtensionDevice.SettingsDirectory).Properties["mainIcon"]);
         host.Operation("Garage Door Enable");
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
     }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
@@ -31,6 +33,21 @@ public class HeaterTests
             Assert.Equal("icFireOff", host.Properties["mainIcon"]);
             host.Command("toggle");
             Assert.Equal(new[] { "Heater Turned Off", "Heater Turned On", "Heater Turned Off", "Heater Turned On" }, host.Events);
+        }
+    }
+
+    [Fact]
+    public void AnotherLogicAndExtensionKeepsItsOwnSettings()
+    {
+        AExtensionDevice.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        // The runner shadow-copies this assembly, so 072 is found from where it was built.
+        var bin = Path.GetDirectoryName(new Uri(typeof(HeaterTests).Assembly.CodeBase).LocalPath);
+        using (var pinTile = DriverHost.Load(Path.Combine(bin, "../../../../../072_SOLNOTECExtensions/bin/Debug/net472/072_SOLNOTECExtensions.dll")))
+            pinTile.Start();
+        using (var host = start(null, false))
+        {
+            Assert.Equal(true, host.Properties["controls"]);
+            Assert.Equal(false, host.Properties["keypad"]);
         }
     }
 
@@ -95,6 +112,12 @@ public class HeaterTests
             host.Operation("Heater On");
             Assert.Equal("^Disabled", host.Properties["mainStatus"]);
             Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
+            Assert.Equal(false, host.Properties["controls"]);
+            using (var again = start(null, false))
+            {
+                Assert.Equal(false, again.Properties["controls"]);
+                Assert.Equal("icFireOff", again.Properties["mainIcon"]);
+            }
             host.Operation("Heater Enable");
             host.Operation("Heater On");
             Assert.Equal(new[] { "Heater Turned Off", "Heater Disabled", "Heater Enabled", "Heater Turned On" }, host.Events);

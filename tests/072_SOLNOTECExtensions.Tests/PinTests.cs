@@ -107,6 +107,23 @@ public class PinTests
     }
 
     [Fact]
+    public void CancelLeavesALockedTileLockedAndEndsAPinChange()
+    {
+        using (var host = start())
+        {
+            host.Command("keypress", "1");
+            host.Command("cancel");
+            Assert.Equal(false, host.Properties["controls"]);
+            Assert.Equal("", host.Properties["pinCode"]);
+            Assert.DoesNotContain("Pin Unlocked", host.Events);
+            enter(host, "1234", "change");
+            host.Command("cancel");
+            Assert.Equal(true, host.Properties["controls"]);
+            Assert.Equal("Pin Unlocked", host.Events[host.Events.Count - 1]);
+        }
+    }
+
+    [Fact]
     public void DisabledTileIgnoresLockOperations()
     {
         using (var host = start())
@@ -116,6 +133,8 @@ public class PinTests
             Assert.Equal("Disabled", host.Properties["mainStatus"]);
             Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
             Assert.Equal(new[] { "Pin Locked", "Pin Locked", "Pin Disabled" }, host.Events);
+            using (var again = start(null, false))
+                Assert.Equal("icLocksOn", again.Properties["mainIcon"]);
             host.Operation("Pin Enable");
             Assert.Equal("Pin Enabled", host.Events[host.Events.Count - 1]);
         }

@@ -88,6 +88,7 @@ public class PoolCoverTests
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
         Assert.Equal(false, host.Properties["controls"]);
+        Assert.Equal("icShadesClosed", start(folder: AExtensionDevice.SettingsDirectory).Properties["mainIcon"]);
         host.Operation("Pool Cover Open");
         host.Operation("Pool Cover Enable");
         Assert.Equal(true, host.Properties["controls"]);

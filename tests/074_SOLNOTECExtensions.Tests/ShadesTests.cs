@@ -81,6 +81,7 @@ public class ShadesTests
         host.Operation("Shades Disable");
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
+        Assert.Equal("icShadesOpen", start("0", AExtensionDevice.SettingsDirectory).Properties["mainIcon"]);
         host.Command("toggle");
         host.Operation("Shades Enable");
         Assert.Equal("^Opened", host.Properties["mainStatus"]);

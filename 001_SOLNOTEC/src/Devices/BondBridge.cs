@@ -160,6 +160,10 @@ namespace SOLNOTEC.Devices{
             this._token = token;
             this._deviceId = deviceId;
             
+            // A client that has sent a request can't be linked again: each link (a connect) takes a new one.
+            this._client?.Dispose();
+            this._client = new HttpClient();
+            this._restClient = new SOLNOTECHttp();
             this._restClient.onConsole += this.onConsole;
             this._restClient.onException += this.onException;
             

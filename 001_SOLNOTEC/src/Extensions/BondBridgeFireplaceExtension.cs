@@ -413,14 +413,14 @@ namespace SOLNOTEC.Extensions
       {
         // Device events are routed into this extension's logging, progress and error handlers
         // before the device is linked in spinUp.
-        _device.onConsole += onConsole;
-        _device.onBegin += onBegin;
-        _device.onEnd += onEnd;
-        _device.onException += onException;
-        _device.onInvalidAddress += handleHTTPInvalid;
-        _device.onInvalidToken += handleTokenInvalid;
-        _device.onInvalidDevice += handleDeviceInvalid;
-        _device.onErrorEncountered += onErrorLog;
+        _device.onConsole = onConsole;
+        _device.onBegin = onBegin;
+        _device.onEnd = onEnd;
+        _device.onException = onException;
+        _device.onInvalidAddress = handleHTTPInvalid;
+        _device.onInvalidToken = handleTokenInvalid;
+        _device.onInvalidDevice = handleDeviceInvalid;
+        _device.onErrorEncountered = onErrorLog;
         // Connected is set before licensing and settings are loaded, so the gated methods called
         // below can run.
         Connected = true;
@@ -468,8 +468,8 @@ namespace SOLNOTEC.Extensions
       {
         onConsole("spinUp");
         // With a PIN the keypad sections are shown and the controls hidden; without one the
-        // controls are shown directly.
-        displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+        // controls are shown directly. A disabled tile shows neither, as after Disable.
+        displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
         _device.Link(_httpAddress, _localToken, _deviceId);
       }
       catch (Exception e) { onException("spinUp", e); }

@@ -175,6 +175,7 @@ namespace SOLNOTEC.Extensions
                 else
                 {
                     ((PropertyValue<string>)(object)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)(object)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
                     ((PropertyValue<string>)(object)_properties["mainStatus"]).Value = "^Disabled";
                 }
 

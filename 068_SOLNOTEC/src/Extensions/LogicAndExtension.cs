@@ -120,6 +120,7 @@ namespace SOLNOTEC.Extensions
             if (!_license.isLicensed) { return; }
             if (_isEnabled) return;
             _isEnabled = true;
+            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
             onUpdate();
             HeaterEnabled?.Invoke();
             SaveSetting("isEnabled", true);
@@ -131,6 +132,7 @@ namespace SOLNOTEC.Extensions
             if (!_license.isLicensed) { return; }
             if (!_isEnabled) return;
             _isEnabled = false;
+            displaySections(false, false, false, false);
             onUpdate();
             HeaterDisabled?.Invoke();
             SaveSetting("isEnabled", false);
@@ -253,7 +255,7 @@ namespace SOLNOTEC.Extensions
 
                 // An empty saved PIN disables PIN protection.
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
 
                 onUpdate();
             }
@@ -297,6 +299,7 @@ namespace SOLNOTEC.Extensions
                 } else
                 {
                     ((PropertyValue<string>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOn ? _open : _close;
                     ((PropertyValue<string>)_properties["mainStatus"]).Value = "^Disabled";
                 }
                 Commit();

@@ -496,7 +496,7 @@ namespace SOLNOTEC.Extensions
                 // controls show at once and the timer is never armed.
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
 
-                displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+                displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
                 handleUpdate();
             }
             catch(Exception ex)

@@ -105,11 +105,12 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
                 // once a token exists the code is ignored.
                 if (String.IsNullOrEmpty(_device.Token)) {
                     // onBegin and onEnd bracket the token request; pairs for shades and groups are
-                    // created only when getToken reports success.
+                    // created only when getToken reports success, which also clears a refused code's error.
                     onBegin();
-                    if (_device.getToken(_integrationCode))
+                    var authorized = _device.getToken(_integrationCode);
+                    if (authorized)
                         onCreatePairs?.Invoke();
-                    onEnd();
+                    onEnd(authorized);
                 } else {
                     // With a token already present, clearing _initializing lets onUpdate show the
                     // hub as Authorized.
