@@ -41,7 +41,7 @@ public class ButtonsTests
             Assert.Equal("Disabled", host.Properties["mainStatus"]);
             Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
             using (var again = start(null, AExtensionDevice.SettingsDirectory))
-                Assert.Equal(false, again.Properties["controls"]);
+                Assert.Equal(false, again.Properties["V01"]);
             host.Command("button01");
             host.Operation("Buttons Enable");
             host.Operation("Buttons Enable");
