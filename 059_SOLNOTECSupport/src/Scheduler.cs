@@ -48,8 +48,8 @@ namespace SOLNOTEC.Support
 
                 clockEvent.Description = name;
                 clockEvent.DateAndTime.SetAbsoluteEventTime(datetime);                  //Set clock
-                // A handler is added on every call, so rescheduling the same name again can make
-                // onEventTriggered fire more than once.
+                // Taken off first, so rescheduling the same name keeps one handler and fires once.
+                clockEvent.UserCallBack -= new ScheduledEvent.UserEventCallBack(handleEventFired);
                 clockEvent.UserCallBack += new ScheduledEvent.UserEventCallBack(handleEventFired); //trigger on timer expiry
                 clockEvent.Enable();
             }

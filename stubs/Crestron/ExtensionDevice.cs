@@ -24,7 +24,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public override string ToString() { return string.IsNullOrEmpty(Message) ? Result.ToString() : Result + " " + Message; }
     }
 
-    public class PropertyDefinition
+    public partial class PropertyDefinition
     {
         public string Key { get; }
         public string Label { get; }
@@ -72,7 +72,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public string Data { get; set; }
     }
 
-    public abstract class AExtensionDevice : ABasicDriver, IDisposable
+    public abstract partial class AExtensionDevice : ABasicDriver, IDisposable
     {
         readonly List<IPropertyValue> _created = new List<IPropertyValue>();
         readonly Dictionary<string, object> _committed = new Dictionary<string, object>();

@@ -19,6 +19,11 @@ namespace SOLNOTEC.Device
         /// event this class schedules must use it.
         /// </summary>
         const string Group = "CPLLCHC";
+        public const string DefaultUrl = "https://www.hebcal.com";
+        /// <summary>
+        /// The calendar service's address; the extension's hebcalUrl setting changes it.
+        /// </summary>
+        public string url { get; set; } = DefaultUrl;
         public Action<string> onConsole;
         public Action onBegin;
         public Action<bool> onEnd;
@@ -104,7 +109,7 @@ namespace SOLNOTEC.Device
                 _restClient.onException += onException;
                 _restClient.onInvalidConnection += onInvalidHTTP;
                 _restClient.onInvalidUri += onInvalidHTTP;
-                if(!_restClient.Link(_client, "https://www.hebcal.com", 180,"application/json" ))
+                if(!_restClient.Link(_client, url, 180,"application/json" ))
                     return false;
                 return true;
             }
@@ -132,30 +137,32 @@ namespace SOLNOTEC.Device
             try
             {
                 // Matched by exact Occurs. Two entries with the same time, such as a candle entry
-                // and its sukkot twin, resolve to the first one in Entries.
-                HebrewCalenderEntry entry = getEntry(date);
-                onErrorLog?.Invoke($"HebCal handleEventTrigger {entry.Type} triggered");
-                switch (entry.Type)
+                // and its sukkot twin, share one event and each is handled.
+                foreach (HebrewCalenderEntry entry in Entries.FindAll(x => x.Occurs == date))
                 {
-                    case eEntryType.holidaycandle:
-                    case eEntryType.sabbathcandle:
-                    case eEntryType.pesachcandle:
-                    case eEntryType.sukkotcandle:
-                    case eEntryType.holidayhavdalah:
-                    case eEntryType.sabbathhavdalah:
-                    case eEntryType.sukkothavdalah:
-                        onTrigger?.Invoke(entry.Type);
-                        break;
-                    case eEntryType.info:
-                        // On the first day of a month the next month is added instead of dropping
-                        // a day. This keeps roughly three months ahead.
-                        if (entry.Occurs.Day == 1)
-                            addThirdMonth(date);
-                        else
-                            handleNewDay(date);
-                        break;
+                    onErrorLog?.Invoke($"HebCal handleEventTrigger {entry.Type} triggered");
+                    switch (entry.Type)
+                    {
+                        case eEntryType.holidaycandle:
+                        case eEntryType.sabbathcandle:
+                        case eEntryType.pesachcandle:
+                        case eEntryType.sukkotcandle:
+                        case eEntryType.holidayhavdalah:
+                        case eEntryType.sabbathhavdalah:
+                        case eEntryType.sukkothavdalah:
+                            onTrigger?.Invoke(entry.Type);
+                            break;
+                        case eEntryType.info:
+                            // On the first day of a month the next month is added instead of dropping
+                            // a day. This keeps roughly three months ahead.
+                            if (entry.Occurs.Day == 1)
+                                addThirdMonth(date);
+                            else
+                                handleNewDay(date);
+                            break;
 
-                    default: break;
+                        default: break;
+                    }
                 }
             }
             catch (Exception e)

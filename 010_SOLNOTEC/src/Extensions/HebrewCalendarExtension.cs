@@ -37,6 +37,7 @@ namespace  SOLNOTEC.Extensions
         private const string    cHolidayCandle = @"Holiday Candle offset is the number of minutes before candle lighting to fire the event";
         private const string    cHolidayHavdalah = @"Holiday Havdalah offset is the number of minutes after the emergence of three stars to fire the event";
         private const string    cDefaultTZ = @"https://en.wikipedia.org/wiki/List_of_tz_database_time_zones";
+        private const string    cHebcalUrl = @"The address of the hebcal.com calendar service.";
 
 
 
@@ -113,6 +114,8 @@ namespace  SOLNOTEC.Extensions
                             ,UserAttributeRequiredForConnectionType.After, UserAttributeDataType.Number, "0");
             AddUserAttribute(UserAttributeType.Custom , "holidayHavdalah", "Holiday Havdalah Offset", cHolidayHavdalah, true
                             ,UserAttributeRequiredForConnectionType.After, UserAttributeDataType.Number, "0");
+            AddUserAttribute(UserAttributeType.Custom , "hebcalUrl"     , "Calendar Service URL", cHebcalUrl, true
+                            ,UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, HebCal.DefaultUrl);
 
             // Cleared after the attributes are registered.
             _onClick   = false;
@@ -266,6 +269,7 @@ namespace  SOLNOTEC.Extensions
         private string _latitude { get; set; }
         private string _longitude { get; set; }
         private string _timeZone { get; set; }
+        private string _hebcalUrl { get; set; } = HebCal.DefaultUrl;
         /// <summary>
         /// The base handler runs first, then the location settings are kept for spinUp.
         /// </summary>
@@ -285,6 +289,9 @@ namespace  SOLNOTEC.Extensions
                     break;
                 case "timeZone":
                     _timeZone = value;
+                    break;
+                case "hebcalUrl":
+                    _hebcalUrl = value;
                     break;
             }
         }
@@ -394,7 +401,8 @@ namespace  SOLNOTEC.Extensions
                     adjustHolidayCandle         = _holidayCandle,
                     adjustHolidayHavdalah       = _holidayHavdalah,
                     onDisplayHT                 = _displayHT,
-                    onDisplayHTP                = _displayHTP
+                    onDisplayHTP                = _displayHTP,
+                    url                         = _hebcalUrl
                 };
                 // Handlers are attached before Link and establishEntries, so events raised during
                 // those calls are not lost.
@@ -621,17 +629,18 @@ namespace  SOLNOTEC.Extensions
             _lastDetail = _now;
             HebrewCalenderEntry entry = _calendar.Entries.Find(x => x.Occurs == _now && x.Type == eEntryType.info);
 
-            // Find returns null when no info entry has this exact timestamp, and entry is
-            // dereferenced from this line on without a check.
+            // Find returns null when no info entry has this exact timestamp: the detail pane stays.
+            if (entry == null)
+                return;
             onConsole($"{en} entry: {entry} {entry.Hebrew} {entry.HebDate}");
             
             ((PropertyValue<string>)_properties["detailTitle"]).Value = $"{entry.Occurs:D}";
             ((PropertyValue<string>)_properties["detailSubTitle"]).Value = (!_displayHebrew) 
                                                                                 ? (entry.HebDate ?? "") 
                                                                                 : (entry.Hebrew ?? "");
-            // Only detail slots 01-06 are hidden before refilling, while slots up to 30 exist. A
-            // day with more messages leaves its extra slots visible when a later day shows fewer.
-            for (int i = 1; i < 7; i++)
+            // All 30 detail slots are hidden before refilling, so a day with fewer messages than
+            // the previous one leaves no stale rows.
+            for (int i = 1; i < 31; i++)
                 ((PropertyValue<bool>)_properties[$"detailV{i:00}"]).Value = false;
 
             // Message i goes to slot i (1-based, two digits, e.g. detailTx03). More than 30
