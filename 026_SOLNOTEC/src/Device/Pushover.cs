@@ -9,6 +9,10 @@ namespace SOLNOTEC.Device
     {
         public Action<string> onConsole;
         public Action<string, Exception> onException;
+        public const string DefaultUrl = "https://api.pushover.net/";
+        /// <summary>The Pushover API's address and the application token; the extension's settings change them.</summary>
+        public string url { get; set; } = DefaultUrl;
+        public string token { get; set; }
         private PusheroverMessage _message { get; set; }
         private HttpClient _client { get; set; } = new HttpClient();
         private SOLNOTECHttp _restClient { get; set; } = new SOLNOTECHttp();
@@ -21,9 +25,10 @@ namespace SOLNOTEC.Device
             try
             {
                 _message = new PusheroverMessage() {user = user, title = title, message = message, html = html ? "1" : "0"}; 
+                if (!string.IsNullOrEmpty(token)) _message.token = token;
                 _restClient.onConsole += onConsole;
                 _restClient.onException += onException;
-                return _restClient.Link(_client, "https://api.pushover.net/", 180, "application/json");
+                return _restClient.Link(_client, url, 180, "application/json");
             }
             catch(Exception ex)
             {
@@ -31,17 +36,23 @@ namespace SOLNOTEC.Device
             }
             return false;
         }
-        public void Send()
+        /// <summary>
+        /// True when Pushover took the message (status 1).
+        /// </summary>
+        public bool Send()
         {
             onConsole?.Invoke("send");
             try
             {
                 JSONPushoverResponse response = _restClient.postJSON<JSONPushoverResponse>("1/messages.json", _message, 3);
+                onConsole?.Invoke($"Pushover Send {response?.status}:{response?.request}");
+                return response?.status == 1;
             }
             catch(Exception ex)
             {
                 onException?.Invoke("Pushover Send", ex);
             }
+            return false;
         }
     }
     public class JSONPushoverResponse

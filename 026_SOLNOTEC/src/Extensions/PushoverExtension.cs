@@ -28,6 +28,8 @@ namespace SOLNOTEC.Extensions
         private const string cUserID = "The user/group Id that has been assigned in the Pushover account";
         private const string cMessageB = "Notificaiton message body";
         private const string cMessageT = "Notification message title";
+        private const string cToken = "The application token Pushover assigned to this application";
+        private const string cUrl = "The address of the Pushover API";
 
         public PushoverExtension() : base(cAbbr, cName, cDebug)
         {
@@ -58,6 +60,12 @@ namespace SOLNOTEC.Extensions
             AddUserAttribute(UserAttributeType.License, "messageBody", "Notification Message Body", cMessageB, 
                 true, UserAttributeRequiredForConnectionType.Driver, 
                             UserAttributeDataType.String, _fillIns.getParameter("body", ""));
+            AddUserAttribute(UserAttributeType.License, "appToken", "Application Token", cToken, 
+                true, UserAttributeRequiredForConnectionType.Driver, 
+                            UserAttributeDataType.String, _fillIns.getParameter("token", ""));
+            AddUserAttribute(UserAttributeType.License, "pushoverUrl", "Pushover API URL", cUrl, 
+                true, UserAttributeRequiredForConnectionType.Driver, 
+                            UserAttributeDataType.String, Pushover.DefaultUrl);
         }
         private void establishProperties()
         {
@@ -94,8 +102,7 @@ namespace SOLNOTEC.Extensions
         {
             onConsole($"Call {_license.isLicensed}:{_isEnabled}");
             if(!_isEnabled || !_license.isLicensed) return;
-            _device.Send();
-            onSent?.Invoke();
+            if(_device.Send()) onSent?.Invoke();
         }
         [ProgrammableOperation("Enable")]
         public void ExtensionEnable()
@@ -136,6 +143,12 @@ namespace SOLNOTEC.Extensions
                     break;
                 case "messageBody":
                     _messageBody = value;
+                    break;
+                case "appToken":
+                    _device.token = value;
+                    break;
+                case "pushoverUrl":
+                    _device.url = value;
                     break;
             }
         }
