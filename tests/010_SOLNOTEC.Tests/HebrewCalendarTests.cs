@@ -152,19 +152,27 @@ public class HebrewCalendarTests : IDisposable
         Assert.NotEqual("icRemoteButtonYellow", again.Properties["mainIcon"]);
     }
 
+    /// <summary>The service's candle and havdalah times for the month of that time in 38555 (six hours behind UTC or
+    /// less), as this machine's clock reads them.</summary>
+    List<DateTime> times(DateTime at)
+    {
+        var there = at.ToUniversalTime().AddHours(-6);
+        var now = DateTime.Now;
+        var month = _service.Requests.First(r => r.StartsWith("/hebcal")).Replace($"year={now.Year}&month={now.Month}&", $"year={there.Year}&month={there.Month}&");
+        var answer = new System.Net.WebClient().DownloadString(_service.Url.TrimEnd('/') + month);
+        var settings = new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None };
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(answer, settings)["items"]
+            .Where(i => ((string)i["date"]).Contains("T")).Select(i => DateTimeOffset.Parse((string)i["date"]).LocalDateTime).ToList();
+    }
+
     [Fact]
     public void ClockEventsRaiseShabbatEventsAtTheOffsetTimes()
     {
         var host = start(new Dictionary<string, string> { ["shabbatCandle"] = "5", ["shabbatHavdalah"] = "3" });
         var candle = next(host, eEntryType.sabbathcandle);
         var havdalah = next(host, eEntryType.sabbathhavdalah);
-        // The service's times for that month, as this machine's clock reads them.
-        var month = _service.Requests.First(r => r.StartsWith("/hebcal")).Replace($"month={DateTime.Now.Month}&", $"month={candle.Occurs.Month}&");
-        var items = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(new System.Net.WebClient().DownloadString(_service.Url.TrimEnd('/') + month),
-            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })["items"]
-            .Where(i => ((string)i["date"]).Contains("T")).Select(i => DateTimeOffset.Parse((string)i["date"]).LocalDateTime).ToList();
-        Assert.Contains(candle.Occurs.AddMinutes(5), items);
-        Assert.Contains(havdalah.Occurs.AddMinutes(-3), items);
+        Assert.Contains(candle.Occurs.AddMinutes(5), times(candle.Occurs));
+        Assert.Contains(havdalah.Occurs.AddMinutes(-3), times(havdalah.Occurs));
         fire(candle.Occurs);
         fire(havdalah.Occurs);
         Assert.Equal(new[] { "Shabbat Candle", "Shabbat Havdalah" }, host.Events);
@@ -194,7 +202,7 @@ public class HebrewCalendarTests : IDisposable
         Assert.Equal($"{day:D}", host.Properties["mainTitle"]);
         Assert.Equal(day, calendar(host).Entries[0].Occurs);
 
-        var first = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1, 0, 1, 0).AddMonths(1);
+        var first = new DateTime(day.Year, day.Month, 1, 0, 1, 0).AddMonths(1);
         typeof(HebCal).GetMethod("handleEventTriggered", Any).Invoke(calendar(host), new object[] { first });
         var third = first.AddMonths(2);
         Assert.Contains(_service.Requests, r => r.Contains($"year={third.Year}&month={third.Month}&"));
