@@ -220,6 +220,15 @@ namespace SOLNOTEC.Support
             }
         }
 
+        /// <summary>
+        /// Appends a carriage return by default, as line-terminated protocols expect (from 009's copy).
+        /// </summary>
+        public void TxAppend(string data, string append = "\r")
+        {
+            onConsole?.Invoke("SOLNOTECCs TxAppend " + data);
+            Tx(data + append);
+        }
+
         public async void Tx(string data) //Function used by user to send data
         {
             try

@@ -32,6 +32,7 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
         public object Minimum { get; }
         public object Maximum { get; }
         public object Step { get; }
+        public IList<IPropertyAvailableValue> AvailableValues { get; }
 
         public PropertyDefinition(string key, string label, DevicePropertyType type)
         {
@@ -45,6 +46,11 @@ namespace Crestron.RAD.DeviceTypes.ExtensionDevice
             Minimum = minimum;
             Maximum = maximum;
             Step = step;
+        }
+        public PropertyDefinition(string key, string label, DevicePropertyType type, IList<IPropertyAvailableValue> availableValues)
+            : this(key, label, type)
+        {
+            AvailableValues = availableValues;
         }
     }
 

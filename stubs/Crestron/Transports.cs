@@ -13,6 +13,10 @@ namespace Crestron.RAD.Common.Transports
     /// <summary>A transport for drivers that talk HTTP themselves: nothing goes over it.</summary>
     public class HttpTransport : ISerialTransport
     {
+        public bool EnableLogging { get; set; }
+        public Action<string> CustomLogger { get; set; }
+        public bool EnableRxDebug { get; set; }
+        public bool EnableTxDebug { get; set; }
         public Action<string> DataReceived { get; set; }
         public void Send(string message, object[] parameters) { }
     }

@@ -22,6 +22,27 @@ namespace SOLNOTEC.Gateway
 	    CsDevice _device { get; set; }
 
 		/// <summary>
+		/// One tile for a light channel (or a wildcard light), paired under the channel's Leading id, the key the
+		/// gateway keeps it by.
+		/// </summary>
+		public TalviVexLightingExtension(PlatformGateway owner, CsDevice device)
+		{
+			_owner = owner;
+			_device = device;
+			_platform = owner;
+			ID = device.Leading;
+			Name = device.Name ?? device.Leading;
+			Desc = "TalviVex Light";
+			Manuf = "TalviVex";
+			Model = device.isWildCard ? "TalviVex Wildcard Light" : "TalviVex Light";
+			DeviceType = Crestron.RAD.Common.Enums.DeviceTypes.Gateway.ToString();
+			_platform.onPlatformDebug += onDebug;
+			_platform.onPlatformLicense += onLicense;
+			establishAttributes();
+			establishProperties();
+		}
+
+		/// <summary>
 		/// Lets the gateway push a status change into this tile. It takes the same guarded refresh
 		/// path as a local change.
 		/// </summary>
@@ -210,7 +231,7 @@ namespace SOLNOTEC.Gateway
                     Sat(Convert.ToInt16(value));
                     break;
                 case "int":
-                    Intensity(Convert.ToInt16(value));
+                    Intensity(Convert.ToInt16(value), _ramp);
                     break;
                 case "red":
                     Red(Convert.ToInt16(value));
@@ -436,9 +457,8 @@ namespace SOLNOTEC.Gateway
         {
             onConsole(String.Format("TalviVexLightingExtenson HSV: {0}:{1}:{2}:{3} L:{4}", hue, saturation, intensity, seconds, _isLicensed));
             if (!_isLicensed) return;
-            // Here the ramp is cast to Int16, unlike On and Off. Values above 32767, which the Max
-            // of 64800 allows, become negative.
-            _owner.setHSV(_device, (Int16)hue, (Int16)saturation, (Int16)intensity, (Int16)seconds);
+            // The ramp is passed whole, so the Max of 64800 seconds reaches the device.
+            _owner.setHSV(_device, (Int16)hue, (Int16)saturation, (Int16)intensity, seconds);
             
             onUpdate();
         }
@@ -477,7 +497,7 @@ namespace SOLNOTEC.Gateway
         {
             onConsole(String.Format("TalviVexLightingExtenson RGBW: {0}:{1}:{2}:{3}:{4} L:{5}", red, green, blue, white, seconds, _isLicensed));
             if (!_isLicensed) return;
-            _owner.setRGBW(_device, (Int16)red, (Int16)green, (Int16)blue, (Int16)white, (Int16)seconds);
+            _owner.setRGBW(_device, (Int16)red, (Int16)green, (Int16)blue, (Int16)white, seconds);
             
             onUpdate();
         }
@@ -512,7 +532,7 @@ namespace SOLNOTEC.Gateway
             // value of 0.
             onConsole(String.Format("TalviVexLightingExtenson RGBW: {0}:{1}:{2}:{3}:{4} L:{5}", red, green, blue, 0, seconds, _isLicensed));
             if (!_isLicensed) return;
-            _owner.setRGBW(_device, (Int16)red, (Int16)green, (Int16)blue, (Int16)0, (Int16)seconds);
+            _owner.setRGBW(_device, (Int16)red, (Int16)green, (Int16)blue, (Int16)0, seconds);
 
             onUpdate();
         }
@@ -533,7 +553,7 @@ namespace SOLNOTEC.Gateway
         {
             onConsole(String.Format("TalviVexLightingExtenson Intensity: {0} L:{1}", intensity, _isLicensed));
             if (!_isLicensed) return;
-            _owner.setInt(_device, (Int16)intensity, _ramp);
+            _owner.setInt(_device, (Int16)intensity, (UInt16)seconds);
             
             onUpdate();
         }

@@ -27,6 +27,27 @@ namespace SOLNOTEC.Gateway
 		PlatformGateway _owner { get; set; }
 		CsDevice _device { get; set; }
 
+		/// <summary>
+		/// One tile for a motor unit (or a single motor channel, or a wildcard motor), paired under its Leading id,
+		/// the key the gateway keeps it by.
+		/// </summary>
+		public TalviVexMotorExtension(PlatformGateway owner, CsDevice device)
+		{
+			_owner = owner;
+			_device = device;
+			_platform = owner;
+			ID = device.Leading;
+			Name = device.Name ?? device.Leading;
+			Desc = "TalviVex Motor";
+			Manuf = "TalviVex";
+			Model = device.isWildCard ? "TalviVex Wildcard Motor" : "TalviVex Motor";
+			DeviceType = DeviceTypes.Gateway.ToString();
+			_platform.onPlatformDebug += onDebug;
+			_platform.onPlatformLicense += onLicense;
+			establishAttributes();
+			establishProperties();
+		}
+
         /// <summary>
         /// Device-side state changes are forwarded into the same refresh path the commands use.
         /// </summary>
@@ -396,7 +417,10 @@ namespace SOLNOTEC.Gateway
 		protected override void onClear(string message)
         {
 			((PropertyValue<bool>)_properties["buttonv"]).Value = false;
-			((PropertyValue<bool>)_properties["motorv"]).Value = false;
+			((PropertyValue<bool>)_properties["motor1v"]).Value = false;
+			((PropertyValue<bool>)_properties["motor2v"]).Value = false;
+			((PropertyValue<bool>)_properties["motor3v"]).Value = false;
+			((PropertyValue<bool>)_properties["motor4v"]).Value = false;
         }
 
 
@@ -423,19 +447,19 @@ namespace SOLNOTEC.Gateway
                 ((PropertyValue<bool>)_properties["motor3v"]).Value = _device.numChannels > 3;
                 ((PropertyValue<bool>)_properties["motor4v"]).Value = _device.numChannels > 3;
 
-				// Channels[0] through Channels[2] are read once there are at least two channels.
-				// Channel 4 is read only when there are more than three.
+				// Channels[0] and Channels[1] are read once there are at least two channels,
+				// Channels[2] once there are three. Channel 4 is read only when there are more than three.
 				if (_device.numChannels > 1)
 				{
                     ((PropertyValue<string>)_properties["motor1l"]).Value = _device.Channels[0].Name;
 					((PropertyValue<Int16>)_properties["motor1"]).Value = _device.Channels[0].Position;
                     ((PropertyValue<string>)_properties["motor2l"]).Value = _device.Channels[1].Name;
                     ((PropertyValue<Int16>)_properties["motor2"]).Value = _device.Channels[1].Position;
-                    ((PropertyValue<string>)_properties["motor3l"]).Value = _device.Channels[2].Name;
+                    if (_device.numChannels > 2) ((PropertyValue<string>)_properties["motor3l"]).Value = _device.Channels[2].Name;
                     // With exactly three channels, the third motor is driven only by
                     // Retract/Extend Motor 3 (useP3b). Its position property is left unwritten so
                     // no slider value is shown for it.
-                    if (_device.numChannels != 3) ((PropertyValue<Int16>)_properties["motor3"]).Value = _device.Channels[2].Position;
+                    if (_device.numChannels > 3) ((PropertyValue<Int16>)_properties["motor3"]).Value = _device.Channels[2].Position;
 					if (_device.numChannels > 3)
 					{
 						((PropertyValue<Int16>)_properties["motor4"]).Value = _device.Channels[3].Position;

@@ -575,16 +575,15 @@ namespace SOLNOTEC.Device.TalviVex
                             isCCT = device.isCCT,
                             Owner = device,
                         };
-                        device.Channels.Add(channel);
-                        // The channel is always added to its owner, but to Devices only if no
-                        // entry with its Leading UID exists, so a repeated FORM reply adds no
-                        // duplicate to the flat list.
-                        var d = Devices.Find(dv => (dv.UID == channel.Leading));
+                        // A channel is added to its owner and to Devices only if no entry with
+                        // its Leading exists, so a repeated FORM reply adds no duplicate.
+                        var d = Devices.Find(dv => (dv.Leading == channel.Leading));
                         if (d != null)
                         {
                             continue;
                         }
 
+                        device.Channels.Add(channel);
                         Devices.Add(channel);
                     }
                     return;
@@ -592,50 +591,26 @@ namespace SOLNOTEC.Device.TalviVex
 
                 if (data[offset].StartsWith("LED"))
                 {
+                    // Each reply updates the device, then the extension is told so the tile shows it.
                     if (data[offset+1].StartsWith("VALUE"))
-                    {
                         extractRGBW(device, data, offset + 1);
-                        return;
-                    }
-                    if (data[offset + 1].StartsWith("COLOR"))
-                    {
+                    else if (data[offset + 1].StartsWith("COLOR"))
                         extractHSV(device, data, offset + 1);
-                        return;
-                    }
-                    if (data[offset+1].StartsWith("STATUS"))
-                    {
+                    else if (data[offset+1].StartsWith("STATUS"))
                         extractStatus(device, data, offset + 1);
-                        return;
-                    }
-                    if (data[offset + 1].StartsWith("ON"))
-                    {
+                    else if (data[offset + 1].StartsWith("ON"))
                         device.isOn = true;
-                        return;
-                    }
-                    if (data[offset + 1].StartsWith("OFF"))
-                    {
+                    else if (data[offset + 1].StartsWith("OFF"))
                         device.isOn = false;
-                        return;
-                    }
-                    if (data[offset + 1].StartsWith("RECALL"))
-                    {
+                    else if (data[offset + 1].StartsWith("RECALL") || data[offset + 1].StartsWith("STORE"))
                         extractPreset(device, data, offset + 1);
-                        return;
-                    }
-                    if (data[offset + 1].StartsWith("STORE"))
-                    {
-                        extractPreset(device, data, offset + 1);
-                        return;
-                    }
-                    if (data[offset+1].StartsWith("DISSOLVE"))
-                    {
+                    else if (data[offset+1].StartsWith("DISSOLVE"))
                         device.D2 = Convert.ToInt16(extractString(data[offset + 2], 0));
-                    }
-                    if (data[offset + 1].StartsWith("CMS"))
+                    else if (data[offset + 1].StartsWith("CMS"))
                     {
-                        if (data[3].StartsWith("WARM"))
+                        if (data[offset + 2].StartsWith("WARM"))
                             device.Warm = Convert.ToInt16(extractString(data[offset + 2]));
-                        if (data[3].StartsWith("COOL"))
+                        if (data[offset + 2].StartsWith("COOL"))
                             device.Cool = Convert.ToInt16(extractString(data[offset + 2]));
                     }
                     onUpdate?.Invoke(device);
@@ -645,6 +620,7 @@ namespace SOLNOTEC.Device.TalviVex
                     if (data[offset+1].StartsWith("POSITION"))
                     {
                         extractPosition(device, data, offset+1);
+                        onUpdate?.Invoke(device);
                     }
                 }
 

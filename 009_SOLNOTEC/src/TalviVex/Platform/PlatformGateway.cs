@@ -40,6 +40,11 @@ namespace SOLNOTEC.TalviVex.Platform
         public Action onLicenseExpired { get; set; }
 
         public Action onDisconnect { get; set; }
+
+        /// <summary>
+        /// The gateway contract's error message to every extension; this gateway raises none (its own onError logs).
+        /// </summary>
+        Action<string> IPlatform.onError { get; set; }
         #endregion
 
         #region Properties
@@ -89,6 +94,7 @@ namespace SOLNOTEC.TalviVex.Platform
         {
             _license.onDebugging += handleLicenseDebug;
             _license.onCommand += handleLicenseCommand;
+            _license.onLicensed += handleLicenseExpired;
 
             // This is raised inside the constructor, so only handlers attached during construction
             // can receive this first result.
@@ -158,8 +164,12 @@ namespace SOLNOTEC.TalviVex.Platform
             }
         }
 
+        /// <summary>
+        /// The licence client's verdict reaches every extension, so an expired licence shows on each tile.
+        /// </summary>
         private void handleLicenseExpired()
         {
+            onPlatformLicense?.Invoke(_license.isLicensed);
             onLicenseExpired?.Invoke();
         }
 
@@ -170,6 +180,7 @@ namespace SOLNOTEC.TalviVex.Platform
         {
             // Each key here must match a case in handleStrings or handleUShorts, or the entered
             // value is never stored. Defaults come from _fillIns.
+            AddUserAttribute(UserAttributeType.InputMaskedTextBox, "licenseKey", "License Key", "License Key", true, UserAttributeRequiredForConnectionType.Serial, UserAttributeDataType.String, "");
             AddUserAttribute(UserAttributeType.InputMaskedTextBox, "ipAddress", "IP Address", "IP Address", true, UserAttributeRequiredForConnectionType.Serial, UserAttributeDataType.String, _fillIns.getParameter("ip", ""));
             AddUserAttribute(UserAttributeType.InputMaskedTextBox, "ipUsername", "Telnet Username", cUsername, true, UserAttributeRequiredForConnectionType.Serial, UserAttributeDataType.String,_fillIns.getParameter("user",""));
             AddUserAttribute(UserAttributeType.InputMaskedTextBox, "ipPassword", "Telnet Password", cPassword, true, UserAttributeRequiredForConnectionType.Serial, UserAttributeDataType.String, _fillIns.getParameter("pass", ""));
@@ -351,13 +362,16 @@ namespace SOLNOTEC.TalviVex.Platform
 
                 _device.onUpdate += (d) =>
                 {
-                    // Updates for UIDs that have no registered extension are dropped.
-                    if (!_extensions.ContainsKey(d.UID)) return;
-                    _extensions[d.UID]?.onCSUpdate();
+                    // Extensions are keyed by Leading (UID.port for a channel); a channel of a motor unit
+                    // paired as a whole reaches its unit's extension under the UID. Other updates are dropped.
+                    var key = _extensions.ContainsKey(d.Leading) ? d.Leading : d.UID;
+                    if (!_extensions.ContainsKey(key)) return;
+                    _extensions[key]?.onCSUpdate();
                 };
 
-                // Port 23 is the telnet port.
-                _device.Link(_ipAddress, _ipUsername, _ipPassword, 23, false);
+                // Port 23 is the telnet port, unless the address names another (host:port).
+                var address = (_ipAddress ?? "").Split(':');
+                _device.Link(address[0], _ipUsername, _ipPassword, address.Length > 1 ? int.Parse(address[1]) : 23, false);
 
                 Connected = true;
             }
@@ -507,12 +521,12 @@ namespace SOLNOTEC.TalviVex.Platform
         /// <summary>
         /// HSV and RGBW take a time in seconds instead of a ramp.
         /// </summary>
-        public void setHSV(CsDevice device, short hue, short sat, short intensity, short seconds)
+        public void setHSV(CsDevice device, short hue, short sat, short intensity, int seconds)
         {
             _device.setHSV(device, hue, sat, intensity, seconds);
         }
 
-        public void setRGBW(CsDevice device, short red, short green, short blue, short white, short seconds)
+        public void setRGBW(CsDevice device, short red, short green, short blue, short white, int seconds)
         {
             _device.setRGBW(device, red, green, blue, white, seconds);
         }
