@@ -4,11 +4,17 @@ using System;
 
 namespace Crestron.RAD.Common.Attributes.Programming
 {
-    [AttributeUsage(AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Event)]
     public class IsSupportedAttribute : Attribute
     {
         public string ClassName { get; }
         public string MethodName { get; }
-        public IsSupportedAttribute(string className, string methodName) { ClassName = className; MethodName = methodName; }
+        public OperationType Type { get; }
+        public IsSupportedAttribute(string className, string methodName, OperationType type = OperationType.Method)
+        {
+            ClassName = className;
+            MethodName = methodName;
+            Type = type;
+        }
     }
 }

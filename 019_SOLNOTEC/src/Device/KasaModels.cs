@@ -212,6 +212,16 @@ namespace SOLNOTEC.Device
         /// </summary>
         [JsonProperty("smartlife.iot.smartbulb.lightingservice")]
         public KasaJSSBLS    smartlifeiotsmartbulblightingservice  { get; set; }
+        /// <summary>
+        /// A light strip's reply to set_light_state.
+        /// </summary>
+        [JsonProperty("smartlife.iot.lightStrip")]
+        public KasaJSLSLS    smartlifeiotlightStrip  { get; set; }
+    }
+
+    public class KasaJSLSLS
+    {
+        public KasaJSTRLS set_light_state { get; set; }
     }
 
     public class KasaJSSBLS

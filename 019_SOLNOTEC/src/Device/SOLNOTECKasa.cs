@@ -70,6 +70,11 @@ namespace SOLNOTEC.Device
             {"kl430", KasaModelType.smartlightstrip},
         };
 
+        /// <summary>
+        /// The cloud every request goes to, unless Link is given another address.
+        /// </summary>
+        public const string CloudUrl = @"https://wap.tplinkcloud.com";
+
         public SOLNOTECKasa()
         { }
 
@@ -82,7 +87,7 @@ namespace SOLNOTEC.Device
         /// onEnd is raised only on that success path. A pollSeconds of 0 means state is read once
         /// and never polled.
         /// </summary>
-        public bool Link(string username, string password, int pollSeconds = 0)
+        public bool Link(string username, string password, int pollSeconds = 0, string cloudUrl = CloudUrl)
         {
             try
             {
@@ -103,7 +108,7 @@ namespace SOLNOTEC.Device
                 _restClient.onInvalidUri += onInvalidLogin;
 
                 // Both a failed connection and a bad URI are reported through onInvalidLogin.
-                if (!_restClient.Link(_client, @"https://wap.tplinkcloud.com", 180, "application/json")) return false;
+                if (!_restClient.Link(_client, cloudUrl, 180, "application/json")) return false;
                 _restClient.AddDefaultHeader("User-Agent", "SOLNOTEC/Crestron Home");
 
                 // The order matters. The token must exist before the device list is requested, and
@@ -269,7 +274,8 @@ namespace SOLNOTEC.Device
                             }
                             break;
                         default:
-                            break;
+                            // Any other HTTP status ends the request rather than repeating it at once.
+                            return false;
                     }
                 }
             }
@@ -407,7 +413,8 @@ namespace SOLNOTEC.Device
                                     return false;
                             }
                         default:
-                            break;
+                            // Any other HTTP status ends the request rather than repeating it at once.
+                            return false;
                     }
                 }
             }
@@ -486,14 +493,16 @@ namespace SOLNOTEC.Device
                                             if (dp.Outlets.Any(z => z.hasChanged))
                                                 onUpdate?.Invoke(dp);
                                             break;
-                                        // The smartdimmer case is absent here, so polling does not
-                                        // update dimmers.
+                                        // A dimmer's brightness is read as well, and counts as a change.
                                         case KasaModelType.smartswitch:
+                                        case KasaModelType.smartdimmer:
                                             KasaJSgSwitch ss = JsonConvert.DeserializeObject<KasaJSgSwitch>(dr.result.responseData);
                                             SOLNOTECKasaDevice ds = Devices.Find(x => x.ID == ss.system.get_sysinfo.deviceId);
                                             bool sisOn = ds.Switches[0].isOn;
+                                            int sbri = ds.Switches[0].Brightness;
                                             ds.Switches[0].isOn = ss.system.get_sysinfo.relay_state == 1;
-                                            ds.Switches[0].hasChanged = (sisOn != ds.Switches[0].isOn);
+                                            if (ds.Switches[0].isDimmable) ds.Switches[0].Brightness = ss.system.get_sysinfo.brightness;
+                                            ds.Switches[0].hasChanged = (sisOn != ds.Switches[0].isOn) || (sbri != ds.Switches[0].Brightness);
                                             if(ds.Switches[0].hasChanged)
                                                 onUpdate?.Invoke(ds);
                                             break;
@@ -548,7 +557,8 @@ namespace SOLNOTEC.Device
                                     return false;
                             }
                         default:
-                            break;
+                            // Any other HTTP status ends the request rather than repeating it at once.
+                            return false;
                     }
                 }
             }
@@ -560,8 +570,8 @@ namespace SOLNOTEC.Device
         }
 
         /// <summary>
-        /// Sets isOn before sending, so the local state shows the requested value even when the
-        /// device is offline or the call fails.
+        /// Sets isOn once the cloud accepts the command, so a failed call leaves the local state as
+        /// it was.
         /// </summary>
         public void setPlug(SOLNOTECKasaOutlet plug, bool state)
         {
@@ -571,8 +581,6 @@ namespace SOLNOTEC.Device
 
                 if (!plug.Parent.isOnline)
                     return;
-
-                plug.isOn = state;
 
                 // Multi-outlet plugs need the child ID in a context block. For child "C1" turning
                 // on, the request becomes
@@ -602,6 +610,7 @@ namespace SOLNOTEC.Device
                             {
                                 case 0:
                                     KasaJSpOutletResponse rp = JsonConvert.DeserializeObject<KasaJSpOutletResponse>(pr.result.responseData);
+                                    plug.isOn = state;
                                     // onUpdate reports the parent device. The response content is
                                     // not applied back to the plug.
                                     onUpdate?.Invoke(plug.Parent);
@@ -614,7 +623,8 @@ namespace SOLNOTEC.Device
                                     return;
                             }
                         default:
-                            break;
+                            // Any other HTTP status ends the request rather than repeating it at once.
+                            return;
                     }
                 }
             }
@@ -836,14 +846,15 @@ namespace SOLNOTEC.Device
                             {
                                 case 0:
                                     KasaJSpLightResponse rl = JsonConvert.DeserializeObject<KasaJSpLightResponse>(pr.result.responseData);
-                                    // The reply is always read through the bulb lighting-service
-                                    // shape, and its values replace the local light state before
-                                    // onUpdate.
-                                    light.isOn = (rl.smartlifeiotsmartbulblightingservice.transition_light_state.on_off == 1);
-                                    light.Brightness = rl.smartlifeiotsmartbulblightingservice.transition_light_state.brightness;
-                                    light.Hue = rl.smartlifeiotsmartbulblightingservice.transition_light_state.hue;
-                                    light.Saturation = rl.smartlifeiotsmartbulblightingservice.transition_light_state.saturation;
-                                    light.ColorTemp = rl.smartlifeiotsmartbulblightingservice.transition_light_state.color_temp;
+                                    // The reply comes in the bulb lighting-service shape or the
+                                    // strip shape, as sent; its values replace the local light
+                                    // state before onUpdate.
+                                    KasaJSTRLS ls = rl.smartlifeiotsmartbulblightingservice?.transition_light_state ?? rl.smartlifeiotlightStrip?.set_light_state;
+                                    light.isOn = (ls.on_off == 1);
+                                    light.Brightness = ls.brightness;
+                                    light.Hue = ls.hue;
+                                    light.Saturation = ls.saturation;
+                                    light.ColorTemp = ls.color_temp;
                                     onConsole?.Invoke($"********** {light.isOn}:{light.Brightness}:{light.Hue}:{light.Saturation}:{light.ColorTemp}");
 
                                     onUpdate?.Invoke(light.Parent);
@@ -856,7 +867,8 @@ namespace SOLNOTEC.Device
                                     return;
                             }
                         default:
-                            break;
+                            // Any other HTTP status ends the request rather than repeating it at once.
+                            return;
                     }
                 }
 

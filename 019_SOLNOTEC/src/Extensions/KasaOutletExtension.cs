@@ -11,7 +11,6 @@ using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using SOLNOTEC.Device;
 using SOLNOTEC.Gateway;
 using SOLNOTEC.HomeAssistant.Platform;
-using SOLNOTEC.HomeAssistant.Protocol;
 using System.Timers;
 
 namespace SOLNOTEC.Extensions
@@ -27,6 +26,27 @@ namespace SOLNOTEC.Extensions
         private SOLNOTECKasa _cloud { get; set; } = null;
         private SOLNOTECKasaDevice _device { get; set; } = null;
         #endregion
+
+        /// <summary>
+        /// One tile for a cloud Outlet, paired under the device id, the key the gateway sends its updates by.
+        /// </summary>
+        public KasaOutletExtension(PlatformGateway owner, SOLNOTECKasa cloud, SOLNOTECKasaDevice device)
+        {
+            _owner = owner;
+            _cloud = cloud;
+            _device = device;
+            _platform = owner;
+            ID = device.ID;
+            Name = device.Name;
+            Desc = "Kasa Outlet";
+            Manuf = "Kasa";
+            Model = "Kasa Outlet";
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            establishAttributes();
+            establishProperties();
+        }
 
         #region [Virtual Parent Implementation]
         public void onKasaUpdate()
@@ -164,7 +184,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("All Outlets Off"), IsSupported(nameof(KasaOutletExtension), nameof(hasMultiple))]
         public void allOff()
         {
-            onConsole($"SOLNOTECKasa Outlet All On L:{_isLicensed}");
+            onConsole($"SOLNOTECKasa Outlet All Off L:{_isLicensed}");
             if (!_isLicensed) return;
             for (int ll = 0; ll < _device.Outlets.Count; ll++)
             {
@@ -217,8 +237,8 @@ namespace SOLNOTEC.Extensions
         }
         /// <summary>
         /// The event is chosen from isOn after the cloud call, not from the requested state, so a
-        /// change that failed to apply raises the opposite event. Indexes above 5 switch the plug
-        /// but raise no event.
+        /// change that failed to apply raises the event of the state the outlet kept. Indexes above
+        /// 5 switch the plug but raise no event.
         /// </summary>
         private void handlePlug(int plug, bool state)
         {

@@ -8,7 +8,6 @@ using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using SOLNOTEC.Device;
 using SOLNOTEC.Gateway;
 using SOLNOTEC.HomeAssistant.Platform;
-using SOLNOTEC.HomeAssistant.Protocol;
 
 namespace SOLNOTEC.Extensions
 {
@@ -23,6 +22,27 @@ namespace SOLNOTEC.Extensions
         private SOLNOTECKasa _cloud { get; set; } = null;
         private SOLNOTECKasaDevice _device { get; set; } = null;
         #endregion
+
+        /// <summary>
+        /// One tile for a cloud Switch, paired under the device id, the key the gateway sends its updates by.
+        /// </summary>
+        public KasaSwitchExtension(PlatformGateway owner, SOLNOTECKasa cloud, SOLNOTECKasaDevice device)
+        {
+            _owner = owner;
+            _cloud = cloud;
+            _device = device;
+            _platform = owner;
+            ID = device.ID;
+            Name = device.Name;
+            Desc = "Kasa Switch";
+            Manuf = "Kasa";
+            Model = "Kasa Switch";
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            establishAttributes();
+            establishProperties();
+        }
 
         #region [Virtual Parent Implementation]
         public void onKasaUpdate()
@@ -162,9 +182,9 @@ namespace SOLNOTEC.Extensions
             }
         }
         /// <summary>
-        /// The availability check names KasaLightExtension, not this class.
+        /// Offered only on dimmers.
         /// </summary>
-        [ProgrammableOperation("Switch Intensity"), IsSupported(nameof(KasaLightExtension), nameof(isDimmable))]
+        [ProgrammableOperation("Switch Intensity"), IsSupported(nameof(KasaSwitchExtension), nameof(isDimmable))]
         public void Intensity([Display("Intensity"), Unit(Unit.Percent), Default(100), Min(0), Max(100)] int intensity)
         {
             onConsole($"SOLNOTECKasa Switch Intensity: {intensity} L:{_isLicensed}");

@@ -23,6 +23,28 @@ namespace SOLNOTEC.Extensions
         private SOLNOTECKasa _cloud { get; set; } //Cloud object
         private SOLNOTECKasaLight _device { get; set; } //Device object
 
+        /// <summary>
+        /// One tile for a cloud Light (bulb or strip), paired under the device id, the key the gateway sends its
+        /// updates by. It drives the device's light; an offline device, whose state was never read, has none yet.
+        /// </summary>
+        public KasaLightExtension(PlatformGateway owner, SOLNOTECKasa cloud, SOLNOTECKasaDevice device)
+        {
+            _owner = owner;
+            _cloud = cloud;
+            _device = device.Lights.Count > 0 ? device.Lights[0] : new SOLNOTECKasaLight { Parent = device };
+            _platform = owner;
+            ID = device.ID;
+            Name = device.Name;
+            Desc = "Kasa Light";
+            Manuf = "Kasa";
+            Model = "Kasa Light";
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            establishAttributes();
+            establishProperties();
+        }
+
 
         //called by parent Gateway for update
         public void onKasaUpdate()
@@ -236,14 +258,16 @@ namespace SOLNOTEC.Extensions
 
         [ProgrammableOperation("Light HSV"), IsSupported("KasaLightExtension", "hasColor", OperationType.Method)]
         public void HSV(
-            [Display("Hue"), Unit(Unit.None), Default(120), Min(0), Max(240)] int hue,
-            [Display("Saturation"), Unit(Unit.None), Default(120), Min(0), Max(240)] int saturation,
-            [Display("Intensity"), Unit(Unit.None), Default(120), Min(0), Max(240)] int intensity)
+            [Display("Hue"), Unit(Unit.None), Default(120), Min(0), Max(359)] int hue,
+            [Display("Saturation"), Unit(Unit.None), Default(100), Min(0), Max(100)] int saturation,
+            [Display("Intensity"), Unit(Unit.None), Default(100), Min(0), Max(100)] int intensity)
         {
             onConsole($"SOLNOTECKasa Light HSV: {hue}:{saturation}:{intensity} L:{_isLicensed}");
             if (!_isLicensed) return;
-            // Unlike Hue and Sat, this does not update the stored _hue, _sat and _int, so a later
-            // Hue or Sat change sends the values from before this call.
+            // Kept, as in Hue and Sat, so a later Hue or Sat change sends these values.
+            _hue = hue;
+            _sat = saturation;
+            _int = intensity;
             _cloud.setLightColor(_device, hue, saturation, intensity);
             this.onUpdate();
         }

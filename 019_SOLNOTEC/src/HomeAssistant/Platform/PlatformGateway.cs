@@ -36,6 +36,7 @@ namespace SOLNOTEC.HomeAssistant.Platform
 
         private const string cUsername = "Username required for logging into the Kasa Cloud";
         private const string cPassword = "Password required for logging into the Kasa Cloud";
+        private const string cUrl      = "Address of the Kasa Cloud; leave as it is unless told otherwise.";
         private const string cPoll     = "Number of seconds between each poll which is required to keep CH in sync with the Kasa Cloud.  If set to zero, no polling will occur.";
         #endregion
 
@@ -47,6 +48,11 @@ namespace SOLNOTEC.HomeAssistant.Platform
         public event sendBool      onPlatformLicense;
         public event sendBool      onPlatformDebug;
         public event sendNothing   onPlatformDisconnect;
+
+        /// <summary>
+        /// The gateway contract's error message to every extension; this gateway raises none (its own onError logs).
+        /// </summary>
+        Action<string> IPlatform.onError { get; set; }
         #endregion
  
         #region Private Properties
@@ -137,6 +143,7 @@ namespace SOLNOTEC.HomeAssistant.Platform
             AddUserAttribute(UserAttributeType.StringEdit,    "kasaUsername"  , "Kasa Cloud Username"   , cUsername , true, UserAttributeRequiredForConnectionType.Option, UserAttributeDataType.String, _fillIns.getParameter("username", ""));
             AddUserAttribute(UserAttributeType.StringEdit,    "kasaPassword"  , "Kasa Cloud Password"   , cPassword , true, UserAttributeRequiredForConnectionType.Option, UserAttributeDataType.String, _fillIns.getParameter("password", ""));
             // Defaults to 60 seconds; zero turns polling off, as the description says.
+            AddUserAttribute(UserAttributeType.StringEdit,    "cloudUrl"      , "Kasa Cloud Address"    , cUrl      , true, UserAttributeRequiredForConnectionType.Option, UserAttributeDataType.String, SOLNOTECKasa.CloudUrl);
             AddUserAttribute(UserAttributeType.StringEdit,    "kasaPoll"      , "Polling Seconds"       , cPoll     , true, UserAttributeRequiredForConnectionType.Option, UserAttributeDataType.Ushort, _fillIns.getParameter("poll", "60"));
             // Marked required for connection, unlike the other fields, which are optional.
             AddUserAttribute(UserAttributeType.Label,         "licenseManager", "SOLNOTEC License Manager" , cManager  , true, UserAttributeRequiredForConnectionType.Yes   , UserAttributeDataType.String, "");
@@ -170,6 +177,7 @@ namespace SOLNOTEC.HomeAssistant.Platform
         private string _licenseKey     { get; set; }
         private string _kasaUsername   { get; set; }
         private string _kasaPassword   { get; set; }
+        private string _cloudUrl       { get; set; } = SOLNOTECKasa.CloudUrl;
 
         private void handleStrings(string key, string value)
         {
@@ -186,6 +194,9 @@ namespace SOLNOTEC.HomeAssistant.Platform
                     break;
                 case "kasaPassword":
                     _kasaPassword = value;
+                    break;
+                case "cloudUrl":
+                    _cloudUrl = value;
                     break;
             }
         }
@@ -232,7 +243,7 @@ namespace SOLNOTEC.HomeAssistant.Platform
 
                 // A failed login is logged, but enumeration still runs and Connected is still set
                 // to true.
-                if (!_device.Link(_kasaUsername, _kasaPassword, _kasaPoll))
+                if (!_device.Link(_kasaUsername, _kasaPassword, _kasaPoll, _cloudUrl))
                     onError("Startup Error");
 
                 foreach(SOLNOTECKasaDevice kasaDevice in _device.Devices)
