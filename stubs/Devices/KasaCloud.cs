@@ -102,7 +102,7 @@ namespace Devices
                     }
                     var token = Guid.NewGuid().ToString("N");
                     _tokens.Add(token);
-                    reply(context, 200, new JObject { ["error_code"] = 0, ["result"] = new JObject { ["accountId"] = "1", ["email"] = User, ["token"] = token } });
+                    reply(context, 200, new JObject { ["error_code"] = 0, ["result"] = new JObject { ["accountId"] = "1", ["email"] = User, ["countryCode"] = "US", ["token"] = token } });
                     return;
                 }
                 if (!_tokens.Contains(context.Request.QueryString["token"] ?? ""))
@@ -113,7 +113,7 @@ namespace Devices
                 switch (method)
                 {
                     case "getDeviceList":
-                        reply(context, 200, new JObject { ["error_code"] = 0, ["result"] = new JObject { ["deviceList"] = new JArray(_devices.Select(listed)) } });
+                        reply(context, 200, new JObject { ["error_code"] = 0, ["result"] = new JObject { ["deviceList"] = new JArray(_devices.Select(d => listed(d, Url))) } });
                         return;
                     case "passthrough":
                         var device = _devices.FirstOrDefault(d => d.Id == (string)request["params"]?["deviceId"]);
@@ -131,12 +131,13 @@ namespace Devices
             }
         }
 
-        static JObject listed(Plug d)
+        /// <summary>A device as the list gives it; its app server is this cloud.</summary>
+        static JObject listed(Plug d, string url)
         {
             return new JObject
             {
                 ["deviceType"] = d.Model.StartsWith("KL") ? "IOT.SMARTBULB" : "IOT.SMARTPLUGSWITCH", ["role"] = 0, ["fwVer"] = "1.0.0",
-                ["appServerUrl"] = "https://use1-wap.tplinkcloud.com", ["deviceRegion"] = "us-east-1", ["deviceId"] = d.Id,
+                ["appServerUrl"] = url, ["deviceRegion"] = "us-east-1", ["deviceId"] = d.Id,
                 ["deviceName"] = d.Model, ["deviceHwVer"] = "1.0", ["alias"] = d.Alias, ["deviceMac"] = d.Mac.Replace(":", ""),
                 ["oemId"] = "OEM" + d.Id, ["deviceModel"] = d.Model, ["hwId"] = "HW" + d.Id, ["fwId"] = "FW", ["isSameRegion"] = true,
                 ["status"] = d.Online ? 1 : 0,
