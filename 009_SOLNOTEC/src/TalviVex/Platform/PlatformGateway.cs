@@ -438,6 +438,9 @@ namespace SOLNOTEC.TalviVex.Platform
             base.Dispose();
 
             ((GatewayProtocol)Protocol).Dispose();
+
+            // The telnet link and its queues end with the driver, as on Disconnect.
+            _device.Dispose();
         }
         #endregion
 
