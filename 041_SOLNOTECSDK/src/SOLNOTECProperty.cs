@@ -98,6 +98,11 @@ namespace SOLNOTEC.SDK
                 onConsole?.Invoke($"SOLNOTECProperty {Name}:{getValue()}");
             }
         }
+        object ICPLLCProperty.Value
+        {
+            get { return Value; }
+            set { Value = value is T ? (T)value : (T)Convert.ChangeType(value, typeof(T)); }
+        }
         private DriverEntityValue? getValue(object o, EntityTypeLookup l) => getValue();
         private DriverEntityValue getValue()
         {

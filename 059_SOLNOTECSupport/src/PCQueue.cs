@@ -11,17 +11,21 @@ namespace SOLNOTEC.Support
     public class PCQueue<T>
     {
         public Action<T> onDequeued;
-        private readonly BlockingCollection<T> _queue = new BlockingCollection<T>();
+        private BlockingCollection<T> _queue = new BlockingCollection<T>();
         public Action<string> onConsole; //console object
         public Action<string, Exception> onException; //To be used as callback
         string _name { get; set; }
         Thread _thread { get; set; }
-        public PCQueue (string name)
+        public PCQueue (string name) : this(name, ThreadPriority.Normal, 0) { }
+
+        /// <summary>With a priority for the thread and, where max is above 0, a bound on the items waiting.</summary>
+        public PCQueue (string name, ThreadPriority priority, int max = 100)
         {
-            _name = name; 
+            _name = name;
+            if (max > 0) _queue = new BlockingCollection<T>(max);
             // The thread starts in the constructor. Take blocks until an item arrives, so handlers
             // set later still see later items.
-            _thread = new Thread(handleDequeue);  //Start handleDequeue thread
+            _thread = new Thread(handleDequeue) { Priority = priority };  //Start handleDequeue thread
             _thread.Start();
         }
         public void Stop()

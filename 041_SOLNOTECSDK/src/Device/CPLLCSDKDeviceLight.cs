@@ -5,7 +5,7 @@ using SOLNOTEC.Support;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using static SOLNOTEC.Definitions;
+using Definitions;
 
 
 namespace SOLNOTEC.SDK.Device
@@ -220,7 +220,7 @@ namespace SOLNOTEC.SDK.Device
         void establishLightTunableSetLevels()
         {
             onConsole?.Invoke($"{Device}[{_device.Name}] establishLightTunableSetLevels");
-            _owner.Actions["lightTunable:setLevels"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightTunable:setLevels");
+            _owner.Actions["lightTunable:setLevels"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightTunable:setLevels");
             _owner.Actions["lightTunable:setLevels"].AddParameter<double>("hue", null, "lightColor:hueRange", null, true, true);
             _owner.Actions["lightTunable:setLevels"].AddParameter<double>("saturation", "lightColor:saturationRange", null, null, true, true);
             _owner.Actions["lightTunable:setLevels"].AddParameter<double>("intensity", null, "lightDimmer:levelRange", null, true, true);
@@ -307,7 +307,7 @@ namespace SOLNOTEC.SDK.Device
 
 
             //SetSaturation
-            _owner.Actions["lightColor:setSaturation"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightColor:setSaturation");
+            _owner.Actions["lightColor:setSaturation"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightColor:setSaturation");
             _owner.Actions["lightColor:setSaturation"].AddParameter<double>("level", null, "lightColor:saturationRange");
             _owner.Actions["lightColor:setSaturation"].AddParameter<long>("transitionTime", null, null, null, true, true, "Milliseconds");
             _owner.Actions["lightColor:setSaturation"].Create(false, false);
@@ -334,7 +334,7 @@ namespace SOLNOTEC.SDK.Device
                 }
             };
             //SetHue
-            _owner.Actions["lightColor:setHue"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightColor:setHue");
+            _owner.Actions["lightColor:setHue"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightColor:setHue");
             _owner.Actions["lightColor:setHue"].AddParameter<double>("level", null, "lightColor:hueRange");
             _owner.Actions["lightColor:setHue"].AddParameter<long>("transitionTime", null, null, null, true, true, "Milliseconds");
             _owner.Actions["lightColor:setHue"].Create(false, false);
@@ -387,7 +387,7 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke($"{Device}[{_device.Name}] establishDimmable");
             _owner.Properties["lightDimmer:level"] = new SOLNOTECProperty<double>(_owner.Entity, "lightDimmer:level", "intensityRange");
-            _owner.Actions["lightDimmer:setLevel"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightDimmer:setLevel");
+            _owner.Actions["lightDimmer:setLevel"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightDimmer:setLevel");
             _owner.Actions["lightDimmer:setLevel"].AddParameter<double>("level", null, "levelRange");
             _owner.Actions["lightDimmer:setLevel"].AddParameter<long>("transitionTime", null, null, null, true, true, "Milliseconds");
             _owner.Actions["lightDimmer:setLevel"].Create(false, false);
@@ -412,7 +412,7 @@ namespace SOLNOTEC.SDK.Device
                     onException?.Invoke($"setIntensity", error);
                 }
             };
-            _owner.Actions["lightDimmer:raise"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightDimmer:raise");
+            _owner.Actions["lightDimmer:raise"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightDimmer:raise");
             _owner.Actions["lightDimmer:raise"].AddParameter<CommandFunction>("action");
             _owner.Actions["lightDimmer:raise"].Create(false, false);
             _owner.Actions["lightDimmer:raise"].onExecuted += (string a, IDictionary<string, DriverEntityValue> v) =>
@@ -444,7 +444,7 @@ namespace SOLNOTEC.SDK.Device
                     _timer?.Dispose();
                 }
             };
-            _owner.Actions["lightDimmer:lower"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightDimmer:lower");
+            _owner.Actions["lightDimmer:lower"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightDimmer:lower");
             _owner.Actions["lightDimmer:lower"].AddParameter<CommandFunction>("action");
             _owner.Actions["lightDimmer:lower"].Create(false, false);
             _owner.Actions["lightDimmer:lower"].onExecuted += (string a, IDictionary<string, DriverEntityValue> v) =>
@@ -561,7 +561,7 @@ namespace SOLNOTEC.SDK.Device
             tempRange = new DriverEntityValueRange((double)_device.Warm, (double)_device.Cool, (double)ctDelta);
             (_owner.Properties["emulatedColorTemperature"] as SOLNOTECProperty<DriverEntityValueRange>).Value = tempRange;
             _owner.Properties["lightEmulatedColorTemperature:level"] = new SOLNOTECProperty<long>(_owner.Entity, "lightEmulatedColorTemperature:level", "lightEmulatedColorTemperature:range", null, "Kelvin");
-            _owner.Actions["lightEmulatedColorTemperature:setLevel"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:setLevel");
+            _owner.Actions["lightEmulatedColorTemperature:setLevel"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:setLevel");
             _owner.Actions["lightEmulatedColorTemperature:setLevel"].AddParameter<long>("level", "lightEmulatedColorTemperature:range", null, null, false, false, "Kelvin");
             _owner.Actions["lightEmulatedColorTemperature:setLevel"].AddParameter<long>("transitionTime", null, null, null, true, true, "Milliseconds");
             _owner.Actions["lightEmulatedColorTemperature:setLevel"].Create(false, false);
@@ -574,7 +574,7 @@ namespace SOLNOTEC.SDK.Device
                 setTemperature(level, transitionTime);
             };
 
-            _owner.Actions["lightEmulatedColorTemperature:raise"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:raise");
+            _owner.Actions["lightEmulatedColorTemperature:raise"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:raise");
             _owner.Actions["lightEmulatedColorTemperature:raise"].AddParameter<CommandFunction>("action");
             _owner.Actions["lightEmulatedColorTemperature:raise"].Create(false, false);
             _owner.Actions["lightEmulatedColorTemperature:raise"].onExecuted += (string a, IDictionary<string, DriverEntityValue> v) =>
@@ -601,7 +601,7 @@ namespace SOLNOTEC.SDK.Device
                 }
             };
 
-            _owner.Actions["lightEmulatedColorTemperature:lower"] = new SOLNOTEC.Support.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:lower");
+            _owner.Actions["lightEmulatedColorTemperature:lower"] = new SOLNOTEC.SDK.SOLNOTECAction(_owner.Entity, "lightEmulatedColorTemperature:lower");
             _owner.Actions["lightEmulatedColorTemperature:lower"].AddParameter<CommandFunction>("action");
             _owner.Actions["lightEmulatedColorTemperature:lower"].Create(false, false);
             _owner.Actions["lightEmulatedColorTemperature:lower"].onExecuted += (string a, IDictionary<string, DriverEntityValue> v) =>

@@ -8,7 +8,6 @@ using SOLNOTEC.Support;
 
 namespace SOLNOTEC.SDK.Device
 {
-    using Data;
 
     /// <summary>
     /// Device comprised of non-latching buttons.
@@ -275,11 +274,7 @@ namespace SOLNOTEC.SDK.Device
 
                 // The online indicator is replaced on every call and defaults to true until
                 // licenseStateChanged reports otherwise.
-                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(
-                    source: _owner.Entity, displayName: "onlineIndicator:isOnline", displayDescription: null,
-                    submittedMinimumValue: null, submittedMaximumValue: null, defaultValue: null, 
-                    isReadOnly: false, isRequired: true, isValueEqualityRequiredForUpdate: false)
-                    { Value = true }; 
+                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(_owner.Entity, "onlineIndicator:isOnline") { Value = true };
 
                 // Enable Disable UI Support
                 _enabled?.establishProperties();

@@ -11,7 +11,6 @@ using SOLNOTEC.Support;
 
 namespace SOLNOTEC.SDK.Device
 {
-    using Data;
 
     /// <summary>
     /// Device comprised of non-latching buttons.
@@ -117,8 +116,7 @@ namespace SOLNOTEC.SDK.Device
                     var cName = $"Toggle {i:00}";
                     // pulse: true means each press sends a momentary pulse rather than a latched
                     // state. Green "On" and red "Off" are the two button faces.
-                    var tgl = new CPLLCSDKExtensionUIToggle(
-                        owner: _owner, page: cName, button: bActive, button2: bInactive, join: cJoin, pulse: true);
+                    var tgl = new CPLLCSDKExtensionUIToggle(_owner, cName, bActive, bInactive, cJoin, true);
 
                     _toggles.Add(tgl);
                     cJoin += 10;
@@ -292,11 +290,7 @@ namespace SOLNOTEC.SDK.Device
                 // Establish the Base Properties
                 _owner.Base.establishPropertiesMain();
 
-                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(
-                    source: _owner.Entity, displayName: "onlineIndicator:isOnline", displayDescription: null,
-                    submittedMinimumValue: null, submittedMaximumValue: null, defaultValue: null, 
-                    isReadOnly: false, isRequired: true, isValueEqualityRequiredForUpdate: false)
-                    { Value = true }; 
+                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(_owner.Entity, "onlineIndicator:isOnline") { Value = true };
 
                 // Enable Disable UI Support
                 _enabled?.establishProperties();

@@ -3,7 +3,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using System;
 using SOLNOTEC.BaseClass;
-using SOLNOTEC.Extension;
 using SOLNOTEC.SDK.Extension;
 using SOLNOTEC.Support;
 

@@ -12,7 +12,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 
 using SOLNOTEC.Support;
 using SOLNOTEC.BaseClass;
-using SOLNOTEC.Transport;
 
 namespace SOLNOTEC.SDK.Extension {
     public class CPLLCSDKExtensionBase : ReflectedAttributeDriverEntity, ICPLLCOwner {

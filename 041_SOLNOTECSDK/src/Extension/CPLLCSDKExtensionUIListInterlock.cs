@@ -167,10 +167,10 @@ public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIBase
 		onConsole?.Invoke($"CPLLCSDKXUIListButton[{_listType}] establishAttributes");
 		for (var i = 1; i < _number + 1; i++)
 		{
-			_owner.nd.addString(getMode(i), $"Mode {i:00} Descriptive Text", cText);
-			_owner.nd.addString(getIcon(i), $"Mode {i:00} Icon Text", cIcon);
+			_owner.nd.addString(getMode(i), $"Mode {i:00} Descriptive Text", cText, "");
+			_owner.nd.addString(getIcon(i), $"Mode {i:00} Icon Text", cIcon, "");
 		}
-		_owner.nd.addData<string>(ioSave);
+		_owner.nd.addData<string>(ioSave, "");
 	}
 	public override void retrieveAttributes()
 	{

@@ -1,5 +1,6 @@
 using SOLNOTEC.BaseClass;
 using Crestron.DeviceDrivers.SDK;
+using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel.ReflectedAttributes;
 using System;
@@ -38,6 +39,7 @@ namespace SOLNOTEC.SDK
     public interface ICPLLCProperty
     {
         string Name { get; set; }
+        object Value { get; set; }
         void Remove();
     }
 

@@ -121,6 +121,26 @@ namespace SOLNOTEC.License
             if (_isConnected) sendMessage(_id, "L", _sku, _key);
         }
 
+        /// <summary>A driver that takes no licence key (it has no licenseKey item) stops asking the licence manager.</summary>
+        public void ignoreLicense()
+        {
+            isLicensed = true;
+            _timer?.Dispose();
+            _ping?.Dispose();
+            _udp?.Dispose();
+            _ssdp?.Stop();
+        }
+
+        /// <summary>The installer changed the key: it is sent for a status check ("S") once connected.</summary>
+        public void Changed(string key)
+        {
+            onConsole?.Invoke(string.Format("LicenseClient Changed {0}:{1}:{2}:{3}", key, _sku, _id, _isConnected));
+            _ssdp.onException -= onException;
+            _ssdp.onException += onException;
+            _key = key;
+            if (_isConnected) sendMessage(_id, "S", _sku, _key);
+        }
+
         public void Dispose()
         {
             onConsole?.Invoke("LicenseClient Stop");

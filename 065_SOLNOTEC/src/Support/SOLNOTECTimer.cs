@@ -10,18 +10,22 @@ namespace SOLNOTEC.Support
 
         public delegate void onElapsed();
 
-        public SOLNOTECTimer(onElapsed callback, double seconds, bool autoReset = false)
+        public SOLNOTECTimer(onElapsed callback, double seconds, bool autoReset = false, bool ms = false)
         {
-            _timer = new Timer(seconds * 1000);
+            if (seconds == 0) return;
+
+            _timer = ms ? new Timer(seconds) : new Timer(seconds * 1000);
             _timer.Enabled = true;
             _timer.AutoReset = autoReset;
             _timer.Elapsed += (s, a) => { callback?.Invoke(); };
             _timer.Start();
         }
 
-        public SOLNOTECTimer(double seconds, bool autoReset = false)
+        public SOLNOTECTimer(double seconds, bool autoReset = false, bool ms = false)
         {
-            _timer = new Timer(seconds * 1000);
+            if (seconds == 0) return;
+
+            _timer = ms ? new Timer(seconds) : new Timer(seconds * 1000);
             _timer.Enabled = true;
             _timer.AutoReset = autoReset;
             _timer.Elapsed += (s, a) => { onTimedout?.Invoke(); };

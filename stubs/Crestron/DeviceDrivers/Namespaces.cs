@@ -1,0 +1,8 @@
+// Stand-in for Crestron's DeviceDrivers SDK: namespaces the parts import and take nothing from; each holds one internal
+// marker so the import resolves.
+namespace Crestron.DeviceDrivers.EntityModel.Definition { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.EntityModel.ReflectedAttributes { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Attribute { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Component { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
