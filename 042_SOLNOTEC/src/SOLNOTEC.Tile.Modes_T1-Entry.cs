@@ -1,5 +1,6 @@
 using Crestron.SimplSharp;                                  // For Basic SIMPL# Classes
 using Crestron.DeviceDrivers.EntityModel;
+using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.SDK.Extension;
 using Definitions;

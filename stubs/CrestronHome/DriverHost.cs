@@ -65,7 +65,7 @@ namespace CrestronHome
             return new DriverHost(candidates[0]);
         }
 
-        static string RootFolder
+        internal static string RootFolder
         {
             get
             {

@@ -37,6 +37,8 @@ namespace CrestronHome
                 return 2;
             }
             var settings = args.Length > 1 ? ReadSettings(args[1]) : new Dictionary<string, string>();
+            var entryPoint = EntityHost.EntryPointOf(args[0]);
+            if (entryPoint != null) return EntityHost.Run(entryPoint, settings);
             var host = DriverHost.Load(args[0]);
             Console.WriteLine("loaded " + host.Driver.GetType().FullName);
             host.Start(settings);

@@ -6,7 +6,7 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtension : CPLLCSDKExtensionBase
     {
-        internal SOLNOTEC.License.LicenseKey _license { get; set; } = new License.LicenseKey(System.Reflection.Assembly.GetExecutingAssembly(), 60);
+        protected internal SOLNOTEC.License.LicenseKey _license { get; set; } = new License.LicenseKey(System.Reflection.Assembly.GetExecutingAssembly(), 60);
         internal SOLNOTEC.Support.SOLNOTECLogger _logger { get; set; } = new Support.SOLNOTECLogger();
         /// <summary>
         /// Any exception during setup is routed to onException instead of escaping, so the driver

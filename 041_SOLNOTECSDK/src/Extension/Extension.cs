@@ -145,6 +145,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             _sdk.updateUI();
         }
+
+        public override void licenseStateChanged(bool state)
+        {
+            _sdk.licenseStateChanged(state);
+        }
     }
 
     /// <summary>

@@ -158,7 +158,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         readonly ApplyConfigurationItemValuesFunc _apply;
 
         public DelegateDataDrivenConfigurationController(DataDrivenConfigurationControllerArgs args, ApplyConfigurationItemValuesFunc apply,
-            Action<object> setTransport, Action unsetTransport) : base(args)
+            Action<object> setTransport = null, Action unsetTransport = null) : base(args)
         {
             _apply = apply;
         }

@@ -11,6 +11,11 @@ namespace SOLNOTEC.SDK.Extension
 {
     public partial class Extension
     {
+        /// <summary>The base's configuration reader and licence client, under the names this tile uses.</summary>
+        private CPLLCIO cplio { get => nd; set => nd = value; }
+        private SOLNOTEC.License.LicenseKey cplssdp => _license;
+        private Action<string> onLog => onConsole;
+
         /// <summary>
         /// One configured mode slot; Number runs from 1 to 10 and matches the attribute suffix.
         /// </summary>

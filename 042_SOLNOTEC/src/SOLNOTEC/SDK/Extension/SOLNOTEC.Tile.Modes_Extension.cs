@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.SimplSharp;
+using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 using Crestron.DeviceDrivers.EntityModel;
@@ -98,7 +99,7 @@ namespace SOLNOTEC.SDK.Extension
                 cplio.onException += onException;
                 cplio.addStep("Modes");
                 cplio.addLM("LM003MULTI");
-                cplio.addScreen(onui: false, ontile: true, onui_show_detail: false);
+                cplio.addScreen(false, true, false);
                 cplio.addFeedback(false);
                 cplio.addClick(true);
                 cplio.addTileOnly(false);
@@ -138,6 +139,10 @@ namespace SOLNOTEC.SDK.Extension
                 // The selection property holds the chosen mode's name as a string, while its
                 // configuration data is a long.
                 Properties[$"SOLNOTEC_SDK_Modes"] = new SOLNOTECProperty<string>(this, $"SOLNOTEC_SDK_Modes");
+                Properties["SOLNOTEC_SDK_Modes_INFO"] = new SOLNOTECProperty<string>(this, "SOLNOTEC_SDK_Modes_INFO");
+                Properties["SOLNOTEC_SDK_ADVANCED"] = new SOLNOTECProperty<string>(this, "SOLNOTEC_SDK_ADVANCED");
+                Properties["RTSProject"] = new SOLNOTECProperty<string>(this, "RTSProject");
+                Properties["SOLNOTEC_EnableDisable"] = new SOLNOTECProperty<bool>(this, "SOLNOTEC_EnableDisable");
                 for (int i = 1; i < 11; i++)
                 {
                     Properties[$"SOLNOTEC_SDK_Mode{i}_Name"] = new SOLNOTECProperty<string>(this, $"SOLNOTEC_SDK_Mode{i}_Name");
@@ -170,7 +175,7 @@ namespace SOLNOTEC.SDK.Extension
                     // A null index becomes an empty string so the action still gets a label.
                     SOLNOTECAction.SQ(this, Actions, $"SelectMode{item.Number}", item.Index ?? string.Empty).onExecuted += (_, __) => { onSelected(item.Number); };
                     // The UI payload is logged before the selection runs.
-                    SOLNOTECAction.UI(this, Actions, $"{item.Number}").onExecuted += (_, __) => { onLog.Invoke(__["UI"].ToString()); onSelected(item.Number); };
+                    SOLNOTECAction.UI(this, Actions, $"{item.Number}").onExecuted += (_, __) => { if (__.ContainsKey("UI")) onLog.Invoke(__["UI"].ToString()); onSelected(item.Number); };
                 }
             }
         }
