@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Crestron.RAD.Common.BasicDriver;
+using CrestronHome;
+using SOLNOTEC.License;
+using Xunit;
+
+public class ListOfTogglesTests
+{
+    static EntityHost start(Dictionary<string, string> items = null, string settings = null)
+    {
+        ABasicDriver.SettingsDirectory = settings ?? TestSupport.NewSettingsDirectory();
+        var host = new EntityHost(typeof(EntryPoint));
+        host.Start(items ?? new Dictionary<string, string> { { "bu100", "Lamp" } });
+        return host;
+    }
+
+    static string[] eventsAfter(EntityHost host, int count) => host.Events.Skip(count).ToArray();
+
+    [Fact]
+    public void ConfigurationBuildsTheToggleTileAndItsUi()
+    {
+        var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "tileIcon", "icLightOn" }, { "pageHeader", "Garden" } });
+        Assert.Empty(host.Errors);
+        Assert.Equal("icLightOn", host.Prop("mainIcon"));
+        Assert.Equal("Garden", host.Prop("mainTitle"));
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+        Assert.Contains("<layout id=\"tg100\" title=\"Lamp\"", host.Ui());
+        Assert.NotNull(host.Entity.GetCommand("setBu101"));
+    }
+
+    [Fact]
+    public void ToggleWithoutDescriptionStaysOffTheTile()
+    {
+        var host = start();
+        Assert.Null(host.Entity.GetCommand("setBu111"));
+        Assert.DoesNotContain("tg110", host.Ui());
+    }
+
+    [Fact]
+    public void OnOffAndToggleSwitchTheRelayAndRaiseEvents()
+    {
+        var host = start();
+        var count = host.Events.Count;
+        host.Do("setBu101");
+        Assert.Equal("Lamp (On)", host.Prop("bu100L"));
+        host.Do("ooLampTog");
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+        Assert.Contains("bu101: Lamp is On", eventsAfter(host, count));
+        Assert.Equal("bu102: Lamp is Off", host.Events.Last());
+    }
+
+    [Fact]
+    public void RelayStateIsSavedAndRestored()
+    {
+        var settings = TestSupport.NewSettingsDirectory();
+        start(settings: settings).Do("setBu101");
+        var again = start(new Dictionary<string, string>(), settings);
+        Assert.Equal("Lamp (On)", again.Prop("bu100L"));
+    }
+
+    [Fact]
+    public void AutoOffSwitchesOnAndCountsDown()
+    {
+        var host = start();
+        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
+        Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:0")));
+        Assert.StartsWith("Off in 00:0", host.Prop("tg100S"));
+    }
+
+    [Fact]
+    public void FeedbackCommandsSetTheState()
+    {
+        var host = start();
+        host.Do("fb105on");
+        Assert.Equal("Lamp (On)", host.Prop("bu100L"));
+        host.Do("fb105off");
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+    }
+
+    [Fact]
+    public void DisabledTileIgnoresSwitchingAndStaysDisabledAfterRestart()
+    {
+        var settings = TestSupport.NewSettingsDirectory();
+        var host = start(settings: settings);
+        host.Do("disabled");
+        Assert.Equal("disableThis: Extension Disabled", host.Events.Last());
+        host.Do("setBu101");
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+        var again = start(new Dictionary<string, string>(), settings);
+        again.Do("setBu101");
+        Assert.Equal("Lamp (Off)", again.Prop("bu100L"));
+        again.Do("enabled");
+        again.Do("setBu101");
+        Assert.Equal("Lamp (On)", again.Prop("bu100L"));
+    }
+
+    [Fact]
+    public void PinUnlocksOnlyWithTheRightCodeAfterClear()
+    {
+        var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "uiInitialPin", "1234" } });
+        Assert.Equal("pinLocked: Pin Locked", host.Events.Last());
+        foreach (var digit in "1235") host.Do("kp010", new Dictionary<string, string> { { "args", digit.ToString() } });
+        host.Do("bu012");
+        Assert.Equal("pinLocked: Pin Locked", host.Events.Last());
+        Assert.Equal("True", host.Prop("pin010V"));
+        host.Do("kp010", new Dictionary<string, string> { { "args", "10" } });
+        foreach (var digit in "1234") host.Do("kp010", new Dictionary<string, string> { { "args", digit.ToString() } });
+        host.Do("bu012");
+        Assert.Equal("pinUnlocked: Pin UnLocked", host.Events.Last());
+        Assert.Equal("False", host.Prop("pin010V"));
+    }
+
+    [Fact]
+    public void ExpiredLicenceShowsOfflineAndRefusesSwitching()
+    {
+        var host = start();
+        var license = (LicenseKey)host.Entity.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Entity);
+        license.isLicensed = false;
+        license.onLicensed();
+        Assert.Equal("False", host.Prop("onlineIndicator:isOnline"));
+        host.Do("setBu101");
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+    }
+}
