@@ -275,6 +275,20 @@ namespace SOLNOTEC.SDK
             return actions[name];
         }
 
+        // the same quick extensions on an owner: its entity and its actions
+        public static SOLNOTECAction SQ(ICPLLCOwner owner, string name, string friendly) => SQ(owner.Entity, owner.Actions, name, friendly);
+
+        public static SOLNOTECAction UI(ICPLLCOwner owner, string name) => UI(owner.Entity, owner.Actions, name);
+
+        public static SOLNOTECAction newAction(ICPLLCOwner owner, string name, string friendly = null, bool prog = false) => newAction(owner.Entity, owner.Actions, name, friendly, prog);
+
+        public static SOLNOTECAction set<T>(ICPLLCOwner owner, string name) => set<T>(owner.Entity, owner.Actions, name);
+
+        public static SOLNOTECAction get<T>(ICPLLCOwner owner, string name, string friendlyName, string param, string units = null, string range = null, string availableValues = null)
+            => get<T>(owner.Entity, owner.Actions, name, friendlyName, param, units, range, availableValues);
+
+        public static void Remove(ICPLLCOwner owner, string name) => Remove(owner.Entity, owner.Actions, name);
+
         // quick remove extension
         public static void Remove(ReflectedAttributeDriverEntity entity,
             Dictionary<string, SOLNOTECAction> actions, string name)

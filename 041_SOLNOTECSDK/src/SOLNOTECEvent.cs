@@ -72,6 +72,8 @@ namespace SOLNOTEC.SDK
             _entity.RemoveEvent(name);
         }
 
+        public static void Remove(ICPLLCOwner owner, string name) => Remove(owner.Entity, owner.Events, name);
+
         // quick remove extension
         public static void Remove(ReflectedAttributeDriverEntity entity,
             Dictionary<string, SOLNOTECEvent> events, string name)

@@ -23,6 +23,9 @@ namespace SOLNOTEC.SDK.Extension
         public bool active { get; set; }
         public bool hasNavigation { get; set; }
         public bool noAttributes { get; set; }
+        public string actionParameters { get; set; } = "";
+        public string navigationParameters { get; set; } = "";
+        public bool hasStatusIcon { get; set; }
 
         public override string ToString()
         {

@@ -30,8 +30,8 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishProperties()
         {
             onConsole?.Invoke($"{UIX}[{_type}] establishProperties");
-            _owner.Properties[caUIEnable] = new SOLNOTECProperty<bool>(_owner, caUIEnable);
-            _owner.Properties[caUIVisible] = new SOLNOTECProperty<bool>(_owner, caUIVisible);
+            _owner.Properties[caUIEnable] = new SOLNOTECProperty<bool>(_owner.Entity, caUIEnable);
+            _owner.Properties[caUIVisible] = new SOLNOTECProperty<bool>(_owner.Entity, caUIVisible);
         }
 
         public override void establishAttributes()

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SOLNOTEC.Support;
-using SOLNOTEC.Extension;
 using SOLNOTEC.BaseClass;
 using System.Threading;
 

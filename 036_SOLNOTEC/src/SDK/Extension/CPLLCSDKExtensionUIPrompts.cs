@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.Support;
-using SOLNOTEC.Extension;
 using SOLNOTEC.BaseClass;
-using static SOLNOTEC.BaseClass.SOLNOTECBaseRPC;
 
 namespace SOLNOTEC.SDK.Extension
 {

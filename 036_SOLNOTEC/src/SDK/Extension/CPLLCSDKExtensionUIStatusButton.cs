@@ -91,32 +91,32 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishProperties()
         {
             onConsole?.Invoke("CPLLCSDKXUIStatusButton[" + _type + "] [" + Value.id + "] establishProperties");
-            _owner.Properties[prLabel()] = new SOLNOTECProperty<string>(_owner, prLabel());
-            _owner.Properties[prStatus()] = new SOLNOTECProperty<string>(_owner, prStatus());
-            _owner.Properties[prEnable()] = new SOLNOTECProperty<bool>(_owner, prEnable(), null, null, null, null, false, true);
-            _owner.Properties[prVisible()] = new SOLNOTECProperty<bool>(_owner, prVisible(), null, null, null, null, false, true);
+            _owner.Properties[prLabel()] = new SOLNOTECProperty<string>(_owner.Entity, prLabel());
+            _owner.Properties[prStatus()] = new SOLNOTECProperty<string>(_owner.Entity, prStatus());
+            _owner.Properties[prEnable()] = new SOLNOTECProperty<bool>(_owner.Entity, prEnable(), null, null, null, null, false, true);
+            _owner.Properties[prVisible()] = new SOLNOTECProperty<bool>(_owner.Entity, prVisible(), null, null, null, null, false, true);
             if (Value.hasStatusIcon)
             {
-                _owner.Properties[prStatusIcon()] = new SOLNOTECProperty<string>(_owner, prStatusIcon());
+                _owner.Properties[prStatusIcon()] = new SOLNOTECProperty<string>(_owner.Entity, prStatusIcon());
             }
-            _owner.Properties[prButtonLabel()] = new SOLNOTECProperty<string>(_owner, prButtonLabel());
+            _owner.Properties[prButtonLabel()] = new SOLNOTECProperty<string>(_owner.Entity, prButtonLabel());
             if (Value.hasAction)
             {
-                _owner.Properties[prButtonAction()] = new SOLNOTECProperty<string>(_owner, prButtonAction());
+                _owner.Properties[prButtonAction()] = new SOLNOTECProperty<string>(_owner.Entity, prButtonAction());
                 // The parameter property exists only when parameters were supplied. createUI
                 // checks the same condition, so the layout never names a key that was not
                 // registered.
                 if (!string.IsNullOrEmpty(Value.actionParameters))
                 {
-                    _owner.Properties[prActionP()] = new SOLNOTECProperty<string>(_owner, prActionP());
+                    _owner.Properties[prActionP()] = new SOLNOTECProperty<string>(_owner.Entity, prActionP());
                 }
             }
             if (Value.hasNavigation)
             {
-                _owner.Properties[prNavigation()] = new SOLNOTECProperty<string>(_owner, prNavigation());
+                _owner.Properties[prNavigation()] = new SOLNOTECProperty<string>(_owner.Entity, prNavigation());
                 if (!string.IsNullOrEmpty(Value.navigationParameters))
                 {
-                    _owner.Properties[prNavigationP()] = new SOLNOTECProperty<string>(_owner, prNavigationP());
+                    _owner.Properties[prNavigationP()] = new SOLNOTECProperty<string>(_owner.Entity, prNavigationP());
                 }
             }
         }
@@ -192,7 +192,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 string feedback = CPLLCSDKUIX.cleanIt(Value.uiFeedback);
                 string eventLabel = _device.coverType + (usePress ? "" : " is") + " " + feedback + (usePress ? " Pressed" : "");
-                _owner.Events[Value.id] = new SOLNOTECEvent(_owner, ceEvent(), eventLabel, true);
+                _owner.Events[Value.id] = new SOLNOTECEvent(_owner.Entity, ceEvent(), eventLabel, true);
             }
         }
 

@@ -1,4 +1,3 @@
-using SOLNOTEC.SDK.Base;
 using Crestron.SimplSharp;
 using System;
 
@@ -52,15 +51,15 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("CPLLCSDKXUIDisplayText  establishProperties");
             // Label, enabled and visible properties are always registered, whatever flags createUI
             // later receives.
-            _owner.Properties[prText] = new SOLNOTECProperty<string>(_owner, prText);
-            _owner.Properties[prEnable] = new SOLNOTECProperty<Boolean>(_owner, prEnable);
-            _owner.Properties[prVisible] = new SOLNOTECProperty<Boolean>(_owner, prVisible);
+            _owner.Properties[prText] = new SOLNOTECProperty<string>(_owner.Entity, prText);
+            _owner.Properties[prEnable] = new SOLNOTECProperty<Boolean>(_owner.Entity, prEnable);
+            _owner.Properties[prVisible] = new SOLNOTECProperty<Boolean>(_owner.Entity, prVisible);
 
             // Line properties exist only up to the line count given at construction; 0 registers
             // none and anything above 3 acts as 3.
-            if (_lines > 0) { _owner.Properties[prLine1] = new SOLNOTECProperty<string>(_owner, prLine1); }
-            if (_lines > 1) { _owner.Properties[prLine2] = new SOLNOTECProperty<string>(_owner, prLine2); }
-            if (_lines > 2) { _owner.Properties[prLine3] = new SOLNOTECProperty<string>(_owner, prLine3); }
+            if (_lines > 0) { _owner.Properties[prLine1] = new SOLNOTECProperty<string>(_owner.Entity, prLine1); }
+            if (_lines > 1) { _owner.Properties[prLine2] = new SOLNOTECProperty<string>(_owner.Entity, prLine2); }
+            if (_lines > 2) { _owner.Properties[prLine3] = new SOLNOTECProperty<string>(_owner.Entity, prLine3); }
         }
 
         public void establishActions(Boolean usePress = true, Boolean hasActions = true, Boolean ignoreType = false)

@@ -137,16 +137,16 @@ namespace SOLNOTEC.SDK.Extension
             else if (min is double) r = new DriverEntityValueRange((double)(object)min, (double)(object)max, (double)(object)step);
 
             // create range property
-            _owner.Properties[prSliderRange] = new SOLNOTECProperty<DriverEntityValueRange>(_owner, prSliderRange, null, null, null, null, false, true);
+            _owner.Properties[prSliderRange] = new SOLNOTECProperty<DriverEntityValueRange>(_owner.Entity, prSliderRange, null, null, null, null, false, true);
             ((SOLNOTECProperty<DriverEntityValueRange>)_owner.Properties[prSliderRange]).Value = r;
 
             // create other properties
-            _owner.Properties[prSliderValue] = new SOLNOTECProperty<T>(_owner, prSliderValue, prSliderRange, null, null, null, false, true);
-            _owner.Properties[prSliderToggle] = new SOLNOTECProperty<bool>(_owner, prSliderToggle, null, null, null, null, false, true);
-            _owner.Properties[prSliderEnable] = new SOLNOTECProperty<bool>(_owner, prSliderEnable, null, null, null, null, false, true);
-            _owner.Properties[prSliderVisible] = new SOLNOTECProperty<bool>(_owner, prSliderVisible, null, null, null, null, false, true);
-            _owner.Properties[prSliderLabel] = new SOLNOTECProperty<string>(_owner, prSliderLabel, null, null, null, null, false, true);
-            _owner.Properties[prSliderSecondary] = new SOLNOTECProperty<string>(_owner, prSliderSecondary, null, null, null, null, false, true);
+            _owner.Properties[prSliderValue] = new SOLNOTECProperty<T>(_owner.Entity, prSliderValue, prSliderRange, null, null, null, false, true);
+            _owner.Properties[prSliderToggle] = new SOLNOTECProperty<bool>(_owner.Entity, prSliderToggle, null, null, null, null, false, true);
+            _owner.Properties[prSliderEnable] = new SOLNOTECProperty<bool>(_owner.Entity, prSliderEnable, null, null, null, null, false, true);
+            _owner.Properties[prSliderVisible] = new SOLNOTECProperty<bool>(_owner.Entity, prSliderVisible, null, null, null, null, false, true);
+            _owner.Properties[prSliderLabel] = new SOLNOTECProperty<string>(_owner.Entity, prSliderLabel, null, null, null, null, false, true);
+            _owner.Properties[prSliderSecondary] = new SOLNOTECProperty<string>(_owner.Entity, prSliderSecondary, null, null, null, null, false, true);
         }
 
         public override void establishActions(bool useSQ = false)

@@ -87,15 +87,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("CPLLCSDKXUIToggleSwitch[" + _switchType + "] establishProperties");
             _owner.Properties[prSwitchLabel] =
-                new SOLNOTECProperty<string>(_owner, prSwitchLabel);
+                new SOLNOTECProperty<string>(_owner.Entity, prSwitchLabel);
             _owner.Properties[prSwitchValue] =
-                new SOLNOTECProperty<bool>(_owner, prSwitchValue);
+                new SOLNOTECProperty<bool>(_owner.Entity, prSwitchValue);
             _owner.Properties[prSwitchSecondary] =
-                new SOLNOTECProperty<string>(_owner, prSwitchSecondary);
+                new SOLNOTECProperty<string>(_owner.Entity, prSwitchSecondary);
             _owner.Properties[prSwitchEnable] =
-                new SOLNOTECProperty<bool>(_owner, prSwitchEnable);
+                new SOLNOTECProperty<bool>(_owner.Entity, prSwitchEnable);
             _owner.Properties[prSwitchVisible] =
-                new SOLNOTECProperty<bool>(_owner, prSwitchVisible);
+                new SOLNOTECProperty<bool>(_owner.Entity, prSwitchVisible);
         }
 
         public override void establishActions(bool useSQ = false)

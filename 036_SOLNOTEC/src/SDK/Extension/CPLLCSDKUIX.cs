@@ -1,5 +1,4 @@
 using SOLNOTEC.BaseClass;
-using SOLNOTEC.Base;
 
 namespace SOLNOTEC.SDK.Extension
 {
