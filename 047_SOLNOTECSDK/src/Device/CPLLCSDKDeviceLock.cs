@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Crestron.DeviceDrivers.EntityModel;
+using Crestron.DeviceDrivers.EntityModel.Attributes;
+using Crestron.DeviceDrivers.EntityModel.Binding;
+using Crestron.DeviceDrivers.EntityModel.Communications;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Support;
+using static SOLNOTEC.Definitions;
 
 namespace SOLNOTEC.SDK.Device
 {
