@@ -90,8 +90,9 @@ namespace CrestronHome
         /// <summary>The saved values, then the settings given, become the items' values; then every step is applied.</summary>
         public void Start(IDictionary<string, string> settings = null)
         {
+            // A saved item the driver no longer declares is passed over.
             if (File.Exists(file))
-                foreach (var kv in Program.ReadSettings(file)) Set(kv.Key, kv.Value);
+                foreach (var kv in Program.ReadSettings(file).Where(kv => Items.Any(i => i.Id == kv.Key))) Set(kv.Key, kv.Value);
             if (settings != null)
                 foreach (var kv in settings) Set(kv.Key, kv.Value);
             Apply();

@@ -1352,12 +1352,11 @@ namespace SOLNOTEC.SDK.Extension {
             // pinKeypress is built directly so it can take an args parameter; the other PIN
             // actions are plain UI actions.
             Actions["pinKeypress"] = new SOLNOTECAction(this, "pinKeypress", "pinKeypress");
-            Actions["pinKeypress"].AddParameter<string[]>("args", null, null, null, false, false);
+            Actions["pinKeypress"].AddParameter<long>("args", null, null, null, false, false);
             Actions["pinKeypress"].Create(false, false);
             Actions["pinKeypress"].onExecuted += (_, v) => {
                 try {
-                    // The parameter is declared as a string array but read as a long; a read that
-                    // throws is caught below and logged, leaving the entered code unchanged.
+                    // A read that throws is caught below and logged, leaving the entered code unchanged.
                     var s = v["args"].GetValue<long>();
 
                     onConsole(string.Format("CPLLCSDKExtensionBase keypress {0}", isLicensed));

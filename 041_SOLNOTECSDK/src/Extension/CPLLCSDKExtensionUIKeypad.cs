@@ -69,23 +69,22 @@ namespace SOLNOTEC.SDK.Extension
 
 
             // set actions 
-            SOLNOTECAction.Remove(_owner.Entity,_owner.Actions, caUiCommand);
+            SOLNOTECAction.Remove(_owner.Entity,_owner.Actions, caCommand);
 
-            _owner.Actions["pinKeypress"] = new SOLNOTECAction(
+            _owner.Actions[caCommand] = new SOLNOTECAction(
                  _owner.Entity,
                  caCommand,
                  caCommand);
 
-            _owner.Actions["pinKeypress"].AddParameter<string[]>("args");
-            _owner.Actions["pinKeypress"].Create();
+            _owner.Actions[caCommand].AddParameter<long>("args");
+            _owner.Actions[caCommand].Create();
 
-            _owner.Actions["pinKeypress"].onExecuted += (a, v) =>
+            _owner.Actions[caCommand].onExecuted += (a, v) =>
             {
                 try
                 {
 
 
-                    // The parameter is declared as string[] but is read as a long.
                     long key = v["args"].GetValue<long>();
                     onConsole?.Invoke($"{UIX}[{_keypadType}] keypress {key} {_owner.isLicensed}");
 

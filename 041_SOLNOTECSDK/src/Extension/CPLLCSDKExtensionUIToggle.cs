@@ -243,7 +243,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 _owner.nd.addBoolean(getClick(), "Tile Clickable", _clickT, false, true, false);
                 _owner.nd.addBoolean(getAuto(), "Auto Enabled", _auto, false, true, false);
-                _owner.nd.addBoolean(getFeed(), "Only Disable Feedback ", _feed, false, true, false);
+                _owner.nd.addBoolean(getFeed(), "Only Display Feedback ", _feed, false, true, false);
             }
 
             _relay?.establishAttributes(true);
