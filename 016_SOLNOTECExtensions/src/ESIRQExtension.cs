@@ -54,6 +54,8 @@ namespace SOLNOTEC.Extensions
 
                 _values.Add("licenseKey", "");
                 _values.Add("isVisible", true);
+                AddUserAttribute(UserAttributeType.Property, "licenseKey", "License Key", "License key for this processor", true, UserAttributeRequiredForConnectionType.None, UserAttributeDataType.String, _values.Value<string>("licenseKey"));
+                AddUserAttribute(UserAttributeType.Property, "isVisible", "Show in Room", "Checked to show the tile on the room page", true, UserAttributeRequiredForConnectionType.None, UserAttributeDataType.Boolean, _values.Value<bool>("isVisible").ToString().ToLower());
 
                 _properties["mainIcon"] = CreateProperty<string>(new PropertyDefinition("mainIcon", "", DevicePropertyType.STRING));
                 _properties["mainStatus"] = CreateProperty<string>(new PropertyDefinition("mainStatus", "", DevicePropertyType.STRING));
@@ -262,6 +264,8 @@ namespace SOLNOTEC.Extensions
                 // replies from the device are ignored.
                 DeviceProtocol =
                 new Protocol(ConnectionTransport, 1);
+                ((Protocol)DeviceProtocol).onStringChanged += handleLicenseKey;
+                ((Protocol)DeviceProtocol).onBoolChanged += handleIsVisible;
 
                 // Any failure here is logged and swallowed, which leaves ConnectionTransport
                 // unset; sendTx would then fail on the first command.
