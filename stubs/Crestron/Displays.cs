@@ -36,6 +36,7 @@ namespace Crestron.RAD.DeviceTypes.Display
         public byte Id { get; protected set; } = 1;
         public DriverDefinition DriverData { get; }
         public ComPortSpec ComSpec => DriverData.ComSpec;
+        public int Port => DriverData.Port;
         public ATransportDriver ConnectionTransport { get; set; }
         public ADisplayProtocol DisplayProtocol { get; set; }
 

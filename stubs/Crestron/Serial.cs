@@ -81,6 +81,8 @@ namespace Crestron.RAD.Common.Transports
         public Dictionary<CommonCommandGroupType, Dictionary<string, string>> Feedback { get; set; } = new Dictionary<CommonCommandGroupType, Dictionary<string, string>>();
         /// <summary>How often the power-on polling sequence is sent while the device is on.</summary>
         public int PollingIntervalMs { get; set; } = 3000;
+        /// <summary>A TCP driver's port on its device (ITcp.Port).</summary>
+        public int Port { get; set; }
 
         public static DriverDefinition Load(Type driver)
         {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Net;
 using System.Reflection;
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.Enums;
@@ -32,6 +33,8 @@ namespace CrestronHome
 
         /// <summary>For a serial driver (ISerialComport): the COM port the host gave it.</summary>
         public ComPort ComPort { get; private set; }
+        /// <summary>For a TCP driver (ITcp): the address the host gave it.</summary>
+        public IPEndPoint TcpAddress { get; private set; }
         public string UiFolder { get; }
 
         /// <summary>For a device a gateway paired: what the gateway reports of it.</summary>
@@ -67,7 +70,7 @@ namespace CrestronHome
             var dll = part.EndsWith(".dll") ? part : Path.Combine(RootFolder, part, "bin", "Debug", "net472", part + ".dll");
             var asm = Assembly.LoadFrom(dll);
             var candidates = asm.GetTypes().Where(t => t.IsPublic && !t.IsAbstract
-                && (typeof(AExtensionDevice).IsAssignableFrom(t) || typeof(AGateway).IsAssignableFrom(t) || typeof(ISerialComport).IsAssignableFrom(t))
+                && (typeof(AExtensionDevice).IsAssignableFrom(t) || typeof(AGateway).IsAssignableFrom(t) || typeof(ISerialComport).IsAssignableFrom(t) || typeof(ITcp).IsAssignableFrom(t))
                 && t.GetConstructor(Type.EmptyTypes) != null && (className == null || t.Name == className)).ToList();
             if (candidates.Count == 0) throw new InvalidOperationException("No entry class in " + dll);
             return new DriverHost(candidates[0]);
@@ -113,6 +116,18 @@ namespace CrestronHome
                 ComPort = ComPort.Parse(address);
                 ComPort.SetComPortSpec(serial.ComSpec);
                 serial.Initialize(ComPort);
+            }
+            // A TCP driver gets its device's address first: the host setting tcpAddress ("port" or "host:port"; without
+            // it, 127.0.0.1 at the driver's own port).
+            var tcp = Driver as ITcp;
+            if (tcp != null && TcpAddress == null)
+            {
+                string address = null;
+                settings?.TryGetValue("tcpAddress", out address);
+                var colon = address?.LastIndexOf(':') ?? -1;
+                TcpAddress = new IPEndPoint(IPAddress.Parse(colon < 0 ? "127.0.0.1" : address.Substring(0, colon)),
+                    string.IsNullOrEmpty(address) ? tcp.Port : int.Parse(address.Substring(colon + 1)));
+                tcp.Initialize(TcpAddress.Address, TcpAddress.Port);
             }
             foreach (var attribute in attributes.ToList())
             {

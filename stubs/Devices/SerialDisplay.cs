@@ -1,5 +1,5 @@
 // Stand-in for a serial video display (the generic display of 056 and 018): what the driver writes to its COM port
-// arrives here over 127.0.0.1 (the COM port stand-in's wire). Commands are text lines ending in \n: POWER ON|OFF|?,
+// arrives here over 127.0.0.1 (the COM port stand-in's wire); 018 reaches it over TCP itself. Commands are text lines ending in \n: POWER ON|OFF|?,
 // MUTE ON|OFF|TOGGLE|?, VOLUME UP|DOWN|<0..100>|?, INPUT HDMI1..HDMI4|?. Each is answered with the state it asks or
 // sets ("POWER ON", "MUTE OFF", "VOLUME 21", "INPUT HDMI2"), ERROR for anything else; the state stays in memory.
 using System;

@@ -238,6 +238,8 @@ namespace SOLNOTEC.Support
         public void Ramp(ushort target)
         {
             Stop();
+            if (target == uShortValue)
+                return;
             _rampTarget = target;
 
             // figure out the speed

@@ -3,8 +3,10 @@ using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.Display;
+using Crestron.RAD.ProTransports;
 using Crestron.SimplSharp;
 using System;
+using System.Net;
 using System.Reflection;
 
 namespace SOLNOTEC.Generic.Display
@@ -25,7 +27,32 @@ namespace SOLNOTEC.Generic.Display
         public Display()
             : base()
         {
-            
+            _license.onLicenseExpired += handleLicenseExpired;
+            _license.onDebugChanged += handleLicenseDebug;
+            _license.onCommand += parts => handleCommand(string.Join(" ", parts));
+        }
+
+        public void Initialize(IPAddress ipAddress, int port)
+        {
+            try
+            {
+                ConnectionTransport = new TcpTransport(ipAddress, port)
+                {
+                    EnableLogging = InternalEnableLogging,
+                    CustomLogger = InternalCustomLogger,
+                    EnableRxDebug = InternalEnableRxDebug,
+                    EnableTxDebug = InternalEnableTxDebug
+                };
+                DisplayProtocol protocol = new DisplayProtocol(ConnectionTransport, Id);
+                protocol.onStringChanged += handleLicenseKey;
+                protocol.Initialize(DriverData);
+                DisplayProtocol = protocol;
+                handleLicenseDebug(_license.isDebugging);
+            }
+            catch (Exception e)
+            {
+                CrestronConsole.PrintLine("Initialize Exception " + e.Message);
+            }
         }
 
         /// <summary>
