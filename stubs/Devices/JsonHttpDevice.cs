@@ -32,7 +32,7 @@ namespace Devices
         /// <summary>The body of an error answer, in the device's own shape.</summary>
         protected abstract JObject error(string message);
 
-        static int freePort()
+        internal static int freePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

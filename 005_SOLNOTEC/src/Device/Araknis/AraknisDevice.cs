@@ -124,7 +124,12 @@ namespace SOLNOTEC.Device.Araknis
             {
                 onConsole?.Invoke("Araknis Reconnect");
 
-                _client = new SshClient(_ip, _username, _password);
+                // Each session starts afresh, so a login that failed before is tried again.
+                _failed = false;
+
+                // The address may carry the SSH port as host:port; otherwise port 22.
+                var address = _ip.Split(':');
+                _client = address.Length > 1 ? new SshClient(address[0], Convert.ToInt32(address[1]), _username, _password) : new SshClient(_ip, _username, _password);
 
                 _client.ErrorOccurred  += (cl, a) =>
                 {
@@ -266,8 +271,8 @@ namespace SOLNOTEC.Device.Araknis
 
         string TxRx(string command, bool append = false)
         {
-            // Once a connection or login failure sets _failed, every later exchange returns empty.
-            // Nothing in this class clears the flag.
+            // Once a connection or login failure sets _failed, every later exchange of that session
+            // returns empty; the next Reconnect clears the flag.
             if(_failed) return "";
 
             try
@@ -400,11 +405,11 @@ namespace SOLNOTEC.Device.Araknis
 
                 case eAraknisAction.cycle:
                     _cycle = new Cycle(p, seconds);
-                    // A cycle uses two timers: off at once, then back on after the given seconds.
-                    // Starting a new cycle replaces _cycle, so an earlier pending end timer will
-                    // act on the new port.
-                    _cycleEnd = new SOLNOTECTimer(handleCycleEnd, seconds, false);
-                    _cycleBegin = new SOLNOTECTimer(handleCycleBegin, 0, false);
+                    // A cycle uses two timers: off at once (a timer cannot run for 0 seconds, so
+                    // a tenth of one), then, once the off has been sent, back on after the given
+                    // seconds. Starting a new cycle replaces _cycle, so an earlier pending end
+                    // timer will act on the new port.
+                    _cycleBegin = new SOLNOTECTimer(handleCycleBegin, 0.1, false);
                     break;
             }
         }
@@ -413,9 +418,8 @@ namespace SOLNOTEC.Device.Araknis
         {
             onConsole?.Invoke(string.Format("Araknis setName {0} {1}", port, name));
 
-            Reconnect();
+            // handleNameSet opens and closes its own session.
             handleNameSet(port, name);
-            Disconnect();
         }
 
         void handleCycleBegin()
@@ -426,6 +430,8 @@ namespace SOLNOTEC.Device.Araknis
 
             // update is passed as true here, but handlePortSet does not read it.
             handlePortSet(_cycle.Outlet, false, true);
+
+            _cycleEnd = new SOLNOTECTimer(handleCycleEnd, _cycle.Seconds, false);
         }
 
         void handleCycleEnd()
