@@ -119,6 +119,8 @@ namespace SOLNOTEC.Support
         /// </summary>
         public void UnLink()
         {
+            // An unlinked client stays down: its reader ending starts no reconnect.
+            autoReconnect = false;
             try
             {
                 try
@@ -189,7 +191,8 @@ namespace SOLNOTEC.Support
                     if (checkPoll()) break; //Dead link
                     int length = await _stream.ReadAsync(bts, 0, bts.Length);
                     onConsole?.Invoke(string.Format("Rx:[{0}]", length));
-                    if (length == 0) break; //Length = 0 means client disconnected
+                    // Length = 0 means the peer closed: reconnect, or report the disconnect.
+                    if (length == 0) { establishReconnect(); break; }
                     else
                     {
                         // The whole 10000-byte buffer is passed regardless of length, so bytes

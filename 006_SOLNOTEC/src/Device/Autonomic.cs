@@ -1,8 +1,9 @@
+extern alias SOLNOTECSupport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using SOLNOTEC.Support;
+using SOLNOTECSupport::SOLNOTEC.Support;
 
 namespace SOLNOTEC.Device
 {
@@ -208,9 +209,9 @@ namespace SOLNOTEC.Device
         public void Next()
         {
             onConsole?.Invoke("Next");
-            // When the current guid isn't found, FindIndex gives -1 and Next starts at index 0. An
-            // empty Display throws.
-            int i = string.IsNullOrEmpty(CurrentGuid) ? 0 : Display.FindIndex(x => x.Guid == CurrentGuid);
+            // With nothing recalled yet, or when the current guid isn't found (FindIndex gives -1),
+            // Next starts at index 0. An empty Display throws.
+            int i = string.IsNullOrEmpty(CurrentGuid) ? -1 : Display.FindIndex(x => x.Guid == CurrentGuid);
             int n = (i == Display.Count - 1) ? 0 : i + 1;
             Recall(Display[n]);
         }

@@ -433,9 +433,10 @@ namespace SOLNOTEC.Extension
                 {
                 };
                 // _host is the controller's own IP address, read in the constructor. The server
-                // address and player come from user settings, and 5004 is the fixed port passed to
-                // Link.
-                _device.Link(_instance, _username, _password, _host, _ipAddress, 5004);
+                // address and player come from user settings; the port is 5004 unless the address
+                // names another as host:port.
+                string[] address = (_ipAddress ?? "").Split(':');
+                _device.Link(_instance, _username, _password, _host, address[0], address.Length > 1 ? Convert.ToInt32(address[1]) : 5004);
             }
             catch (Exception ex)
             {
@@ -606,8 +607,8 @@ namespace SOLNOTEC.Extension
                 foreach (AutonomicEntry entry in _device.Display)
                 {
                     ((PropertyValue<bool>)_properties[string.Format("EV{0:000}", index)]).Value = true;
-                    ((PropertyValue<string>)_properties[string.Format("EI{0:000}", index)]).Value = entry.Type == contentType.favorite ? "icFavoriteOn" : "icList";
-                    ((PropertyValue<string>)_properties[string.Format("EP{0:000}", index)]).Value = ((entry.Type == contentType.favorite) ? "F" : "P") + ":" + entry.Guid;
+                    ((PropertyValue<string>)_properties[string.Format("EI{0:000}", index)]).Value = entry.Type == entryType.favorite ? "icFavoriteOn" : "icList";
+                    ((PropertyValue<string>)_properties[string.Format("EP{0:000}", index)]).Value = ((entry.Type == entryType.favorite) ? "F" : "P") + ":" + entry.Guid;
                     ((PropertyValue<string>)_properties[string.Format("EL{0:000}", index)]).Value = entry.Name;
                     index++;
                 }
