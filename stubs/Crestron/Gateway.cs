@@ -95,6 +95,8 @@ namespace Crestron.RAD.DeviceTypes.Gateway
         public bool InternalEnableRxDebug { get; set; }
         public bool InternalEnableTxDebug { get; set; }
         public ISerialTransport ConnectionTransport { get; set; }
+        /// <summary>A serial gateway's COM port setup, from its driver JSON (embedded as &lt;driver class&gt;.json).</summary>
+        public ComPortSpec ComSpec => DriverDefinition.Load(GetType()).ComSpec;
 
         public AGatewayProtocol Protocol
         {

@@ -5,6 +5,7 @@ using SOLNOTEC.Support;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
+using Crestron.RAD.ProTransports;
 using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.SimplSharp;
 using System;
@@ -25,7 +26,7 @@ namespace SOLNOTEC.Bromic.Platform
             onConsole("Initialize");
             try
             {
-                ConnectionTransport = new GatewayTransport()
+                ConnectionTransport = _transport = new CommonSerialComport(comPort)
                 {
                     EnableLogging = this.InternalEnableLogging,
                     CustomLogger = InternalCustomLogger,
@@ -77,6 +78,7 @@ namespace SOLNOTEC.Bromic.Platform
         public event sendBool onPlatformLicense;
         public event sendBool onPlatformDebug;
         public event sendNothing onPlatformDisconnect;
+        public Action<string> onError { get; set; }
 
         private void establishLicense()
         {
@@ -198,7 +200,7 @@ namespace SOLNOTEC.Bromic.Platform
             _transport.Send(message, null);
         }
 
-        SimplTransport _transport;
+        ATransportDriver _transport;
 
         ComPortSpec ISerialComport.ComSpec => base.ComSpec;
 

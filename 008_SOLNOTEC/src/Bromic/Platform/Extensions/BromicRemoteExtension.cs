@@ -23,6 +23,21 @@ namespace SOLNOTEC.Bromic.Platform.Extensions
     /// </summary>
     public class BromicRemoteExtension : SOLNOTECGatewayExtension
     {
+        public BromicRemoteExtension(string id, IPlatform platform) {
+            ID = id;
+            Name = id;
+            Desc = "Bromic Heater Remote";
+            Manuf = "Bromic";
+            Model = "Bromic Heater Remote";
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform = platform;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            _entries = new List<entry>();
+            establishAttributes();
+            establishProperties();
+        }
+
         #region attributes
         private const string cZone = "Name of Remote to display on the UI";
         private const string cRemote = "Remote Number (1-?)";
@@ -109,11 +124,11 @@ namespace SOLNOTEC.Bromic.Platform.Extensions
         private void sendData(int button) {
             onConsole($"sendData {button}:{_isLicensed}");
             if(!_isLicensed) return;
+            // A hidden button (no name) has no code to send.
+            if(_entries[button].Serial == null) return;
             _lastPressed = button;
             // Persisted before sending so Connect can replay the same button after a restart.
             SaveSetting("lastButton", _lastPressed);
-            // Serial is only built in Connect for visible entries, so a hidden button reaches this
-            // point with a null Serial.
             onSend(Copy.BytesToString(_entries[button].Serial));
             onUpdate();
         }
@@ -183,12 +198,13 @@ namespace SOLNOTEC.Bromic.Platform.Extensions
         #region Extension Connect/Disconnect
 
         /// <summary>
-        /// Entries are appended here, so each call to Connect adds another seven to the list.
+        /// The seven entries are built anew from the attributes on each call.
         /// </summary>
         public override void Connect() {
             onConsole("Extension Connect");
             try {
                 Connected = true;
+                _entries.Clear();
 
                 // A button counts as visible only when its name is non-empty; its channel is kept
                 // either way.
