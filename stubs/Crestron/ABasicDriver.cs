@@ -22,14 +22,15 @@ namespace Crestron.RAD.Common.BasicDriver
         /// <summary>Host side: the attributes declared so far.</summary>
         public IList<UserAttribute> UserAttributes => _attributes.AsReadOnly();
 
-        protected void AddUserAttribute(UserAttributeType type, string id, string label, string description, bool persistent,
-            UserAttributeRequiredForConnectionType required, UserAttributeDataType dataType, string defaultValue, string data = null)
+        /// <summary>The parameters carry the names 060 passes them by.</summary>
+        protected void AddUserAttribute(UserAttributeType attributeType, string name, string displayName, string description, bool isRequired,
+            UserAttributeRequiredForConnectionType requiredForConnection, UserAttributeDataType dataType, string defaultValue, string data = null)
         {
-            _attributes.RemoveAll(a => a.Id == id && !string.IsNullOrEmpty(id));
+            _attributes.RemoveAll(a => a.Id == name && !string.IsNullOrEmpty(name));
             _attributes.Add(new UserAttribute
             {
-                Type = type, Id = id, Label = label, Description = description, Persistent = persistent,
-                Required = required, DataType = dataType, DefaultValue = defaultValue, Data = data
+                Type = attributeType, Id = name, Label = displayName, Description = description, Persistent = isRequired,
+                Required = requiredForConnection, DataType = dataType, DefaultValue = defaultValue, Data = data
             });
         }
 

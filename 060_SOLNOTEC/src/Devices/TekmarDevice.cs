@@ -1,7 +1,6 @@
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
-using SOLNOTEC.Helpers;
 using SOLNOTEC.Support;
 using System;
 using System.Collections.Generic;
@@ -655,46 +654,5 @@ namespace SOLNOTEC.Devices
         public void Dispose() { demandTimer?.Dispose(); }
 
         #endregion
-    }
-    public enum tkmDevice
-    {
-        th432, th53, th5036, th5036r, th557, f432, rnet, th58421, tr58530, th553, unknown
-    }
-    public enum tkmDisplay
-    {
-        Ambient, Floor, OutSensor, Humidity, Off
-    }
-    public enum tkmMode
-    {
-        Off, Cool, Heat, Vent, Auto
-    }
-    public enum tkmDemand
-    {
-        None, Cool, Heat, Vent
-    }
-    public enum tkmUI
-    {
-        off, heat, slab, cool, vent, auto, autoslab, other
-    }
-    public enum tkmAnalog
-    {
-        humidity, heat, cool, slab, none
-    }
-    public enum tkmFan
-    {
-        /// <summary>
-        /// Explicit numbers tie these names to fixed values. Keep them if the numbers are stored or
-        /// exchanged.
-        /// </summary>
-        Off = 0, On = 1, Auto = 2
-    }
-    public enum tkmSBState
-    {
-        Off, Normal, Home, Sleep, Unocc, Away, Backout, On, NA
-    }
-    public enum tkmSBEvents
-    {
-        Disabled, Advance,
-        AdvBoost, OffBoost, OffNoBoost, Keypad
     }
 }

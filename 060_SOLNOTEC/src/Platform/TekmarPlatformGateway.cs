@@ -10,6 +10,7 @@ using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Exceptions;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
+using Crestron.RAD.ProTransports;
 using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.ProgramLibrary.Constants;
 using Newtonsoft.Json;
@@ -34,13 +35,14 @@ namespace SOLNOTEC.Platform
     public event sendBool onPlatformLicense;
     public event sendBool onPlatformDebug;
     public event sendNothing onPlatformDisconnect;
+    Action<string> IPlatform.onError { get; set; }
     #endregion
     #region Variables
     public bool isFahrenheit { get; set; } = false;
     public bool isDebugging { get; set; } = false;
     public bool isTesting { get; set; } = false;
     TekmarDeviceOverview _overview { get; set; }
-    SimplTransport _transport;
+    ATransportDriver _transport;
 
     /// <summary>
     /// The license object is created with this assembly and the value 60; its ID is set in the
@@ -164,7 +166,7 @@ namespace SOLNOTEC.Platform
       onConsole($"Tekmar Platform Initialize");
       try
       {
-        ConnectionTransport = new GatewayTransport()
+        ConnectionTransport = _transport = new CommonSerialComport(comPort)
         {
           EnableLogging = InternalEnableLogging,
           CustomLogger = InternalCustomLogger,
@@ -306,9 +308,9 @@ namespace SOLNOTEC.Platform
 
         // Outgoing frames from the device go straight to the gateway transport, and incoming data
         // is handed back below, closing the serial loop.
-        _device.onSend += (s) => ConnectionTransport.Send(s);
+        _device.onSend += (s) => _transport.Send(s, null);
 
-        ConnectionTransport.DataHandler = (s) => _device.Received(s);
+        _transport.DataReceived = (s) => _device.Received(s);
 
         // The unit choice is read once here, so changing Fahrenheit after Connect does not reach
         // the device until the next Connect.

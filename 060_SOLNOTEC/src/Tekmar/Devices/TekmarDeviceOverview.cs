@@ -20,9 +20,28 @@ namespace SOLNOTEC.Tekmar.Devices
     public class TekmarDeviceOverview : SOLNOTECGatewayExtension, ITekmarExtension, IPlatformExtension
     {
         private TekmarPlatformGateway _owner { get; set; }
-        private Boolean isLicensed { get; set; }
+        private Boolean isLicensed => _isLicensed;
         private Boolean _scale { get; set; }
         private Dictionary<int, TekmarPlatformDevice> _devices { get; set; }
+
+        public TekmarDeviceOverview(TekmarPlatformGateway owner, Dictionary<int, TekmarPlatformDevice> devices)
+        {
+            _owner = owner;
+            _devices = devices;
+            _scale = owner.isFahrenheit;
+            ID = "Overview";
+            Name = "Tekmar 482 Gateway";
+            Desc = "Tekmar 482 Gateway Overview";
+            Manuf = "Tekmar";
+            Model = "482";
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform = owner;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            oMode = new PropertyAvailableValue<String>("Off", DevicePropertyType.String, "Off", "Off");
+            establishAttributes();
+            establishProperties();
+        }
 
         /// <summary>
         /// Gateway change notice; redraws the list, though not the selected device's detail panel.

@@ -26,9 +26,32 @@ namespace SOLNOTEC.Tekmar.Devices
         SOLNOTEC.Platform.TekmarPlatformGateway _owner { get; set; }
         SOLNOTEC.Devices.TekmarDevice _device { get; set; }
 
-        bool isLicensed { get; set; }
+        bool isLicensed => _isLicensed;
         bool _isFarenheit { get; set; }
         
+        public TekmarDeviceSMExtension(SOLNOTEC.Platform.TekmarPlatformGateway owner, SOLNOTEC.Devices.TekmarDevice device)
+        {
+            _owner = owner;
+            _device = device;
+            _isFarenheit = owner.isFahrenheit;
+            ID = string.Format("{0:0000}", device.ID);
+            Name = device.Name;
+            Desc = "Tekmar " + device.Type + " Snow Melt";
+            Manuf = "Tekmar";
+            Model = device.Type.ToString();
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform = owner;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            _modes = new List<string> { "off", "melt", "storm", "idle" };
+            oMode = new PropertyAvailableValue<string>("off", DevicePropertyType.String, "Off", "Off");
+            mMode = new PropertyAvailableValue<string>("melt", DevicePropertyType.String, "Melt", "Melt");
+            sMode = new PropertyAvailableValue<string>("storm", DevicePropertyType.String, "Storm", "Storm");
+            iMode = new PropertyAvailableValue<string>("idle", DevicePropertyType.String, "Idle", "Idle");
+            establishAttributes();
+            establishProperties();
+        }
+
         public void onTekmarUpdate() { onUpdate(); }
         public void onTekmarTemperature() { onTemperature(); }
         public void onTekmarDemand() { onDemand(); }
@@ -248,6 +271,7 @@ namespace SOLNOTEC.Tekmar.Devices
                 // start from a leftover demand period.
                 _device.DemandTimer(0);
 
+                _currentPin = getSetting<string>("currentPin", _initialPin);
                 onConsole("CP:" + _currentPin);
                 // A PIN is enforced only when one is configured. An empty or null _currentPin
                 // turns the keypad off and shows the controls directly.

@@ -42,9 +42,27 @@ namespace SOLNOTEC.Tekmar.Devices
         private SOLNOTEC.Platform.TekmarPlatformGateway _owner { get; set; }
         private SOLNOTEC.Devices.TekmarDevice _device { get; set; }
         private SOLNOTEC.Support.SOLNOTECTimer _demandTimer { get; set; }
-        private bool isLicensed { get; set; }
+        private bool isLicensed => _isLicensed;
         private bool _isFarenheit { get; set; }
         #endregion
+
+        public TekmarDeviceTHExtension(SOLNOTEC.Platform.TekmarPlatformGateway owner, SOLNOTEC.Devices.TekmarDevice device)
+        {
+            _owner = owner;
+            _device = device;
+            _isFarenheit = owner.isFahrenheit;
+            ID = string.Format("{0:0000}", device.ID);
+            Name = device.Name;
+            Desc = "Tekmar " + device.Type + " Thermostat";
+            Manuf = "Tekmar";
+            Model = device.Type.ToString();
+            DeviceType = DeviceTypes.Gateway.ToString();
+            _platform = owner;
+            _platform.onPlatformDebug += onDebug;
+            _platform.onPlatformLicense += onLicense;
+            establishAttributes();
+            establishProperties();
+        }
 
         //  External Calls
         public void onTekmarUpdate()
@@ -309,7 +327,7 @@ namespace SOLNOTEC.Tekmar.Devices
 
         [Crestron.RAD.Common.Attributes.Programming.ProgrammableOperation("Set Point Fahrenheit")]
         public void TekmarTargetTempF([Crestron.RAD.Common.Attributes.Programming.Display("Degrees")]
-                                        [Crestron.RAD.Common.Attributes.Programming.Unit(Crestron.RAD.Common.Attributes.Programming.Unit.Fahrenheit)]
+                                        [Crestron.RAD.Common.Attributes.Programming.Unit(Crestron.RAD.Common.Enums.Unit.Fahrenheit)]
                                         double temp,
                                         [Crestron.RAD.Common.Attributes.Programming.DynamicAvailableValues("TekmarDeviceTHExtension", "SetPoints", Crestron.RAD.Common.Attributes.Programming.OperationType.Get)]
                                         string setpoint)
@@ -328,7 +346,7 @@ namespace SOLNOTEC.Tekmar.Devices
 
         [Crestron.RAD.Common.Attributes.Programming.ProgrammableOperation("Set Point Celsius")]
         public void TekmarTargetTempC([Crestron.RAD.Common.Attributes.Programming.Display("Degrees")]
-                                        [Crestron.RAD.Common.Attributes.Programming.Unit(Crestron.RAD.Common.Attributes.Programming.Unit.Celcius)]
+                                        [Crestron.RAD.Common.Attributes.Programming.Unit(Crestron.RAD.Common.Enums.Unit.Celcius)]
                                         double temp,
                                         [Crestron.RAD.Common.Attributes.Programming.DynamicAvailableValues("TekmarDeviceTHExtension", "SetPoints", Crestron.RAD.Common.Attributes.Programming.OperationType.Get)]
                                         string setpoint)

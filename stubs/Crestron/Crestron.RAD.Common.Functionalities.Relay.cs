@@ -1,0 +1,2 @@
+// Stand-in for Crestron's SDK: the namespace Crestron.RAD.Common.Functionalities.Relay, which parts import and take nothing from (one marker).
+namespace Crestron.RAD.Common.Functionalities.Relay { internal class NamespaceMarker { } }
