@@ -495,10 +495,10 @@ namespace SOLNOTEC.Tekmar.Devices
             {
                 onConsole(string.Format("TH  {0} M:{1}", _device.ID, _demandMinutes));
                 // The timer is configured from demandMinutes before the expiry handler is
-                // attached. It must happen here, after the ushort settings have been delivered
+                // attached, in place of the one an earlier Connect attached. It must happen here, after the ushort settings have been delivered
                 // through onUShorts.
                 _device.DemandTimer(_demandMinutes);
-                _device.onTimerExpired += () => ExcessiveDemand?.Invoke();
+                _device.onTimerExpired = () => ExcessiveDemand?.Invoke();
 
                 onConsole(string.Format("TH {0} CP:{1}", _device.ID, _initialPin));
                 // A PIN saved earlier as currentPin takes precedence over the configured initial
