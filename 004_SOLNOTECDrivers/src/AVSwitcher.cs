@@ -115,6 +115,36 @@ namespace SOLNOTEC.Drivers
             if(_isDebugging) CrestronConsole.PrintLine(line ?? "");
 		}
 
+        /// <summary>
+        /// The host hands over the COM port: the SIMPL transport carries what the protocol sends to it, and what it
+        /// receives to the protocol.
+        /// </summary>
+        public void Initialize(IComPort comPort)
+        {
+            try
+            {
+                _transport = new SimplTransport { SendTxToSimpl = comPort.Send };
+                comPort.SerialDataReceived += rx => _transport.DataReceived?.Invoke(rx);
+                ConnectionTransport = _transport;
+
+                var protocol = new AVSwitcherProtocol(_transport, Id) { serialTransport = _transport };
+                protocol.onStringChanged += handleStrings;
+                protocol.onUShortChanged += handleUShorts;
+                protocol.onBoolChanged += handleBools;
+                protocol.Initialize(DriverData);
+                AudioVideoSwitcherProtocol = protocol;
+
+                _license.onLicenseExpired += handleLicenseExpired;
+                _license.onDebugChanged += handleLicenseDebug;
+                _license.onCommand += command => handleCommand(string.Join(" ", command));
+                handleLicenseDebug(_license.isDebugging);
+            }
+            catch (Exception e)
+            {
+                CrestronConsole.PrintLine("** EXCEPTION INITIALIZE: [" + e.Message + "]");
+            }
+        }
+
         ComPortSpec ISerialComport.ComSpec => base.ComSpec;
     }
 }

@@ -106,9 +106,11 @@ namespace SOLNOTEC.Drivers
 
                                 commandSet.Command = command;
                                 // Setting a volume also unmutes the zone, which sends the mute-off
-                                // command after this one.
+                                // command before this one.
                                 extender.MuteOff();
                                 serialTransport.Send(command, null);
+                                // Sent here, so the base send below is skipped.
+                                return true;
                             }
                         }
 
@@ -121,8 +123,7 @@ namespace SOLNOTEC.Drivers
             }
 
 
-            // The base send still runs after the group handling, including when the switch above
-            // matched nothing.
+            // Every command the group handling did not send goes out through the base send.
             return base.PrepareStringThenSend(commandSet);
         }
 

@@ -82,13 +82,16 @@ namespace Crestron.RAD.Common.Transports
         /// <summary>How often the power-on polling sequence is sent while the device is on.</summary>
         public int PollingIntervalMs { get; set; } = 3000;
 
-        public static DriverDefinition Load(Type driver)
+        public static DriverDefinition Load(Type driver) { return Load<DriverDefinition>(driver); }
+
+        /// <summary>The JSON read into a kind's own definition, which adds what that kind's JSON holds.</summary>
+        public static T Load<T>(Type driver) where T : DriverDefinition, new()
         {
             var asm = driver.Assembly;
             var name = asm.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(driver.Name + ".json"));
-            if (name == null) return new DriverDefinition();
+            if (name == null) return new T();
             using (var reader = new StreamReader(asm.GetManifestResourceStream(name)))
-                return JsonConvert.DeserializeObject<DriverDefinition>(reader.ReadToEnd(), new StringEnumConverter());
+                return JsonConvert.DeserializeObject<T>(reader.ReadToEnd(), new StringEnumConverter());
         }
     }
 }
@@ -248,13 +251,16 @@ namespace Crestron.RAD.Common.Enums
     public enum StandardCommandsEnum
     {
         PowerOn, PowerOff, PowerToggle, MuteOn, MuteOff, Mute, VolPlus, VolMinus, Hdmi1, Hdmi2, Hdmi3, Hdmi4,
-        PollDeviceType, PollingCommand1 = 9600
+        PollDeviceType, PollingCommand1 = 9600,
+        ZoneStatus, VolumeStatus
     }
 
-    /// <summary>The group a reply belongs to. 056 spells Mute AudioMute; 057 casts the numbers.</summary>
+    /// <summary>The group a reply belongs to. 056 spells Mute AudioMute, 020 Input InputSource; 057 casts the numbers.
+    /// VolumeCtrl: a command whose text holds a {volume} to fill in (004).</summary>
     public enum CommonCommandGroupType
     {
-        Unknown = 0, Volume = 1, Mute = 2, AudioMute = 2, Input = 13, Power = 51
+        Unknown = 0, Volume = 1, Mute = 2, AudioMute = 2, Input = 13, Power = 51,
+        VolumeCtrl = 3, InputSource = 13
     }
 }
 

@@ -29,6 +29,8 @@ namespace CrestronHome
         public AExtensionDevice Extension => Driver as AExtensionDevice;
         public AGateway Gateway => Driver as AGateway;
         public ABasicVideoDisplay Display => Driver as ABasicVideoDisplay;
+        /// <summary>An AV switcher or AV receiver driver.</summary>
+        public AAVDeviceDriver AVDevice => Driver as AAVDeviceDriver;
 
         /// <summary>For a serial driver (ISerialComport): the COM port the host gave it.</summary>
         public ComPort ComPort { get; private set; }
@@ -128,6 +130,7 @@ namespace CrestronHome
         {
             if (Gateway != null) Gateway.Connect();
             else if (Display != null) Display.Connect();
+            else if (AVDevice != null) AVDevice.Connect();
             else Extension.Connect();
         }
 
@@ -137,7 +140,7 @@ namespace CrestronHome
         public void Set(string id, string value)
         {
             var attribute = attributes.FirstOrDefault(a => a.Id == id);
-            var protocol = Gateway != null ? Gateway.Protocol : Display != null ? Display.DisplayProtocol : (ABaseDriverProtocol)Extension.DeviceProtocol;
+            var protocol = Gateway != null ? Gateway.Protocol : Display != null ? Display.DisplayProtocol : AVDevice != null ? AVDevice.Protocol : (ABaseDriverProtocol)Extension.DeviceProtocol;
             if (protocol == null) throw new InvalidOperationException("The driver has no DeviceProtocol to take " + id);
             switch (attribute?.DataType)
             {
@@ -240,7 +243,7 @@ namespace CrestronHome
         }
 
         /// <summary>Each property's value as of the driver's last Commit.</summary>
-        public IDictionary<string, object> Properties => Extension?.CommittedProperties ?? Display?.State ?? new Dictionary<string, object>();
+        public IDictionary<string, object> Properties => Extension?.CommittedProperties ?? Display?.State ?? AVDevice?.State ?? new Dictionary<string, object>();
 
         /// <summary>The devices a gateway has paired, each hosted as a driver of its own.</summary>
         public IList<DriverHost> Children { get { lock (_children) return _children.ToList(); } }
