@@ -9,6 +9,7 @@ using Crestron.RAD.Common;
 using Crestron.RAD.Common.Exceptions;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
+using Crestron.RAD.ProTransports;
 using SOLNOTEC.Support;
 using SOLNOTEC.License;
 
@@ -129,6 +130,36 @@ namespace SOLNOTEC.Driver.Serial.AVReceiver
 		}
 
 		#region Functions Used By Subscription or Interfaces
+
+		/// <summary>
+		/// The host hands over the COM port: the protocol talks through a serial transport on it, and hands the
+		/// attributes, console lines and exceptions back to the handlers above.
+		/// </summary>
+		public void Initialize(IComPort comPort)
+		{
+			try
+			{
+				ConnectionTransport = new CommonSerialComport(comPort)
+				{
+					EnableLogging = InternalEnableLogging,
+					CustomLogger = InternalCustomLogger,
+					EnableRxDebug = InternalEnableRxDebug,
+					EnableTxDebug = InternalEnableTxDebug
+				};
+				SerialProtocol protocol = new SerialProtocol(ConnectionTransport, Id) { Owner = this };
+				protocol.onStrings += onStrings;
+				protocol.onBools += onBools;
+				protocol.onUShorts += onUShorts;
+				protocol.onConsole += onConsole;
+				protocol.onException += onException;
+				protocol.Initialize(DriverData);
+				ReceiverProtocol = protocol;
+			}
+			catch (Exception ex)
+			{
+				onException("Initialize", ex);
+			}
+		}
 
 		ComPortSpec ISerialComport.ComSpec { get { return ComSpec; } }
 
