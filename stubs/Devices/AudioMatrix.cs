@@ -6,17 +6,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Devices
 {
-    public class AudioMatrix : IDisposable
+    public class AudioMatrix : SerialDevice
     {
         public class Zone
         {
@@ -28,12 +24,9 @@ namespace Devices
             public double Treble { get; set; }
         }
 
-        static readonly Encoding bytes = Encoding.GetEncoding(28591);
         static readonly Regex command = new Regex(@"^Z([1-6])(PWR|MUT|VOL|INP|TON0|TON1)([0-9+\-.]+)$");
-        readonly TcpListener _listener;
         readonly List<string> _received = new List<string>();
 
-        public int Port { get; }
         /// <summary>Zones 1..6 (index 0 unused).</summary>
         public Zone[] Zones { get; } = Enumerable.Range(0, 7).Select(_ => new Zone()).ToArray();
 
@@ -52,52 +45,9 @@ namespace Devices
         /// <summary>Serves on 127.0.0.1 at that port, or at a free one for 0.</summary>
         public static AudioMatrix Start(int port) { return new AudioMatrix(port); }
 
-        AudioMatrix(int port)
-        {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(accept) { IsBackground = true }.Start();
-        }
+        AudioMatrix(int port) : base(port, ';') { }
 
-        void accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    new Thread(() => serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-        }
-
-        void serve(TcpClient client)
-        {
-            using (client)
-            {
-                var stream = client.GetStream();
-                var text = new StringBuilder();
-                var buffer = new byte[1024];
-                int n;
-                try
-                {
-                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-                        foreach (var c in bytes.GetString(buffer, 0, n))
-                        {
-                            if (c != ';') { text.Append(c); continue; }
-                            var reply = bytes.GetBytes("#" + Answer(text.ToString().Trim()) + ";\r\n");
-                            text.Clear();
-                            // The rest of what arrived is carried out even when the driver has gone away.
-                            try { stream.Write(reply, 0, reply.Length); }
-                            catch (IOException) { }
-                        }
-                }
-                catch (IOException) { }
-            }
-        }
+        protected override string Reply(string text) { return "#" + Answer(text.Trim()) + ";\r\n"; }
 
         /// <summary>Carries out one command (without its ';'); gives the command as carried out, or ERR.</summary>
         public string Answer(string text)
@@ -131,7 +81,5 @@ namespace Devices
                 }
             return text;
         }
-
-        public void Dispose() { _listener.Stop(); }
     }
 }

@@ -5,22 +5,15 @@
 // no answer. The state stays in memory.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 
 namespace Devices
 {
-    public class SerialAVReceiver : IDisposable
+    public class SerialAVReceiver : SerialDevice
     {
-        static readonly Encoding bytes = Encoding.GetEncoding(28591);
-        readonly TcpListener _listener;
         readonly List<string> _received = new List<string>();
 
-        public int Port { get; }
         public bool Power { get; private set; }
         public bool Mute { get; private set; }
         /// <summary>1000 + 10 x dB.</summary>
@@ -42,52 +35,9 @@ namespace Devices
         /// <summary>Serves on 127.0.0.1 at that port, or at a free one for 0.</summary>
         public static SerialAVReceiver Start(int port) { return new SerialAVReceiver(port); }
 
-        SerialAVReceiver(int port)
-        {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(accept) { IsBackground = true }.Start();
-        }
+        SerialAVReceiver(int port) : base(port, '\r') { }
 
-        void accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    new Thread(() => serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-        }
-
-        void serve(TcpClient client)
-        {
-            using (client)
-            {
-                var stream = client.GetStream();
-                var line = new StringBuilder();
-                var buffer = new byte[1024];
-                int n;
-                try
-                {
-                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-                        foreach (var c in bytes.GetString(buffer, 0, n))
-                        {
-                            if (c != '\r') { line.Append(c); continue; }
-                            var reply = bytes.GetBytes(string.Concat(Answer(line.ToString()).Select(r => "#10" + r + "\r")));
-                            line.Clear();
-                            // The rest of what arrived is carried out even when the driver has gone away.
-                            try { stream.Write(reply, 0, reply.Length); }
-                            catch (IOException) { }
-                        }
-                }
-                catch (IOException) { }
-            }
-        }
+        protected override string Reply(string line) { return string.Concat(Answer(line).Select(r => "#10" + r + "\r")); }
 
         /// <summary>Carries out one command line (without its \r); gives the state lines it answers with.</summary>
         public IList<string> Answer(string line)
@@ -123,7 +73,5 @@ namespace Devices
         string mute => "MMUT" + (Mute ? "0001" : "0000");
         string source => "MSRC" + Source.ToString("0000");
         string volume => "MVOL" + Volume.ToString("0000");
-
-        public void Dispose() { _listener.Stop(); }
     }
 }

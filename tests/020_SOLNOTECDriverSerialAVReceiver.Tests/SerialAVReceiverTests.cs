@@ -59,11 +59,11 @@ public class SerialAVReceiverTests : IDisposable
         Assert.True(TestSupport.WaitFor(() => Equals(host.Properties["mute"], true)));
         host.Command("SetVolume", "50");
         Assert.Equal(50u, host.Properties["volume"]);
+        Assert.True(TestSupport.WaitFor(() => Equals(host.Properties["mute"], false)));
         host.Command("SetVolume", "100");
         host.Command("SetVolume", "0");
         Assert.True(TestSupport.WaitFor(() => _avr.Received.Count == 5));
         Assert.Equal(new[] { "MMUT0001", "MMUT0000", "MVOL0660", "MVOL1120", "MVOL0200" }, _avr.Received);
-        Assert.True(TestSupport.WaitFor(() => Equals(host.Properties["mute"], false)));
     }
 
     [Fact]
