@@ -84,13 +84,16 @@ namespace Crestron.RAD.Common.Transports
         /// <summary>A TCP driver's port on its device (ITcp.Port).</summary>
         public int Port { get; set; }
 
-        public static DriverDefinition Load(Type driver)
+        public static DriverDefinition Load(Type driver) { return Load<DriverDefinition>(driver); }
+
+        /// <summary>The JSON read into a kind's own definition, which adds what that kind's JSON holds.</summary>
+        public static T Load<T>(Type driver) where T : DriverDefinition, new()
         {
             var asm = driver.Assembly;
             var name = asm.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(driver.Name + ".json"));
-            if (name == null) return new DriverDefinition();
+            if (name == null) return new T();
             using (var reader = new StreamReader(asm.GetManifestResourceStream(name)))
-                return JsonConvert.DeserializeObject<DriverDefinition>(reader.ReadToEnd(), new StringEnumConverter());
+                return JsonConvert.DeserializeObject<T>(reader.ReadToEnd(), new StringEnumConverter());
         }
     }
 }
@@ -250,13 +253,16 @@ namespace Crestron.RAD.Common.Enums
     public enum StandardCommandsEnum
     {
         PowerOn, PowerOff, PowerToggle, MuteOn, MuteOff, Mute, VolPlus, VolMinus, Hdmi1, Hdmi2, Hdmi3, Hdmi4,
-        PollDeviceType, PollingCommand1 = 9600
+        PollDeviceType, PollingCommand1 = 9600,
+        ZoneStatus, VolumeStatus
     }
 
-    /// <summary>The group a reply belongs to. 056 spells Mute AudioMute; 057 casts the numbers.</summary>
+    /// <summary>The group a reply belongs to. 056 spells Mute AudioMute, 020 Input InputSource; 057 casts the numbers.
+    /// VolumeCtrl: a command whose text holds a {volume} to fill in (004).</summary>
     public enum CommonCommandGroupType
     {
-        Unknown = 0, Volume = 1, Mute = 2, AudioMute = 2, Input = 13, Power = 51
+        Unknown = 0, Volume = 1, Mute = 2, AudioMute = 2, Input = 13, Power = 51,
+        VolumeCtrl = 3, InputSource = 13
     }
 }
 
