@@ -30,6 +30,8 @@ namespace SOLNOTEC.Extensions {
         private String _password;
         private String _trident;
         private eModes _mode;
+        private String _cloudUrl = "https://api.iot.tylrsc.com";
+        private String _socketUrl = "wss://{0}.pusher.com";
 
         #endregion
 
@@ -78,6 +80,10 @@ namespace SOLNOTEC.Extensions {
             AddUserAttribute(UserAttributeType.Custom, cj(-979994163), cj(-979994114), cj(-979994134), true,
                 UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String,
                 _fillIns.getParameter(cj(-979994163), string.Empty));
+            AddUserAttribute(UserAttributeType.Custom, "cloudUrl", "Cloud URL", "The shower cloud's address.", true,
+                UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, _cloudUrl);
+            AddUserAttribute(UserAttributeType.Custom, "socketUrl", "Push Socket URL", "The push socket's address; {0} is the cluster the cloud names.", true,
+                UserAttributeRequiredForConnectionType.After, UserAttributeDataType.String, _socketUrl);
             _onClick = false;
             _onlyTile = false;
         }
@@ -409,6 +415,10 @@ namespace SOLNOTEC.Extensions {
                 _password_(value);
             } else if (key == cj(-979994163)) {
                 _trident_(value);
+            } else if (key == "cloudUrl") {
+                _cloudUrl = value;
+            } else if (key == "socketUrl") {
+                _socketUrl = value;
             }
         }
 
@@ -445,7 +455,7 @@ namespace SOLNOTEC.Extensions {
         {
             try {
                 _license.Link(_licenseKey);
-                _(new SOLNOTEC.Device.UbyBelratia.UbyBelratia());
+                _(new SOLNOTEC.Device.UbyBelratia.UbyBelratia { CloudUrl = _cloudUrl, SocketUrl = _socketUrl });
                 _().onBegin += onBegin;
                 _().onConsole += onConsole;
                 _().onConnected += _connected;
@@ -552,9 +562,9 @@ namespace SOLNOTEC.Extensions {
                 {
                     ((PropertyValue<bool>)_properties[string.Format(cj(-979994470), i)]).Value = false;
                 }
-                // Loops over the device's preset count without a cap at 13. A slot is enabled when
+                // Loops over the device's preset count, up to the 13 slots. A slot is enabled when
                 // the shower is idle or when it is the active preset.
-                for (int i = 0; i < size; i++)
+                for (int i = 0; i < size && i < 13; i++)
                 {
                     ((PropertyValue<bool>)_properties[string.Format(cj(-979994470), i)]).Value = true;
                     ((PropertyValue<bool>)_properties[string.Format(cj(-979994484), i)]).Value = !_().isActive || i == _().Active;
@@ -618,11 +628,11 @@ namespace SOLNOTEC.Extensions {
         /// <summary>
         /// Shared by current and target changes. The argument is ignored and both values are read
         /// from the device. The progress is current divided by target, times 100, truncated: 30
-        /// over 40 gives 75. A target of zero gives an infinite or NaN ratio before the cast.
+        /// over 40 gives 75. A target of zero gives 0.
         /// </summary>
         private void _tempChanged(int target)
         {
-            double p = (int) (_().currentTemp / (double) _().targetTemp * 100.0);
+            double p = _().targetTemp == 0 ? 0 : (int) (_().currentTemp / (double) _().targetTemp * 100.0);
             ((PropertyValue<double>) _properties[cj(-979994377)]).Value = p;
             ((PropertyValue<string>) _properties[cj(-979994393)]).Value = string.Format(cj(-979995284), _().currentTemp, '°');
             ((PropertyValue<string>) _properties[cj(-979994859)]).Value = string.Format(cj(-979995284), _().targetTemp, '°');

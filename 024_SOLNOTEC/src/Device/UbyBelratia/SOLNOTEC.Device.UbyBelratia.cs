@@ -141,6 +141,7 @@ namespace SOLNOTEC.Device.UbyBelratia
 		private gsRoot _shower;
 		private List<gsOutlet> _systemOutlets;
 
+		public string SocketUrl { get; set; } = "wss://{0}.pusher.com";
 		public int targetTemp { set { _showerTargetTemp = value; } get { return _showerTargetTemp; } }
 		public int currentTemp { set { _showerCurrentTemp = value; } get { return _showerCurrentTemp; } }
 		public List<string> Names { set { _Names = value; } get { return _Names; } }
@@ -244,7 +245,7 @@ namespace SOLNOTEC.Device.UbyBelratia
 		{
 			onConsole?.Invoke("\nPUSH: Connect...");
 
-			var url = "wss://" + _credentials.cluster + ".pusher.com/app/" + _credentials.app_key + "?protocol=7&client=dotnet&version=1.0.0&flash=false";
+			var url = string.Format(SocketUrl, _credentials.cluster) + "/app/" + _credentials.app_key + "?protocol=7&client=dotnet&version=1.0.0&flash=false";
 
 			_solnotecWS = new CPLLCWS();
 			_solnotecWS.onConsole += onConsole;
@@ -253,13 +254,13 @@ namespace SOLNOTEC.Device.UbyBelratia
 			_solnotecWS.onMessageReceived += Event_OnMessage;
 			_solnotecWS.onClosed += Event_OnClosed;
 
-			_solnotecWS.Link(url);
-			_solnotecWS.Open();
-
 			// Connect() blocks until the handler for "pusher:connection_established" has fetched
 			// the auth token and signalled. Subscribe therefore has a token once Connect returns.
-			// The post-phase action reports the connection as up.
+			// The post-phase action reports the connection as up. The barrier stands before the
+			// socket opens, so an early "connection_established" finds it.
 			_waitForUpdate = new Barrier(2, x => { onConnectionChanged?.Invoke(true); } );
+			_solnotecWS.Link(url);
+			_solnotecWS.Open();
 			_waitForUpdate.SignalAndWait();
 
 			// The cached values are reset so the first "pioneer_updated" raises each change
@@ -518,13 +519,11 @@ namespace SOLNOTEC.Device.UbyBelratia
 								_targetTemp = targetTemp;
 							}
 							// An empty title means the shower is running the "complete" entry.
-							// FindIndex returns -1 for a title not in Names, and indexing with -1
-							// throws.
 							var psTitle = string.IsNullOrEmpty(psOuter.data.title) ? "complete" : psOuter.data.title;
 							var listIndex = Names.FindIndex(x => x == psTitle);
-							// While the mode is off, the reported name is an empty string whatever
-							// the title is.
-							var psName = psMode == eModes.off ? string.Empty : Names[listIndex];
+							// While the mode is off, or the title is not in Names, the reported name
+							// is an empty string.
+							var psName = psMode == eModes.off || listIndex < 0 ? string.Empty : Names[listIndex];
 							if (psName != _currentName)
 							{
 								onNameChanged?.Invoke(psName);

@@ -29,6 +29,12 @@ namespace SOLNOTEC.Device.UbyBelratia
         public Action<string> onNameChanged;
         public Action<List<Preset>> onPresetsChanged;
 
+        /// <summary>
+        /// The cloud's REST address and the push socket's address ({0} is the cluster the cloud names).
+        /// </summary>
+        public string CloudUrl { get; set; } = "https://api.iot.tylrsc.com";
+        public string SocketUrl { get; set; } = "wss://{0}.pusher.com";
+
         private string Email { get; set; }
         private string Password { get; set; }
         private string Serial { get; set; }
@@ -124,7 +130,7 @@ namespace SOLNOTEC.Device.UbyBelratia
                 // console line and exception twice.
                 CPlient.onConsole += onConsole;
                 CPlient.onException += onException;
-                CPlient.Link(Http, "https://api.iot.tylrsc.com", 180,
+                CPlient.Link(Http, CloudUrl, 180,
                     "SOLNOTEC.UbyBelratia/1.0");
 
                 onBegin?.Invoke();
@@ -167,7 +173,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             onConsole?.Invoke("Get Token:");
             try
             {
-                var ret = CPlient.getJSON<getToken>($"https://api.iot.tylrsc.com/auth?client_secret={Password}&client_id={Email}", 3);
+                var ret = CPlient.getJSON<getToken>($"{CloudUrl}/auth?client_secret={Uri.EscapeDataString(Password)}&client_id={Uri.EscapeDataString(Email)}", 3);
                 switch (CPlient.Response.StatusCode)
                 {
                     case System.Net.HttpStatusCode.OK:
@@ -197,7 +203,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             if (hasErrors) return;
             try
             {
-                var ret = CPlient.getJSON<gsRoot>($"https://api.iot.tylrsc.com/shower/{Serial}", 3);
+                var ret = CPlient.getJSON<gsRoot>($"{CloudUrl}/shower/{Serial}", 3);
                 switch (CPlient.Response.StatusCode)
                 {
                     case System.Net.HttpStatusCode.OK:
@@ -226,7 +232,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             try
             {
                 var ret = CPlient.getJSON<getCredentials>(
-                    $"https://api.iot.tylrsc.com/socket_credentials?token={Token}&socket_id={Serial}", 3);
+                    $"{CloudUrl}/socket_credentials?token={Token}&socket_id={Serial}", 3);
 
                 // Stored without a status check, so a failed request can leave Credentials null
                 // for Pusher.Initialize.
@@ -253,7 +259,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             // path.
             var auth = $"{GsRoot.api_server}/pusher/auth?token={Token}&socket_id={Serial}";
             // A new channel is made on each call; an earlier Pusher is not disposed here.
-            Pusher = new Pusher();
+            Pusher = new Pusher { SocketUrl = SocketUrl };
             Pusher.onConnectionChanged += Pusher_onConnectionChanged;
             Pusher.onSubscription += Pusher_onSubscription;
             Pusher.onModeChanged += Pusher_onModeChanged;

@@ -1,3 +1,5 @@
+using SOLNOTEC.Extensions;
+
 namespace SOLNOTEC.Device.UbyBelratia
 {
     /// <summary>
