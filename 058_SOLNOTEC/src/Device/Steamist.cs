@@ -8,8 +8,6 @@ using System.Timers;
 using Crestron.SimplSharp.Net.Http;
 using Crestron.SimplSharp.Net;
 
-using SOLNOTEC.License.TSW750NSD;
-using licenseM = SOLNOTEC.License.TSW750NSD.Module.HostedModule;
 
 namespace SOLNOTEC.Device
 {
@@ -68,8 +66,7 @@ namespace SOLNOTEC.Device
 
                 _client.Send("stdisc");
 
-                // Each call to Link adds another Elapsed handler to the same timer, so repeated
-                // links send duplicate polls.
+                _timer.Elapsed -= handleElapsedTimer;
                 _timer.Elapsed += handleElapsedTimer;
                 _timer.AutoReset = true;
 

@@ -77,6 +77,13 @@ namespace SOLNOTEC.Extensions
                 _timer.Elapsed += new ElapsedEventHandler(timerExpired);
                 _timer.AutoReset = false;
 
+                //declare our user attributes
+                AddUserAttribute(Common.Enums.UserAttributeType.Property, "licenseKey", "Enter License Key", "License key for this processor", true, Common.Enums.UserAttributeRequiredForConnectionType.True, Common.Enums.UserAttributeDataType.String, "");
+                AddUserAttribute(Common.Enums.UserAttributeType.Property, "tcpAddress", "Steamist Address", "The IP address of the Steamist controller", true, Common.Enums.UserAttributeRequiredForConnectionType.True, Common.Enums.UserAttributeDataType.String, "");
+                AddUserAttribute(Common.Enums.UserAttributeType.Property, "tcpPort", "Steamist Port", "The UDP port of the Steamist controller", true, Common.Enums.UserAttributeRequiredForConnectionType.True, Common.Enums.UserAttributeDataType.UShort, "9761");
+                AddUserAttribute(Common.Enums.UserAttributeType.Property, "pinCode", "Starting PIN Code", "Enter initial numeric PIN code.  Leave blank to disable PIN.", true, Common.Enums.UserAttributeRequiredForConnectionType.True, Common.Enums.UserAttributeDataType.String, "");
+                AddUserAttribute(Common.Enums.UserAttributeType.Property, "isVisible", "Show in Home Screen", "Checked to show on Home screen", true, Common.Enums.UserAttributeRequiredForConnectionType.True, Common.Enums.UserAttributeDataType.Boolean, "false");
+
                 //setup our properties
                 _properties["mainIcon"] = CreateProperty<string>(new RAD.DeviceTypes.ExtensionDevice.PropertyDefinition("mainIcon", "", Common.Enums.DevicePropertyType.Display));
                 _properties["mainStatus"] = CreateProperty<string>(new RAD.DeviceTypes.ExtensionDevice.PropertyDefinition("mainStatus", "", Common.Enums.DevicePropertyType.Display));
@@ -174,7 +181,7 @@ namespace SOLNOTEC.Extensions
                         if (!String.Equals(_pinCode, _currentPin, StringComparison.CurrentCultureIgnoreCase))
                             return new RAD.DeviceTypes.ExtensionDevice.OperationResult(Common.Interfaces.ExtensionDevice.OperationResultCode.Error, "Invalid Pin Code Entered");
                         ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["pinCode"]).Value = "";
-                        SaveSetting("", _pinCode); 
+                        SaveSetting("currentPin", _pinCode); 
                         _pinCode = "";
                         displaySections(true, false, true, false);
                         handleUpdate();
@@ -394,7 +401,7 @@ namespace SOLNOTEC.Extensions
         /// <param name="value">Attribut Value</param>
         private void handleUShorts(string key, UInt16 value)
         {
-            handleConsole($"handleBools {key}:{value}");
+            handleConsole($"handleUShorts {key}:{value}");
             switch (key)
             {
                 case "tcpPort":
@@ -416,6 +423,7 @@ namespace SOLNOTEC.Extensions
 
                 //setup our memory decrement timer
                 _decrement.Enabled = true;
+                _decrement.Elapsed -= handleDecrement;
                 _decrement.Elapsed += new ElapsedEventHandler(handleDecrement);
                 _decrement.AutoReset = true;
 
