@@ -1,6 +1,7 @@
 // Stand-in for the U by Belratia shower cloud (used by 024_SOLNOTEC): its REST API (login, the shower record, the push
 // socket's credentials, the channel signature) on 127.0.0.1 at its port, and its push socket (a websocket speaking the
-// Pusher protocol's few messages; the frames are System.Net.WebSockets.WebSocketProtocol's) at the next port. It holds one account with one shower. The shower takes the commands sent on
+// Pusher protocol's few messages; the frames are System.Net.WebSockets.WebSocketProtocol's) at the next port (at a free
+// one when the port is picked for it). It holds one account with one shower. The shower takes the commands sent on
 // its private channel (start a preset, stop, set the target temperature) and reports its state back on that channel:
 // a started preset runs "adjusting" and, once the water is at temperature, "ready". PUT /shower/<serial>/presets
 // replaces the saved presets as the mobile app would, and announces them on the channel.
@@ -19,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Devices
 {
-    public class ShowerCloud : JsonHttpDevice
+    public class ShowerCloud : JsonHttpDevice, IDisposable
     {
         public const string Email = "shower@example.com";
         public const string Password = "sh0w3r-5tand-1n";
@@ -54,12 +55,18 @@ namespace Devices
 
         ShowerCloud(int port) : base(port)
         {
-            _socketListener = new TcpListener(IPAddress.Loopback, Port + 1);
+            _socketListener = new TcpListener(IPAddress.Loopback, port > 0 ? Port + 1 : 0);
             _socketListener.Start();
             new Thread(acceptSockets) { IsBackground = true }.Start();
         }
 
-        public string SocketUrl => "ws://127.0.0.1:" + (Port + 1);
+        public new void Dispose()
+        {
+            _socketListener.Stop();
+            base.Dispose();
+        }
+
+        public string SocketUrl => "ws://127.0.0.1:" + ((IPEndPoint)_socketListener.LocalEndpoint).Port;
 
         void acceptSockets()
         {
