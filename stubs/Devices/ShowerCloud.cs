@@ -4,7 +4,8 @@
 // one when the port is picked for it). It holds one account with one shower. The shower takes the commands sent on
 // its private channel (start a preset, stop, set the target temperature) and reports its state back on that channel:
 // a started preset runs "adjusting" and, once the water is at temperature, "ready". PUT /shower/<serial>/presets
-// replaces the saved presets as the mobile app would, and announces them on the channel.
+// replaces the saved presets as the mobile app would, and announces them on the channel; PUT /shower/<serial>/outlets
+// (`[{"position":0,"icon":5}]`) changes the outlets' icons and announces them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +24,7 @@ namespace Devices
     public class ShowerCloud : JsonHttpDevice, IDisposable
     {
         public const string Email = "shower@example.com";
-        public const string Password = "sh0w3r-5tand-1n";
+        public const string Password = "sh0w3r+5tand&1n";
         public const string Serial = "SN0001";
         public const string AppKey = "app-key-0001";
         public const string Channel = "shower-SN0001";
@@ -32,6 +33,8 @@ namespace Devices
         readonly string _token = Guid.NewGuid().ToString("N");
         readonly List<WebSocket> _subscribed = new List<WebSocket>();
         JArray _presets = new JArray(preset(1, "Morning", 100), preset(2, "Evening", 104));
+        JArray _outlets = new JArray(new JObject { ["position"] = 0, ["active"] = true, ["icon_index"] = 1 },
+            new JObject { ["position"] = 1, ["active"] = false, ["icon_index"] = 2 });
         string _mode = "off", _title = "";
         int _target = 98, _current = 72, _socketCount;
 
@@ -148,6 +151,16 @@ namespace Devices
                 reply(context, 200, presets);
                 return;
             }
+            if (path == "/shower/" + Serial + "/outlets" && request.HttpMethod == "PUT")
+            {
+                var icons = JArray.Parse(new StreamReader(request.InputStream).ReadToEnd());
+                lock (this)
+                    foreach (var icon in icons)
+                        _outlets[(int)icon["position"]]["icon_index"] = icon["icon"];
+                push("client-state-change", new JObject { ["type"] = "thing_updated", ["data"] = new JObject { ["outlet_icon"] = icons } });
+                reply(context, 200, icons);
+                return;
+            }
             if (request.Headers["Authorization"] != _token && query["token"] != _token) { reply(context, 401, error("unauthorized")); return; }
             if (path == "/shower/" + Serial && request.HttpMethod == "GET")
             {
@@ -175,8 +188,7 @@ namespace Devices
         {
             return new JObject { ["serial_number"] = Serial, ["name"] = "Main Shower", ["api_server"] = Url.TrimEnd('/'), ["mode"] = _mode,
                 ["target_temperature"] = _target, ["current_temperature"] = _current, ["timer_length"] = 900, ["channel"] = Channel,
-                ["outlets"] = new JArray(new JObject { ["position"] = 0, ["active"] = true, ["icon_index"] = 1 },
-                    new JObject { ["position"] = 1, ["active"] = false, ["icon_index"] = 2 }),
+                ["outlets"] = _outlets,
                 ["presets"] = _presets };
         }
 

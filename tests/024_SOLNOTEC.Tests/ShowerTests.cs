@@ -149,16 +149,22 @@ public class ShowerTests : IDisposable
     }
 
     [Fact]
-    public void EditedPresetsReplaceTheList()
+    public void EditedPresetsAndOutletIconsReplaceTheirs()
     {
         var host = start();
 
         using (var http = new HttpClient())
+        {
+            http.PutAsync(_cloud.Url + "shower/" + ShowerCloud.Serial + "/outlets", new StringContent("[{\"position\":0,\"icon\":5}]", Encoding.UTF8)).Wait();
             http.PutAsync(_cloud.Url + "shower/" + ShowerCloud.Serial + "/presets",
                 new StringContent("[{\"position\":1,\"title\":\"Spa\",\"target_temperature\":102,\"outlets\":[{\"position\":0,\"active\":true}]}]", Encoding.UTF8)).Wait();
+        }
 
         Assert.True(TestSupport.WaitFor(() => host.Values("Shower On").Count == 2));
         Assert.Equal(new[] { "complete", "Spa" }, host.Values("Shower On"));
+        host.Operation("Shower On", "Spa");
+        Assert.True(TestSupport.WaitFor(() => commands.Actions.Length == 1));
+        Assert.Equal(5, (int)commands.Last["data"]["params"]["outlets"][0]["icon_index"]);
     }
 
     [Fact]
