@@ -102,6 +102,24 @@ namespace SOLNOTEC.Support
             return false;
         }
 
+        /// <summary>
+        /// For callers that hand only the base URL to Link (036, 043): the client is made here, keeping cookies when
+        /// asked.
+        /// </summary>
+        public SOLNOTECHttp(bool useCookies)
+        {
+            _client = new HttpClient(new HttpClientHandler
+            {
+                AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
+                UseCookies = useCookies
+            });
+        }
+
+        public bool Link(string baseUrl, int seconds = 180, string mediaType = "application/json")
+        {
+            return Link(_client, baseUrl, seconds, mediaType);
+        }
+
         public void ClearDefaultHeaders()
         {
             _client.DefaultRequestHeaders.Clear();

@@ -141,6 +141,14 @@ namespace SOLNOTEC.SDK.Extension {
          * Extension Stuff
          */
         public void beginExtension() {
+            beginExtension(false);
+        }
+
+        /// <summary>
+        /// As 036's tiles call it: link hooks the IO layer's console and exceptions, establishSOLNOTEC adds the main
+        /// step and the licence items.
+        /// </summary>
+        public void beginExtension(bool establishSOLNOTEC, bool link = true) {
             onConsole(string.Format("CPLLCSDKExtensionBase beginExtension E:{0}  T:{1}", Device.isExtension, isTesting));
 
             if (Device.isExtension) {
@@ -151,6 +159,8 @@ namespace SOLNOTEC.SDK.Extension {
                 nd = new CPLLCIO(Attributes, Device.Model, Device.ID, Logger);
             }
 
+            if (!link) return;
+
             if (isTesting) {
                 // Console output from the IO layer is forwarded only in testing, but exceptions
                 // are always forwarded.
@@ -158,6 +168,11 @@ namespace SOLNOTEC.SDK.Extension {
             }
 
             nd.onException += onException;
+
+            if (!establishSOLNOTEC) return;
+
+            nd.addStep("SOLNOTEC");
+            if (Device.isExtension) nd.addLM(Device.URL);
         }
 
         public void endExtension(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {
@@ -526,6 +541,11 @@ namespace SOLNOTEC.SDK.Extension {
         #region Action Generics
         public void beginActions(string item = "") {
             onConsole(string.Format("{0}[{1}] establishActions HA:{2}", item, Device.Name, Device.hasActions));
+
+            // As 036's tiles have it: the enable/disable and PIN commands come with every tile's actions (each set
+            // is made once).
+            Base.establishActionsEnableDisable();
+            Base.establishActionsPinCode();
         }
 
         #endregion
@@ -575,14 +595,14 @@ namespace SOLNOTEC.SDK.Extension {
 
                 //reset user interface items
                 if (Properties.ContainsKey("extension:uiDefinition")) {
-                    // The UI prompts are reloaded only when one of them changed; these keys are
-                    // indexed directly, so a UI definition is assumed to come with all five
-                    // attributes.
-                    if (Attributes["uiRoom"].Changed ||
-                        Attributes["uiHome"].Changed ||
-                        Attributes["uiClick"].Changed ||
-                        Attributes["uiFeedback"].Changed ||
-                        Attributes["uiTile"].Changed) {
+                    // The UI prompts are reloaded only when one of them changed; a tile that
+                    // prompts for none of them (036's) has its own.
+                    Func<string, bool> changed = name => Attributes.ContainsKey(name) && Attributes[name].Changed;
+                    if (changed("uiRoom") ||
+                        changed("uiHome") ||
+                        changed("uiClick") ||
+                        changed("uiFeedback") ||
+                        changed("uiTile")) {
 
                         initializeUISettings();
                     }

@@ -40,9 +40,9 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("CPLLCSDKXUIEnableDisable[" + _relayType + "] retrieveAttributes");
            
-            // Any stored value other than exactly "enabled", including a missing value, counts as
-            // disabled.
-            _owner.isEnabled = _owner.nd.getString("savedEnabled") == "enabled";
+            // "enabled", or "True" as the base's enable action saves it, counts as enabled; any other
+            // stored value, including a missing one, counts as disabled.
+            _owner.isEnabled = _owner.nd.getString("savedEnabled") == "enabled" || _owner.nd.getString("savedEnabled") == bool.TrueString;
 
             if (_owner.isEnabled)
             {

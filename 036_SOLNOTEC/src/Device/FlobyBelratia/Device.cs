@@ -61,6 +61,12 @@ namespace SOLNOTEC.Device.FlobyBelratia
 		public double    Temperature { get; set; }
 		public double    Pressure    { get; set; }
 
+		/// <summary>
+		/// The sign-in and device hosts; the settings point them elsewhere, such as at a local stand-in.
+		/// </summary>
+		public string    AuthUrl     { get; set; } = "https://api.meetflo.com/api/";
+		public string    ApiUrl      { get; set; } = "https://api-gw.meetflo.com/api/";
+
 		public void Dispose()
         {
 			try
@@ -101,7 +107,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 				_restClientv1.onInvalidConnection    += onInvalidConnection;
 				_restClientv1.onInvalidUri           += onInvalidConnection;
 
-				_restClientv1.Link("https://api.meetflo.com/api/", 180, "application/json");
+				_restClientv1.Link(AuthUrl, 180, "application/json");
 
 				if (_isTesting)
 				{
@@ -112,7 +118,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 				_restClientv2.onInvalidConnection    += onInvalidConnection;
 				_restClientv2.onInvalidUri           += onInvalidConnection;
 
-				_restClientv2.Link("https://api-gw.meetflo.com/api/", 180, "application/json");
+				_restClientv2.Link(ApiUrl, 180, "application/json");
 
 				// Order matters: getStatus needs the user ID from getToken, and getdevice needs
 				// the device ID found by getStatus.
@@ -498,6 +504,16 @@ namespace SOLNOTEC.Device.FlobyBelratia
 			catch (Exception ex)   { onException?.Invoke("SOLNOTECFlobyBelratia getDevice", ex);   }
 		}
 	}
+
+	/// <summary>
+	/// The valve positions, named as the service spells them; unknown is the state before any read.
+	/// </summary>
+	public enum FbyMState { unknown, open, closed }
+
+	/// <summary>
+	/// The location modes, named as the service spells them.
+	/// </summary>
+	public enum FbyMModes { home, away, sleep }
 
 	//region - post user auth - //
 

@@ -53,12 +53,14 @@ namespace SOLNOTEC.SDK.Extension
         const string cUsername = "Username used to log into the mobile Flo by Belratia app";
         const string cPassword = "Password used to log into the mobile Flo by Belratia app";
         const string cMAC = "MAC address of the Flo by Mone device being controlled";
-        const string cPolling = "Number of minutes between polling requests to keep the extension in sync with the actual hardware. Set it to 0 if you wish to disable polling.";
+        const string cPolling = "Number of seconds between polling requests to keep the extension in sync with the actual hardware. Set it to 0 if you wish to disable polling.";
 
         const string ciUsername = "iotUsername";
         const string ciPassword = "iotPassword";
         const string ciMAC = "iotMac";
         const string ciPolling = "iotPolling";
+        const string ciAuthUrl = "authUrl";
+        const string ciApiUrl = "apiUrl";
 
         static string toggle = "toggle";
         static string caToggle = "catoggle";
@@ -132,11 +134,14 @@ namespace SOLNOTEC.SDK.Extension
                 _screen?.establishAttributes();
 
                 nd.addString(ciUsername, "Flo by Belratia Username", cUsername, "", true, false);
-                nd.addString(ciPassword, "Flo by Belratia Password", cPassword, "", true, false);
+                nd.addString(ciPassword, "Flo by Belratia Password", cPassword, "", true, true);
                 nd.addString(ciMAC, "Flo by Belratia MAC Address", cMAC, "", true, false);
                 // Defaults to 30. The value is read back as a long and narrowed to int in
                 // ApplyConfigurationItems.
                 nd.addNumber(ciPolling, "Polling Seconds", cPolling, 30);
+                // The cloud's sign-in and device hosts, the coded ones unless pointed elsewhere.
+                nd.addString(ciAuthUrl, "Flo by Belratia Login URL", "Address of the Flo by Belratia sign-in service", "https://api.meetflo.com/api/", true, false);
+                nd.addString(ciApiUrl, "Flo by Belratia Device URL", "Address of the Flo by Belratia device service", "https://api-gw.meetflo.com/api/", true, false);
 
                 // ApplyConfigurationItems is passed in as the callback for applying the
                 // configuration fields entered above.
@@ -217,7 +222,7 @@ namespace SOLNOTEC.SDK.Extension
             SOLNOTECAction.Remove(this, caHome);
             SOLNOTECAction.Remove(this, caAway);
 
-            SOLNOTECAction.SQ(this, caToggle, "Value Toggle").onExecuted += (a, v) =>
+            SOLNOTECAction.SQ(this, caToggle, "Valve Toggle").onExecuted += (a, v) =>
             {
                 onConsole($"{_device.debugPrefix} Valve Toggle");
 
@@ -233,7 +238,7 @@ namespace SOLNOTEC.SDK.Extension
                 Events[ceOpen].Trigger();
             };
 
-            SOLNOTECAction.SQ(this, caClose,  "Value Close").onExecuted += (a, v) =>
+            SOLNOTECAction.SQ(this, caClose,  "Valve Close").onExecuted += (a, v) =>
             {
                 onConsole($"{_device.debugPrefix}  Valve Close");
                 _keeper.setValue(FbyMState.closed);
@@ -318,7 +323,10 @@ namespace SOLNOTEC.SDK.Extension
             {
                 onConsole($"CPLCLSDKExtension ApplyConfigurationItems [{action}]:[{stepId}] *** 2 ***");
 
-                base.ApplyConfigurationItems(action, stepId, values);
+                ConfigurationItemErrors result = base.ApplyConfigurationItems(action, stepId, values);
+
+                // The licence step and a removal apply nothing here either, as in the base.
+                if (stepId == "LMRQ" || action == DataDrivenConfigurationController.ApplyConfigurationAction.Remove) return result;
 
                 if (eDict.Count == 0)
                 {
@@ -328,14 +336,13 @@ namespace SOLNOTEC.SDK.Extension
                     _pw = nd.getString(ciPassword);
                     _mc = nd.getString(ciMAC);
                     // The value is narrowed from long to int with an unchecked cast. A value above
-                    // int.MaxValue wraps around instead of throwing. The prompt text describes
-                    // this value as minutes and says 0 disables polling, but the field is labelled
-                    // "Polling Seconds" with a default of 30.
+                    // int.MaxValue wraps around instead of throwing. 0 disables polling.
                     _po = (int)nd.getLong(ciPolling);
 
-                    // A new keeper is created on every successful apply. Handlers hooked onto an
-                    // earlier keeper are not unhooked here.
-                    _keeper = new SOLNOTECFloByBelratia();
+                    // A new keeper is created on every successful apply; the earlier one and its
+                    // poll timer are disposed.
+                    _keeper?.Dispose();
+                    _keeper = new SOLNOTECFloByBelratia() { AuthUrl = nd.getString(ciAuthUrl), ApiUrl = nd.getString(ciApiUrl) };
 
                     if (isTesting)  _keeper.onConsole   += onConsole;
 
@@ -402,8 +409,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole($"{Device}[{_device.Name}] enableUI H:{_device.hasHome} R:{_device.hasRoom} C:{_device.hasClick} T:{_device.hasTileOnly} P:{_device.hasPin}");
 
-            // The room flag is always passed as true here, in place of _device.hasRoom.
-            string result = CPLLCSDKUIX.uiHeader(_device.hasHome, true, _device.hasClick, _device.hasTileOnly, _device.hasPin)
+            string result = CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom, _device.hasClick, _device.hasTileOnly, _device.hasPin)
                           + CPLLCSDKUIX.uiPageBegin("MainPage", true)
 
                           + CPLLCSDKUIX.uiPageEnd()
@@ -416,8 +422,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole($"{Device}[{_device.Name}] disableUI");
 
-            // The disabled header leaves out the click, tile-only and PIN options. This means a
-            // disabled tile offers no toggle.
+            // The disabled header leaves out the click, tile-only and PIN options.
             string result = CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom)
                           + CPLLCSDKUIX.uiPageBegin("MainPage", true)
 
@@ -425,6 +430,29 @@ namespace SOLNOTEC.SDK.Extension
                           + CPLLCSDKUIX.uiFooter();
 
             return result;
+        }
+
+        /// <summary>
+        /// This tile prompts for no click or tile-only setting and has no definition file, so the base's enable action
+        /// restores their defaults and rebuilds the tile's own definition.
+        /// </summary>
+        public override void enableUIDefinition()
+        {
+            _device.hasClick    = _device.defClick;
+            _device.hasTileOnly = _device.defTileOnly;
+
+            enableDisableUI(true);
+        }
+
+        /// <summary>
+        /// The base's disable action and errors: a reduced tile that ignores taps.
+        /// </summary>
+        public override void disableUIDefinition(string message = "", bool click = false, bool tile = true)
+        {
+            _device.hasClick    = click;
+            _device.hasTileOnly = tile;
+
+            ((SOLNOTECProperty<string>)Properties["extension:uiDefinition"]).Value = disableUI();
         }
 
         public override void onInitialize()
@@ -482,13 +510,7 @@ namespace SOLNOTEC.SDK.Extension
         #endregion
     }
 
-    // A class to hold the toggle
-    public class toggle
-    {
-        public bool  state    { get; set; }
-        public long  units    { get; set; }
-        public bool  feedback { get; set; }
-    }
+    // The toggle class is built once, in 041_SOLNOTECSDK.
 
     #endregion
 }
