@@ -537,6 +537,43 @@ namespace SOLNOTEC.Support
         }
 
 
+        /// <summary>
+        /// A POST with no body (043's notification), tried until the server answers, at most retrys times; the reply
+        /// is logged and left in Response.
+        /// </summary>
+        public void postNoResponse(string url, int retrys)
+        {
+            onConsole?.Invoke($"postNoResponse {retrys} {url}");
+            Response = null;
+            int tries = 0;
+
+            do
+            {
+                try
+                {
+                    Task<HttpResponseMessage> task = _client.PostAsync(url, null);
+                    task.Wait();
+                    Response = task.Result;
+
+                    Task<string> task_ReadAsStringAsync = Response.Content.ReadAsStringAsync();
+                    task_ReadAsStringAsync.Wait();
+                    onConsole?.Invoke($"URL:[{Response.RequestMessage.RequestUri.AbsoluteUri}] RESPONSE: K:{tries} SC:{Response.StatusCode} [{task_ReadAsStringAsync.Result.TrimEnd(_trim)}] ");
+                }
+                catch (AggregateException ex)
+                {
+                    if (ex.GetBaseException() is HttpRequestException)
+                    {
+                        onInvalidConnection?.Invoke();
+                    }
+                    else
+                    {
+                        onException?.Invoke("postNoResponse", ex);
+                    }
+                }
+
+            } while (Response == null && ++tries < retrys);
+        }
+
         public T postJSON<T>(string url, object body, int retrys = 3)
         {
             onConsole?.Invoke($"PostJSON {retrys} {url}");

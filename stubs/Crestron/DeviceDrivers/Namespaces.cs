@@ -6,3 +6,4 @@ namespace Crestron.DeviceDrivers.EntityModel.Attribute { internal class Namespac
 namespace Crestron.DeviceDrivers.EntityModel.Component { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }

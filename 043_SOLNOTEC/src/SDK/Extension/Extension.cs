@@ -44,6 +44,17 @@ namespace SOLNOTEC.SDK.Extension
             ui = ""
         };
 
+        // The label of the enable/disable commands and events, the tile's command (its tile sends "toggle") and the
+        // programmable command; both commands send the PIN notification.
+        const string ENABLE  = "PND";
+        const string UI_DATA = "toggle";
+        const string PIN     = "PIN";
+
+        /// <summary>
+        /// The licence client the ready state follows.
+        /// </summary>
+        private SOLNOTEC.License.LicenseKey cplBase() { return _license; }
+
         /// <summary>
         /// Exceptions are reported rather than rethrown, so the object is still constructed if
         /// setup fails.
@@ -79,6 +90,8 @@ namespace SOLNOTEC.SDK.Extension
                 nd.addString("CPLLCapi", "API", "api01", string.Empty, true, false);
                 // The PIN has no default, so it stays empty until the user enters one.
                 nd.addString("CPLLCpin", "Secret PIN", string.Empty, string.Empty, true, false);
+                // The notification service's address, the coded one unless pointed elsewhere.
+                nd.addString("CPLLCurl", "Notification URL", "Address of the notification service", "https://api.notify.example/v2/", true, false);
                 nd.addSaveEnabled();
 
                 endExtension(ApplyConfigurationItems);
@@ -114,10 +127,11 @@ namespace SOLNOTEC.SDK.Extension
 
             establishPropertiesUI();
 
-            // The earlier UI_DATA action is removed before it is added again, so repeated applies
-            // do not attach getData twice.
+            // The earlier UI_DATA and PIN actions are removed before they are added again, so
+            // repeated applies do not attach getData or setPIN twice.
             SOLNOTECAction.Remove(this, UI_DATA);
             SOLNOTECAction.UI(this, UI_DATA).onExecuted += getData;
+            SOLNOTECAction.Remove(this, PIN);
             SOLNOTECAction.SQ(this, PIN, PIN).onExecuted += setPIN;
         }
 
@@ -163,16 +177,18 @@ namespace SOLNOTEC.SDK.Extension
             try
             {
                 onConsole(String.Format("ApplyConfigurationItems.{0}", action));
-                // Both of these early returns skip the base apply and all setup below.
+                // These early returns skip the base apply and all setup below; the licence step
+                // applies nothing, as in the base.
                 if (stepId == "ManuallyMapAdditionalUserSettings") return null;
+                if (stepId == "LMRQ") return null;
                 if (action == DataDrivenConfigurationController.ApplyConfigurationAction.UpdateConfiguration) return null;
 
                 var errors = base.ApplyConfigurationItems(action, stepId, values);
                 if (errors != null) return errors;
 
                 // This sets the shared static device, which both ui_ok and ui_off read.
-                device.hasHome = nd.getBool("CPLLCnavHome");
-                device.hasRoom = nd.getBool("CPLLCnavRoom");
+                device.hasHome = nd.getBool("uiHome");
+                device.hasRoom = nd.getBool("uiRoom");
 
                 createSymbol();
                 establishEvents();
@@ -188,17 +204,19 @@ namespace SOLNOTEC.SDK.Extension
 
                 // A fresh client is made on each apply, so handlers and headers from an earlier
                 // apply are not carried over.
-                cplHttp = new SOLNOTECHttp();
+                cplHttp = new SOLNOTECHttp(false);
                 if (isTesting)
                 {
                     cplHttp.onConsole += onConsole;
                 }
                 cplHttp.onException += onException;
                 cplHttp.onInvalidConnection += onInvalidLogin;
-                cplHttp.onInvalidUri += onInvalidLogin;
+                cplHttp.onInvalidUri += onInvalidURL;
                 // If Link fails, the method returns null before RaiseDefinitionChangedEvent and
                 // onEnd run, and initializingExtension stays true.
-                if (!cplHttp.Link("https://api.notify.example/v2/" + cplApiId + "", 180, "string"))
+                // Each step is applied on its own, so the address is empty until its step is.
+                string cplUrl = nd.getString("CPLLCurl");
+                if (!cplHttp.Link((string.IsNullOrEmpty(cplUrl) ? "https://api.notify.example/v2/" : cplUrl) + cplApiId + "", 180, "application/json"))
                 {
                     return null;
                 }
