@@ -53,6 +53,7 @@ namespace SOLNOTEC.SDK.Extension {
         //Dictionaries to track things we have created, will be checked at remove time to delete things
         public Dictionary<string, ICPLLCAttribute> Attributes { get; set; } = new Dictionary<string, ICPLLCAttribute> { };
         public Dictionary<string, ICPLLCProperty> Properties { get; set; } = new Dictionary<string, ICPLLCProperty> { };
+        public Dictionary<string, ICPLLCTypeDefinition> TypeDefinitions { get; set; } = new Dictionary<string, ICPLLCTypeDefinition>();
         public Dictionary<string, SOLNOTECEvent> Events { get; set; } = new Dictionary<string, SOLNOTECEvent> { };
         public Dictionary<string, SOLNOTECAction> Actions { get; set; } = new Dictionary<string, SOLNOTECAction> { };
 

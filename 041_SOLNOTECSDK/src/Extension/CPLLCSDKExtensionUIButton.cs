@@ -67,6 +67,14 @@ namespace SOLNOTEC.SDK.Extension
         /// gives "bu007I", "bu007L", "bu007V", "bu007E", "bu007" and "setBu007"; ids must be unique
         /// per owner.
         /// </summary>
+        /// <summary>
+        /// As 036's blocks (open/close/stop) make it: the button's own text names it.
+        /// </summary>
+        public CPLLCSDKExtensionUIButton(ICPLLCOwner owner, SOLNOTEC.BaseClass.SOLNOTECBaseDevice device, CPLLCSDKUIXButton button, int id)
+            : this(owner, button.text, button, id)
+        {
+        }
+
         public CPLLCSDKExtensionUIButton(ICPLLCOwner owner, string noun, CPLLCSDKUIXButton button, int id)
         {
             _owner = owner;

@@ -355,6 +355,7 @@ namespace SOLNOTEC.SDK
         DriverEntityTransportTxChannel Transport { get; set; }
         Dictionary<string, ICPLLCAttribute> Attributes { get; set; }
         Dictionary<string, ICPLLCProperty> Properties { get; set; }
+        Dictionary<string, ICPLLCTypeDefinition> TypeDefinitions { get; set; }
         Dictionary<string, SOLNOTECEvent> Events { get; set; }
         Dictionary<string, SOLNOTECAction> Actions { get; set; }
         Dictionary<string, string> eDict { get; set; }

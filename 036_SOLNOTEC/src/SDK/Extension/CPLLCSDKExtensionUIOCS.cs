@@ -1,6 +1,5 @@
 using System;
 using Crestron.DeviceDrivers.EntityModel.Data;
-using SOLNOTEC.Commands;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Support;
 
@@ -563,12 +562,12 @@ namespace SOLNOTEC.SDK.Extension
                 onConsole?.Invoke(UIX + _OCSStateType + "] establishEvents " + _ceClosing + ":" + _ceOpening);
                 CloseButton.establishEvents(false, true, false);
                 SOLNOTECEvent.Remove(_owner, _ceClosing);
-                _owner.Events[_ceClosing] = new SOLNOTECEvent(_owner, _ceClosing, _device.coverType + " is " + Close.uiMoving);
+                _owner.Events[_ceClosing] = new SOLNOTECEvent(_owner.Entity, _ceClosing, _device.coverType + " is " + Close.uiMoving);
 
                 StopButton.establishEvents(false, true, true);
 
                 SOLNOTECEvent.Remove(_owner, _ceOpening);
-                _owner.Events[_ceOpening] = new SOLNOTECEvent(_owner, _ceOpening, _device.coverType + " is " + Open.uiMoving);
+                _owner.Events[_ceOpening] = new SOLNOTECEvent(_owner.Entity, _ceOpening, _device.coverType + " is " + Open.uiMoving);
                 OpenButton.establishEvents(false, true, false);
                 _eventsExist = true;
             }
