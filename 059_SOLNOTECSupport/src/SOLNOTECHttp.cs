@@ -132,6 +132,19 @@ namespace SOLNOTEC.Support
             _client.DefaultRequestHeaders.Add(key, value);
         }
 
+        /// <summary>An Authorization header on every later request: Basic, base64 of "username:password".</summary>
+        public void AddBasicAuthetication(string username, string password)
+        {
+            onConsole?.Invoke($"Adding basic authentication, Username: {username}");
+            AddDefaultHeader("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password)));
+        }
+
+        public void AddBearerAuthetication(string token)
+        {
+            onConsole?.Invoke("Adding bearer authentication");
+            AddDefaultHeader("Authorization", "Bearer " + token);
+        }
+
         public void AddAcceptHeader(string value = "application/json")
         {
             _client.DefaultRequestHeaders.Accept.Clear();

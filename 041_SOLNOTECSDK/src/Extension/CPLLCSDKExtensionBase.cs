@@ -160,6 +160,17 @@ namespace SOLNOTEC.SDK.Extension {
             nd.onException += onException;
         }
 
+        /// <summary>The form the wildcard extensions (048, 050, 052) call, naming their device.</summary>
+        public void beginExtension(SOLNOTECBaseDevice device) {
+            Device = device;
+            beginExtension();
+        }
+
+        public void endExtension(SOLNOTECBaseDevice device, DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {
+            Device = device;
+            endExtension(func);
+        }
+
         public void endExtension(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {
             onConsole(string.Format("CPLLCSDKExtensionBase endExtension  E:{0}  S:{1}", Device.isExtension, Device.isSerial));
 

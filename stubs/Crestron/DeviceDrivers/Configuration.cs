@@ -98,7 +98,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
     public abstract class DataDrivenConfigurationController
     {
-        public enum ApplyConfigurationAction { Apply, Remove }
+        public enum ApplyConfigurationAction { Apply, Remove, Step, ApplyOnly, Test, CancelConfigurationChanges }
 
         protected DataDrivenConfigurationController(DataDrivenConfigurationControllerArgs args) { Args = args; }
 

@@ -16,24 +16,6 @@ using System.Net.Http;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    public class Commands
-    {
-        public int Index { get; set; }
-
-        public string Command { get; set; } = string.Empty;
-        public string Icon { get; set; } = string.Empty;
-        public string URL { get; set; } = string.Empty;
-        public string Payload { get; set; } = string.Empty;
-
-        public bool Display { get; set; }
-        public bool Error { get; set; }
-
-        public override string ToString()
-        {
-            return $"Command: {Command}, Icon: {Icon}, URL: {URL}, Display: {Display}, Error: {Error}";
-        }
-    }
-
     public class Extension : CPLLCSDKExtension
     {
         #region Private Members
@@ -154,6 +136,10 @@ namespace SOLNOTEC.SDK.Extension
 
                 Properties[SOLNOTECAttribute.userFeedback] = new SOLNOTECProperty<string>(
                     this, SOLNOTECAttribute.userFeedback, null, null, null, null, false, true, false);
+
+                // The tile's status, name and enabled texts that onInitialize and onUpdate write.
+                foreach (var key in new[] { SOLNOTECAttribute.hasError, SOLNOTECAttribute.version, SOLNOTECAttribute.IPIDTag })
+                    Properties[key] = new SOLNOTECProperty<string>(this, key, null, null, null, null, false, true, false);
 
                 for (int i = 1; i < 11; i++)
                 {
@@ -363,8 +349,8 @@ namespace SOLNOTEC.SDK.Extension
                     return err;
                 }
 
-                // Commands are re-parsed on every apply, but Display and Error are only ever set
-                // to true here, so a slot once shown or flagged stays that way until restart.
+                // Commands are re-parsed on every apply: a cleared entry hides its slot and a
+                // corrected one clears its error.
                 VersionText = nd.getString(SOLNOTECAttribute.versionText);
                 StatusText = nd.getString(SOLNOTECAttribute.statusText);
 
@@ -399,8 +385,10 @@ namespace SOLNOTEC.SDK.Extension
                     Password = nd.getString(SOLNOTECAttribute.password);
 
                     // A fresh helper is made so handlers attached to the previous one are not
-                    // added twice.
+                    // added twice, and a fresh client, since a client that has sent a request
+                    // takes no new base address.
                     SOLNOTECHttp = new SOLNOTECHttp();
+                    HttpClient = new HttpClient();
 
                     if (isTesting) SOLNOTECHttp.onConsole += onConsole;
 
@@ -414,7 +402,7 @@ namespace SOLNOTEC.SDK.Extension
                     onConsole(@"URL: " + url);
 
                     // Standard Link
-                    if (!SOLNOTECHttp.Link(HttpClient, url, 180, @"admin"))
+                    if (!SOLNOTECHttp.Link(HttpClient, url, 180, @"application/json"))
                     {
                         // On a failed link this returns null at once, skipping
                         // RaiseDefinitionChangedEvent, onEnd and clearing FirstBatchCall.
@@ -422,9 +410,10 @@ namespace SOLNOTEC.SDK.Extension
                     }
 
                     // Headers are cleared before being added so repeated applies do not duplicate
-                    // them.
+                    // them. Content-Type is no request header (a GET has no content), so the JSON
+                    // the device answers is asked for with Accept.
                     SOLNOTECHttp.ClearDefaultHeaders();
-                    SOLNOTECHttp.AddDefaultHeader(@"content-type", @"application/json");
+                    SOLNOTECHttp.AddDefaultHeader(@"Accept", @"application/json");
 
                     // A token takes priority; basic login is added only when there is no token and
                     // both username and password are non-empty, otherwise no authorization header
@@ -458,17 +447,18 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole($"solnotecCommands: {index} | {values}");
 
-            // An empty entry leaves the slot as it was: Display is never set back to false here,
-            // so a button stays shown after its entry is cleared.
-            if (string.IsNullOrEmpty(values))
-            {
-                return;
-            }
-
             // The slot is found by position, not by Index, so this relies on _commands holding
             // Index 1 to 10 in order at positions 0 to 9, as the constructor builds it; index
             // comes from the 1..10 loop, so it stays in range.
             var mycommand = _commands[index - 1];
+            mycommand.Error = false;
+
+            // An empty entry hides the slot's button.
+            if (string.IsNullOrEmpty(values))
+            {
+                mycommand.Display = false;
+                return;
+            }
 
             var itemsProcessed = values.Split('|');
 
@@ -516,11 +506,11 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void onInitialize()
         {
-            onConsole($"Initialize, hasError: {_hasError}, initializing: {initializing}, licenseValid: {qo().isLicensed}");
+            onConsole($"Initialize, hasError: {_hasError}, initializing: {initializing}, licenseValid: {_license.isLicensed}");
 
             // Nothing is published while there is an error, while initializing, or without a
             // license; onUpdate repeats this guard.
-            if (_hasError || initializing || !qo().isLicensed)
+            if (_hasError || initializing || !_license.isLicensed)
             {
                 return;
             }
@@ -556,9 +546,9 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void onUpdate()
         {
-            onConsole($"Update, hasError: {_hasError}, initializing: {initializing}, licenseValid: {qo().isLicensed}, isEnabled: {isEnabled}, MustEnable: {MustEnable}");
+            onConsole($"Update, hasError: {_hasError}, initializing: {initializing}, licenseValid: {_license.isLicensed}, isEnabled: {isEnabled}, MustEnable: {MustEnable}");
 
-            if (_hasError || initializing || !qo().isLicensed)
+            if (_hasError || initializing || !_license.isLicensed)
             {
                 return;
             }
