@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
-using SOLNOTEC.SDK.EntityModel;
 using SOLNOTEC.Support;
 using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
@@ -14,75 +13,6 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    /// <summary>
-    /// One configurable button slot; Index is 1-based and is the hex suffix used in the Line,
-    /// Command, Event, Icon and Display names.
-    /// </summary>
-    public class Commands
-    {
-        private int _index;
-        private bool _display;
-        private bool _error;
-        private string _command = string.Empty;
-        private string _icon = string.Empty;
-        private string _url = string.Empty;
-        private string _payload = string.Empty;
-
-        public Commands()
-        { }
-
-        public int Index
-        {
-            get { return _index; }
-            set { _index = value; }
-        }
-
-        public string Command
-        {
-            get { return _command; }
-            set { _command = value; }
-        }
-
-        public string Icon
-        {
-            get { return _icon; }
-            set { _icon = value; }
-        }
-
-        public string URL
-        {
-            get { return _url; }
-            set { _url = value; }
-        }
-
-        public string Payload
-        {
-            get { return _payload; }
-            set { _payload = value; }
-        }
-
-        public bool Display
-        {
-            get { return _display; }
-            set { _display = value; }
-        }
-
-        public bool Error
-        {
-            get { return _error; }
-            set { _error = value; }
-        }
-
-        /// <summary>
-        /// Error and Display stay independent, so a slot can be flagged Error while it still shows
-        /// an earlier valid command.
-        /// </summary>
-        public override string ToString()
-        {
-            return string.Format("Command: {0}) Icon: {1} URL: {2} Display: {3} Error: {4}", this.Command, this.Icon, this.URL, this.Display, this.Error);
-        }
-    }
-
     /// <summary>
     /// Holds exactly ten command slots, created in the constructor and rewritten in place on each
     /// configuration apply; the list never grows or shrinks.
@@ -141,28 +71,28 @@ namespace SOLNOTEC.SDK.Extension
             {
                 beginExtension(dvDevice);
 
-                stepConfig.addStep("Wildcard");
-                stepConfig.addLM(dvDevice.URL);
+                nd.addStep("Wildcard");
+                nd.addLM(dvDevice.URL);
 
-                stepConfig.addScreen(false, true, false);
-                stepConfig.addMissingUI(false, true, false, false, false);
-                stepConfig.addBoolean("UsesSSL", "Enable SSL", "Disable on standard HTTP Link", true, true, false);
-                stepConfig.addString("AuthorizationURL", "Authorization URL", "Root URL for the authorization server.", string.Empty, true, false);
-                stepConfig.addString("AuthorizationBearerToken", "B earerToken", "Will use over Basic if both populated (config only)", string.Empty, false, false);
-                stepConfig.addString("AuthorizationBasicUsername", "Basic Authorization Username", "Used for Basic Authentication (config only)", string.Empty, false, false);
-                stepConfig.addString("AuthorizationBasicPassword", "Basic Authorization Password", "Used for Basic Authentication (config only)", string.Empty, false, false);
-                stepConfig.addString("DisplayName", "Display Name", "Name shown for this extension", "HTTP Post", true, false);
-                stepConfig.addString("DisplayIcon", "Display Icon", "Icon shown for this extension", "Default", true, false);
+                nd.addScreen(false, true, false);
+                nd.addMissingUI(false, true, false, false, false);
+                nd.addBoolean("UsesSSL", "Enable SSL", "Disable on standard HTTP Link", true, true, false);
+                nd.addString("AuthorizationURL", "Authorization URL", "Root URL for the authorization server.", string.Empty, true, false);
+                nd.addString("AuthorizationBearerToken", "Bearer Token", "Will use over Basic if both populated (config only)", string.Empty, false, false);
+                nd.addString("AuthorizationBasicUsername", "Basic Authorization Username", "Used for Basic Authentication (config only)", string.Empty, false, false);
+                nd.addString("AuthorizationBasicPassword", "Basic Authorization Password", "Used for Basic Authentication (config only)", string.Empty, false, false);
+                nd.addString("DisplayName", "Display Name", "Name shown for this extension", "HTTP Post", true, false);
+                nd.addString("DisplayIcon", "Display Icon", "Icon shown for this extension", "Default", true, false);
 
                 for (int i = 1; i < 11; ++i)
                 {
                     // With {0:X} the tenth key is "CommandA", not "Command10"; every other lookup
                     // must format the index the same way or it will miss.
-                    stepConfig.addString(string.Format("Command{0:X}", i), string.Format("Command {0}:", i), string.Empty, string.Empty, false, false);
+                    nd.addString(string.Format("Command{0:X}", i), string.Format("Command {0}:", i), string.Empty, string.Empty, false, false);
                 }
 
-                stepConfig.addCrestronIcons();
-                stepConfig.addSaveEnabled();
+                nd.addCrestronIcons();
+                nd.addSaveEnabled();
 
                 endExtension(dvDevice, ApplyConfigurationItems);
             }
@@ -180,6 +110,12 @@ namespace SOLNOTEC.SDK.Extension
                 // "Methods" carries the last command name shown; onClear, onInitialize, onUpdate
                 // and onMethodCalled all write to it.
                 Properties["Methods"] = new SOLNOTECProperty<string>(this, "Methods", null, null, null, null, false, true, false);
+
+                // The tile's icon, name and enabled texts that onInitialize and onUpdate write.
+                foreach (string key in new[] { "Error", "Status", "Enabled" })
+                {
+                    Properties[key] = new SOLNOTECProperty<string>(this, key, null, null, null, null, false, true, false);
+                }
 
                 for (int i = 1; i < 11; i++)
                 {
@@ -261,8 +197,8 @@ namespace SOLNOTEC.SDK.Extension
                 }
 
                 // The post is fire-and-forget, so the event and the Methods update follow whether
-                // or not the request succeeds.
-                httpHelper.postNoResponse(commandEntry.URL, commandEntry.Payload, 3);
+                // or not the request succeeds. The payload is sent as written (JSON text).
+                httpHelper.postNoResponseContent(commandEntry.URL, commandEntry.Payload, 3);
 
                 // This assumes the event for this slot exists; establishEventsEnableDisable only
                 // creates it for displayed slots, and only those get actions that reach here.
@@ -428,12 +364,12 @@ namespace SOLNOTEC.SDK.Extension
                     return cie;
                 }
 
-                setDisplayName(stepConfig.getString("DisplayName"));
-                setDisplayIcon(stepConfig.getString("DisplayIcon"));
+                setDisplayName(nd.getString("DisplayName"));
+                setDisplayIcon(nd.getString("DisplayIcon"));
 
                 for (int i = 1; i < 11; ++i)
                 {
-                    string commandEntry = stepConfig.getString(string.Format("Command{0:X}", i));
+                    string commandEntry = nd.getString(string.Format("Command{0:X}", i));
                     // Slot numbers are 1-based and the list is 0-based; setCommand takes the list
                     // position.
                     setCommand(i - 1, commandEntry);
@@ -445,23 +381,24 @@ namespace SOLNOTEC.SDK.Extension
                 establishEventsEnableDisable();
                 establishEnableDisableState();
 
-                // The connection is rebuilt only when an authorization field changes; changing
-                // UsesSSL alone leaves the old scheme in place.
+                // The connection is rebuilt only when the scheme or an authorization field changes.
                 if (Attributes["AuthorizationURL"].Changed
-                    || Attributes["AuthorizationBasicUsername"].Changed
+                    || Attributes["UsesSSL"].Changed
                     || Attributes["AuthorizationBearerToken"].Changed
                     || Attributes["AuthorizationBasicUsername"].Changed
                     || Attributes["AuthorizationBasicPassword"].Changed)
                 {
-                    setUsesSSL(stepConfig.getBool("UsesSSL"));
-                    setAuthURL(stepConfig.getString("AuthorizationURL"));
-                    setAuthBearerToken(stepConfig.getString("AuthorizationBearerToken"));
-                    setAuthBasicUsername(stepConfig.getString("AuthorizationBasicUsername"));
-                    setAuthBasicPassword(stepConfig.getString("AuthorizationBasicPassword"));
+                    setUsesSSL(nd.getBool("UsesSSL"));
+                    setAuthURL(nd.getString("AuthorizationURL"));
+                    setAuthBearerToken(nd.getString("AuthorizationBearerToken"));
+                    setAuthBasicUsername(nd.getString("AuthorizationBasicUsername"));
+                    setAuthBasicPassword(nd.getString("AuthorizationBasicPassword"));
 
                     // A new helper is created each time, so the handlers below attach only to this
-                    // instance and do not pile up.
+                    // instance and do not pile up, and a new client, since a client that has sent a
+                    // request takes no new base address.
                     setHttpHelper(new SOLNOTECHttp());
+                    setHttpClient(new HttpClient());
 
                     if (isTesting)
                     {
@@ -479,7 +416,7 @@ namespace SOLNOTEC.SDK.Extension
 
                     // If the link fails, the method returns straight away, which skips the
                     // definition-changed event and leaves establishing set to true.
-                    if (!httpHelper.Link(httpClient, address, 180, "/"))
+                    if (!httpHelper.Link(httpClient, address, 180, "application/json"))
                     {
                         return null;
                     }
@@ -518,10 +455,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole(string.Format("device.sc-01: Setting Command ({0}) with CommandString ({1})", commandEntry, command));
 
-            // An empty entry leaves the slot as it was, so clearing a command in configuration
-            // does not hide a slot that was shown before.
+            // A new entry clears an earlier error, and an empty one hides the slot.
+            _commands[commandEntry].Error = false;
             if (string.IsNullOrEmpty(command))
             {
+                _commands[commandEntry].Display = false;
                 return;
             }
 
@@ -546,8 +484,7 @@ namespace SOLNOTEC.SDK.Extension
                     _commands[commandEntry].Display = true;
                     break;
                 default:
-                    // Error is set but never cleared by a later valid entry, and Display keeps its
-                    // previous value.
+                    // Display keeps its previous value.
                     _commands[commandEntry].Error = true;
                     onConsole(string.Format("device.sc-02: Command Error.. {0}", _commands[commandEntry]));
                     break;
@@ -561,10 +498,10 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void onInitialize()
         {
-            onConsole(string.Format("device.oi-01: _hasError ({0}), initializing ({1}), isLicensed ({2})", _hasError, initializing, licenseManager.isLicensed));
+            onConsole(string.Format("device.oi-01: _hasError ({0}), initializing ({1}), isLicensed ({2})", _hasError, initializing, _license.isLicensed));
 
             // do not process when one of these conditions are met
-            if (_hasError == true || initializing == true || licenseManager.isLicensed == false)
+            if (_hasError == true || initializing == true || _license.isLicensed == false)
             {
                 return;
             }
@@ -594,10 +531,10 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void onUpdate()
         {
-            onConsole(string.Format("device.ou-01: _hasError ({0}), initializing ({1}), isLicensed ({2}), isEnabled ({3}), displayLicense ({4})", _hasError, initializing, licenseManager.isLicensed, isEnabled, displayLicense));
+            onConsole(string.Format("device.ou-01: _hasError ({0}), initializing ({1}), isLicensed ({2}), isEnabled ({3}), displayLicense ({4})", _hasError, initializing, _license.isLicensed, isEnabled, displayLicense));
 
             // do not process when one of these conditions are met
-            if (_hasError == true || initializing == true || licenseManager.isLicensed == false)
+            if (_hasError == true || initializing == true || _license.isLicensed == false)
             {
                 return;
             }
