@@ -227,6 +227,9 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
         public string ControllerId { get; }
 
+        /// <summary>The host disposes each entity as it removes the driver; an entity frees what it holds here.</summary>
+        public virtual void Dispose() { }
+
         /// <summary>Host side: a property's new value, an event raised (id, title), the definition changed.</summary>
         public event Action<string, DriverEntityValue?> PropertyChanged;
         public event Action<string, string> EventRaised;
@@ -371,5 +374,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
         public DriverControllerCreationArgs Args { get; }
         public override IList<ConfigurableDriverEntity> Entities => _entities;
+
+        public override void Dispose() { foreach (var e in _entities) e.Entity.Dispose(); }
     }
 }

@@ -11,114 +11,6 @@ using SOLNOTEC.Support;
 namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
-    /// One configurable slot: Index is the 1-based slot number, the other fields default to empty
-    /// strings and false.
-    /// </summary>
-    public class Commands
-    {
-        private int index_;
-        private string command_ = string.Empty;
-        private string icon_ = string.Empty;
-        private string url_ = string.Empty;
-        private string payload_ = string.Empty;
-        private bool display_;
-        private bool error_;
-
-        public Commands()
-        {
-
-        }
-
-        public int Index
-        {
-            get
-            {
-                return index_;
-            }
-            set
-            {
-                index_ = value;
-            }
-        }
-
-        public string Command
-        {
-            get
-            {
-                return command_;
-            }
-            set
-            {
-                command_ = value;
-            }
-        }
-
-        public string Icon
-        {
-            get
-            {
-                return icon_;
-            }
-            set
-            {
-                icon_ = value;
-            }
-        }
-
-        public string URL
-        {
-            get
-            {
-                return url_;
-            }
-            set
-            {
-                url_ = value;
-            }
-        }
-
-        public string Payload
-        {
-            get
-            {
-                return payload_;
-            }
-            set
-            {
-                payload_ = value;
-            }
-        }
-
-        public bool Display
-        {
-            get
-            {
-                return display_;
-            }
-            set
-            {
-                display_ = value;
-            }
-        }
-
-        public bool Error
-        {
-            get
-            {
-                return error_;
-            }
-            set
-            {
-                error_ = value;
-            }
-        }
-
-        public override string ToString()
-        {
-            return string.Format("command_={0}, icon_={1}, url_={2}, display_={3}, error_={4}", Command, Icon, URL, Display, Error);
-        }
-    }
-    /// <summary>
     /// Crestron extension that listens on a TCP port and maps incoming numbers 1..20 to twenty
     /// configurable events, each showing its configured text.
     /// </summary>
@@ -207,22 +99,24 @@ namespace SOLNOTEC.SDK.Extension
                 beginExtension(argsDevice);
 
                 /***********************************************************/
-                nd.establishIP(key: SOLNOTEC.Support.SOLNOTECDictionary.setup, portDefault: 9000);
+                // The setup step holds the port the listener takes, read back as otpPort.
+                nd.addStep(SOLNOTEC.Support.SOLNOTECDictionary.setup);
+                nd.addNumber("otpPort", "Port", "TCP port to listen on", 9000, 1, 65535);
 
                 /***********************************************************/
                 nd.addStep(SOLNOTEC.Support.SOLNOTECDictionary.configuration);
 
                 nd.addLM(argsDevice.URL);
 
-                nd.addScreen(hideIP: false, hidePort: true, hidePortRegular: false);
+                nd.addScreen(false, true, false);
 
-                nd.addMissingUI(hideHyperLink: false, hideLicensing: true, hideIPPortEnable: false, hidePortEnable: false, HideScreenStatus: true);
+                nd.addMissingUI(false, true, false, false, true);
 
                 // Keys are otpCommand_1..otpCommand_20; establishEvents, ApplyConfigurationItems
                 // and _sendFeedback rebuild the same format, so all of them must change together.
                 for (int cnt = 1; cnt < 21; cnt++)
                 {
-                    nd.addString(key: string.Format("otpCommand_{0}", cnt), caption: string.Format("Otp Command {0}", cnt), customProvider: "IPO.Command", value: string.Empty, hideCaption: false, hideFriendly: false);
+                    nd.addString(string.Format("otpCommand_{0}", cnt), string.Format("Otp Command {0}", cnt), string.Empty, string.Empty, false, false);
                 }
                 /***********************************************************/
                 nd.addSaveEnabled();
@@ -248,6 +142,13 @@ namespace SOLNOTEC.SDK.Extension
                 onConsole(string.Format("OpenTcpDevice()"));
 
                 establishPropertiesMain();
+
+                // The tile's version, code and received-string texts that onInitialize and
+                // _sendFeedback write.
+                foreach (string key in new[] { "IPO.Version", "IPO.AuthCode", "IPO.String" })
+                {
+                    Properties[key] = new SOLNOTECProperty<string>(this, key, null, null, null, null, false, true, false);
+                }
             }
             catch (Exception ex)
             {
@@ -418,7 +319,8 @@ namespace SOLNOTEC.SDK.Extension
                 {
                     otpPort((int)nd.getLong("otpPort"));
 
-                    // The previous listener is not disposed before this assignment.
+                    // The previous listener is disposed first, which frees its port.
+                    tcpListenerDevice?.Dispose();
                     tcpListenerDevice = new SOLNOTECTcpListener();
 
                     if (isTesting)
@@ -526,10 +428,10 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void onInitialize()
         {
-            onConsole(string.Format("in onInitialize with (hasError='{0}', settingsAreRunning='{1}', licensed='{2}' )", _hasError, initializing, isLicensed()));
+            onConsole(string.Format("in onInitialize with (hasError='{0}', settingsAreRunning='{1}', licensed='{2}' )", _hasError, initializing, isLicensed));
             // Property values are set only once the driver has no error, has finished initializing
             // and is licensed.
-            if (_hasError || initializing || !isLicensed())
+            if (_hasError || initializing || !isLicensed)
             {
                 return;
             }
