@@ -490,6 +490,14 @@ namespace SOLNOTEC.Support
 
         public void postNoResponse(string url, object body, int retrys = 3)
         {
+            postNoResponseContent(url, JsonConvert.SerializeObject(body), retrys);
+        }
+
+        /// <summary>
+        /// As postNoResponse, with a body that is already JSON text: it is sent as written.
+        /// </summary>
+        public void postNoResponseContent(string url, string body, int retrys = 3)
+        {
             // The reply body is read and logged but not returned; callers can still inspect
             // Response.
             onConsole?.Invoke($"postJSON {retrys} {url}");
@@ -499,7 +507,7 @@ namespace SOLNOTEC.Support
             {
                 try
                 {
-                    string bodyString = JsonConvert.SerializeObject(body);
+                    string bodyString = body ?? "";
                     StringContent bc = new StringContent(bodyString, Encoding.UTF8, "application/json");
                     onConsole?.Invoke($"BODY:[{bodyString}]");
                     Task<HttpResponseMessage> task = _client.PostAsync(url, bc);
@@ -531,47 +539,6 @@ namespace SOLNOTEC.Support
             } while (Response != null && Response.StatusCode == 0 && ++tries < 3);
         }
 
-
-        /// <summary>
-        /// As postNoResponse, with a body that is already JSON text: it is sent as written, not serialised again.
-        /// </summary>
-        public void postNoResponseContent(string url, string body, int retrys = 3)
-        {
-            onConsole?.Invoke($"postContent {retrys} {url}");
-            int tries = 0;
-
-            do
-            {
-                try
-                {
-                    StringContent bc = new StringContent(body ?? "", Encoding.UTF8, "application/json");
-                    onConsole?.Invoke($"BODY:[{body}]");
-                    Task<HttpResponseMessage> task = _client.PostAsync(url, bc);
-                    task.Wait();
-                    Response = task.Result;
-
-                    Task<string> task_ReadAsStringAsync = task.Result.Content.ReadAsStringAsync();
-                    task_ReadAsStringAsync.Wait();
-                    onConsole?.Invoke($"RESPONSE: K:{tries} SC:{Response.StatusCode} [{task_ReadAsStringAsync.Result.TrimEnd(_trim)}] ");
-
-                    bc.Dispose();
-                    task.Dispose();
-                    task_ReadAsStringAsync.Dispose();
-                }
-                catch (AggregateException ex)
-                {
-                    if (ex.GetBaseException() is HttpRequestException)
-                    {
-                        onInvalidConnection?.Invoke();
-                    }
-                    else
-                    {
-                        onException?.Invoke("PostContent", ex);
-                    }
-                }
-
-            } while (Response != null && Response.StatusCode == 0 && ++tries < 3);
-        }
 
         public T postJSON<T>(string url, object body, int retrys = 3)
         {
