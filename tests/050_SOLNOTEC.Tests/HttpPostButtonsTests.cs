@@ -43,6 +43,7 @@ public class HttpPostButtonsTests : IDisposable
         Assert.Equal("False", host.Prop("Display2"));
         Assert.Equal("icGarden", host.Prop("Error"));
         Assert.Equal("Garden", host.Prop("Status"));
+        Assert.Equal("", host.Prop("Methods"));
         Assert.NotNull(host.Entity.GetCommand("LineA"));
         Assert.Null(host.Entity.GetCommand("Line2"));
     }

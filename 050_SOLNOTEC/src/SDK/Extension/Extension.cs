@@ -224,10 +224,6 @@ namespace SOLNOTEC.SDK.Extension
                 if (command.Display)
                 {
                     Events[string.Format("Event{0:X}", command.Index)] = new SOLNOTECEvent(this, string.Format("Event{0:X}", command.Index), command.Command ?? string.Empty, true);
-                    // After the loop, Methods holds the name of the highest-indexed displayed
-                    // slot, not a command that was pressed.
-                    setMethodThatWasCalled(command.Command);
-                    ((SOLNOTECProperty<string>)Properties["Methods"]).Value = methodThatWasCalled;
                 }
             }
         }
