@@ -150,6 +150,19 @@ namespace SOLNOTEC.Support
             _client.DefaultRequestHeaders.Add(key, value);
         }
 
+        /// <summary>An Authorization header on every later request: Basic, base64 of "username:password".</summary>
+        public void AddBasicAuthetication(string username, string password)
+        {
+            onConsole?.Invoke($"Adding basic authentication, Username: {username}");
+            AddDefaultHeader("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password)));
+        }
+
+        public void AddBearerAuthetication(string token)
+        {
+            onConsole?.Invoke("Adding bearer authentication");
+            AddDefaultHeader("Authorization", "Bearer " + token);
+        }
+
         public void AddAcceptHeader(string value = "application/json")
         {
             _client.DefaultRequestHeaders.Accept.Clear();
@@ -495,6 +508,14 @@ namespace SOLNOTEC.Support
 
         public void postNoResponse(string url, object body, int retrys = 3)
         {
+            postNoResponseContent(url, JsonConvert.SerializeObject(body), retrys);
+        }
+
+        /// <summary>
+        /// As postNoResponse, with a body that is already JSON text: it is sent as written.
+        /// </summary>
+        public void postNoResponseContent(string url, string body, int retrys = 3)
+        {
             // The reply body is read and logged but not returned; callers can still inspect
             // Response.
             onConsole?.Invoke($"postJSON {retrys} {url}");
@@ -504,7 +525,7 @@ namespace SOLNOTEC.Support
             {
                 try
                 {
-                    string bodyString = JsonConvert.SerializeObject(body);
+                    string bodyString = body ?? "";
                     StringContent bc = new StringContent(bodyString, Encoding.UTF8, "application/json");
                     onConsole?.Invoke($"BODY:[{bodyString}]");
                     Task<HttpResponseMessage> task = _client.PostAsync(url, bc);
