@@ -106,6 +106,11 @@ namespace SOLNOTEC.BaseClass
         /// Time before an entered PIN must be entered again.
         /// </summary>
         public long pinExpire { get; set; } = 10;
+
+        /// <summary>
+        /// The configuration version the driver requires (set by 035's extension).
+        /// </summary>
+        public string requiredConfigurationVersion { get; set; }
         #endregion
     }
 

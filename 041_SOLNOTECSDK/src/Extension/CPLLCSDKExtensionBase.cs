@@ -14,7 +14,7 @@ using SOLNOTEC.Support;
 using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension {
-    public class CPLLCSDKExtensionBase : ReflectedAttributeDriverEntity, ICPLLCOwner {
+    public partial class CPLLCSDKExtensionBase : ReflectedAttributeDriverEntity, ICPLLCOwner {
 
         /************************************************************************
          * Note that we inherit from ReflectedAttributeDriverEntity so that we
@@ -158,6 +158,17 @@ namespace SOLNOTEC.SDK.Extension {
             }
 
             nd.onException += onException;
+        }
+
+        /// <summary>The form the wildcard extensions (048, 050, 052) call, naming their device.</summary>
+        public void beginExtension(SOLNOTECBaseDevice device) {
+            Device = device;
+            beginExtension();
+        }
+
+        public void endExtension(SOLNOTECBaseDevice device, DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {
+            Device = device;
+            endExtension(func);
         }
 
         public void endExtension(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {

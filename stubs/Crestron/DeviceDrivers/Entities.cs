@@ -366,6 +366,9 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
             Args = args;
         }
 
+        /// <summary>The form 039's entry point calls, with a third argument it passes as null.</summary>
+        public DispatchingDeviceController(ConfigurableDriverEntity entity, DriverControllerCreationArgs args, object unused) : this(entity, args) { }
+
         public DriverControllerCreationArgs Args { get; }
         public override IList<ConfigurableDriverEntity> Entities => _entities;
     }

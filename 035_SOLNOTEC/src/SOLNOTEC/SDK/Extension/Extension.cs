@@ -58,18 +58,18 @@ namespace SOLNOTEC.SDK.Extension
         }
         private void setID(string value)
         {
-            CPLLCSDK.setID(value);
+            _license.setID(value);
         }
         private void addConfiguration()
         {
             try
             {
                 beginExtension(baseDevice);
-                data.addStep(Strings.step0);
+                nd.addStep(Strings.step0);
                 standardPromptsExtension(baseDevice);
 
-                data.addString(Strings.config1, Strings.config2, Strings.config3, string.Empty, true, false);
-                data.addString(Strings.config8, Strings.config9, Strings.config4, string.Empty, true, false);
+                nd.addString(Strings.config1, Strings.config2, Strings.config3, string.Empty, true, false);
+                nd.addString(Strings.config8, Strings.config9, Strings.config4, string.Empty, true, false);
 
                 // Loop bounds 1..20 give the twenty relay slots; the same bounds recur in
                 // addProperties, addActions, ApplyConfigurationItems and onInitialize and must
@@ -77,11 +77,11 @@ namespace SOLNOTEC.SDK.Extension
                 for (int i = 1; i < 21; i++)
                 {
                     var id = string.Format(Strings.config5, i);
-                    data.addString(string.Format(Strings.config5a, i), string.Format(Strings.config5b, i), id, string.Empty, false, false);
+                    nd.addString(string.Format(Strings.config5a, i), string.Format(Strings.config5b, i), id, string.Empty, false, false);
                     // Hidden boolean per slot that holds the saved on/off state; sendRALLEREXRelayOn
                     // writes it through CPLLCIO.SaveValue and ApplyConfigurationItems reads it
                     // back.
-                    data.addData(string.Format(Strings.config5c, i), false);
+                    nd.addData(string.Format(Strings.config5c, i), false);
                 }
 
                 endExtension(baseDevice, ApplyConfigurationItems);
@@ -136,8 +136,7 @@ namespace SOLNOTEC.SDK.Extension
             }
         }
         /// <summary>
-        /// relayNumber is 1-based and indexes ralleRexRelays directly, so it is only correct while every
-        /// slot below it has a name; an empty slot shifts later relays down the list.
+        /// relayNumber is the 1-based slot number; the relay configured in that slot is switched.
         /// </summary>
         private void sendRALLEREXRelayOn(int relayNumber, bool on)
         {
@@ -148,7 +147,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (!isLicensed || !isEnabled) return;
 
                 timerStart();
-                ralleRexRelays[relayNumber - 1].active = on;
+                ralleRexRelays.Find(r => r.number == relayNumber).active = on;
 
                 // Persisting the state means a reapplied configuration restores it.
                 CPLLCIO.SaveValue(ConfigurationController, string.Format(Strings.config5c, relayNumber), string.Format(Strings.configBool, on));
@@ -189,11 +188,11 @@ namespace SOLNOTEC.SDK.Extension
 
                 for (int i = 1; i < 21; i++)
                 {
-                    string name = data.getString(string.Format(Strings.config5a, i));
+                    string name = nd.getString(string.Format(Strings.config5a, i));
 
                     if (!string.IsNullOrEmpty(name))
                     {
-                        var active = data.getBool(string.Format(Strings.config5c, i));
+                        var active = nd.getBool(string.Format(Strings.config5c, i));
 
                         var rallerex = new RALLEREXRelay
                         {
@@ -226,8 +225,8 @@ namespace SOLNOTEC.SDK.Extension
 
                 aggregator.Value = mcvs;
 
-                scenes = data.getString(Strings.config8);
-                globalScene = data.getString(Strings.config1);
+                scenes = nd.getString(Strings.config8);
+                globalScene = nd.getString(Strings.config1);
 
                 establishEnableDisableState();
                 base.RaiseDefinitionChangedEvent();
@@ -245,17 +244,16 @@ namespace SOLNOTEC.SDK.Extension
             return handleApplyConfigurationItemsReturn();
         }
         /// <summary>
-        /// Resets every slot to hidden, then fills properties positionally from ralleRexRelays, so
-        /// property index count is the list position, not the configured slot number.
+        /// Resets every slot to hidden, then fills the properties of each configured relay's slot.
         /// </summary>
         public override void onInitialize()
         {
             try
             {
-                onConsole(string.Format(Strings.console0, _hasError, initializing, CPLLCSDK.isLicensed));
+                onConsole(string.Format(Strings.console0, _hasError, initializing, isLicensed));
                 // Skipped during errors, initialization or without a licence; isInitialized stays
                 // false so onUpdate retries it later.
-                if (_hasError || initializing || !CPLLCSDK.isLicensed) return;
+                if (_hasError || initializing || !isLicensed) return;
 
                 using (var batchedUpdate = PropertyChangeTracker.StartBatchedUpdate(false))
                 {
@@ -270,14 +268,11 @@ namespace SOLNOTEC.SDK.Extension
                         ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties1, i)]).Value = false;
                     }
 
-                    int count = 1;
                     foreach (var ralleRex in ralleRexRelays)
                     {
-                        ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties3, count)]).Value = ralleRex.active;
-                        ((SOLNOTECProperty<string>)Properties[string.Format(Strings.properties2, count)]).Value = ralleRex.name;
-                        ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties1, count)]).Value = true;
-
-                        count++;
+                        ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties3, ralleRex.number)]).Value = ralleRex.active;
+                        ((SOLNOTECProperty<string>)Properties[string.Format(Strings.properties2, ralleRex.number)]).Value = ralleRex.name;
+                        ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties1, ralleRex.number)]).Value = true;
                     }
                 }
                 isInitialized = true;
@@ -294,8 +289,8 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void onUpdate()
         {
-            onConsole(string.Format(Strings.console1, _hasError, initializing, CPLLCSDK.isLicensed));
-            if (_hasError || initializing || !CPLLCSDK.isLicensed) return;
+            onConsole(string.Format(Strings.console1, _hasError, initializing, isLicensed));
+            if (_hasError || initializing || !isLicensed) return;
             // Lazily initializes if an earlier onInitialize returned early.
             if (!isInitialized) onInitialize();
 
@@ -320,12 +315,10 @@ namespace SOLNOTEC.SDK.Extension
                 ((SOLNOTECProperty<string>)Properties[Strings.properties9]).Value = status;
                 ((SOLNOTECProperty<string>)Properties[Strings.properties7]).Value = status;
 
-                int count = 1;
                 foreach (var ralleRex in ralleRexRelays)
                 {
-                    ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties3, count)]).Value = ralleRex.active;
-                    ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties1, count)]).Value = showControls;
-                    count++;
+                    ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties3, ralleRex.number)]).Value = ralleRex.active;
+                    ((SOLNOTECProperty<bool>)Properties[string.Format(Strings.properties1, ralleRex.number)]).Value = showControls;
                 }
             }
             // lastTriggered starts at 0, so the first update always fires one of the two events;
