@@ -62,6 +62,10 @@ namespace SOLNOTEC.SDK.Extension {
                 triDevice.uiAutoMinutes = "Minutes";
                 triDevice.uiAutoSeconds = "Seconds";
                 triDevice.URL = "/html/index.html";
+                // The travel times, auto close and stop are settings of this door.
+                triDevice.promptTransition = true;
+                triDevice.promptAuto = true;
+                triDevice.promptStop = true;
 
                 libdevice = new CPLLCSDKDeviceTriState(Base, triDevice);
                 
@@ -70,6 +74,7 @@ namespace SOLNOTEC.SDK.Extension {
                     libdevice.onConsole += onConsole;
                 }
                 libdevice.onException += onException;
+                libdevice.Link();
 
                 // Attributes register ApplyConfigurationItems as their callback, so the
                 // configuration steps arrive here.
@@ -98,6 +103,8 @@ namespace SOLNOTEC.SDK.Extension {
                 // Actions, events and initialization are built only when eDict is empty after the
                 // base pass; any entry leaves the device unbuilt for this step.
                 if (eDict.Count == 0) {
+                    libdevice.RetrieveAttributes();
+                    libdevice.handleTransitionTimes();
                     libdevice.handleHasAuto();
                     libdevice.handleHasStop();
                     libdevice.establishActions();
