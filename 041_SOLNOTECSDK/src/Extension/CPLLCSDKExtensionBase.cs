@@ -14,7 +14,7 @@ using SOLNOTEC.Support;
 using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension {
-    public class CPLLCSDKExtensionBase : ReflectedAttributeDriverEntity, ICPLLCOwner {
+    public partial class CPLLCSDKExtensionBase : ReflectedAttributeDriverEntity, ICPLLCOwner {
 
         /************************************************************************
          * Note that we inherit from ReflectedAttributeDriverEntity so that we
