@@ -94,7 +94,8 @@ public class ScreenMaskingTests : IDisposable
         Assert.Equal("not-a-key", license.GetType().GetProperty("_key", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(license));
         var console = Console.Out;
         var output = new StringWriter();
-        Console.SetOut(output);
+        var writer = TextWriter.Synchronized(output);
+        Console.SetOut(writer);
         try
         {
             host.Command("stop");
@@ -106,8 +107,10 @@ public class ScreenMaskingTests : IDisposable
             CrestronConsole.RunCommand("SOLNOTEC esirq debug off");
             Console.SetOut(console);
         }
-        Assert.DoesNotContain("DoCommand stop", output.ToString());
-        Assert.Contains("DoCommand close L:True", output.ToString());
+        string text;
+        lock (writer) text = output.ToString();
+        Assert.DoesNotContain("DoCommand stop", text);
+        Assert.Contains("DoCommand close L:True", text);
         CrestronConsole.RunCommand("SOLNOTEC esirq force");
         Assert.Equal("icRemoteButtonRed", TestSupport.Prop(host, "mainIcon"));
         Assert.Equal("License Expired", TestSupport.Prop(host, "mainStatus"));
