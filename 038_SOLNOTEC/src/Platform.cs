@@ -9,7 +9,6 @@ using SOLNOTEC.Support;
 using SOLNOTEC.Devices;
 using SOLNOTEC.SDK;
 using SOLNOTEC.SDK.Platform;
-using SOLNOTEC.SDK.Extension.Attributes;
 using SOLNOTEC.SDK.Extension;
 
 using Crestron.DeviceDrivers.SDK;
@@ -35,6 +34,7 @@ public class Platform : CPLLCSDKPlatform
     private const string cAPI = "The Sensibo API authorization key.  This is obtained from the Sensibo account webpage. Also described in the release notes";
     private const string cCycle = "Number of seconds between each poll of the Kasa  to make certain Crestron Home is in sync with the cloud. Should someone decide to use the mobile app for control and/or manuall tap a switch.  Kasa requires polling to determine if the device state has changed.  If there is no need to poll set the value to zero.";
     private const string ciToken = "apiToken";
+    private const string ciCloudUrl = "cloudUrl";
 
 
     /// <summary>
@@ -83,6 +83,7 @@ public class Platform : CPLLCSDKPlatform
 
         // Define Interface Fill-ins
         nd.addString(ciToken, "Sensibo API Key",  "Sensibo API key can be generated/obtained via the home.sensibo.com webpages.", "", true, false);
+        nd.addString(ciCloudUrl, "Sensibo Cloud URL", "Address of the Sensibo cloud", "https://home.sensibo.com", true, false);
 
         // Enable polling
         //   Time in seconds between each poll
@@ -140,7 +141,7 @@ public class Platform : CPLLCSDKPlatform
 
                     // Create the SOLNOTEC Sensibo object
                     _keeper?.Dispose();
-                    _keeper = new SOLNOTECSensibo();
+                    _keeper = new SOLNOTECSensibo() { URL = nd.getString(ciCloudUrl) };
 
                     // SIMPLSharp keeper interface requirements
                     _keeper.isTesting = isTesting;
@@ -168,9 +169,15 @@ public class Platform : CPLLCSDKPlatform
                     // Provide a call-back for discovered devices
                     _keeper.onAdd += (d) =>
                     {
-                        // Devices that are already paired are ignored, so repeated discovery does
-                        // not add duplicates.
-                        if (filterPairedDevice(d)) return;
+                        // Devices that are already paired are not paired again. Their tile keeps the device it was
+                        // built on, which from now on takes its commands and updates through the new keeper.
+                        if (filterPairedDevice(d))
+                        {
+                            var paired = ((CPLLCSDKPlatformExtension)_paired[d.ID]).Device;
+                            paired.Keeper = _keeper;
+                            _keeper.Devices[d.ID] = (SensiboHVAC)paired;
+                            return;
+                        }
 
                         IPlatformExtension e = null;
                         try
@@ -211,7 +218,8 @@ public class Platform : CPLLCSDKPlatform
                     if (pollingEnabled)
                     {
                         onConsole($"AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA");
-                        // A previous timer is replaced here without being disposed first.
+                        // A previous timer is disposed before it is replaced.
+                        _polling?.Dispose();
                         _polling = new SOLNOTECPolling();
                         if (isTesting)
                         {

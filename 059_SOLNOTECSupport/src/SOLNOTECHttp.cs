@@ -117,7 +117,8 @@ namespace SOLNOTEC.Support
 
         public bool Link(string baseUrl, int seconds = 180, string mediaType = "application/json")
         {
-            return Link(_client, baseUrl, seconds, mediaType);
+            // A client made with the parameterless constructor (038) gets a plain one here.
+            return Link(_client ?? new HttpClient(), baseUrl, seconds, mediaType);
         }
 
         public void ClearDefaultHeaders()

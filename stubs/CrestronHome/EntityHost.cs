@@ -14,7 +14,7 @@ using Crestron.RAD.Common.BasicDriver;
 
 namespace CrestronHome
 {
-    public class EntityHost : IDisposable
+    public partial class EntityHost : IDisposable
     {
         public const string Help = @"commands (a DeviceDrivers part):
   items                        list the configuration items, step by step, with their values
@@ -27,6 +27,8 @@ namespace CrestronHome
   events                       show the events raised so far
   errors                       show the error log
   wait <seconds>               wait (for timers)
+  children                     list the devices a platform paired (id, class)
+  child <id> <command>         run any command above on a paired device
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -34,7 +36,7 @@ namespace CrestronHome
         readonly string _part;
 
         public DriverController Controller { get; }
-        public ConfigurableDriverEntity Root => Controller.Entities[0];
+        public ConfigurableDriverEntity Root => _child ?? Controller.Entities[0];
         public BaseDriverEntity Entity => Root.Entity;
         public DataDrivenConfigurationController Configuration => Root.ConfigurationController;
 
@@ -72,6 +74,7 @@ namespace CrestronHome
                 e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
             }
+            Entity.SubControllersChanged += pair;
         }
 
         void record(string name, string title)
@@ -171,7 +174,7 @@ namespace CrestronHome
         /// <summary>The entities, each with its properties (and values) and its commands (and parameters).</summary>
         public IEnumerable<string> List()
         {
-            foreach (var e in Controller.Entities)
+            foreach (var e in Entities)
             {
                 yield return "entity " + e.ControllerId + " (" + e.Entity.GetType().FullName + ")";
                 var values = e.Entity.GetState().PropertyValues;
@@ -248,11 +251,13 @@ namespace CrestronHome
                 case "do":
                     // A value holding spaces goes on until the next name=value word.
                     var args = new Dictionary<string, string>();
-                    string last = null;
+                    // Words before the first name=value belong to its name (a parameter named "Fan Mode").
+                    string last = null, name = null;
                     foreach (var w in words.Skip(1))
                     {
-                        if (w.Contains("=")) { last = w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); }
+                        if (w.Contains("=")) { last = (name == null ? "" : name + " ") + w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); name = null; }
                         else if (last != null) args[last] += " " + w;
+                        else name = name == null ? w : name + " " + w;
                     }
                     Console.WriteLine(Do(words[0], args)?.ToString() ?? "no result");
                     break;
@@ -260,12 +265,14 @@ namespace CrestronHome
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
+                case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
+                case "child": return Children[words[0]].Run(rest.Substring(words[0].Length).Trim());
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;
         }
 
-        public void Dispose() => Controller.Dispose();
+        public void Dispose() => Controller?.Dispose();
     }
 }

@@ -160,15 +160,16 @@ namespace SOLNOTEC.SDK.Extension {
                 nd = new CPLLCIO(Attributes, Device.Model, Device.ID, Logger);
             }
 
-            if (!link) return;
+            // Without link the IO layer's console and exceptions stay unhooked; the main step is still added.
+            if (link) {
+                if (isTesting) {
+                    // Console output from the IO layer is forwarded only in testing, but exceptions
+                    // are always forwarded.
+                    nd.onConsole += onConsole;
+                }
 
-            if (isTesting) {
-                // Console output from the IO layer is forwarded only in testing, but exceptions
-                // are always forwarded.
-                nd.onConsole += onConsole;
+                nd.onException += onException;
             }
-
-            nd.onException += onException;
 
             if (!establishSOLNOTEC) return;
 

@@ -177,6 +177,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
             if (value is double || value is float || value is decimal) return new DriverEntityValue(Convert.ToDouble(value));
             if (value is long || value is int || value is short || value is byte || value is ushort || value is uint) return new DriverEntityValue(Convert.ToInt64(value));
             if (value is DriverEntityValueRange) return new DriverEntityValue((DriverEntityValueRange)value);
+            if (value is System.Collections.IDictionary) return BaseDriverEntity.Entries((System.Collections.IDictionary)value);
             return new DriverEntityValue(value.ToString());
         }
     }
@@ -209,7 +210,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary>An entity: an id, and the properties, commands and events registered on it.</summary>
-    public abstract class BaseDriverEntity
+    public abstract partial class BaseDriverEntity
     {
         readonly object _lock = new object();
         readonly Dictionary<string, PropertyInstance> _properties = new Dictionary<string, PropertyInstance>();

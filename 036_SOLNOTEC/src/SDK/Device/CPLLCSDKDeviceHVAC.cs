@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Device
                 if (_device.hasEnableDisable)
                     _enabled = new CPLLCSDKExtensionUIEnableDisable(_owner);
                 _screen = new CPLLCSDKExtensionUIScreen(_owner, _device, 10);
-                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, _device, 20);
+                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, "Pin", 20);
                 _hvac = new CPLLCSDKExtensionUIHVAC(_owner, _device, 100, false);
             }
             catch (Exception ex)
@@ -154,7 +154,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 onConsole?.Invoke($"{Device}[{_device.Name}] establishAttributes {_owner.isTesting} {_device.hasUi} ");
-                _owner.beginExtension(true, false);
+                _owner.Base.beginExtension(true, false);
                 _screen.establishAttributes();
                 _pinCode.establishAttributes();
                 _hvac.establishAttributes();
@@ -189,7 +189,7 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke("CPLLCSDKDeviceHVAC[" + _device.Name + "] establishProperties");
                 _owner.Base.establishPropertiesUI();
                 _owner.Base.establishPropertiesMain();
-                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(_owner, "onlineIndicator:isOnline", null, null, null, null, false, true, false) { Value = true };
+                _owner.Properties["onlineIndicator:isOnline"] = new SOLNOTECProperty<bool>(_owner.Entity, "onlineIndicator:isOnline", null, null, null, null, false, true, false) { Value = true };
 
                 _enabled?.establishProperties();
                 _pinCode?.establishProperties();
@@ -214,7 +214,7 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke("CPLLCSDKDeviceHVAC[" + _device.Name + "] establishEvents");
             _enabled?.establishEvents("Extension");
-            _pinCode?.establishEvents("Pin");
+            _pinCode?.establishEvents();
             // Enable/disable and PIN events are always registered. HVAC events are registered only
             // when the device has events.
             if (!_device.hasEvents) return;

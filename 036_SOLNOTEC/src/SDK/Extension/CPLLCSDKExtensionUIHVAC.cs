@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Debug = SOLNOTEC.Common.SOLNOTECDebug;
 
 namespace SOLNOTEC.SDK.Extension
 {
@@ -423,7 +422,7 @@ namespace SOLNOTEC.SDK.Extension
       _fanModes?.establishActions(true);
       _swing?.establishActions(true);
       _smart?.establishActions(true);
-      _sync?.establishActions(false, true, true);
+      _sync?.establishActions(false, true);
     }
 
     /// <summary>

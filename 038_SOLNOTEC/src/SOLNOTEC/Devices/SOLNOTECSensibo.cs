@@ -45,6 +45,11 @@ namespace SOLNOTEC.Devices
 
         public bool isTesting { get; set; }
 
+        /// <summary>
+        /// The cloud's address (the platform's cloudUrl setting).
+        /// </summary>
+        public string URL { get; set; } = "https://home.sensibo.com";
+
         public bool Link(string api, ushort seconds = 0)
         {
             _api = api;
@@ -70,7 +75,7 @@ namespace SOLNOTEC.Devices
                 _restClient.onInvalidUri += this.onDeviceInvalid;
 
                 // set up the access
-                if (!_restClient.Link("https://home.sensibo.com", 180, "application/json"))
+                if (!_restClient.Link(URL, 180, "application/json"))
                     return false;
 
                 // The first fetch must succeed before onBegin is raised. Any failure, including
@@ -220,6 +225,7 @@ namespace SOLNOTEC.Devices
                                     if (res.acState.mode != null)
                                     {
                                         tstat.currentMode = establishString(res.acState.mode);
+                                        tstat.acMode = res.acState.mode;
                                     }
                                     // While the unit is powered off, the mode is reported as "Off"
                                     // whatever mode the cloud still holds.
@@ -437,7 +443,7 @@ namespace SOLNOTEC.Devices
                 {
                     device.isOn = AS.result[0].acState.on;
                     device.currentMode = AS.result[0].acState.mode;
-                    device.currentTemp = AS.result[0].acState.targetTemperature;
+                    device.targetTempAuto = AS.result[0].acState.targetTemperature;
                     device.currentFanMode = AS.result[0].acState.fanLevel;
                     device.currentSwing = AS.result[0].acState.swing;
                     onUpdate?.Invoke(device);
@@ -558,6 +564,12 @@ namespace SOLNOTEC.Devices
             {
                 // The setpoint is cast to an integer, which truncates toward zero, so 22.7 is sent
                 // as 22.
+                // The device holds the display names ("Cool", "High", or "Off" while the unit is
+                // off); the cloud takes the raw keys, and a unit that is off keeps the mode it last
+                // ran in.
+                mode = device.modes.TryGetValue(mode, out string rawMode) ? rawMode : mode;
+                if (mode == "off") mode = (device as SensiboHVAC)?.acMode;
+                fanMode = device.fanModes.TryGetValue(fanMode, out string rawFan) ? rawFan : fanMode;
                 var setProperties = new SensiboJSONSetACState
                 {
                     on = isOn,
@@ -654,6 +666,11 @@ namespace SOLNOTEC.Devices
         {
 
         }
+
+        /// <summary>
+        /// The raw mode the cloud last reported, kept while the unit is off.
+        /// </summary>
+        public string acMode { get; set; }
         /// <summary>
         /// The mode is looked up by its display name. "Off" powers the unit down while keeping the
         /// current mode; any other name powers it on in that mode.
@@ -662,7 +679,7 @@ namespace SOLNOTEC.Devices
         {
             string m = mode.ToLower();
             string s = modes[mode];
-            isOn = s == m ? false : true;
+            isOn = s == "off" ? false : true;
 
             if (m == "off")
             {

@@ -4,7 +4,6 @@ using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK.EntityModel;
-using SimplSharpNewtonsoft;
 
 
 namespace SOLNOTEC.SDK.Platform

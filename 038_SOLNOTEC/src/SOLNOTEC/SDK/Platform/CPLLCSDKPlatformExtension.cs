@@ -1,4 +1,3 @@
-extern alias SSNJsonExtensions;
 
 using System;
 
@@ -6,11 +5,8 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 using Crestron.SimplSharp;
 
-using SOLNOTEC.BaseClass.Member;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Extension;
-using static SOLNOTEC.SDK.Platform.Member;
-using Definitions = SOLNOTEC.SDK.Platform.Interfaces.Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
