@@ -113,6 +113,20 @@ public class SensiboPlatformTests : IDisposable
     }
 
     [Fact]
+    public void ACommandAfterAnotherKeepsWhatTheFirstChanged()
+    {
+        var pod = start().Children["pod0001"];
+
+        pod.Do("dd101", new Dictionary<string, string> { ["Mode"] = "Heat" });
+        pod.Do("dd102", new Dictionary<string, string> { ["Fan Mode"] = "High" });
+        pod.Do("set100thAuto", new Dictionary<string, string> { ["value"] = "68" });
+
+        Assert.Equal("heat", (string)ac("pod0001")["mode"]);
+        Assert.Equal("high", (string)ac("pod0001")["fanLevel"]);
+        Assert.Equal(68, (int)ac("pod0001")["targetTemperature"]);
+    }
+
+    [Fact]
     public void FanLevelIsSentAsTheCloudsKey()
     {
         start().Children["pod0002"].Do("dd102", new Dictionary<string, string> { ["Fan Mode"] = "High" });

@@ -588,6 +588,7 @@ namespace SOLNOTEC.Devices
                     // _ignoreUpdate is not set.
                     if (result.status != "success") return false;
                     _ignoreUpdate = true;
+                    takeState(device, result.result?.acState);
                     return true;
                 }
                 onErrorEncountered?.Invoke($"Sesibo putDevice {_restClient.Response.StatusCode}");
@@ -616,6 +617,7 @@ namespace SOLNOTEC.Devices
                 {
                     if (result.status != "success") return false;
                     _ignoreUpdate = true;
+                    takeState(device, result.result?.acState);
                     return true;
                 }
                 onErrorEncountered?.Invoke($"Sesibo patchDevice {_restClient.Response.StatusCode}");
@@ -629,6 +631,21 @@ namespace SOLNOTEC.Devices
             }
             return false;
         }
+        /// <summary>
+        /// The state a command leaves the pod in becomes the device's, since the next poll is
+        /// skipped and the next whole-state command is built from it.
+        /// </summary>
+        private void takeState(SOLNOTEC.BaseClass.CPLLCHVACDevice device, SensiboJSONpatchAcState state)
+        {
+            if (state == null) return;
+            device.isOn = state.on;
+            device.targetTempAuto = state.targetTemperature;
+            if (state.mode != null) (device as SensiboHVAC).acMode = state.mode;
+            device.currentMode = state.on && state.mode != null ? establishString(state.mode) : "Off";
+            if (state.fanLevel != null) device.currentFanMode = establishString(state.fanLevel);
+            if (state.swing != null) device.currentSwing = establishString(state.swing);
+        }
+
         public bool setDeviceClimateReact(SOLNOTEC.BaseClass.CPLLCHVACDevice device, bool state)
         {
             onConsole?.Invoke($"setClimateReact {state}");
