@@ -32,7 +32,7 @@ public class Platform : CPLLCSDKPlatform
     private SOLNOTECPolling _polling { get; set; } = new SOLNOTECPolling();
 
     private const string cAPI = "The Sensibo API authorization key.  This is obtained from the Sensibo account webpage. Also described in the release notes";
-    private const string cCycle = "Number of seconds between each poll of the Kasa  to make certain Crestron Home is in sync with the cloud. Should someone decide to use the mobile app for control and/or manuall tap a switch.  Kasa requires polling to determine if the device state has changed.  If there is no need to poll set the value to zero.";
+    private const string cCycle = "Number of seconds between each poll of the Sensibo cloud to make certain Crestron Home is in sync with the cloud. Should someone decide to use the mobile app for control and/or manuall tap a switch.  The cloud requires polling to determine if the device state has changed.  If there is no need to poll set the value to zero.";
     private const string ciToken = "apiToken";
     private const string ciCloudUrl = "cloudUrl";
 
@@ -247,7 +247,7 @@ public class Platform : CPLLCSDKPlatform
         }
         catch (Exception ex)
         {
-            onException("CPLLCHA ApplyConfigurationItems", ex);
+            onException("Platform ApplyConfigurationItems", ex);
         }
         // Errors gathered in eDict, including the invalid token, are reported back to the
         // configuration UI.

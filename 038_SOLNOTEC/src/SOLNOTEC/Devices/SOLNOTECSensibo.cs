@@ -415,7 +415,7 @@ namespace SOLNOTEC.Devices
                         }
                     default:
                     {
-                            onErrorEncountered?.Invoke($"Sesibo getDevice {_restClient.Response.StatusCode}");
+                            onErrorEncountered?.Invoke($"Sensibo getDevice {_restClient.Response.StatusCode}");
                             // As in the poll, a 429 is treated as success.
                             if (_restClient.Response.StatusCode == (HttpStatusCode)429)
                                 return true;
@@ -450,7 +450,7 @@ namespace SOLNOTEC.Devices
 
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo getACDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo getACDevice {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -483,7 +483,7 @@ namespace SOLNOTEC.Devices
                 {
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo getDeviceClimateReact {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo getDeviceClimateReact {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -591,7 +591,7 @@ namespace SOLNOTEC.Devices
                     takeState(device, result.result?.acState);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo putDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo putDevice {_restClient.Response.StatusCode}");
                 // A throttled command reports success but does not set _ignoreUpdate, so the next
                 // Sync still polls.
                 if (_restClient.Response.StatusCode == (HttpStatusCode)429)
@@ -620,7 +620,7 @@ namespace SOLNOTEC.Devices
                     takeState(device, result.result?.acState);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo patchDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo patchDevice {_restClient.Response.StatusCode}");
                 if (_restClient.Response.StatusCode == (HttpStatusCode)429)
                     return true;
 
@@ -664,7 +664,7 @@ namespace SOLNOTEC.Devices
                     onUpdate?.Invoke(device);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo setDeviceClimateReact {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo setDeviceClimateReact {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -808,7 +808,7 @@ namespace SOLNOTEC.Devices
     {
         public SensiboJSONTimestamp time { get; set; }
         public int rssi { get; set; }
-        public double temperate { get; set; }
+        public double temperature { get; set; }
         public double humidity { get; set; }
         public bool motion { get; set; }
         public int batteryVoltage { get; set; }
