@@ -173,5 +173,19 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         public object Transport { get; private set; }
         public void SetTransportImplementation(object transport) { Transport = transport; }
         public void UnsetTransportImplementation() { Transport = null; }
+
+        /// <summary>The COM port chosen for the channel: here the processor's COM port (Crestron.RAD.ProTransports.ComPort)
+        /// whose wire goes to a device stand-in, "port" on 127.0.0.1 or "host:port" (as the setting comPort).</summary>
+        public string ChannelId { get; private set; }
+
+        public void SetChannelId(string channelId)
+        {
+            ChannelId = channelId;
+            (Transport as IDisposable)?.Dispose();
+            Transport = string.IsNullOrEmpty(channelId) ? null : Crestron.RAD.ProTransports.ComPort.Parse(channelId);
+        }
+
+        /// <summary>Sends the text out of the channel's COM port; without one it is lost, as on an empty port.</summary>
+        public void Send(string data) { (Transport as Crestron.RAD.Common.Interfaces.IComPort)?.Send(data); }
     }
 }

@@ -10,26 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace SOLNOTEC.SDK.Extension {
-  /// <summary>
-  /// One configurable command slot; Index is 1-based and matches the number used in the attribute,
-  /// property, action and event names.
-  /// </summary>
-  public class Commands {
-    public Commands() { }
-    public int Index { get; set;  }
-    public string Command { get; set; } = string.Empty;
-    public string Icon { get; set; } = string.Empty;
-    public string URL { get; set; } = string.Empty;
-    public string Payload { get; set; } = string.Empty;
-    public bool Display { get; set; } = false;
-    public bool Error { get; set; } = false;
-
-    public override string ToString() {
-      return string.Format("idx:{0}, command:{1}, icon:{2}, url:{3}, display:{4}, error:{5}, payload:{6}",
-        Index, Command, Icon, URL, Display, Error, Payload);
-    }
-  }
-
   public class Extension : CPLLCSDKExtension {
     #region Constructor
     /// <summary>
@@ -58,9 +38,8 @@ namespace SOLNOTEC.SDK.Extension {
       try {
         onConsole(string.Format("Extension.ApplyConfigurationItems:action:{0}", action));
 
-        // The device step and test runs are acknowledged without reading any values, so the
-        // commands are only rebuilt on a real apply of a later step.
-        if (stepId == STEP_DEVICE) return null;
+        // Test runs are acknowledged without reading any values; every step's values are read, so
+        // the serial step sets the channel and the device step's buttons are parsed.
         if (action == DataDrivenConfigurationController.ApplyConfigurationAction.Test) return null;
 
         base.ApplyConfigurationItems(action, stepId, values);
@@ -105,9 +84,9 @@ namespace SOLNOTEC.SDK.Extension {
     /// </summary>
     public override void onInitialize() {
       onConsole(string.Format("Extension.onInitialize hasError:{0}, initializing:{1}, isLicensed:{2}",
-        _hasError, initializing, baseDevice.isLicensed));
+        _hasError, initializing, isLicensed));
 
-      if (_hasError || initializing || !baseDevice.isLicensed) return;
+      if (_hasError || initializing || !isLicensed) return;
 
       // One malformed slot is enough to replace the status text with the command-error text.
       bool errors = Commands.Any(c => c.Error == true);
@@ -131,9 +110,9 @@ namespace SOLNOTEC.SDK.Extension {
     /// </summary>
     public override void onUpdate() {
       onConsole(string.Format("Extension.onUpdate hasError:{0}, initializing:{1}, islicensed:{2}, isEnabled:{3}, smartGraphicsTouchpanelInUse:{4}",
-        _hasError, initializing, baseDevice.isLicensed, isEnabled, smartGraphicsTouchpanelInUse));
+        _hasError, initializing, isLicensed, isEnabled, smartGraphicsTouchpanelInUse));
 
-      if (_hasError || initializing || !baseDevice.isLicensed) return;
+      if (_hasError || initializing || !isLicensed) return;
 
       if(!isInitialized) onInitialize();
       ((SOLNOTECProperty<string>)Properties[PROP_RESULT]).Value = (!isEnabled) ? SOLNOTECTextConstant.WildcardDisabled : string.Empty;
@@ -175,6 +154,9 @@ namespace SOLNOTEC.SDK.Extension {
         onConsole("Extension.establishSmartGraphics");
         establishPropertiesMain();
         Properties[PROP_ERROR] = new SOLNOTECProperty<string>(this, PROP_ERROR);
+        // The link, result and handheld texts onInitialize and onUpdate write.
+        foreach (var key in new[] { PROP_URL, PROP_RESULT, PROP_HANDHELD })
+          Properties[key] = new SOLNOTECProperty<string>(this, key);
         for (int i = 1; i < (MAX_COMMANDS + 1); i++) {
           Properties[string.Format(FORMAT_PROP_ICON, i)] = new SOLNOTECProperty<string>(this, string.Format(FORMAT_PROP_ICON, i));
           Properties[string.Format(FORMAT_PROP_TEXT, i)] = new SOLNOTECProperty<string>(this, string.Format(FORMAT_PROP_TEXT, i));
@@ -190,6 +172,9 @@ namespace SOLNOTEC.SDK.Extension {
     // STEP
     const string STEP_DEVICE = "Device";
     const string STEP_PAIR = "Pair";
+    // The COM port item of the serial step (CPLLCIO.establishSerial).
+    const string ATT_CHANNEL_ID = "_ChannelId_";
+    const string ATT_ENABLE_DISABLE = "Serial Send";
 
     // ENUMERATE (STEP)
     private static SOLNOTECBaseDevice baseDevice = new SOLNOTECBaseDevice() {
@@ -218,6 +203,18 @@ namespace SOLNOTEC.SDK.Extension {
     protected const int MAX_COMMANDS = 10;
     protected const string FORMAT_COMMAND_ICONS = "Icon {0}";
     protected const string FORMAT_COMMAND_DESC = "Command {0}";
+
+    // PROPERTIES (the status is the tile's main status), ACTIONS and EVENTS, one {0} for the slot
+    const string PROP_ERROR = "error";
+    const string PROP_STATUS = "mainStatus";
+    const string PROP_URL = "url";
+    const string PROP_RESULT = "result";
+    const string PROP_HANDHELD = "handheld";
+    const string FORMAT_PROP_ICON = "icon{0}";
+    const string FORMAT_PROP_TEXT = "text{0}";
+    const string FORMAT_PROP_DISPLAY = "display{0}";
+    const string FMT_BROADCAST_COMMAND = "command{0}";
+    const string FMT_FEEDBACK_COMMAND = "feedback{0}";
     /// <summary>
     /// Placeholder text that shows users the three pipe-separated fields establishCommand expects.
     /// </summary>
@@ -312,23 +309,25 @@ namespace SOLNOTEC.SDK.Extension {
     /// Parses "label|icon|payload"; an empty value leaves the slot as it was.
     /// </summary>
     void establishCommand(int command, string values) {
-      onConsole(string.Format("Extension.establishCommand:command:({0})", command, values));
+      onConsole(string.Format("Extension.establishCommand:command:({0}) {1}", command, values));
       if (string.IsNullOrEmpty(values)) return;
 
       var ele = Commands.Find(c => c.Index == command);
       ele.Index = command;
 
-      // The split is on a bare pipe, so the spaces around pipes as written in the placeholder stay
-      // in the label, icon and payload.
-      var components = values.Split('|');
+      // The parts are trimmed, so the spaces around pipes as written in the placeholder stay out of
+      // the label, icon and payload.
+      var components = values.Split('|').Select(c => c.Trim()).ToArray();
       // Any count other than exactly three parts marks the slot as an error; a payload that
       // contains a pipe also counts as malformed.
       if (components.Length == 3) {
         ele.Command = components[0];
         ele.Icon = components[1];
-        // The payload has its \xHH escapes decoded, so "\x0d" becomes a carriage return.
+        // The payload has its \xHH escapes decoded, so "\x0d" becomes a carriage return; a bad
+        // escape (no payload) marks the slot as an error.
         ele.Payload = SOLNOTECString.toString(components[2]);
-        ele.Display = true;
+        ele.Display = ele.Payload != null;
+        ele.Error = ele.Payload == null;
       } else {
         ele.Error = true;
         onConsole(string.Format("Extension.establishCommand, Parameter incomplete:({0})", ele));
