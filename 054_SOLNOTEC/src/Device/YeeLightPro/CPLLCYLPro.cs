@@ -70,8 +70,9 @@ namespace SOLNOTEC.Device.YeeLightPro
                 this.tcpClient.onException += this.onException;
                 this.tcpClient.onInvalidAddress += this.GsOnInvalidAddress;
 
-                // The gateway listens on the fixed port 65443.
-                if (!this.tcpClient.Link(this._ipAddress, 65443))
+                // The gateway listens on the fixed port 65443; an address "host:port" names another.
+                int colon = this._ipAddress.LastIndexOf(':');
+                if (!this.tcpClient.Link(colon < 0 ? this._ipAddress : this._ipAddress.Substring(0, colon), colon < 0 ? 65443 : int.Parse(this._ipAddress.Substring(colon + 1))))
                     return false;
 
                 /* TCP RX */
@@ -114,7 +115,7 @@ namespace SOLNOTEC.Device.YeeLightPro
         {
             this.onConsole?.Invoke("TX->Device: " + tx);
             // Each JSON command goes out as its own line ending in CR LF.
-            try { this.tcpClient.TxAppend(tx + "\r\n", "Transmit"); }
+            try { this.tcpClient.TxAppend(tx, "\r\n"); }
             catch (Exception ex) { this.onException?.Invoke("TCP CLIENT TRANSMIT ERROR", ex); }
         }
         #endregion
@@ -197,11 +198,10 @@ namespace SOLNOTEC.Device.YeeLightPro
 
                 }
 
-                // Unknown nt or type values fall through with newdevice still null; that null is
-                // still added to Devices and passed to onAdd, which is why the lookups in onNotice
-                // guard against null.
-                if (newdevice != null)
-                    newdevice.initializeDevice(device);
+                // Unknown nt or type values leave newdevice null: that node is passed over.
+                if (newdevice == null)
+                    continue;
+                newdevice.initializeDevice(device);
 
                 this.onConsole?.Invoke(newdevice?.Name ?? string.Empty);
                 Devices.Add(newdevice);

@@ -148,6 +148,17 @@ namespace SOLNOTEC.Device.YeeLightPro
             Cadj = 1;
             }
 
+        /// <summary>
+        /// The node's id, which notices name the node by.
+        /// </summary>
+        public string Key
+            {
+            get
+                {
+                return ID;
+                }
+            }
+
         public override string ToString()
             {
             return string.Format("Device: {0}-{1}-{2}", ID, Name, id);

@@ -23,6 +23,18 @@ namespace SOLNOTEC.Device.YeeLightPro
                 }
             }
 
+        /// <summary>
+        /// The node's id as text, matched with a device's Key; not part of the JSON.
+        /// </summary>
+        [JsonIgnore]
+        public string key
+            {
+            get
+                {
+                return string.Format("{0}", id);
+                }
+            }
+
         private int _nt;
 
         public int nt
