@@ -94,6 +94,11 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         {
             return new DataDrivenConfigurationControllerArgs(args.DeviceModel, controllerId, new ConfigurationStepsDefinition(), null, null, null, resources.Logger);
         }
+
+        public static DataDrivenConfigurationControllerArgs FromResources(DriverImplementationResources resources, DriverControllerCreationArgs args, string controllerId)
+        {
+            return FromResources(args, resources, controllerId);
+        }
     }
 
     public abstract class DataDrivenConfigurationController

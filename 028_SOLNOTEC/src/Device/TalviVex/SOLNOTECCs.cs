@@ -10,7 +10,7 @@ namespace SOLNOTEC.Device.TalviVex{
     /// and replies come in through one receive queue, each handled on its own worker thread. A
     /// two-party barrier keeps Link blocked until the receive side reaches the end of login.
     /// </summary>
-    public class SOLNOTECCs : SOLNOTECBaseActions, IDisposable {
+    public partial class SOLNOTECCs : SOLNOTECBaseActions, IDisposable {
         #region Constants
         #endregion
 
@@ -176,7 +176,9 @@ namespace SOLNOTEC.Device.TalviVex{
             device.isDimmable = true;
             device.isCCT = true;
             device.isAdded = true;
-            device.Address = "Wildcard";
+            // Wildcard n stands for zone n: feedback for a multi-channel device in that zone is
+            // looked up as "Wildcard{zone}".
+            device.Address = $"Wildcard{number}";
 
             // This cast relies on CsLight and CsMotor deriving from SOLNOTECBaseDevice. The same
             // holds for the other casts to SOLNOTECBaseDevice in this class.
@@ -408,6 +410,9 @@ namespace SOLNOTEC.Device.TalviVex{
                 ICsDevice device = (values[2] == "Device") ? (ICsDevice)new CsLight() : (ICsDevice)new CsMotor();
                 Devices.Add(device);
                 device.ID = address[0];
+                // Until its INFO line gives it a zone.group.node address, the device is found by
+                // its ID.
+                device.Address = device.ID;
                 device.numChannels = Convert.ToInt16(values[0]);
                 device.Bus = values[1] == "Bus";
                 device.Device = values[2] == "Device";
@@ -432,6 +437,7 @@ namespace SOLNOTEC.Device.TalviVex{
                     var letter = (char)('A' + i);
                     ICsDevice channel = device.Device ? (ICsDevice)new CsLight() : (ICsDevice)new CsMotor();
                     channel.ID = string.Format("{0}{1}", device.ID, letter);
+                    channel.Address = channel.ID;
                     channel.Port = string.Format("{0}", letter);
                     channel.numChannels = 0;
                     channel.Bus = device.Bus;
@@ -600,12 +606,10 @@ namespace SOLNOTEC.Device.TalviVex{
                         lights.D2 = Convert.ToInt16(getValue(parms[PARM + 2], 0, 1));
                     }
                     if (parms[PARM + 1].StartsWith("W")) {
-                        // Index 3 is fixed here, while the other checks use PARM. This matches the
-                        // PARM-based position only when PARM is 2.
-                        if (parms[3].StartsWith("Warm")) {
+                        if (parms[PARM + 1].StartsWith("Warm")) {
                             lights.Warm = Convert.ToInt16(getValue(parms[PARM + 2], 0, 1));
                         }
-                        if (parms[3].StartsWith("Cool")) {
+                        if (parms[PARM + 1].StartsWith("Cool")) {
                             lights.Cool = Convert.ToInt16(getValue(parms[PARM + 2], 0, 1));
                         }
                     }

@@ -13,14 +13,14 @@ using SOLNOTEC.BaseClass;
 using System.Reflection;
 using static SOLNOTEC.Support.SOLNOTECLogger;
 using SOLNOTEC.License;
-using static SOLNOTEC.SDK.Platform.Definitions;
+using Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
     /// <summary>
     /// Summary description for CPLLCSDKPlatform.
     /// </summary>
-    public class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, IPlatform
+    public partial class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, IPlatform
     {
         /// <summary>
         /// Builds the platform entity under the fixed id "platformMonitor" and wires licensing,
@@ -32,7 +32,7 @@ namespace SOLNOTEC.SDK.Platform
             SOLNOTECBaseDevice device)
             :
             base(
-            id: "platformMonitor"
+            "platformMonitor"
             )
         {
             this.args        = args;

@@ -6,14 +6,14 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Support;
-using static SOLNOTEC.SDK.Platform.Definitions;
+using Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
     /// <summary>
     /// Summary description for SOLNOTECPlatformExtension.
     /// </summary>
-    public class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, IPlatformDevice, IPlatformExtension
+    public partial class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, IPlatformDevice, IPlatformExtension
     {
         #region Initialization
         /// <summary>
@@ -36,6 +36,7 @@ namespace SOLNOTEC.SDK.Platform
                 // The extension starts out licensed; establishPairedDevice later overwrites this
                 // with the owner's actual licence state.
                 this.isLicensed                  = true;
+                establishLicenseProperty();
 
             }
             catch (Exception e)
@@ -50,7 +51,7 @@ namespace SOLNOTEC.SDK.Platform
         public event sendString onExtensionConsole;
         public event sendException onExtensionException;
 
-        CPLLCSDKPlatform owner;
+        protected CPLLCSDKPlatform owner;
         #endregion
 
 

@@ -80,8 +80,7 @@ namespace SOLNOTEC.SDK.Platform
 
             _io.onException = onException;
 
-            // Port 23 is passed here as a literal, and establishLink also connects on 23. The port
-            // value read from config is only logged.
+            // Port 23 is the default; establishLink connects on the configured port.
             _io.establishIP(string.Empty, 23, HardCodedStrings.Get(1787275291), HardCodedStrings.Get(1787275274));
 
             _io.addStep(HardCodedStrings.Get(1787275387));
@@ -148,8 +147,7 @@ namespace SOLNOTEC.SDK.Platform
         {
             int count;
             var address = _io.getString(HardCodedStrings.Get(1787294133));
-            // This narrowing cast wraps values above 32767. The result is only used for logging.
-            var port = (short)_io.getLong(HardCodedStrings.Get(1787294090));
+            var port = (int)_io.getLong(HardCodedStrings.Get(1787294090));
 
             var userName = _io.getString(HardCodedStrings.Get(1787294173));
             var userPass = _io.getString(HardCodedStrings.Get(1787294227));
@@ -175,7 +173,7 @@ namespace SOLNOTEC.SDK.Platform
             _cscDev.onAdd += add;
 
             count = 0;
-            while (!_cscDev.Link(address, userName, userPass, 23, hasConsoleCommands()))
+            while (!_cscDev.Link(address, userName, userPass, port, hasConsoleCommands()))
             {
                 count++;
 

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Crestron.RAD.Common.BasicDriver;
+using CrestronHome;
+using Devices;
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.Device.TalviVex;
+using Xunit;
+
+public class TalviVexPlatformTests : IDisposable
+{
+    readonly TalviVexDistributed controller = TalviVexDistributed.Start(0, TalviVexDistributed.User, TalviVexDistributed.Password);
+    readonly SOLNOTECCs cs = new SOLNOTECCs();
+    readonly List<SOLNOTECBaseDevice> added = new List<SOLNOTECBaseDevice>();
+    readonly List<SOLNOTECBaseDevice> updated = new List<SOLNOTECBaseDevice>();
+
+    public TalviVexPlatformTests()
+    {
+        cs.onAdd += d => { lock (added) added.Add(d); };
+        cs.onUpdate += d => { lock (updated) updated.Add(d); };
+    }
+
+    public void Dispose()
+    {
+        cs.Dispose();
+        controller.Dispose();
+    }
+
+    bool link(string password = TalviVexDistributed.Password) =>
+        cs.Link("127.0.0.1", TalviVexDistributed.User, password, controller.Port);
+
+    T device<T>(string id) where T : SOLNOTECBaseDevice
+    {
+        lock (added) return (T)added.First(d => d.ID == id);
+    }
+
+    static EntityHost start()
+    {
+        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        var host = new EntityHost(EntityHost.EntryPoint(Assembly.Load("028_SOLNOTEC")));
+        host.Start(new Dictionary<string, string> { { "_Host_", "127.0.0.1" } });
+        return host;
+    }
+
+    [Fact]
+    public void ConfigurationHoldsTheConnectionAndTheWildcardCounts()
+    {
+        var host = start();
+        var ids = host.Items.Select(i => i.Id).ToList();
+        Assert.Equal(new[] { "_Host_", "_Port_", "_Username_", "_Password_" }, ids.Take(4));
+        var counts = host.Items.Where(i => i.Id == "1787275373" || i.Id == "1787275402").ToList();
+        Assert.Equal(2, counts.Count);
+        Assert.All(counts, i => Assert.Equal(20, (int)i.MaxValue));
+        Assert.Contains("developedBy", ids);
+    }
+
+    [Fact]
+    public void LinkLogsInAndDiscoversTheAddressedDevices()
+    {
+        var ended = false;
+        cs.onEnd += () => ended = true;
+        Assert.True(link());
+        Assert.True(ended);
+        Assert.Contains(controller.Received, l => l == TalviVexDistributed.User);
+        var kitchen = device<CsLight>("12");
+        Assert.Equal("Kitchen", kitchen.Name);
+        Assert.Equal("3.2.1", kitchen.Address);
+        Assert.Equal(SOLNOTECLightCat.colorHSVTunable, kitchen.Category);
+        Assert.Equal("4.1.1", device<CsMotor>("21").Address);
+    }
+
+    [Fact]
+    public void AWrongPasswordIsReportedAfterFourPrompts()
+    {
+        var invalid = false;
+        cs.onInvalidLogin += () => invalid = true;
+        Assert.True(link("wrong"));
+        Assert.True(invalid);
+        Assert.Empty(added);
+    }
+
+    [Fact]
+    public void PlatformPairsEachDiscoveredDeviceAndPublishesTheManagedList()
+    {
+        var host = start();
+        var platform = host.Entity;
+        var add = platform.GetType().GetMethod("add", BindingFlags.Instance | BindingFlags.NonPublic);
+        var end = platform.GetType().BaseType.GetMethod("onEnd", BindingFlags.Instance | BindingFlags.NonPublic);
+        cs.onAdd += d => add.Invoke(platform, new object[] { d });
+        cs.onEnd += () => end.Invoke(platform, null);
+        Assert.True(link());
+        var managed = (System.Collections.IDictionary)platform.GetType().GetProperty("ManagedDevices").GetValue(platform);
+        Assert.Equal(3, managed.Count);
+        Assert.Equal(new[] { "12", "13", "21" }, platform.SubControllers.Select(s => s.ControllerId).OrderBy(s => s));
+    }
+
+    [Fact]
+    public void WildcardsTakeTheirNumberedIds()
+    {
+        cs.establishWildCard(1, true);
+        cs.establishWildCard(2, false);
+        Assert.IsType<CsLight>(device<SOLNOTECBaseDevice>("00001"));
+        Assert.IsType<CsMotor>(device<SOLNOTECBaseDevice>("00002"));
+        Assert.True(device<SOLNOTECBaseDevice>("00002").isWildcard);
+    }
+
+    [Fact]
+    public void LightSettersDriveTheControllerAndFeedbackUpdatesTheLight()
+    {
+        Assert.True(link());
+        var kitchen = device<CsLight>("12");
+        kitchen.Keeper = cs;
+        kitchen.H = 200; kitchen.S = 150; kitchen.I = 90; kitchen.TT = 500;
+        kitchen.setHSV();
+        Assert.True(TestSupport.WaitFor(() => controller.State("12").H == 200));
+        Assert.Equal(90, controller.State("12").I);
+        kitchen.setOff();
+        Assert.True(TestSupport.WaitFor(() => controller.State("12").I == 0));
+        Assert.True(TestSupport.WaitFor(() => { lock (updated) return updated.Contains(kitchen); }));
+        Assert.True(TestSupport.WaitFor(() => kitchen.I == 0 && !kitchen.isOn));
+    }
+
+    [Fact]
+    public void MotorMovesAndReportsItsPosition()
+    {
+        Assert.True(link());
+        var shade = device<CsMotor>("21");
+        shade.Keeper = cs;
+        shade.setOpen();
+        Assert.True(TestSupport.WaitFor(() => controller.State("21").Position == 100));
+        shade.setPosition(30);
+        Assert.True(TestSupport.WaitFor(() => shade.Position == 30, 5));
+    }
+
+    [Fact]
+    public void StatusQueriesAreAnsweredIntoTheDevice()
+    {
+        Assert.True(link());
+        var kitchen = device<CsLight>("12");
+        cs.getDevice(kitchen);
+        Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120 && kitchen.T == 3000, 5));
+    }
+}
