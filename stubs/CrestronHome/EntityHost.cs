@@ -27,6 +27,8 @@ namespace CrestronHome
   events                       show the events raised so far
   errors                       show the error log
   wait <seconds>               wait (for timers)
+  subs                         list a platform's sub-controllers (its paired devices)
+  sub <id> <command>           run any command above on one sub-controller
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -71,6 +73,27 @@ namespace CrestronHome
                 e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
                 e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
+            }
+        }
+
+        readonly Dictionary<string, EntityHost> _subs = new Dictionary<string, EntityHost>();
+
+        EntityHost(ConfigurableDriverEntity sub, string part)
+        {
+            _part = part + "." + sub.ControllerId;
+            Controller = new DispatchingDeviceController(sub, null);
+            sub.Entity.EventRaised += (name, title) => record(name, title);
+        }
+
+        /// <summary>A sub-controller the root published (a platform's paired device), driven as a host of its own.</summary>
+        public EntityHost Sub(string id)
+        {
+            lock (_subs)
+            {
+                if (_subs.TryGetValue(id, out var host)) return host;
+                var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
+                if (sub == null) throw new ArgumentException("No sub-controller " + id + " (subs lists them)");
+                return _subs[id] = new EntityHost(sub, _part);
             }
         }
 
@@ -261,6 +284,8 @@ namespace CrestronHome
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
+                case "subs": foreach (var s in Entity.SubControllers) Console.WriteLine(s.ControllerId + " (" + s.Entity.GetType().FullName + ")"); break;
+                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim());
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;

@@ -1,7 +1,8 @@
 // Stand-in for a Pharos lighting controller (LPC): its scenes, timelines, triggers and groups, kept in memory with
 // their state (a scene started stays started until released). It serves the controller's older local REST API under
 // /api/ (025), with no login: GET system, controller, group, scene, timeline, trigger; POST scene, timeline, trigger,
-// release_all. `Devices.exe PharosController [port]` serves it; tests start it in-process with PharosController.Start().
+// release_all. It also serves the newer REST API under /pharos/api/v1/ over the same data (037; PharosControllerV1.cs).
+// `Devices.exe PharosController [port]` serves it; tests start it in-process with PharosController.Start().
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Devices
 {
-    public class PharosController : JsonHttpDevice
+    public partial class PharosController : JsonHttpDevice
     {
         /// <summary>One scene, timeline, trigger or group: its number, name and state.</summary>
         public class Item
@@ -64,6 +65,11 @@ namespace Devices
         {
             var request = context.Request;
             var path = request.Url.AbsolutePath.Trim('/');
+            if (path.StartsWith(V1))
+            {
+                lock (Scenes) v1(context, path.Substring(V1.Length));
+                return;
+            }
             if (!path.StartsWith("api/"))
             {
                 reply(context, 404, error("Not found"));
@@ -121,7 +127,11 @@ namespace Devices
             string body;
             using (var reader = new StreamReader(context.Request.InputStream)) body = reader.ReadToEnd();
             lock (_received) _received.Add(path + " " + body);
-            var json = JObject.Parse(body);
+            post(context, path, JObject.Parse(body));
+        }
+
+        void post(HttpListenerContext context, string path, JObject json)
+        {
             var action = (string)json["action"];
             var num = json["num"] != null && json["num"].Type == JTokenType.Integer ? (int)json["num"] : -1;
             Item item;

@@ -100,7 +100,7 @@ namespace SOLNOTEC.Device.Pharos
                 http.onException += onException;
                 http.onInvalidUri += onInvalidUrl;
                 http.onInvalidConnection += onInvalidConnection;
-                if (!http.Link(hc, "http://" + serverUrl + "/pharos/api/v1/", 180, "https://tokens.example/pharos/Token.json"))
+                if (!http.Link(hc, "http://" + serverUrl + "/pharos/api/v1/", 180))
                 {
                     return false;
                 }
@@ -183,12 +183,12 @@ namespace SOLNOTEC.Device.Pharos
                 }
                 else if (http.Response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
-                    Step_Authentication();
+                    onInvalidLogin?.Invoke();
                 }
             }
             catch (Exception ex)
             {
-                onException?.Invoke("Running Pharos Ping", ex);
+                onException?.Invoke("Running Pharos Authentication", ex);
             }
             return false;
         }
@@ -208,8 +208,11 @@ namespace SOLNOTEC.Device.Pharos
                         case System.Net.HttpStatusCode.OK:
                             return true;
                         case System.Net.HttpStatusCode.Unauthorized:
-                            Step_Authentication();
+                            if (!Step_Authentication()) { return false; }
                             break;
+                        default:
+                            onInvalidConnection?.Invoke();
+                            return false;
                     }
                 }
             }
@@ -363,7 +366,7 @@ namespace SOLNOTEC.Device.Pharos
                                     Category = BaseClass.SOLNOTECLightCat.colorHSV,
                                     Manufacturer = "Example Controls",
                                     Model = "Pharos Group",
-                                    ID = "" + group.num,
+                                    ID = "group" + group.num,
                                     isDimmable = true,
                                     isCCT = false,
                                     isColor = true
@@ -421,7 +424,7 @@ namespace SOLNOTEC.Device.Pharos
                                 onAdd?.Invoke(newscene);
                             }
                         }
-                        onConsole?.Invoke("Running Pharos Scene End. Count: " + Timelines.Count);
+                        onConsole?.Invoke("Running Pharos Scene End. Count: " + Scenes.Count);
                         return true;
                     case System.Net.HttpStatusCode.NotFound:
                         onInvalidConnection?.Invoke();
@@ -525,11 +528,13 @@ namespace SOLNOTEC.Device.Pharos
                                 onAdd?.Invoke(newtimeline);
                             }
                         }
-                        for (int i = 0; i < Timelines.Count; i++)
+                        // Next and Last are the neighbouring items' numbers, in the order listed.
+                        var items = new List<PharosTimeline>(Timelines.Values);
+                        for (int i = 0; i < items.Count; i++)
                         {
-                            Timelines[i].Next = (i == Timelines.Count - 1) ? 0 : i + 1;
-                            Timelines[i].Last = (i == 0) ? Timelines.Count - 1 : i - 1;
-                            onConsole?.Invoke($"Run: {i} : {Timelines[i]}");
+                            items[i].Next = items[(i + 1) % items.Count].Number;
+                            items[i].Last = items[(i + items.Count - 1) % items.Count].Number;
+                            onConsole?.Invoke($"Run: {i} : {items[i]}");
                         }
                         onConsole?.Invoke("Running Pharos Timelines End. Count: " + Timelines.Count);
                         return true;
@@ -612,7 +617,7 @@ namespace SOLNOTEC.Device.Pharos
                                     Category = BaseClass.SOLNOTECLightCat.switched,
                                     Manufacturer = "Example Controls",
                                     Model = "Pharos Trigger",
-                                    ID = "timeline" + trigger.num,
+                                    ID = "trigger" + trigger.num,
                                     isDimmable = false,
                                     isCCT = false,
                                     isColor = false,
@@ -621,13 +626,15 @@ namespace SOLNOTEC.Device.Pharos
                                 onAdd?.Invoke(newtrigger);
                             }
                         }
-                        for (int i = 0; i < Triggers.Count; i++)
+                        // Next and Last are the neighbouring items' numbers, in the order listed.
+                        var items = new List<PharosTrigger>(Triggers.Values);
+                        for (int i = 0; i < items.Count; i++)
                         {
-                            Triggers[i].Next = (i == Triggers.Count - 1) ? 0 : i + 1;
-                            Triggers[i].Last = (i == 0) ? Triggers.Count - 1 : i - 1;
-                            onConsole?.Invoke($"Run: {i} : {Triggers[i]}");
+                            items[i].Next = items[(i + 1) % items.Count].Number;
+                            items[i].Last = items[(i + items.Count - 1) % items.Count].Number;
+                            onConsole?.Invoke($"Run: {i} : {items[i]}");
                         }
-                        onConsole?.Invoke("Running Pharos Timelines End. Count: " + Timelines.Count);
+                        onConsole?.Invoke("Running Pharos Triggers End. Count: " + Triggers.Count);
                         return true;
                     case System.Net.HttpStatusCode.NotFound:
                         onInvalidConnection?.Invoke();
