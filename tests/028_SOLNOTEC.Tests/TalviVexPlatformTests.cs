@@ -94,6 +94,11 @@ public class TalviVexPlatformTests : IDisposable
         var managed = (System.Collections.IDictionary)platform.GetType().GetProperty("ManagedDevices").GetValue(platform);
         Assert.Equal(3, managed.Count);
         Assert.Equal(new[] { "12", "13", "21" }, platform.SubControllers.Select(s => s.ControllerId).OrderBy(s => s));
+
+        // A licence change reaches each paired extension, which shows it in its isLicensed property.
+        var light = platform.SubControllers.First(s => s.ControllerId == "12").Entity;
+        ((SOLNOTEC.SDK.Platform.Interfaces.IPlatformExtension)light).onLicenseStateChanged(false);
+        Assert.Equal("False", light.GetState().PropertyValues["isLicensed"].ToString());
     }
 
     [Fact]
