@@ -177,6 +177,10 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
             if (value is double || value is float || value is decimal) return new DriverEntityValue(Convert.ToDouble(value));
             if (value is long || value is int || value is short || value is byte || value is ushort || value is uint) return new DriverEntityValue(Convert.ToInt64(value));
             if (value is DriverEntityValueRange) return new DriverEntityValue((DriverEntityValueRange)value);
+            // A dictionary (a platform's managed devices): one entry per key, its value as JSON.
+            if (value is System.Collections.IDictionary d)
+                return new DriverEntityValue(d.Keys.Cast<object>().Select(k => new DriverEntityAvailableValue(k.ToString(),
+                    new DriverEntityLocalizedString(Newtonsoft.Json.JsonConvert.SerializeObject(d[k]), null), false)).ToList());
             return new DriverEntityValue(value.ToString());
         }
     }
