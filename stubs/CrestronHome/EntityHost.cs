@@ -29,6 +29,8 @@ namespace CrestronHome
   wait <seconds>               wait (for timers)
   children                     list the devices a platform paired (id, class)
   child <id> <command>         run any command above on a paired device
+  subs                         list a platform's sub-controllers (its paired devices)
+  sub <id> <command>           run any command above on one sub-controller
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -75,6 +77,27 @@ namespace CrestronHome
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
             }
             Entity.SubControllersChanged += pair;
+        }
+
+        readonly Dictionary<string, EntityHost> _subs = new Dictionary<string, EntityHost>();
+
+        EntityHost(ConfigurableDriverEntity sub, string part)
+        {
+            _part = part + "." + sub.ControllerId;
+            Controller = new DispatchingDeviceController(sub, null);
+            sub.Entity.EventRaised += (name, title) => record(name, title);
+        }
+
+        /// <summary>A sub-controller the root published (a platform's paired device), driven as a host of its own.</summary>
+        public EntityHost Sub(string id)
+        {
+            lock (_subs)
+            {
+                if (_subs.TryGetValue(id, out var host)) return host;
+                var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
+                if (sub == null) throw new ArgumentException("No sub-controller " + id + " (subs lists them)");
+                return _subs[id] = new EntityHost(sub, _part);
+            }
         }
 
         void record(string name, string title)
@@ -268,6 +291,8 @@ namespace CrestronHome
                 case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
                 case "child": return Children[words[0]].Run(rest.Substring(words[0].Length).Trim());
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
+                case "subs": foreach (var s in Entity.SubControllers) Console.WriteLine(s.ControllerId + " (" + s.Entity.GetType().FullName + ")"); break;
+                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim());
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;

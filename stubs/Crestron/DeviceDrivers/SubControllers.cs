@@ -14,13 +14,25 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         /// <summary>Host side: the sub-controllers the entity adds and the ids it removes.</summary>
         public event Action<IList<ConfigurableDriverEntity>, IList<string>> SubControllersChanged;
 
-        public void UpdateSubControllers(IList<ConfigurableDriverEntity> controllersToAdd, IList<string> controllersToRemove)
+        readonly List<ConfigurableDriverEntity> _subControllers = new List<ConfigurableDriverEntity>();
+
+        /// <summary>Host side: the sub-controllers published so far.</summary>
+        public IList<ConfigurableDriverEntity> SubControllers { get { lock (_subControllers) return _subControllers.ToList(); } }
+
+        public void UpdateSubControllers(IEnumerable<ConfigurableDriverEntity> controllersToAdd, IEnumerable<string> controllersToRemove)
         {
-            SubControllersChanged?.Invoke(controllersToAdd.ToList(), controllersToRemove.ToList());
+            var add = (controllersToAdd ?? Enumerable.Empty<ConfigurableDriverEntity>()).ToList();
+            var remove = (controllersToRemove ?? Enumerable.Empty<string>()).ToList();
+            lock (_subControllers)
+            {
+                _subControllers.RemoveAll(s => remove.Contains(s.ControllerId) || add.Any(a => a.ControllerId == s.ControllerId));
+                _subControllers.AddRange(add);
+            }
+            SubControllersChanged?.Invoke(add, remove);
         }
 
         /// <summary>A dictionary property's value: one entry a key, titled with the entry's [EntityProperty] values.</summary>
-        public DriverEntityValue CreateValueForEntries<T>(IDictionary<string, T> entries) => Entries((System.Collections.IDictionary)entries);
+        public DriverEntityValue? CreateValueForEntries<T>(IDictionary<string, T> entries) => entries == null ? (DriverEntityValue?)null : Entries((System.Collections.IDictionary)entries);
 
         internal static DriverEntityValue Entries(System.Collections.IDictionary entries)
         {
