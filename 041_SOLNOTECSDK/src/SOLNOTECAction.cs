@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace SOLNOTEC.SDK
 {
-    public class SOLNOTECAction
+    public partial class SOLNOTECAction
     {
         public Action<string> onConsole;
         public Action<string, Exception> onException;

@@ -8,7 +8,7 @@ namespace SOLNOTEC.SDK
     /// Typed wrapper that registers one named property on a driver entity and pushes a change
     /// notification whenever Value is set.
     /// </summary>
-    public class SOLNOTECProperty<T> : ICPLLCProperty<T>, ICPLLCProperty
+    public partial class SOLNOTECProperty<T> : ICPLLCProperty<T>, ICPLLCProperty
     {
         private PropertyTypes _type { get; set; }
         public string Name { get; set; }

@@ -246,7 +246,10 @@ namespace CrestronHome
                     break;
                 case "list": foreach (var l in List()) Console.WriteLine(l); break;
                 case "do":
-                    // A value holding spaces goes on until the next name=value word.
+                    // A value holding spaces goes on until the next name=value word; a "quoted" word keeps its spaces
+                    // (a command or parameter named with spaces).
+                    words = System.Text.RegularExpressions.Regex.Matches(rest, "\"([^\"]*)\"|\\S+").Cast<System.Text.RegularExpressions.Match>()
+                        .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                     var args = new Dictionary<string, string>();
                     string last = null;
                     foreach (var w in words.Skip(1))

@@ -297,6 +297,10 @@ namespace SOLNOTEC.Devices
                 // separates it from the second post, which adds Play = true to start playback with
                 // those settings.
                 _client.postJSON<object>($"/Device/DoorChimes", configure, 3);
+                if (_client.Response?.StatusCode != HttpStatusCode.OK)
+                {
+                    return false;
+                }
                 Thread.Sleep(1000);
                 var play = new
                 {
@@ -314,9 +318,12 @@ namespace SOLNOTEC.Devices
                 };
 
                 _client.postJSON<object>($"/Device/DoorChimes", play, 3);
+                if (_client.Response?.StatusCode != HttpStatusCode.OK)
+                {
+                    return false;
+                }
                 onConsole?.Invoke($"{device} playChime success Slot[{slot}] Repeat[{repeat}]");
-                // True means both posts were sent without an exception. Their HTTP status codes
-                // are not checked.
+                // True means the amplifier took both posts.
                 return true;
             }
             catch (Exception E)

@@ -106,6 +106,8 @@ namespace SOLNOTEC.SDK.Extension
                 nd.establishIP("", 80, "chdevice", "");
                 nd.addStep("SOLNOTEC");
                 standardPromptsExtension();
+                _enabled = new CPLLCSDKExtensionUIEnableDisable(this);
+                _enabled.establishAttributes();
 
                 endExtension(ApplyConfigurationItems);
             }
@@ -163,15 +165,19 @@ namespace SOLNOTEC.SDK.Extension
                     string chimeName = a["Selected Chime"].GetValue<string>();
                     int repeatTimes = (int)a["Repeat Chime Number (1-10)"].GetValue<long>();
 
-                    // Find returns null for an unknown name, and the next line dereferences
-                    // chime.slot, so a bad name ends in the catch below.
+                    // Find returns null for an unknown name, which plays nothing.
                     SOLNOTEC.Devices.CPLLCNAXChime chime = _keeper.Chimes.Find(x => { return x.name == chimeName; });
+                    if (chime == null)
+                    {
+                        onConsole($"unknown chime [{chimeName}]");
+                        return;
+                    }
                     onConsole($"&&&&&&&&&&&&&  {chimeName} {chime.slot}");
-                    // The lookup above must run before the keeper is replaced, because the new
-                    // keeper is not given the console or exception hooks and its chime list is not
-                    // refreshed here. Each play opens a fresh link with the stored credentials.
+                    // The lookup above runs before the keeper is replaced. Each play opens a fresh
+                    // link with the stored credentials.
                     _keeper?.Dispose();
                     _keeper = new Devices.CPLLCNAXChimes();
+                    _keeper.onException += onException;
                     _keeper.Link(_ip, _un, _pw, false);
                     _keeper.playChime(chime.slot,  repeatTimes);
                 }
@@ -207,12 +213,14 @@ namespace SOLNOTEC.SDK.Extension
                 if (eDict.Count == 0)
                 {
                     onConsole($"**** isTesting {isTesting}")  ;
+                    _enabled.retrieveAttributes();
                     _ip = nd.getString("_Host_");
                     _un = nd.getString("_Username_");
                     _pw = nd.getString("_Password_");
 
-                    // A new keeper is created on every successful apply; the previous one is not
-                    // disposed here.
+                    // A new keeper is created on every successful apply; the previous one is
+                    // disposed first.
+                    _keeper?.Dispose();
                     _keeper = new Devices.CPLLCNAXChimes();
                     if (isTesting)
                     {
