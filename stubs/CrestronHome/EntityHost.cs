@@ -26,6 +26,7 @@ namespace CrestronHome
   ui                           show the published UI definition (extension:uiDefinition)
   events                       show the events raised so far
   errors                       show the error log
+  console <text>               run a processor console command the driver registered
   wait <seconds>               wait (for timers)
   help                         this text
   quit                         dispose the driver and leave";
@@ -262,6 +263,7 @@ namespace CrestronHome
                 case "props": foreach (var p in Properties.OrderBy(p => p.Key, StringComparer.Ordinal)) Console.WriteLine(p.Key + " = " + p.Value); break;
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
+                case "console": if (!Crestron.SimplSharp.CrestronConsole.RunCommand(rest)) Console.WriteLine("error: no console command " + rest); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;

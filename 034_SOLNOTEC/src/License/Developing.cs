@@ -25,7 +25,7 @@ namespace SOLNOTEC.License {
         private bool _isDeveloping;
 
         public Developing() {
-            string progDebugFile = "files\\progdebug.json";
+            string progDebugFile = Path.Combine("files", "progdebug.json");
             FileInfo debugFileInfo = new FileInfo(progDebugFile);
             isDeveloping = debugFileInfo.Exists;
 

@@ -286,7 +286,7 @@ namespace SOLNOTEC.License {
                         entry.isLicensed = true;
                         netMessage(entry.id, "lm", entry.isLicensed);
                     }
-                    onUpdate.Invoke();
+                    onUpdate?.Invoke();
                 }
 
             } catch(Exception ex) {
@@ -333,7 +333,7 @@ namespace SOLNOTEC.License {
                         LicenseEntry updatedEntry = establishLicenseEntryEX(splitData[1], splitData[3], splitData[4]);
                         string computeKey = GenerateLicense(splitData[3], _multicastAddress);
                         updatedEntry.isLicensed = string.Equals(computeKey, splitData[4], StringComparison.CurrentCultureIgnoreCase) || hasSiteLicense;
-                        updatedEntry.isConnected = true;
+                        updatedEntry.isConnected = splitData[2] == "NP_REQUEST";
                         newConnection(updatedEntry);
                         onUpdate?.Invoke();
                         break;
@@ -476,7 +476,8 @@ namespace SOLNOTEC.License {
 
                 string[] splitSTr = myString.ToLower().Split(' ');
 
-                LicenseEntry entry = Licenses.Find(x => x.id == splitSTr[0]);
+                // The input is lowercased, so the ids (PlatformLicense, ...) are matched without case.
+                LicenseEntry entry = Licenses.Find(x => string.Equals(x.id, splitSTr[0], StringComparison.OrdinalIgnoreCase));
                 if(entry == null) {
                     onConsole?.Invoke("LicenseManager: No id  : " + splitSTr[0]);
                     return;
@@ -484,11 +485,11 @@ namespace SOLNOTEC.License {
 
                 if(splitSTr.Length >= 3 && splitSTr[1].StartsWith("-g")) {
                     bool debugFlag = (splitSTr[2] == "true");
-                    if(splitSTr[0] == "PlatformLicense") {
+                    if(entry.id == "PlatformLicense") {
                         onDebugging?.Invoke(debugFlag, false);
                     } else {
                         entry.isDebugging = debugFlag;
-                        netMessage(splitSTr[0], "-g", debugFlag);
+                        netMessage(entry.id, "-g", debugFlag);
                     }
                     return;
                 }
@@ -497,16 +498,12 @@ namespace SOLNOTEC.License {
                         return;
                     }
                     bool debugFlag = (splitSTr[2] == "true");
-                    netMessage(splitSTr[0], "-g", debugFlag);
+                    netMessage(entry.id, "-g", debugFlag);
                     return;
                 }
 
                 if(splitSTr.Length >= 2 && splitSTr[1].StartsWith("-d")) {
-                    LicenseEntry found = Licenses.Find(x => x.id == splitSTr[0]);
-                    if(found == null) {
-                        return;
-                    }
-                    Licenses.Remove(found);
+                    Licenses.Remove(entry);
                     onUpdate?.Invoke();
                     return;
                 }
@@ -516,7 +513,7 @@ namespace SOLNOTEC.License {
                 for(int i = 1; i < splitSTr.Length; i++) {
                     cmdString = cmdString + splitSTr[i] + " ";
                 }
-                processMessage(splitSTr[0], cmdString.Trim());
+                processMessage(entry.id, cmdString.Trim());
             } catch(Exception ex) {
                 onException?.Invoke("ConsoleCommand", ex);
             }

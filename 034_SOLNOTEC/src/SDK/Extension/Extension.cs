@@ -7,6 +7,7 @@ using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
+using Crestron.SimplSharp;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.License;
 using SOLNOTEC.Support;
@@ -183,7 +184,8 @@ namespace SOLNOTEC.SDK.Extension
                 // applies one licence event calls onUpdate several times.
                 licenseFile.onException += onException;
                 licenseFile.onUpdate += onUpdate;
-                licenseFile.Link(baseURL, basePort, baseDelay);
+                // The UDP bus and the SSDP LOCATION take this processor's address (baseURL is no IP).
+                licenseFile.Link(CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0), basePort, baseDelay);
                 // The SKUs text entered by the installer becomes the licence key list that is
                 // checked.
                 licenseFile.initializeLicenses(device.licenseKey);
