@@ -108,7 +108,7 @@ namespace SOLNOTEC.Support
         /// </summary>
         public SOLNOTECHttp(bool useCookies)
         {
-            _client = new HttpClient(new HttpClientHandler
+            _client = new HttpClient(_handler = new HttpClientHandler
             {
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
                 UseCookies = useCookies

@@ -26,6 +26,7 @@ namespace CrestronHome
   ui                           show the published UI definition (extension:uiDefinition)
   events                       show the events raised so far
   errors                       show the error log
+  console <text>               run a processor console command the driver registered
   wait <seconds>               wait (for timers)
   children                     list the devices a platform paired (id, class)
   child <id> <command>         run any command above on a paired device
@@ -272,7 +273,10 @@ namespace CrestronHome
                     break;
                 case "list": foreach (var l in List()) Console.WriteLine(l); break;
                 case "do":
-                    // A value holding spaces goes on until the next name=value word.
+                    // A value holding spaces goes on until the next name=value word; a "quoted" word keeps its spaces
+                    // (a command or parameter named with spaces).
+                    words = System.Text.RegularExpressions.Regex.Matches(rest, "\"([^\"]*)\"|\\S+").Cast<System.Text.RegularExpressions.Match>()
+                        .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                     var args = new Dictionary<string, string>();
                     // Words before the first name=value belong to its name (a parameter named "Fan Mode").
                     string last = null, name = null;
@@ -287,6 +291,7 @@ namespace CrestronHome
                 case "props": foreach (var p in Properties.OrderBy(p => p.Key, StringComparer.Ordinal)) Console.WriteLine(p.Key + " = " + p.Value); break;
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
+                case "console": if (!Crestron.SimplSharp.CrestronConsole.RunCommand(rest)) Console.WriteLine("error: no console command " + rest); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
                 case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
                 case "child": return Children[words[0]].Run(rest.Substring(words[0].Length).Trim());
