@@ -1,3 +1,5 @@
+extern alias SOLNOTECLicense;
+
 namespace SOLNOTEC.Extension
 {
     using Crestron.RAD.Common.Enums;
@@ -5,7 +7,7 @@ namespace SOLNOTEC.Extension
     using Crestron.RAD.Common.Interfaces.ExtensionDevice;
     using Crestron.RAD.Common.Transports;
     using Crestron.RAD.DeviceTypes.ExtensionDevice;
-    using SOLNOTEC.Extensions.Helper;
+    using SOLNOTECLicense::SOLNOTEC.Extensions.Helper;
     using SOLNOTEC.License;
     using Crestron.SimplSharp;
     using Crestron.SimplSharp.Reflection;
@@ -86,7 +88,7 @@ namespace SOLNOTEC.Extension
 
         private void debug_Handle(bool value, bool force)
         {
-            this.log(string.Format("debug_Handle() - value={0}, old={1}, force={2}", this.debug, value, force));
+            this.log(string.Format("debug_Handle() - value={0}, old={1}, force={2}", value, this.debug, force));
 
             // Without force, a repeated value is ignored, so the onConsole subscription is only
             // changed on an actual transition.
@@ -127,11 +129,12 @@ namespace SOLNOTEC.Extension
             new FileInfo(@"\User\LicenseManager.log");
 
             AddUserAttribute(UserAttributeType.Custom, "data_DebugLevel", "DEBUG: Level", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Number, "0", "1, 3, 7, 15");
-            AddUserAttribute(UserAttributeType.Advanced, "data_CompanyId", "Company ID", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Number, string.Empty);
+            AddUserAttribute(UserAttributeType.Advanced, "data_CompanyId", "Company ID", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.String, string.Empty);
             AddUserAttribute(UserAttributeType.Advanced, "data_ServerName", "CLIENT: Server Name", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Text, "127.0.0.1");
             AddUserAttribute(UserAttributeType.Advanced, "data_ServerPort", "CLIENT: Server Port [TCP/IP]", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Text, "5010");
             this.data_ServerIp = this._defaultServerIp;
-            this.data_ServerPort = Convert.ToUInt16(this._defaultServerPort);
+            ushort serverPort;
+            this.data_ServerPort = ushort.TryParse(this._defaultServerPort, out serverPort) ? serverPort : (ushort)0;
             this.data_BufferPort = 600;
 
             // The three key_* attributes are registered only when the licence manager reports it
@@ -142,8 +145,8 @@ namespace SOLNOTEC.Extension
             }
 
             AddUserAttribute(UserAttributeType.Advanced, "key_request_code", "License Request Code", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.String, _defaultRequestCode);
-            AddUserAttribute(UserAttributeType.Advanced, "key_server_ip", "License Key Server Address", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Number, connection.mcAddress);
-            AddUserAttribute(UserAttributeType.Advanced, "key_server_port", "License Key Server Port", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.String, connection.mcPort);
+            AddUserAttribute(UserAttributeType.Advanced, "key_server_ip", "License Key Server Address", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.String, connection.mcAddress);
+            AddUserAttribute(UserAttributeType.Advanced, "key_server_port", "License Key Server Port", "", true, UserAttributeRequiredForConnectionType.Device, UserAttributeDataType.Number, connection.mcPort);
         }
 
         private void initializeProperties()
@@ -457,7 +460,7 @@ namespace SOLNOTEC.Extension
                 /*
                  * The uiFolderPath is the filepath to the /UI folder. You need to supply the full path to the ui file.
                  */
-                var uiDefinitionFile = uiFolderPath + @"\cloud.json";
+                var uiDefinitionFile = Path.Combine(uiFolderPath, "cloud.json");
                 log(string.Format("LicenseServerExtension.GetUiDefinition() - Singleton: {0}, CPZ: {1}, FILE={2}", this.data_DebugEnabled, this.data_Enabled, uiDefinitionFile));
 
                 var uiDefinition = File.ReadAllText(uiDefinitionFile);
@@ -509,11 +512,14 @@ namespace SOLNOTEC.Extension
                 this.log(string.Format("licensesRefresh() - Found {0} Licenses", this.connection.Licenses.Count));
 
                 int idx = 1;
-                // Row 1 is always the "License Manager" entry. If none exists, the null access
-                // throws and the refresh stops.
+                // Row 1 is the "License Manager" entry; with none, row 1 stays hidden.
                 LicenseEntry selectedLicense = this.connection.Licenses.Find(l => l.sku == "License Manager");
 
-                this.license_Refresh(selectedLicense, idx++);
+                if (selectedLicense != null)
+                {
+                    this.license_Refresh(selectedLicense, idx);
+                }
+                idx++;
 
                 // The remaining rows follow in SKU order, skipping entries whose id is
                 // "Undefined". The "License Manager" entry is listed again here unless its id is
@@ -539,7 +545,7 @@ namespace SOLNOTEC.Extension
 
                 this.connection.Licenses.Any(l => l.isLicensed);
 
-                ((PropertyValue<String>)_properties["meta_bound_devices"]).Value = this.connection.hasAny ? "Invalid" : "Valid";
+                ((PropertyValue<String>)_properties["meta_bound_devices"]).Value = this.connection.hasAny ? "Valid" : "Invalid";
 
                 ((PropertyValue<String>)_properties["meta_connections"]).Value = string.Empty;
 

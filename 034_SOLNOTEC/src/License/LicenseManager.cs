@@ -535,7 +535,7 @@ namespace SOLNOTEC.License {
         }
 
 
-        private void NpMain_onDataString(System.Net.IPEndPoint source, string data) {
+        private void NpMain_onDataString(string data) {
             onConsoleAction("OnDataString");
             lmQueue.Enqueue(data);
         }

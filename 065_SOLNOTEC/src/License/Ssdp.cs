@@ -24,7 +24,7 @@ namespace SOLNOTEC.License
         public Action<string> onConsole;
         public Action<string, Exception> onException;
 
-        public Developing devFlags { get; set; }
+        public Developing devFlags { get; set; } = new Developing();
 
         private void MCReceiverCB(IAsyncResult ar)
         {

@@ -11,6 +11,8 @@ namespace SOLNOTEC.Support
         private string _ip { get; set; }
         private int _port { get; set; }
         private bool _multicast { get; set; }
+        private bool _loopback { get; set; }
+        private bool _broadcast { get; set; }
         private UdpClient _client { get; set; }
         private Thread _thread { get; set; }
         private IPEndPoint _receiveEP { get; set; }
@@ -31,12 +33,20 @@ namespace SOLNOTEC.Support
             _sendEP = new IPEndPoint(IPAddress.Parse(_ip), _port);
         }
 
+        /// <summary>034's form (the licence manager's): loopback and broadcast set on the receiving socket.</summary>
+        public SOLNOTECUdp(string ip, int port, bool loopback, bool multicast, bool broadcast)
+            : this(ip, port, multicast)
+        {
+            _loopback = loopback;
+            _broadcast = broadcast;
+        }
+
         public void Start()
         {
             try
             {
                 onConsole?.Invoke(string.Format("SOLNOTECUdp Start {0}:{1}", _ip, _port));
-                _client = new UdpClient(_port) { DontFragment = true, MulticastLoopback = false };
+                _client = new UdpClient(_port) { DontFragment = true, MulticastLoopback = _loopback, EnableBroadcast = _broadcast };
                 if (_multicast) _client.JoinMulticastGroup(IPAddress.Parse(_ip));
                 
                 _thread = new Thread(onDataReceived);
