@@ -1,6 +1,5 @@
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.BaseClass;
-using SOLNOTEC.BaseClass.Structures;
 using Crestron.SimplSharp;
 using System;
 using System.Collections.Generic;

@@ -103,9 +103,7 @@ namespace SOLNOTEC.SDK.Extension
             // range.
             owner.Properties[prSliderRange] = new SOLNOTECProperty<DriverEntityValueRange>(owner.Entity, prSliderRange, null, null, null, null, false, true);
             ((SOLNOTECProperty<DriverEntityValueRange>)owner.Properties[prSliderRange]).Value = driverEntityValueRange;
-            // Created as a long property, while updateUI and Do_acSliderSet cast it to
-            // SOLNOTECProperty<T>. With T = double, that cast fails.
-            owner.Properties[prSliderValue] = new SOLNOTECProperty<long>(owner.Entity, prSliderValue, prSliderRange, null, null, null, false, true);
+            owner.Properties[prSliderValue] = new SOLNOTECProperty<T>(owner.Entity, prSliderValue, prSliderRange, null, null, null, false, true);
             owner.Properties[prSliderVisible] = new SOLNOTECProperty<bool>(owner.Entity, prSliderVisible, null, null, null, null, false, true);
             owner.Properties[prSliderLabel] = new SOLNOTECProperty<string>(owner.Entity, prSliderLabel, null, null, null, null, false, true);
         }
@@ -172,12 +170,11 @@ namespace SOLNOTEC.SDK.Extension
 
         private void Do_acSliderGet(string a, IDictionary<string, DriverEntityValue> e)
         {
-            // Exceptions go to onException. Both delegates are invoked without a null check, so
-            // they must be assigned before this action runs.
+            // Exceptions go to onException.
             try 
             {
                 //log
-                onConsole.Invoke("Core -> Do_acSliderGet");
+                onConsole?.Invoke("Core -> Do_acSliderGet");
 
                 //index
                 T value = e[sliderType].GetValue<T>();
@@ -187,7 +184,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             catch (Exception ex)
             {
-                onException.Invoke("Core -> Do_acSliderGet", ex);
+                onException?.Invoke("Core -> Do_acSliderGet", ex);
             }
         }
 
