@@ -66,6 +66,7 @@ public class LicenseServerTests
             Assert.Equal(Platform, host.Properties["selected_license_sku"]);
             Assert.Equal("PlatformLicense", host.Properties["selected_license"]);
             Assert.Equal(true, host.Properties["selected_license_enabled"]);
+            Assert.Equal(false, host.Properties["selected_license_disabled"]);
             host.Command("CLOUD_ID:SET", "NO_SUCH_SKU");
             Assert.Equal(Platform, host.Properties["selected_license_sku"]);
         }

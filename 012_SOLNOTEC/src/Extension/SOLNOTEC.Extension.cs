@@ -177,9 +177,7 @@ namespace SOLNOTEC.Extension
             }
 
             _properties["selected_license_enabled"] = CreateProperty<Boolean>(new PropertyDefinition("selected_license_enabled", string.Empty, DevicePropertyType.Boolean));
-            // The dictionary key and the definition name differ. Code here always looks it up by
-            // "selected_license_disabled".
-            _properties["selected_license_disabled"] = CreateProperty<Boolean>(new PropertyDefinition("LICENSE_DEBUG:OFF", string.Empty, DevicePropertyType.Boolean));
+            _properties["selected_license_disabled"] = CreateProperty<Boolean>(new PropertyDefinition("selected_license_disabled", string.Empty, DevicePropertyType.Boolean));
         }
 
         #endregion
