@@ -51,6 +51,8 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
         this.SDKIO.addStep("Step1");
         this.SDKIO.addLM(Device.URL);
         this.SDKIO.addString("CommunicationSettings.IpAddress", "Device IP address", "RE: Bond-Bridge-IP.", string.Empty, true, false);
+        // The bridge's local token (its Bond-Token header); the bridge refuses every request without it.
+        this.SDKIO.addString("CommunicationSettings.Token", "Bond local token", "RE: Bond-Bridge-Token.", string.Empty, true, true);
         this.SDKIO.establishLMRequired();
 
         // This runs after every item is declared so fill-in values can be applied to the full
@@ -106,6 +108,8 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
                     BondBridge.onEnd        += onEnd;
                     BondBridge.onUpdate     += onUpdate;
                     BondBridge.onAdd        += onAdd;
+                    BondBridge.onInvalidIP    += invalidIPAddress;
+                    BondBridge.onInvalidToken += invalidToken;
                     address                  = SDKIO.getString("CommunicationSettings.IpAddress");
                     localAddress             = SDKIO.getString("LocalBindingInformation.LocalInterfaceIp");
                     // The cast drops any bits of the long value above int range.
@@ -113,7 +117,7 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
 
                     // Every handler must be wired before Link, since devices found while linking
                     // are reported through onAdd.
-                    BondBridge.Link(localAddress, address, licensed);
+                    BondBridge.Link(address, SDKIO.getString("CommunicationSettings.Token"));
 
                     onConsole(Device.debugPrefix + " - " + Device.Name + " - Link - Complete.");
                     onConsole($"{registry.Count}");
@@ -163,7 +167,8 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
                     platformDevice = new SOLNOTEC.SDK.Platform.CPLLCSDKPairedFirePlace(this, fireplaceDevice, licensed);
 
                 }
-                else if (instance is SOLNOTEC.Devices.BondBridgeLight lightDevice)
+                // A light, or a fan's or fireplace's light feature spun off as a light of its own.
+                else if (instance is SOLNOTEC.BaseClass.SOLNOTECLightDevice lightDevice)
                 {
                     platformDevice = new SOLNOTEC.SDK.Platform.CPLLCSDKPairedLight(this, lightDevice, licensed);
 

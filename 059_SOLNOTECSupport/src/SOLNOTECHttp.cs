@@ -13,7 +13,7 @@ namespace SOLNOTEC.Support
     /// Wraps one shared HttpClient with blocking request helpers. Each call stores its reply in
     /// Response, so the last request made decides what getContent* reads and what Dispose releases.
     /// </summary>
-    public class SOLNOTECHttp : IDisposable
+    public partial class SOLNOTECHttp : IDisposable
     {
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace CrestronHome
   set <item> <value>           set a configuration item
   apply                        hand every step's values to the driver (as the installer's Save)
   list                         list the entities with their properties and commands
+  entity [<id>]                address a paired device's entity (by controller id) from now on; without id the driver's own
   do <command> [name=value...] run an entity command with its parameters
   props                        show every property's current value
   ui                           show the published UI definition (extension:uiDefinition)
@@ -35,8 +36,8 @@ namespace CrestronHome
 
         public DriverController Controller { get; }
         public ConfigurableDriverEntity Root => Controller.Entities[0];
-        public BaseDriverEntity Entity => Root.Entity;
-        public DataDrivenConfigurationController Configuration => Root.ConfigurationController;
+        public BaseDriverEntity Entity => (_current ?? Root).Entity;
+        public DataDrivenConfigurationController Configuration => (_current ?? Root).ConfigurationController;
 
         /// <summary>The last errors a step answered with (item id to message), by step.</summary>
         public IDictionary<string, ConfigurationItemErrors> Errors { get; } = new Dictionary<string, ConfigurationItemErrors>();
@@ -65,13 +66,38 @@ namespace CrestronHome
                 DeviceModel = _part
             };
             Controller = ((DriverAssemblyEntryPoint)Activator.CreateInstance(entryPoint)).CreateDriverControllerInstance(args);
-            foreach (var e in Controller.Entities)
-            {
-                var id = e.ControllerId;
-                e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
-                e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
-                if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
-            }
+            foreach (var e in Controller.Entities) hook(e);
+            if (Controller is DispatchingDeviceController dispatching) dispatching.SubControllerAdded += paired;
+        }
+
+        void hook(ConfigurableDriverEntity e)
+        {
+            var id = e.ControllerId;
+            e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
+            e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
+            if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
+        }
+
+        /// <summary>A platform's paired device: the host takes its entity in and applies its configuration (each item's
+        /// default, or the value saved for it), as the installer's pairing does.</summary>
+        void paired(ConfigurableDriverEntity e)
+        {
+            Console.WriteLine("PAIRED " + e.ControllerId + " (" + e.Entity.GetType().Name + ")");
+            hook(e);
+            var before = _current;
+            _current = e;
+            try { Start(); }
+            finally { _current = before; }
+        }
+
+        ConfigurableDriverEntity _current;
+
+        /// <summary>Makes one entity (by controller id; "$root" the driver's own) the one the other calls address.</summary>
+        public void Select(string controllerId)
+        {
+            var e = Controller.Entities.FirstOrDefault(x => x.ControllerId == controllerId);
+            if (e == null) throw new ArgumentException("No entity " + controllerId + " (list shows them)");
+            _current = e == Root ? null : e;
         }
 
         void record(string name, string title)
@@ -85,7 +111,7 @@ namespace CrestronHome
         public IList<string> Events { get { lock (_events) return _events.ToList(); } }
 
         /// <summary>Where the configuration values persist, one "item=value" a line.</summary>
-        string file => Path.Combine(ABasicDriver.SettingsDirectory, _part + ".config");
+        string file => Path.Combine(ABasicDriver.SettingsDirectory, _part + (_current == null ? "" : "." + _current.ControllerId) + ".config");
 
         /// <summary>The saved values, then the settings given, become the items' values; then every step is applied.</summary>
         public void Start(IDictionary<string, string> settings = null)
@@ -245,14 +271,17 @@ namespace CrestronHome
                     Console.WriteLine(ok ? "ok" : "refused");
                     break;
                 case "list": foreach (var l in List()) Console.WriteLine(l); break;
+                case "entity": Select(words.Length == 0 ? "$root" : rest); Console.WriteLine("ok"); break;
                 case "do":
-                    // A value holding spaces goes on until the next name=value word.
+                    // A value holding spaces goes on until the next name=value word; a name holding spaces comes
+                    // first ("Fan Speed=3").
                     var args = new Dictionary<string, string>();
-                    string last = null;
+                    string last = null, pending = "";
                     foreach (var w in words.Skip(1))
                     {
-                        if (w.Contains("=")) { last = w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); }
+                        if (w.Contains("=")) { last = pending + w.Substring(0, w.IndexOf('=')); pending = ""; args[last] = w.Substring(w.IndexOf('=') + 1); }
                         else if (last != null) args[last] += " " + w;
+                        else pending += w + " ";
                     }
                     Console.WriteLine(Do(words[0], args)?.ToString() ?? "no result");
                     break;

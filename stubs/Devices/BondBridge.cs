@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Devices
 {
-    public class BondBridge : JsonHttpDevice
+    public partial class BondBridge : JsonHttpDevice
     {
         /// <summary>One device behind the bridge: what it is, the actions it takes, and its state.</summary>
         public class Device
@@ -52,7 +52,7 @@ namespace Devices
         /// <summary>The actions run so far, oldest first, as "device action body".</summary>
         public IList<string> Received { get { lock (_actions) return _actions.ToList(); } }
 
-        BondBridge(int port) : base(port) { }
+        BondBridge(int port) : base(port) { addPlatformDevices(); }
 
         public static BondBridge Start(int port = 0) { return new BondBridge(port); }
 
@@ -60,6 +60,7 @@ namespace Devices
         {
             using (var bridge = Start(port > 0 ? port : 8080))
             {
+                bridge.StartBpup();
                 Console.WriteLine("Bond Bridge on 127.0.0.1:" + bridge.Port + ", token " + bridge.Token + ", devices "
                     + string.Join(", ", bridge.Devices.Select(d => d.Key + " (" + d.Value.Name + ")")));
                 Thread.Sleep(Timeout.Infinite);
@@ -78,6 +79,7 @@ namespace Devices
             }
             // v2/devices/{id}[/state|/properties|/actions/{action}]
             var path = request.Url.AbsolutePath.Trim('/').Split('/');
+            if (answerMore(context, path)) return;
             if (path.Length < 3 || path[0] != "v2" || path[1] != "devices")
             {
                 reply(context, 404, new JObject { ["_error_msg"] = "Not found" });
@@ -96,9 +98,9 @@ namespace Devices
                     reply(context, 200, new JObject { ["name"] = device.Name, ["type"] = device.Type, ["location"] = "",
                         ["actions"] = new JArray(device.Actions), ["_"] = "00000000" });
                 else if (request.HttpMethod == "GET" && what == "state")
-                    reply(context, 200, JObject.FromObject(device.State));
+                    reply(context, 200, stateOf(device));
                 else if (request.HttpMethod == "GET" && what == "properties")
-                    reply(context, 200, new JObject { ["_"] = "00000000" });
+                    reply(context, 200, propertiesOf(device));
                 else if (request.HttpMethod == "PUT" && what == "actions" && path.Length == 5)
                     act(context, path[2], device, path[4]);
                 else
@@ -117,7 +119,7 @@ namespace Devices
                 return;
             }
             var json = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
-            var argument = json["argument"] != null ? (int)json["argument"] : 0;
+            var argument = json["argument"] is JValue ? (int)json["argument"] : 0;
             var state = device.State;
             switch (action)
             {
@@ -134,7 +136,9 @@ namespace Devices
                 case "SetFlame": state["flame"] = argument; break;
                 case "IncreaseFlame": state["flame"] = Math.Min(100, state["flame"] + argument); break;
                 case "DecreaseFlame": state["flame"] = Math.Max(1, state["flame"] - argument); break;
+                default: actMore(action, json["argument"], state); break;
             }
+            push("devices/" + id + "/state", device);
             reply(context, 200, new JObject());
         }
     }

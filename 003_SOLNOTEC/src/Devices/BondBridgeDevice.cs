@@ -75,6 +75,16 @@ namespace SOLNOTEC.Devices
 		/// Update state from json
 		/// </summary>
 		/// <param name="state"></param>
+		/// <summary>
+		/// Link: reads the device's state from the bridge.
+		/// </summary>
+		public bool Link()
+		{
+			onConsole?.Invoke("Linking device: " + Device.ID);
+			Owner.readState(this);
+			isInitialized = true;
+			return true;
+		}
 		public void updateState(JToken state)
 		{
 			onConsole?.Invoke("Updating deviceState for device: " + Device.ID);

@@ -45,6 +45,29 @@ namespace SOLNOTEC.Devices
         public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
         private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
 
+        /// <summary>
+        /// Link: the capabilities from the device's actions, the top speed from its properties, its light features
+        /// (each a light device of its own), then its state.
+        /// </summary>
+        public bool Link()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFan.Link: " + Device.ID);
+            var properties = Owner.__GetProperties__(this);
+            hasSetSpeed = Device.has(@"SetSpeed");
+            hasDirection = Device.has(@"SetDirection") || Device.has(@"ToggleDirection");
+            hasToggleDirection = Device.has(@"ToggleDirection");
+            hasBreezeOn = Device.has(@"BreezeOn");
+            hasBreezeOff = Device.has(@"BreezeOff");
+            hasBreezeSet = Device.has(@"SetBreeze");
+            hasBreeze = hasBreezeOn || hasBreezeOff;
+            hasBreezeSpeed = hasBreezeSet;
+            if (properties.max_speed != null) speedMax = (int)properties.max_speed;
+            __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            Owner.readState(this);
+            isInitialized = true;
+            return true;
+        }
+
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.updateState: " + Device.ID);
@@ -67,16 +90,16 @@ namespace SOLNOTEC.Devices
                 state = isOn ? SOLNOTECMoveState.Open : SOLNOTECMoveState.Closed;
             }
 
-            if (value.speed != null) speed.value = (long)value.speed;
+            if (value.speed != null) speedCurrent = (int)value.speed;
             // Only -1 counts as reverse; any other direction value counts as forward.
-            if (value.direction != null) isReverse = value.direction == -1;
+            if (value.direction != null) speedDirection = value.direction == -1;
 
             // Breeze arrives as [on, speed, variance]; shorter arrays update only the leading
             // values they contain.
             if (value.breeze != null && value.breeze.Length > 0)
             {
                 breeze = value.breeze[0] == 1;
-                if (value.breeze.Length > 1) breezeSpeed.value = __Scale__(value.breeze[1]);
+                if (value.breeze.Length > 1) breezeSpeed = (int)__Scale__(value.breeze[1]);
                 if (value.breeze.Length > 2) breezeVariance = __Scale__(value.breeze[2]);
             }
 
@@ -121,6 +144,11 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"Toggle");
         }
 
+        /// <summary>The fan adapter switches the fan by these: on is close, off is open.</summary>
+        public override void setFanOn() { setClose(); }
+        public override void setFanOff() { setOpen(); }
+        public override void setFanToggle() { setToggle(); }
+
         public override void setFanSpeed(long value)
         {
             if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setLevel: {0}[{1}]", Device.ID, value));
@@ -131,7 +159,7 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            this.speed.value = value;
+            this.speedCurrent = (int)value;
             this.isOn = true;
             // Setting a fixed speed clears breeze mode locally.
             this.breeze = false;
@@ -148,10 +176,10 @@ namespace SOLNOTEC.Devices
             if (Device.has(@"SetDirection"))
                 Owner.__Issue__(this, @"SetDirection", reverse ? -1 : 1);
             else
-            if (reverse != isReverse)
+            if (reverse != speedDirection)
                 Owner.__Issue__(this, @"ToggleForward", null);
 
-            this.isReverse = reverse;
+            this.speedDirection = reverse;
         }
 
         public override void setFanBreeze(bool on)
@@ -166,7 +194,7 @@ namespace SOLNOTEC.Devices
         public override void setFanBreezeSpeed(long value)
         {
             if (onConsole != null) onConsole(string.Format(@"BondBridgeFan.setBreezeValue: {0}->{1}", Device.ID, value));
-            this.breezeSpeed.value = value;
+            this.breezeSpeed = (int)value;
             this.breeze = true;
             this.isOn = true;
 

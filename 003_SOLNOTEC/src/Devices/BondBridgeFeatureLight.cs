@@ -116,7 +116,7 @@ namespace SOLNOTEC.Devices
             // channel are on.
             this.isOn = (this.lightOn) && ((this.Feature == BondBridgeLightFeature.light) || (this.lightUp));                           // Running state; depends on feature & above states.
             // Non-dimmable lights report full, 1; off always reports 0.
-            this.I = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;                                                                // Feature illumination, return result.
+            this.Isdk = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;                                                                // Feature illumination, return result.
         }
 
         internal static void __SetLights__(List<BondBridgeFeatureLight> zFeatr, long? bulb, long? power, long? up, long? down, long? upP, long? downP)
@@ -125,7 +125,7 @@ namespace SOLNOTEC.Devices
                 zFeat.__SetLight__(bulb, power, up, down, upP, downP);
         }
 
-        public override string ToString() { return @"Light:" + this.isOn + @"@" + this.I; }
+        public override string ToString() { return @"Light:" + this.isOn + @"@" + this.Isdk; }
 
         #region ICPLLCDevice
         public override void setOn()
@@ -134,7 +134,7 @@ namespace SOLNOTEC.Devices
             this.lightUp = true;
             this.lightOn = true;
             this.isOn = true;
-            this.I = this.isDimmable ? this.lightDown : 1;
+            this.Isdk = this.isDimmable ? this.lightDown : 1;
             Owner.__Issue__(this, __GetFunction__(@"TurnLightOn", @"MoveUpLightBrightness", @"MoveDownLightBrightness"));
         }
         public override void setOff()
@@ -145,7 +145,7 @@ namespace SOLNOTEC.Devices
             if (this.Feature == BondBridgeLightFeature.light) this.lightOn = false;
             else this.lightUp = false;
             this.isOn = false;
-            this.I = 0;
+            this.Isdk = 0;
             // Up and down lights have no explicit off action, so they are sent ToggleLight.
             Owner.__Issue__(this, __GetFunction__(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
         }
@@ -168,16 +168,16 @@ namespace SOLNOTEC.Devices
             else
             {
                 this.isOn = !this.isOn;
-                this.I = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;
+                this.Isdk = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;
                 Owner.__Issue__(this, sFunction);
             }
         }
 
         public override void setI()
         {
-            if (onConsole != null) onConsole(string.Format(@"BondBridgeFeatureLight.setLevel: {0}->{1}", ID, I));
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeFeatureLight.setLevel: {0}->{1}", ID, Isdk));
 
-            if (this.I <= 0)
+            if (this.Isdk <= 0)
             {
                 this.setOff();
                 return;
@@ -189,7 +189,7 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            long value = this.IScale.toDevice(this.I);
+            long value = this.IScale.toDevice(this.Isdk);
             // Any positive level is raised to at least 1 on the device scale, so a tiny non-zero
             // level never sends 0, which would read as off.
             if (value < 1) value = 1;
@@ -197,7 +197,7 @@ namespace SOLNOTEC.Devices
             this.lightUp = true;
             this.lightOn = true;
             this.isOn = true;
-            this.lightDown = this.I;
+            this.lightDown = this.Isdk;
 
             Owner.__Issue__(this, __GetFunction__(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"), value);
         }

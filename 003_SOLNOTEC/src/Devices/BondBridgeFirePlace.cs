@@ -37,6 +37,29 @@ namespace SOLNOTEC.Devices
         public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
         private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
 
+        /// <summary>
+        /// Link: the capabilities from the device's actions, the flame and fan limits from its properties, its light
+        /// features (each a light device of its own), then its state.
+        /// </summary>
+        public bool Link()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFirePlace.Link: " + Device.ID);
+            var properties = Owner.__GetProperties__(this);
+            hasSetFlame = Device.has(@"SetFlame");
+            hasIncreaseFlame = Device.has(@"IncreaseFlame");
+            hasDecreaseFlame = Device.has(@"DecreaseFlame");
+            hasFanOn = Device.has(@"TurnFpFanOn");
+            hasFanOff = Device.has(@"TurnFpFanOff");
+            hasSetFan = Device.has(@"SetFpFan");
+            hasFan = hasFanOn || hasFanOff || hasSetFan;
+            if (properties.max_flame != null) flameMax = (int)properties.max_flame;
+            if (properties.max_fpfan_speed != null) fanMax = (int)properties.max_fpfan_speed;
+            __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            Owner.readState(this);
+            isInitialized = true;
+            return true;
+        }
+
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID);
@@ -56,13 +79,13 @@ namespace SOLNOTEC.Devices
             }
 
             if (value.flame != null)
-                flame.value = (long)value.flame;
+                currentFlame = (int)value.flame;
 
             if (value.fpfan_power != null)
                 fanIsOn = (long)value.fpfan_power == 1;
 
             if (value.fpfan_speed != null)
-                fanSpeed.value = (long)value.fpfan_speed;
+                currentFanSpeed = (int)value.fpfan_speed;
 
             // Light fields are forwarded to every feature light; null fields are skipped per
             // light.
@@ -100,7 +123,7 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"Stop");
         }
 
-        public override void setFlame(long value)
+        public override void setFirePlaceFlame(long value)
         {
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlame: {0}[{1}]", Device.ID, value));
             // Zero or a negative flame level turns the whole fireplace off.
@@ -110,7 +133,7 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            this.flame.value = value;
+            this.currentFlame = (int)value;
             this.isOn = true;
 
             Owner.__Issue__(this, @"SetFlameByPercentage", value);
@@ -159,7 +182,7 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            this.fanSpeed.value = value;
+            this.currentFanSpeed = (int)value;
             this.fanIsOn = true;
 
             Owner.__Issue__(this, @"SetFlameFanSpeed", value);

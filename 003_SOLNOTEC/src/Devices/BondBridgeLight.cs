@@ -53,9 +53,8 @@ namespace SOLNOTEC.Devices
                 if (remote.max_color_temp != null) cct.max = ((long)remote.max_color_temp);
                 cct.step = 100;   // Bond JS have min and max but don't know what interpolation is allowed. Forcing Crestron-standard 100.
 
-                // Called with no argument, so this uses the base class's parameterless overload
-                // rather than the token overload below.
-                this.updateState();
+                // The light's state as the bridge reports it now, applied through updateState(JToken).
+                Owner.readState(this);
                 this.isInitialized = true;
 
                 return true;
@@ -86,15 +85,15 @@ namespace SOLNOTEC.Devices
                 this.isOn = (bool)(needState.power == 1);
 
             // Brightness is ignored while the light is off, so off always reports level 0.
-            if (this.isDimmable && needState.brightness != null) this.I = this.isOn ? this.IScale.fromDevice((long)needState.brightness) : 0;
-            else this.I = this.isOn ? 1 : 0;
+            if (this.isDimmable && needState.brightness != null) this.Isdk = this.isOn ? this.IScale.fromDevice((long)needState.brightness) : 0;
+            else this.Isdk = this.isOn ? 1 : 0;
 
             // A colour temperature of zero or less is ignored.
-            if (this.isCCT) if ((needState.color_temp != null) && ((long)needState.color_temp > 0)) this.T = (long)needState.color_temp;
+            if (this.isCCT) if ((needState.color_temp != null) && ((long)needState.color_temp > 0)) this.T = (short)needState.color_temp;
             if (this.isColor && needState.hsv != null)
             {
-                if (needState.hsv.h != null) this.H = this.HScale.fromDevice((long)needState.hsv.h);
-                if (needState.hsv.s != null) this.S = this.SScale.fromDevice((long)needState.hsv.s);
+                if (needState.hsv.h != null) this.Hsdk = this.HScale.fromDevice((long)needState.hsv.h);
+                if (needState.hsv.s != null) this.Ssdk = this.SScale.fromDevice((long)needState.hsv.s);
             }
         }
 
@@ -124,9 +123,9 @@ namespace SOLNOTEC.Devices
 
         public override void setI()
         {
-            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setLevel: {0}->{1}", Device.ID, I));
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setLevel: {0}->{1}", Device.ID, Isdk));
 
-            if (this.I <= 0)
+            if (this.Isdk <= 0)
             {
                 this.setOff();
                 return;
@@ -139,7 +138,7 @@ namespace SOLNOTEC.Devices
             }
 
             this.isOn = true;
-            Owner.__Issue__(this, @"SetBrightness", this.__GetValue__(I));
+            Owner.__Issue__(this, @"SetBrightness", this.__GetValue__(Isdk));
         }
 
         public override void setT()
@@ -152,7 +151,7 @@ namespace SOLNOTEC.Devices
         }
         public override void setTV()
         {
-            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setCCT: {0}->{1}:{2}", Device.ID, T, I));
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.setCCT: {0}->{1}:{2}", Device.ID, T, Isdk));
             // Colour temperature is sent first, then the level; a level of zero still sends the
             // temperature before turning the light off.
             this.setT();
@@ -198,22 +197,22 @@ namespace SOLNOTEC.Devices
 
         private void __SetHSV__(bool light)
         {
-            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.H:S.I: {0}->{1}:{2}:{3}", Device.ID, H, S, (light ? I.ToString() : string.Empty)));
+            if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.H:S.I: {0}->{1}:{2}:{3}", Device.ID, Hsdk, Ssdk, (light ? Isdk.ToString() : string.Empty)));
             if (!this.isColor) return;
 
             // Hue wraps modulo 360, e.g. 360 becomes 0.
-            Dictionary<string, long> zHSV = new Dictionary<string, long>() { { @"h", this.HScale.toDevice(H) % 360 }, { @"s", this.SScale.toDevice(this.S) } };
+            Dictionary<string, long> zHSV = new Dictionary<string, long>() { { @"h", this.HScale.toDevice(this.Hsdk) % 360 }, { @"s", this.SScale.toDevice(this.Ssdk) } };
             if (light)
             {
                 // With a value requested, a level of zero or less turns the light off instead of
                 // sending the colour.
-                if (this.I <= 0)
+                if (this.Isdk <= 0)
                 {
                     this.setOff();
                     return;
                 }
 
-                zHSV[@"v"] = this.__GetValue__(I);
+                zHSV[@"v"] = this.__GetValue__(Isdk);
             }
 
             this.isOn = true;

@@ -13,7 +13,7 @@ namespace SOLNOTEC.Devices
     /// Cover device for a shade entry; inverts bridge position and tilt so that 1.0 here means
     /// fully open.
     /// </summary>
-    public class BondBridgeShades : SOLNOTECCoverDevice, IBBDevice
+    public class BondBridgeShades : SOLNOTECTriStateDevice, IBBDevice
     {
         private SOLNOTECBondBridge         _owner;
         private BondBridgeEntry         _device;
@@ -72,6 +72,26 @@ namespace SOLNOTEC.Devices
         {
             get => _tiltMax;
             set => _tiltMax = value;
+        }
+
+        /// <summary>
+        /// Link: the capabilities from the device's actions, the tilt range from its properties, then its state.
+        /// </summary>
+        public bool Link()
+        {
+            onConsole?.Invoke($" -BondBridgeShades[{Device.ID}].Link");
+            var properties = Owner.getProperties(this);
+            hasStop = Device.has("Hold");
+            hasPreset = Device.has("Preset");
+            hasPosition = Device.has("SetPosition");
+            hasTilt = Device.has("SetTiltPosition");
+            hasOpenTilt = Device.has("TiltOpen");
+            hasCloseTilt = Device.has("TiltClose");
+            if (properties.min_tilt != null) tiltMin = (int)properties.min_tilt;
+            if (properties.max_tilt != null) tiltMax = (int)properties.max_tilt;
+            Owner.readState(this);
+            isInitialized = true;
+            return true;
         }
 
         public void updateState(JToken state)

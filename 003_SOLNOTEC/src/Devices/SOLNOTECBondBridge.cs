@@ -15,7 +15,7 @@ namespace SOLNOTEC.Devices
     /// Bridge client: HTTP for discovery and actions, UDP push on port 30007 for state, renewed
     /// every keepAliveSeconds.
     /// </summary>
-    public class SOLNOTECBondBridge : SOLNOTECBaseActions
+    public partial class SOLNOTECBondBridge : SOLNOTECBaseActions
     {
         public const int                                bpupPort                = 30007;
         public const int                                keepAliveSeconds    = 60;
@@ -24,7 +24,7 @@ namespace SOLNOTEC.Devices
         public Action<string>                           onErrorEncountered;
 
         private SOLNOTECHttp                               http;
-        private SOLNOTECUdp                                udp;
+        private SOLNOTECUdpListener                        udp;
         private string                                  address = string.Empty;
         private string                                  token = string.Empty;
         private IPEndPoint                              bpupEndPoint;
@@ -110,8 +110,8 @@ namespace SOLNOTEC.Devices
                 this.http.onInvalidConnection = onInvalidIP;
                 this.http.onInvalidUri = onInvalidIP;
                 // The HTTP link must succeed before the token header is added; failure reports an
-                // invalid address and stops.
-                if (!this.http.Link($"http://{httpAddress}/v2/", 10, "a7f5b3c9e2d1f4a8b6c7d9e3a2f4b8c1"))
+                // invalid address and stops. The request paths are relative to this base (/v2/).
+                if (!this.http.Link($"http://{httpAddress}/v2/", 10))
                 {
                     onInvalidIP?.Invoke();
                     return;
@@ -235,7 +235,7 @@ namespace SOLNOTEC.Devices
 
             try
             {
-                var json = http.getJSON<Dictionary<string, object>>($"/{subpath}", 3);
+                var json = http.getJSON<Dictionary<string, object>>(subpath, 3);
                 switch (http.Response?.StatusCode)
                 {
                     case HttpStatusCode.OK:
@@ -292,7 +292,7 @@ namespace SOLNOTEC.Devices
 
             try
             {
-                var json = http.getJSON<JSONBondBridgeDevice>($"/devices/{id}", 5);
+                var json = http.getJSON<JSONBondBridgeDevice>($"devices/{id}", 5);
                 switch (http.Response?.StatusCode)
                 {
                     case HttpStatusCode.OK:
@@ -336,7 +336,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($" -BondBridgeDriver.readGroup {id}");
             try
             {
-                var json = http.getJSON<JSONBondBridgeGroup>($"/groups/{id}", 5);
+                var json = http.getJSON<JSONBondBridgeGroup>($"groups/{id}", 5);
                 switch (http.Response?.StatusCode)
                 {
                     case HttpStatusCode.OK:
@@ -400,7 +400,7 @@ namespace SOLNOTEC.Devices
                 if (json.max_speed != null && json.max_flame != null && json.max_fpfan_speed != null && json.min_color_temp != null && json.max_color_temp != null && json.min_tilt != null && json.max_tilt != null)
                     break;
 
-                var j2 = this.readProperties($"/devices/{member}");
+                var j2 = this.readProperties($"devices/{member}");
                 json.max_speed = min(json.max_speed, j2.max_speed);
                 json.max_flame = min(json.max_flame, j2.max_flame);
                 json.max_fpfan_speed = min(json.max_fpfan_speed, j2.max_fpfan_speed);
@@ -565,10 +565,10 @@ namespace SOLNOTEC.Devices
                 queue.onException = onException;
                 queue.onDequeued = handleMessage;
 
-                udp = new SOLNOTECUdp(ip.ToString(), 0, false, false, false, false);
+                // Any free local port: the keep-alives go out from it and the pushes come back to it.
+                udp = new SOLNOTECUdpListener(0);
                 udp.onConsole = onConsole;
                 udp.onException = onException;
-                udp.traceRx = false;
                 udp.onDataString = receiveData;
                 udp.Start();
                 // Subscribes at once rather than waiting for the first timer tick.
@@ -650,7 +650,7 @@ namespace SOLNOTEC.Devices
             if (!address.Address.Equals(bpupEndPoint.Address)) return;
             // One datagram may carry several newline-separated messages, each queued separately.
             foreach (var line in data.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                queue?.TryEnqueue(line);
+                queue?.Enqueue(line);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SOLNOTEC.Support
     /// the parent app through callbacks (onDataBytes, onDataString, onConsole, onException).
     /// Dispose-safe, cancellable, and thread-safe.
     /// </summary>
-    public class SOLNOTECUdpListener : IDisposable
+    public partial class SOLNOTECUdpListener : IDisposable
     {
         #region * Callbacks
         /// <summary>

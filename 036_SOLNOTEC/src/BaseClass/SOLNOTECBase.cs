@@ -223,7 +223,7 @@ namespace SOLNOTEC.BaseClass
     /// <summary>
     /// Base Callbacks Class
     /// </summary>
-    public class SOLNOTECBaseActions : IDisposable
+    public partial class SOLNOTECBaseActions : IDisposable
     {
         /// <summary>
         /// Callback set handed to a device through Keeper. Every delegate may be null, so callers

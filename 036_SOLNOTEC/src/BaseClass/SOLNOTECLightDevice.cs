@@ -6,7 +6,7 @@ namespace SOLNOTEC.BaseClass
     /// <summary>
     /// Light Device Class
     /// </summary>
-    public class SOLNOTECLightDevice : SOLNOTECBaseDevice
+    public partial class SOLNOTECLightDevice : SOLNOTECBaseDevice
     {
         /// <summary>
         /// Set by establishCategory from the capability flags.

@@ -39,6 +39,9 @@ namespace SOLNOTEC.SDK.Device
                 this._breeze = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionSwitch(_owner, "Whoosh", _device.hasBreeze, _device.breeze, processBreeze);
                 this._fanSpeed = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(_owner, "Fan Speed", "", 20);
                 this._breezeSpeed = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(_owner, "Breeze Speed", "", 30);
+                // A slider's new value reaches the fan through these.
+                this._fanSpeed.onSliderChanged += (v) => processFanSpeed(v);
+                this._breezeSpeed.onSliderChanged += (v) => processBreezeSpeed(v);
             }
             catch (Exception e)
             {
@@ -85,6 +88,8 @@ namespace SOLNOTEC.SDK.Device
                     this._breezeSpeed.onException += onException;
                 }
 
+                // The fan has no enable/disable block: like a relay without one, it is enabled.
+                this._owner.isEnabled = true;
                 // Initialize runs before the first update so the titles and icons are present
                 // before the status properties are written.
                 this.updateUIInitialize();
@@ -131,6 +136,8 @@ namespace SOLNOTEC.SDK.Device
             {
                 _owner.beginProperties("");
                 _owner.Base.establishPropertiesAutoClose();
+                // The open and close icons and labels updateUIInitialize writes.
+                _owner.Base.establishPropertiesOnOffToggle();
                 _onOff.establishProperties();
                 _breeze.establishSwitchProperties();
                 // The slider range comes from the device's min, max and step, so those must be set
@@ -313,7 +320,8 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<string>)_owner.Properties["icOpen"]).Value = _device.iconOpen;
                 ((SOLNOTECProperty<string>)_owner.Properties["mainTitle"]).Value = _device.uiTitle;
                 this._onOff.initializeUI();
-                this._breeze.initializeUI();
+                // The breeze switch's properties exist only for a fan with breeze.
+                if (this._device.hasBreeze) this._breeze.initializeUI();
                 this._fanSpeed.initializeUI("Fan Speed");
                 if (this._device.hasAuto)
                 {

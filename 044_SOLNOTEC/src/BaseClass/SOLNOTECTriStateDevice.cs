@@ -6,7 +6,7 @@ namespace SOLNOTEC.BaseClass
     /// <summary>
     /// Provides the framework for an OpenClose device driver. Typically will have Driver Properties, Commbund, Status, Monitoring, and Output properties that match the type of device. When creating a new device driver inherit from this class instead of the IOpenCloseStopControlBasic  class
     /// </summary>
-    public class SOLNOTECTriStateDevice : SOLNOTECBaseDeviceOpenCloseStop
+    public partial class SOLNOTECTriStateDevice : SOLNOTECBaseDeviceOpenCloseStop
     {
         /// <summary>
         /// Amount of time normally takes to open the shade in seconds

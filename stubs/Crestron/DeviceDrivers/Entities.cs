@@ -209,7 +209,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary>An entity: an id, and the properties, commands and events registered on it.</summary>
-    public abstract class BaseDriverEntity
+    public abstract partial class BaseDriverEntity
     {
         readonly object _lock = new object();
         readonly Dictionary<string, PropertyInstance> _properties = new Dictionary<string, PropertyInstance>();
@@ -359,7 +359,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary>A driver controller that hands the host's requests to its entities.</summary>
-    public class DispatchingDeviceController : DriverController
+    public partial class DispatchingDeviceController : DriverController
     {
         readonly List<ConfigurableDriverEntity> _entities;
 
@@ -367,6 +367,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         {
             _entities = new List<ConfigurableDriverEntity> { entity };
             Args = args;
+            watch(entity);
         }
 
         /// <summary>The form 039's entry point calls, with a third argument it passes as null.</summary>

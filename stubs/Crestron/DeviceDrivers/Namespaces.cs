@@ -7,3 +7,4 @@ namespace Crestron.DeviceDrivers.EntityModel.Component { internal class Namespac
 namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }
+namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }

@@ -137,7 +137,7 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Update()
         {
-            device.update();
+            device.updateUI();
         }
 
         public override void onInitialize() //DEBUG

@@ -127,7 +127,7 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Update()
         {
-            device.update();
+            device.updateUI();
         }
 
         public override void onInitialize()
