@@ -126,7 +126,7 @@ namespace SOLNOTEC.Devices
 			// isOn is set before the request goes out, so it shows the requested state until the
 			// next hub update.
 			isOn = true;
-			Owner.aPIPUT((IBBDevice)this, "", null);
+			Owner.aPIPUT((IBBDevice)this, "TurnOn", null);
 		}
 
 		/// <summary>
@@ -138,7 +138,7 @@ namespace SOLNOTEC.Devices
 			// Open means current stops, so setOpen turns the load off.
 			onConsole?.Invoke(@"Turning device off - " + Device.ID);
 			isOn = false;
-			Owner.aPIPUT((IBBDevice)this, "", null);
+			Owner.aPIPUT((IBBDevice)this, "TurnOff", null);
 		}
 
 		public void setToggle()
@@ -147,7 +147,7 @@ namespace SOLNOTEC.Devices
 			// Toggling flips the local flag, so a stale isOn sends the opposite of what the device
 			// really is.
 			isOn = !isOn;
-			Owner.aPIPUT((IBBDevice)this, "", null);
+			Owner.aPIPUT((IBBDevice)this, "TogglePower", null);
 		}
 	}
 }

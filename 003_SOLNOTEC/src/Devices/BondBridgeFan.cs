@@ -141,7 +141,7 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeFan.setToggle: " + this.Device.ID);
             // Local state flips before any report arrives; the bridge performs the real toggle.
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, @"Toggle");
+            Owner.__Issue__(this, @"TogglePower");
         }
 
         /// <summary>The fan adapter switches the fan by these: on is close, off is open.</summary>
@@ -177,7 +177,7 @@ namespace SOLNOTEC.Devices
                 Owner.__Issue__(this, @"SetDirection", reverse ? -1 : 1);
             else
             if (reverse != speedDirection)
-                Owner.__Issue__(this, @"ToggleForward", null);
+                Owner.__Issue__(this, @"ToggleDirection", null);
 
             this.speedDirection = reverse;
         }

@@ -114,7 +114,7 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"FirePlace.setToggle: " + this.Device.ID);
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, @"Toggle");
+            Owner.__Issue__(this, @"TogglePower");
         }
 
         public void setStop()
@@ -136,7 +136,7 @@ namespace SOLNOTEC.Devices
             this.currentFlame = (int)value;
             this.isOn = true;
 
-            Owner.__Issue__(this, @"SetFlameByPercentage", value);
+            Owner.__Issue__(this, @"SetFlame", value);
         }
 
         /// <summary>
@@ -148,27 +148,27 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameUp: {0}:{1}", Device.ID, amount));
             this.isOn = true;
 
-            Owner.__Issue__(this, @"MoveFlameUp", amount);
+            Owner.__Issue__(this, @"IncreaseFlame", amount);
         }
         public void setFlameDown(int amount = 1)
         {
             // Unlike setFlameUp, this leaves isOn unchanged.
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameDown:{0}:{1}", Device.ID, amount));
-            Owner.__Issue__(this, @"MoveFlameDown", amount);
+            Owner.__Issue__(this, @"DecreaseFlame", amount);
         }
 
         public override void setFanOn()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);
             this.fanIsOn = true;
-            Owner.__Issue__(this, @"TurnFlameFanOn");
+            Owner.__Issue__(this, @"TurnFpFanOn");
         }
 
         public override void setFanOff()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOff: " + this.Device.ID);
             this.fanIsOn = false;
-            Owner.__Issue__(this, @"TurnFlameFanOff");
+            Owner.__Issue__(this, @"TurnFpFanOff");
         }
 
         public override void setFanSpeed(long value)
@@ -185,7 +185,7 @@ namespace SOLNOTEC.Devices
             this.currentFanSpeed = (int)value;
             this.fanIsOn = true;
 
-            Owner.__Issue__(this, @"SetFlameFanSpeed", value);
+            Owner.__Issue__(this, @"SetFpFan", value);
         }
 
         #endregion

@@ -147,7 +147,7 @@ namespace SOLNOTEC.Devices
         public void setToggle()
         {
             onConsole?.Invoke($" -BondBridgeShades[{Device.ID}].setToggle");
-            Owner.setAction(this, "Toggle");
+            Owner.setAction(this, "ToggleOpen");
         }
 
         public override void setStop()
@@ -168,7 +168,7 @@ namespace SOLNOTEC.Devices
         public void setPreset()
         {
             onConsole?.Invoke($" -BondBridgeShades[{Device.ID}].setPreset");
-            Owner.setAction(this, "Favorite");
+            Owner.setAction(this, "Preset");
         }
 
         public override void setPosition(double value)

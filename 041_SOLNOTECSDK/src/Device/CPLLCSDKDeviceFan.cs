@@ -60,6 +60,10 @@ namespace SOLNOTEC.SDK.Device
                     this._onOff.onConsole += onConsole;
                 }
                 this._onOff.onException += onException;
+                // The on/off buttons' presses reach the relay block once it is linked; a press switches the fan,
+                // through the owner's toggle queue (processToggle).
+                this._onOff.Link(this._owner.isTesting);
+                this._onOff.onButtonPressed += () => this._owner.Base.handleToggle(this._onOff.Value, 0);
 
                 if (this._device.hasBreeze)
                 {

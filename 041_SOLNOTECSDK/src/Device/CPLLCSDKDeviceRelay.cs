@@ -140,6 +140,12 @@ namespace SOLNOTEC.SDK.Device
                 }
                 _relay.onException += onException;
                 _relay.Link(_device.isTesting);
+                // A press switches the device behind the relay too (a paired device's: isDevice); on is close.
+                _relay.onButtonPressed += () =>
+                {
+                    if (!_device.isDevice) return;
+                    if (_relay.Value) _device.setClose(); else _device.setOpen();
+                };
                 _relay.onButtonPressed += () =>
                 {
                     onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}]  Relay onButtonPressed");
@@ -454,6 +460,8 @@ namespace SOLNOTEC.SDK.Device
                 if (_owner.Base._hasError || _owner.initializing || !_owner.isLicensed) return;
                 if (!_owner.isInitialized) updateUIInitialize();
                 onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}] onUpdate {_device.uiCloseFeedback}:{_device.uiOpenFeedback}");
+                // A paired device's own report (isOn) reaches the relay as feedback.
+                if (_device.isDevice && _relay != null && _relay.Value != _device.isOn) _relay.setRelay(_device.isOn, true);
                 using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
                 {
                     _pinCode?.updateUI(true, true);

@@ -155,6 +155,21 @@ namespace SOLNOTEC.SDK.Device
                 }
                 _triState.onException += onException;
                 _triState.Link(_device.isTesting);
+                // A press moves the device behind the tile too (a paired device's: isDevice): the state the press
+                // leaves, closed (Value) or open, and stop.
+                var pressed = false;
+                _triState.onButtonPressed += () => pressed = true;
+                _triState.onStateChanged += (i, s) =>
+                {
+                    if (!pressed || !_device.isDevice) return;
+                    pressed = false;
+                    if (_triState.Value) _device.setClose(); else _device.setOpen();
+                };
+                _triState.oNStopButtonPressed += () =>
+                {
+                    pressed = false;
+                    if (_device.isDevice) _device.setStop();
+                };
 
                 _triState.onButtonPressed += () =>
                 {

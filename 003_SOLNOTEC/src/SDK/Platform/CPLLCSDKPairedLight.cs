@@ -91,17 +91,16 @@ namespace SOLNOTEC.SDK.Platform
         }
 
         /// <summary>
-        /// The cast requires IS_LICENSED to be registered as a bool property; a missing key throws
-        /// KeyNotFoundException.
+        /// The licence state shows on the light's online indicator, the property the light adapter registers for it.
         /// </summary>
         public override void onLicenseExpired()
         {
-            ((SOLNOTECProperty<bool>)Properties["IS_LICENSED"]).Value = false;
+            ((SOLNOTECProperty<bool>)Properties["onlineIndicator:isOnline"]).Value = false;
         }
 
         public override void onIsLicensed()
         {
-            ((SOLNOTECProperty<bool>)Properties["IS_LICENSED"]).Value = true;
+            ((SOLNOTECProperty<bool>)Properties["onlineIndicator:isOnline"]).Value = true;
         }
 
         public override void Update()

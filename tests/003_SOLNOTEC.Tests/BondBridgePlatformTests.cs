@@ -1,0 +1,197 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using Crestron.RAD.Common.BasicDriver;
+using CrestronHome;
+using Devices;
+using SOLNOTEC.License;
+using Xunit;
+
+// One class: the tests share the bridge's BPUP port (30007), so they run one after another.
+public class BondBridgePlatformTests : System.IDisposable
+{
+    readonly BondBridge bridge = BondBridge.Start();
+    EntityHost host;
+
+    public void Dispose()
+    {
+        host?.Dispose();
+        bridge.Dispose();
+    }
+
+    EntityHost start(string token = null)
+    {
+        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        host = new EntityHost(EntityHost.EntryPoint(Assembly.Load("003_SOLNOTEC")));
+        host.Start(new Dictionary<string, string>
+        {
+            { "CommunicationSettings.IpAddress", "127.0.0.1:" + bridge.Port },
+            { "CommunicationSettings.Token", token ?? bridge.Token }
+        });
+        return host;
+    }
+
+    IEnumerable<string> entities => host.Controller.Entities.Select(e => e.ControllerId);
+
+    int state(string device, string key) { lock (bridge.Devices) return bridge.Devices[device].State[key]; }
+
+    bool stateIs(string device, string key, int value) => TestSupport.WaitFor(() => state(device, key) == value);
+
+    bool received(string line) => TestSupport.WaitFor(() => bridge.Received.Any(r => r.StartsWith(line)));
+
+    /// <summary>Changes a device on the bridge as its own remote would (the platform learns of it only by BPUP).</summary>
+    void remote(string device, string action, string body = "{}")
+    {
+        using (var http = new HttpClient())
+        {
+            var request = new HttpRequestMessage(HttpMethod.Put, bridge.Url + "v2/devices/" + device + "/actions/" + action)
+                { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+            request.Headers.Add("Bond-Token", bridge.Token);
+            http.SendAsync(request).Wait();
+        }
+    }
+
+    [Fact]
+    public void ConfigurationLinksTheBridgeOnStep1()
+    {
+        start();
+        Assert.Empty(host.Errors);
+        Assert.Contains(host.Configuration.OrderedSteps(), s => s.StepId == "Step1" && s.Items.Contains("CommunicationSettings.IpAddress") && s.Items.Contains("CommunicationSettings.Token"));
+        Assert.Contains("cf000001", entities);
+    }
+
+    [Fact]
+    public void AWrongTokenRefusesStep1AndPairsNothing()
+    {
+        start("not-the-token");
+        Assert.Equal("Invalid Token", host.Errors["Step1"].Message);
+        Assert.Equal(new[] { "$root" }, entities);
+    }
+
+    [Fact]
+    public void EachDeviceOfAKnownTypeIsPairedByItsType()
+    {
+        start();
+        var kinds = host.Controller.Entities.ToDictionary(e => e.ControllerId, e => e.Entity.GetType().Name);
+        Assert.Equal("CPLLCSDKPairedFan", kinds["cf000001"]);
+        Assert.Equal("CPLLCSDKPairedLight", kinds["lt000001"]);
+        Assert.Equal("CPLLCSDKPairedOutlet", kinds["ss000001"]);
+        Assert.Equal("CPLLCSDKPairedFirePlace", kinds["fp000001"]);
+        Assert.Equal("CPLLCSDKPairedShade", kinds["ms000001"]);
+        // Ids that are not eight characters are no devices to the bridge's list.
+        Assert.DoesNotContain("fp01", entities);
+    }
+
+    [Fact]
+    public void AGroupIsPairedAsOneDeviceAndDrivesEachMember()
+    {
+        start();
+        host.Select("gf000001");
+        host.Do("setBu010");
+        Assert.True(received("gf000001 TurnOn"));
+        Assert.True(stateIs("cf000001", "power", 1));
+        Assert.True(stateIs("cf000002", "power", 1));
+    }
+
+    [Fact]
+    public void AFansLightIsALightOfItsOwn()
+    {
+        start();
+        host.Select("cf000001.light");
+        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.4" }, { "transitionTime", "0" } });
+        Assert.True(received("cf000001 SetBrightness {\"argument\":40}"));
+        Assert.True(stateIs("cf000001", "light", 1));
+    }
+
+    [Fact]
+    public void PushedStateReachesThePairedDevice()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Contains("09874bda-b3d0-40f3-8770-289c5be4f6b3")));
+        host.Select("ss000001");
+        var off = host.Prop("mainStatus");
+        remote("ss000001", "TurnOn");
+        Assert.True(TestSupport.WaitFor(() => host.Prop("mainStatus") != off), "status stayed " + off);
+    }
+
+    [Fact]
+    public void ASwitchIsAnOutletThatTurnsOnAndOff()
+    {
+        start();
+        host.Select("ss000001");
+        host.Do("bu020");
+        Assert.True(received("ss000001 TurnOn"));
+        host.Do("bu021");
+        Assert.True(received("ss000001 TurnOff"));
+        Assert.True(stateIs("ss000001", "power", 0));
+    }
+
+    [Fact]
+    public void TheFanSwitchesSetsItsSpeedAndBreeze()
+    {
+        start();
+        host.Select("cf000001");
+        host.Do("setBu010");
+        host.Do("sl020", new Dictionary<string, string> { { "Fan Speed", "4" } });
+        host.Do("swacWhooshOn");
+        Assert.True(received("cf000001 BreezeOn"));
+        Assert.Contains(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
+        Assert.True(stateIs("cf000001", "power", 1));
+        Assert.True(stateIs("cf000001", "speed", 4));
+        Assert.True(stateIs("cf000001", "breeze_mode", 1));
+        Assert.Equal("^On", host.Prop("mainStatus"));
+    }
+
+    [Fact]
+    public void TheFireplaceTurnsOnAndOff()
+    {
+        start();
+        host.Select("fp000001");
+        host.Do("bu020");
+        Assert.True(received("fp000001 TurnOn"));
+        Assert.True(stateIs("fp000001", "power", 1));
+        host.Do("bu021");
+        Assert.True(received("fp000001 TurnOff"));
+    }
+
+    [Fact]
+    public void TheLightDimsAndTurnsOff()
+    {
+        start();
+        host.Select("lt000001");
+        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.25" }, { "transitionTime", "0" } });
+        Assert.True(received("lt000001 SetBrightness {\"argument\":25}"));
+        Assert.True(stateIs("lt000001", "brightness", 25));
+        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0" }, { "transitionTime", "0" } });
+        Assert.True(received("lt000001 TurnLightOff"));
+    }
+
+    [Fact]
+    public void TheShadeOpensStopsAndCloses()
+    {
+        start();
+        host.Select("ms000001");
+        host.Do("bu020");
+        host.Do("bu021");
+        host.Do("bu022");
+        Assert.True(received("ms000001 Close"));
+        Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Open"));
+        Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Hold"));
+    }
+
+    [Fact]
+    public void ALapsedLicenceStopsThePairedDevices()
+    {
+        start();
+        var license = (LicenseKey)host.Entity.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(host.Entity);
+        license.isLicensed = false;
+        license.onLicensed();
+        host.Select("cf000001");
+        host.Do("setBu010");
+        Assert.True(stateIs("cf000001", "power", 0));
+        Assert.DoesNotContain(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
+    }
+}
