@@ -108,7 +108,7 @@ namespace SOLNOTEC.Support
         /// </summary>
         public SOLNOTECHttp(bool useCookies)
         {
-            _client = new HttpClient(new HttpClientHandler
+            _client = new HttpClient(_handler = new HttpClientHandler
             {
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
                 UseCookies = useCookies
@@ -117,7 +117,8 @@ namespace SOLNOTEC.Support
 
         public bool Link(string baseUrl, int seconds = 180, string mediaType = "application/json")
         {
-            return Link(_client, baseUrl, seconds, mediaType);
+            // A client made with the parameterless constructor (038) gets a plain one here.
+            return Link(_client ?? new HttpClient(), baseUrl, seconds, mediaType);
         }
 
         public void ClearDefaultHeaders()

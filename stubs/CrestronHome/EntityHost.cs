@@ -14,20 +14,24 @@ using Crestron.RAD.Common.BasicDriver;
 
 namespace CrestronHome
 {
-    public class EntityHost : IDisposable
+    public partial class EntityHost : IDisposable
     {
         public const string Help = @"commands (a DeviceDrivers part):
   items                        list the configuration items, step by step, with their values
   set <item> <value>           set a configuration item
   apply                        hand every step's values to the driver (as the installer's Save)
   list                         list the entities with their properties and commands
-  entity [<id>]                address a paired device's entity (by controller id) from now on; without id the driver's own
   do <command> [name=value...] run an entity command with its parameters
   props                        show every property's current value
   ui                           show the published UI definition (extension:uiDefinition)
   events                       show the events raised so far
   errors                       show the error log
+  console <text>               run a processor console command the driver registered
   wait <seconds>               wait (for timers)
+  children                     list the devices a platform paired (id, class)
+  child <id> <command>         run any command above on a paired device
+  subs                         list a platform's sub-controllers (its paired devices)
+  sub <id> <command>           run any command above on one sub-controller
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -35,9 +39,9 @@ namespace CrestronHome
         readonly string _part;
 
         public DriverController Controller { get; }
-        public ConfigurableDriverEntity Root => Controller.Entities[0];
-        public BaseDriverEntity Entity => (_current ?? Root).Entity;
-        public DataDrivenConfigurationController Configuration => (_current ?? Root).ConfigurationController;
+        public ConfigurableDriverEntity Root => _child ?? Controller.Entities[0];
+        public BaseDriverEntity Entity => Root.Entity;
+        public DataDrivenConfigurationController Configuration => Root.ConfigurationController;
 
         /// <summary>The last errors a step answered with (item id to message), by step.</summary>
         public IDictionary<string, ConfigurationItemErrors> Errors { get; } = new Dictionary<string, ConfigurationItemErrors>();
@@ -66,38 +70,35 @@ namespace CrestronHome
                 DeviceModel = _part
             };
             Controller = ((DriverAssemblyEntryPoint)Activator.CreateInstance(entryPoint)).CreateDriverControllerInstance(args);
-            foreach (var e in Controller.Entities) hook(e);
-            if (Controller is DispatchingDeviceController dispatching) dispatching.SubControllerAdded += paired;
+            foreach (var e in Controller.Entities)
+            {
+                var id = e.ControllerId;
+                e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
+                e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
+                if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
+            }
+            Entity.SubControllersChanged += pair;
         }
 
-        void hook(ConfigurableDriverEntity e)
+        readonly Dictionary<string, EntityHost> _subs = new Dictionary<string, EntityHost>();
+
+        EntityHost(ConfigurableDriverEntity sub, string part)
         {
-            var id = e.ControllerId;
-            e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
-            e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
-            if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
+            _part = part + "." + sub.ControllerId;
+            Controller = new DispatchingDeviceController(sub, null);
+            sub.Entity.EventRaised += (name, title) => record(name, title);
         }
 
-        /// <summary>A platform's paired device: the host takes its entity in and applies its configuration (each item's
-        /// default, or the value saved for it), as the installer's pairing does.</summary>
-        void paired(ConfigurableDriverEntity e)
+        /// <summary>A sub-controller the root published (a platform's paired device), driven as a host of its own.</summary>
+        public EntityHost Sub(string id)
         {
-            Console.WriteLine("PAIRED " + e.ControllerId + " (" + e.Entity.GetType().Name + ")");
-            hook(e);
-            var before = _current;
-            _current = e;
-            try { Start(); }
-            finally { _current = before; }
-        }
-
-        ConfigurableDriverEntity _current;
-
-        /// <summary>Makes one entity (by controller id; "$root" the driver's own) the one the other calls address.</summary>
-        public void Select(string controllerId)
-        {
-            var e = Controller.Entities.FirstOrDefault(x => x.ControllerId == controllerId);
-            if (e == null) throw new ArgumentException("No entity " + controllerId + " (list shows them)");
-            _current = e == Root ? null : e;
+            lock (_subs)
+            {
+                if (_subs.TryGetValue(id, out var host)) return host;
+                var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
+                if (sub == null) throw new ArgumentException("No sub-controller " + id + " (subs lists them)");
+                return _subs[id] = new EntityHost(sub, _part);
+            }
         }
 
         void record(string name, string title)
@@ -111,7 +112,7 @@ namespace CrestronHome
         public IList<string> Events { get { lock (_events) return _events.ToList(); } }
 
         /// <summary>Where the configuration values persist, one "item=value" a line.</summary>
-        string file => Path.Combine(ABasicDriver.SettingsDirectory, _part + (_current == null ? "" : "." + _current.ControllerId) + ".config");
+        string file => Path.Combine(ABasicDriver.SettingsDirectory, _part + ".config");
 
         /// <summary>The saved values, then the settings given, become the items' values; then every step is applied.</summary>
         public void Start(IDictionary<string, string> settings = null)
@@ -197,7 +198,7 @@ namespace CrestronHome
         /// <summary>The entities, each with its properties (and values) and its commands (and parameters).</summary>
         public IEnumerable<string> List()
         {
-            foreach (var e in Controller.Entities)
+            foreach (var e in Entities)
             {
                 yield return "entity " + e.ControllerId + " (" + e.Entity.GetType().FullName + ")";
                 var values = e.Entity.GetState().PropertyValues;
@@ -271,30 +272,37 @@ namespace CrestronHome
                     Console.WriteLine(ok ? "ok" : "refused");
                     break;
                 case "list": foreach (var l in List()) Console.WriteLine(l); break;
-                case "entity": Select(words.Length == 0 ? "$root" : rest); Console.WriteLine("ok"); break;
                 case "do":
-                    // A value holding spaces goes on until the next name=value word; a name holding spaces comes
-                    // first ("Fan Speed=3").
+                    // A value holding spaces goes on until the next name=value word; a "quoted" word keeps its spaces
+                    // (a command or parameter named with spaces).
+                    words = System.Text.RegularExpressions.Regex.Matches(rest, "\"([^\"]*)\"|\\S+").Cast<System.Text.RegularExpressions.Match>()
+                        .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                     var args = new Dictionary<string, string>();
-                    string last = null, pending = "";
+                    // Words before the first name=value belong to its name (a parameter named "Fan Mode").
+                    string last = null, name = null;
                     foreach (var w in words.Skip(1))
                     {
-                        if (w.Contains("=")) { last = pending + w.Substring(0, w.IndexOf('=')); pending = ""; args[last] = w.Substring(w.IndexOf('=') + 1); }
+                        if (w.Contains("=")) { last = (name == null ? "" : name + " ") + w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); name = null; }
                         else if (last != null) args[last] += " " + w;
-                        else pending += w + " ";
+                        else name = name == null ? w : name + " " + w;
                     }
                     Console.WriteLine(Do(words[0], args)?.ToString() ?? "no result");
                     break;
                 case "props": foreach (var p in Properties.OrderBy(p => p.Key, StringComparer.Ordinal)) Console.WriteLine(p.Key + " = " + p.Value); break;
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
+                case "console": if (!Crestron.SimplSharp.CrestronConsole.RunCommand(rest)) Console.WriteLine("error: no console command " + rest); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
+                case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
+                case "child": return Children[words[0]].Run(rest.Substring(words[0].Length).Trim());
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
+                case "subs": foreach (var s in Entity.SubControllers) Console.WriteLine(s.ControllerId + " (" + s.Entity.GetType().FullName + ")"); break;
+                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim());
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;
         }
 
-        public void Dispose() => Controller.Dispose();
+        public void Dispose() => Controller?.Dispose();
     }
 }

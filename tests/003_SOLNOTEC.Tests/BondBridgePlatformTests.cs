@@ -14,6 +14,7 @@ public class BondBridgePlatformTests : System.IDisposable
 {
     readonly BondBridge bridge = BondBridge.Start();
     EntityHost host;
+    EntityHost device;
 
     public void Dispose()
     {
@@ -33,7 +34,10 @@ public class BondBridgePlatformTests : System.IDisposable
         return host;
     }
 
-    IEnumerable<string> entities => host.Controller.Entities.Select(e => e.ControllerId);
+    IEnumerable<string> entities => host.Children.Keys;
+
+    /// <summary>The paired device the next calls address.</summary>
+    void select(string id) => device = host.Children[id];
 
     int state(string device, string key) { lock (bridge.Devices) return bridge.Devices[device].State[key]; }
 
@@ -67,14 +71,14 @@ public class BondBridgePlatformTests : System.IDisposable
     {
         start("not-the-token");
         Assert.Equal("Invalid Token", host.Errors["Step1"].Message);
-        Assert.Equal(new[] { "$root" }, entities);
+        Assert.Empty(entities);
     }
 
     [Fact]
     public void EachDeviceOfAKnownTypeIsPairedByItsType()
     {
         start();
-        var kinds = host.Controller.Entities.ToDictionary(e => e.ControllerId, e => e.Entity.GetType().Name);
+        var kinds = host.Children.ToDictionary(c => c.Key, c => c.Value.Entity.GetType().Name);
         Assert.Equal("CPLLCSDKPairedFan", kinds["cf000001"]);
         Assert.Equal("CPLLCSDKPairedLight", kinds["lt000001"]);
         Assert.Equal("CPLLCSDKPairedOutlet", kinds["ss000001"]);
@@ -88,8 +92,8 @@ public class BondBridgePlatformTests : System.IDisposable
     public void AGroupIsPairedAsOneDeviceAndDrivesEachMember()
     {
         start();
-        host.Select("gf000001");
-        host.Do("setBu010");
+        select("gf000001");
+        device.Do("setBu010");
         Assert.True(received("gf000001 TurnOn"));
         Assert.True(stateIs("cf000001", "power", 1));
         Assert.True(stateIs("cf000002", "power", 1));
@@ -99,8 +103,8 @@ public class BondBridgePlatformTests : System.IDisposable
     public void AFansLightIsALightOfItsOwn()
     {
         start();
-        host.Select("cf000001.light");
-        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.4" }, { "transitionTime", "0" } });
+        select("cf000001.light");
+        device.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.4" }, { "transitionTime", "0" } });
         Assert.True(received("cf000001 SetBrightness {\"argument\":40}"));
         Assert.True(stateIs("cf000001", "light", 1));
     }
@@ -111,20 +115,20 @@ public class BondBridgePlatformTests : System.IDisposable
         bridge.StartBpup();
         start();
         Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Contains("09874bda-b3d0-40f3-8770-289c5be4f6b3")));
-        host.Select("ss000001");
-        var off = host.Prop("mainStatus");
+        select("ss000001");
+        var off = device.Prop("mainStatus");
         remote("ss000001", "TurnOn");
-        Assert.True(TestSupport.WaitFor(() => host.Prop("mainStatus") != off), "status stayed " + off);
+        Assert.True(TestSupport.WaitFor(() => device.Prop("mainStatus") != off), "status stayed " + off);
     }
 
     [Fact]
     public void ASwitchIsAnOutletThatTurnsOnAndOff()
     {
         start();
-        host.Select("ss000001");
-        host.Do("bu020");
+        select("ss000001");
+        device.Do("bu020");
         Assert.True(received("ss000001 TurnOn"));
-        host.Do("bu021");
+        device.Do("bu021");
         Assert.True(received("ss000001 TurnOff"));
         Assert.True(stateIs("ss000001", "power", 0));
     }
@@ -133,27 +137,27 @@ public class BondBridgePlatformTests : System.IDisposable
     public void TheFanSwitchesSetsItsSpeedAndBreeze()
     {
         start();
-        host.Select("cf000001");
-        host.Do("setBu010");
-        host.Do("sl020", new Dictionary<string, string> { { "Fan Speed", "4" } });
-        host.Do("swacWhooshOn");
+        select("cf000001");
+        device.Do("setBu010");
+        device.Do("sl020", new Dictionary<string, string> { { "Fan Speed", "4" } });
+        device.Do("swacWhooshOn");
         Assert.True(received("cf000001 BreezeOn"));
         Assert.Contains(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
         Assert.True(stateIs("cf000001", "power", 1));
         Assert.True(stateIs("cf000001", "speed", 4));
         Assert.True(stateIs("cf000001", "breeze_mode", 1));
-        Assert.Equal("^On", host.Prop("mainStatus"));
+        Assert.Equal("^On", device.Prop("mainStatus"));
     }
 
     [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();
-        host.Select("fp000001");
-        host.Do("bu020");
+        select("fp000001");
+        device.Do("bu020");
         Assert.True(received("fp000001 TurnOn"));
         Assert.True(stateIs("fp000001", "power", 1));
-        host.Do("bu021");
+        device.Do("bu021");
         Assert.True(received("fp000001 TurnOff"));
     }
 
@@ -161,11 +165,11 @@ public class BondBridgePlatformTests : System.IDisposable
     public void TheLightDimsAndTurnsOff()
     {
         start();
-        host.Select("lt000001");
-        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.25" }, { "transitionTime", "0" } });
+        select("lt000001");
+        device.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0.25" }, { "transitionTime", "0" } });
         Assert.True(received("lt000001 SetBrightness {\"argument\":25}"));
         Assert.True(stateIs("lt000001", "brightness", 25));
-        host.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0" }, { "transitionTime", "0" } });
+        device.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0" }, { "transitionTime", "0" } });
         Assert.True(received("lt000001 TurnLightOff"));
     }
 
@@ -173,10 +177,10 @@ public class BondBridgePlatformTests : System.IDisposable
     public void TheShadeOpensStopsAndCloses()
     {
         start();
-        host.Select("ms000001");
-        host.Do("bu020");
-        host.Do("bu021");
-        host.Do("bu022");
+        select("ms000001");
+        device.Do("bu020");
+        device.Do("bu021");
+        device.Do("bu022");
         Assert.True(received("ms000001 Close"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Open"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Hold"));
@@ -189,8 +193,8 @@ public class BondBridgePlatformTests : System.IDisposable
         var license = (LicenseKey)host.Entity.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(host.Entity);
         license.isLicensed = false;
         license.onLicensed();
-        host.Select("cf000001");
-        host.Do("setBu010");
+        select("cf000001");
+        device.Do("setBu010");
         Assert.True(stateIs("cf000001", "power", 0));
         Assert.DoesNotContain(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
     }

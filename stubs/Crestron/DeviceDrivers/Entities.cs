@@ -177,6 +177,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
             if (value is double || value is float || value is decimal) return new DriverEntityValue(Convert.ToDouble(value));
             if (value is long || value is int || value is short || value is byte || value is ushort || value is uint) return new DriverEntityValue(Convert.ToInt64(value));
             if (value is DriverEntityValueRange) return new DriverEntityValue((DriverEntityValueRange)value);
+            if (value is System.Collections.IDictionary) return BaseDriverEntity.Entries((System.Collections.IDictionary)value);
             return new DriverEntityValue(value.ToString());
         }
     }
@@ -359,7 +360,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary>A driver controller that hands the host's requests to its entities.</summary>
-    public partial class DispatchingDeviceController : DriverController
+    public class DispatchingDeviceController : DriverController
     {
         readonly List<ConfigurableDriverEntity> _entities;
 
@@ -367,7 +368,6 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         {
             _entities = new List<ConfigurableDriverEntity> { entity };
             Args = args;
-            watch(entity);
         }
 
         /// <summary>The form 039's entry point calls, with a third argument it passes as null.</summary>

@@ -8,3 +8,5 @@ namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class Namespa
 namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }
 namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Extension { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Implementations { internal class NamespaceMarker { } }

@@ -1,45 +1,51 @@
-// Stand-in for Crestron's DeviceDrivers SDK, the sub-controllers of a platform driver: an entity (the platform) hands
-// the host the entities of its paired devices (UpdateSubControllers), and the dispatching controller takes them in
-// beside the root entity, tells the host (SubControllersAdded) and disposes them with the rest.
+// Stand-in for Crestron's DeviceDrivers SDK: a platform entity's sub-controllers (the devices it pairs, each an entity
+// with its own configuration) and a dictionary property's value, as 038's platform hands them to the host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Crestron.DeviceDrivers.SDK.EntityModel;
+using System.Reflection;
+using Crestron.DeviceDrivers.EntityModel.Data;
+using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 
 namespace Crestron.DeviceDrivers.SDK.EntityModel
 {
     public abstract partial class BaseDriverEntity
     {
-        /// <summary>Host side: the entities added and the controller ids removed.</summary>
+        /// <summary>Host side: the sub-controllers the entity adds and the ids it removes.</summary>
         public event Action<IList<ConfigurableDriverEntity>, IList<string>> SubControllersChanged;
 
-        protected void UpdateSubControllers(IList<ConfigurableDriverEntity> add, IList<string> remove)
-        {
-            SubControllersChanged?.Invoke((add ?? new List<ConfigurableDriverEntity>()).ToList(), (remove ?? new List<string>()).ToList());
-        }
-    }
+        readonly List<ConfigurableDriverEntity> _subControllers = new List<ConfigurableDriverEntity>();
 
-    public partial class DispatchingDeviceController
-    {
-        /// <summary>Host side: sub-controllers taken in, each to be configured as the host pairs it.</summary>
-        public event Action<ConfigurableDriverEntity> SubControllerAdded;
+        /// <summary>Host side: the sub-controllers published so far.</summary>
+        public IList<ConfigurableDriverEntity> SubControllers { get { lock (_subControllers) return _subControllers.ToList(); } }
 
-        void watch(ConfigurableDriverEntity entity)
+        public void UpdateSubControllers(IEnumerable<ConfigurableDriverEntity> controllersToAdd, IEnumerable<string> controllersToRemove)
         {
-            entity.Entity.SubControllersChanged += (add, remove) =>
+            var add = (controllersToAdd ?? Enumerable.Empty<ConfigurableDriverEntity>()).ToList();
+            var remove = (controllersToRemove ?? Enumerable.Empty<string>()).ToList();
+            lock (_subControllers)
             {
-                lock (_entities) _entities.RemoveAll(e => remove.Contains(e.ControllerId));
-                foreach (var e in add)
-                {
-                    lock (_entities)
-                    {
-                        if (_entities.Any(x => x.ControllerId == e.ControllerId)) continue;
-                        _entities.Add(e);
-                    }
-                    watch(e);
-                    SubControllerAdded?.Invoke(e);
-                }
-            };
+                _subControllers.RemoveAll(s => remove.Contains(s.ControllerId) || add.Any(a => a.ControllerId == s.ControllerId));
+                _subControllers.AddRange(add);
+            }
+            SubControllersChanged?.Invoke(add, remove);
+        }
+
+        /// <summary>A dictionary property's value: one entry a key, titled with the entry's [EntityProperty] values.</summary>
+        public DriverEntityValue? CreateValueForEntries<T>(IDictionary<string, T> entries) => entries == null ? (DriverEntityValue?)null : Entries((System.Collections.IDictionary)entries);
+
+        internal static DriverEntityValue Entries(System.Collections.IDictionary entries)
+        {
+            return new DriverEntityValue(entries.Keys.Cast<object>().Select(k => new DriverEntityAvailableValue(k.ToString(),
+                new DriverEntityLocalizedString(describe(entries[k]), null), false)));
+        }
+
+        static string describe(object entry)
+        {
+            var values = entry.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
+                .Where(p => p.GetCustomAttribute<EntityPropertyAttribute>() != null)
+                .Select(p => p.Name + ":" + p.GetValue(entry));
+            return "{" + string.Join(" ", values) + "}";
         }
     }
 }
