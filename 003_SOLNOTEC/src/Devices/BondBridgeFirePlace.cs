@@ -37,6 +37,29 @@ namespace SOLNOTEC.Devices
         public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
         private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
 
+        /// <summary>
+        /// Link: the capabilities from the device's actions, the flame and fan limits from its properties, its light
+        /// features (each a light device of its own), then its state.
+        /// </summary>
+        public bool Link()
+        {
+            if (onConsole != null) onConsole(@"BondBridgeFirePlace.Link: " + Device.ID);
+            var properties = Owner.__GetProperties__(this);
+            hasSetFlame = Device.has(@"SetFlame");
+            hasIncreaseFlame = Device.has(@"IncreaseFlame");
+            hasDecreaseFlame = Device.has(@"DecreaseFlame");
+            hasFanOn = Device.has(@"TurnFpFanOn");
+            hasFanOff = Device.has(@"TurnFpFanOff");
+            hasSetFan = Device.has(@"SetFpFan");
+            hasFan = hasFanOn || hasFanOff || hasSetFan;
+            if (properties.max_flame != null) flameMax = (int)properties.max_flame;
+            if (properties.max_fpfan_speed != null) fanMax = (int)properties.max_fpfan_speed;
+            __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            Owner.readState(this);
+            isInitialized = true;
+            return true;
+        }
+
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID);
@@ -56,13 +79,13 @@ namespace SOLNOTEC.Devices
             }
 
             if (value.flame != null)
-                flame.value = (long)value.flame;
+                currentFlame = (int)value.flame;
 
             if (value.fpfan_power != null)
                 fanIsOn = (long)value.fpfan_power == 1;
 
             if (value.fpfan_speed != null)
-                fanSpeed.value = (long)value.fpfan_speed;
+                currentFanSpeed = (int)value.fpfan_speed;
 
             // Light fields are forwarded to every feature light; null fields are skipped per
             // light.
@@ -91,7 +114,7 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"FirePlace.setToggle: " + this.Device.ID);
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, @"Toggle");
+            Owner.__Issue__(this, @"TogglePower");
         }
 
         public void setStop()
@@ -100,7 +123,7 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"Stop");
         }
 
-        public override void setFlame(long value)
+        public override void setFirePlaceFlame(long value)
         {
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlame: {0}[{1}]", Device.ID, value));
             // Zero or a negative flame level turns the whole fireplace off.
@@ -110,10 +133,10 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            this.flame.value = value;
+            this.currentFlame = (int)value;
             this.isOn = true;
 
-            Owner.__Issue__(this, @"SetFlameByPercentage", value);
+            Owner.__Issue__(this, @"SetFlame", value);
         }
 
         /// <summary>
@@ -125,27 +148,27 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameUp: {0}:{1}", Device.ID, amount));
             this.isOn = true;
 
-            Owner.__Issue__(this, @"MoveFlameUp", amount);
+            Owner.__Issue__(this, @"IncreaseFlame", amount);
         }
         public void setFlameDown(int amount = 1)
         {
             // Unlike setFlameUp, this leaves isOn unchanged.
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameDown:{0}:{1}", Device.ID, amount));
-            Owner.__Issue__(this, @"MoveFlameDown", amount);
+            Owner.__Issue__(this, @"DecreaseFlame", amount);
         }
 
         public override void setFanOn()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);
             this.fanIsOn = true;
-            Owner.__Issue__(this, @"TurnFlameFanOn");
+            Owner.__Issue__(this, @"TurnFpFanOn");
         }
 
         public override void setFanOff()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOff: " + this.Device.ID);
             this.fanIsOn = false;
-            Owner.__Issue__(this, @"TurnFlameFanOff");
+            Owner.__Issue__(this, @"TurnFpFanOff");
         }
 
         public override void setFanSpeed(long value)
@@ -159,10 +182,10 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            this.fanSpeed.value = value;
+            this.currentFanSpeed = (int)value;
             this.fanIsOn = true;
 
-            Owner.__Issue__(this, @"SetFlameFanSpeed", value);
+            Owner.__Issue__(this, @"SetFpFan", value);
         }
 
         #endregion
