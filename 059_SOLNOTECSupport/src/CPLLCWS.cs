@@ -18,6 +18,8 @@ namespace SOLNOTEC.Support
         public Action onOpened;
         public Action<string> onMessageReceived;
         public Action onClosed;
+        /// <summary>Raised with the reason when an open connection fails (the reader's error).</summary>
+        public Action<string> onError;
 
         private readonly object _sendLock = new object();
         private ClientWebSocket _socket;
@@ -89,7 +91,7 @@ namespace SOLNOTEC.Support
             }
             catch (Exception e)
             {
-                if (!_closing) onException?.Invoke("CPLLCWS receive", e);
+                if (!_closing) { onError?.Invoke(e.Message); onException?.Invoke("CPLLCWS receive", e); }
             }
             if (!_closing && socket == _socket) onClosed?.Invoke();
         }

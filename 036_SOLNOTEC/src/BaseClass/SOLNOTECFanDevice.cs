@@ -23,6 +23,10 @@ namespace SOLNOTEC.BaseClass
 
         public bool hasBreeze { get; set; }
 
+        public bool hasWhoosh { get; set; }
+
+        public bool speedWoosh { get; set; }
+
         public bool hasBreezeSpeed { get; set; }
 
         public bool hasBreezeOn { get; set; }
@@ -149,6 +153,13 @@ namespace SOLNOTEC.BaseClass
         }
 
         public virtual void setFanToggle()
+        {
+        }
+
+        /// <summary>
+        /// Whoosh (a natural-breeze mode some fans have), with hasWhoosh and speedWoosh.
+        /// </summary>
+        public virtual void setFanWhoosh(bool state)
         {
         }
 

@@ -7,3 +7,5 @@ namespace Crestron.DeviceDrivers.EntityModel.Component { internal class Namespac
 namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.SchemaModel { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.EntityModel.Definition { internal class NamespaceMarker { } }

@@ -1,4 +1,5 @@
 using System;
+using SOLNOTEC.BaseClass;
 using System.Collections.Generic;
 
 namespace SOLNOTEC.Device.HomeAssistant

@@ -18,6 +18,22 @@ namespace SOLNOTEC.Device.HomeAssistant
         }
 
         /// <summary>
+        /// The domains, as Home Assistant names them (the part of an entity id before the '.')
+        /// </summary>
+        public const string DVcover = "cover";
+        public const string DVswitch = "switch";
+        public const string DVoutlet = "outlet";
+        public const string DVsensor = "sensor";
+        public const string DVfan = "fan";
+        public const string DVscene = "scene";
+        public const string DVlight = "light";
+        public const string DVbinarysensor = "binary_sensor";
+        public const string DVselect = "select";
+        public const string DVlock = "lock";
+        public const string DVscripts = "script";
+        public const string DVinputboolean = "input_boolean";
+
+        /// <summary>
         /// Unique key for the Domain
         /// </summary>
         string _Key;

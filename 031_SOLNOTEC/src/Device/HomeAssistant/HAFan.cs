@@ -12,6 +12,11 @@ namespace SOLNOTEC.Device.HomeAssistant
     public class HAFan : SOLNOTECFanDevice, IHAEntityState
     {
         /// <summary>
+        /// The percentage one speed step covers (percentage_step).
+        /// </summary>
+        public double speedStep { get; set; }
+
+        /// <summary>
         /// Prefix for every service call; the trailing slash lets "turn_on", "set_percentage" and
         /// the rest be appended directly.
         /// </summary>
@@ -119,9 +124,8 @@ namespace SOLNOTEC.Device.HomeAssistant
                 hasOscillation = (supportedFeatures & 2) != 0;
                 hasPresetModes = (supportedFeatures & 8) != 0;
                 hasSetSpeed = (supportedFeatures & 1) != 0;
-                // When step_size is missing, speedStep stays 0, and establishValues then divides
-                // by zero in double arithmetic, giving Infinity and NaN before the int casts.
-                speedStep = HAExtract.getAttribute(js, "step_size", 0.0);
+                // Home Assistant names the percentage of one speed step percentage_step.
+                speedStep = HAExtract.getAttribute(js, "percentage_step", 0.0);
                 // Key must be set before addWoosh, because the whoosh entity id is derived from
                 // it.
                 Key = js.entity_id;
@@ -143,9 +147,9 @@ namespace SOLNOTEC.Device.HomeAssistant
             State = HAExtract.getState(b);
             Key = b.entity_id;
             isOn = State == HAStates.on;
-            speedCurrent = HAExtract.getAttribute(b, "percentage", 0.0);
+            speedCurrent = (int)HAExtract.getAttribute(b, "percentage", 0.0);
             speedDirection = HAExtract.getAttribute(b, "direction", string.Empty) == "forward";
-            // Example: step_size 33.33 gives 100/33.33 = 3.0003, which rounds to 3 steps.
+            // Example: percentage_step 33.33 gives 100/33.33 = 3.0003, which rounds to 3 steps.
             speedSteps = (int)Math.Round(100 / speedStep, MidpointRounding.ToEven);
             // Example: 66 percent at step 33.33 gives 1.98, which rounds to step 2.
             speedCurrentStep = (int)Math.Round((speedCurrent/speedStep), MidpointRounding.ToEven);
@@ -230,7 +234,7 @@ namespace SOLNOTEC.Device.HomeAssistant
             onConsole?.Invoke($"{Object}: HandleSpeedUsing ({speed}) \t to {this}"); // logging
             // Converts the step index back to a percentage, e.g. step 2 times 33.33 gives 66.66,
             // posted as 66 after truncation.
-            speedCurrent = speed * speedStep;
+            speedCurrent = (int)(speed * speedStep);
             // The payload is built after speedCurrent is updated, because its constructor reads
             // that field.
             var _post = new postFanPercentage(this);

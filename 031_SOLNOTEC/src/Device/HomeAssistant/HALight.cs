@@ -152,11 +152,11 @@ namespace SOLNOTEC.Device.HomeAssistant
             try
             {
                 onConsole?.Invoke($"{"HALight"}: establish LightObject - {Name}");
-                // min_mireds is stored as Warm and max_mireds as Cool; the defaults apply when the
-                // attributes are missing.
+                // The warmest colour temperature (kelvin) is stored as Warm and the coolest as
+                // Cool; the defaults apply when the attributes are missing.
                 this.Name = HAExtract.getAttribute(js, "friendly_name", string.Empty);
-                this.Warm = HAExtract.getAttribute<short>(js, "min_mireds", 1500);
-                this.Cool = HAExtract.getAttribute<short>(js, "max_mireds", 8000);
+                this.Warm = HAExtract.getAttribute<short>(js, "min_color_temp_kelvin", 1500);
+                this.Cool = HAExtract.getAttribute<short>(js, "max_color_temp_kelvin", 8000);
                 // The light type must be fixed before establishCategory, which decides how
                 // establishValues reads attributes.
                 establishLightType(js);
@@ -250,7 +250,7 @@ namespace SOLNOTEC.Device.HomeAssistant
             I = HAExtract.getAttribute<short>(b, "brightness", 0);
             if (!isOn) { return; }
             // A missing colour temperature falls back to Warm.
-            T = HAExtract.getAttribute<short>(b, "color_temp_kelvin", Warm);
+            T = HAExtract.getAttribute<short>(b, "color_temp_kelvin", (short)Warm);
             onConsole?.Invoke($"{"HALight"} - I: {I}/{Isdk} T: {T}");
         }
         private void HandleOn()

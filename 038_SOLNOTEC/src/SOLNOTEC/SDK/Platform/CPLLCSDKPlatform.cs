@@ -6,16 +6,18 @@ using System.Linq;
 using System.Reflection;
 using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 using Crestron.DeviceDrivers.EntityModel.Data;
+using Crestron.DeviceDrivers.EntityModel;
+using Crestron.DeviceDrivers.SDK;
 
 using SOLNOTEC.BaseClass.Member;
 using SOLNOTEC.BaseClass;
 
 using SOLNOTEC.License;
 using SOLNOTEC.Support;
-using Definitions = SOLNOTEC.SDK.Platform.Interfaces.Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
+    using Definitions = global::Definitions;
     /// <summary>
     /// Root platform entity: it holds the licence, the configuration error dictionary and the
     /// paired sub-devices, and passes licence, debug and disconnect events on to them.

@@ -10,10 +10,10 @@ using SOLNOTEC.BaseClass.Member;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Extension;
 using static SOLNOTEC.SDK.Platform.Member;
-using Definitions = SOLNOTEC.SDK.Platform.Interfaces.Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
+    using Definitions = global::Definitions;
     /// <summary>
     /// Base for paired sub-devices: it sends console and exception output up to the platform and
     /// reacts to licence and disconnect changes.
