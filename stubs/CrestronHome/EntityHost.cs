@@ -27,6 +27,8 @@ namespace CrestronHome
   events                       show the events raised so far
   errors                       show the error log
   wait <seconds>               wait (for timers)
+  subs                         list a platform's paired devices (id, entity class)
+  sub <id> <command>           run any command above on a paired device (sub <id> props, sub <id> do <command> ...)
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -34,7 +36,8 @@ namespace CrestronHome
         readonly string _part;
 
         public DriverController Controller { get; }
-        public ConfigurableDriverEntity Root => Controller.Entities[0];
+        readonly ConfigurableDriverEntity _root;
+        public ConfigurableDriverEntity Root => _root ?? Controller.Entities[0];
         public BaseDriverEntity Entity => Root.Entity;
         public DataDrivenConfigurationController Configuration => Root.ConfigurationController;
 
@@ -72,6 +75,28 @@ namespace CrestronHome
                 e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
             }
+        }
+
+        /// <summary>A host for one paired device (a platform's sub-controller), its values kept as &lt;part&gt;.&lt;id&gt;.config.</summary>
+        EntityHost(ConfigurableDriverEntity sub, string part)
+        {
+            _root = sub;
+            _part = part;
+            sub.Entity.EventRaised += (name, title) => record(name, title);
+            if (sub.ConfigurationController != null) sub.ConfigurationController.ValueSaved += (k, v) => save();
+        }
+
+        readonly Dictionary<string, EntityHost> _subs = new Dictionary<string, EntityHost>();
+
+        /// <summary>The host of a paired device, by id; its saved values and then every step are applied the first time.</summary>
+        public EntityHost Sub(string id)
+        {
+            if (_subs.TryGetValue(id, out var host)) return host;
+            var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
+            if (sub == null) throw new ArgumentException("No paired device " + id + " (subs lists them)");
+            host = _subs[id] = new EntityHost(sub, _part + "." + id);
+            host.Start();
+            return host;
         }
 
         void record(string name, string title)
@@ -171,7 +196,7 @@ namespace CrestronHome
         /// <summary>The entities, each with its properties (and values) and its commands (and parameters).</summary>
         public IEnumerable<string> List()
         {
-            foreach (var e in Controller.Entities)
+            foreach (var e in _root != null ? new List<ConfigurableDriverEntity> { _root } : Controller.Entities)
             {
                 yield return "entity " + e.ControllerId + " (" + e.Entity.GetType().FullName + ")";
                 var values = e.Entity.GetState().PropertyValues;
@@ -260,12 +285,14 @@ namespace CrestronHome
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
+                case "subs": foreach (var sc in Entity.SubControllers) Console.WriteLine(sc.ControllerId + " (" + sc.Entity.GetType().Name + ")"); break;
+                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim()) || true;
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;
         }
 
-        public void Dispose() => Controller.Dispose();
+        public void Dispose() { if (_root == null) Controller.Dispose(); }
     }
 }

@@ -170,7 +170,11 @@ namespace SOLNOTEC.Device.HomeAssistant {
 			{HADomain.DVselect, new HADomain(HADomain.DVselect, HAObjects.Select, true, false, true)},
 			{HADomain.DVlock, new HADomain(HADomain.DVlock, HAObjects.Lock, true, false, true)},
 			{HADomain.DVscripts, new HADomain(HADomain.DVscripts, HAObjects.Script, true, false, false)},
-			{HADomain.DVinputboolean, new HADomain(HADomain.DVinputboolean, HAObjects.Boolean, true, false, true)}
+			{HADomain.DVinputboolean, new HADomain(HADomain.DVinputboolean, HAObjects.Boolean, true, false, true)},
+			{HADomain.DVperson, new HADomain(HADomain.DVperson, HAObjects.Person, true, false, true)},
+			{HADomain.DVzone, new HADomain(HADomain.DVzone, HAObjects.Zone, true, false, true)},
+			{HADomain.DVsun, new HADomain(HADomain.DVsun, HAObjects.Sun, true, false, true)},
+			{HADomain.DVbutton, new HADomain(HADomain.DVbutton, HAObjects.Button, true, false, true)}
 		};
 
 		/// <summary>
@@ -229,7 +233,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 		/// SOLNOTECBaseDevice; returns null when no key matches.
 		/// </summary>
 		public SOLNOTECBaseDevice getDevice(string key) {
-			return (SOLNOTECBaseDevice)Devices.Find(x => x.Key.Equals(key));
+			return (SOLNOTECBaseDevice)Devices.Find(x => key.Equals(x.Key));
 		}
 
 		/// <summary>
@@ -284,7 +288,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 				var https2 = cHTTPs ? "s" : string.Empty;
 
 				//Set base address for pegasus get
-				var triedurl = httpHelper.Link(cHTTP, $"http{https2}://{cURL}:{cPort}/api/", 180, cKey);
+				var triedurl = httpHelper.Link(cHTTP, $"http{https2}://{cURL}:{cPort}/api/", 180, "application/json");
 
 				if (!triedurl) {
 					return false;
@@ -457,7 +461,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 				// Only NotFound loops. When cRestart is set, each NotFound sleeps 60 s. The 16th
 				// NotFound (counter 16 > 15) gives up, about 15 minutes after the first.
 				while (true) {
-					var data = httpHelper.getJSON<CPLLCHAgetAPI>("config", 3);
+					var data = httpHelper.getJSON<CPLLCHAgetAPI>("", 3);
 
 					onConsole?.Invoke($"Ping Info - Response:{httpHelper.Response.StatusCode}");
 					switch (httpHelper.Response.StatusCode) {

@@ -32,6 +32,10 @@ namespace SOLNOTEC.Device.HomeAssistant
         public const string DVlock = "lock";
         public const string DVscripts = "script";
         public const string DVinputboolean = "input_boolean";
+        public const string DVperson = "person";
+        public const string DVzone = "zone";
+        public const string DVsun = "sun";
+        public const string DVbutton = "button";
 
         /// <summary>
         /// Unique key for the Domain

@@ -10,7 +10,7 @@ namespace SOLNOTEC.Device.HomeAssistant
         {
             Object = "HAInputBoolean";
             // Changes the service prefix the inherited commands use.
-            Service = "input_boolean/";
+            Service = "input_boolean";
             useSaveState = false;
         }
     }

@@ -59,7 +59,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 		public Dictionary<string,IHAEntityState> 
 					SubStates						{ get { return _mySubStates; } 		set { _mySubStates		= value;} }
 
-        public string Service { get; set; } = "/api/services/switch";
+        public string Service { get; set; } = "switch";
         public string Object { get; set; } = "outlet";
 
         public override string ToString()

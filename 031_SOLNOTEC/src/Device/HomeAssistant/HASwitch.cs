@@ -43,7 +43,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 		public Dictionary<string,IHAEntityState> 
 					SubStates						{ get { return _mySubStates; } 		set { _mySubStates		= value;} }
 
-        public string Service { get; set; } = "/api/services/switch";
+        public string Service { get; set; } = "switch";
         public string Object { get; set; } = "switch";
 
         public override string ToString()

@@ -54,6 +54,10 @@ namespace SOLNOTEC.Device.HomeAssistant
         public const string Lock = "HALock";
         public const string Script = "HAScript";
         public const string Boolean = "HAInputBoolean";
+        public const string Person = "HAPerson";
+        public const string Zone = "HAZone";
+        public const string Sun = "HASun";
+        public const string Button = "HAButton";
     }
 
     /// <summary>Home Assistant's cover device classes.</summary>
