@@ -145,6 +145,8 @@ namespace SOLNOTEC.SDK.Device
                     onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}]  Relay onButtonPressed");
                     _pinCode?.timerExtend();
                     _lastPressed = true;
+                    // A press drives the device: closed (on) or open (off), as the relay now stands.
+                    if (_relay.Value) _device.setClose(); else _device.setOpen();
                 };
                 _relay.onStateChanged += (i, s) =>
                 {
