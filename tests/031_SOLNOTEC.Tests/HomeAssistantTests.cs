@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Crestron.RAD.Common.BasicDriver;
+using CrestronHome;
+using Devices;
+using SOLNOTEC.Device.HomeAssistant;
+using Xunit;
+
+public class HomeAssistantTests : IDisposable
+{
+    readonly HomeAssistant _ha = HomeAssistant.Start(0);
+
+    public void Dispose() => _ha.Dispose();
+
+    EntityHost start(string token = HomeAssistant.Token)
+    {
+        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        var host = new EntityHost(EntityHost.EntryPoint(Assembly.Load("031_SOLNOTEC")));
+        host.Start(new Dictionary<string, string> { { "url", "127.0.0.1" }, { "port", _ha.Port.ToString() }, { "token", token } });
+        return host;
+    }
+
+    static CPLLCHA keeper(EntityHost host) => (CPLLCHA)host.Entity.GetType().GetProperty("Keeper").GetValue(host.Entity);
+
+    static bool until(Func<bool> done)
+    {
+        for (var i = 0; i < 50 && !done(); i++) Thread.Sleep(50);
+        return done();
+    }
+
+    static T device<T>(CPLLCHA ha, string id) => (T)ha.Devices.First(d => d.ID == id);
+
+    [Fact]
+    public void LinkDiscoversTheEntitiesAndPairsTheirTiles()
+    {
+        var host = start();
+        var ha = keeper(host);
+        Assert.Empty(host.Errors);
+        Assert.Equal(12, ha.States.Count);
+        Assert.True(ha.EntityDB.ContainsKey("sun.sun"));
+        Assert.IsType<HAOutlet>(ha.lookUpState("switch.lobby_outlet"));
+        var subs = host.Entity.SubControllers.Select(s => s.ControllerId).ToList();
+        Assert.Contains("switch.garden_pump", subs);
+        Assert.Contains("person.alex", subs);
+        Assert.Contains("sun.sun", subs);
+        Assert.DoesNotContain("light.kitchen", subs);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void AWrongTokenIsRefusedOnTheTokenItem()
+    {
+        var host = start("wrong");
+        Assert.Contains("token", host.Errors["SOLNOTEC"].ItemErrors.Keys);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void AStateChangedEventUpdatesTheEntity()
+    {
+        var host = start();
+        var person = device<HAPerson>(keeper(host), "person.alex");
+        Assert.True(person.isOn);
+        _ha.SetState("person.alex", "not_home");
+        Assert.True(until(() => !person.isOn));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void ThePairedSwitchTileSwitchesTheEntity()
+    {
+        var host = start();
+        host.Sub("switch.garden_pump").Do("setBu021");
+        Assert.Equal("off", (string)_ha.State("switch.garden_pump")["state"]);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void SwitchOutletAndInputBooleanPostToTheirDomains()
+    {
+        var host = start();
+        var ha = keeper(host);
+        device<HASwitch>(ha, "switch.garden_pump").SwitchToggle();
+        device<HAInputBoolean>(ha, "input_boolean.guest_mode").OutletOn();
+        Assert.Equal("off", (string)_ha.State("switch.garden_pump")["state"]);
+        Assert.Equal("on", (string)_ha.State("input_boolean.guest_mode")["state"]);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void LightCoverFanLockAndButtonCallTheirServices()
+    {
+        var host = start();
+        var ha = keeper(host);
+        device<HALight>(ha, "light.kitchen").setOff();
+        device<HACover>(ha, "cover.garage").setOpen();
+        device<HAFan>(ha, "fan.ceiling").setFanOff();
+        device<HALock>(ha, "lock.front_door").setOpen();
+        device<HAButton>(ha, "button.doorbell").setPress();
+        Assert.Equal("off", (string)_ha.State("light.kitchen")["state"]);
+        Assert.Equal("open", (string)_ha.State("cover.garage")["state"]);
+        Assert.Equal("off", (string)_ha.State("fan.ceiling")["state"]);
+        Assert.Equal("unlocked", (string)_ha.State("lock.front_door")["state"]);
+        Assert.Contains(_ha.Calls, c => c.StartsWith("button/press"));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void FanStepsComeFromPercentageStep()
+    {
+        var host = start();
+        var fan = device<HAFan>(keeper(host), "fan.ceiling");
+        Assert.Equal(3, fan.speedSteps);
+        Assert.Equal(1, fan.speedCurrentStep);
+        host.Dispose();
+    }
+}
