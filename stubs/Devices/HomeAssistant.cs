@@ -219,6 +219,7 @@ namespace Devices
         JToken service(string domain, string name, JObject data)
         {
             lock (Calls) Calls.Add(domain + "/" + name + " " + data.ToString(Formatting.None));
+            Console.WriteLine("service " + domain + "/" + name + " " + data.ToString(Formatting.None));
             var id = (string)data["entity_id"];
             JObject now;
             lock (_states) { if (id == null || !_states.ContainsKey(id)) return new JArray(); now = (JObject)_states[id].DeepClone(); }

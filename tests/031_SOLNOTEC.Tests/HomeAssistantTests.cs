@@ -73,8 +73,12 @@ public class HomeAssistantTests : IDisposable
     public void ThePairedSwitchTileSwitchesTheEntity()
     {
         var host = start();
-        host.Sub("switch.garden_pump").Do("setBu021");
-        Assert.Equal("off", (string)_ha.State("switch.garden_pump")["state"]);
+        var tile = host.Sub("switch.lobby_outlet");
+        tile.Do("enabled");
+        tile.Do("setBu020");
+        Assert.Equal("on", (string)_ha.State("switch.lobby_outlet")["state"]);
+        tile.Do("setBu021");
+        Assert.Equal("off", (string)_ha.State("switch.lobby_outlet")["state"]);
         host.Dispose();
     }
 

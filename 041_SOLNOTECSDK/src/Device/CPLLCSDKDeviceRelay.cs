@@ -143,10 +143,10 @@ namespace SOLNOTEC.SDK.Device
                 _relay.onButtonPressed += () =>
                 {
                     onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}]  Relay onButtonPressed");
-                    _pinCode?.timerExtend();
-                    _lastPressed = true;
                     // A press drives the device: closed (on) or open (off), as the relay now stands.
                     if (_relay.Value) _device.setClose(); else _device.setOpen();
+                    _pinCode?.timerExtend();
+                    _lastPressed = true;
                 };
                 _relay.onStateChanged += (i, s) =>
                 {
