@@ -121,4 +121,32 @@ public class HomeAssistantTests : IDisposable
         Assert.Equal(1, fan.speedCurrentStep);
         host.Dispose();
     }
+    [Fact]
+    public void ThePersonTileFollowsThePerson()
+    {
+        _ha.SetState("person.alex", "not_home");
+        var host = start();
+        var tile = host.Sub("person.alex");
+        tile.Do("enabled");
+        _ha.SetState("person.alex", "home");
+        Assert.True(until(() => tile.Prop("mainIcon") == "toggle-switch"));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void TheSunTileFiresATriggerOncePastItsAzimuthAndElevation()
+    {
+        _ha.SetState("sun.sun", "below_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 80.0, ["elevation"] = -5.0 });
+        var host = start();
+        var tile = host.Sub("sun.sun");
+        tile.Set("e1", "morning|90|10");
+        tile.Apply();
+        _ha.SetState("sun.sun", "above_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 95.0, ["elevation"] = 12.0 });
+        Assert.True(until(() => tile.Events.Contains("t1: morning")));
+        Assert.Equal("DAY", tile.Prop("codeEnabled"));
+        _ha.SetState("sun.sun", "above_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 100.0, ["elevation"] = 14.0 });
+        Thread.Sleep(300);
+        Assert.Single(tile.Events, e => e == "t1: morning");
+        host.Dispose();
+    }
 }

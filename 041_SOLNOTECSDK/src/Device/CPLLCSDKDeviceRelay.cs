@@ -143,8 +143,8 @@ namespace SOLNOTEC.SDK.Device
                 _relay.onButtonPressed += () =>
                 {
                     onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}]  Relay onButtonPressed");
-                    // A press drives the device: closed (on) or open (off), as the relay now stands.
-                    if (_relay.Value) _device.setClose(); else _device.setOpen();
+                    // A press drives a real device: closed (on) or open (off), as the relay now stands.
+                    if (_device.isDevice) { if (_relay.Value) _device.setClose(); else _device.setOpen(); }
                     _pinCode?.timerExtend();
                     _lastPressed = true;
                 };
@@ -455,6 +455,8 @@ namespace SOLNOTEC.SDK.Device
                 // unlicensed.
                 if (_owner.Base._hasError || _owner.initializing || !_owner.isLicensed) return;
                 if (!_owner.isInitialized) updateUIInitialize();
+                // A real device's reported state reaches the relay as feedback.
+                if (_device.isDevice && _relay != null && _relay.Value != _device.isOn) _relay.setRelay(_device.isOn, true);
                 onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}] onUpdate {_device.uiCloseFeedback}:{_device.uiOpenFeedback}");
                 using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
                 {

@@ -17,8 +17,8 @@ namespace SOLNOTEC.Device.HomeAssistant {
         }        
 
         /// <summary>
-        /// Builds an outlet from an existing switch by copying its identity, keeper, parent, name
-        /// and on state. Later commands are posted through the copied Keeper, so it must be a
+        /// Builds an outlet from an existing switch by copying its identity, keeper, owner, domain,
+        /// parent, name and on state. Later commands are posted through the copied Keeper, so it must be a
         /// CPLLCHA.
         /// </summary>
         public HAOutlet(HASwitch s){
@@ -29,6 +29,9 @@ namespace SOLNOTEC.Device.HomeAssistant {
 			Parent     			= s.Parent;
 			Name				= s.Name;
 			isOn 				= s.isOn;
+			Owner 				= s.Owner;
+			Domain 				= s.Domain;
+			isDevice 			= s.isDevice;
             useSaveState        = false;
         }
         private IHAEntityState _myParent;

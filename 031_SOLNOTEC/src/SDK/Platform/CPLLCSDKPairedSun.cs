@@ -70,6 +70,7 @@ namespace SOLNOTEC.SDK.Platform {
             // Initial Setup
             establishAttributes();
             establishPropertiesMain();
+            establishProperties();
             establishActionsNone();
             establishEventsEnableDisable(SOLNOTECLanguage.ofEvent);
 
@@ -98,12 +99,12 @@ namespace SOLNOTEC.SDK.Platform {
         #region Handlers
 
         /// <summary>
-        /// Builds the "dummy" step, the standard extension prompts and twenty optional string
+        /// Builds the "SOLNOTEC" step, the standard extension prompts and twenty optional string
         /// prompts, e1 to e20.
         /// </summary>
         private void establishAttributes() {
             beginExtension();
-            nd.addStep("dummy");
+            nd.addStep("SOLNOTEC");
             standardPromptsExtension();
 
             // i runs from 1 to 20. The prompt number is the trigger index and matches event t{i}.
@@ -111,7 +112,7 @@ namespace SOLNOTEC.SDK.Platform {
                 nd.addString(
                     string.Format("e{0}", i),
                     string.Format("Trigger {0}", i),
-                    "Example: sunset, Before Sunset 90, After Sunrise -30",
+                    "name|azimuth|elevation, e.g. dusk|200|-6 (setting below 6°) or morning|90|10 (rising above 10°)",
                     string.Empty,
                     false,
                     false
@@ -121,8 +122,13 @@ namespace SOLNOTEC.SDK.Platform {
             endExtension(ApplyConfigurationItems);
         }
 
+        /// <summary>
+        /// The three properties onUpdate publishes: DAY/NIGHT, DISABLED when disabled, and the azimuth and elevation.
+        /// </summary>
         private void establishProperties() {
-            beginProperties(string.Empty);
+            Properties["codeEnabled"] = new SOLNOTECProperty<string>(this, "codeEnabled", null, null, null, null, false, true, false);
+            Properties["reasonEnabled"] = new SOLNOTECProperty<string>(this, "reasonEnabled", null, null, null, null, false, true, false);
+            Properties["state"] = new SOLNOTECProperty<string>(this, "state", null, null, null, null, false, true, false);
         }
 
         private void establishActionsNone() {
