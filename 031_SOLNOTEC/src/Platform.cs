@@ -17,7 +17,8 @@ using UX = Crestron.DeviceDrivers.SDK.EntityModel.DataDrivenConfigurationControl
 
 /// <summary>
 /// The Home Assistant platform: on apply it links a CPLLCHA to the server set in its settings and pairs a tile for
-/// each switch, outlet, input_boolean, person, zone and sun entity the server reports; state changes reach the tiles.
+/// each switch, outlet, input_boolean, light, cover, fan, button, person, zone and sun entity the server reports; state
+/// changes reach the tiles.
 /// </summary>
 public class Platform : CPLLCSDKPlatform
 {
@@ -122,8 +123,8 @@ public class Platform : CPLLCSDKPlatform
     }
 
     /// <summary>
-    /// Pairs a discovered entity with its tile; entities without a tile here (lights, covers, fans, locks, buttons,
-    /// binary sensors) stay in the client only.
+    /// Pairs a discovered entity with its tile (the light, cover, fan and button tiles are 038's); locks and binary
+    /// sensors have no tile here and stay in the client only.
     /// </summary>
     private void pair(device d)
     {
@@ -135,6 +136,10 @@ public class Platform : CPLLCSDKPlatform
             else if (d is HAPerson person) e = new CPLLCSDKPairedPerson(this, person, isTesting);
             else if (d is HAZone zone) e = new CPLLCSDKPairedZone(this, zone, isTesting);
             else if (d is HASwitch || d is HAOutlet) e = new CPLLCSDKPairedSwitch(this, (SOLNOTECRelayDevice)d, isTesting);
+            else if (d is HALight light) e = new CPLLCSDKPairedLight(this, light, isTesting);
+            else if (d is HACover cover) e = new CPLLCSDKPairedCover(this, cover, isTesting);
+            else if (d is HAFan fan) e = new CPLLCSDKPairedFan(this, fan, isTesting);
+            else if (d is HAButton button) e = new CPLLCSDKPairedButton(this, button, isTesting);
             else return;
             d.hasPolling = false;
             establishPairedDevice(e, d, ((CPLLCSDKPlatformExtension)e).UxCategory);

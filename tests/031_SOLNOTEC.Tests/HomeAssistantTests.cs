@@ -46,7 +46,8 @@ public class HomeAssistantTests : IDisposable
         Assert.Contains("switch.garden_pump", subs);
         Assert.Contains("person.alex", subs);
         Assert.Contains("sun.sun", subs);
-        Assert.DoesNotContain("light.kitchen", subs);
+        Assert.Contains("light.kitchen", subs);
+        Assert.DoesNotContain("lock.front_door", subs);
         host.Dispose();
     }
 

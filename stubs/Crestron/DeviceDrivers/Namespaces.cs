@@ -9,3 +9,5 @@ namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class Namespa
 namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.SchemaModel { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.EntityModel.Definition { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Extensions { internal class NamespaceMarker { } }
+namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }

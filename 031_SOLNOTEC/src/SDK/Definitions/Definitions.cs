@@ -34,7 +34,22 @@ namespace SOLNOTEC.SDK.Definitions.Utility
     }
 }
 
-namespace SOLNOTEC.SDK.Definitions { internal class NamespaceMarker { } }
+namespace SOLNOTEC.SDK.Definitions
+{
+    /// <summary>
+    /// The tile categories as the tiles name them here (SOLNOTEC.SDK.Definitions.DeviceUxCategory), each the host's
+    /// Definitions.DeviceUxCategory value.
+    /// </summary>
+    public static class DeviceUxCategory
+    {
+        public const global::Definitions.DeviceUxCategory Fan = global::Definitions.DeviceUxCategory.Fan;
+        public const global::Definitions.DeviceUxCategory Light = global::Definitions.DeviceUxCategory.Light;
+        public const global::Definitions.DeviceUxCategory Lock = global::Definitions.DeviceUxCategory.Lock;
+        public const global::Definitions.DeviceUxCategory Outlet = global::Definitions.DeviceUxCategory.Outlet;
+        public const global::Definitions.DeviceUxCategory Sensor = global::Definitions.DeviceUxCategory.Sensor;
+        public const global::Definitions.DeviceUxCategory Shade = global::Definitions.DeviceUxCategory.Shade;
+    }
+}
 namespace SOLNOTEC.SDK.Definitions.UI.Property { internal class NamespaceMarker { } }
 namespace SOLNOTEC.SDK.Definitions.UI.Action { internal class NamespaceMarker { } }
 namespace SOLNOTEC.Membership { internal class NamespaceMarker { } }

@@ -5,7 +5,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
-using Definitions;
 using SOLNOTEC.SDK.Device;
 using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Definitions.Utility;

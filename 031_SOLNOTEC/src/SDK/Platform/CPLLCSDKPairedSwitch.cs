@@ -5,7 +5,6 @@ using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel.Definition;
 using SOLNOTEC.BaseClass;
-using Definitions;
 using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Definitions.UI;
 using SOLNOTEC.SDK.Definitions.Utility;
