@@ -150,4 +150,39 @@ public class HomeAssistantTests : IDisposable
         Assert.Single(tile.Events, e => e == "t1: morning");
         host.Dispose();
     }
+    [Fact]
+    public void AServerThatIsNotThereIsRefusedOnTheUrlItem()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        var host = new EntityHost(EntityHost.EntryPoint(Assembly.Load("031_SOLNOTEC")));
+        host.Start(new Dictionary<string, string> { { "url", "127.0.0.1" }, { "port", port.ToString() }, { "token", HomeAssistant.Token } });
+        Assert.Contains("url", host.Errors["SOLNOTEC"].ItemErrors.Keys);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void ThePairedLightTileTurnsTheLightOff()
+    {
+        var host = start();
+        host.Sub("light.kitchen").Do("light:off");
+        Assert.Equal("off", (string)_ha.State("light.kitchen")["state"]);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void WebsocketDiagnosticsAnswerThroughOnMessageReceived()
+    {
+        var host = start();
+        var ha = keeper(host);
+        var messages = new List<string>();
+        ha.onMessageReceived += m => { lock (messages) messages.Add(m); };
+        ha.getWSConfig();
+        Assert.True(until(() => { lock (messages) return messages.Any(m => m.Contains("location_name")); }));
+        Assert.Equal("sun.sun", ha.filterStates("sun.")[0].ID);
+        host.Dispose();
+    }
 }
