@@ -14,7 +14,7 @@ using Crestron.RAD.Common.BasicDriver;
 
 namespace CrestronHome
 {
-    public class EntityHost : IDisposable
+    public partial class EntityHost : IDisposable
     {
         public const string Help = @"commands (a DeviceDrivers part):
   items                        list the configuration items, step by step, with their values
@@ -26,9 +26,12 @@ namespace CrestronHome
   ui                           show the published UI definition (extension:uiDefinition)
   events                       show the events raised so far
   errors                       show the error log
+  console <text>               run a processor console command the driver registered
   wait <seconds>               wait (for timers)
-  subs                         list a platform's paired devices (id, entity class)
-  sub <id> <command>           run any command above on a paired device (sub <id> props, sub <id> do <command> ...)
+  children                     list the devices a platform paired (id, class)
+  child <id> <command>         run any command above on a paired device
+  subs                         list a platform's sub-controllers (its paired devices)
+  sub <id> <command>           run any command above on one sub-controller
   help                         this text
   quit                         dispose the driver and leave";
 
@@ -36,8 +39,7 @@ namespace CrestronHome
         readonly string _part;
 
         public DriverController Controller { get; }
-        readonly ConfigurableDriverEntity _root;
-        public ConfigurableDriverEntity Root => _root ?? Controller.Entities[0];
+        public ConfigurableDriverEntity Root => _child ?? Controller.Entities[0];
         public BaseDriverEntity Entity => Root.Entity;
         public DataDrivenConfigurationController Configuration => Root.ConfigurationController;
 
@@ -75,28 +77,28 @@ namespace CrestronHome
                 e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
             }
-        }
-
-        /// <summary>A host for one paired device (a platform's sub-controller), its values kept as &lt;part&gt;.&lt;id&gt;.config.</summary>
-        EntityHost(ConfigurableDriverEntity sub, string part)
-        {
-            _root = sub;
-            _part = part;
-            sub.Entity.EventRaised += (name, title) => record(name, title);
-            if (sub.ConfigurationController != null) sub.ConfigurationController.ValueSaved += (k, v) => save();
+            Entity.SubControllersChanged += pair;
         }
 
         readonly Dictionary<string, EntityHost> _subs = new Dictionary<string, EntityHost>();
 
-        /// <summary>The host of a paired device, by id; its saved values and then every step are applied the first time.</summary>
+        EntityHost(ConfigurableDriverEntity sub, string part)
+        {
+            _part = part + "." + sub.ControllerId;
+            Controller = new DispatchingDeviceController(sub, null);
+            sub.Entity.EventRaised += (name, title) => record(name, title);
+        }
+
+        /// <summary>A sub-controller the root published (a platform's paired device), driven as a host of its own.</summary>
         public EntityHost Sub(string id)
         {
-            if (_subs.TryGetValue(id, out var host)) return host;
-            var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
-            if (sub == null) throw new ArgumentException("No paired device " + id + " (subs lists them)");
-            host = _subs[id] = new EntityHost(sub, _part + "." + id);
-            host.Start();
-            return host;
+            lock (_subs)
+            {
+                if (_subs.TryGetValue(id, out var host)) return host;
+                var sub = Entity.SubControllers.FirstOrDefault(s => s.ControllerId == id);
+                if (sub == null) throw new ArgumentException("No sub-controller " + id + " (subs lists them)");
+                return _subs[id] = new EntityHost(sub, _part);
+            }
         }
 
         void record(string name, string title)
@@ -196,7 +198,7 @@ namespace CrestronHome
         /// <summary>The entities, each with its properties (and values) and its commands (and parameters).</summary>
         public IEnumerable<string> List()
         {
-            foreach (var e in _root != null ? new List<ConfigurableDriverEntity> { _root } : Controller.Entities)
+            foreach (var e in Entities)
             {
                 yield return "entity " + e.ControllerId + " (" + e.Entity.GetType().FullName + ")";
                 var values = e.Entity.GetState().PropertyValues;
@@ -271,28 +273,36 @@ namespace CrestronHome
                     break;
                 case "list": foreach (var l in List()) Console.WriteLine(l); break;
                 case "do":
-                    // A value holding spaces goes on until the next name=value word.
+                    // A value holding spaces goes on until the next name=value word; a "quoted" word keeps its spaces
+                    // (a command or parameter named with spaces).
+                    words = System.Text.RegularExpressions.Regex.Matches(rest, "\"([^\"]*)\"|\\S+").Cast<System.Text.RegularExpressions.Match>()
+                        .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                     var args = new Dictionary<string, string>();
-                    string last = null;
+                    // Words before the first name=value belong to its name (a parameter named "Fan Mode").
+                    string last = null, name = null;
                     foreach (var w in words.Skip(1))
                     {
-                        if (w.Contains("=")) { last = w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); }
+                        if (w.Contains("=")) { last = (name == null ? "" : name + " ") + w.Substring(0, w.IndexOf('=')); args[last] = w.Substring(w.IndexOf('=') + 1); name = null; }
                         else if (last != null) args[last] += " " + w;
+                        else name = name == null ? w : name + " " + w;
                     }
                     Console.WriteLine(Do(words[0], args)?.ToString() ?? "no result");
                     break;
                 case "props": foreach (var p in Properties.OrderBy(p => p.Key, StringComparer.Ordinal)) Console.WriteLine(p.Key + " = " + p.Value); break;
                 case "ui": Console.WriteLine(Ui()); break;
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
+                case "console": if (!Crestron.SimplSharp.CrestronConsole.RunCommand(rest)) Console.WriteLine("error: no console command " + rest); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
-                case "subs": foreach (var sc in Entity.SubControllers) Console.WriteLine(sc.ControllerId + " (" + sc.Entity.GetType().Name + ")"); break;
-                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim()) || true;
+                case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
+                case "child": return Children[words[0]].Run(rest.Substring(words[0].Length).Trim());
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
+                case "subs": foreach (var s in Entity.SubControllers) Console.WriteLine(s.ControllerId + " (" + s.Entity.GetType().FullName + ")"); break;
+                case "sub": return Sub(words[0]).Run(rest.Substring(words[0].Length).Trim());
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;
         }
 
-        public void Dispose() { if (_root == null) Controller.Dispose(); }
+        public void Dispose() => Controller?.Dispose();
     }
 }

@@ -11,3 +11,5 @@ namespace Crestron.DeviceDrivers.EntityModel.SchemaModel { internal class Namesp
 namespace Crestron.DeviceDrivers.SDK.EntityModel.Definition { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.Extensions { internal class NamespaceMarker { } }
 namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Extension { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.Implementations { internal class NamespaceMarker { } }

@@ -1,37 +1,51 @@
-// Stand-in for Crestron's DeviceDrivers SDK: the sub-controllers a platform driver adds for its paired devices
-// (UpdateSubControllers), kept where the host stand-in reads them, and a value made of a dictionary's entries.
+// Stand-in for Crestron's DeviceDrivers SDK: a platform entity's sub-controllers (the devices it pairs, each an entity
+// with its own configuration) and a dictionary property's value, as 038's platform hands them to the host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Crestron.DeviceDrivers.EntityModel.Data;
+using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 
 namespace Crestron.DeviceDrivers.SDK.EntityModel
 {
     public abstract partial class BaseDriverEntity
     {
+        /// <summary>Host side: the sub-controllers the entity adds and the ids it removes.</summary>
+        public event Action<IList<ConfigurableDriverEntity>, IList<string>> SubControllersChanged;
+
         readonly List<ConfigurableDriverEntity> _subControllers = new List<ConfigurableDriverEntity>();
 
-        /// <summary>Host side: the paired devices' entities this entity added, and when the list changes.</summary>
+        /// <summary>Host side: the sub-controllers published so far.</summary>
         public IList<ConfigurableDriverEntity> SubControllers { get { lock (_subControllers) return _subControllers.ToList(); } }
-        public event Action SubControllersChanged;
 
-        /// <summary>Adds the entities given and removes those with the ids given (an id added twice is kept once).</summary>
-        public void UpdateSubControllers(IEnumerable<ConfigurableDriverEntity> add, IEnumerable<string> remove)
+        public void UpdateSubControllers(IEnumerable<ConfigurableDriverEntity> controllersToAdd, IEnumerable<string> controllersToRemove)
         {
+            var add = (controllersToAdd ?? Enumerable.Empty<ConfigurableDriverEntity>()).ToList();
+            var remove = (controllersToRemove ?? Enumerable.Empty<string>()).ToList();
             lock (_subControllers)
             {
-                _subControllers.RemoveAll(s => remove.Contains(s.ControllerId));
-                foreach (var s in add)
-                    if (!_subControllers.Any(x => x.ControllerId == s.ControllerId)) _subControllers.Add(s);
+                _subControllers.RemoveAll(s => remove.Contains(s.ControllerId) || add.Any(a => a.ControllerId == s.ControllerId));
+                _subControllers.AddRange(add);
             }
-            SubControllersChanged?.Invoke();
+            SubControllersChanged?.Invoke(add, remove);
         }
 
-        /// <summary>A value listing a dictionary's entries, one "key: v1, v2, ..." each (the entry's public properties).</summary>
-        public DriverEntityValue CreateValueForEntries<T>(IDictionary<string, T> entries)
+        /// <summary>A dictionary property's value: one entry a key, titled with the entry's [EntityProperty] values.</summary>
+        public DriverEntityValue? CreateValueForEntries<T>(IDictionary<string, T> entries) => entries == null ? (DriverEntityValue?)null : Entries((System.Collections.IDictionary)entries);
+
+        internal static DriverEntityValue Entries(System.Collections.IDictionary entries)
         {
-            return new DriverEntityValue(string.Join("; ", entries.Select(e => e.Key + ": " +
-                string.Join(", ", typeof(T).GetProperties().Select(p => p.GetValue(e.Value))))));
+            return new DriverEntityValue(entries.Keys.Cast<object>().Select(k => new DriverEntityAvailableValue(k.ToString(),
+                new DriverEntityLocalizedString(describe(entries[k]), null), false)));
+        }
+
+        static string describe(object entry)
+        {
+            var values = entry.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
+                .Where(p => p.GetCustomAttribute<EntityPropertyAttribute>() != null)
+                .Select(p => p.Name + ":" + p.GetValue(entry));
+            return "{" + string.Join(" ", values) + "}";
         }
     }
 }

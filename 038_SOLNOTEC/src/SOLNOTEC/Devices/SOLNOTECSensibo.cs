@@ -45,6 +45,11 @@ namespace SOLNOTEC.Devices
 
         public bool isTesting { get; set; }
 
+        /// <summary>
+        /// The cloud's address (the platform's cloudUrl setting).
+        /// </summary>
+        public string URL { get; set; } = "https://home.sensibo.com";
+
         public bool Link(string api, ushort seconds = 0)
         {
             _api = api;
@@ -70,7 +75,7 @@ namespace SOLNOTEC.Devices
                 _restClient.onInvalidUri += this.onDeviceInvalid;
 
                 // set up the access
-                if (!_restClient.Link("https://home.sensibo.com", 180, "application/json"))
+                if (!_restClient.Link(URL, 180, "application/json"))
                     return false;
 
                 // The first fetch must succeed before onBegin is raised. Any failure, including
@@ -220,6 +225,7 @@ namespace SOLNOTEC.Devices
                                     if (res.acState.mode != null)
                                     {
                                         tstat.currentMode = establishString(res.acState.mode);
+                                        tstat.acMode = res.acState.mode;
                                     }
                                     // While the unit is powered off, the mode is reported as "Off"
                                     // whatever mode the cloud still holds.
@@ -409,7 +415,7 @@ namespace SOLNOTEC.Devices
                         }
                     default:
                     {
-                            onErrorEncountered?.Invoke($"Sesibo getDevice {_restClient.Response.StatusCode}");
+                            onErrorEncountered?.Invoke($"Sensibo getDevice {_restClient.Response.StatusCode}");
                             // As in the poll, a 429 is treated as success.
                             if (_restClient.Response.StatusCode == (HttpStatusCode)429)
                                 return true;
@@ -437,14 +443,14 @@ namespace SOLNOTEC.Devices
                 {
                     device.isOn = AS.result[0].acState.on;
                     device.currentMode = AS.result[0].acState.mode;
-                    device.currentTemp = AS.result[0].acState.targetTemperature;
+                    device.targetTempAuto = AS.result[0].acState.targetTemperature;
                     device.currentFanMode = AS.result[0].acState.fanLevel;
                     device.currentSwing = AS.result[0].acState.swing;
                     onUpdate?.Invoke(device);
 
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo getACDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo getACDevice {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -477,7 +483,7 @@ namespace SOLNOTEC.Devices
                 {
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo getDeviceClimateReact {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo getDeviceClimateReact {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -558,6 +564,12 @@ namespace SOLNOTEC.Devices
             {
                 // The setpoint is cast to an integer, which truncates toward zero, so 22.7 is sent
                 // as 22.
+                // The device holds the display names ("Cool", "High", or "Off" while the unit is
+                // off); the cloud takes the raw keys, and a unit that is off keeps the mode it last
+                // ran in.
+                mode = device.modes.TryGetValue(mode, out string rawMode) ? rawMode : mode;
+                if (mode == "off") mode = (device as SensiboHVAC)?.acMode;
+                fanMode = device.fanModes.TryGetValue(fanMode, out string rawFan) ? rawFan : fanMode;
                 var setProperties = new SensiboJSONSetACState
                 {
                     on = isOn,
@@ -576,9 +588,10 @@ namespace SOLNOTEC.Devices
                     // _ignoreUpdate is not set.
                     if (result.status != "success") return false;
                     _ignoreUpdate = true;
+                    takeState(device, result.result?.acState);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo putDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo putDevice {_restClient.Response.StatusCode}");
                 // A throttled command reports success but does not set _ignoreUpdate, so the next
                 // Sync still polls.
                 if (_restClient.Response.StatusCode == (HttpStatusCode)429)
@@ -604,9 +617,10 @@ namespace SOLNOTEC.Devices
                 {
                     if (result.status != "success") return false;
                     _ignoreUpdate = true;
+                    takeState(device, result.result?.acState);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo patchDevice {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo patchDevice {_restClient.Response.StatusCode}");
                 if (_restClient.Response.StatusCode == (HttpStatusCode)429)
                     return true;
 
@@ -617,6 +631,21 @@ namespace SOLNOTEC.Devices
             }
             return false;
         }
+        /// <summary>
+        /// The state a command leaves the pod in becomes the device's, since the next poll is
+        /// skipped and the next whole-state command is built from it.
+        /// </summary>
+        private void takeState(SOLNOTEC.BaseClass.CPLLCHVACDevice device, SensiboJSONpatchAcState state)
+        {
+            if (state == null) return;
+            device.isOn = state.on;
+            device.targetTempAuto = state.targetTemperature;
+            if (state.mode != null) (device as SensiboHVAC).acMode = state.mode;
+            device.currentMode = state.on && state.mode != null ? establishString(state.mode) : "Off";
+            if (state.fanLevel != null) device.currentFanMode = establishString(state.fanLevel);
+            if (state.swing != null) device.currentSwing = establishString(state.swing);
+        }
+
         public bool setDeviceClimateReact(SOLNOTEC.BaseClass.CPLLCHVACDevice device, bool state)
         {
             onConsole?.Invoke($"setClimateReact {state}");
@@ -635,7 +664,7 @@ namespace SOLNOTEC.Devices
                     onUpdate?.Invoke(device);
                     return true;
                 }
-                onErrorEncountered?.Invoke($"Sesibo setDeviceClimateReact {_restClient.Response.StatusCode}");
+                onErrorEncountered?.Invoke($"Sensibo setDeviceClimateReact {_restClient.Response.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -654,6 +683,11 @@ namespace SOLNOTEC.Devices
         {
 
         }
+
+        /// <summary>
+        /// The raw mode the cloud last reported, kept while the unit is off.
+        /// </summary>
+        public string acMode { get; set; }
         /// <summary>
         /// The mode is looked up by its display name. "Off" powers the unit down while keeping the
         /// current mode; any other name powers it on in that mode.
@@ -662,7 +696,7 @@ namespace SOLNOTEC.Devices
         {
             string m = mode.ToLower();
             string s = modes[mode];
-            isOn = s == m ? false : true;
+            isOn = s == "off" ? false : true;
 
             if (m == "off")
             {
@@ -774,7 +808,7 @@ namespace SOLNOTEC.Devices
     {
         public SensiboJSONTimestamp time { get; set; }
         public int rssi { get; set; }
-        public double temperate { get; set; }
+        public double temperature { get; set; }
         public double humidity { get; set; }
         public bool motion { get; set; }
         public int batteryVoltage { get; set; }

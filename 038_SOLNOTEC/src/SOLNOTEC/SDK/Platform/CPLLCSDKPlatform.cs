@@ -9,7 +9,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.SDK;
 
-using SOLNOTEC.BaseClass.Member;
 using SOLNOTEC.BaseClass;
 
 using SOLNOTEC.License;
@@ -17,7 +16,6 @@ using SOLNOTEC.Support;
 
 namespace SOLNOTEC.SDK.Platform
 {
-    using Definitions = global::Definitions;
     /// <summary>
     /// Root platform entity: it holds the licence, the configuration error dictionary and the
     /// paired sub-devices, and passes licence, debug and disconnect events on to them.

@@ -1,4 +1,3 @@
-extern alias SSNJsonExtensions;
 
 using System;
 
@@ -6,14 +5,11 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 using Crestron.SimplSharp;
 
-using SOLNOTEC.BaseClass.Member;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Extension;
-using static SOLNOTEC.SDK.Platform.Member;
 
 namespace SOLNOTEC.SDK.Platform
 {
-    using Definitions = global::Definitions;
     /// <summary>
     /// Base for paired sub-devices: it sends console and exception output up to the platform and
     /// reacts to licence and disconnect changes.

@@ -1,11 +1,10 @@
 using System;
 using Crestron.DeviceDrivers.SDK.EntityModel;
-using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Platform.Interfaces
 {
     /// <summary>
-    /// A platform driver (CPLLCSDKPlatform): it passes licence, debug and disconnect changes on to its paired devices.
+    /// The platform as its paired devices see it: the licence, debug and disconnect changes they subscribe to.
     /// </summary>
     public interface IPlatform
     {
@@ -15,25 +14,28 @@ namespace SOLNOTEC.SDK.Platform.Interfaces
     }
 
     /// <summary>
-    /// A paired device as the host sees it: an entity with its own configuration.
+    /// A paired device as a sub-controller: the configuration the host applies to it.
     /// </summary>
     public interface IPlatformDevice
     {
-        DataDrivenConfigurationController ConfigurationController { get; }
+        DataDrivenConfigurationController ConfigurationController { get; set; }
     }
 
     /// <summary>
-    /// A paired device as its platform drives it (CPLLCSDKPlatformExtension).
+    /// A paired device as the platform drives it: it is linked once paired, updated when its device changes, told of
+    /// licence, debug and disconnect changes, and sends its console and exception lines up to the platform.
     /// </summary>
     public interface IPlatformExtension
     {
         event sendString onExtensionConsole;
         event sendException onExtensionException;
+
         bool isTesting { get; set; }
         bool isLicensed { get; set; }
+        Definitions.DeviceUxCategory UxCategory { get; set; }
+
         void Link();
         void Update();
-        void updateDevice(SOLNOTECBaseDevice device);
         void onLicenseStateChanged(Boolean state);
         void onDebuggingStateChange(Boolean state);
         void onPlatformDisconnect();
