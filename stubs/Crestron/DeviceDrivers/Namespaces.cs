@@ -7,6 +7,9 @@ namespace Crestron.DeviceDrivers.EntityModel.Component { internal class Namespac
 namespace Crestron.DeviceDrivers.EntityModel.Interfaces { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Networking { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.EventHandling { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.EntityModel.SchemaModel { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.EntityModel.Definition { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Extensions { internal class NamespaceMarker { } }
 namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.Extension { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Implementations { internal class NamespaceMarker { } }
