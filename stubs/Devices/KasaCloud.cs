@@ -144,7 +144,7 @@ namespace Devices
             };
         }
 
-        JObject passthrough(Plug d, JObject command)
+        internal static JObject passthrough(Plug d, JObject command)
         {
             var light = d.Model.StartsWith("KL");
             if (command["system"] is JObject system && system.ContainsKey("get_sysinfo"))
@@ -203,6 +203,7 @@ namespace Devices
             };
             if (d.Model.StartsWith("KL"))
             {
+                info["mic_mac"] = d.Mac.Replace(":", "");
                 info["is_dimmable"] = 1;
                 info["is_color"] = d.Model.StartsWith("KL110") ? 0 : 1;
                 info["is_variable_color_temp"] = d.Model.StartsWith("KL110") ? 0 : 1;

@@ -181,7 +181,7 @@ namespace SOLNOTEC.Device
                 IPAddress = Parent.IPAddress,
                 isAvailable = true
             };
-            Switch.Category = Switch.isDimmable ? SOLNOTECLightCat.isDimmable : SOLNOTECLightCat.isSwitch;
+            Switch.Category = Switch.isDimmable ? SOLNOTECLightCat.dimmable : SOLNOTECLightCat.switched;
             Parent.Switches.Add(Switch);
             onAdd?.Invoke(Switch);
         }
@@ -217,9 +217,8 @@ namespace SOLNOTEC.Device
             // saturation mode rather than white temperature.
             Light.Mode = Light.T == 0;
             
-            // The model is lowercased before lookup; Warm and Cool stay at their defaults when the
-            // model is not known.
-            KasaModel model = KasaModels.getModel(Light.Model.ToLower());
+            // Warm and Cool stay at their defaults when the model is not known.
+            KasaModel model = KasaModels.getModel(Light.Model);
 
             if (model != null)
             {
@@ -232,11 +231,11 @@ namespace SOLNOTEC.Device
             // alone gives Color, temperature alone gives CCTLight, neither gives Dimmable.
             if (!Light.isColor)
             {
-                Light.Category = Light.isCCT ? SOLNOTECLightCat.isCCTLight: SOLNOTECLightCat.isDimmable;    
+                Light.Category = Light.isCCT ? SOLNOTECLightCat.dimmableTunable: SOLNOTECLightCat.dimmable;    
             }
             else
             {
-                Light.Category = Light.isCCT ? SOLNOTECLightCat.isCCTColor : SOLNOTECLightCat.isColor;                    
+                Light.Category = Light.isCCT ? SOLNOTECLightCat.colorHSVTunable : SOLNOTECLightCat.colorHSV;                    
             }
 
             Parent.Lights.Add(Light);
@@ -344,7 +343,7 @@ namespace SOLNOTEC.Device
             onConsole?.Invoke($"SOLNOTEC.Kasa.setDimmer - Setting Light: {sw.Parent.Name}, Level: {sw.I}");
             // The on state follows the level: any nonzero level counts as on.
             sw.isOn = sw.I != 0;
-            this.setSwitch(sw, getBrightness((int)sw.I) + "," + getTransition(sw.TT));
+            this.setSwitch(sw, getBrightness((int)sw.I) + "," + getDuration(sw.TT));
         }
 
         /// <summary>
@@ -352,7 +351,7 @@ namespace SOLNOTEC.Device
         /// surrounding braces are left to setSwitch and setLight.
         /// </summary>
         internal static string getOnOff(bool state) { return "\"state\":" + (state ? "1" : "0"); }
-        internal static string getLightOnOff(bool state) { return "\"state\":" + (state ? "1" : "0"); }
+        internal static string getLightOnOff(bool state) { return "\"on_off\":" + (state ? "1" : "0"); }
         internal static string getBrightness(int brightness) { return "\"brightness\":" + brightness.ToString(); }
         internal static string getColorHue(int hue) { return "\"hue\":" + hue.ToString(); }
         internal static string getColorSaturation(int saturation) { return "\"saturation\":" + saturation.ToString(); }
@@ -360,11 +359,13 @@ namespace SOLNOTEC.Device
         /// <summary>
         /// A transition of 0 is sent as 1, so the value sent is never 0.
         /// </summary>
-        internal static string getTransition(long transition) { return "\"transition\":" + (transition == 0L ? 1L : transition).ToString(); }
+        internal static string getTransition(long transition) { return "\"transition_period\":" + (transition == 0L ? 1L : transition).ToString(); }
+        internal static string getDuration(long transition) { return "\"duration\":" + (transition == 0L ? 1L : transition).ToString(); }
         /// <summary>
-        /// Sends color_temp as 1 or 0, a flag rather than a Kelvin value.
+        /// Sends color_temp 0, which puts a bulb in hue and saturation mode.
         /// </summary>
         internal static string getColorMode(bool mode) { return "\"color_temp\":" + (mode ? 1 : 0).ToString(); }
+        internal static string getColorTemperature(int kelvin) { return "\"color_temp\":" + kelvin.ToString(); }
 
         internal void setLight(SOLNOTECKasaLight light, bool state)
         {
@@ -380,7 +381,7 @@ namespace SOLNOTEC.Device
             // Brings isOn into line with the current level before the state fragment is built from
             // it.
             light.isOnHasChanged();
-            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getTransition(light.TT) + "," + getColorMode(true));
+            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getTransition(light.TT));
         }
 
         internal void setColor(SOLNOTECKasaLight light)
@@ -394,9 +395,7 @@ namespace SOLNOTEC.Device
         {
             onConsole?.Invoke($"SOLNOTEC.Kasa.setColorTemperature - Setting Color: {light.Parent.Name}, Kelvin: {light.T}, Brightness: {light.I}, Hold: {light.TT}");
             light.isOnHasChanged();
-            // The Kelvin value T is sent under the vibrance key, with color_temp set to 1 by
-            // getColorMode.
-            setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getColorVibrance((int)light.T) + "," + getTransition(light.TT) + "," + getColorMode(true));
+            setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getColorTemperature((int)light.T) + "," + getTransition(light.TT));
         }
         #endregion Declaration
     }

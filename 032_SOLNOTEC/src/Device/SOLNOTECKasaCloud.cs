@@ -169,7 +169,7 @@ namespace SOLNOTEC.Device
             cpHttp1?.Dispose();
             httpClient1?.Dispose();
 
-            pollTimer?.Dispose();
+            _timer?.Dispose();
 
             foreach (var c in cpHttps)
             {
@@ -222,16 +222,14 @@ namespace SOLNOTEC.Device
                                 // US accounts use the root domain. Any other country is sent to a
                                 // server whose name includes that country code, built from the
                                 // domain, a separator, the code and a path.
-                                if (resp.result.countryCode == "us")
+                                if (string.Equals(resp.result.countryCode, "us", StringComparison.OrdinalIgnoreCase))
                                 {
                                     mUrl = GlobalOmKasa.KasaCloudDomain;
                                 }
                                 else
                                 {
-                                    mUrl = GlobalOmKasa.KasaCloudDomain
-                                        + GlobalOmKasa.KasaDashOnErrorToken
-                                        + resp.result.countryCode 
-                                        + GlobalOmKasa.KasaCloudDomainPath;
+                                    mUrl = string.Format(GlobalOmKasa.KasaCloudRegionUrl,
+                                        resp.result.countryCode.ToLower());
                                 }
 
                                 return true;
@@ -300,10 +298,7 @@ namespace SOLNOTEC.Device
                         (GlobalOmKasa.KasaCloudPath + this.token,
                         devicePayload);
 
-                    // The check reads the status of cpHttp1, the login client, not of cpHtt, which
-                    // made this request. If that saved status is not OK, the loop sends the
-                    // request again with no limit.
-                    if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHtt.Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (devices.error_code)
                         {
@@ -331,10 +326,9 @@ namespace SOLNOTEC.Device
                                         isOnline = cpDevice.status == 1
                                     };
 
-                                    // Models are looked up in lower case. A model that is not
-                                    // known keeps the type unknown, and getDevice then fetches its
-                                    // data but fills in nothing.
-                                    var kModel = KasaModels.getModel(cpDevice.deviceModel.ToLower());
+                                    // A model that is not known keeps the type unknown, and
+                                    // getDevice then fetches its data but fills in nothing.
+                                    var kModel = KasaModels.getModel(cpDevice.deviceModel);
                                     if (kModel != null)
                                     {
                                         d.ModelType = kModel.Model;
@@ -425,9 +419,7 @@ namespace SOLNOTEC.Device
                         cpHttps[device.URL].postJSON<KasaJSgDSResponse>
                             (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    // As in getDevices, this reads cpHttp1's status rather than the per-server
-                    // client's, and keeps looping for as long as that status is not OK.
-                    if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[device.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (result.error_code)
                         {
@@ -445,7 +437,7 @@ namespace SOLNOTEC.Device
                                         var rt = JsonConvert
                                             .DeserializeObject<KasaJSgOutlet>(result.result.responseData);
 
-                                        populateOutlets(rt);
+                                        onDiscoverPlug(rt);
                                         break;
                                     }
                                     // Switches and dimmers share one reply shape. The model type
@@ -456,7 +448,7 @@ namespace SOLNOTEC.Device
                                         var rt = JsonConvert
                                             .DeserializeObject<KasaJSgSwitch>(result.result.responseData);
 
-                                        populateSwitches(rt, device.ModelType);
+                                        onDiscoverSwitch(rt, device.ModelType);
                                         break;
                                     }
                                     case KasaModelType.smartlight:
@@ -465,7 +457,7 @@ namespace SOLNOTEC.Device
                                         var rt = JsonConvert
                                             .DeserializeObject<KasaJSgLight>(result.result.responseData);
 
-                                        populateLights(rt);
+                                        onDiscoverLight(rt);
                                         break;
                                     }
                                 }
@@ -522,7 +514,7 @@ namespace SOLNOTEC.Device
                             .postJSON<KasaJSgDSResponse>
                             (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[device.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (result.error_code)
                         {
@@ -545,7 +537,7 @@ namespace SOLNOTEC.Device
                                         var rt = JsonConvert
                                             .DeserializeObject<KasaJSgOutlet>(result.result.responseData);
 
-                                        updateOutlets(rt);
+                                        onUpdatePlug(rt);
                                         break;
                                     }
                                     case KasaModelType.smartswitch:
@@ -553,9 +545,7 @@ namespace SOLNOTEC.Device
                                         var rt = JsonConvert
                                             .DeserializeObject<KasaJSgSwitch>(result.result.responseData);
 
-                                        // Plain switches go through populateSwitches here, with no
-                                        // model type, while dimmers go through updateSwitches.
-                                        populateSwitches(rt);
+                                        onUpdateSwitch(rt);
                                         break;
                                     }
                                     case KasaModelType.smartdimmer:
@@ -564,7 +554,7 @@ namespace SOLNOTEC.Device
                                             JsonConvert.DeserializeObject<KasaJSgSwitch>
                                             (result.result.responseData);
 
-                                        var sw = updateSwitches(rt);
+                                        var sw = onUpdateDimmer(rt);
 
                                         onConsole?.Invoke(String.Format(
                                             GlobalOmKasa.KasaExcUpdateDeviceDimmer,
@@ -580,7 +570,7 @@ namespace SOLNOTEC.Device
                                             JsonConvert.DeserializeObject<KasaJSgLight>
                                             (result.result.responseData);
 
-                                        var l = updateLights(rt);
+                                        var l = onUpdateLight(rt);
 
                                         onConsole?.Invoke(string.Format(
                                             GlobalOmKasa.KasaExcUpdateDeviceLight, 
@@ -635,18 +625,13 @@ namespace SOLNOTEC.Device
                 // one socket. A single plug leaves this out.
                 string jPlugId = (plug.Parent.hasMultiplePlugs) ?
                     GlobalOmKasa.KasaJPChildId + plug.ID 
-                    + GlobalOmKasa.KasaQuote : string.Empty;
+                    + GlobalOmKasa.KasaJPChildIdEnd : string.Empty;
 
                 var p = new KasaJSParams
                 {
                     deviceId = plug.Parent.ID, 
-                    requestData = GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaJPSetRelayState 
-                        + GlobalOmKasa.KasaQuote+ GlobalOmKasa.KasaDelim 
-                        + GlobalOmKasa.KasaJPState + GlobalOmKasa.KasaQuote 
-                        + jPlugId + GlobalOmKasa.KasaQuote 
-                        + GlobalOmKasa.KasaDelim + GlobalOmKasa.KasaJPState 
-                        + GlobalOmKasa.KasaQuote + (state ? GlobalOmKasa.KasaJPOn : GlobalOmKasa.KasaJPOff) 
-                        + GlobalOmKasa.KasaQuote 
+                    requestData = "{" + jPlugId + GlobalOmKasa.KasaJPSetRelayState 
+                        + GlobalOmKasa.KasaJPState + (state ? GlobalOmKasa.KasaJPOn : GlobalOmKasa.KasaJPOff) 
                         + GlobalOmKasa.KasaCJBrace
                 };
 
@@ -663,7 +648,7 @@ namespace SOLNOTEC.Device
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[plug.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (rt.error_code)
                         {
@@ -719,17 +704,10 @@ namespace SOLNOTEC.Device
                 // Otherwise the device-state keys are used.
                 string j1 = parameters.Contains(GlobalOmKasa.KasaJPBrightness) ?
                     GlobalOmKasa.KasaCJBrightness : GlobalOmKasa.KasaCJDevState;
-                string j2 = parameters.Contains(GlobalOmKasa.KasaJPBrightness) ?
-                    GlobalOmKasa.KasaCJCSLP : GlobalOmKasa.KasaCJSROT;
-
                 var p = new KasaJSParams
                 {
                     deviceId = sw.Parent.ID,
-                    requestData = GlobalOmKasa.KasaQuote 
-                        + GlobalOmKasa.KasaJPSetRelayState + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim 
-                        + j1 + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim 
-                        + j2 + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim 
-                        + parameters 
+                    requestData = j1 + parameters 
                         + GlobalOmKasa.KasaCJBrace
                 };
 
@@ -746,7 +724,7 @@ namespace SOLNOTEC.Device
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                if (cpHttps[sw.URL].Response.StatusCode == HttpStatusCode.OK)
                 {
                     switch (rt.error_code)
                     {
@@ -799,17 +777,10 @@ namespace SOLNOTEC.Device
                     (light.Parent.ModelType == KasaModelType.smartlight) ?
                     GlobalOmKasa.KasaCJLselfLss : GlobalOmKasa.KasaCJLslStrip;
 
-                string j2 =
-                    (light.Parent.ModelType == KasaModelType.smartlight) ?
-                    GlobalOmKasa.KasaCJSlisottsStates : GlobalOmKasa.KasaCJSlssett;
-
                 var p = new KasaJSParams
                 {
                     deviceId = light.Parent.ID,
-                    requestData = GlobalOmKasa.KasaQuote
-                        + j1 + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim
-                        + j2 + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim
-                        + parameters
+                    requestData = j1 + parameters
                         + GlobalOmKasa.KasaCJBrace
                 };
 
@@ -826,7 +797,7 @@ namespace SOLNOTEC.Device
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    if (cpHttp1.Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[light.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (rt.error_code)
                         {

@@ -73,7 +73,7 @@ namespace SOLNOTEC.Device
 
         /// <summary>
         /// Brightness is sent through setLight with no on or off argument. Hue and saturation
-        /// changes go through setHSV instead.
+        /// changes go through setColor, colour temperature through setColorTemperature.
         /// </summary>
         public override void setI()
         {
@@ -81,23 +81,23 @@ namespace SOLNOTEC.Device
         }
         public override void setH()
         {
-            ((SOLNOTECKasa)this.Keeper).setHSV(this);
+            ((SOLNOTECKasa)this.Keeper).setColor(this);
         }
         public override void setS()
         {
-            ((SOLNOTECKasa)this.Keeper).setHSV(this);
+            ((SOLNOTECKasa)this.Keeper).setColor(this);
         }
         public override void setHSV()
         {
-            ((SOLNOTECKasa)this.Keeper).setHSV(this);
+            ((SOLNOTECKasa)this.Keeper).setColor(this);
         }
         public override void setT()
         {
-            ((SOLNOTECKasa)this.Keeper).setT(this);
+            ((SOLNOTECKasa)this.Keeper).setColorTemperature(this);
         }
         public override void setTV()
         {
-            ((SOLNOTECKasa)this.Keeper).setT(this);
+            ((SOLNOTECKasa)this.Keeper).setColorTemperature(this);
         }
         #endregion        
 

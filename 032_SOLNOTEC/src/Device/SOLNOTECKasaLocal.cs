@@ -1,4 +1,3 @@
-using Device.Kasa;
 using SOLNOTEC.Support;
 using System;
 using System.Collections.Generic;
@@ -21,9 +20,10 @@ namespace SOLNOTEC.Device
         private int mAttempts;
         private int mWaitSeconds;
         /// <summary>
-        /// This port setting is not used by the shown calls, which always use 9999 directly.
+        /// The port of the broadcast and of each device's TCP link.
         /// </summary>
-        private int mPort  = 9999;
+        public const int DefaultTcpPort = 9999;
+        private int mPort  = DefaultTcpPort;
         private SOLNOTECUdp mUdp;
 
         public SOLNOTECKasaLocal() : base() {}
@@ -77,7 +77,7 @@ namespace SOLNOTEC.Device
 
                 onConsole?.Invoke(string.Format(
                     GlobalOmKasa.KasaLocalLink,
-                    this.maxDevices, this.maxAttempts, DefaultTcpPort, this.waitSeconds));
+                    this.maxDevices, this.maxAttempts, Port, this.waitSeconds));
 
                 onBegin?.Invoke();
 
@@ -119,7 +119,7 @@ namespace SOLNOTEC.Device
             // exception comes from inside the receive handler.
             var responses = new Dictionary<System.Net.IPEndPoint, byte[]>();
 
-            using (var sender = new SOLNOTECUdp(GlobalOmKasa.KasaLocalBroadcastIP, 9999, true, false, true))
+            using (var sender = new SOLNOTECUdp(GlobalOmKasa.KasaLocalBroadcastIP, Port, true, false, true))
             {
                 sender.onDataBytes += (ip, broadcastBuff) =>
                 {
@@ -158,6 +158,66 @@ namespace SOLNOTEC.Device
             }
         }
 
+        /// <summary>
+        /// Adds a device that answered the broadcast (once), read as the kind its model gives, at the address it
+        /// answered from.
+        /// </summary>
+        private void addDevice(KasaJSONGetInfo payload, string ip)
+        {
+            var info = payload.As<KasaJSgOutlet>().system.get_sysinfo;
+            if (Devices.Exists(d => d.ID == info.deviceId))
+            {
+                return;
+            }
+            var model = KasaModels.getModel(info.model);
+            var device = new SOLNOTECKasaDevice
+            {
+                ID = info.deviceId,
+                Name = info.alias,
+                Model = info.model,
+                MAC = (info.mac ?? string.Empty).Replace(":", string.Empty).Replace("-", string.Empty),
+                ModelType = model == null ? KasaModelType.unknown : model.Model,
+                URL = ip,
+                IPAddress = ip,
+                Manufacturer = GlobalOmKasa.KasaMake,
+                isOnline = true,
+                Keeper = this
+            };
+            Devices.Add(device);
+            onConsole?.Invoke(string.Format(GlobalOmKasa.KasaExcAddDevice, device.Name, device.Model, device.ModelType));
+            switch (device.ModelType)
+            {
+                case KasaModelType.smartplug: onDiscoverPlug(payload.As<KasaJSgOutlet>()); break;
+                case KasaModelType.smartswitch:
+                case KasaModelType.smartdimmer: onDiscoverSwitch(payload.As<KasaJSgSwitch>(), device.ModelType); break;
+                case KasaModelType.smartlight:
+                case KasaModelType.smartlightstrip: onDiscoverLight(payload.As<KasaJSgLight>()); break;
+            }
+        }
+
+        /// <summary>
+        /// Reads the device's get_sysinfo over TCP and updates its outlets, switch or light.
+        /// </summary>
+        public override bool updateDevice(SOLNOTECKasaDevice device)
+        {
+            onConsole?.Invoke(string.Format(GlobalOmKasa.KasaExcUpdateDevice, device.Name, device.isOnline));
+            var payload = call<KasaJSONGetInfo>(GlobalOmKasa.KasaCJGSysInfo, device.URL);
+            if (payload?.system == null)
+            {
+                return false;
+            }
+            switch (device.ModelType)
+            {
+                case KasaModelType.smartplug: onUpdatePlug(payload.As<KasaJSgOutlet>()); break;
+                case KasaModelType.smartswitch: onUpdateSwitch(payload.As<KasaJSgSwitch>()); break;
+                case KasaModelType.smartdimmer: onUpdateDimmer(payload.As<KasaJSgSwitch>()); break;
+                case KasaModelType.smartlight:
+                case KasaModelType.smartlightstrip: onUpdateLight(payload.As<KasaJSgLight>()); break;
+                default: return false;
+            }
+            return true;
+        }
+
         public void update()
         {
             foreach (SOLNOTECKasaDevice d in Devices)
@@ -183,7 +243,7 @@ namespace SOLNOTEC.Device
                 
                 // If no connection is made within 5 s, isOffline is raised, execution falls
                 // through and default(T) is returned.
-                if (!client.ConnectAsync(host, 9999).Wait(5000))
+                if (!client.ConnectAsync(host, Port).Wait(5000))
                 {
                     onConsole?.Invoke(GlobalOmKasa.KasaExcCallHostTimeout + host);
                     isOffline?.Invoke();
@@ -329,10 +389,9 @@ namespace SOLNOTEC.Device
                 onConsole?.Invoke(GlobalOmKasa.KasaExcSetSwitch
                     + sw.Parent.Name + GlobalOmKasa.KasaDelim + parameters + GlobalOmKasa.KasaQuote);
                 
-                // The parameters are put into set_dev_alias, and the sw.Parent.isOnline check is
-                // not done here.
-                string childRelayStateON
-                    = "{\"system\":{\"set_dev_alias\":" + parameters + "}}";
+                // The sw.Parent.isOnline check is not done here.
+                string childRelayStateON = (parameters.Contains(GlobalOmKasa.KasaJPBrightness) ?
+                    GlobalOmKasa.KasaCJBrightness : GlobalOmKasa.KasaCJDevState) + parameters + GlobalOmKasa.KasaCJBrace;
 
                 // capture response if needed for error check
                 KasaJSpSwitchResponse payload = 
@@ -366,22 +425,8 @@ namespace SOLNOTEC.Device
                 string j1 = (light.Parent.ModelType == KasaModelType.smartlight) ?
                     GlobalOmKasa.KasaCJLselfLss : GlobalOmKasa.KasaCJLslStrip;
 
-                string j2 = (light.Parent.ModelType == KasaModelType.smartlight) ?
-                    GlobalOmKasa.KasaCJSlisottsStates : GlobalOmKasa.KasaCJSlssett;
-
-                string parameters =
-                  GlobalOmKasa.KasaQuote + j1 
-                        + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim + j2 
-                        + GlobalOmKasa.KasaQuote + GlobalOmKasa.KasaDelim + ex + GlobalOmKasa.KasaCJBrace;
-                
-                string lightAction
-                    = "{\"" + GlobalOmKasa.KasaTypelightingservice + "\":{\"" + GlobalOmKasa.KasaTransitionLTestate + "\":" + parameters + "}}";
-
                 // Strips use a different service key and command key from bulbs.
-                if (light.Parent.ModelType != KasaModelType.smartlight)
-                {
-                    lightAction = "{\"" + GlobalOmKasa.KasaTypesmartlife + "\":{\"" + GlobalOmKasa.KasaSetLightdetails + "\":" + parameters + "}}";
-                }
+                string lightAction = j1 + ex + GlobalOmKasa.KasaCJBrace;
 
                 // update at the end
                 object update = (light.Parent.ModelType == KasaModelType.smartlight) ? 
@@ -393,20 +438,19 @@ namespace SOLNOTEC.Device
                     KasaJSpLightResponse lightValues = (KasaJSpLightResponse)update;
                     
                     // update state
-                    light.isOn = lightValues.lightstate.on_off == 1;
-                    light.I = (short)lightValues.lightstate.brightness;
-                    light.H = (short)lightValues.lightstate.hue;
-                    light.S = (short)lightValues.lightstate.saturation;
+                    var state = lightValues.smartlifeiotsmartbulblightingservice.transition_light_state;
+                    light.isOn = state.on_off == 1;
+                    light.I = (short)state.brightness;
+                    light.H = (short)state.hue;
+                    light.S = (short)state.saturation;
 
-                    light.T = (short)lightValues.lightstate.color_temp;
+                    light.T = (short)state.color_temp;
 
                 }
                 else
                 {
                     KasaJSpLightStripResponse lightValues = (KasaJSpLightStripResponse)update;
-                    // For strips, isOn here means the device sent back error code 0; it is not the
-                    // light's state.
-                    light.isOn = lightValues.errcode == 0;
+                    light.isOn = lightValues.sils.set_light_state.on_off == 1;
                 }
 
                 onConsole?.Invoke(string.Format(

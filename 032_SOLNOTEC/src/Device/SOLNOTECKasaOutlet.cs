@@ -34,11 +34,11 @@ namespace SOLNOTEC.Device
         /// </summary>
         public override void setOpen()
         {
-            ((SOLNOTECKasa)this.Keeper).setOutlet(this, false);
+            ((SOLNOTECKasa)this.Keeper).setOutletState(this, false);
         }
         public override void setClose()
         {
-            ((SOLNOTECKasa)this.Keeper).setOutlet(this, true);
+            ((SOLNOTECKasa)this.Keeper).setOutletState(this, true);
         }
         #endregion
     }

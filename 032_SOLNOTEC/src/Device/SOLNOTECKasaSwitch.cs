@@ -54,11 +54,11 @@ namespace SOLNOTEC.Device
         #region LightInterface
 
         /// <summary>
-        /// Brightness changes go through setSwitch without an on or off argument.
+        /// Brightness changes go through setDimmer.
         /// </summary>
         public override void setI()
         {
-            ((SOLNOTECKasa)this.Keeper).setSwitch(this);
+            ((SOLNOTECKasa)this.Keeper).setDimmer(this);
         }
 
         #endregion
