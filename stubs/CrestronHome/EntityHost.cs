@@ -27,11 +27,18 @@ namespace CrestronHome
   events                       show the events raised so far
   errors                       show the error log
   wait <seconds>               wait (for timers)
+  children                     list the paired devices a platform added (id, entity)
+  child <id> <command>         run one of these commands on a paired device (child <id> do on, child <id> props)
   help                         this text
   quit                         dispose the driver and leave";
 
         readonly List<string> _events = new List<string>();
         readonly string _part;
+        readonly DriverControllerCreationArgs _args;
+
+        /// <summary>The paired devices a platform entity added (UpdateSubControllers), each driven as an entity of its own.</summary>
+        public IDictionary<string, EntityHost> Children { get { lock (_children) return new SortedDictionary<string, EntityHost>(_children, StringComparer.Ordinal); } }
+        readonly Dictionary<string, EntityHost> _children = new Dictionary<string, EntityHost>();
 
         public DriverController Controller { get; }
         public ConfigurableDriverEntity Root => Controller.Entities[0];
@@ -64,6 +71,7 @@ namespace CrestronHome
                 DriverDataDirectoryPath = Path.Combine(Path.GetDirectoryName(new Uri(asm.CodeBase).LocalPath), "UI", _part),
                 DeviceModel = _part
             };
+            _args = args;
             Controller = ((DriverAssemblyEntryPoint)Activator.CreateInstance(entryPoint)).CreateDriverControllerInstance(args);
             foreach (var e in Controller.Entities)
             {
@@ -71,6 +79,37 @@ namespace CrestronHome
                 e.Entity.EventRaised += (name, title) => record(id == "$root" ? name : id + " " + name, title);
                 e.Entity.DefinitionChanged += () => Console.WriteLine("DEFINITION CHANGED " + id);
                 if (e.ConfigurationController != null) e.ConfigurationController.ValueSaved += (k, v) => save();
+                e.Entity.SubControllersUpdated += subControllers;
+            }
+        }
+
+        /// <summary>A paired device: its events also go to the platform's list under its id; its settings persist in
+        /// <c>NNN_Name.&lt;id&gt;.config</c>.</summary>
+        EntityHost(EntityHost platform, ConfigurableDriverEntity child)
+        {
+            _part = platform._part + "." + child.ControllerId;
+            _args = platform._args;
+            Controller = new DispatchingDeviceController(child, _args);
+            child.Entity.EventRaised += (name, title) => { record(name, title); platform.record(child.ControllerId + " " + name, title); };
+            if (child.ConfigurationController != null) child.ConfigurationController.ValueSaved += (k, v) => save();
+        }
+
+        /// <summary>The host adds each new paired device and applies its configuration (saved values, else defaults).</summary>
+        void subControllers(IList<ConfigurableDriverEntity> add, IList<string> remove)
+        {
+            foreach (var id in remove)
+                lock (_children) _children.Remove(id);
+            foreach (var e in add)
+            {
+                EntityHost child;
+                lock (_children)
+                {
+                    if (_children.ContainsKey(e.ControllerId)) continue;
+                    child = new EntityHost(this, e);
+                    _children[e.ControllerId] = child;
+                }
+                Console.WriteLine("PAIRED " + e.ControllerId + " (" + e.Entity.GetType().Name + ")");
+                child.Start();
             }
         }
 
@@ -217,7 +256,7 @@ namespace CrestronHome
             return 0;
         }
 
-        bool Run(string line)
+        public bool Run(string line)
         {
             var verb = line.Split(' ')[0].ToLowerInvariant();
             var rest = line.Substring(verb.Length).Trim();
@@ -261,11 +300,20 @@ namespace CrestronHome
                 case "events": foreach (var e in Events) Console.WriteLine(e); break;
                 case "errors": lock (Crestron.SimplSharp.ErrorLog.Entries) foreach (var e in Crestron.SimplSharp.ErrorLog.Entries) Console.WriteLine(e); break;
                 case "wait": System.Threading.Thread.Sleep((int)(double.Parse(rest, CultureInfo.InvariantCulture) * 1000)); break;
+                case "children": foreach (var c in Children) Console.WriteLine(c.Key + " (" + c.Value.Entity.GetType().Name + ")"); break;
+                case "child":
+                    if (!Children.TryGetValue(words[0], out var paired)) throw new ArgumentException("No paired device " + words[0] + " (children lists them)");
+                    paired.Run(rest.Substring(words[0].Length).Trim());
+                    break;
                 default: Console.WriteLine("error: unknown command " + verb + " (help lists them)"); break;
             }
             return true;
         }
 
-        public void Dispose() => Controller.Dispose();
+        public void Dispose()
+        {
+            foreach (var c in Children.Values) c.Dispose();
+            Controller.Dispose();
+        }
     }
 }

@@ -102,6 +102,7 @@ public class KasaLocalTests : IClassFixture<KasaLan>
     }
 }
 
+[Collection("Kasa")]
 public class KasaCloudTests : IDisposable
 {
     readonly KasaCloud _cloud = KasaCloud.Start(0);

@@ -644,11 +644,11 @@ namespace SOLNOTEC.Device
                 while (true)
                 {
                     var rt = 
-                        cpHttps[plug.URL]
+                        cpHttps[plug.Parent.URL]
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    if (cpHttps[plug.URL].Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[plug.Parent.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (rt.error_code)
                         {
@@ -717,14 +717,14 @@ namespace SOLNOTEC.Device
                     @params = p
                 };
 
-                onConsole?.Invoke(GlobalOmKasa.KasaExcSetSwitchOut + sw.URL);
+                onConsole?.Invoke(GlobalOmKasa.KasaExcSetSwitchOut + sw.Parent.URL);
 
                 var rt =
-                    cpHttps[sw.URL]
+                    cpHttps[sw.Parent.URL]
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                if (cpHttps[sw.URL].Response.StatusCode == HttpStatusCode.OK)
+                if (cpHttps[sw.Parent.URL].Response.StatusCode == HttpStatusCode.OK)
                 {
                     switch (rt.error_code)
                     {
@@ -793,11 +793,11 @@ namespace SOLNOTEC.Device
                 while (true)
                 {
                     var rt =
-                        cpHttps[light.URL]
+                        cpHttps[light.Parent.URL]
                         .postJSON<KasaJSgDSResponse>
                         (GlobalOmKasa.KasaCloudPath + this.token, r);
 
-                    if (cpHttps[light.URL].Response.StatusCode == HttpStatusCode.OK)
+                    if (cpHttps[light.Parent.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (rt.error_code)
                         {

@@ -362,8 +362,8 @@ namespace SOLNOTEC.Device
 
                 // capture response if needed for error check
                 KasaJSpOutletResponse payload = (state) ?
-                    await Task.Run(() => call<KasaJSpOutletResponse>(childRelayStateON, plug.URL))
-                    : await Task.Run(() => call<KasaJSpOutletResponse>(childRelayStateOFF, plug.URL));
+                    await Task.Run(() => call<KasaJSpOutletResponse>(childRelayStateON, plug.Parent.URL))
+                    : await Task.Run(() => call<KasaJSpOutletResponse>(childRelayStateOFF, plug.Parent.URL));
 
                 onUpdate?.Invoke(plug);
             }
@@ -395,7 +395,7 @@ namespace SOLNOTEC.Device
 
                 // capture response if needed for error check
                 KasaJSpSwitchResponse payload = 
-                    await Task.Run(() => call<KasaJSpSwitchResponse>(childRelayStateON, sw.URL));
+                    await Task.Run(() => call<KasaJSpSwitchResponse>(childRelayStateON, sw.Parent.URL));
 
                 onUpdate?.Invoke(sw);
             }
@@ -430,8 +430,8 @@ namespace SOLNOTEC.Device
 
                 // update at the end
                 object update = (light.Parent.ModelType == KasaModelType.smartlight) ? 
-                    await Task.Run(() => call<KasaJSpLightResponse>(lightAction, light.URL)) :
-                    await Task.Run(() => call<KasaJSpLightStripResponse>(lightAction, light.URL));
+                    await Task.Run(() => call<KasaJSpLightResponse>(lightAction, light.Parent.URL)) :
+                    await Task.Run(() => call<KasaJSpLightStripResponse>(lightAction, light.Parent.URL));
 
                 if (light.Parent.ModelType == KasaModelType.smartlight)
                 {

@@ -5,7 +5,7 @@ namespace SOLNOTEC.Device
     /// <summary>
     /// Represents Outlet Devices (both single and dual outlet)
     /// </summary>
-    public class SOLNOTECKasaOutlet : SOLNOTECRelayDevice
+    public class SOLNOTECKasaOutlet : SOLNOTECOutletDevice
     {
         private SOLNOTECKasaDevice mParent;
 

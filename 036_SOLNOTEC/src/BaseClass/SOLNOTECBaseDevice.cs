@@ -3,7 +3,7 @@ namespace SOLNOTEC.BaseClass
     /// <summary>
     /// Base Device Class
     /// </summary>
-    public class SOLNOTECBaseDevice : SOLNOTECBase
+    public partial class SOLNOTECBaseDevice : SOLNOTECBase
     {
         #region Fields
 

@@ -209,7 +209,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary>An entity: an id, and the properties, commands and events registered on it.</summary>
-    public abstract class BaseDriverEntity
+    public abstract partial class BaseDriverEntity
     {
         readonly object _lock = new object();
         readonly Dictionary<string, PropertyInstance> _properties = new Dictionary<string, PropertyInstance>();

@@ -137,9 +137,9 @@ namespace SOLNOTEC.SDK.Platform
 
         private void addAttributes()
         {
-            Base.nd.addString("txtIconClose", "Text", "Select the icon to diplay", "{Device.Outlets.Outlet.1.Name}", true, false);
+            Base.nd.addString("txtIconClose", "Text", "Select the icon to diplay", Definitions.DeviceIconClose, true, false);
             Base.nd.addString("txtClose", "Text", "Update to display when False", Definitions.DeviceUxOff, true, false);
-            Base.nd.addString("txtIconOpen", "Text", "Select the icon to diplay", "Off", true, false);
+            Base.nd.addString("txtIconOpen", "Text", "Select the icon to diplay", Definitions.DeviceIconOpen, true, false);
             Base.nd.addString("txtOpen", "Text", "Select what to display when True", Definitions.DeviceUxOn, true, false);
         }
 

@@ -24,6 +24,10 @@ namespace SOLNOTEC.SDK.Platform.Base
         {
             OutletDevice(device);
             SetOwner(owner);
+            Device = device;
+            Base = this;
+            Entity = this;
+            isTesting = testing;
         }
 
         #endregion
@@ -79,6 +83,8 @@ namespace SOLNOTEC.SDK.Platform.Base
             try
             {
                 base.establishPropertiesMain();
+                Properties["state"] = new SOLNOTECProperty<string>(this, "state", null, null, null, null, false, true, false);
+                Properties["eventData"] = new SOLNOTECProperty<string>(this, "eventData", null, null, null, null, false, true, false);
 
                 _onClick = false;
                 _onlyTile = true;
@@ -100,9 +106,8 @@ namespace SOLNOTEC.SDK.Platform.Base
 
         protected void establishEvents()
         {
-            // "IsOff" is registered with empty strings where "IsOn" has "On".
             Events["IsOn"] = new SOLNOTECEvent(this, "On", "On", true);
-            Events["IsOff"] = new SOLNOTECEvent(this, "", "", true);
+            Events["IsOff"] = new SOLNOTECEvent(this, "Off", "Off", true);
         }
 
         string labelValue;
@@ -123,7 +128,7 @@ namespace SOLNOTEC.SDK.Platform.Base
         #region Static inputed values
 
         /// <summary>
-        /// Matches only the keys labelValue, onValue, offValue and tooltipValue. Any other key is
+        /// Matches only the keys txtLabel, txtOn, txtOff and txtTooltip. Any other key is
         /// logged and then ignored. Always returns null, whatever the base call produced.
         /// </summary>
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
@@ -135,18 +140,18 @@ namespace SOLNOTEC.SDK.Platform.Base
                 onConsole(string.Format("AttributeName\r\n{0}\r\nValue\r\n{1}", kvp.Key, kvp.Value));
                 switch (kvp.Key)
                 {
-                    case "labelValue":
+                    case "txtLabel":
                         // kvp.Value.Value throws if the entry's nullable value is null, so a null
                         // entry for a matched key stops the loop with an exception.
                         LabelValue(kvp.Value.Value.GetValue<string>());
                         break;
-                    case "onValue":
+                    case "txtOn":
                         OnValue(kvp.Value.Value.GetValue<string>());
                         break;
-                    case "offValue":
+                    case "txtOff":
                         OffValue(kvp.Value.Value.GetValue<string>());
                         break;
-                    case "tooltipValue":
+                    case "txtTooltip":
                         TooltipValue(kvp.Value.Value.GetValue<string>());
                         break;
                 }
@@ -182,12 +187,12 @@ namespace SOLNOTEC.SDK.Platform.Base
                 ((SOLNOTECProperty<string>)Properties["eventData"]).Value = string.Empty;
 
                 ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralName]).Value = OutletDevice().Name;
-                ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralMessage]).Value = OutletDevice().isOn ? Definitions.DeviceUxOn : Definitions.DeviceUxOff;
+                ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralMessage]).Value = OutletDevice().isOn ? OnValue() ?? Definitions.DeviceUxOn : OffValue() ?? Definitions.DeviceUxOff;
 
                 ((SOLNOTECProperty<bool>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralInitialized]).Value = true;
 
                 ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralIcon]).Value = OutletDevice().isOn ? bpSystemIconOpen : bpSystemIconClose;
-                ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralText]).Value = OutletDevice().isOn ? bpSystemIconClose : bpSystemIconOpen;
+                ((SOLNOTECProperty<string>)Properties[SOLNOTECPlatformExtensionMisc.propGeneralText]).Value = OutletDevice().isOn ? OnValue() ?? Definitions.DeviceUxOn : OffValue() ?? Definitions.DeviceUxOff;
             }
             catch (Exception e)
             {
