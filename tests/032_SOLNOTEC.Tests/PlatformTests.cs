@@ -114,6 +114,13 @@ public class KasaPlatformTests : IClassFixture<KasaLabelPlatform>
         var cover = _kasa.Tile("cover1");
         Assert.IsType<CPLLCSDKPairedCover>(cover.Entity);
         Assert.Equal("rollershade", cover.Prop("mainTitle"));
+        cover.Do("enabled");
+        var count = cover.Events.Count;
+        cover.Do("setBu022");
+        Assert.True(TestSupport.WaitFor(() => cover.Events.Skip(count).Contains("bu020: rollershade is Off")));
+        Assert.Equal("icPowerOff", cover.Prop("mainIcon"));
+        Assert.Equal("False", cover.Prop("bu022E"));
+        Assert.Equal("True", cover.Prop("bu020E"));
     }
 }
 
@@ -154,5 +161,48 @@ public class KasaSensorTileTests : IClassFixture<KasaSensorPlatform>
         Assert.Equal("icDoorClosed", outlet.iconClose);
         Assert.Equal("Shut", outlet.textClose);
         Assert.Equal("Shut", outlet.uiClose);
+    }
+}
+
+[Collection("Kasa")]
+public class KasaCloudPlatformTests : IDisposable
+{
+    readonly KasaCloud _cloud = KasaCloud.Start(0);
+    EntityHost _host;
+
+    EntityHost start(string password)
+    {
+        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        _host = new EntityHost(EntityHost.EntryPoint(System.Reflection.Assembly.Load("032_SOLNOTEC")));
+        _host.Start(new Dictionary<string, string> { ["mode"] = "cloud", ["cloudUrl"] = _cloud.Url, ["Username"] = KasaCloud.User, ["Password"] = password });
+        ((CPLLCSDKPlatform)_host.Entity).Linking.Wait();
+        return _host;
+    }
+
+    public void Dispose()
+    {
+        _host?.Dispose();
+        _cloud.Dispose();
+    }
+
+    [Fact]
+    public void In_cloud_mode_the_tiles_drive_the_devices_through_passthrough()
+    {
+        var host = start(KasaCloud.Password);
+        Assert.Equal(new[] { "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys);
+        host.Children["8006C1"].Do("light:off");
+        Assert.True(TestSupport.WaitFor(() => _cloud.Device("8006C1").Relay == 0));
+        Assert.Equal("False", host.Children["8006C1"].Prop("light:isOn"));
+    }
+
+    [Fact]
+    public void A_refused_login_pairs_nothing()
+    {
+        var host = start("wrong");
+        Assert.False(((CPLLCSDKPlatform)host.Entity).Linking.Result);
+        Assert.Empty(host.Children);
+        List<string> log;
+        lock (Crestron.SimplSharp.ErrorLog.Entries) log = Crestron.SimplSharp.ErrorLog.Entries.ToList();
+        Assert.Contains(log, e => e.Contains("KASA invalid login"));
     }
 }

@@ -220,8 +220,8 @@ namespace SOLNOTEC.Device
                             {
                                 this.token = resp.result.token;
                                 // US accounts use the root domain. Any other country is sent to a
-                                // server whose name includes that country code, built from the
-                                // domain, a separator, the code and a path.
+                                // server whose name includes that country code (the region
+                                // address with the code in lower case).
                                 if (string.Equals(resp.result.countryCode, "us", StringComparison.OrdinalIgnoreCase))
                                 {
                                     mUrl = GlobalOmKasa.KasaCloudDomain;
