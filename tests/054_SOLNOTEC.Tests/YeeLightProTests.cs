@@ -87,7 +87,7 @@ public class YeeLightProTests : IDisposable
         var host = start();
         host.Do("light1:setLevel", new Dictionary<string, string> { { "level", "0" } });
         Assert.Contains("\"set\":{\"p\":false}", lastSet(2));
-        Assert.Equal("False", host.Prop("light1:isOn"));
+        Assert.Equal("False", waitFor(() => host.Prop("light1:isOn"), "False"));
     }
 
     [Fact]
