@@ -165,11 +165,15 @@ public class HomeAssistantTests : IDisposable
     }
 
     [Fact]
-    public void ThePairedLightTileTurnsTheLightOff()
+    public void ThePairedLightTileShowsAndSetsTheLevelAndHue()
     {
         var host = start();
-        host.Sub("light.kitchen").Do("light:off");
-        Assert.Equal("off", (string)_ha.State("light.kitchen")["state"]);
+        var light = host.Sub("light.kitchen");
+        Assert.Equal(128 / 255.0, double.Parse(light.Prop("lightDimmer:level")), 3);
+        light.Do("lightDimmer:setLevel", new Dictionary<string, string> { ["level"] = "0.25", ["transitionTime"] = "0" });
+        Assert.Equal(64, (int)_ha.State("light.kitchen")["attributes"]["brightness"]);
+        light.Do("lightColor:setHue", new Dictionary<string, string> { ["level"] = (1 / 3.0).ToString("R"), ["transitionTime"] = "0" });
+        Assert.Equal(120, (int)_ha.State("light.kitchen")["attributes"]["hs_color"][0]);
         host.Dispose();
     }
 

@@ -182,8 +182,8 @@ namespace SOLNOTEC.Device.HomeAssistant
                 isColor = false;
                 return;
             }
-            // Any colour-temperature support clears the plain dimmable flag.
-            isDimmable = !doesAttributeEqual(state, "color_temp");
+            // Only an on/off light has no dimmer; colour and colour-temperature lights dim too.
+            isDimmable = !doesAttributeEqual(state, "onoff");
             isHS = doesAttributeEqual(state, "hs");
             isRGB = doesAttributeEqual(state, "rgb");
             isRGBW = doesAttributeEqual(state, "rgbw");
