@@ -15,9 +15,9 @@ public class HomeAssistantTests : IDisposable
 
     public void Dispose() => _ha.Dispose();
 
-    EntityHost start(string token = HomeAssistant.Token)
+    EntityHost start(string token = HomeAssistant.Token, bool again = false)
     {
-        ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
+        if (!again) ABasicDriver.SettingsDirectory = TestSupport.NewSettingsDirectory();
         var host = new EntityHost(EntityHost.EntryPoint(Assembly.Load("031_SOLNOTEC")));
         host.Start(new Dictionary<string, string> { { "url", "127.0.0.1" }, { "port", _ha.Port.ToString() }, { "token", token } });
         return host;
@@ -80,6 +80,17 @@ public class HomeAssistantTests : IDisposable
         Assert.Equal("on", (string)_ha.State("switch.lobby_outlet")["state"]);
         tile.Do("setBu021");
         Assert.Equal("off", (string)_ha.State("switch.lobby_outlet")["state"]);
+        host.Dispose();
+    }
+
+    [Fact]
+    public void AnEnabledTileShowsTheEntitysStateFromTheStart()
+    {
+        var host = start();
+        host.Sub("switch.garden_pump").Do("enabled");
+        host.Dispose();
+        host = start(again: true);
+        Assert.Equal("toggle-switch", host.Sub("switch.garden_pump").Prop("mainIcon"));
         host.Dispose();
     }
 

@@ -125,6 +125,7 @@ namespace SOLNOTEC.SDK.Platform {
 
             // Additional Setup
             if (eDict.Count == 0) {
+                _sdk.RetrieveAttributes();
                 _sdk.handleHasAuto();
                 _sdk.establishActions();
                 _sdk.establishEvents();

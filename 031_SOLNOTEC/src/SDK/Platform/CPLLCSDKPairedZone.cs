@@ -158,6 +158,7 @@ namespace SOLNOTEC.SDK.Platform {
 
             // Additional Setup
             if (eDict.Count == 0) {
+                _sdk.RetrieveAttributes();
                 _sdk.handleHasAuto();
                 _sdk.handleFields();
                 _sdk.establishActions();
