@@ -135,7 +135,10 @@ public class KasaCloudTests : IDisposable
         Assert.Equal(80, device("Desk Lamp").Lights.Single().I);
         Assert.Equal(9000, device("Desk Lamp").Lights.Single().Cool);
         Assert.Equal(240, device("TV Strip").Lights.Single().H);
-        Assert.Equal(4, _added.Count);
+        Assert.Single(device("Coffee Maker").Outlets);
+        // The HS103 plug (in the catalogue as in 033's) and the switch, dimmer, bulb and strip; the KP303 strip is not in it.
+        Assert.Equal(5, _added.Count);
+        Assert.Empty(device("Power Strip").Outlets);
     }
 
     [Fact]

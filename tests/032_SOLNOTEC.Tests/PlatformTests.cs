@@ -189,7 +189,8 @@ public class KasaCloudPlatformTests : IDisposable
     public void In_cloud_mode_the_tiles_drive_the_devices_through_passthrough()
     {
         var host = start(KasaCloud.Password);
-        Assert.Equal(new[] { "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys);
+        Assert.Equal(new[] { "8006B1", "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys.OrderBy(k => k));
+        Assert.IsType<SOLNOTEC.SDK.Platform.Base.CPLLCSDKBase>(host.Children["8006B1"].Entity);
         host.Children["8006C1"].Do("light:off");
         Assert.True(TestSupport.WaitFor(() => _cloud.Device("8006C1").Relay == 0));
         Assert.Equal("False", host.Children["8006C1"].Prop("light:isOn"));
@@ -204,5 +205,58 @@ public class KasaCloudPlatformTests : IDisposable
         List<string> log;
         lock (Crestron.SimplSharp.ErrorLog.Entries) log = Crestron.SimplSharp.ErrorLog.Entries.ToList();
         Assert.Contains(log, e => e.Contains("KASA invalid login"));
+    }
+}
+
+[Collection("Kasa")]
+public class KasaRelayTileDeviceTests : IClassFixture<KasaInputPlatform>
+{
+    readonly KasaInputPlatform _kasa;
+    public KasaRelayTileDeviceTests(KasaInputPlatform kasa) { _kasa = kasa; }
+
+    [Fact]
+    public void The_input_boolean_tile_switches_the_outlet_and_follows_it()
+    {
+        var tile = _kasa.Tile("8006L1");
+        var plug = _kasa.Lan.Find("Kettle").Plug;
+        tile.Do("setBu020");
+        Assert.True(TestSupport.WaitFor(() => plug.Relay == 1), "on: " + string.Join(";", _kasa.Lan.Requests));
+        // The outlet's reply comes back as an update; a press while it lands can be taken back by it (041's relay reads its value after the press).
+        System.Threading.Thread.Sleep(300);
+        tile.Do("setBu021");
+        Assert.True(TestSupport.WaitFor(() => plug.Relay == 0), "off: " + string.Join(";", _kasa.Lan.Requests));
+        Assert.Equal("Off", tile.Prop("mainStatus"));
+        plug.Relay = 1;
+        _kasa.Platform.poll(_kasa.Platform.Keeper);
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainStatus") == "On"));
+    }
+}
+
+[Collection("Kasa")]
+public class KasaSensorTileDeviceTests : IClassFixture<KasaSensorPlatform>
+{
+    readonly KasaSensorPlatform _kasa;
+    public KasaSensorTileDeviceTests(KasaSensorPlatform kasa) { _kasa = kasa; }
+
+    [Fact]
+    public void The_binary_sensor_tile_follows_the_outlet()
+    {
+        var tile = _kasa.Tile("8006L1");
+        Assert.Equal("Off", tile.Prop("mainStatus"));
+        _kasa.Lan.Find("Kettle").Plug.Relay = 1;
+        _kasa.Platform.poll(_kasa.Platform.Keeper);
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainStatus") == "On"));
+    }
+
+    [Fact]
+    public void The_binary_sensor_settings_reach_its_buttons()
+    {
+        var tile = _kasa.Tile("8006L1");
+        tile.Set("txtIconClose", "icDoorClosed");
+        tile.Set("txtClose", "Shut");
+        tile.Set("txtIconOpen", "icDoorOpen");
+        tile.Set("txtOpen", "Ajar");
+        Assert.True(tile.Apply());
+        Assert.Equal(new[] { "icDoorClosed", "Shut", "icDoorOpen", "Ajar" }, new[] { "bu020I", "bu020L", "bu021I", "bu021L" }.Select(tile.Prop));
     }
 }

@@ -376,6 +376,16 @@ namespace SOLNOTEC.SDK.Device
             _owner.isInitialized = false;
         }
 
+        /// <summary>Takes the device's open/close icons and texts again into the tile's buttons (they are copied once when built).</summary>
+        public void refreshButtons()
+        {
+            foreach (var (b, d) in new[] { (_onB, CPLLCSDKUIX.closeButton(_device)), (_offB, CPLLCSDKUIX.openButton(_device)) })
+            {
+                b.icon = d.icon; b.text = d.text; b.uiText = d.uiText; b.uiFeedback = d.uiFeedback;
+            }
+            _owner.isInitialized = false;
+        }
+
         public void handleInitialization()
         {
             try

@@ -28,6 +28,8 @@ namespace SOLNOTEC.SDK.Platform
             Base = this;
             Entity = this;
             isTesting = testing;
+            // No enable/disable block on this tile: it is enabled (041's relay ignores presses and reports otherwise).
+            isEnabled = true;
             UxCategory = Definitions.DeviceUxCategory.Sensor;
 
             RelayDevice().debugPrefix = "SDKPairedBinarySensor";
@@ -64,7 +66,8 @@ namespace SOLNOTEC.SDK.Platform
             RelayDevice().Model = device.Model;
             RelayDevice().Manufacturer = device.Manufacturer;
             RelayDevice().Name = device.Name;
-            RelayDevice().isDevice = device.isDevice;
+            // The sensor follows the paired device's own report (041's relay adapter reads isOn when isDevice is set).
+            RelayDevice().isDevice = true;
 
             // The attribute hook must be attached before establishAttributes runs, or the four
             // icon and text fields are never added.
@@ -178,6 +181,7 @@ namespace SOLNOTEC.SDK.Platform
                     RelayDevice().iconOpen = Base.nd.getString("txtIconOpen");
                     RelayDevice().textOpen = Base.nd.getString("txtOpen");
                     RelayDevice().uiOpen = RelayDevice().textOpen;
+                    PlatformDevice().refreshButtons();
                     isInitialized = false;
                     onUpdate();
                 }

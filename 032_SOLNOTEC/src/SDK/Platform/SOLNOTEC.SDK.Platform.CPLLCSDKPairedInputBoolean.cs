@@ -26,6 +26,8 @@ namespace SOLNOTEC.SDK.Platform
             Base = this;
             Entity = this;
             isTesting = testing;
+            // No enable/disable block on this tile: it is enabled (041's relay ignores presses and reports otherwise).
+            isEnabled = true;
             UxCategory = Definitions.DeviceUxCategory.Sensor;
 
             RelayDevice().debugPrefix = "SDKPairedInputBoolean";
