@@ -1,7 +1,7 @@
+// The cloud's login, device-list and passthrough replies, moved here from SOLNOTECKasa.cs so 032 builds the same
+// file.
 using System.Collections.Generic;
 
-// The cloud's login, device-list and passthrough replies, as 019_SOLNOTEC/src/Device/SOLNOTECKasa.cs holds them (that
-// file also holds 019's own SOLNOTECKasa, so it can't be built here).
 namespace SOLNOTEC.Device
 {
     public class KasaJSgTokenResp
@@ -20,7 +20,6 @@ namespace SOLNOTEC.Device
         public string email { get; set; }
         public string token { get; set; }
     }
-
     public class KasaJSgDevices
     {
         public int error_code { get; set; }
