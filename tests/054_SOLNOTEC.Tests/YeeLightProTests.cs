@@ -71,8 +71,10 @@ public class YeeLightProTests : IDisposable
         var host = start();
         host.Do("light2:setLevel", new Dictionary<string, string> { { "level", "30" } });
         Assert.Equal("{\"id\":2,\"method\":\"set\",\"nodes\":[{\"id\":2,\"nt\":2,\"duration\":0,\"delay\":0,\"set\":{\"p\":true,\"l\":30}}]}", lastSet(2));
+        waitFor(() => host.Prop("light2:level"), "30");
         host.Do("light2:setTemperature", new Dictionary<string, string> { { "kelvin", "5000" } });
         Assert.Contains("\"set\":{\"p\":true,\"l\":30,\"ct\":5000}", lastSet(3));
+        waitFor(() => host.Prop("light1:level"), "80");
         host.Do("light1:setColor", new Dictionary<string, string> { { "hue", "240" }, { "saturation", "100" } });
         Assert.Contains("\"set\":{\"p\":true,\"l\":80,\"c\":204}", lastSet(4));
         host.Do("light3:on");
