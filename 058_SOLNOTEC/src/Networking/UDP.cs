@@ -65,6 +65,8 @@ namespace SOLNOTEC.Networking
             {
                 onConsole?.Invoke("Stopping");
                 _client.Dispose();
+                // The closed socket ends the reader; aborting it while it still reports that crashes Mono.
+                _thread.Join(1000);
                 _thread.Abort();
             }
             catch (Exception) { }
