@@ -12,16 +12,6 @@ using SimplSharpHelperInterface;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    /// <summary>
-    /// Simple settings holder with no behaviour.
-    /// </summary>
-    public class toggle
-    {
-        public bool state { get; set; }
-        public long units { get; set; }
-        public bool feedback { get; set; }
-    }
-  
     public class Extension : CPLLCSDKExtension
     {
         private const string cText = "Descriptive mode text.  If mode is not being used, leave blank";
