@@ -10,7 +10,6 @@ using Crestron.RAD.Common.Exceptions;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.ProTransports;
-using SOLNOTEC.Support;
 using SOLNOTEC.License;
 
 namespace SOLNOTEC.Driver.Serial.AVReceiver

@@ -1,4 +1,5 @@
 extern alias SSPI;
+extern alias SOLNOTECSupport;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.DeviceTypes.RADAVReceiver;
@@ -10,7 +11,7 @@ using Crestron.RAD.Common;
 using Crestron.RAD.Common.Exceptions;
 using Crestron.RAD.Common.ObjectPooling;
 using System.Linq;
-using SOLNOTEC.Support;
+using SOLNOTECSupport::SOLNOTEC.Support;
 
 namespace SOLNOTEC.Driver.Serial.AVReceiver
 {

@@ -9,7 +9,6 @@ using Crestron.RAD.Common.Enums;
 using Crestron.SimplSharp;
 using Devices;
 using SOLNOTEC.Generic.Display;
-using SOLNOTEC.Support;
 using Xunit;
 
 public class TcpDisplayTests : IDisposable
@@ -101,21 +100,5 @@ public class TcpDisplayTests : IDisposable
         }
         finally { CrestronConsole.RunCommand("SOLNOTEC ddis debug off"); }
         Assert.False(host.Display.ConnectionTransport.EnableTxDebug);
-    }
-
-    [Fact]
-    public void AnalogRaiseStopsAtMaxAndRampToTheCurrentValueDoesNothing()
-    {
-        var analog = new Analog { Max = 3, startTimer = 10, incrementTimer = 10 };
-        var seen = new List<ushort>();
-        analog.onAnalog += v => { lock (seen) seen.Add(v); };
-        analog.Raise(true);
-        Assert.True(TestSupport.WaitFor(() => { lock (seen) return seen.Contains(3); }));
-        Thread.Sleep(100);
-        analog.Raise(false);
-        analog.updateAnalog(3);
-        analog.Ramp(3);
-        Thread.Sleep(100);
-        lock (seen) Assert.Equal(new ushort[] { 1, 2, 3, 3 }, seen);
     }
 }

@@ -14,7 +14,6 @@ using SOLNOTEC.Extensions.Helper;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-using SOLNOTEC.Support;
 using SOLNOTEC.License;
 
 namespace SOLNOTEC.Generic.Display
