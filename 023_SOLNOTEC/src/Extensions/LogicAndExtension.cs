@@ -100,9 +100,8 @@ namespace SOLNOTEC.Extensions {
                 if (!_hasError) {
                     switch (command) {
                         case "toggle":
-                            // A true State means closed, as the tile's "Closed" text shows. So a
-                            // true State opens the valve, and any other State closes it.
-                            if (_device.State) Open(); else Close();
+                            // A closed valve opens, and any other State closes it.
+                            if (_device.State == FbyMState.closed) Open(); else Close();
                             break;
                     }
                 }
@@ -128,9 +127,8 @@ namespace SOLNOTEC.Extensions {
             // Opens only while State reads closed. Otherwise the call does nothing and raises no
             // event.
             onConsole(string.Format("Open L:{0}  S:{1}", _license.isLicensed, _device.State));
-            if (_license.isLicensed && _device.State) {
-                // false here is the open target, the opposite of State being true for closed.
-                _device.setValue(false);
+            if (_license.isLicensed && _device.State == FbyMState.closed) {
+                _device.setValue(FbyMState.open);
                 // Raised right after setValue returns, before the next status refresh.
                 Opened?.Invoke();
                 onUpdate();
@@ -143,7 +141,7 @@ namespace SOLNOTEC.Extensions {
             // Unlike Open, this checks only the license, so Closed is raised even when State
             // already reads closed.
             if (_license.isLicensed) {
-                _device.setValue(true);
+                _device.setValue(FbyMState.closed);
                 Closed?.Invoke();
                 onUpdate();
             }
@@ -204,7 +202,7 @@ namespace SOLNOTEC.Extensions {
 
                 // A false result skips onEnd. The failure itself reaches the tile through the
                 // error handlers attached above.
-                if (!_device.Link(_iotUsername, _iotPassword, _iotMAC)) return;
+                if (!_device.Link(_iotUsername, _iotPassword, _iotMAC, 30)) return;
 
                 onEnd();
             } catch (Exception e) { onException("Connect", e); }
@@ -235,7 +233,7 @@ namespace SOLNOTEC.Extensions {
                 //
                 //  M A I N   I C O N   P R O P E R T Y
                 //
-                ((PropertyValue<string>)_properties["mainIcon"]).Value = _device.State ? "icRemoteButtonRed" : "icRemoteButtonGreen";
+                ((PropertyValue<string>)_properties["mainIcon"]).Value = _device.State == FbyMState.closed ? "icRemoteButtonRed" : "icRemoteButtonGreen";
                 
                 //
                 //  S E C O N D A R Y   I C O N   P R O P E R T Y
@@ -245,7 +243,7 @@ namespace SOLNOTEC.Extensions {
                 //
                 //  M A I N   S T A T U S   P R O P E R T Y
                 //
-                ((PropertyValue<string>)_properties["mainStatus"]).Value = _device.State ? "Closed" : string.Format("PST: {0:F2}  TEMP:{1}", _device.Pressure, _device.Temperature);
+                ((PropertyValue<string>)_properties["mainStatus"]).Value = _device.State == FbyMState.closed ? "Closed" : string.Format("PST: {0:F2}  TEMP:{1}", _device.Pressure, _device.Temperature);
 
                 //
                 //  C O M M I T
