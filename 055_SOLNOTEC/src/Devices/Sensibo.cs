@@ -226,15 +226,15 @@ namespace SOLNOTEC.Devices
 
                         if (firstime && res?.result.remoteCapabilities != null)
                         {
-                            if (res?.result.remoteCapabilities.modes.auto != null)
+                            if (res?.result.remoteCapabilities.modes.ContainsKey("auto") == true)
                                 Modes.Add("auto");
-                            if (res?.result.remoteCapabilities.modes.heat != null)
+                            if (res?.result.remoteCapabilities.modes.ContainsKey("heat") == true)
                                 Modes.Add("heat");
-                            if (res?.result.remoteCapabilities.modes.cool != null)
+                            if (res?.result.remoteCapabilities.modes.ContainsKey("cool") == true)
                                 Modes.Add("cool");
-                            if (res?.result.remoteCapabilities.modes.dry != null)
+                            if (res?.result.remoteCapabilities.modes.ContainsKey("dry") == true)
                                 Modes.Add("dry");
-                            if (res?.result.remoteCapabilities.modes.fan != null)
+                            if (res?.result.remoteCapabilities.modes.ContainsKey("fan") == true)
                                 Modes.Add("fan");
                         }
 
@@ -485,104 +485,4 @@ namespace SOLNOTEC.Devices
         }
         #endregion
     }
-
-    #region Individual Payloads
-    public class SensiboJSONRoom
-    {
-        public string uid { get; set; }
-        public string name { get; set; }
-        public string icon { get; set; }
-    }
-
-    public class SensiboJSONTimestamp
-    {
-        public DateTime time { get; set; }
-        public int secondsAgo { get; set; }
-    }
-
-    public class SensiboJSONAcState
-    {
-        public SensiboJSONTimestamp timestamp { get; set; }
-        public bool on { get; set; }
-        public string mode { get; set; }
-        public int targetTemperature { get; set; }
-        public string temperatureUnit { get; set; }
-        public int nativeTargetTemperature { get; set; }
-        public string nativeTemperatureUnit { get; set; }
-        public string fanLevel { get; set; }
-        public string swing { get; set; }
-    }
-
-    public class SensiboJSONLocation
-    {
-        public string id { get; set; }
-        public string name { get; set; }
-        public List<double> latLon { get; set; }
-        public List<object> address { get; set; }
-        public object country { get; set; }
-        public SensiboJSONTimestamp createTime { get; set; }
-        public SensiboJSONTimestamp updateTime { get; set; }
-        public List<object> features { get; set; }
-        public int geofenceTriggerRadius { get; set; }
-        public object subscription { get; set; }
-        public string occupancy { get; set; }
-    }
-
-    public class SensiboJSONConnState
-    {
-        public bool isAlive { get; set; }
-        public SensiboJSONTimestamp lastSeen { get; set; }
-    }
-
-    public class SensiboJSONSensorsCal
-    {
-        public double temperature { get; set; }
-        public double humidity { get; set; }
-    }
-
-    public class SensiboJSONMeasurements
-    {
-        public SensiboJSONTimestamp time { get; set; }
-        public int rssi { get; set; }
-        public double temperate { get; set; }
-        public double humidity { get; set; }
-        public bool motion { get; set; }
-        public int batteryVoltage { get; set; }
-        public List<object> piezo { get; set; }
-    }
-
-    public class SensiboJSONTemprange
-    {
-        public bool isNative { get; set; }
-        public List<int> values { get; set; }
-    }
-
-    public class SensiboJSONTemps
-    {
-        public SensiboJSONTemprange F { get; set; }
-        public SensiboJSONTemprange C { get; set; }
-    }
-
-    public class SensiboJSONMode
-    {
-        public SensiboJSONTemps temperatures { get; set; }
-        public List<string> fanLevels { get; set; }
-        public List<string> swing { get; set; }
-    }
-
-    public class SensiboJSONModes
-    {
-        public SensiboJSONMode cool { get; set; }
-        public SensiboJSONMode heat { get; set; }
-        public SensiboJSONMode fan { get; set; }
-        public SensiboJSONMode dry { get; set; }
-        public SensiboJSONMode auto { get; set; }
-    }
-
-    public class SensiboJSONRemoteCap
-    {
-        public SensiboJSONModes modes { get; set; }
-    }
-
-    #endregion
 }

@@ -1,11 +1,277 @@
+using System;
 using System.Collections.Generic;
 
-// The Sensibo request and reply bodies SOLNOTECSensibo sends and reads beside the pod classes in its own file: the
-// same classes 055_SOLNOTEC holds (055_SOLNOTEC/src/Devices/SensiboJSONStructs.cs, from SensiboJSONgetCurrent on, and
-// its SensiboJSONSetACState). They are copied rather than referenced because the rest of 055's file defines the pod
-// classes this part already holds, in the same namespace.
+// 038's copy of the Sensibo JSON classes: the pod classes (moved out of SOLNOTECSensibo.cs) and the request and reply
+// bodies (a copy of 055's). Left out of the build: 038 builds 055_SOLNOTEC/src/Devices/SensiboJSONStructs.cs (README).
 namespace SOLNOTEC.Devices
 {
+    public class SensiboJSONPutWebhook
+    {
+        public string url { get; set; }
+    }
+    public class SensiboJSONRoom
+    {
+        public string uid { get; set; }
+        public string name { get; set; }
+        public string icon { get; set; }
+    }
+
+    public class SensiboJSONTimestamp
+    {
+        public DateTime time { get; set; }
+        public int secondsAgo { get; set; }
+    }
+
+    public class SensiboJSONAcState
+    {
+        public SensiboJSONTimestamp timestamp { get; set; }
+        public bool on { get; set; }
+        public string mode { get; set; }
+        public int targetTemperature { get; set; }
+        public string temperatureUnit { get; set; }
+        public int nativeTargetTemperature { get; set; }
+        public string nativeTemperatureUnit { get; set; }
+        public string fanLevel { get; set; }
+        public string swing { get; set; }
+    }
+    public class SensiboJSONLocation
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public List<double> latLon { get; set; }
+        public List<object> address { get; set; }
+        public object country { get; set; }
+        public SensiboJSONTimestamp createTime { get; set; }
+        public SensiboJSONTimestamp updateTime { get; set; }
+        public List<object> features { get; set; }
+        public int geofenceTriggerRadius { get; set; }
+        public object subscription { get; set; }
+        public string occupancy { get; set; }
+    }
+    public class SensiboJSONConnState
+    {
+        public bool isAlive { get; set; }
+        public SensiboJSONTimestamp lastSeen { get; set; }
+    }
+    public class SensiboJSONSensorsCal
+    {
+        public double temperature { get; set; }
+        public double humidity { get; set; }
+    }
+    public class SensiboJSONMeasurements
+    {
+        public SensiboJSONTimestamp time { get; set; }
+        public int rssi { get; set; }
+        public double temperature { get; set; }
+        public double humidity { get; set; }
+        public bool motion { get; set; }
+        public int batteryVoltage { get; set; }
+        public List<object> piezo { get; set; }
+    }
+    /// <summary>
+    /// values lists the allowed setpoints for the mode in one unit and is read as ascending.
+    /// </summary>
+    public class SensiboJSONTemprange
+    {
+        public bool isNative { get; set; }
+        public List<int> values { get; set; }
+    }
+    public class SensiboJSONTemps
+    {
+        public SensiboJSONTemprange F { get; set; }
+        public SensiboJSONTemprange C { get; set; }
+    }
+
+    public class SensiboJSONMode
+    {
+        public SensiboJSONTemps temperatures { get; set; }
+        public List<string> fanLevels { get; set; }
+        public List<string> swing { get; set; }
+    }
+    public class SensiboJSONModes
+    {
+        public SensiboJSONMode cool { get; set; }
+        public SensiboJSONMode heat { get; set; }
+        public SensiboJSONMode fan { get; set; }
+        public SensiboJSONMode dry { get; set; }
+        public SensiboJSONMode auto { get; set; }
+    }
+    /// <summary>
+    /// Modes are keyed by raw mode name. extractModes builds the mode, fan and swing tables from
+    /// this.
+    /// </summary>
+    public class SensiboJSONRemoteCap
+    {
+        public Dictionary<string, SensiboJSONMode> modes {get; set;}
+    }
+    public class SensiboJSONRemote
+    {
+        public bool toggle { get; set; }
+        public bool window { get; set; }
+    }
+
+    public class SensiboJSONMeas
+    {
+        public double temperature { get; set; }
+        public double humidity { get; set; }
+        public SensiboJSONTimestamp time { get; set; }
+        public int rssi { get; set; }
+        public object batteryVoltage { get; set; }
+        public List<object> piezo { get; set; }
+        public int pm25 { get; set; }
+        public int tvoc { get; set; }
+        public int co2 { get; set; }
+    }
+    public class SensiboJSONAP
+    {
+        public string ssid { get; set; }
+        public object password { get; set; }
+    }
+    public class SensiboJSONTempState
+    {
+        public bool on { get; set; }
+        public int targetTemperature { get; set; }
+        public string temperatureUnit { get; set; }
+        public string mode { get; set; }
+        public string fanLevel { get; set; }
+        public string swing { get; set; }
+    }
+    public class SensiboJSONSmartMode
+    {
+        public bool enabled { get; set; }
+        public string type { get; set; }
+        public string deviceUid { get; set; }
+        public double lowTemperatureThreshold { get; set; }
+        public double highTemperatureThreshold { get; set; }
+        public SensiboJSONTempState lowTemperatureState { get; set; }
+        public SensiboJSONTempState highTemperatureState { get; set; }
+        public string lowTemperatureWebhook { get; set; }
+        public string highTemperatureWebhook { get; set; }
+    }
+    public class SensiboJSONMotion
+    {
+        public string id { get; set; }
+        public string qrId { get; set; }
+        public string firmwareVersion { get; set; }
+        public string firmwareType { get; set; }
+        public string macAddress { get; set; }
+        public string productModel { get; set; }
+        public string configGroup { get; set; }
+        public string serial { get; set; }
+        public string parentDeviceUid { get; set; }
+        public SensiboJSONMeas measurements { get; set; }
+        public SensiboJSONConnState connectionStatus { get; set; }
+        public bool isMainSensor { get; set; }
+    }
+    public class SensiboJSONMotionConfig
+    {
+        public bool enabled { get; set; }
+        public bool onEnterACChange { get; set; }
+        public object onEnterACState { get; set; }
+        public bool onEnterCRChange { get; set; }
+        public bool onExitACChange { get; set; }
+        public object onExitACState { get; set; }
+        public bool onExitCRChange { get; set; }
+        public int onExitDelayMinutes { get; set; }
+    }
+    /// <summary>
+    /// One pod entry as returned with fields=*. Only room, location, acState, measurements,
+    /// smartMode, temperatureUnit and remoteCapabilities are read.
+    /// </summary>
+    public class SensiboJSONRes
+    {
+        public bool isGeofenceOnEnterEnabledForThisUser { get; set; }
+        public bool isClimateReactGeofenceOnEnterEnabledForThisUser { get; set; }
+        public bool isMotionGeofenceOnEnterEnabled { get; set; }
+        public bool isOwner { get; set; }
+        public string id { get; set; }
+        public string qrId { get; set; }
+        public string temperatureUnit { get; set; }
+        public SensiboJSONRoom room { get; set; }
+        public SensiboJSONAcState acState { get; set; }
+        public SensiboJSONLocation location { get; set; }
+        public SensiboJSONConnState connectionStatus { get; set; }
+        public string firmwareVersion { get; set; }
+        public string firmwareType { get; set; }
+        public string productModel { get; set; }
+        public string configGroup { get; set; }
+        public string currentlyAvailableFirmwareVersion { get; set; }
+        public bool cleanFiltersNotificationEnabled { get; set; }
+        public bool shouldShowFilterCleaningNotification { get; set; }
+        public bool isGeofenceOnExitEnabled { get; set; }
+        public bool isClimateReactGeofenceOnExitEnabled { get; set; }
+        public bool isMotionGeofenceOnExitEnabled { get; set; }
+        public string serial { get; set; }
+        public SensiboJSONSensorsCal sensorsCalibration { get; set; }
+        public List<SensiboJSONMotion> motionSensors { get; set; }
+        public List<object> tags { get; set; }
+        public object timer { get; set; }
+        public List<object> schedules { get; set; }
+        public SensiboJSONMotionConfig motionConfig { get; set; }
+        public object filtersCleaning { get; set; }
+        public bool roomIsOccupied { get; set; }
+        public object mainMeasurementsSensor { get; set; }
+        public object pureBoostConfig { get; set; }
+        public string warrantyEligible { get; set; }
+        public List<object> features { get; set; }
+        public object runningHealthcheck { get; set; }
+        public bool homekitSupported { get; set; }
+        public SensiboJSONRemoteCap remoteCapabilities { get; set; }
+        public SensiboJSONRemote remote { get; set; }
+        public string remoteFlavor { get; set; }
+        public List<string> remoteAlternatives { get; set; }
+        public SensiboJSONSmartMode smartMode { get; set; }
+        public SensiboJSONMeas measurements { get; set; }
+        public SensiboJSONAP accessPoint { get; set; }
+        public string macAddress { get; set; }
+    }
+    /// <summary>
+    /// Response body of the all-pods request. result holds one entry per pod.
+    /// </summary>
+    public class SensiboJSONGetAll
+    {
+        public string status { get; set; }
+        public List<SensiboJSONRes> result { get; set; }
+    }
+    /// <summary>
+    /// Response body of the single-pod request, with the same pod shape as one entry of the
+    /// all-pods result.
+    /// </summary>
+    public class SensiboJSONGetDevice
+    {
+        public string status { get; set; }
+        public SensiboJSONRes result { get; set; }
+    }
+    public class SensiboJSONacState
+    {
+        public bool on { get; set; }
+        public string mode { get; set; }
+        public string fanLevel { get; set; }
+        public int targetTemperature { get; set; }
+        public string temperatureUnit { get; set; }
+        public string swing { get; set; }
+    }
+    public class SensiboJSONAcS
+    {
+        public SensiboJSONTimestamp timestamp { get; set; }
+        public bool on { get; set; }
+        public string mode { get; set; }
+        public int targetTemperature { get; set; }
+        public string temperatureUnit { get; set; }
+        public string fanLevel { get; set; }
+        public string swing { get; set; }
+        public int nativeTargetTemperature { get; set; }
+        public string nativeTemperatureUnit { get; set; }
+    }
+    public class SensiboJSONAcR
+    {
+        public string id { get; set; }
+        public string status { get; set; }
+        public SensiboJSONAcS acState { get; set; }
+        public List<string> changedProperties { get; set; }
+        public string reason { get; set; }
+        public object failureReason { get; set; }
+    }
     public class SensiboJSONgetCurrent
     {
         public string status { get; set; }
