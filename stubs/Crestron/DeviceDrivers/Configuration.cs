@@ -103,7 +103,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
     public abstract class DataDrivenConfigurationController
     {
-        public enum ApplyConfigurationAction { Apply, Remove, UpdateConfiguration, Step, ApplyOnly, Test, CancelConfigurationChanges }
+        public enum ApplyConfigurationAction { Apply, Remove, UpdateConfiguration, Step, ApplyOnly, Test, CancelConfigurationChanges, ApplyConfigurationStep, SaveConfiguration, ValidateStep }
 
         protected DataDrivenConfigurationController(DataDrivenConfigurationControllerArgs args) { Args = args; }
 

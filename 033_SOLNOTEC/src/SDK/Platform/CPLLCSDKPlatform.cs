@@ -25,7 +25,7 @@ using SOLNOTEC.License;
 
 namespace SOLNOTEC.SDK.Platform
 {
-	public class CPLLCSDKPlatform : ReflectedAttributeDriverEntity
+	public partial class CPLLCSDKPlatform : ReflectedAttributeDriverEntity
 	{
 		LicenseKey license = new LicenseKey(System.Reflection.Assembly.GetExecutingAssembly(), 60);
 
@@ -37,9 +37,9 @@ namespace SOLNOTEC.SDK.Platform
 		internal DataDrivenConfigurationController Controller { get; set; } = null;
 
 				
-		IDictionary<string, Definitions.PlatformManagedDevice> _ManagedDevices = new Dictionary<string, Definitions.PlatformManagedDevice>();
+		IDictionary<string, global::Definitions.PlatformManagedDevice> _ManagedDevices = new Dictionary<string, global::Definitions.PlatformManagedDevice>();
 		[EntityProperty(Id = "platform:managedDevices")]
-		public IDictionary<string, Definitions.PlatformManagedDevice> ManagedDevices
+		public IDictionary<string, global::Definitions.PlatformManagedDevice> ManagedDevices
 		{
 			get
 			{

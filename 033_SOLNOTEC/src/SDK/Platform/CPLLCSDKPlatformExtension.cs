@@ -15,7 +15,7 @@ namespace SOLNOTEC.SDK.Platform
     /// Base entity for a platform device; routes console text, exceptions and disconnects out
     /// through events, each raised only when a handler is attached.
     /// </summary>
-    public class CPLLCSDKPlatformExtension : ReflectedAttributeDriverEntity, IPlatformDevice, IPlatformExtension
+    public partial class CPLLCSDKPlatformExtension : ReflectedAttributeDriverEntity, IPlatformDevice, IPlatformExtension
     {
         public event sendString onExtensionConsole;
         public event sendException onExtensionException;

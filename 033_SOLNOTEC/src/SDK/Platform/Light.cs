@@ -6,6 +6,7 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 using System;
 using System.Collections.Generic;
 using static SOLNOTEC.SDK.Platform.Definitions;
+using Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {

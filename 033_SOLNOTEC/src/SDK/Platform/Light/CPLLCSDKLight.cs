@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Platform.Light
                     null, null, null, null, false, true, false);
                 _properties[SOLNOTECCode.PROP_SERVICE_STATUS_OK] = new SOLNOTECProperty<bool>(this, SOLNOTECCode.NAME_SERVICE_STATUS_OK,
                     null, null, null, null, false, true, false) {Value = true};
-                _properties[SOLNOTECCode.PROP_MODE] = new SOLNOTECProperty<Definitions.LightTunableTuningMode>(this, SOLNOTECCode.NAME_MODE,
+                _properties[SOLNOTECCode.PROP_MODE] = new SOLNOTECProperty<global::Definitions.LightTunableTuningMode>(this, SOLNOTECCode.NAME_MODE,
                     null, null, null, null, false, true, false);
 
                 // A light gets either the dimmable or the switched control, never both;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Crestron.DeviceDrivers.EntityModel.Attributes;
+using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Support;
@@ -19,14 +19,14 @@ namespace SOLNOTEC.SDK.Platform.Light
             this.entity = entity;
 
             this.lightDevice = entity.device;
-            entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis] = (ICPLLCProperty)new SOLNOTECProperty<DriverEntityValueRange>(this.entity, "HighestPriorityColorControlAxis", null, null, (string)null, (object)null, false, true, false);
+            entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis] = (ICPLLCProperty)new SOLNOTECProperty<DriverEntityValueRange>(this.entity, "HighestPriorityColorControlAxis", null, null, (string)null, (string)null, false, true, false);
             // The range runs from the device's warm value to its cool value, with a step of 100.
             // Each ramp tick moves the temperature by one step, e.g. 2700 to 2800.
-            this.driverEntityValueRange = new DriverEntityValueRange(new double?(lightDevice.Warm), new double?(lightDevice.Cool), new double?(100.0));
+            this.driverEntityValueRange = new DriverEntityValueRange(lightDevice.Warm, lightDevice.Cool, 100.0);
             ((SOLNOTECProperty<DriverEntityValueRange>)entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis]).Value = this.driverEntityValueRange;
             // This property is bound to the range registered just above, so that range must exist
             // before the property is created.
-            entity.Properties[PropertyDefinitions.Temperature] = (ICPLLCProperty)new SOLNOTECProperty<long>(this.entity, "Temperature", "HighestPriorityColorControlAxis", (string)null, "TemperatureRange", (object)null, false, true, false);
+            entity.Properties[PropertyDefinitions.Temperature] = (ICPLLCProperty)new SOLNOTECProperty<long>(this.entity, "Temperature", "HighestPriorityColorControlAxis", (string)null, "TemperatureRange", (string)null, false, true, false);
             entity.Actions[ActionDefinitions.SetTemperature] = new SOLNOTECAction(this.entity, "SetTemperature", (string)null);
             entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("Temperature", "HighestPriorityColorControlAxis", (string)null, (string)null, false, false, "TemperatureRange");
             entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("TransitionTime", (string)null, (string)null, (string)null, true, true, "TransitionTimeRange");
@@ -42,8 +42,8 @@ namespace SOLNOTEC.SDK.Platform.Light
             entity.Actions["DimTemperature"].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(on_DimTemperature);
         }
 
-        public event sendString onConsole;
-        public event sendException onException;
+        public event SOLNOTEC.SDK.Platform.Interfaces.sendString onConsole;
+        public event SOLNOTEC.SDK.Platform.Interfaces.sendException onException;
 
 
         private CPLLCSDKLight entity { get; set; }
@@ -68,7 +68,7 @@ namespace SOLNOTEC.SDK.Platform.Light
             // The cached integer is what the ramp timers step from. It has to follow the device
             // value after every update, or the ramps would start from a stale temperature.
             _TemperatureInteger = lightDevice.T;
-            ((SOLNOTECProperty<Definitions.LightTunableTuningMode>)entity.Properties[PropertyDefinitions.TuningMode]).Value = Definitions.LightTunableTuningMode.White;
+            ((SOLNOTECProperty<global::Definitions.LightTunableTuningMode>)entity.Properties[PropertyDefinitions.TuningMode]).Value = global::Definitions.LightTunableTuningMode.White;
         }
 
         ///<param name="temperature">Temperature-Value in Kelvin</param>
@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK.Platform.Light
                         // The limit is checked before the step is added, so the last step can go
                         // up to one step size past the maximum.
                         if (_TemperatureInteger >= driverEntityValueRange.Maximum) return;
-                        setTemperature(_TemperatureInteger + (long)driverEntityValueRange.StepSize.Value, null);
+                        setTemperature(_TemperatureInteger + (long)driverEntityValueRange.StepSize, null);
                     };
                     break;
                 case "Stop":
@@ -147,7 +147,7 @@ namespace SOLNOTEC.SDK.Platform.Light
                         // As with brighten, the final step can land up to one step size below the
                         // minimum.
                         if (_TemperatureInteger <= driverEntityValueRange.Minimum) return;
-                        setTemperature(_TemperatureInteger - (long)driverEntityValueRange.StepSize.Value, null);
+                        setTemperature(_TemperatureInteger - (long)driverEntityValueRange.StepSize, null);
                     };
                     break;
                 case "Stop":

@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Platform.Outlet
         internal SOLNOTECOutletDevice device { get; set; }
         private void Configure_IO()
         {
-            CPLLCIO io = new CPLLCIO(deviceEntity);
+            CPLLCIO io = new CPLLCIO(new Dictionary<string, ICPLLCAttribute>(), deviceEntity);
             io.addStep("Main");
             IoController = new DelegateDataDrivenConfigurationController(io.Args, new DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc(ApplyConfigurationItems), null, null);
         }

@@ -15,7 +15,7 @@ using SOLNOTEC.SDK.Platform;
 
 namespace SOLNOTEC.SDK.Kasa.Platform.Local.SDK.Platform
 {
-	public class CPLLCSDKPlatformDriver : ReflectedAttributeDriverEntity, IPlatformDevice, IPlatformExtension, IDisposable
+	public partial class CPLLCSDKPlatformDriver : ReflectedAttributeDriverEntity, IPlatformDevice, IPlatformExtension, IDisposable
 	{
 		protected CPLLCSDKPlatformDriver(string id) : base(id) { }
 
@@ -84,7 +84,7 @@ namespace SOLNOTEC.SDK.Kasa.Platform.Local.SDK.Platform
             set
             {                
                 _licensed = value;
-                (properties[SDK.Kasa.Local.metadata.isLicensed] as SOLNOTECProperty<bool>).Value = value;
+                (properties[SOLNOTEC.SDK.Kasa.Local.metadata.isLicensed] as SOLNOTECProperty<bool>).Value = value;
             }
         }
 

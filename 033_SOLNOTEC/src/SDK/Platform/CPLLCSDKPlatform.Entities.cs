@@ -1,0 +1,14 @@
+using Crestron.DeviceDrivers.EntityModel;
+using Crestron.DeviceDrivers.SDK;
+
+namespace SOLNOTEC.SDK.Platform
+{
+    /// <summary>
+    /// The host's creation arguments and resources under the names the outlet entity hands to its base.
+    /// </summary>
+    public partial class CPLLCSDKPlatform
+    {
+        internal DriverControllerCreationArgs driver { get { return args; } }
+        internal DriverImplementationResources interfaceEntity { get { return resources; } }
+    }
+}
