@@ -9,6 +9,7 @@ using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
+using Crestron.SimplSharp;
 
 using Kasa032::SOLNOTEC.Device;
 using SOLNOTEC.BaseClass;
@@ -82,6 +83,7 @@ namespace SOLNOTEC.SDK.Kasa.Local
             keeper.onConsole += onConsole;
             keeper.onException += onException;
             keeper.onError += onError;
+            keeper.onInvalidLogin += () => ErrorLog.Error(className + " invalid login");
             keeper.onAdd += add;
             keeper.onUpdate += update;
             Keeper = keeper;
