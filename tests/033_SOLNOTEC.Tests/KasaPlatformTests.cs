@@ -93,8 +93,8 @@ public class KasaLanTests : IClassFixture<KasaLan>
         Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Reading Lamp").Plug.Hue == 90));
         bulb.Do("COLOR", new Dictionary<string, string> { ["t"] = "3000" });
         Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Reading Lamp").Plug.ColorTemp == 3000));
-        Assert.Equal("3000", bulb.Prop("Temperature"));
-        Assert.Equal("White", bulb.Prop("TuningMode"));
+        // The bulb's replies come back as updates of the entity; the last one carries the temperature.
+        Assert.True(TestSupport.WaitFor(() => bulb.Prop("Temperature") == "3000" && bulb.Prop("TuningMode") == "White"));
     }
 }
 

@@ -160,6 +160,7 @@ namespace SOLNOTEC.SDK.Kasa.Local
         {
             poller?.Dispose();
             Keeper?.Dispose();
+            base.Dispose();
         }
     }
 }
