@@ -136,9 +136,10 @@ public class KasaCloudTests : IDisposable
         Assert.Equal(9000, device("Desk Lamp").Lights.Single().Cool);
         Assert.Equal(240, device("TV Strip").Lights.Single().H);
         Assert.Single(device("Coffee Maker").Outlets);
-        // The HS103 plug (in the catalogue as in 033's) and the switch, dimmer, bulb and strip; the KP303 strip is not in it.
-        Assert.Equal(5, _added.Count);
-        Assert.Empty(device("Power Strip").Outlets);
+        // The HS103 plug, an outlet for each child of the KP303 strip, and the switch, dimmer, bulb and strip.
+        Assert.Equal(8, _added.Count);
+        Assert.Equal(new[] { "8006A100", "8006A101", "8006A102" }, device("Power Strip").Outlets.Select(o => o.ID));
+        Assert.True(device("Power Strip").Outlets[2].isOn);
     }
 
     [Fact]
@@ -169,6 +170,9 @@ public class KasaCloudTests : IDisposable
     public void Control_sends_relay_dimmer_bulb_and_strip_commands()
     {
         Assert.True(_kasa.Link(KasaCloud.User, KasaCloud.Password));
+        device("Power Strip").Outlets[1].setClose();
+        Assert.True(TestSupport.WaitFor(() => _cloud.Device("8006A1").Children[1].State == 1));
+        Assert.Equal(0, _cloud.Device("8006A1").Children[0].State);
         device("Porch").Switches.Single().setOff();
         Assert.True(TestSupport.WaitFor(() => _cloud.Device("8006C1").Relay == 0));
         var dining = device("Dining").Switches.Single();

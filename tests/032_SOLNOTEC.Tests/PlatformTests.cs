@@ -64,6 +64,9 @@ public class KasaPlatformTests : IClassFixture<KasaLabelPlatform>
         var tile = _kasa.Tile("8006L1");
         Assert.Equal("Kettle", tile.Prop("general:name"));
         Assert.Equal("icPowerOff", tile.Prop("state"));
+        // The view from UI/uidefinitions/UiDefinitionControl.xml, a tile alone (no page to open).
+        Assert.Contains("icon=\"{general:icon}\"", tile.Ui());
+        Assert.DoesNotContain("navigation", tile.Ui());
         Assert.NotNull(tile.Entity.Events["On"]);
         Assert.NotNull(tile.Entity.Events["Off"]);
         tile.Set("txtOn", "Boiling");
@@ -189,7 +192,7 @@ public class KasaCloudPlatformTests : IDisposable
     public void In_cloud_mode_the_tiles_drive_the_devices_through_passthrough()
     {
         var host = start(KasaCloud.Password);
-        Assert.Equal(new[] { "8006B1", "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "8006A100", "8006A101", "8006A102", "8006B1", "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys.OrderBy(k => k));
         Assert.IsType<SOLNOTEC.SDK.Platform.Base.CPLLCSDKBase>(host.Children["8006B1"].Entity);
         host.Children["8006C1"].Do("light:off");
         Assert.True(TestSupport.WaitFor(() => _cloud.Device("8006C1").Relay == 0));
@@ -221,11 +224,9 @@ public class KasaRelayTileDeviceTests : IClassFixture<KasaInputPlatform>
         var plug = _kasa.Lan.Find("Kettle").Plug;
         tile.Do("setBu020");
         Assert.True(TestSupport.WaitFor(() => plug.Relay == 1), "on: " + string.Join(";", _kasa.Lan.Requests));
-        // The outlet's reply comes back as an update; a press while it lands can be taken back by it (041's relay reads its value after the press).
-        System.Threading.Thread.Sleep(300);
         tile.Do("setBu021");
         Assert.True(TestSupport.WaitFor(() => plug.Relay == 0), "off: " + string.Join(";", _kasa.Lan.Requests));
-        Assert.Equal("Off", tile.Prop("mainStatus"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainStatus") == "Off"));
         plug.Relay = 1;
         _kasa.Platform.poll(_kasa.Platform.Keeper);
         Assert.True(TestSupport.WaitFor(() => tile.Prop("mainStatus") == "On"));

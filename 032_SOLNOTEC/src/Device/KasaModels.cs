@@ -16,6 +16,8 @@ namespace SOLNOTEC.Device
             {"HS120(US)", new KasaModel("HS120(US)", KasaModelType.smartplug,0,0)},
             // As in 033's catalogue of the same library.
             {"HS103(US)", new KasaModel("HS103(US)", KasaModelType.smartplug,0,0)},
+            // A power strip: a plug whose children are its outlets (onDiscoverPlug makes one outlet per child).
+            {"KP303(US)", new KasaModel("KP303(US)", KasaModelType.smartplug,0,0)},
             {"EP10(US)", new KasaModel("EP10(US)", KasaModelType.smartplug,0,0)},
             {"KP115(US)", new KasaModel("KP115(US)", KasaModelType.smartplug,0,0)},
             {"MODEL-PLUG-02", new KasaModel("MODEL-PLUG-02", KasaModelType.smartplug,0,0)},

@@ -140,11 +140,12 @@ namespace SOLNOTEC.SDK.Device
                 }
                 _relay.onException += onException;
                 _relay.Link(_device.isTesting);
-                // A press switches the device behind the relay too (a paired device's: isDevice); on is close.
+                // A press switches the device behind the relay too (a paired device's: isDevice) to the state pressed, not
+                // the relay's value, which the device's feedback may change meanwhile; on is close.
                 _relay.onButtonPressed += () =>
                 {
-                    if (!_device.isDevice) return;
-                    if (_relay.Value) _device.setClose(); else _device.setOpen();
+                    if (!_device.isDevice || !_owner.isEnabled || !_owner.isLicensed) return;
+                    if (_relay.Pressed) _device.setClose(); else _device.setOpen();
                 };
                 _relay.onButtonPressed += () =>
                 {

@@ -43,6 +43,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public bool Value { get; set; }
 
+        /// <summary>The state the last press or toggle asked for (Value may since have been set by feedback).</summary>
+        public bool Pressed { get; private set; }
+
         public bool FeedbackOnly { get; set; }
 
         public string Name
@@ -155,14 +158,14 @@ namespace SOLNOTEC.SDK.Extension
         public void handleToggle()
         {
             onConsole?.Invoke($"{UIX}[{_relayType}] handleToggle {Value}");
-            manageState(!Value);
+            manageState(Pressed = !Value);
             onButtonPressed?.Invoke();
         }
 
         private void handleButtonPress(bool state, bool isFeedback = false)
         {
             onConsole?.Invoke($"{UIX}[{_relayType}] handleButtonPress {state}:{isFeedback}");
-            manageState(state);
+            manageState(Pressed = state);
             onButtonPressed?.Invoke();
         }
 

@@ -20,7 +20,7 @@ namespace SOLNOTEC.Support
 
         public Action<string> onConsole;
         public Action<string> onDataString;
-        public Action<byte[]> onDataBytes;
+        public Action<IPEndPoint, byte[]> onDataBytes;
         public Action<string, Exception> onException;
 
         public SOLNOTECUdp(string ip, int port, bool multicast = false)
@@ -83,7 +83,7 @@ namespace SOLNOTEC.Support
                         var data = _client.Receive(ref ep);
                         onConsole?.Invoke(string.Format("SOLNOTECUdp onDataReceived {0}", data.Length));
 
-                        onDataBytes?.Invoke(data);
+                        onDataBytes?.Invoke(ep, data);
 
                         var datatext = Encoding.ASCII.GetString(data);
                         onDataString?.Invoke(datatext);
@@ -124,6 +124,20 @@ namespace SOLNOTEC.Support
             catch (Exception e)
             {
                 onException?.Invoke("SOLNOTECUdp Send Bytes ", e);
+            }
+        }
+
+        /// <summary>034's form: sends from the bound socket (its port, broadcast as set); Start must have run.</summary>
+        public void SendAsync(byte[] data)
+        {
+            onConsole?.Invoke(string.Format("SOLNOTECUdp SendAsync Bytes {0}", data.Length));
+            try
+            {
+                _client.SendAsync(data, data.Length, _sendEP);
+            }
+            catch (Exception e)
+            {
+                onException?.Invoke("SOLNOTECUdp SendAsync Bytes ", e);
             }
         }
     }
