@@ -111,6 +111,7 @@ public class KasaPlatformTests : IClassFixture<KasaLabelPlatform>
         var button = _kasa.Tile("button1");
         Assert.IsType<CPLLCSDKPairedButton>(button.Entity);
         button.Do("enabled");
+        Assert.Contains("action=\"command:press\"", button.Ui());
         var before = button.Events.Count;
         button.Do("buttonPress");
         Assert.Contains("button1 cePressed: button is Pressed", button.Events.Skip(before));
