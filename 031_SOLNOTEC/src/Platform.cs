@@ -17,7 +17,7 @@ using UX = Crestron.DeviceDrivers.SDK.EntityModel.DataDrivenConfigurationControl
 
 /// <summary>
 /// The Home Assistant platform: on apply it links a CPLLCHA to the server set in its settings and pairs a tile for
-/// each switch, outlet, input_boolean, light, cover, fan, button, person, zone and sun entity the server reports; state
+/// each switch, outlet, input_boolean, light, cover, fan, button, lock, binary_sensor, person, zone and sun entity the server reports; state
 /// changes reach the tiles.
 /// </summary>
 public class Platform : CPLLCSDKPlatform
@@ -123,8 +123,7 @@ public class Platform : CPLLCSDKPlatform
     }
 
     /// <summary>
-    /// Pairs a discovered entity with its tile (the light, cover, fan and button tiles are 038's); locks and binary
-    /// sensors have no tile here and stay in the client only.
+    /// Pairs a discovered entity with its tile (the light, cover, fan, button, lock and binary sensor tiles are 038's).
     /// </summary>
     private void pair(device d)
     {
@@ -140,6 +139,8 @@ public class Platform : CPLLCSDKPlatform
             else if (d is HACover cover) e = new CPLLCSDKPairedCover(this, cover, isTesting);
             else if (d is HAFan fan) e = new CPLLCSDKPairedFan(this, fan, isTesting);
             else if (d is HAButton button) e = new CPLLCSDKPairedButton(this, button, isTesting);
+            else if (d is HALock lockDevice) e = new CPLLCSDKPairedLock(this, lockDevice, isTesting);
+            else if (d is HABinarySensor sensor) e = new CPLLCSDKPairedBinarySensor(this, sensor, isTesting);
             else return;
             d.hasPolling = false;
             establishPairedDevice(e, d, ((CPLLCSDKPlatformExtension)e).UxCategory);

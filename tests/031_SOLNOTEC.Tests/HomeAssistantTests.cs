@@ -47,7 +47,8 @@ public class HomeAssistantTests : IDisposable
         Assert.Contains("person.alex", subs);
         Assert.Contains("sun.sun", subs);
         Assert.Contains("light.kitchen", subs);
-        Assert.DoesNotContain("lock.front_door", subs);
+        Assert.Contains("lock.front_door", subs);
+        Assert.Contains("binary_sensor.back_door", subs);
         host.Dispose();
     }
 
@@ -91,6 +92,44 @@ public class HomeAssistantTests : IDisposable
         host.Dispose();
         host = start(again: true);
         Assert.Equal("toggle-switch", host.Sub("switch.garden_pump").Prop("mainIcon"));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void ATileEnabledAgainShowsWhatItsEntityDidMeanwhile()
+    {
+        var host = start();
+        var tile = host.Sub("switch.lobby_outlet");
+        tile.Do("disabled");
+        _ha.SetState("switch.lobby_outlet", "on");
+        Assert.True(until(() => device<HAOutlet>(keeper(host), "switch.lobby_outlet").isOn));
+        tile.Do("enabled");
+        Assert.Equal("toggle-switch", tile.Prop("mainIcon"));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void ThePairedLockTileLocksAndUnlocksAndFollowsTheLock()
+    {
+        var host = start();
+        var tile = host.Sub("lock.front_door");
+        tile.Do("bu020");
+        Assert.Equal("unlocked", (string)_ha.State("lock.front_door")["state"]);
+        tile.Do("bu022");
+        Assert.Equal("locked", (string)_ha.State("lock.front_door")["state"]);
+        _ha.SetState("lock.front_door", "unlocked");
+        Assert.True(until(() => tile.Prop("mainIcon") == "icLocksOff"));
+        host.Dispose();
+    }
+
+    [Fact]
+    public void ThePairedBinarySensorTileFollowsTheSensor()
+    {
+        var host = start();
+        var tile = host.Sub("binary_sensor.back_door");
+        Assert.Equal("Clear", tile.Prop("mainStatus"));
+        _ha.SetState("binary_sensor.back_door", "on");
+        Assert.True(until(() => tile.Prop("mainStatus") == "Detected"));
         host.Dispose();
     }
 

@@ -401,6 +401,8 @@ namespace SOLNOTEC.SDK.Device
         public void enableDisableUI(bool state)
         {
             onConsole?.Invoke($"CPLLCSDKDeviceRelay[{_device.Name}] enableDisableUI");
+            // Feedback is ignored while the tile is disabled, so an enabled paired device's tile takes the state the device reports now.
+            if (state && _device.isDevice && _relay != null && _relay.Value != _device.isOn) _relay.setRelay(_device.isOn, true);
             string ui = state ? enableUI() : disableUI();
             // A disabled tile shows a warning icon and "^Disabled" in place of the relay feedback
             // text.

@@ -472,6 +472,8 @@ namespace SOLNOTEC.SDK.Device
         public void enableDisableUI(Boolean state)
         {
             onConsole?.Invoke(Device + "[" + _device.Name + "] enableDisableUI");
+            // Feedback is ignored while the tile is disabled, so an enabled paired lock's tile takes the state the lock reports now.
+            if (state) followDevice();
             string ui = state ? enableUI() : disableUI();
             string status = state ? "" : "icRemoteButtonYellow";
             string mode = state ? _triState.getFB() : "^Disabled";
@@ -508,6 +510,13 @@ namespace SOLNOTEC.SDK.Device
                 CPLLCSDKUIX.uiPageEnd() +
                 CPLLCSDKUIX.uiFooter());
         }
+        /// <summary>
+        /// A paired lock's reported state (isOn: locked, the closed side) reaches the tile as feedback.
+        /// </summary>
+        private void followDevice()
+        {
+            if (_device is SOLNOTECLockDevice && _device.isDevice && _triState != null && _triState.Value != _device.isOn) _triState.setState(_device.isOn, true);
+        }
         public void updateUIInitialize()
         {
             onConsole?.Invoke(Device + "[" + _device.Name + "] handleUIInitialize " + _device.iconClose + ":" + _device.uiClose);
@@ -539,6 +548,7 @@ namespace SOLNOTEC.SDK.Device
                 {
                     updateUIInitialize();
                 }
+                followDevice();
 
                 onConsole?.Invoke(Device + "[" + _device.Name + "] onUpdate " + _device.uiCloseFeedback + ":" + _device.uiOpenFeedback);
                 using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())

@@ -13,3 +13,9 @@ namespace Crestron.DeviceDrivers.SDK.Extensions { internal class NamespaceMarker
 namespace SimplSharpNewtonsoft { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.SDK.Extension { internal class NamespaceMarker { } }
 namespace Crestron.DeviceDrivers.EntityModel.Implementations { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.EntityModel.Data { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Utilities { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Attributes { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Property { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Requests { internal class NamespaceMarker { } }
+namespace Crestron.DeviceDrivers.SDK.Sync { internal class NamespaceMarker { } }

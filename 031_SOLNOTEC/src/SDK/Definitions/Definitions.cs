@@ -55,3 +55,4 @@ namespace SOLNOTEC.SDK.Definitions.UI.Action { internal class NamespaceMarker { 
 namespace SOLNOTEC.Membership { internal class NamespaceMarker { } }
 namespace SOLNOTEC.BaseClass.Member { internal class NamespaceMarker { } }
 namespace SOLNOTEC.SDK.Platform { internal static class Member { } }
+namespace SOLNOTEC.Definitions { internal class NamespaceMarker { } }
