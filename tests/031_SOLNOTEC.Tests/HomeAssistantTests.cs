@@ -173,6 +173,17 @@ public class HomeAssistantTests : IDisposable
         host.Dispose();
     }
     [Fact]
+    public void ThePairedFanTileSetsTheSpeedInSteps()
+    {
+        var host = start();
+        var tile = host.Sub("fan.ceiling");
+        tile.Do("enabled");
+        tile.Do("sl020", new Dictionary<string, string> { ["Fan Speed"] = "2" });
+        Assert.Equal(66, (int)_ha.State("fan.ceiling")["attributes"]["percentage"]);
+        host.Dispose();
+    }
+
+    [Fact]
     public void ThePersonTileFollowsThePerson()
     {
         _ha.SetState("person.alex", "not_home");

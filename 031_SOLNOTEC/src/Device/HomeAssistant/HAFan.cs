@@ -80,6 +80,13 @@ namespace SOLNOTEC.Device.HomeAssistant
         {
             HandleSpeedUsing(speed);
         }
+        /// <summary>
+        /// The tile's speed slider (0..speedSteps) hands its step here, as a long.
+        /// </summary>
+        public override void setFanSpeed(long speed)
+        {
+            HandleSpeedUsing(speed);
+        }
         public override void setFanWhoosh(bool state)
         {
             HandleSpeedUsingWhoosh(state);
