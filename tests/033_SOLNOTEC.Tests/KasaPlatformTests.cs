@@ -148,7 +148,7 @@ public class KasaCloudTests : IDisposable
     public void Cloud_login_lists_the_devices_and_the_entities_drive_them_through_passthrough()
     {
         var host = start(KasaCloud.Password);
-        Assert.Equal(new[] { "8006B1", "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "8006A100", "8006A101", "8006A102", "8006B1", "8006C1", "8006D1", "8006E1", "8006F1" }, host.Children.Keys.OrderBy(k => k));
         Assert.IsType<CPLLCSDKOutlet>(host.Children["8006B1"].Entity);
         Assert.IsType<CPLLCSDKLight>(host.Children["8006C1"].Entity);
         host.Children["8006C1"].Do("TurnOff");
