@@ -154,11 +154,25 @@ public class BondBridgePlatformTests : System.IDisposable
     {
         start();
         select("fp000001");
-        device.Do("bu020");
+        device.Do("bu031");
         Assert.True(received("fp000001 TurnOn"));
         Assert.True(stateIs("fp000001", "power", 1));
-        device.Do("bu021");
+        device.Do("bu032");
         Assert.True(received("fp000001 TurnOff"));
+    }
+
+    [Fact]
+    public void TheFireplaceSetsItsFlameAndItsFan()
+    {
+        start();
+        select("fp000001");
+        device.Do("sl035", new Dictionary<string, string> { { "Flame Height", "30" } });
+        device.Do("bu040");
+        device.Do("sl045", new Dictionary<string, string> { { "Fan Speed", "70" } });
+        Assert.True(received("fp000001 SetFlame {\"argument\":30}"));
+        Assert.True(received("fp000001 TurnFpFanOn"));
+        Assert.True(stateIs("fp000001", "fpfan_speed", 70));
+        Assert.Equal("30", device.Prop("sl035N"));
     }
 
     [Fact]

@@ -110,6 +110,11 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"TurnOff");
         }
 
+        // The fireplace adapter switches the fireplace with these.
+        public override void setFirePlaceOn() { setClose(); }
+
+        public override void setFirePlaceOff() { setOpen(); }
+
         public void setToggle()
         {
             if (onConsole != null) onConsole(@"FirePlace.setToggle: " + this.Device.ID);

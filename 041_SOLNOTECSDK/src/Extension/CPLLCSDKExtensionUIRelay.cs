@@ -8,7 +8,7 @@ namespace SOLNOTEC.SDK.Extension
     /// <summary>
     /// Relay Toggle Class
     /// </summary>
-    public class CPLLCSDKExtensionUIRelay : CPLLCSDKExtensionUIBase
+    public partial class CPLLCSDKExtensionUIRelay : CPLLCSDKExtensionUIBase
     {
         private const string UIX = "CPLLCSDKXUIRelay";
         

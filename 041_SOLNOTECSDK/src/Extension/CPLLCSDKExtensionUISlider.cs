@@ -7,7 +7,7 @@ namespace SOLNOTEC.SDK.Extension
     /// Wraps one numeric slider of a tile; T is expected to be long or double, since range setup
     /// and restore only handle those two types.
     /// </summary>
-    public class CPLLCSDKExtensionUISlider<T>
+    public partial class CPLLCSDKExtensionUISlider<T>
     {
         public Action<string> onConsole;
         public Action<string, Exception> onException;

@@ -13,7 +13,7 @@ namespace SOLNOTEC.SDK.Extension
 	/// Tile that switches a relay on and off, with an optional auto-off countdown and device
 	/// feedback, optionally shown as a list button.
 	/// </summary>
-	public class CPLLCSDKExtensionUIToggle : CPLLCSDKExtensionUIBase
+	public partial class CPLLCSDKExtensionUIToggle : CPLLCSDKExtensionUIBase
 	{
         public System.Action<string, string> onStateChanged;
         public System.Action onButtonPressed;
@@ -267,7 +267,7 @@ namespace SOLNOTEC.SDK.Extension
             _autoOff?.retrieveAttributes();
 
             Button.Value.icon = _relay?.getIcon();
-            Button?.initializeUI();
+            if (_isList) Button?.initializeUI();
 
             // Children are renamed to the configured button text, so their log and UI names follow
             // the user's description.
@@ -338,7 +338,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{UIX}[{_relayType}] onStateChanged");
             using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                Button?.initializeUI(getButtonText(s), i);
+                if (_isList) Button?.initializeUI(getButtonText(s), i);
                 _relay.updateUI();
 
                 _autoOff?.updateUI(_useAuto, !_relay.Value);
@@ -348,6 +348,8 @@ namespace SOLNOTEC.SDK.Extension
             // Set after every state change so that the next "on" feedback is treated as resulting
             // from a local press and does not restart the timer.
             _lastPressed = true;
+            Value = _relay.Value;
+            onStateChanged?.Invoke(i, s);
         }
     }
 }

@@ -6,13 +6,13 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 namespace SOLNOTEC.SDK.Platform
 {
     /// <summary>
-    /// Wraps a paired fireplace, as CPLLCSDKPairedOutlet wraps a relay: its tile switches the fireplace on and off
-    /// (041's relay adapter; the fireplace is a relay device).
+    /// Wraps a paired fireplace in the fireplace adapter: its tile switches the fireplace on and off and holds its
+    /// flame height, fan and fan speed controls (and its lights' where the device has them).
     /// </summary>
     public class CPLLCSDKPairedFirePlace : CPLLCSDKPlatformExtension
     {
         private SOLNOTECFirePlaceDevice fd;
-        private CPLLCSDKDeviceRelay device;
+        private CPLLCSDKDeviceFirePlace device;
 
         public CPLLCSDKPairedFirePlace(CPLLCSDKPlatform owner, SOLNOTECFirePlaceDevice device, bool testing = false) : base(owner, device.ID)
         {
@@ -53,10 +53,12 @@ namespace SOLNOTEC.SDK.Platform
             fd.hasActions = true;
             fd.hasEvents = true;
 
-            this.device = new CPLLCSDKDeviceRelay(this.Base, fd);
+            this.device = new CPLLCSDKDeviceFirePlace(this.Base, fd);
             this.device.establishAttributes(ApplyConfigurationItems);
             this.device.establishProperties();
             establishEventsEnableDisable("SDK_DEVICE");
+            // The adapter sets up its PIN block as it links, before its events are made.
+            establishEventsPinUnlockedLocked();
         }
 
         public override string ToString()
@@ -111,9 +113,10 @@ namespace SOLNOTEC.SDK.Platform
             device.updateUIInitialize();
         }
 
+        // A pushed state sets every control from the device, then the UI.
         public override void onUpdate()
         {
-            device.updateUI();
+            device.update();
         }
     }
 }

@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Device
 
                 _screen = new CPLLCSDKExtensionUIScreen(_owner, _device, 10);
 
-                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, _device, 20);
+                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, "Pin", 20);
 
                 // The main power toggle reuses the close and open buttons as its on and off
                 // states.
@@ -273,7 +273,7 @@ namespace SOLNOTEC.SDK.Device
                         _fanToggle.onConsole += onConsole;
                     }
                     _fanToggle.onException += onException;
-                    _fanToggle.onStateChanged += () =>
+                    _fanToggle.onStateChanged += (i, s) =>
                     {
                         onConsole?.Invoke($"{Device}[{_device.Name}]  fanSpeed onStateChanged:[{_fanToggle.Value}] {_device.isDevice}");
                         if ( _device.isDevice)
@@ -481,7 +481,7 @@ namespace SOLNOTEC.SDK.Device
             {
 
                 onConsole?.Invoke($"{Device}[{_device.Name}] establishAttributes {_owner.isTesting} [{_device.Model}]:[{_device.ID}]  {_owner}");
-                _owner.beginExtension();
+                _owner.Base.beginExtension(true, false);
 
                 _screen?.establishAttributes();
                 _pinCode?.establishAttributes();

@@ -1,0 +1,34 @@
+using SOLNOTEC.BaseClass;
+
+namespace SOLNOTEC.SDK.Extension
+{
+    /// <summary>
+    /// What a device's main toggle calls (036's fireplace adapter): the device-taking form, named by the device's
+    /// cover type, the state set from the device without a press, the relay's label and feedback, and a UI reset.
+    /// </summary>
+    public partial class CPLLCSDKExtensionUIToggle
+    {
+        public CPLLCSDKExtensionUIToggle(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, int id, bool isList = false)
+            : this(owner, device.coverType, on, off, id, isList) { }
+
+        public string getLabel() { return _relay.getLabel(); }
+
+        public string getFB() { return _relay.getFB(); }
+
+        /// <summary>
+        /// Sets and saves the state (from the device) without triggering the relay; turning off ends any countdown.
+        /// </summary>
+        public void setValue(bool state)
+        {
+            onConsole?.Invoke($"{UIX}[{_relayType}] setValue {state}");
+            _relay?.setValue(state);
+            Value = state;
+            if (!state) _autoOff?.cancelTimer();
+        }
+
+        public void resetUi()
+        {
+            onStateChanged?.Invoke(_relay?.getIcon(), _relay?.getFB());
+        }
+    }
+}
