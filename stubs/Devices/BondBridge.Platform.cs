@@ -62,8 +62,9 @@ namespace Devices
             {
                 Name = "Hearth", Type = "FP",
                 Actions = new List<string> { "TurnOn", "TurnOff", "TogglePower", "SetFlame", "IncreaseFlame", "DecreaseFlame", "TurnFpFanOn",
-                    "TurnFpFanOff", "SetFpFan" },
-                State = new Dictionary<string, int> { ["power"] = 0, ["flame"] = 50, ["fpfan_power"] = 0, ["fpfan_speed"] = 50 }
+                    "TurnFpFanOff", "SetFpFan", "TurnLightOn", "TurnLightOff", "SetBrightness" },
+                State = new Dictionary<string, int> { ["power"] = 0, ["flame"] = 50, ["fpfan_power"] = 0, ["fpfan_speed"] = 50, ["light"] = 0,
+                    ["brightness"] = 100 }
             },
             ["ms000001"] = new Device
             {

@@ -162,13 +162,15 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
-    public void TheFireplaceSetsItsFlameAndItsFan()
+    public void TheFireplaceSetsItsFlameItsFanAndItsLight()
     {
         start();
         select("fp000001");
         device.Do("sl035", new Dictionary<string, string> { { "Flame Height", "30" } });
         device.Do("bu040");
         device.Do("sl045", new Dictionary<string, string> { { "Fan Speed", "70" } });
+        device.Do("setTs070N", new Dictionary<string, string> { { "value", "40" } });
+        Assert.True(received("fp000001 SetBrightness {\"argument\":40}"));
         Assert.True(received("fp000001 SetFlame {\"argument\":30}"));
         Assert.True(received("fp000001 TurnFpFanOn"));
         Assert.True(stateIs("fp000001", "fpfan_speed", 70));

@@ -55,6 +55,13 @@ namespace SOLNOTEC.Devices
             if (properties.max_flame != null) flameMax = (int)properties.max_flame;
             if (properties.max_fpfan_speed != null) fanMax = (int)properties.max_fpfan_speed;
             __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            // The tile's light controls, for the light features the fireplace has.
+            hasLight = light(BondBridgeLightFeature.light) != null;
+            hasLightLevel = hasLight && light(BondBridgeLightFeature.light).isDimmable;
+            hasUpLight = light(BondBridgeLightFeature.upLight) != null;
+            hasUpLightLevel = hasUpLight && light(BondBridgeLightFeature.upLight).isDimmable;
+            hasDownLight = light(BondBridgeLightFeature.downLight) != null;
+            hasDownLightLevel = hasDownLight && light(BondBridgeLightFeature.downLight).isDimmable;
             Owner.readState(this);
             isInitialized = true;
             return true;
@@ -90,6 +97,8 @@ namespace SOLNOTEC.Devices
             // Light fields are forwarded to every feature light; null fields are skipped per
             // light.
             BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+            var main = light(BondBridgeLightFeature.light);
+            if (main != null) { lightIsOn = main.isOn; lightBrightness = (int)(main.Isdk * 100); }
         }
 
         #region ICPLLCDevice
@@ -193,6 +202,35 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"SetFpFan", value);
         }
 
+
+        // The fireplace adapter's light controls drive the fireplace's light features.
+        private BondBridgeFeatureLight light(BondBridgeLightFeature feature) { return Lights.Find(l => l.Feature == feature); }
+
+        private void setLight(BondBridgeLightFeature feature, bool on)
+        {
+            var l = light(feature);
+            if (l == null) return;
+            if (on) l.setOn();
+            else l.setOff();
+        }
+
+        private void setLight(BondBridgeLightFeature feature, long level)
+        {
+            var l = light(feature);
+            if (l == null) return;
+            l.Isdk = level / 100.0;
+            l.setI();
+        }
+
+        public override void setLightOn() { setLight(BondBridgeLightFeature.light, true); }
+        public override void setLightOff() { setLight(BondBridgeLightFeature.light, false); }
+        public override void setLightLevel(long level) { setLight(BondBridgeLightFeature.light, level); }
+        public override void setLightUpOn() { setLight(BondBridgeLightFeature.upLight, true); }
+        public override void setLightUpOff() { setLight(BondBridgeLightFeature.upLight, false); }
+        public override void setLightUpLevel(long level) { setLight(BondBridgeLightFeature.upLight, level); }
+        public override void setLightDownOn() { setLight(BondBridgeLightFeature.downLight, true); }
+        public override void setLightDownOff() { setLight(BondBridgeLightFeature.downLight, false); }
+        public override void setLightDownLevel(long level) { setLight(BondBridgeLightFeature.downLight, level); }
         #endregion
     }
 }

@@ -572,12 +572,12 @@ namespace SOLNOTEC.SDK.Device
                 _flameHeight?.establishActions();
                 _fanToggle?.establishActions();
                 _fanSlider?.establishActions();
-                _toggleLight?.establishActions();
-                _switchLight?.establishActions();
-                _toggleLightUp?.establishActions();
-                _switchLightUp?.establishActions();
-                _toggleLightDown?.establishActions();
-                _switchLightDown?.establishActions();
+                _toggleLight?.establishActions(true);
+                _switchLight?.establishActions(true);
+                _toggleLightUp?.establishActions(true);
+                _switchLightUp?.establishActions(true);
+                _toggleLightDown?.establishActions(true);
+                _switchLightDown?.establishActions(true);
 
                 // The main light's actions are registered a second time here.
                 _toggleLight?.establishActions();
