@@ -11,6 +11,7 @@ namespace SOLNOTEC.BaseClass
         public SOLNOTECScale positionScale { get; set; } = new SOLNOTECScale();
         public bool hasPosition { get; set; }
         public bool hasTilt { get; set; }
+        public bool hasFavorite { get; set; }
         public double tilt { get; set; }
         public SOLNOTECCoverCat Category { get; set; }
 

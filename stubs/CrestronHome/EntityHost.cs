@@ -148,11 +148,17 @@ namespace CrestronHome
             return Errors.Count == 0;
         }
 
+        // A driver may save from its own threads (a device's pushed state) while the host saves: one write at a time.
+        readonly object _saving = new object();
+
         void save()
         {
-            Directory.CreateDirectory(ABasicDriver.SettingsDirectory);
-            File.WriteAllLines(file, Items.Where(i => i.Persistent && i.CurrentValue != null)
-                .Select(i => i.Id + "=" + i.CurrentValue.Replace("\r", " ").Replace("\n", " ")));
+            lock (_saving)
+            {
+                Directory.CreateDirectory(ABasicDriver.SettingsDirectory);
+                File.WriteAllLines(file, Items.Where(i => i.Persistent && i.CurrentValue != null)
+                    .Select(i => i.Id + "=" + i.CurrentValue.Replace("\r", " ").Replace("\n", " ")));
+            }
         }
 
         /// <summary>Every property's current value, as its entity hands it out now.</summary>

@@ -69,8 +69,8 @@ namespace Devices
             ["ms000001"] = new Device
             {
                 Name = "Blind", Type = "MS",
-                Actions = new List<string> { "Open", "Close", "Hold", "ToggleOpen", "Preset", "SetPosition" },
-                State = new Dictionary<string, int> { ["open"] = 0, ["position"] = 100 }
+                Actions = new List<string> { "Open", "Close", "Hold", "ToggleOpen", "Preset", "SetPosition", "SetTiltPosition" },
+                State = new Dictionary<string, int> { ["open"] = 0, ["position"] = 100, ["tilt_position"] = 0 }
             },
             ["cf000002"] = new Device
             {
@@ -86,7 +86,8 @@ namespace Devices
             ["cf000001"] = new Dictionary<string, int> { ["max_speed"] = 6 },
             ["cf000002"] = new Dictionary<string, int> { ["max_speed"] = 3 },
             ["lt000001"] = new Dictionary<string, int> { ["min_color_temp"] = 2000, ["max_color_temp"] = 6500 },
-            ["fp000001"] = new Dictionary<string, int> { ["max_flame"] = 100, ["max_fpfan_speed"] = 100 }
+            ["fp000001"] = new Dictionary<string, int> { ["max_flame"] = 100, ["max_fpfan_speed"] = 100 },
+            ["ms000001"] = new Dictionary<string, int> { ["min_tilt"] = 0, ["max_tilt"] = 90 }
         };
 
         public Dictionary<string, Group> Groups { get; } = new Dictionary<string, Group>
@@ -180,6 +181,7 @@ namespace Devices
                 case "ToggleOpen": state["open"] = 1 - state["open"]; break;
                 case "Preset": state["open"] = 1; state["position"] = 50; break;
                 case "SetPosition": state["position"] = value; state["open"] = value < 100 ? 1 : 0; break;
+                case "SetTiltPosition": state["tilt_position"] = value; break;
             }
         }
 

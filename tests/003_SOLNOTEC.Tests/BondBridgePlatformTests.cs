@@ -142,7 +142,7 @@ public class BondBridgePlatformTests : System.IDisposable
         device.Do("sl020", new Dictionary<string, string> { { "Fan Speed", "4" } });
         device.Do("swacWhooshOn");
         Assert.True(received("cf000001 BreezeOn"));
-        Assert.Contains(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
+        Assert.True(received("cf000001 TurnOn"));
         Assert.True(stateIs("cf000001", "power", 1));
         Assert.True(stateIs("cf000001", "speed", 4));
         Assert.True(stateIs("cf000001", "breeze_mode", 1));
@@ -200,6 +200,31 @@ public class BondBridgePlatformTests : System.IDisposable
         Assert.True(received("ms000001 Close"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Open"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Hold"));
+    }
+
+    [Fact]
+    public void TheShadeMovesToAPositionTiltsAndGoesToItsFavourite()
+    {
+        start();
+        select("ms000001");
+        device.Do("setSl050N", new Dictionary<string, string> { { "value", "25" } });
+        device.Do("setSl055N", new Dictionary<string, string> { { "value", "50" } });
+        device.Do("bu060");
+        Assert.True(received("ms000001 SetPosition {\"argument\":75}"));
+        Assert.True(received("ms000001 SetTiltPosition {\"argument\":45}"));
+        Assert.True(received("ms000001 Preset"));
+    }
+
+    [Fact]
+    public void AShadesPushedStateReachesItsTile()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("ms000001");
+        remote("ms000001", "Preset");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("mainStatus") == "OPENED" && device.Prop("sl050N") == "50"),
+            device.Prop("mainStatus") + " " + device.Prop("sl050N"));
     }
 
     [Fact]

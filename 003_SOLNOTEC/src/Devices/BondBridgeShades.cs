@@ -82,7 +82,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($" -BondBridgeShades[{Device.ID}].Link");
             var properties = Owner.getProperties(this);
             hasStop = Device.has("Hold");
-            hasPreset = Device.has("Preset");
+            hasFavorite = hasPreset = Device.has("Preset");
             hasPosition = Device.has("SetPosition");
             hasTilt = Device.has("SetTiltPosition");
             hasOpenTilt = Device.has("TiltOpen");

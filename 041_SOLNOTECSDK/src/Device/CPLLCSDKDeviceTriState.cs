@@ -14,7 +14,7 @@ namespace SOLNOTEC.SDK.Device
     /// Wraps one open/close/stop device and wires its sub-extensions (enable/disable, PIN,
     /// tri-state, feedback, auto-close) to the owner's properties, actions and events.
     /// </summary>
-    public class CPLLCSDKDeviceTriState : ICPLLCDevice, ICPLLCDeviceExtension, IDisposable
+    public partial class CPLLCSDKDeviceTriState : ICPLLCDevice, ICPLLCDeviceExtension, IDisposable
     {
         internal SOLNOTECTriStateDevice _device { get; set; }
         internal ICPLLCOwner _owner { get; set; }
@@ -59,6 +59,7 @@ namespace SOLNOTEC.SDK.Device
                 _triState = new CPLLCSDKExtensionUITriState(_owner, _device.coverType, oci, oii, sti, 20);
                 _feedBack = new CPLLCSDKExtensionUIFeedback(_owner, _device.coverType, oci, oii, 30);
                 _autoOff = new CPLLCSDKExtensionUIAutoClose(_owner, _device.coverType, oci, oii, 40, false);
+                createPosition();
             }
             catch (Exception e)
             {
@@ -292,6 +293,7 @@ namespace SOLNOTEC.SDK.Device
                     onConsole?.Invoke(Device + "[" + _device.Name + "]  autoClose onValueChanged");
                     _pinCode?.timerExtend();
                 };
+                linkPosition();
             }
             catch (Exception e)
             {
@@ -355,6 +357,7 @@ namespace SOLNOTEC.SDK.Device
                 // 600 is the value handed to the auto-close extension when its properties are set
                 // up.
                 _autoOff?.establishProperties(600);
+                establishPropertiesPosition();
             }
             catch (Exception e)
             {
@@ -376,6 +379,7 @@ namespace SOLNOTEC.SDK.Device
             _triState?.establishActions();
             _feedBack?.establishActions();
             _autoOff?.establishActions();
+            establishActionsPosition();
 
             SOLNOTECAction.UI(_owner.Entity, _owner.Actions, "toggle").onExecuted += (id, p) =>
             {
@@ -493,6 +497,7 @@ namespace SOLNOTEC.SDK.Device
                 _pinCode?.createUI() +
                 CPLLCSDKUIX.uiControlGroupBegin("controls", 12) +
                 _triState?.createUi(15) +
+                createUIPosition() +
                 _autoOff?.createUI(12, false) +
                 CPLLCSDKUIX.uiControlGroupEnd(12) +
                 CPLLCSDKUIX.uiPageEnd() +
@@ -519,6 +524,7 @@ namespace SOLNOTEC.SDK.Device
                 _triState?.initializeUI();
                 _pinCode?.initializeUI();
                 _autoOff?.initializeUI();
+                initializeUIPosition();
             }
             // Set after the batch so updateUI does not run initialization again.
             _owner.isInitialized = true;

@@ -16,7 +16,8 @@ namespace SOLNOTEC.SDK.Extension
         public string getFB() { return _relay.getFB(); }
 
         /// <summary>
-        /// Sets and saves the state (from the device) without triggering the relay; turning off ends any countdown.
+        /// Sets and saves the state (from the device) without triggering the relay; turning off ends any countdown. A
+        /// device's main toggle (not a list's) shows it on the tile.
         /// </summary>
         public void setValue(bool state)
         {
@@ -24,6 +25,13 @@ namespace SOLNOTEC.SDK.Extension
             _relay?.setValue(state);
             Value = state;
             if (!state) _autoOff?.cancelTimer();
+            if (_isList) return;
+            using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
+            {
+                ((SOLNOTECProperty<string>)_owner.Properties["mainIcon"]).Value = _relay.getIcon();
+                ((SOLNOTECProperty<string>)_owner.Properties["mainStatus"]).Value = _relay.getFB();
+                ((SOLNOTECProperty<string>)_owner.Properties["pinCode"]).Value = _relay.getFB();
+            }
         }
 
         public void resetUi()

@@ -103,9 +103,10 @@ namespace SOLNOTEC.SDK.Platform
             return handleApplyConfigurationItemsReturn();
         }
 
+        // A pushed state sets every control from the device, then the UI.
         public override void Update()
         {
-            device.updateUI();
+            device.update();
         }
 
         public override void onInitialize()
@@ -113,10 +114,9 @@ namespace SOLNOTEC.SDK.Platform
             device.updateUIInitialize();
         }
 
-        // A pushed state sets every control from the device, then the UI.
         public override void onUpdate()
         {
-            device.update();
+            device.updateUI();
         }
     }
 }

@@ -125,9 +125,10 @@ namespace SOLNOTEC.SDK.Platform
             return handleApplyConfigurationItemsReturn();
         }
 
+        // A pushed state sets the tile's open/closed, position and tilt from the device, then the UI.
         public override void Update()
         {
-            device.updateUI();
+            device.update();
         }
 
         public override void onInitialize()
