@@ -178,6 +178,20 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void AFireplacesPushedStateReachesItsTileAndGoesNoFurther()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("fp000001");
+        remote("fp000001", "SetFlame", "{\"argument\":80}");
+        remote("fp000001", "TurnOn");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("sl035N") == "80" && device.Prop("mainStatus") == "On"));
+        System.Threading.Thread.Sleep(300);
+        Assert.True(2 == bridge.Received.Count(r => r.StartsWith("fp000001")), string.Join("|", bridge.Received));
+    }
+
+    [Fact]
     public void TheLightDimsAndTurnsOff()
     {
         start();

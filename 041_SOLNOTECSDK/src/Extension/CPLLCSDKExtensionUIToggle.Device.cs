@@ -4,7 +4,8 @@ namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
     /// What a device's main toggle calls (036's fireplace adapter): the device-taking form, named by the device's
-    /// cover type, the state set from the device without a press, the relay's label and feedback, and a UI reset.
+    /// cover type, the state set from the device without a press, the relay's label and feedback, and a UI reset
+    /// (neither of the last raises onStateChanged, which the adapter answers with a command to the device).
     /// </summary>
     public partial class CPLLCSDKExtensionUIToggle
     {
@@ -16,8 +17,7 @@ namespace SOLNOTEC.SDK.Extension
         public string getFB() { return _relay.getFB(); }
 
         /// <summary>
-        /// Sets and saves the state (from the device) without triggering the relay; turning off ends any countdown. A
-        /// device's main toggle (not a list's) shows it on the tile.
+        /// Sets and saves the state (from the device) without triggering the relay; turning off ends any countdown.
         /// </summary>
         public void setValue(bool state)
         {
@@ -25,6 +25,14 @@ namespace SOLNOTEC.SDK.Extension
             _relay?.setValue(state);
             Value = state;
             if (!state) _autoOff?.cancelTimer();
+            resetUi();
+        }
+
+        /// <summary>
+        /// Shows the state again on the tile (a device's main toggle), as its state changes show it, without a press.
+        /// </summary>
+        public void resetUi()
+        {
             if (_isList) return;
             using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
@@ -32,11 +40,6 @@ namespace SOLNOTEC.SDK.Extension
                 ((SOLNOTECProperty<string>)_owner.Properties["mainStatus"]).Value = _relay.getFB();
                 ((SOLNOTECProperty<string>)_owner.Properties["pinCode"]).Value = _relay.getFB();
             }
-        }
-
-        public void resetUi()
-        {
-            onStateChanged?.Invoke(_relay?.getIcon(), _relay?.getFB());
         }
     }
 }

@@ -114,9 +114,10 @@ namespace SOLNOTEC.SDK.Extension
             else if (t is double) Value = (T)Convert.ChangeType(_owner.nd.getDouble(ioSliderSave), typeof(T));
         }
 
+        // A level from the device: shown and saved, not sent back to it.
         public void setValue(T value)
         {
-            handleSliderValue(value);
+            handleSliderValue(value, false);
         }
         
         public void establishProperties(T min, T max, T step)

@@ -145,7 +145,7 @@ namespace SOLNOTEC.SDK.Extension
 
         /// <summary>
         /// Changes nothing when the owner is unlicensed or disabled, including the stored value and
-        /// the callback. triggerEvent is not read here, so setValue still raises onStateChanged.
+        /// the callback. setValue (a state from the device) passes triggerEvent false and raises no onStateChanged.
         /// </summary>
         private void handleStateChanged(bool state, bool triggerEvent = true)
         {
@@ -166,7 +166,7 @@ namespace SOLNOTEC.SDK.Extension
                 CPLLCIO.SaveValue(_owner.Base.ConfigurationController, ioSwitchSave,
                         string.Format("{0}", Value));
 
-                onStateChanged?.Invoke(Value);
+                if (triggerEvent) onStateChanged?.Invoke(Value);
             }
         }
 
