@@ -150,6 +150,19 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void TheFanReversesSetsItsBreezeSpeedAndItsLight()
+    {
+        start();
+        select("cf000001");
+        device.Do("tw045On");
+        device.Do("setSl030N", new Dictionary<string, string> { { "value", "30" } });
+        device.Do("setTs070N", new Dictionary<string, string> { { "value", "60" } });
+        Assert.True(received("cf000001 SetDirection {\"argument\":-1}"));
+        Assert.True(received("cf000001 SetBreeze {\"argument\":[1,30,50]}"));
+        Assert.True(received("cf000001 SetBrightness {\"argument\":60}"));
+    }
+
+    [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();

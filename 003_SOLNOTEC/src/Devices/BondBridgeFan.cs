@@ -61,8 +61,18 @@ namespace SOLNOTEC.Devices
             hasBreezeSet = Device.has(@"SetBreeze");
             hasBreeze = hasBreezeOn || hasBreezeOff;
             hasBreezeSpeed = hasBreezeSet;
+            // The breeze's mean speed, as the bridge takes it (0 - 100).
+            breezeMax = 100;
+            breezeStep = 1;
             if (properties.max_speed != null) speedMax = (int)properties.max_speed;
             __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            // The tile's light controls, for the light features the fan has.
+            hasLight = light(BondBridgeLightFeature.light) != null;
+            hasLightLevel = hasLight && light(BondBridgeLightFeature.light).isDimmable;
+            hasUpLight = light(BondBridgeLightFeature.upLight) != null;
+            hasUpLightLevel = hasUpLight && light(BondBridgeLightFeature.upLight).isDimmable;
+            hasDownLight = light(BondBridgeLightFeature.downLight) != null;
+            hasDownLightLevel = hasDownLight && light(BondBridgeLightFeature.downLight).isDimmable;
             Owner.readState(this);
             isInitialized = true;
             return true;
@@ -106,6 +116,8 @@ namespace SOLNOTEC.Devices
             // Light fields are passed on even when all are null, since each feature light skips
             // null inputs.
             BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+            var main = light(BondBridgeLightFeature.light);
+            if (main != null) { lightIsOn = main.isOn; lightBrightness = (int)(main.Isdk * 100); }
         }
 
         /// <summary>
@@ -202,6 +214,23 @@ namespace SOLNOTEC.Devices
             // becomes 50.
             Owner.__Issue__(this, @"SetBreeze", new int[] { 1, (int)value, (int)this.breezeVariance });
         }
+
+        // The fan adapter's light controls drive the fan's light features.
+        private BondBridgeFeatureLight light(BondBridgeLightFeature feature) { return BondBridgeFeatureLight.find(Lights, feature); }
+
+        private void setLight(BondBridgeLightFeature feature, bool on) { BondBridgeFeatureLight.set(Lights, feature, on); }
+
+        private void setLight(BondBridgeLightFeature feature, long level) { BondBridgeFeatureLight.set(Lights, feature, level); }
+
+        public override void setLightOn() { setLight(BondBridgeLightFeature.light, true); }
+        public override void setLightOff() { setLight(BondBridgeLightFeature.light, false); }
+        public override void setLightLevel(long level) { setLight(BondBridgeLightFeature.light, level); }
+        public override void setLightUpOn() { setLight(BondBridgeLightFeature.upLight, true); }
+        public override void setLightUpOff() { setLight(BondBridgeLightFeature.upLight, false); }
+        public override void setLightUpLevel(long level) { setLight(BondBridgeLightFeature.upLight, level); }
+        public override void setLightDownOn() { setLight(BondBridgeLightFeature.downLight, true); }
+        public override void setLightDownOff() { setLight(BondBridgeLightFeature.downLight, false); }
+        public override void setLightDownLevel(long level) { setLight(BondBridgeLightFeature.downLight, level); }
         #endregion
     }
 }

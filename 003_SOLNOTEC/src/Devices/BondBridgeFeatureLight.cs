@@ -125,6 +125,31 @@ namespace SOLNOTEC.Devices
                 zFeat.__SetLight__(bulb, power, up, down, upP, downP);
         }
 
+        /// <summary>
+        /// The light feature a fan's or fireplace's tile control stands for (null where it has none), and that control
+        /// switching or dimming it (0 - 100).
+        /// </summary>
+        internal static BondBridgeFeatureLight find(List<BondBridgeFeatureLight> lights, BondBridgeLightFeature feature)
+        {
+            return lights.Find(l => l.Feature == feature);
+        }
+
+        internal static void set(List<BondBridgeFeatureLight> lights, BondBridgeLightFeature feature, bool on)
+        {
+            var light = find(lights, feature);
+            if (light == null) return;
+            if (on) light.setOn();
+            else light.setOff();
+        }
+
+        internal static void set(List<BondBridgeFeatureLight> lights, BondBridgeLightFeature feature, long level)
+        {
+            var light = find(lights, feature);
+            if (light == null) return;
+            light.Isdk = level / 100.0;
+            light.setI();
+        }
+
         public override string ToString() { return @"Light:" + this.isOn + @"@" + this.Isdk; }
 
         #region ICPLLCDevice

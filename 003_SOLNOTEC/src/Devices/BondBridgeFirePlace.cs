@@ -204,23 +204,11 @@ namespace SOLNOTEC.Devices
 
 
         // The fireplace adapter's light controls drive the fireplace's light features.
-        private BondBridgeFeatureLight light(BondBridgeLightFeature feature) { return Lights.Find(l => l.Feature == feature); }
+        private BondBridgeFeatureLight light(BondBridgeLightFeature feature) { return BondBridgeFeatureLight.find(Lights, feature); }
 
-        private void setLight(BondBridgeLightFeature feature, bool on)
-        {
-            var l = light(feature);
-            if (l == null) return;
-            if (on) l.setOn();
-            else l.setOff();
-        }
+        private void setLight(BondBridgeLightFeature feature, bool on) { BondBridgeFeatureLight.set(Lights, feature, on); }
 
-        private void setLight(BondBridgeLightFeature feature, long level)
-        {
-            var l = light(feature);
-            if (l == null) return;
-            l.Isdk = level / 100.0;
-            l.setI();
-        }
+        private void setLight(BondBridgeLightFeature feature, long level) { BondBridgeFeatureLight.set(Lights, feature, level); }
 
         public override void setLightOn() { setLight(BondBridgeLightFeature.light, true); }
         public override void setLightOff() { setLight(BondBridgeLightFeature.light, false); }

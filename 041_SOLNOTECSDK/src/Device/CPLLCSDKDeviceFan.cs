@@ -6,7 +6,7 @@ namespace SOLNOTEC.SDK.Device
     /// Presents a fan as a tile: an on/off relay, a breeze switch and speed sliders, all driven
     /// through the owner's queue, prompts, properties and events.
     /// </summary>
-    public class CPLLCSDKDeviceFan : ICPLLCDevice, ICPLLCDeviceExtension
+    public partial class CPLLCSDKDeviceFan : ICPLLCDevice, ICPLLCDeviceExtension
     {
         private const string Device = "CPLLCSDKDeviceFan";
         public Action<string> onConsole;
@@ -42,6 +42,7 @@ namespace SOLNOTEC.SDK.Device
                 // A slider's new value reaches the fan through these.
                 this._fanSpeed.onSliderChanged += (v) => processFanSpeed(v);
                 this._breezeSpeed.onSliderChanged += (v) => processBreezeSpeed(v);
+                createControls();
             }
             catch (Exception e)
             {
@@ -93,6 +94,7 @@ namespace SOLNOTEC.SDK.Device
                 }
 
                 // The fan has no enable/disable block: like a relay without one, it is enabled.
+                linkControls();
                 this._owner.isEnabled = true;
                 // Initialize runs before the first update so the titles and icons are present
                 // before the status properties are written.
@@ -124,6 +126,7 @@ namespace SOLNOTEC.SDK.Device
                 this._owner.beginExtension();
                 this._owner.nd.addStep("SOLNOTEC");
                 this._owner.standardPromptsExtension();
+                establishAttributesControls();
                 this.addAttributes?.Invoke();
                 // endExtension receives the configuration apply callback, so it runs only after
                 // the standard prompts and any added attributes are queued.
@@ -147,6 +150,7 @@ namespace SOLNOTEC.SDK.Device
                 // The slider range comes from the device's min, max and step, so those must be set
                 // before properties are established.
                 _fanSpeed.establishProperties(_device.min, _device.max, _device.step);
+                establishPropertiesControls();
             }
             catch (Exception e)
             {
@@ -165,6 +169,7 @@ namespace SOLNOTEC.SDK.Device
                 this._owner.establishActionsFeedback();
                 this._breeze.establishSwitchActions();
                 this._fanSpeed.establishActions(true);
+                establishActionsControls();
                 // Auto-close actions are set up last, after the on/off, feedback, breeze and speed
                 // actions.
                 this._owner.establishActionsAutoClose(true);
@@ -327,6 +332,7 @@ namespace SOLNOTEC.SDK.Device
                 // The breeze switch's properties exist only for a fan with breeze.
                 if (this._device.hasBreeze) this._breeze.initializeUI();
                 this._fanSpeed.initializeUI("Fan Speed");
+                initializeControls();
                 if (this._device.hasAuto)
                 {
                     ((SOLNOTECProperty<string>)this._owner.Properties["units"]).Value = this._device.isMinutes ? "^Minutes" : "^Seconds";
@@ -370,6 +376,7 @@ namespace SOLNOTEC.SDK.Device
                     // The speed slider is shown only when the device supports set speed and
                     // controls are visible.
                     this._fanSpeed.updateUI(this._device.hasSetSpeed && this._owner.Base.showControls, true);
+                    updateControls();
                     if (_device.promptAuto)
                     {
                         ((SOLNOTECProperty<long>)this._owner.Properties["autoClose"]).Value = this._device.autoClose;
