@@ -180,11 +180,15 @@ public class BondBridgePlatformTests : System.IDisposable
         start();
         select("fp000001");
         device.Do("sl035", new Dictionary<string, string> { { "Flame Height", "30" } });
+        device.Do("bu036");
+        device.Do("bu037");
         device.Do("bu040");
         device.Do("sl045", new Dictionary<string, string> { { "Fan Speed", "70" } });
         device.Do("setTs070N", new Dictionary<string, string> { { "value", "40" } });
         Assert.True(received("fp000001 SetBrightness {\"argument\":40}"));
         Assert.True(received("fp000001 SetFlame {\"argument\":30}"));
+        Assert.True(received("fp000001 IncreaseFlame {\"argument\":1}"));
+        Assert.True(received("fp000001 DecreaseFlame {\"argument\":1}"));
         Assert.True(received("fp000001 TurnFpFanOn"));
         Assert.True(stateIs("fp000001", "fpfan_speed", 70));
         Assert.Equal("30", device.Prop("sl035N"));

@@ -171,6 +171,11 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"DecreaseFlame", amount);
         }
 
+        // The fireplace adapter's flame up and down buttons step the flame once.
+        public override void setFirePlaceFlameUp() { setFlameUp(); }
+
+        public override void setFirePlaceFlameDown() { setFlameDown(); }
+
         public override void setFanOn()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);

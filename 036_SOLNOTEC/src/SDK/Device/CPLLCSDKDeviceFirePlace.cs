@@ -5,7 +5,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Device
 {
-    public class CPLLCSDKDeviceFirePlace : ICPLLCDevice, ICPLLCDeviceExtension
+    public partial class CPLLCSDKDeviceFirePlace : ICPLLCDevice, ICPLLCDeviceExtension
     {
         const string Device = "CPLLCSDKDeviceFirePlace";
         private const string cFlameHeight = "Flame Height";
@@ -68,6 +68,7 @@ namespace SOLNOTEC.SDK.Device
                 {
                     _flameHeight = new CPLLCSDKExtensionUISlider<long>(_owner, cFlameHeight, "", 35);
                 }
+                createFlameSteps();
 
                 if (_device.hasFan)
                 {
@@ -262,6 +263,7 @@ namespace SOLNOTEC.SDK.Device
                     // not gated on isDevice, unlike the fan and light handlers.
                     _flameHeight.setValue(_device.currentFlame);
                 }
+                linkFlameSteps();
 
 
 
@@ -545,6 +547,7 @@ namespace SOLNOTEC.SDK.Device
                 // Flame and fan sliders use the range and step the device reports. All light
                 // dimmers use 0 to 100 in steps of 1.
                 _flameHeight?.establishProperties(_device.flameMin, _device.flameMax, _device.flameStep);
+                establishPropertiesFlameSteps();
                 _fanToggle?.establishProperties();
                 _fanSlider?.establishProperties(_device.fanMin, _device.fanMax, _device.fanStep);
                 _toggleLight?.establishProperties(0, 100, 1);
@@ -570,6 +573,7 @@ namespace SOLNOTEC.SDK.Device
                 _pinCode?.establishActions();
                 _toggle?.establishActions();
                 _flameHeight?.establishActions();
+                establishActionsFlameSteps();
                 _fanToggle?.establishActions();
                 _fanSlider?.establishActions();
                 _toggleLight?.establishActions(true);
@@ -672,6 +676,7 @@ namespace SOLNOTEC.SDK.Device
                    CPLLCSDKUIX.uiControlGroupBegin("controls", 12) +
                       _toggle?.createUI(15) +
                       _flameHeight?.createUI(12, true) +
+                      createUIFlameSteps() +
                       _fanToggle?.createUI(15) +
                       _fanSlider?.createUI(12) +
                       _toggleLight?.createUI(12) +
@@ -745,6 +750,7 @@ namespace SOLNOTEC.SDK.Device
                 _pinCode?.initializeUI();
                 _toggle?.initializeUI();
                 _flameHeight?.initializeUI(cFlameHeight);
+                initializeFlameSteps();
                 _fanToggle?.initializeUI();
                 _fanSlider?.initializeUI(cFanSpeed);
                 _toggleLight?.initializeUI(cLight);
