@@ -142,7 +142,7 @@ public class BondBridgePlatformTests : System.IDisposable
         device.Do("sl020", new Dictionary<string, string> { { "Fan Speed", "4" } });
         device.Do("swacWhooshOn");
         Assert.True(received("cf000001 BreezeOn"));
-        Assert.Contains(bridge.Received, r => r.StartsWith("cf000001 TurnOn"));
+        Assert.True(received("cf000001 TurnOn"));
         Assert.True(stateIs("cf000001", "power", 1));
         Assert.True(stateIs("cf000001", "speed", 4));
         Assert.True(stateIs("cf000001", "breeze_mode", 1));
@@ -150,15 +150,62 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void TheFanReversesSetsItsBreezeSpeedAndItsLight()
+    {
+        start();
+        select("cf000001");
+        device.Do("tw045On");
+        device.Do("setSl030N", new Dictionary<string, string> { { "value", "30" } });
+        device.Do("setTs070N", new Dictionary<string, string> { { "value", "60" } });
+        Assert.True(received("cf000001 SetDirection {\"argument\":-1}"));
+        Assert.True(received("cf000001 SetBreeze {\"argument\":[1,30,50]}"));
+        Assert.True(received("cf000001 SetBrightness {\"argument\":60}"));
+    }
+
+    [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();
         select("fp000001");
-        device.Do("bu020");
+        device.Do("bu031");
         Assert.True(received("fp000001 TurnOn"));
         Assert.True(stateIs("fp000001", "power", 1));
-        device.Do("bu021");
+        device.Do("bu032");
         Assert.True(received("fp000001 TurnOff"));
+    }
+
+    [Fact]
+    public void TheFireplaceSetsItsFlameItsFanAndItsLight()
+    {
+        start();
+        select("fp000001");
+        device.Do("sl035", new Dictionary<string, string> { { "Flame Height", "30" } });
+        device.Do("bu036");
+        device.Do("bu037");
+        device.Do("bu040");
+        device.Do("sl045", new Dictionary<string, string> { { "Fan Speed", "70" } });
+        device.Do("setTs070N", new Dictionary<string, string> { { "value", "40" } });
+        Assert.True(received("fp000001 SetBrightness {\"argument\":40}"));
+        Assert.True(received("fp000001 SetFlame {\"argument\":30}"));
+        Assert.True(received("fp000001 IncreaseFlame {\"argument\":1}"));
+        Assert.True(received("fp000001 DecreaseFlame {\"argument\":1}"));
+        Assert.True(received("fp000001 TurnFpFanOn"));
+        Assert.True(stateIs("fp000001", "fpfan_speed", 70));
+        Assert.Equal("30", device.Prop("sl035N"));
+    }
+
+    [Fact]
+    public void AFireplacesPushedStateReachesItsTileAndGoesNoFurther()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("fp000001");
+        remote("fp000001", "SetFlame", "{\"argument\":80}");
+        remote("fp000001", "TurnOn");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("sl035N") == "80" && device.Prop("mainStatus") == "On"));
+        System.Threading.Thread.Sleep(300);
+        Assert.True(2 == bridge.Received.Count(r => r.StartsWith("fp000001")), string.Join("|", bridge.Received));
     }
 
     [Fact]
@@ -184,6 +231,31 @@ public class BondBridgePlatformTests : System.IDisposable
         Assert.True(received("ms000001 Close"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Open"));
         Assert.Contains(bridge.Received, r => r.StartsWith("ms000001 Hold"));
+    }
+
+    [Fact]
+    public void TheShadeMovesToAPositionTiltsAndGoesToItsFavourite()
+    {
+        start();
+        select("ms000001");
+        device.Do("setSl050N", new Dictionary<string, string> { { "value", "25" } });
+        device.Do("setSl055N", new Dictionary<string, string> { { "value", "50" } });
+        device.Do("bu060");
+        Assert.True(received("ms000001 SetPosition {\"argument\":75}"));
+        Assert.True(received("ms000001 SetTiltPosition {\"argument\":45}"));
+        Assert.True(received("ms000001 Preset"));
+    }
+
+    [Fact]
+    public void AShadesPushedStateReachesItsTile()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("ms000001");
+        remote("ms000001", "Preset");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("mainStatus") == "OPENED" && device.Prop("sl050N") == "50"),
+            device.Prop("mainStatus") + " " + device.Prop("sl050N"));
     }
 
     [Fact]

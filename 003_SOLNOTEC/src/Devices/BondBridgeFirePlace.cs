@@ -55,6 +55,13 @@ namespace SOLNOTEC.Devices
             if (properties.max_flame != null) flameMax = (int)properties.max_flame;
             if (properties.max_fpfan_speed != null) fanMax = (int)properties.max_fpfan_speed;
             __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            // The tile's light controls, for the light features the fireplace has.
+            hasLight = light(BondBridgeLightFeature.light) != null;
+            hasLightLevel = hasLight && light(BondBridgeLightFeature.light).isDimmable;
+            hasUpLight = light(BondBridgeLightFeature.upLight) != null;
+            hasUpLightLevel = hasUpLight && light(BondBridgeLightFeature.upLight).isDimmable;
+            hasDownLight = light(BondBridgeLightFeature.downLight) != null;
+            hasDownLightLevel = hasDownLight && light(BondBridgeLightFeature.downLight).isDimmable;
             Owner.readState(this);
             isInitialized = true;
             return true;
@@ -90,6 +97,8 @@ namespace SOLNOTEC.Devices
             // Light fields are forwarded to every feature light; null fields are skipped per
             // light.
             BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+            var main = light(BondBridgeLightFeature.light);
+            if (main != null) { lightIsOn = main.isOn; lightBrightness = (int)(main.Isdk * 100); }
         }
 
         #region ICPLLCDevice
@@ -109,6 +118,11 @@ namespace SOLNOTEC.Devices
             this.isOn = false;
             Owner.__Issue__(this, @"TurnOff");
         }
+
+        // The fireplace adapter switches the fireplace with these.
+        public override void setFirePlaceOn() { setClose(); }
+
+        public override void setFirePlaceOff() { setOpen(); }
 
         public void setToggle()
         {
@@ -157,6 +171,11 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"DecreaseFlame", amount);
         }
 
+        // The fireplace adapter's flame up and down buttons step the flame once.
+        public override void setFirePlaceFlameUp() { setFlameUp(); }
+
+        public override void setFirePlaceFlameDown() { setFlameDown(); }
+
         public override void setFanOn()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);
@@ -188,6 +207,23 @@ namespace SOLNOTEC.Devices
             Owner.__Issue__(this, @"SetFpFan", value);
         }
 
+
+        // The fireplace adapter's light controls drive the fireplace's light features.
+        private BondBridgeFeatureLight light(BondBridgeLightFeature feature) { return BondBridgeFeatureLight.find(Lights, feature); }
+
+        private void setLight(BondBridgeLightFeature feature, bool on) { BondBridgeFeatureLight.set(Lights, feature, on); }
+
+        private void setLight(BondBridgeLightFeature feature, long level) { BondBridgeFeatureLight.set(Lights, feature, level); }
+
+        public override void setLightOn() { setLight(BondBridgeLightFeature.light, true); }
+        public override void setLightOff() { setLight(BondBridgeLightFeature.light, false); }
+        public override void setLightLevel(long level) { setLight(BondBridgeLightFeature.light, level); }
+        public override void setLightUpOn() { setLight(BondBridgeLightFeature.upLight, true); }
+        public override void setLightUpOff() { setLight(BondBridgeLightFeature.upLight, false); }
+        public override void setLightUpLevel(long level) { setLight(BondBridgeLightFeature.upLight, level); }
+        public override void setLightDownOn() { setLight(BondBridgeLightFeature.downLight, true); }
+        public override void setLightDownOff() { setLight(BondBridgeLightFeature.downLight, false); }
+        public override void setLightDownLevel(long level) { setLight(BondBridgeLightFeature.downLight, level); }
         #endregion
     }
 }

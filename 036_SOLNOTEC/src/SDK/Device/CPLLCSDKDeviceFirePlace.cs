@@ -5,7 +5,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Device
 {
-    public class CPLLCSDKDeviceFirePlace : ICPLLCDevice, ICPLLCDeviceExtension
+    public partial class CPLLCSDKDeviceFirePlace : ICPLLCDevice, ICPLLCDeviceExtension
     {
         const string Device = "CPLLCSDKDeviceFirePlace";
         private const string cFlameHeight = "Flame Height";
@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Device
 
                 _screen = new CPLLCSDKExtensionUIScreen(_owner, _device, 10);
 
-                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, _device, 20);
+                _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, "Pin", 20);
 
                 // The main power toggle reuses the close and open buttons as its on and off
                 // states.
@@ -68,6 +68,7 @@ namespace SOLNOTEC.SDK.Device
                 {
                     _flameHeight = new CPLLCSDKExtensionUISlider<long>(_owner, cFlameHeight, "", 35);
                 }
+                createFlameSteps();
 
                 if (_device.hasFan)
                 {
@@ -262,6 +263,7 @@ namespace SOLNOTEC.SDK.Device
                     // not gated on isDevice, unlike the fan and light handlers.
                     _flameHeight.setValue(_device.currentFlame);
                 }
+                linkFlameSteps();
 
 
 
@@ -273,7 +275,7 @@ namespace SOLNOTEC.SDK.Device
                         _fanToggle.onConsole += onConsole;
                     }
                     _fanToggle.onException += onException;
-                    _fanToggle.onStateChanged += () =>
+                    _fanToggle.onStateChanged += (i, s) =>
                     {
                         onConsole?.Invoke($"{Device}[{_device.Name}]  fanSpeed onStateChanged:[{_fanToggle.Value}] {_device.isDevice}");
                         if ( _device.isDevice)
@@ -481,7 +483,7 @@ namespace SOLNOTEC.SDK.Device
             {
 
                 onConsole?.Invoke($"{Device}[{_device.Name}] establishAttributes {_owner.isTesting} [{_device.Model}]:[{_device.ID}]  {_owner}");
-                _owner.beginExtension();
+                _owner.Base.beginExtension(true, false);
 
                 _screen?.establishAttributes();
                 _pinCode?.establishAttributes();
@@ -545,6 +547,7 @@ namespace SOLNOTEC.SDK.Device
                 // Flame and fan sliders use the range and step the device reports. All light
                 // dimmers use 0 to 100 in steps of 1.
                 _flameHeight?.establishProperties(_device.flameMin, _device.flameMax, _device.flameStep);
+                establishPropertiesFlameSteps();
                 _fanToggle?.establishProperties();
                 _fanSlider?.establishProperties(_device.fanMin, _device.fanMax, _device.fanStep);
                 _toggleLight?.establishProperties(0, 100, 1);
@@ -570,14 +573,15 @@ namespace SOLNOTEC.SDK.Device
                 _pinCode?.establishActions();
                 _toggle?.establishActions();
                 _flameHeight?.establishActions();
+                establishActionsFlameSteps();
                 _fanToggle?.establishActions();
                 _fanSlider?.establishActions();
-                _toggleLight?.establishActions();
-                _switchLight?.establishActions();
-                _toggleLightUp?.establishActions();
-                _switchLightUp?.establishActions();
-                _toggleLightDown?.establishActions();
-                _switchLightDown?.establishActions();
+                _toggleLight?.establishActions(true);
+                _switchLight?.establishActions(true);
+                _toggleLightUp?.establishActions(true);
+                _switchLightUp?.establishActions(true);
+                _toggleLightDown?.establishActions(true);
+                _switchLightDown?.establishActions(true);
 
                 // The main light's actions are registered a second time here.
                 _toggleLight?.establishActions();
@@ -672,6 +676,7 @@ namespace SOLNOTEC.SDK.Device
                    CPLLCSDKUIX.uiControlGroupBegin("controls", 12) +
                       _toggle?.createUI(15) +
                       _flameHeight?.createUI(12, true) +
+                      createUIFlameSteps() +
                       _fanToggle?.createUI(15) +
                       _fanSlider?.createUI(12) +
                       _toggleLight?.createUI(12) +
@@ -745,6 +750,7 @@ namespace SOLNOTEC.SDK.Device
                 _pinCode?.initializeUI();
                 _toggle?.initializeUI();
                 _flameHeight?.initializeUI(cFlameHeight);
+                initializeFlameSteps();
                 _fanToggle?.initializeUI();
                 _fanSlider?.initializeUI(cFanSpeed);
                 _toggleLight?.initializeUI(cLight);
