@@ -246,8 +246,13 @@ namespace CrestronHome
             var method = Driver.GetType().GetMethods(Any).FirstOrDefault(m => m.GetCustomAttribute<ProgrammableOperationAttribute>()?.Name == operation);
             var attribute = method?.GetParameters().Select(p => p.GetCustomAttribute<DynamicAvailableValuesAttribute>()).FirstOrDefault(a => a != null);
             if (attribute == null) throw new ArgumentException("No operation with dynamic values " + operation);
-            var values = invoke(Driver.GetType().GetMethod(attribute.MethodName, Any, null, Type.EmptyTypes, null)) as System.Collections.IEnumerable;
-            return values == null ? new List<string>() : values.Cast<object>().Select(v => v?.ToString()).ToList();
+            // The driver may be refilling its list on another thread; read it again then.
+            for (var tries = 0; ; tries++)
+            {
+                var values = invoke(Driver.GetType().GetMethod(attribute.MethodName, Any, null, Type.EmptyTypes, null)) as System.Collections.IEnumerable;
+                try { return values == null ? new List<string>() : values.Cast<object>().Select(v => v?.ToString()).ToList(); }
+                catch (InvalidOperationException) when (tries < 10) { System.Threading.Thread.Sleep(20); }
+            }
         }
 
         /// <summary>The tile's UI definition, as GetUiDefinition returns it for the part's UI folder.</summary>

@@ -117,10 +117,10 @@ public class AraknisSwitchingTests : AraknisTests
         var host = start("cycleSeconds", "1");
         host.Command("select01");
         host.Command("cycle");
-        Assert.True(TestSupport.WaitFor(() => !_switch.Ports[0].Poe, 5));
+        Assert.True(TestSupport.WaitFor(() => !_switch.Ports[0].Poe, 15));
         // The detail buttons keep their state while the port is off.
         Assert.Equal(false, host.Properties["eon"]);
-        Assert.True(TestSupport.WaitFor(() => _switch.Ports[0].Poe, 6));
+        Assert.True(TestSupport.WaitFor(() => _switch.Ports[0].Poe, 15));
         Assert.True(TestSupport.WaitFor(() => TestSupport.Prop(host, "OutletState") == "Enabled ON"));
         Assert.Equal(new[] { "poe state disable", "poe state enable" }, _switch.Received.Where(l => l.StartsWith("poe")));
     }

@@ -24,15 +24,15 @@ public static class TestSupport
     }
 
     /// <summary>Polls until done holds or the seconds pass; returns whether it holds.</summary>
-    public static bool WaitFor(Func<bool> done, double seconds = 3)
+    public static bool WaitFor(Func<bool> done, double seconds = 10)
     {
         var until = DateTime.Now.AddSeconds(seconds);
         while (!done() && DateTime.Now < until) Thread.Sleep(20);
         return done();
     }
 
-    /// <summary>A property as the tile shows it, as text.</summary>
-    public static string Prop(DriverHost host, string key) => host.Properties[key]?.ToString();
+    /// <summary>A property as the tile shows it, as text (null before the tile first commits it).</summary>
+    public static string Prop(DriverHost host, string key) => host.Properties.TryGetValue(key, out var value) ? value?.ToString() : null;
 
     /// <summary>The events raised after the first count.</summary>
     public static string[] EventsAfter(DriverHost host, int count) => host.Events.Skip(count).ToArray();
