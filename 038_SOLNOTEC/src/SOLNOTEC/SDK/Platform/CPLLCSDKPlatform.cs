@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Platform
     /// Root platform entity: it holds the licence, the configuration error dictionary and the
     /// paired sub-devices, and passes licence, debug and disconnect events on to them.
     /// </summary>
-    public class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, SOLNOTEC.SDK.Platform.Interfaces.IPlatform
+    public partial class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, SOLNOTEC.SDK.Platform.Interfaces.IPlatform
     {
         #region Events
 
@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Platform
 
         internal Boolean isTesting { get; set; }
 
-        internal DataDrivenConfigurationController ConfigurationController { get; set; }
+        public DataDrivenConfigurationController ConfigurationController { get; set; }
 
         public SOLNOTECBaseDevice Device { get; set; }
 

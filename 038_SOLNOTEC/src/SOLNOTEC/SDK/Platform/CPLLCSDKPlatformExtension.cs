@@ -14,7 +14,7 @@ namespace SOLNOTEC.SDK.Platform
     /// Base for paired sub-devices: it sends console and exception output up to the platform and
     /// reacts to licence and disconnect changes.
     /// </summary>
-    public class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, SOLNOTEC.SDK.Platform.Interfaces.IPlatformDevice, SOLNOTEC.SDK.Platform.Interfaces.IPlatformExtension
+    public partial class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, SOLNOTEC.SDK.Platform.Interfaces.IPlatformDevice, SOLNOTEC.SDK.Platform.Interfaces.IPlatformExtension
     {
         #region Virtual Functions
         public virtual void Update() { onUpdate(); }
@@ -62,6 +62,7 @@ namespace SOLNOTEC.SDK.Platform
                 // Starts as licensed; the real state is set later by establishPairedDevice and by
                 // licence events.
                 isLicensed = true;
+                establishLicenseProperty();
             }
             catch (Exception ex)
             {
