@@ -95,10 +95,10 @@ public class TalviVexPlatformTests : IDisposable
         Assert.Equal(3, managed.Count);
         Assert.Equal(new[] { "12", "13", "21" }, platform.SubControllers.Select(s => s.ControllerId).OrderBy(s => s));
 
-        // A licence change reaches each paired extension, which shows it in its isLicensed property.
+        // A licence change reaches each paired extension; the light shows it as its online indicator.
         var light = platform.SubControllers.First(s => s.ControllerId == "12").Entity;
         ((SOLNOTEC.SDK.Platform.Interfaces.IPlatformExtension)light).onLicenseStateChanged(false);
-        Assert.Equal("False", light.GetState().PropertyValues["isLicensed"].ToString());
+        Assert.Equal("False", light.GetState().PropertyValues["onlineIndicator:isOnline"].ToString());
     }
 
     [Fact]

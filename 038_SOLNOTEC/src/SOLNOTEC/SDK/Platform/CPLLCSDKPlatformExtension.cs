@@ -62,7 +62,6 @@ namespace SOLNOTEC.SDK.Platform
                 // Starts as licensed; the real state is set later by establishPairedDevice and by
                 // licence events.
                 isLicensed = true;
-                establishLicenseProperty();
             }
             catch (Exception ex)
             {
