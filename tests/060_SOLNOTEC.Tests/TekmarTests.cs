@@ -143,7 +143,7 @@ public class TekmarTests : IDisposable
 
         Assert.True(TestSupport.WaitFor(() => _gateway.Zones[2].Mode == 1 && _gateway.Zones[1].Fan == 100));
         overview.Command("select", "2");
-        Assert.Equal("icCheckboxOn", overview.Properties["heatI"]);
+        Assert.True(shows(overview, "heatI", "icCheckboxOn"));
     }
 
     [Fact]
@@ -171,7 +171,9 @@ public class TekmarTests : IDisposable
     public void ExpiredLicenceShowsOnEveryTileAndSendsNothing()
     {
         var host = start();
-        var sent = _gateway.Received.Count;
+        // The replies to the start's queries redraw the tiles: let them all arrive first.
+        var sent = -1;
+        while (sent != _gateway.Received.Count) { sent = _gateway.Received.Count; System.Threading.Thread.Sleep(300); }
 
         var license = (LicenseKey)TestSupport.LicenseOff(host);
         license.onLicensed();
