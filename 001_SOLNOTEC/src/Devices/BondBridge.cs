@@ -291,7 +291,7 @@ namespace SOLNOTEC.Devices{
             
             this.Actions = new List<String>();
             try{
-                var acts = this._restClient.getJSON<JSONBondBridgeActions>("/v2/devices/" + device, 5);
+                var acts = this._restClient.getJSON<JSONBondBridgeDevice>("/v2/devices/" + device, 5);
                 switch(this._restClient.Response.StatusCode){
                     case HttpStatusCode.OK:         this.Actions = acts.actions;    
                                                     return true;
@@ -391,12 +391,5 @@ namespace SOLNOTEC.Devices{
             }
             return actions;
         }
-    }
-    
-    public class JSONBondBridgeNull{
-        public JSONBondBridgeNull() { }
-    }
-    public class JSONBondBridgeArgument{
-        public Object	argument	{ get; set; }
     }
 }

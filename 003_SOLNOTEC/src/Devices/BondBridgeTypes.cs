@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
-
 namespace SOLNOTEC.Devices
 {
     /// <summary>The kinds of device a bridge reports (SOLNOTECBondBridge.parseType).</summary>
@@ -45,21 +42,5 @@ namespace SOLNOTEC.Devices
                 default: return string.Empty;
             }
         }
-    }
-
-    /// <summary>A device (or group) behind the bridge, as the bridge client drives it.</summary>
-    public interface IBBDevice
-    {
-        string ID { get; }
-        BondBridgeEntry Device { get; }
-        SOLNOTECBondBridge Owner { get; }
-        bool Link();
-        void updateState(JToken state);
-    }
-
-    /// <summary>A device with light features, each spun off as its own light device.</summary>
-    public interface IBBLights
-    {
-        List<BondBridgeFeatureLight> Lights { get; }
     }
 }
