@@ -516,11 +516,13 @@ namespace SOLNOTEC.SDK.Device
                 CPLLCSDKUIX.uiFooter());
         }
         /// <summary>
-        /// A paired lock's reported state (isOn: locked, the closed side) reaches the tile as feedback.
+        /// A paired device's reported state reaches the tile as feedback: a lock's isOn (locked) is the closed side, any
+        /// other's isOn the open side (as update() reads a shade's).
         /// </summary>
         private void followDevice()
         {
-            if (_device is SOLNOTECLockDevice && _device.isDevice && _triState != null && _triState.Value != _device.isOn) _triState.setState(_device.isOn, true);
+            bool closed = _device is SOLNOTECLockDevice ? _device.isOn : !_device.isOn;
+            if (_device.isDevice && _triState != null && _triState.Value != closed) _triState.setState(closed, true);
         }
         public void updateUIInitialize()
         {

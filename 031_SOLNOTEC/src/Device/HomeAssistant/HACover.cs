@@ -234,11 +234,7 @@ namespace SOLNOTEC.Device.HomeAssistant
                     tri.CoverType = haCoverType;
                 }
 
-                // Missing positions default to 0, so a cover that reports no position reads as
-                // fully closed; the hub values overwrite Position and TiltPosition, including any
-                // value set locally.
-                tri.Position = CPLLCHA.attributesCheckCurrent<int>(entity, "current_position", 0);
-                tri.TiltPosition = CPLLCHA.attributesCheckCurrent<int>(entity, "current_tilt_position", 0);
+                tri.establishAttributes(entity.Current);
 
                 onConsole?.Invoke($"[{Domain}] [{tri.CoverType}] Position[{tri.Position}]");
             }
@@ -286,8 +282,22 @@ namespace SOLNOTEC.Device.HomeAssistant
             return this;
         }
 
+        /// <summary>
+        /// The reported state reaches the base device, which the cover tile reads: isOn is open (or opening), as a
+        /// shade's, isMoving opening or closing, and the position and tilt.
+        /// </summary>
         void establishAttributes(CPLLCHAState state)
         {
+            State = HAExtract.getState(state);
+            isOn = State == HAStates.open || State == HAStates.opening;
+            isMoving = State == HAStates.opening || State == HAStates.closing;
+            // Missing positions default to 0, so a cover that reports no position reads as
+            // fully closed; the hub values overwrite Position and TiltPosition, including any
+            // value set locally.
+            Position = HAExtract.getAttribute(state, "current_position", 0);
+            TiltPosition = HAExtract.getAttribute(state, "current_tilt_position", 0);
+            position = Position / 100.0;
+            tilt = TiltPosition / 100.0;
             onConsole?.Invoke($"[{Domain}] {isOn} {isMoving}");
         }
 
