@@ -123,6 +123,19 @@ public class HomeAssistantTests : IDisposable
     }
 
     [Fact]
+    public void ThePairedCoverTileFollowsTheCover()
+    {
+        var host = start();
+        var tile = host.Sub("cover.garage");
+        _ha.SetState("cover.garage", "open", new Newtonsoft.Json.Linq.JObject { ["current_position"] = 100 });
+        Assert.True(until(() => tile.Prop("mainIcon") == "icShadesOpen"));
+        Assert.Equal(1.0, device<HACover>(keeper(host), "cover.garage").position);
+        _ha.SetState("cover.garage", "closed");
+        Assert.True(until(() => tile.Prop("mainIcon") == "icShadesClosed"));
+        host.Dispose();
+    }
+
+    [Fact]
     public void ThePairedBinarySensorTileFollowsTheSensor()
     {
         var host = start();
