@@ -38,7 +38,7 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
         // Drive the configuration UI from embedded data_driven_configuration.json
         SetConfigurationController(DataDrivenConfigurationControllerArgs.FromResources(ResourmgmtManager, ConfigurationService, ControllerId));
 
-        SDKIO = new SOLNOTEC.SDK.CPLLCIO(resourmgmt, Args);
+        SDKIO = new SOLNOTEC.SDK.CPLLCIO(resourmgmt, _conf);
 
         if(licensed)
         {
