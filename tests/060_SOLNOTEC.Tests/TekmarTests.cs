@@ -33,14 +33,8 @@ public class TekmarTests : IDisposable
         _hosts.Add(host);
         host.Start(new Dictionary<string, string> { ["comPort"] = _gateway.Port.ToString(), ["isFahrenheit"] = fahrenheit ? "true" : "false" });
         var overview = host.Children.First();
-        Assert.True(TestSupport.WaitFor(() => host.Children.Count == 4 && prop(overview, "DS02") == (fahrenheit ? "^TOff|34°F" : "^TOff|1.1°C")));
+        Assert.True(TestSupport.WaitFor(() => host.Children.Count == 4 && TestSupport.Prop(overview, "DS02") == (fahrenheit ? "^TOff|34°F" : "^TOff|1.1°C")));
         return host;
-    }
-
-    static string prop(DriverHost tile, string key)
-    {
-        object value;
-        return tile.Properties.TryGetValue(key, out value) ? value?.ToString() : null;
     }
 
     static bool shows(DriverHost tile, string key, string value) => TestSupport.WaitFor(() => TestSupport.Prop(tile, key) == value);

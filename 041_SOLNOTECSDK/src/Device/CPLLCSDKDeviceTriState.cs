@@ -476,7 +476,7 @@ namespace SOLNOTEC.SDK.Device
         public void enableDisableUI(Boolean state)
         {
             onConsole?.Invoke(Device + "[" + _device.Name + "] enableDisableUI");
-            // Feedback is ignored while the tile is disabled, so an enabled paired lock's tile takes the state the lock reports now.
+            // Feedback is ignored while the tile is disabled, so an enabled paired device's tile takes the state the device reports now.
             if (state) followDevice();
             string ui = state ? enableUI() : disableUI();
             string status = state ? "" : "icRemoteButtonYellow";
