@@ -256,13 +256,13 @@ namespace SOLNOTEC.Support
         private bool checkPoll()
         {
             bool b = false;
-            if (_client.Client.Poll(0, SelectMode.SelectRead))
+            // Poll is also true while bytes wait. Tx polls beside the reader, which may take them
+            // before a blocking Peek could, so a dead link is one that polls readable with nothing
+            // to read, twice.
+            if (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Client.Available == 0
+                && _client.Client.Poll(0, SelectMode.SelectRead) && _client.Client.Available == 0)
             {
-                byte[] buff = new byte[1];
-                if (_client.Client.Receive(buff, SocketFlags.Peek) == 0)
-                {
-                    b = establishReconnect();
-                }
+                b = establishReconnect();
             }
              onConsole?.Invoke(string.Format("checkPoll {0}", b));
             return b;

@@ -32,7 +32,7 @@ public class AutonomicFavoritesTests : IDisposable
         for (var i = 0; i + 1 < more.Length; i += 2) settings[more[i]] = more[i + 1];
         host.Start(settings);
         TestSupport.WaitFor(() => host.Properties.TryGetValue("mainIcon", out var icon) && (string)icon != "" && (string)icon != "icSpinner"
-            && (TestSupport.Prop(host, "EV004") == "True" || ((string)icon).StartsWith("icRemote")), 8);
+            && (TestSupport.Prop(host, "EV004") == "True" || ((string)icon).StartsWith("icRemote")));
         return host;
     }
 
