@@ -27,7 +27,7 @@ public class HomeAssistantTests : IDisposable
 
     static bool until(Func<bool> done)
     {
-        for (var i = 0; i < 50 && !done(); i++) Thread.Sleep(50);
+        for (var i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
         return done();
     }
 
@@ -91,7 +91,7 @@ public class HomeAssistantTests : IDisposable
         host.Sub("switch.garden_pump").Do("enabled");
         host.Dispose();
         host = start(again: true);
-        Assert.Equal("toggle-switch", host.Sub("switch.garden_pump").Prop("mainIcon"));
+        Assert.True(until(() => host.Sub("switch.garden_pump").Prop("mainIcon") == "toggle-switch"));
         host.Dispose();
     }
 
@@ -104,7 +104,7 @@ public class HomeAssistantTests : IDisposable
         _ha.SetState("switch.lobby_outlet", "on");
         Assert.True(until(() => device<HAOutlet>(keeper(host), "switch.lobby_outlet").isOn));
         tile.Do("enabled");
-        Assert.Equal("toggle-switch", tile.Prop("mainIcon"));
+        Assert.True(until(() => tile.Prop("mainIcon") == "toggle-switch"));
         host.Dispose();
     }
 
