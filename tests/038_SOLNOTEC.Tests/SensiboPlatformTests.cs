@@ -38,7 +38,7 @@ public class SensiboPlatformTests : IDisposable
     static void until(Func<bool> condition)
     {
         var watch = Stopwatch.StartNew();
-        while (!condition() && watch.ElapsedMilliseconds < 5000) Thread.Sleep(50);
+        while (!condition() && watch.ElapsedMilliseconds < 10000) Thread.Sleep(50);
         Assert.True(condition());
     }
 

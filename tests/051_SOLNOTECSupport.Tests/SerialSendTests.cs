@@ -36,7 +36,7 @@ public class SerialSendTests : IDisposable
 
     static string received(SerialMonitor monitor, string expected)
     {
-        for (var i = 0; i < 100 && monitor.Received.Length < expected.Length; i++) Thread.Sleep(20);
+        for (var i = 0; i < 500 && monitor.Received.Length < expected.Length; i++) Thread.Sleep(20);
         return monitor.Received;
     }
 

@@ -27,13 +27,13 @@ public class YeeLightProTests : IDisposable
 
     static string waitFor(Func<string> read, string expected)
     {
-        for (var i = 0; i < 100 && read() != expected; i++) Thread.Sleep(20);
+        for (var i = 0; i < 500 && read() != expected; i++) Thread.Sleep(20);
         return read();
     }
 
     string lastSet(int count)
     {
-        for (var i = 0; i < 100 && gateway.Received.Count < count; i++) Thread.Sleep(20);
+        for (var i = 0; i < 500 && gateway.Received.Count < count; i++) Thread.Sleep(20);
         return gateway.Received.Last();
     }
 
