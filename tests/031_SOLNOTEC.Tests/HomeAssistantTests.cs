@@ -25,12 +25,6 @@ public class HomeAssistantTests : IDisposable
 
     static CPLLCHA keeper(EntityHost host) => (CPLLCHA)host.Entity.GetType().GetProperty("Keeper").GetValue(host.Entity);
 
-    static bool until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
-        return done();
-    }
-
     static T device<T>(CPLLCHA ha, string id) => (T)ha.Devices.First(d => d.ID == id);
 
     [Fact]
@@ -67,7 +61,7 @@ public class HomeAssistantTests : IDisposable
         var person = device<HAPerson>(keeper(host), "person.alex");
         Assert.True(person.isOn);
         _ha.SetState("person.alex", "not_home");
-        Assert.True(until(() => !person.isOn));
+        Assert.True(TestSupport.WaitFor(() => !person.isOn));
         host.Dispose();
     }
 
@@ -91,7 +85,7 @@ public class HomeAssistantTests : IDisposable
         host.Sub("switch.garden_pump").Do("enabled");
         host.Dispose();
         host = start(again: true);
-        Assert.True(until(() => host.Sub("switch.garden_pump").Prop("mainIcon") == "toggle-switch"));
+        Assert.True(TestSupport.WaitFor(() => host.Sub("switch.garden_pump").Prop("mainIcon") == "toggle-switch"));
         host.Dispose();
     }
 
@@ -102,9 +96,9 @@ public class HomeAssistantTests : IDisposable
         var tile = host.Sub("switch.lobby_outlet");
         tile.Do("disabled");
         _ha.SetState("switch.lobby_outlet", "on");
-        Assert.True(until(() => device<HAOutlet>(keeper(host), "switch.lobby_outlet").isOn));
+        Assert.True(TestSupport.WaitFor(() => device<HAOutlet>(keeper(host), "switch.lobby_outlet").isOn));
         tile.Do("enabled");
-        Assert.True(until(() => tile.Prop("mainIcon") == "toggle-switch"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainIcon") == "toggle-switch"));
         host.Dispose();
     }
 
@@ -118,7 +112,7 @@ public class HomeAssistantTests : IDisposable
         tile.Do("bu022");
         Assert.Equal("locked", (string)_ha.State("lock.front_door")["state"]);
         _ha.SetState("lock.front_door", "unlocked");
-        Assert.True(until(() => tile.Prop("mainIcon") == "icLocksOff"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainIcon") == "icLocksOff"));
         host.Dispose();
     }
 
@@ -128,10 +122,10 @@ public class HomeAssistantTests : IDisposable
         var host = start();
         var tile = host.Sub("cover.garage");
         _ha.SetState("cover.garage", "open", new Newtonsoft.Json.Linq.JObject { ["current_position"] = 100 });
-        Assert.True(until(() => tile.Prop("mainIcon") == "icShadesOpen"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainIcon") == "icShadesOpen"));
         Assert.Equal(1.0, device<HACover>(keeper(host), "cover.garage").position);
         _ha.SetState("cover.garage", "closed");
-        Assert.True(until(() => tile.Prop("mainIcon") == "icShadesClosed"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainIcon") == "icShadesClosed"));
         host.Dispose();
     }
 
@@ -142,7 +136,7 @@ public class HomeAssistantTests : IDisposable
         var tile = host.Sub("binary_sensor.back_door");
         Assert.Equal("Clear", tile.Prop("mainStatus"));
         _ha.SetState("binary_sensor.back_door", "on");
-        Assert.True(until(() => tile.Prop("mainStatus") == "Detected"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainStatus") == "Detected"));
         host.Dispose();
     }
 
@@ -204,7 +198,7 @@ public class HomeAssistantTests : IDisposable
         var tile = host.Sub("person.alex");
         tile.Do("enabled");
         _ha.SetState("person.alex", "home");
-        Assert.True(until(() => tile.Prop("mainIcon") == "toggle-switch"));
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("mainIcon") == "toggle-switch"));
         host.Dispose();
     }
 
@@ -217,7 +211,7 @@ public class HomeAssistantTests : IDisposable
         tile.Set("e1", "morning|90|10");
         tile.Apply();
         _ha.SetState("sun.sun", "above_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 95.0, ["elevation"] = 12.0 });
-        Assert.True(until(() => tile.Events.Contains("t1: morning")));
+        Assert.True(TestSupport.WaitFor(() => tile.Events.Contains("t1: morning")));
         Assert.Equal("DAY", tile.Prop("codeEnabled"));
         _ha.SetState("sun.sun", "above_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 100.0, ["elevation"] = 14.0 });
         Thread.Sleep(300);
@@ -259,7 +253,7 @@ public class HomeAssistantTests : IDisposable
         var messages = new List<string>();
         ha.onMessageReceived += m => { lock (messages) messages.Add(m); };
         ha.getWSConfig();
-        Assert.True(until(() => { lock (messages) return messages.Any(m => m.Contains("location_name")); }));
+        Assert.True(TestSupport.WaitFor(() => { lock (messages) return messages.Any(m => m.Contains("location_name")); }));
         Assert.Equal("sun.sun", ha.filterStates("sun.")[0].ID);
         host.Dispose();
     }

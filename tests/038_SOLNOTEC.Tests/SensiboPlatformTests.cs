@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -35,12 +33,7 @@ public class SensiboPlatformTests : IDisposable
 
     JToken ac(string pod) => _cloud.Pod(pod)["acState"];
 
-    static void until(Func<bool> condition)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition() && watch.ElapsedMilliseconds < 10000) Thread.Sleep(50);
-        Assert.True(condition());
-    }
+    static void until(Func<bool> condition) => Assert.True(TestSupport.WaitFor(condition));
 
     [Fact]
     public void ApplyWithTheKeyPairsEveryPodAsAnHvacDevice()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -36,7 +35,7 @@ public class SerialSendTests : IDisposable
 
     static string received(SerialMonitor monitor, string expected)
     {
-        for (var i = 0; i < 500 && monitor.Received.Length < expected.Length; i++) Thread.Sleep(20);
+        TestSupport.WaitFor(() => monitor.Received.Length >= expected.Length);
         return monitor.Received;
     }
 

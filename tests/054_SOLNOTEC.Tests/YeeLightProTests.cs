@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -27,13 +26,13 @@ public class YeeLightProTests : IDisposable
 
     static string waitFor(Func<string> read, string expected)
     {
-        for (var i = 0; i < 500 && read() != expected; i++) Thread.Sleep(20);
+        TestSupport.WaitFor(() => read() == expected);
         return read();
     }
 
     string lastSet(int count)
     {
-        for (var i = 0; i < 500 && gateway.Received.Count < count; i++) Thread.Sleep(20);
+        TestSupport.WaitFor(() => gateway.Received.Count >= count);
         return gateway.Received.Last();
     }
 
