@@ -176,6 +176,8 @@ namespace SOLNOTEC.Driver.Serial.AVReceiver
 				// Inverse of the send mapping. Example: 660 gives (460 / 920) × 100 = 50. Codes
 				// outside 200..1120 fall outside 0..100 before the uint cast.
 				uint volume = (uint)Math.Round(((value - dLow) / ((double)dHigh - dLow)) * 100);
+				// Keeps the ramp object in step so the next press starts from the reported level.
+				_volume.uShortValue = (ushort)volume;
 
 				UnscaledVolumeIs = volume;
 				Volume myVolume = new Volume()

@@ -87,6 +87,19 @@ public class SerialAVReceiverTests : IDisposable
     }
 
     [Fact]
+    public void VolumeUpAfterPowerOnStepsFromTheReportedLevel()
+    {
+        var host = start();
+        host.Command("PowerOn");
+        Assert.True(TestSupport.WaitFor(() => Equals(host.Properties["volume"], 50u)));
+        host.Command("PressVolumeUp");
+        host.Command("ReleaseVolume");
+        Assert.True(TestSupport.WaitFor(() => _avr.Received.Count == 4));
+        Assert.Equal("MVOL0669", _avr.Received[3]);
+        Assert.Equal(51u, host.Properties["volume"]);
+    }
+
+    [Fact]
     public void ValidatorTakesWholeLinesFromTheHashAndRoutesTheFourParameters()
     {
         var validator = new AbsoluteValidator(new DataValidation(), null);
