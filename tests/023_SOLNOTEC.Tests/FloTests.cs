@@ -108,6 +108,17 @@ public class FloTests : IDisposable
     }
 
     [Fact]
+    public void CloseAfterARefusedLoginReturnsAndKeepsInvalidLogin()
+    {
+        var host = start("iotPassword", "wrong");
+
+        Assert.True(System.Threading.Tasks.Task.Run(() => host.Operation("Close")).Wait(10000));
+
+        Assert.Equal("^InvalidLogin", host.Properties["mainStatus"]);
+        Assert.Equal("open", _cloud.Valve);
+    }
+
+    [Fact]
     public void ExpiredTokenLogsInAgain()
     {
         var host = start();

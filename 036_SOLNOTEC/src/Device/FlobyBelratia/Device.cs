@@ -222,8 +222,8 @@ namespace SOLNOTEC.Device.FlobyBelratia
 			{
 				onConsole?.Invoke("SOLNOTECFlobyBelratia getStatus");
 
-				// Loops until a definite answer: on 401 it signs in again and retries, and on 502
-				// it retries at once. There is no retry limit or delay, so a persistent 502 or a
+				// Loops until a definite answer: on 401 it signs in again and retries (a refused
+				// sign-in ends it), and on 502 it retries at once. There is no retry limit or delay, so a persistent 502 or a
 				// token that keeps being rejected blocks the caller.
 				while(true)
 				{
@@ -261,7 +261,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return false;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return false;
 
 							break;
 
@@ -303,7 +303,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return;
 
 							break;
 
@@ -345,7 +345,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return;
 
 							break;
 
@@ -390,7 +390,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return;
 
 							break;
 
@@ -439,7 +439,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return;
 
 							break;
 
@@ -487,7 +487,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 							return;
 
 						case HttpStatusCode.Unauthorized:
-							getToken();
+							if (getToken() == false) return;
 
 							break;
 
