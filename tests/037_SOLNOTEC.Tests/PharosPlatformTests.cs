@@ -60,6 +60,15 @@ public class PharosPlatformTests : IDisposable
     }
 
     [Fact]
+    public void FixtureShowsTheLevelsItWasSent()
+    {
+        var fixture = start().Sub("1");
+        fixture.Do("lightTunable:setLevels", args("hue=0.25", "saturation=0.5", "intensity=0.8"));
+        Assert.Equal(new[] { "0.8", "0.25", "0.5" },
+            new[] { "lightDimmer:level", "lightColor:hue", "lightColor:saturation" }.Select(fixture.Prop));
+    }
+
+    [Fact]
     public void SceneStartsWhenSwitchedOnAndReleasesWhenSwitchedOff()
     {
         var host = start();

@@ -110,6 +110,8 @@ namespace SOLNOTEC.Device.Pharos
         /// </summary>
         public override void setHSV()
         {
+            // The controller has no on/off of its own: any intensity above 0 counts as on.
+            isOn = I != 0;
             ((SOLNOTECPharos)Keeper).putOverride(this);
         }
 
