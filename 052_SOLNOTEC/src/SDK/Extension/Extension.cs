@@ -310,6 +310,7 @@ namespace SOLNOTEC.SDK.Extension
                 }
 
                 establishEvents();
+                establishEnableDisableState();
 
                 /***************************************************************/
                 RaiseDefinitionChangedEvent();
