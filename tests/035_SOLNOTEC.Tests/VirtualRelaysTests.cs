@@ -22,7 +22,7 @@ public class VirtualRelaysTests
         return host;
     }
 
-    // Enable and Disable end in the tile's update, which throws: it writes properties whose hidden ids no one creates.
+    // Enable, Disable and an unlock end in the tile's update, which throws: it writes properties whose hidden ids no one creates.
     static void run(EntityHost host, string command)
     {
         Assert.IsType<KeyNotFoundException>(Record.Exception(() => host.Do(command)));
@@ -65,5 +65,16 @@ public class VirtualRelaysTests
         Assert.Equal("enableThis: Extension Enabled", host.Events.Last());
         host.Do("actions15", new Dictionary<string, string> { { "actions2", "Pump" } });
         Assert.EndsWith("True", item(host, "config5c1"));
+    }
+
+    [Fact]
+    public void StartingPinLocksTheTileUntilItIsEntered()
+    {
+        var host = start(new Dictionary<string, string>(twoRelays) { { "uiInitialPin", "1357" } });
+        Assert.Equal(new[] { "True", "False" }, new[] { host.Prop("pinKeypad"), host.Prop("controls") });
+        foreach (var digit in "1357")
+            host.Do("pinKeypress", new Dictionary<string, string> { { "args", digit.ToString() } });
+        run(host, "pinCheck");
+        Assert.Equal(new[] { "False", "True" }, new[] { host.Prop("pinKeypad"), host.Prop("controls") });
     }
 }

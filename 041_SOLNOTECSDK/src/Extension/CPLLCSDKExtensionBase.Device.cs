@@ -11,10 +11,10 @@ namespace SOLNOTEC.SDK.Extension {
             standardPromptsExtension();
 
             // 035's copy of the base keeps the saved enabled state, state and PIN of every extension it builds as
-            // hidden items.
+            // hidden items; its saved PIN starts empty, so the starting PIN is taken until a PIN is saved.
             nd.addSaveEnabled();
             nd.addSaveState();
-            nd.addSavePinCode();
+            nd.addData("savedPincode", "");
         }
 
         public void beginProperties(SOLNOTECBaseDevice device, string item = "") {

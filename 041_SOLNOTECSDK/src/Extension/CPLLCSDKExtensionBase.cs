@@ -686,6 +686,13 @@ namespace SOLNOTEC.SDK.Extension {
             Device.hasClick = nd.getBool("uiClick");
             Device.hasTileOnly = nd.getBool("uiTile");
 
+            establishPinCodes();
+            // While a PIN is set, click and tile-only are forced off so the keypad is not skipped.
+            if (enabledPin) {
+                Device.hasClick = false;
+                Device.hasTileOnly = false;
+            }
+
             updateUiDefinition();
         }
 
