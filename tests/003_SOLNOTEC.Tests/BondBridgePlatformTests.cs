@@ -163,6 +163,19 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void TheFansViewAndControlsShowUntilAPinLocksThem()
+    {
+        start();
+        select("cf000001");
+        Assert.Contains("visible=\"{sl020V}\"", device.Ui());
+        Assert.Equal(new[] { "True", "True", "True", "True", "False" }, new[] { "controls", "sl020V", "tw045V", "ts070V", "pin020V" }.Select(device.Prop));
+        device.Set("uiInitialPin", "1357");
+        device.Apply();
+        Assert.Equal("False", device.Prop("controls"));
+        Assert.Equal("True", device.Prop("pin020V"));
+    }
+
+    [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();

@@ -120,29 +120,28 @@ namespace SOLNOTEC.SDK.Device
             _switchLightDown?.initializeUI("Light Down");
         }
 
-        // Shown as the fan speed is: while the controls are.
+        // Shown as the fan speed is: in the controls group, which the PIN block shows or hides.
         private void updateControls()
         {
-            var show = _owner.Base.showControls;
             _direction?.setValue(_device.speedDirection);
-            _direction?.updateUI(show, true);
+            _direction?.updateUI(true, true);
             if (_device.hasBreezeSpeed)
             {
                 _breezeSpeed.setValue(_device.breezeSpeed);
-                _breezeSpeed.updateUI(show, true);
+                _breezeSpeed.updateUI(true, true);
             }
             _toggleLight?.setValue(_device.lightBrightness);
-            _toggleLight?.updateUI(show, true);
+            _toggleLight?.updateUI(true, true);
             _switchLight?.setValue(_device.lightIsOn);
-            _switchLight?.updateUI(show, true);
+            _switchLight?.updateUI(true, true);
             _toggleLightUp?.setValue(_device.upLightBrightness);
-            _toggleLightUp?.updateUI(show, true);
+            _toggleLightUp?.updateUI(true, true);
             _switchLightUp?.setValue(_device.upLightIsOn);
-            _switchLightUp?.updateUI(show, true);
+            _switchLightUp?.updateUI(true, true);
             _toggleLightDown?.setValue(_device.downLightBrightness);
-            _toggleLightDown?.updateUI(show, true);
+            _toggleLightDown?.updateUI(true, true);
             _switchLightDown?.setValue(_device.downLightIsOn);
-            _switchLightDown?.updateUI(show, true);
+            _switchLightDown?.updateUI(true, true);
         }
     }
 }

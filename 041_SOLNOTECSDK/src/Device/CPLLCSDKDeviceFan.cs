@@ -17,6 +17,7 @@ namespace SOLNOTEC.SDK.Device
         internal SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> _fanSpeed { get; set; }
         internal SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> _breezeSpeed { get; set; }
         internal SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay _onOff { get; set; }
+        internal SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode _pinCode { get; set; }
         internal SOLNOTEC.BaseClass.SOLNOTECFanDevice _device { get; set; }
         internal ICPLLCOwner _owner { get; set; }
         /// <summary>
@@ -35,6 +36,7 @@ namespace SOLNOTEC.SDK.Device
                 // The on/off control reuses the relay extension with the close button as "on" and
                 // the open button as "off", which is why the rest of the class speaks of open and
                 // close.
+                this._pinCode = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode(_owner, "Pin", 20);
                 this._onOff = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(_owner, _device.coverType, SOLNOTEC.SDK.Extension.CPLLCSDKUIX.closeButton(_device), SOLNOTEC.SDK.Extension.CPLLCSDKUIX.openButton(_device), 10, false, false);
                 this._breeze = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionSwitch(_owner, "Whoosh", _device.hasBreeze, _device.breeze, processBreeze);
                 this._fanSpeed = new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(_owner, "Fan Speed", "", 20);
@@ -61,6 +63,28 @@ namespace SOLNOTEC.SDK.Device
                     this._onOff.onConsole += onConsole;
                 }
                 this._onOff.onException += onException;
+                // The PIN block, as the other adapters have it: locked, it hides the controls group and shows its keypad.
+                // It shows its lock as the tile is initialized below, before the fan's events are made, so its events
+                // come first.
+                if (this._owner.isTesting)
+                {
+                    this._pinCode.onConsole += onConsole;
+                }
+                this._pinCode.onException += onException;
+                this._pinCode.Link(this._owner.isTesting);
+                this._pinCode.establishEvents();
+                this._pinCode.onPinLocked += () =>
+                {
+                    this._device.hasPin = this._pinCode.hasPinCode;
+                    this._onOff.resetUi();
+                };
+                this._pinCode.onPinUnLocked += () =>
+                {
+                    this._owner.Properties["pinCode"].Value = this._onOff.getLabel();
+                    this._device.hasPin = this._pinCode.hasPinCode;
+                    this._onOff.resetUi();
+                };
+                this._onOff.onButtonPressed += () => this._pinCode.timerExtend();
                 // The on/off buttons' presses reach the relay block once it is linked; a press switches the fan,
                 // through the owner's toggle queue (processToggle).
                 this._onOff.Link(this._owner.isTesting);
@@ -109,6 +133,7 @@ namespace SOLNOTEC.SDK.Device
         public void RetrieveAttributes()
         {
             onConsole?.Invoke(Device + "[" + this._device.Name + "]  Retrieve Attributes");
+            this._pinCode?.retrieveAttributes();
         }
         //-------------------------------------------------------------------------------
         //ENTITY MODEL
@@ -126,6 +151,7 @@ namespace SOLNOTEC.SDK.Device
                 this._owner.beginExtension();
                 this._owner.nd.addStep("SOLNOTEC");
                 this._owner.standardPromptsExtension();
+                this._pinCode?.establishAttributes("");
                 establishAttributesControls();
                 this.addAttributes?.Invoke();
                 // endExtension receives the configuration apply callback, so it runs only after
@@ -145,6 +171,7 @@ namespace SOLNOTEC.SDK.Device
                 _owner.Base.establishPropertiesAutoClose();
                 // The open and close icons and labels updateUIInitialize writes.
                 _owner.Base.establishPropertiesOnOffToggle();
+                _pinCode?.establishProperties();
                 _onOff.establishProperties();
                 _breeze.establishSwitchProperties();
                 // The slider range comes from the device's min, max and step, so those must be set
@@ -165,6 +192,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 this._owner.beginActions("");
+                this._pinCode?.establishActions();
                 this._onOff.establishActions();
                 this._owner.establishActionsFeedback();
                 this._breeze.establishSwitchActions();
@@ -293,6 +321,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 this._owner.beginEvents("");
+                this._pinCode?.establishEvents();
                 this._onOff.establishEvents();
                 this._breeze.establishSwitchEvents();
                 this._fanSpeed.establishEvents();
@@ -311,6 +340,9 @@ namespace SOLNOTEC.SDK.Device
                 // empty state.
                 _owner.updateState();
                 _owner.startPolling();
+                // The fan has no enable/disable block: its view (uidefinitions/<ui>.xml) is published here, at each
+                // apply, as an enabled tile's is.
+                _owner.Base.enableUIDefinition();
             }
             catch (Exception e)
             {
@@ -328,6 +360,7 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<string>)_owner.Properties["icClose"]).Value = _device.iconClose;
                 ((SOLNOTECProperty<string>)_owner.Properties["icOpen"]).Value = _device.iconOpen;
                 ((SOLNOTECProperty<string>)_owner.Properties["mainTitle"]).Value = _device.uiTitle;
+                this._pinCode?.initializeUI();
                 this._onOff.initializeUI();
                 // The breeze switch's properties exist only for a fan with breeze.
                 if (this._device.hasBreeze) this._breeze.initializeUI();
@@ -366,22 +399,22 @@ namespace SOLNOTEC.SDK.Device
 
                 using (this._owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
-                    this._owner.Base.setSections();
+                    this._pinCode?.updateUI(true, true);
                     ((SOLNOTECProperty<string>)this._owner.Properties["mainIcon"]).Value = mIcon;
                     ((SOLNOTECProperty<string>)this._owner.Properties["secIcon"]).Value = sIcon;
                     ((SOLNOTECProperty<string>)this._owner.Properties["mainStatus"]).Value = pin;
                     ((SOLNOTECProperty<string>)this._owner.Properties["pinCode"]).Value = pin;
                     this._onOff.updateUI(true, true);
                     this._breeze.updateUI();
-                    // The speed slider is shown only when the device supports set speed and
-                    // controls are visible.
-                    this._fanSpeed.updateUI(this._device.hasSetSpeed && this._owner.Base.showControls, true);
+                    // The speed slider is shown only when the device supports set speed; the PIN block shows or
+                    // hides the controls group it stands in.
+                    this._fanSpeed.updateUI(this._device.hasSetSpeed, true);
                     updateControls();
                     if (_device.promptAuto)
                     {
                         ((SOLNOTECProperty<long>)this._owner.Properties["autoClose"]).Value = this._device.autoClose;
                     }
-                    ((SOLNOTECProperty<bool>)_owner.Properties["auto"]).Value = _device.hasAuto && _owner.Base.showControls;
+                    ((SOLNOTECProperty<bool>)_owner.Properties["auto"]).Value = _device.hasAuto;
                 }
             }
             catch (Exception e)
