@@ -48,6 +48,13 @@ public class HttpGetButtonsTests : IDisposable
     }
 
     [Fact]
+    public void TheTilePublishesItsViewOfTheButtons()
+    {
+        var host = start(settings());
+        Assert.Contains("label=\"{command2Name}\" action=\"command:command2_Msg\"", host.Ui());
+    }
+
+    [Fact]
     public void ButtonSendsItsGetWithTheTokenAndRaisesItsEvent()
     {
         var host = start(settings());
