@@ -165,7 +165,7 @@ namespace Devices
             var value = argument is JValue ? (int)argument : 0;
             switch (action)
             {
-                case "SetSpeed": state["speed"] = value; state["power"] = 1; state["breeze_mode"] = 0; break;
+                case "SetSpeed": state["speed"] = value; state["power"] = 1; if (state.ContainsKey("breeze_mode")) state["breeze_mode"] = 0; break;
                 case "SetDirection": state["direction"] = value; break;
                 case "ToggleDirection": state["direction"] = -state["direction"]; break;
                 case "BreezeOn": state["breeze_mode"] = 1; state["power"] = 1; break;

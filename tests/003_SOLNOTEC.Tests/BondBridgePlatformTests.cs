@@ -163,6 +163,17 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void AFanWithoutBreezeStillReportsItsStateAfterSetSpeed()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("cf000002");
+        remote("cf000002", "SetSpeed", "{\"argument\":2}");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("mainStatus") == "^On"), device.Prop("mainStatus"));
+    }
+
+    [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();
