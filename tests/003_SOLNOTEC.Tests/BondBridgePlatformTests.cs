@@ -163,6 +163,15 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void TheLightLevelCommandSetsTheLight()
+    {
+        start();
+        select("cf000001");
+        device.Do("ts070", new Dictionary<string, string> { { "Percent", "70" } });
+        Assert.True(received("cf000001 SetBrightness {\"argument\":70}"));
+    }
+
+    [Fact]
     public void AFanWithoutBreezeStillReportsItsStateAfterSetSpeed()
     {
         bridge.StartBpup();

@@ -164,9 +164,8 @@ namespace SOLNOTEC.SDK.Extension
                     try
                     {
                         onConsole?.Invoke(string.Format("{0}[{1}] establishActions set", UIX, _sliderType));
-                        // The get action reads its value under the slider type name as key, while
-                        // the set actions read "value".
-                        handleSliderValue(v[_sliderType].GetValue<T>());
+                        // The get action's parameter is named after the slider's units ("Percent").
+                        handleSliderValue(v[_sliderUnits].GetValue<T>());
                     }
                     catch (Exception e)
                     {
