@@ -215,6 +215,27 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void CommandsSentBackToBackAllReachTheBridge()
+    {
+        // Each command's pushed state comes back while the next one runs (about one pair in three lost a value).
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("fp000001");
+        device.Do("bu040");
+        for (int i = 1; i <= 20; i++)
+        {
+            device.Do("setSl045N", new Dictionary<string, string> { { "value", (20 + i).ToString() } });
+            device.Do("setTs070N", new Dictionary<string, string> { { "value", (60 + i).ToString() } });
+        }
+        for (int i = 1; i <= 20; i++)
+        {
+            Assert.True(received("fp000001 SetFpFan {\"argument\":" + (20 + i) + "}"), string.Join("|", bridge.Received));
+            Assert.True(received("fp000001 SetBrightness {\"argument\":" + (60 + i) + "}"), string.Join("|", bridge.Received));
+        }
+    }
+
+    [Fact]
     public void AFireplacesPushedStateReachesItsTileAndGoesNoFurther()
     {
         bridge.StartBpup();

@@ -121,8 +121,9 @@ namespace SOLNOTEC.Devices
 
         internal static void __SetLights__(List<BondBridgeFeatureLight> zFeatr, long? bulb, long? power, long? up, long? down, long? upP, long? downP)
         {
+            // A pushed state waits for a level being sent (set below), which it would otherwise overwrite.
             foreach (BondBridgeFeatureLight zFeat in zFeatr)
-                zFeat.__SetLight__(bulb, power, up, down, upP, downP);
+                lock (zFeat) zFeat.__SetLight__(bulb, power, up, down, upP, downP);
         }
 
         /// <summary>
@@ -146,8 +147,11 @@ namespace SOLNOTEC.Devices
         {
             var light = find(lights, feature);
             if (light == null) return;
-            light.Isdk = level / 100.0;
-            light.setI();
+            lock (light)
+            {
+                light.Isdk = level / 100.0;
+                light.setI();
+            }
         }
 
         public override string ToString() { return @"Light:" + this.isOn + @"@" + this.Isdk; }

@@ -164,7 +164,7 @@ namespace SOLNOTEC.SDK.Extension
             // Uses default string formatting, which retrieveAttributes later reads back as long or
             // double.
             CPLLCIO.SaveValue(_owner.Base.ConfigurationController, ioSliderSave, string.Format("{0}", Value));
-            if (onSliderChanged != null) onSliderChanged(Value);
+            if (onSliderChanged != null) onSliderChanged(value);
         }
 
         public void establishEvents()

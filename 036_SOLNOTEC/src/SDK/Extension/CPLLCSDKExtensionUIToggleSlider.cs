@@ -226,7 +226,7 @@ namespace SOLNOTEC.SDK.Extension
                 CPLLCIO.SaveValue(_owner.Base.ConfigurationController, ioSliderSave, string.Format("{0}", Value));
 
                 // call any actions if we are supposed to
-                if (call == true) onSliderChanged?.Invoke(Value);
+                if (call == true) onSliderChanged?.Invoke(value);
             }
 
         }
