@@ -176,6 +176,26 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void TheLightLevelCommandSetsTheLight()
+    {
+        start();
+        select("cf000001");
+        device.Do("ts070", new Dictionary<string, string> { { "Percent", "70" } });
+        Assert.True(received("cf000001 SetBrightness {\"argument\":70}"));
+    }
+
+    [Fact]
+    public void AFanWithoutBreezeStillReportsItsStateAfterSetSpeed()
+    {
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("cf000002");
+        remote("cf000002", "SetSpeed", "{\"argument\":2}");
+        Assert.True(TestSupport.WaitFor(() => device.Prop("mainStatus") == "^On"), device.Prop("mainStatus"));
+    }
+
+    [Fact]
     public void TheFireplaceTurnsOnAndOff()
     {
         start();
@@ -205,6 +225,27 @@ public class BondBridgePlatformTests : System.IDisposable
         Assert.True(received("fp000001 TurnFpFanOn"));
         Assert.True(stateIs("fp000001", "fpfan_speed", 70));
         Assert.Equal("30", device.Prop("sl035N"));
+    }
+
+    [Fact]
+    public void CommandsSentBackToBackAllReachTheBridge()
+    {
+        // Each command's pushed state comes back while the next one runs (about one pair in three lost a value).
+        bridge.StartBpup();
+        start();
+        Assert.True(TestSupport.WaitFor(() => bridge.KeepAlives.Count > 0));
+        select("fp000001");
+        device.Do("bu040");
+        for (int i = 1; i <= 20; i++)
+        {
+            device.Do("setSl045N", new Dictionary<string, string> { { "value", (20 + i).ToString() } });
+            device.Do("setTs070N", new Dictionary<string, string> { { "value", (60 + i).ToString() } });
+        }
+        for (int i = 1; i <= 20; i++)
+        {
+            Assert.True(received("fp000001 SetFpFan {\"argument\":" + (20 + i) + "}"), string.Join("|", bridge.Received));
+            Assert.True(received("fp000001 SetBrightness {\"argument\":" + (60 + i) + "}"), string.Join("|", bridge.Received));
+        }
     }
 
     [Fact]
