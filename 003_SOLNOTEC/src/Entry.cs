@@ -57,7 +57,7 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
 
         // This runs after every item is declared so fill-in values can be applied to the full
         // definition list.
-        SOLNOTEC.SDK.CPLLCIO.fillIn(SDKIO.Args.Definition.Items);
+        SOLNOTEC.SDK.CPLLCIO.fillIn(SDKIO.Args.Definition.Items, GetType().Assembly);
 
         // Apply Configuration on Init() 
         SetConfigurationController(new DelegateDataDrivenConfigurationController(SDKIO.Args, ApplyConfigurationItems, null, null));

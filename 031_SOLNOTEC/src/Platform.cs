@@ -74,7 +74,7 @@ public class Platform : CPLLCSDKPlatform
         nd.addString(ciFilter, "Entity Filter", "Comma-separated entity id patterns (e.g. switch.*,sun.sun); empty pairs every entity", "", false, false);
 
         nd.establishLMRequired();
-        CPLLCIO.fillIn(nd.Args.Definition.Items);
+        CPLLCIO.fillIn(nd.Args.Definition.Items, GetType().Assembly);
         ConfigurationController = new DelegateDataDrivenConfigurationController(
             nd.Args,
             new DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc(ApplyConfigurationItems),

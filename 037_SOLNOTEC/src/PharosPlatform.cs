@@ -67,7 +67,7 @@ public class PharosPlatform : CPLLCSDKPlatform
         _io.addBoolean("useTriggers", "Triggers", "Pair each trigger as a switch", false);
         _io.establishLM();
         _io.addDevelopedBy();
-        CPLLCIO.fillIn(_io.Args.Definition.Items);
+        CPLLCIO.fillIn(_io.Args.Definition.Items, GetType().Assembly);
 
         _config = new DelegateDataDrivenConfigurationController(_io.Args, ApplyConfigurationItems);
         _io.ConfigurationController = _config;

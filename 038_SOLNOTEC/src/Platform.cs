@@ -92,7 +92,7 @@ public class Platform : CPLLCSDKPlatform
        
         // Always leave the following statements "as is"
         nd.establishLMRequired();
-        CPLLCIO.fillIn(nd.Args.Definition.Items);
+        CPLLCIO.fillIn(nd.Args.Definition.Items, GetType().Assembly);
         ConfigurationController = new DelegateDataDrivenConfigurationController(
             nd.Args,
             new DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc(ApplyConfigurationItems),

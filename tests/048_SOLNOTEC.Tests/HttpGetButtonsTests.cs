@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Crestron.RAD.Common.BasicDriver;
@@ -85,6 +86,30 @@ public class HttpGetButtonsTests : IDisposable
         Assert.Equal("Lamp On", host.Prop("command1Name"));
         host.Do("command1");
         Assert.Equal("/porch", device.Requests.Last().Path);
+    }
+
+    [Fact]
+    public void LicenceClientAsksUnderThePartsOwnName()
+    {
+        var host = start(settings("licenseKey=NOT-A-KEY"));
+        var license = (LicenseKey)host.Entity.GetType().GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Entity);
+        Assert.Equal("048_SOLNOTEC", typeof(LicenseKey).GetProperty("_sku", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(license));
+    }
+
+    [Fact]
+    public void FillInsAndTheTestingFlagAreThePartsOwn()
+    {
+        var dir = "/user/Data/ThirdParty/SOLNOTEC/";
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(dir + "048_SOLNOTEC.fillins", "[{\"key\":\"versionText\",\"value\":\"Garden\"}]");
+        File.WriteAllText(dir + "048_SOLNOTEC.flag", "");
+        try
+        {
+            var host = start(settings());
+            Assert.Equal("Garden", host.Prop("version"));
+            Assert.True(((SOLNOTEC.SDK.Extension.CPLLCSDKExtensionBase)host.Entity).isTesting);
+        }
+        finally { File.Delete(dir + "048_SOLNOTEC.fillins"); File.Delete(dir + "048_SOLNOTEC.flag"); }
     }
 
     [Fact]

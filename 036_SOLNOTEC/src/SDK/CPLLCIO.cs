@@ -799,7 +799,8 @@ namespace SOLNOTEC.SDK
 		private static List<ConfigurationItemDefinition> _items = null;
 
 		// used in the Initialize Controller to ensure that some default configuration items are included.
-		public static void fillIn(List<ConfigurationItemDefinition> items)
+		// part is the driver's own assembly, which names its fill-ins file (this class is built once, in 041).
+		public static void fillIn(List<ConfigurationItemDefinition> items, Assembly part)
 		{
 			try
 			{
@@ -807,7 +808,7 @@ namespace SOLNOTEC.SDK
 				_items = items;
 
 				// do not include an default namespace for Home, add to later
-				FillIns fi = new FillIns(Assembly.GetExecutingAssembly(), "");
+				FillIns fi = new FillIns(part, "");
 
 				// copy CH ids to 'Default Value" where there is a match between CH id and PID specification if avilable
 				foreach (ConfigurationItemDefinition def in items)
@@ -880,8 +881,8 @@ namespace SOLNOTEC.SDK
 			return new DriverEntityAvailableValue(key, localizedString, false);
 		}
 
-		// checks to see if an extension is set for testing
-		public static bool isTesting()
+		// checks to see if an extension is set for testing; part is the driver's own assembly
+		public static bool isTesting(Assembly part)
 		{
 			// get the appicant name
 			try
@@ -889,7 +890,7 @@ namespace SOLNOTEC.SDK
 				// FullName starts with the simple assembly name. For example, "X, Version=...,
 				// Culture=..." gives parts[0] = "X", and the flag file checked is then
 				// /user/Data/ThirdParty/SOLNOTEC/X.flag.
-				string[] parts = Assembly.GetExecutingAssembly().FullName.Split(new[] { ',' });
+				string[] parts = part.FullName.Split(new[] { ',' });
 
 				// look for the testing flag, if present tell external calling program that testing is in progress
 				FileInfo fi = new FileInfo("/user/Data/ThirdParty/SOLNOTEC/" + parts[0] + ".flag");

@@ -6,7 +6,7 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtension : CPLLCSDKExtensionBase
     {
-        protected internal SOLNOTEC.License.LicenseKey _license { get; set; } = new License.LicenseKey(System.Reflection.Assembly.GetExecutingAssembly(), 60);
+        protected internal SOLNOTEC.License.LicenseKey _license { get; set; }
         internal SOLNOTEC.Support.SOLNOTECLogger _logger { get; set; } = new Support.SOLNOTECLogger();
         /// <summary>
         /// Any exception during setup is routed to onException instead of escaping, so the driver
@@ -16,10 +16,12 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
+                // The driver's own assembly names its licence and testing flag: this base is built once, in 041.
+                _license = new License.LicenseKey(GetType().Assembly, 60);
                 Entity = this;
                 Base = this;
                 Device = startUp;
-                isTesting = CPLLCIO.isTesting();
+                isTesting = CPLLCIO.isTesting(GetType().Assembly);
                 // Devices without a UI drop their UI properties before anything else reads them.
                 if (!Device.hasUi)
                     removePropertiesUI();

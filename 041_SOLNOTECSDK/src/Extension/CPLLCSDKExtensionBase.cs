@@ -200,7 +200,7 @@ namespace SOLNOTEC.SDK.Extension {
 
                 // Missing prompt items are filled in only for extensions, after the LM required
                 // step is added.
-                CPLLCIO.fillIn(nd.Args.Definition.Items);
+                CPLLCIO.fillIn(nd.Args.Definition.Items, GetType().Assembly);
             }
 
             // Only serial devices get a transport channel; others pass null set and unset

@@ -90,7 +90,7 @@ namespace SOLNOTEC.SDK.Platform
 
             _io.addDevelopedBy();
 
-            CPLLCIO.fillIn(_io.Args.Definition.Items);
+            CPLLCIO.fillIn(_io.Args.Definition.Items, GetType().Assembly);
 
             _config = new DelegateDataDrivenConfigurationController(_io.Args, ApplyConfigurationItems);
         }

@@ -78,7 +78,7 @@ namespace SOLNOTEC.SDK.Platform
         {
             this.args = args;
 			this.resources = resources;
-			this.testing = CPLLCIO.isTesting();
+			this.testing = CPLLCIO.isTesting(GetType().Assembly);
 
 			// The logger is started and echoed to the console only in test mode. Otherwise
 			// onConsole drops every message.

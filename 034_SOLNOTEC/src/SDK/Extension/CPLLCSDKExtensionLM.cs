@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
                 Entity = this;
                 Base = this;
                 Device = startUp;
-                isTesting = CPLLCIO.isTesting();
+                isTesting = CPLLCIO.isTesting(GetType().Assembly);
                 foreach (var name in new[] { "uiProgram", "booleanJoinsMap", "uiMapping", "analogJoinMap", "licenseText" })
                 {
                     Properties[name] = new SOLNOTECProperty<string>(this, name, null, null, null, null, false, true, false);

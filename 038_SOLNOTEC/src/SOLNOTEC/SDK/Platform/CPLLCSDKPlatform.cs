@@ -41,10 +41,10 @@ namespace SOLNOTEC.SDK.Platform
 
         #region Properties
         /// <summary>
-        /// The licence is built from this assembly with the value 60 before the constructor body
-        /// runs, so establishLicense can hook it straight away.
+        /// The licence is built with the value 60 at the start of the constructor, from the platform's own
+        /// assembly (this base is built once, in 041), so establishLicense can hook it straight away.
         /// </summary>
-        internal LicenseKey _license { get; set; } = new LicenseKey(Assembly.GetExecutingAssembly(), 60);
+        internal LicenseKey _license { get; set; }
 
         internal Boolean isTesting { get; set; }
 
@@ -141,7 +141,7 @@ namespace SOLNOTEC.SDK.Platform
             this.Device = device;
             _module = this.Device.debugPrefix;
 
-
+            _license = new LicenseKey(GetType().Assembly, 60);
 
             establishLicense();
 
@@ -153,7 +153,7 @@ namespace SOLNOTEC.SDK.Platform
 
             // isTesting is false until this line, so onConsole calls made before it, including
             // those in establishLicense, print nothing.
-            isTesting = CPLLCIO.isTesting();
+            isTesting = CPLLCIO.isTesting(GetType().Assembly);
 
             if (isTesting == true)
             {

@@ -116,7 +116,7 @@ namespace SOLNOTEC.SDK.Extension
 
                 cplio.addSaveEnabled();
                 cplio.establishLMRequired();
-                CPLLCIO.fillIn(cplio.Args.Definition.Items);
+                CPLLCIO.fillIn(cplio.Args.Definition.Items, GetType().Assembly);
 
                 // Configuration changes are routed to ApplyConfigurationItems.
                 ConfigurationController = new DelegateDataDrivenConfigurationController(cplio.Args, ApplyConfigurationItems);
