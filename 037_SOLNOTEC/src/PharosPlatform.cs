@@ -16,7 +16,7 @@ using Definitions;
 /// </summary>
 public class PharosPlatform : CPLLCSDKPlatform
 {
-    private static readonly SOLNOTECBaseDevice _base = new SOLNOTECBaseDevice { Name = "Pharos", debugPrefix = "PharosPlatform" };
+    private static readonly SOLNOTECBaseDevice _base = new SOLNOTECBaseDevice { Name = "Pharos", debugPrefix = "PharosPlatform", licenseKey = "pharos" };
 
     private SOLNOTECPharos _pharos;
 

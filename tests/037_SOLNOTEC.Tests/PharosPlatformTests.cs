@@ -41,6 +41,16 @@ public class PharosPlatformTests : IDisposable
     }
 
     [Fact]
+    public void LicenceClientAsksUnderThePartsOwnNameAndLicenceId()
+    {
+        var host = start();
+        var license = typeof(SOLNOTEC.SDK.Platform.CPLLCSDKPlatform).GetProperty("_license", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Entity);
+        Func<string, object> member = name => license.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(license);
+        Assert.Equal("037_SOLNOTEC", member("_sku"));
+        Assert.Equal("pharos", member("_id"));
+    }
+
+    [Fact]
     public void AWrongPasswordRefusesTheStepAndPairsNothing()
     {
         var host = start("wrong");
