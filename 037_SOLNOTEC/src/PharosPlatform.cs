@@ -16,7 +16,7 @@ using Definitions;
 /// </summary>
 public class PharosPlatform : CPLLCSDKPlatform
 {
-    private static readonly SOLNOTECBaseDevice _base = new SOLNOTECBaseDevice { Name = "Pharos", debugPrefix = "PharosPlatform" };
+    private static readonly SOLNOTECBaseDevice _base = new SOLNOTECBaseDevice { Name = "Pharos", debugPrefix = "PharosPlatform", licenseKey = "pharos" };
 
     private SOLNOTECPharos _pharos;
 
@@ -67,7 +67,7 @@ public class PharosPlatform : CPLLCSDKPlatform
         _io.addBoolean("useTriggers", "Triggers", "Pair each trigger as a switch", false);
         _io.establishLM();
         _io.addDevelopedBy();
-        CPLLCIO.fillIn(_io.Args.Definition.Items);
+        CPLLCIO.fillIn(_io.Args.Definition.Items, GetType().Assembly);
 
         _config = new DelegateDataDrivenConfigurationController(_io.Args, ApplyConfigurationItems);
         _io.ConfigurationController = _config;
