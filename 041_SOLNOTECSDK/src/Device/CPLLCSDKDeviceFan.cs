@@ -65,7 +65,7 @@ namespace SOLNOTEC.SDK.Device
                 this._onOff.onException += onException;
                 // The PIN block, as the other adapters have it: locked, it hides the controls group and shows its keypad.
                 // It shows its lock as the tile is initialized below, before the fan's events are made, so its events
-                // come first.
+                // are made here, once.
                 if (this._owner.isTesting)
                 {
                     this._pinCode.onConsole += onConsole;
@@ -321,7 +321,6 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 this._owner.beginEvents("");
-                this._pinCode?.establishEvents();
                 this._onOff.establishEvents();
                 this._breeze.establishSwitchEvents();
                 this._fanSpeed.establishEvents();

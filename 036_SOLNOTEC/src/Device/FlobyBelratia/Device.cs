@@ -223,8 +223,8 @@ namespace SOLNOTEC.Device.FlobyBelratia
 				onConsole?.Invoke("SOLNOTECFlobyBelratia getStatus");
 
 				// Loops until a definite answer: on 401 it signs in again and retries (a refused
-				// sign-in ends it), and on 502 it retries at once. There is no retry limit or delay, so a persistent 502 or a
-				// token that keeps being rejected blocks the caller.
+				// sign-in ends it), and on 502 it retries at once. There is no retry limit or delay,
+				// so a persistent 502 or a token that keeps being rejected blocks the caller.
 				while(true)
 				{
 					resetHeaders(_restClientv2);
