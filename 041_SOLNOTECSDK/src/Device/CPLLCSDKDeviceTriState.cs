@@ -162,7 +162,7 @@ namespace SOLNOTEC.SDK.Device
                 _triState.onButtonPressed += () => pressed = true;
                 _triState.onStateChanged += (i, s) =>
                 {
-                    if (!pressed || !_device.isDevice) return;
+                    if (!pressed || _following || !_device.isDevice) return;
                     pressed = false;
                     if (_triState.Value) _device.setClose(); else _device.setOpen();
                 };
@@ -517,12 +517,21 @@ namespace SOLNOTEC.SDK.Device
         }
         /// <summary>
         /// A paired device's reported state reaches the tile as feedback: a lock's isOn (locked) is the closed side, any
-        /// other's isOn the open side (as update() reads a shade's).
+        /// other's isOn the open side (as update() reads a shade's). It takes turns with a press (the tri-state block's
+        /// lock, which its manageState holds), and the report's own state change sends the device nothing: a press
+        /// meanwhile still sends the state it set.
         /// </summary>
+        private bool _following { get; set; }
         private void followDevice()
         {
             bool closed = _device is SOLNOTECLockDevice ? _device.isOn : !_device.isOn;
-            if (_device.isDevice && _triState != null && _triState.Value != closed) _triState.setState(closed, true);
+            if (!_device.isDevice || _triState == null) return;
+            lock (_triState)
+            {
+                _following = true;
+                if (_triState.Value != closed) _triState.setState(closed, true);
+                _following = false;
+            }
         }
         public void updateUIInitialize()
         {

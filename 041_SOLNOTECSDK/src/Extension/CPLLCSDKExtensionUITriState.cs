@@ -214,8 +214,9 @@ namespace SOLNOTEC.SDK.Extension
         }
         /// <summary>
         /// A user request is dropped while a transition runs. Feedback always gets through: it
-        /// cancels the timer and settles the state with no movement.
+        /// cancels the timer and settles the state with no movement. A press and a report take turns (this block's lock).
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void manageState(bool state, bool isFeedback = false, bool hasTransitionCompleted = false)
         {
             try
