@@ -16,6 +16,11 @@ namespace SOLNOTEC.Device
         private string mChildId;
 
         /// <summary>
+        /// How many commands the keeper has sent to the light; the reply of any but the last is stale.
+        /// </summary>
+        internal int Sent;
+
+        /// <summary>
         /// Scales and ranges for bulbs: intensity and saturation go up to 100, hue up to 360, and
         /// colour temperature runs from 0 to 6000 with a step of 1000.
         /// </summary>

@@ -428,40 +428,53 @@ namespace SOLNOTEC.Device
                 // Strips use a different service key and command key from bulbs.
                 string lightAction = j1 + ex + GlobalOmKasa.KasaCJBrace;
 
+                // The number of this command: a reply is applied only if no later command was sent to the light.
+                int sent = Interlocked.Increment(ref light.Sent);
+
                 // update at the end
                 object update = (light.Parent.ModelType == KasaModelType.smartlight) ? 
                     await Task.Run(() => call<KasaJSpLightResponse>(lightAction, light.Parent.URL)) :
                     await Task.Run(() => call<KasaJSpLightStripResponse>(lightAction, light.Parent.URL));
 
-                if (light.Parent.ModelType == KasaModelType.smartlight)
+                // Replies come back on separate threads, in any order; each carries the whole light, so an earlier
+                // command's reply must not overwrite a later one's (nor values set for a command being sent).
+                lock (light)
                 {
-                    KasaJSpLightResponse lightValues = (KasaJSpLightResponse)update;
+                    if (sent != light.Sent)
+                    {
+                        return;
+                    }
+
+                    if (light.Parent.ModelType == KasaModelType.smartlight)
+                    {
+                        KasaJSpLightResponse lightValues = (KasaJSpLightResponse)update;
                     
-                    // update state
-                    var state = lightValues.smartlifeiotsmartbulblightingservice.transition_light_state;
-                    light.isOn = state.on_off == 1;
-                    light.I = (short)state.brightness;
-                    light.H = (short)state.hue;
-                    light.S = (short)state.saturation;
+                        // update state
+                        var state = lightValues.smartlifeiotsmartbulblightingservice.transition_light_state;
+                        light.isOn = state.on_off == 1;
+                        light.I = (short)state.brightness;
+                        light.H = (short)state.hue;
+                        light.S = (short)state.saturation;
 
-                    light.T = (short)state.color_temp;
+                        light.T = (short)state.color_temp;
 
+                    }
+                    else
+                    {
+                        KasaJSpLightStripResponse lightValues = (KasaJSpLightStripResponse)update;
+                        light.isOn = lightValues.sils.set_light_state.on_off == 1;
+                    }
+
+                    onConsole?.Invoke(string.Format(
+                        GlobalOmKasa.KasaExcLightOut,
+                        light.isOn,
+                        light.I,
+                        light.H,
+                        light.S,
+                        light.T));
+
+                    onUpdate?.Invoke(light);
                 }
-                else
-                {
-                    KasaJSpLightStripResponse lightValues = (KasaJSpLightStripResponse)update;
-                    light.isOn = lightValues.sils.set_light_state.on_off == 1;
-                }
-
-                onConsole?.Invoke(string.Format(
-                    GlobalOmKasa.KasaExcLightOut,
-                    light.isOn,
-                    light.I,
-                    light.H,
-                    light.S,
-                    light.T));
-
-                onUpdate?.Invoke(light);
             }
             catch (Exception E)
             {

@@ -180,32 +180,37 @@ namespace SOLNOTEC.SDK.Platform.Light
                 if(! isLicensed)
                     return;
 
-                // Missing timing and intensity fall back to 0.
-                device.TTsdk = tt ?? 0;
-                device.Isdk = s ?? 0;
-                // The parameter given decides the path: colour when V is present, otherwise
-                // temperature when T is present, otherwise intensity only.
-                if(v != null)
+                // The values are set and sent under the light's lock, which the keeper takes to apply a reply: a
+                // reply to an earlier command can't overwrite them before they are sent.
+                lock (device)
                 {
-                    device.Hsdk = h ?? 0;
-                    device.Ssdk = v ?? 0;
-                    lightColor.updateValue();
-                    // These controls are used without null checks, so a light lacking that control
-                    // throws here and the error goes to onException.
-                    lightDim.updateValue();
-                    device.setHSV();
-                }
-                else if(k != null)
-                {
-                    // The cast keeps only the low 16 bits, so a value above 32767 wraps.
-                    device.T = (short)k;
-                    lightDim.updateValue();
-                    lightCCT.updateValue();
-                    device.setTV();
-                }
-                else {
-                    lightDim.updateValue();
-					device.setI();
+                    // Missing timing and intensity fall back to 0.
+                    device.TTsdk = tt ?? 0;
+                    device.Isdk = s ?? 0;
+                    // The parameter given decides the path: colour when V is present, otherwise
+                    // temperature when T is present, otherwise intensity only.
+                    if(v != null)
+                    {
+                        device.Hsdk = h ?? 0;
+                        device.Ssdk = v ?? 0;
+                        lightColor.updateValue();
+                        // These controls are used without null checks, so a light lacking that control
+                        // throws here and the error goes to onException.
+                        lightDim.updateValue();
+                        device.setHSV();
+                    }
+                    else if(k != null)
+                    {
+                        // The cast keeps only the low 16 bits, so a value above 32767 wraps.
+                        device.T = (short)k;
+                        lightDim.updateValue();
+                        lightCCT.updateValue();
+                        device.setTV();
+                    }
+                    else {
+                        lightDim.updateValue();
+						device.setI();
+                    }
                 }
             }
             catch (Exception e)
