@@ -100,10 +100,14 @@ namespace SOLNOTEC.SDK.Platform
                     }
                     // The device value is written before getSaturation, so the published property
                     // already shows the requested value before setS sends it.
-                    _device.Ssdk = saturation;
-                    _device.TTsdk = time ?? 0;
-                    getSaturation();
-                    _device.setS();
+                    // Set and sent under the light's lock, which the keeper takes to apply a reply (as COLOR does).
+                    lock (_device)
+                    {
+                        _device.Ssdk = saturation;
+                        _device.TTsdk = time ?? 0;
+                        getSaturation();
+                        _device.setS();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -127,10 +131,14 @@ namespace SOLNOTEC.SDK.Platform
                     }
                     // Hsdk and TTsdk must be set before setH, which sends the device's current
                     // fields.
-                    _device.Hsdk = hue;
-                    _device.TTsdk = time ?? 0;
-                    getHue();
-                    _device.setH();
+                    // Set and sent under the light's lock, which the keeper takes to apply a reply (as COLOR does).
+                    lock (_device)
+                    {
+                        _device.Hsdk = hue;
+                        _device.TTsdk = time ?? 0;
+                        getHue();
+                        _device.setH();
+                    }
 
                 }
                 catch (Exception ex)
@@ -217,10 +225,14 @@ namespace SOLNOTEC.SDK.Platform
                     }
                     // The order is device field, then publish, then setI. Publishing first would
                     // report the old level.
-                    _device.Isdk = powerPercent;
-                    _device.TTsdk = time ?? 0;
-                    updateValue();
-                    _device.setI();
+                    // Set and sent under the light's lock, which the keeper takes to apply a reply (as COLOR does).
+                    lock (_device)
+                    {
+                        _device.Isdk = powerPercent;
+                        _device.TTsdk = time ?? 0;
+                        updateValue();
+                        _device.setI();
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -84,13 +84,17 @@ namespace SOLNOTEC.SDK.Platform.Light
                 if (!entity.isLicensed) return;
                 // The temperature is narrowed to short before it is stored, so a value outside the
                 // short range wraps instead of being rejected.
-                lightDevice.T = (short)temperature;
-                // A missing transition time becomes 0.
-                lightDevice.TT = transitionTime.GetValueOrDefault();
-                // Feedback is pushed before the device command is sent, so the property shows the
-                // requested value even if setT throws afterwards.
-                updateValue();
-                lightDevice.setT();
+                // Set and sent under the light's lock, which the keeper takes to apply a reply (as COLOR does).
+                lock (lightDevice)
+                {
+                    lightDevice.T = (short)temperature;
+                    // A missing transition time becomes 0.
+                    lightDevice.TT = transitionTime.GetValueOrDefault();
+                    // Feedback is pushed before the device command is sent, so the property shows the
+                    // requested value even if setT throws afterwards.
+                    updateValue();
+                    lightDevice.setT();
+                }
             }
             catch (Exception ex)
             {
