@@ -189,6 +189,8 @@ namespace SOLNOTEC.Devices{
             this.onConsole?.Invoke("BondBridge UnLink");
             this._restClient?.Dispose();
             this._client?.Dispose();
+            this._client = new HttpClient();
+            this._restClient = new SOLNOTECHttp();
         }
 
         
