@@ -246,7 +246,7 @@ namespace SOLNOTEC.Devices
         public void toggleFanDirection()
         {
             FanDirection = !FanDirection;
-            setDevice("SetDirection", new JSONBondBridgeNull());
+            setDevice("ToggleDirection", new JSONBondBridgeNull());
         }
 
         public void fanSpeed(int speed)

@@ -351,7 +351,7 @@ namespace SOLNOTEC.Devices
 		private void fanDirectionToggle()
 		{
 			speedDirection = !speedDirection;
-			Owner.httpSendDeviceCommand(this, IBBActions.SetDirection, new JSONBondBridgeNull());
+			Owner.httpSendDeviceCommand(this, IBBActions.ToggleDirection, new JSONBondBridgeNull());
 		}
 
 		private void fanSpeedSet(int p)
