@@ -7,7 +7,7 @@ namespace SOLNOTEC.Devices
 {
 
     /// <summary>
-    /// Light whose on/off support comes from the light-specific command names.
+    /// Light whose on/off support comes from the plain on/off command names.
     /// </summary>
     public class BondBridgeLight : BondBridge
     {
@@ -36,10 +36,10 @@ namespace SOLNOTEC.Devices
                 // get the device commands
                 if (!getDeviceCommands(httpAddress, token, device)) return false;
 
-                // TurnOn and TurnOff are set from TurnLightOn and TurnLightOff, but turnOnPower
-                // sends "TurnOn".
-                TurnOn = Actions.Contains("TurnLightOn");
-                TurnOff = Actions.Contains("TurnLightOff");
+                // TurnOn and TurnOff are set from the "TurnOn" and "TurnOff" actions that
+                // turnOnPower and turnOffPower send.
+                TurnOn = Actions.Contains("TurnOn");
+                TurnOff = Actions.Contains("TurnOff");
                 Preset = Actions.Contains("Preset");
                 SetBrightness = Actions.Contains("SetBrightness");
                 IncreaseBrightness = Actions.Contains("IncreaseBrightness");
