@@ -80,7 +80,8 @@ namespace SOLNOTEC.Devices
 
         public void toggleShades()
         {
-            // Opened is not updated, so it stays at its old value after a toggle.
+            // Opened is flipped before the command, as in openShades and closeShades.
+            Opened = !Opened;
             setDevice("ToggleOpen", new JSONBondBridgeNull());
         }
 
