@@ -2,6 +2,7 @@ using System;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace SOLNOTEC.Devices
 {
@@ -103,8 +104,9 @@ namespace SOLNOTEC.Devices
     {
         public int max_speed { get; set; }
         /// <summary>
-        /// Spelled as it stands; it binds only to a key with this same spelling.
+        /// Spelled as it stands; the JsonProperty attribute binds it to the feature_light key.
         /// </summary>
+        [JsonProperty("feature_light")]
         public Boolean featgure_light { get; set; }
         public Boolean feature_up_down_light { get; set; }
         public Boolean feature_brightness { get; set; }
