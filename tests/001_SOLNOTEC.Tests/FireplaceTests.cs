@@ -26,8 +26,9 @@ public class FireplaceTests : IDisposable
         };
         for (var i = 0; i + 1 < more.Length; i += 2) settings[more[i]] = more[i + 1];
         host.Start(settings);
-        // The bridge is linked on its own thread; the tile leaves "Initializing" once that is done.
-        TestSupport.WaitFor(() => host.Properties.TryGetValue("mainStatus", out var s) && s != null && (string)s != "Initializing", 5);
+        // The bridge is linked on its own thread; the tile shows the fireplace's name, or the bad setting, once that is done
+        // (Connect already shows the saved enabled state before it).
+        TestSupport.WaitFor(() => TestSupport.Prop(host, "mainTitle") == "Fireplace" || TestSupport.Prop(host, "mainStatus")?.EndsWith("Invalid") == true, 5);
         return host;
     }
 
@@ -54,7 +55,7 @@ public class FireplaceTests : IDisposable
         Assert.Equal("icFireplaceOn", host.Properties["mainIcon"]);
         host.Command("toggle");
         Assert.Equal(0, state["power"]);
-        Assert.Equal(new[] { "Fireplace is On", "Fireplace is Off" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Fireplace is On", "Fireplace is Off" }, host.Events);
     }
 
     [Fact]
@@ -81,7 +82,7 @@ public class FireplaceTests : IDisposable
         Assert.Equal((short)3, host.Properties["fanspeed"]);
         host.Operation("Fireplace Fan Decrement");
         Assert.Equal(50, state["fpfan_speed"]);
-        Assert.Equal(new[] { "Fireplace Fan is On" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Fireplace Fan is On" }, host.Events);
     }
 
     [Fact]
@@ -98,7 +99,7 @@ public class FireplaceTests : IDisposable
         host.Operation("Fireplace Light On");
         Assert.Equal(1, state["light"]);
         Assert.Equal("icCheckboxOn", host.Properties["onLightIcon"]);
-        Assert.Equal(new[] { "Fireplace Light is On" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Fireplace Light is On" }, host.Events);
     }
 
     [Fact]
@@ -109,12 +110,13 @@ public class FireplaceTests : IDisposable
         host.Command("fpon");
         Assert.Empty(_bridge.Received);
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
-        Assert.Equal(new[] { "Disabled" }, host.Events);
+        // Connect replays the saved state, and its event, before the operations.
+        Assert.Equal(new[] { "Enabled", "Disabled" }, host.Events);
         var again = start();
         Assert.Equal("^Disabled", again.Properties["mainStatus"]);
         Assert.Equal(false, again.Properties["controls"]);
         again.Operation("Enable");
-        Assert.Equal(new[] { "Enabled" }, again.Events);
+        Assert.Equal(new[] { "Disabled", "Enabled" }, again.Events);
         Assert.Equal("^Off", again.Properties["mainStatus"]);
     }
 
@@ -170,6 +172,6 @@ public class FireplaceTests : IDisposable
         host.Command("fpon");
         host.Operation("Fireplace Light On");
         Assert.Empty(_bridge.Received);
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Enabled" }, host.Events);
     }
 }

@@ -242,6 +242,8 @@ namespace SOLNOTEC.Extensions
           _device.setHighFlame();
           break;
       }
+      if (level >= 1 && level <= 3)
+        _flameLevel = (ushort)level;
       onUpdate();
     }
 
@@ -304,6 +306,8 @@ namespace SOLNOTEC.Extensions
           _device.setFanHigh();
           break;
       }
+      if (speed >= 1 && speed <= 3)
+        _fanSpeed = (ushort)speed;
       onUpdate();
     }
 
@@ -428,13 +432,15 @@ namespace SOLNOTEC.Extensions
         // The stored PIN takes precedence over the configured initial PIN once one has been saved.
         _currentPin = getSetting<string>("currentPin", _initialPin);
         // Enabled is the default when nothing has been saved. Enable and Disable return early when
-        // the flag already matches, so these calls mainly refresh the display and raise the event
-        // only on a change.
-        _isEnabled = getSetting<bool>("isEnabled", true);
-        if (_isEnabled)
+        // the flag already matches, so the opposite state is set first and the saved state is
+        // replayed with its event.
+        bool savedEnabled = getSetting<bool>("isEnabled", true);
+        _isEnabled = !savedEnabled;
+        if (savedEnabled)
           Enable();
         else
           Disable();
+        _isEnabled = savedEnabled;
         // Saved levels are read after Enable or Disable has already run, so those calls use the
         // defaults of 2.
         _flameLevel = getSetting<ushort>("flameLevel", _flameLevel);
