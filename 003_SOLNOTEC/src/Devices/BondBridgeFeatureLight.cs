@@ -164,7 +164,7 @@ namespace SOLNOTEC.Devices
             this.lightOn = true;
             this.isOn = true;
             this.Isdk = this.isDimmable ? this.lightDown : 1;
-            Owner.__Issue__(this, __GetFunction__(@"TurnLightOn", @"MoveUpLightBrightness", @"MoveDownLightBrightness"));
+            Owner.__Issue__(this, __GetFunction__(@"TurnLightOn", @"TurnUpLightOn", @"TurnDownLightOn"));
         }
         public override void setOff()
         {
@@ -183,8 +183,8 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"BondBridgeFeatureLight.setToggle: " + ID);
 
-            // Up and down use their brightness-setter names here, sent with no value.
-            string sFunction = __GetFunction__(@"ToggleLight", @"SetUpLightBrightness", @"SetDownLightBrightness");
+            // Up and down use their own toggle actions here.
+            string sFunction = __GetFunction__(@"ToggleLight", @"ToggleUpLight", @"ToggleDownLight");
             // Without that action the toggle falls back to explicit on or off, chosen from the
             // cached state.
             if (!Device.has(sFunction))
