@@ -98,8 +98,9 @@ namespace SOLNOTEC.Devices
 			{
 				// Only a power value of 1 counts as on; any other number reads as off.
 				isOn = result.power.GetValueOrDefault() == 1;
-				// An on bidet reports the open move state and an off one reports closed.
-				state = isOn ? BaseClass.SOLNOTECMoveState.open : BaseClass.SOLNOTECMoveState.closed;
+				// An on bidet reports the closed move state and an off one reports open, as setClose
+				// and setOpen switch it.
+				state = isOn ? BaseClass.SOLNOTECMoveState.closed : BaseClass.SOLNOTECMoveState.open;
 			}
 		}
 

@@ -96,8 +96,9 @@ namespace SOLNOTEC.Devices
             if (value.power != null)
             {
                 isOn = value.power == 1;
-                // The fan reuses the move-state model: on maps to Open and off to Closed.
-                state = isOn ? SOLNOTECMoveState.Open : SOLNOTECMoveState.Closed;
+                // The fan reuses the move-state model: on maps to Closed and off to Open, matching
+                // setClose and setOpen.
+                state = isOn ? SOLNOTECMoveState.Closed : SOLNOTECMoveState.Open;
             }
 
             if (value.speed != null) speedCurrent = (int)value.speed;

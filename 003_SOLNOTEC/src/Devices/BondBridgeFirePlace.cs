@@ -81,8 +81,8 @@ namespace SOLNOTEC.Devices
             if (value.power != null)
             {
                 isOn = value.power == 1;
-                // As with the fan, on maps to Open and off to Closed.
-                state = isOn ? SOLNOTECMoveState.Open : SOLNOTECMoveState.Closed;
+                // On maps to Closed and off to Open, matching setClose and setOpen.
+                state = isOn ? SOLNOTECMoveState.Closed : SOLNOTECMoveState.Open;
             }
 
             if (value.flame != null)
