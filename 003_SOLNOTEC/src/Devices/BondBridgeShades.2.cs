@@ -71,9 +71,8 @@ namespace SOLNOTEC.Devices
                 return;
             }
 
-            // isOn is true only when open is exactly 0, so any other value, such as 1, reads as
-            // not on.
-            this.isOn = fs.open == 0;
+            // isOn is true whenever open is not 0, so only 0 reads as not on.
+            this.isOn = fs.open != 0;
         }
 
         #endregion
@@ -90,8 +89,8 @@ namespace SOLNOTEC.Devices
         }
 
         /// <summary>
-        /// Open maps to House, which sends CLOSE and clears isOn, matching the open == 0 rule in
-        /// updateState inverted.
+        /// Open maps to House, which sends CLOSE and clears isOn, matching open == 0 in
+        /// updateState.
         /// </summary>
         public override void setOpen()
         {
