@@ -269,16 +269,20 @@ namespace SOLNOTEC.Devices
 
 		private void fireplaceFanSpeedSet(int p)
 		{
-			// The guard compares the step p with currentFanSpeed, which the next line changes to
-			// the hub's 0 to 100 scale. So after one set, the cache no longer holds a step until a
-			// state report converts it back.
+			// The guard compares the step p with currentFanSpeed, which holds the step.
 			if (currentFanSpeed == p) return;
-			// Maps step to the hub scale: step 1 gives 0, raised to 1 below; step 2 gives 50; step
-			// 3 gives 100. Step 0 gives -50 and still sends.
-			currentFanSpeed = (p - 1) * 50;
-			if (currentFanSpeed == 0) currentFanSpeed = 1;
+			currentFanSpeed = p;
 			fanIsOn = p != 0;
-			Owner.httpSendDeviceCommand(this, IBBActions.SetFanSpeed, new JSONBondBridgeArgument() { argument = currentFanSpeed });
+			if (p == 0)
+			{
+				Owner.httpSendDeviceCommand(this, IBBActions.FanOff, new JSONBondBridgeNull());
+				return;
+			}
+			// Maps step to the hub scale: step 1 gives 0, raised to 1 below; step 2 gives 50; step
+			// 3 gives 100. Step 0 turns the fan off instead.
+			int hubSpeed = (p - 1) * 50;
+			if (hubSpeed == 0) hubSpeed = 1;
+			Owner.httpSendDeviceCommand(this, IBBActions.SetFanSpeed, new JSONBondBridgeArgument() { argument = hubSpeed });
 		}
 
 		private void fireplaceLightOn()
