@@ -126,7 +126,7 @@ namespace SOLNOTEC.Devices
                 }
 
                 // The local token is sent as a default header on every later request.
-                Http().AddDefaultHeader($"BondSysVersion", localToken);
+                Http().AddDefaultHeader($"BOND-Token", localToken);
 
                 Host(httpAddress);
                 Token(localToken);
@@ -136,6 +136,9 @@ namespace SOLNOTEC.Devices
                 actBPUP();
 
                 // Udp Messages
+                Udp()?.Dispose();
+                if (Messages() != null) Messages().onDequeued -= Messages_onDequeued;
+                (Messages() as IDisposable)?.Dispose();
                 Messages(new PCQueue<string>($"bridgeUpdMessages", System.Threading.ThreadPriority.Highest, 100));
                 Messages().onDequeued += Messages_onDequeued;
 
@@ -381,7 +384,7 @@ namespace SOLNOTEC.Devices
 
                 // Patches the push settings with broadcast set to true so the bridge sends state
                 // updates over UDP.
-                Http().patchJSON<JSONBondBridgeError>($"/bppu", bpup, 3);
+                Http().patchJSON<JSONBondBridgeError>($"/api/bpup", bpup, 3);
 
                 if (Http().Response.StatusCode == HttpStatusCode.OK)
                     return;
