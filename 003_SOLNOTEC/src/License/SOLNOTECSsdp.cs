@@ -211,7 +211,7 @@ namespace SOLNOTEC.License {
             onConsole?.Invoke(string.Format(@"Respond(ip={0}, port={1})", ip, port));
             string message =
             "HTTP/1.1 200 OK" + "\r\n" +
-            "Date: " + string.Format("{0}:{1}", ip, port) + "\r\n" +
+            "LOCATION: " + string.Format("{0}:{1}", ip, port) + "\r\n" +
             "\r\n";
             onConsole?.Invoke(@"Respond(msg=" + message);
             Send(message);
