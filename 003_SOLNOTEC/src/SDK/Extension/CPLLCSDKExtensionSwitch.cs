@@ -203,7 +203,6 @@ namespace SOLNOTEC.SDK.Extension
         {
             csco = owner;
             csd = device;
-            csd = csd.coverType;
             _isRelay = isRelay;
             _ID = id;
             _onButton = on;
