@@ -15,7 +15,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Number of ids reserved from the constructor's starting id; keep it in step with the id
         /// increments in the constructor.
         /// </summary>
-        public const int totalIDs = 5;
+        public const int totalIDs = 6;
         #endregion
         
         #region Events
@@ -612,8 +612,9 @@ namespace SOLNOTEC.SDK.Extension
             {
                 if (this.caramelized)
                 {
-                    // The countdown is appended to the button's current text, producing e.g.
-                    // "Fan-30s".
+                    // The countdown is appended to the button's resolved text, producing e.g.
+                    // "Fan-30s"; initializeUI writes only the label property, so uiText keeps
+                    // that text from tick to tick.
                     this.Button?.initializeUI(uiText: $"{this.Button.Value.uiText}-{countDown}s");
                     // Written only after uiPage has been set; before that the subtitle property
                     // name is not known.
