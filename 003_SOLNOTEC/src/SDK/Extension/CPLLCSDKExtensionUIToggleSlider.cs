@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Indicates if is ON or OFF
         /// </summary>
-        public bool State => !EqualityComparer<T>.Default.Equals(this.Value, default(T));
+        public bool State => !EqualityComparer<T>.Default.Equals(this.Value, this._sliderMinValue);
 
         /// <summary>
         /// Accessor for Value and Feedback
@@ -547,9 +547,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             Boolean r = value[SOLNOTECConfiguration.__XIVA_ENGINE_IO_ACTION_VALUE_ARGUMENT_ONE__].GetValue<Boolean>();
             this.onConsole?.Invoke($"ðŸ†‚ðŸ…¸ðŸ…¼ðŸ…¿ðŸ…»ðŸ…´ ðŸ†ƒðŸ…¾ðŸ…¶ðŸ…¶ðŸ…»ðŸ…´ ðŸ†‚ðŸ…»ðŸ…¸ðŸ…³ðŸ…´ðŸ†{this._name} ðŸ…¿ðŸ…¾ðŸ†ƒ{r} âš¡.ï¸ï¸");
-            // Toggle moves the slider to an end of the range: on gives max, off gives min. With
-            // min 0 and max 100, off gives 0, which State reads as off; a nonzero min still reads
-            // as on.
+            // Toggle moves the slider to an end of the range: on gives max, off gives min. Off
+            // gives min, which State reads as off.
             this._setValue(r ? this._prSliderMaxValue : this._prSliderMinValue, true);
         }
         #endregion
