@@ -82,9 +82,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public static string uiPageBegin(string page, string title)
         {
-            // The subtitle and closing tags are written inline. The trailing div is again left
+            // The subtitle and its closing tag are written inline. The trailing div is again left
             // open for the caller.
-            return string.Format("<Page @id=\"11\" @visible=\"!$page{0}\" @action=\"!LaunchPopOver\" @message=\"{1}", " ", page) + "\" @value=\"!" + title + "\">" + uiPageSubTitle(page) + "</div></div></Page>" + string.Format("<div class=\"sgd-text@1.13 sgd-color@neutral5\"", " ");
+            return string.Format("<Page @id=\"11\" @visible=\"!$page{0}\" @action=\"!LaunchPopOver\" @message=\"{1}", " ", page) + "\" @value=\"!" + title + "\">" + uiPageSubTitle(title) + "</div>" + string.Format("<div class=\"sgd-text@1.13 sgd-color@neutral5\"", " ");
         }
 
         public static string uiControlGroupBegin(int indent = 12)
@@ -96,7 +96,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public static string uiControlGroupBegin(string visible, int indent = 12)
         {
-            return new string(' ', indent) + "<div class=\"ctl-group\" @visible=" + uiVisible(visible) + ">";
+            return new string(' ', indent) + "<div class=\"ctl-group\" " + uiVisible(visible) + ">";
         }
 
         public static string uiButtonGroupBegin(int indent = 15)
@@ -106,7 +106,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public static string uiButtonGroupBegin(string visible, int indent = 15)
         {
-            return new string(' ', indent) + "<div class=\"btn-grp\" @visible=" + uiVisible(visible) + ">";
+            return new string(' ', indent) + "<div class=\"btn-grp\" " + uiVisible(visible) + ">";
         }
 
         public static string uiButtonGroupEnd(int indent = 15)
