@@ -75,10 +75,10 @@ namespace SOLNOTEC.Support
                 onConsole?.Invoke("Linking to " + baseUrl);
 
                 TimeOut = seconds;
-                // HttpClient only accepts Timeout and BaseAddress before its first request, so a
-                // client that has already sent anything throws here and Link returns false.
-                client.Timeout = TimeSpan.FromSeconds(seconds);
-                client.BaseAddress = new Uri(baseUrl);
+                // HttpClient only accepts Timeout and BaseAddress before its first request, so they
+                // are set only where they change: a client already used links again to the same URL.
+                if (client.Timeout != TimeSpan.FromSeconds(seconds)) client.Timeout = TimeSpan.FromSeconds(seconds);
+                if (client.BaseAddress != new Uri(baseUrl)) client.BaseAddress = new Uri(baseUrl);
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
 

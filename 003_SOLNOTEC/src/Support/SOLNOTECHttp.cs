@@ -41,6 +41,7 @@ namespace SOLNOTEC.Support
         private bool _RemoveCRLF;
         private HttpClient _Client;
         private int _TimeOut = 30;
+        private bool _OwnsClient = true;
         private readonly char[] _CarriageReturns = { '\n', '\r' };
         private readonly JsonSerializerSettings _Deserializer = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
         #endregion
@@ -77,7 +78,10 @@ namespace SOLNOTEC.Support
         {
             onConsole?.Invoke("Dispose from: SOLNOTECHttp()");
             Response?.Dispose();
-            Client?.Dispose();
+            if (_OwnsClient)
+            {
+                Client?.Dispose();
+            }
         }
         /// <summary>
         /// <para>This serves as the initial method to provide a allocated http client that can be reused and linked to a base url.</para>
@@ -88,6 +92,7 @@ namespace SOLNOTEC.Support
         public bool Link(HttpClient client, string baseUrl, int seconds = 180, string mediaType = "application/json")
         {
             Client = client;
+            _OwnsClient = false;
             return Link(baseUrl, seconds, mediaType);
         }
         /// <summary>
@@ -102,8 +107,16 @@ namespace SOLNOTEC.Support
                 BaseURL = baseUrl;
                 onConsole?.Invoke("Link from: SOLNOTECHttp() Baseurl: " + baseUrl);
                 TimeOut = seconds;
-                Client.Timeout = TimeSpan.FromSeconds(seconds);
-                Client.BaseAddress = new Uri(baseUrl);
+                var timeout = TimeSpan.FromSeconds(seconds);
+                if (Client.Timeout != timeout)
+                {
+                    Client.Timeout = timeout;
+                }
+                var baseUri = new Uri(baseUrl);
+                if (Client.BaseAddress != baseUri)
+                {
+                    Client.BaseAddress = baseUri;
+                }
                 AddAcceptHeader(mediaType);
                 ServicePointManager.Expect100Continue = false;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
@@ -156,7 +169,7 @@ namespace SOLNOTEC.Support
         public void AddBasicAuthentication(string username, string password)
         {
             onConsole?.Invoke("AddBasicAuthentication from: SOLNOTECHttp() basicToken: " + username);
-            string encodedPass = Convert.ToBase64String(ASCIIEncoding.UTF8.GetBytes(username + "->" + password));
+            string encodedPass = Convert.ToBase64String(ASCIIEncoding.UTF8.GetBytes(username + ":" + password));
             AddDefaultHeader("Authorization", "Basic " + encodedPass);
         }
         /// <summary>

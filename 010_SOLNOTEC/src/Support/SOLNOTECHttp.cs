@@ -42,8 +42,8 @@ namespace SOLNOTEC.Support {
                 TimeOut = seconds;
                 // TimeOut also sizes the cancellation window of the later calls, so the two limits
                 // stay equal.
-                _client.Timeout = TimeSpan.FromSeconds(seconds);
-                _client.BaseAddress = new Uri(baseUrl);
+                if (_client.Timeout != TimeSpan.FromSeconds(seconds)) _client.Timeout = TimeSpan.FromSeconds(seconds);
+                if (_client.BaseAddress != new Uri(baseUrl)) _client.BaseAddress = new Uri(baseUrl);
                 _client.DefaultRequestHeaders.Accept.Clear();
                 _client.DefaultRequestHeaders.Accept.Add(
                 new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(mediaType));

@@ -38,8 +38,8 @@ namespace SOLNOTEC.Support
 				onConsole?.Invoke( "DEBUG::[SOLNOTECHttp::Link] base URL is: " + baseUrl );
 
 				TimeOut = seconds;
-				Client.Timeout = TimeSpan.FromSeconds( seconds );
-				Client.BaseAddress = new Uri( baseUrl );
+				if ( Client.Timeout != TimeSpan.FromSeconds( seconds ) ) Client.Timeout = TimeSpan.FromSeconds( seconds );
+				if ( Client.BaseAddress != new Uri( baseUrl ) ) Client.BaseAddress = new Uri( baseUrl );
 				AddAcceptHeader( mediaType );
 
 				ServicePointManager.Expect100Continue = false;

@@ -41,6 +41,7 @@ namespace SOLNOTEC.Support
 
         private HttpClient _client { get; set; }
         private HttpClientHandler _handler { get; set; }
+        private bool _ownsClient { get; set; } = true;
         private readonly JsonSerializerSettings _settings = new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore
@@ -79,7 +80,9 @@ namespace SOLNOTEC.Support
         public void Dispose()
         {
             onConsole?.Invoke("Http Dispose");
-            _client?.Dispose();
+            // A client handed to Link belongs to the caller and is left open.
+            if (_ownsClient)
+                _client?.Dispose();
         }
 
         /// <summary>
@@ -89,6 +92,7 @@ namespace SOLNOTEC.Support
         public bool Link(HttpClient client, string baseUrl, int seconds = 180, string mediaType = "application/json")
         {
             _client = client;
+            _ownsClient = false;
             return Link(baseUrl, seconds, mediaType);
         }
 
@@ -101,9 +105,9 @@ namespace SOLNOTEC.Support
                 onConsole?.Invoke("Http Link " + baseUrl);
                 TimeOut = seconds;
                 // Timeout and BaseAddress can only be set before the client sends its first
-                // request, so Link must run before any call.
-                _client.Timeout = TimeSpan.FromSeconds(seconds);
-                _client.BaseAddress = new Uri(baseUrl);
+                // request, so they are set only where they change.
+                if (_client.Timeout != TimeSpan.FromSeconds(seconds)) _client.Timeout = TimeSpan.FromSeconds(seconds);
+                if (_client.BaseAddress != new Uri(baseUrl)) _client.BaseAddress = new Uri(baseUrl);
                 // The mediaType parameter is not used here; Accept is always set to
                 // application/json.
                 AddAcceptHeader("application/json");

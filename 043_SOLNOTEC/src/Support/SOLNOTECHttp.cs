@@ -55,6 +55,8 @@ namespace SOLNOTEC.Support
 
         HttpClientHandler _clientHandler;
 
+        bool _ownsClient = true;
+
         /// <summary>
         /// Null members in incoming JSON are skipped, so target fields keep their defaults instead
         /// of being set to null.
@@ -149,9 +151,9 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("Inside Dispose...");
             // Response is disposed even when it is a placeholder made by onTriggeredException.
             Response?.Dispose();
-            // This also disposes a client passed in through Link, so a shared client is unusable
-            // after any instance that linked it is disposed.
-            _client?.Dispose();
+            // A client passed in through Link belongs to the caller and is left open.
+            if (_ownsClient)
+                _client?.Dispose();
         }
 
         /*
@@ -161,6 +163,7 @@ namespace SOLNOTEC.Support
         {
             // The client created in the constructor is replaced without being disposed.
             _client = client;
+            _ownsClient = false;
             return this.Link(baseUrl, seconds, mediaType);
         }
         /*
@@ -177,12 +180,12 @@ namespace SOLNOTEC.Support
                 // their cancellation windows to match.
                 TimeOut = seconds;
 
-                // HttpClient rejects Timeout and BaseAddress changes once it has sent a request;
-                // that throws here and lands in the general catch, returning false.
-                _client.Timeout = TimeSpan.FromSeconds(seconds);
+                // HttpClient rejects Timeout and BaseAddress changes once it has sent a request,
+                // so they are set only where they change.
+                if (_client.Timeout != TimeSpan.FromSeconds(seconds)) _client.Timeout = TimeSpan.FromSeconds(seconds);
                 // A malformed or relative baseUrl throws UriFormatException and raises
                 // onInvalidUri; _baseUrl and TimeOut are already updated by then.
-                _client.BaseAddress = new Uri(baseUrl);
+                if (_client.BaseAddress != new Uri(baseUrl)) _client.BaseAddress = new Uri(baseUrl);
                 // Accept is replaced, not appended, so calling Link again leaves only one accepted
                 // media type.
                 this.AddAcceptHeader(mediaType);

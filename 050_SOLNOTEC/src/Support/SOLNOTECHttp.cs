@@ -45,8 +45,8 @@ namespace SOLNOTEC.Support
                 BaseURL = baseUrl;
                 onConsole?.Invoke($"Finished Linking HttpClient to {baseUrl}");
                 TimeOut = seconds;                                                  // set default 'real' timeout
-                _httpClient.Timeout = TimeSpan.FromSeconds(seconds);                // set the manager timeout. with a default 100 seconds, this could time out first. 
-                _httpClient.BaseAddress = new Uri(baseUrl);
+                if (_httpClient.Timeout != TimeSpan.FromSeconds(seconds)) _httpClient.Timeout = TimeSpan.FromSeconds(seconds);                // set the manager timeout. with a default 100 seconds, this could time out first. 
+                if (_httpClient.BaseAddress != new Uri(baseUrl)) _httpClient.BaseAddress = new Uri(baseUrl);
                 AddAcceptHeader(mediaType);                                         // Set Accept header information in default header information, 'application/json' is for version 1.2.93
                 ServicePointManager.Expect100Continue = false;                     // disable 100-Continue response, also known as 'header-only request'
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;

@@ -44,8 +44,8 @@ namespace SOLNOTEC.Support
 
 				TimeOut = seconds;
 
-				_client.Timeout = TimeSpan.FromSeconds(seconds);
-				_client.BaseAddress = new Uri(baseUrl);
+				if (_client.Timeout != TimeSpan.FromSeconds(seconds)) _client.Timeout = TimeSpan.FromSeconds(seconds);
+				if (_client.BaseAddress != new Uri(baseUrl)) _client.BaseAddress = new Uri(baseUrl);
 
 				_client.DefaultRequestHeaders.Accept.Clear();
 				_client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
