@@ -137,6 +137,10 @@ namespace SOLNOTEC.Support
                 }
                 while (true);
             }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                onException?.Invoke("SOLNOTECListener.ListenForUDPBroadcasts()", ex);
+            }
             finally
             {
                 // Stop listening for messages.
