@@ -117,7 +117,7 @@ namespace SOLNOTEC.Support
             {
                 dirLogger.Create();
             }
-            var filePath = string.Format("{0}/{1}.{2}.log", "debug", assembly[0], DateTime.Now);
+            var filePath = string.Format("{0}/{1}.{2:yyyyMMdd.HHmmss}.log", "debug", assembly[0], DateTime.Now);
             FileLogger = new FileInfo(filePath);
         }
         #endregion

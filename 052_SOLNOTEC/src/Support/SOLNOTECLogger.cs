@@ -96,9 +96,8 @@ namespace SOLNOTEC.Support
                 logDirectory.Create();
             }
 
-            // The name includes DateTime.Now in the current culture's format, so it can contain
-            // characters such as '/' or ':'.
-            string filePath = $@"{SOLNOTECFile.getSOLNOTECLogger}{fullName[0]}_{DateTime.Now}.log";
+            // The name includes DateTime.Now in a fixed format, so it holds no '/' or ':'.
+            string filePath = $@"{SOLNOTECFile.getSOLNOTECLogger}{fullName[0]}_{DateTime.Now:yyyyMMdd_HHmmss}.log";
 
             fileInfo = new FileInfo(filePath);
         }
