@@ -383,6 +383,7 @@ namespace SOLNOTEC.Extension
             try
             {
                 base.Connected = true;
+                _hasError = false;
                 // The command list is built only here, from whatever settings onStrings has
                 // received before Connect. These calls append to the lists rather than replacing
                 // them.
