@@ -228,11 +228,16 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke($"Rx:[{n}]");
                     if (n == 0)
                     {
+                        // The peer closed: reconnect or report the disconnect.
+                        establishReconnect();
+                        break;
                     }
                     else
                     {
                         // emit raw binary byte[]
-                        onRx?.Invoke(bts);
+                        byte[] rx = new byte[n];
+                        Buffer.BlockCopy(bts, 0, rx, 0, n);
+                        onRx?.Invoke(rx);
                         // emit as a trimmed string
                         string s = System.Text.Encoding.UTF8.GetString(bts, 0, n).Trim();
                         onRxTrim?.Invoke(s);
