@@ -105,6 +105,9 @@ namespace SOLNOTEC.Support
                     // Retries every 5 s with no limit until connected or the thread is aborted.
                     // Any other error ends the attempts.
                     Thread.Sleep(5000); /// in ms count
+                    _client.Close();
+                    _client = new TcpClient();
+                    enableKeepAlive();
                     continue;
                 }
                 catch (Exception e)
@@ -195,9 +198,10 @@ namespace SOLNOTEC.Support
                     if (length == 0) { establishReconnect(); break; }
                     else
                     {
-                        // The whole 10000-byte buffer is passed regardless of length, so bytes
-                        // beyond length are left over from earlier reads.
-                        onRx?.Invoke(bts);
+                        // Only the length bytes read are passed.
+                        byte[] rx = new byte[length];
+                        Buffer.BlockCopy(bts, 0, rx, 0, length);
+                        onRx?.Invoke(rx);
                         string text = Encoding.UTF8.GetString(bts, 0, length).Trim();
                         onRxTrim?.Invoke(text);
                     }

@@ -149,6 +149,9 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke(ex.Message);
                     onConsole?.Invoke("Unable to connect");
                     Thread.Sleep(5000);
+                    _client.Close();
+                    _client = new TcpClient();
+                    enableKeepAlive();
                     continue;
                 }
                 catch (Exception ex)

@@ -117,6 +117,9 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke(e.Message ?? "");
                     onConsole?.Invoke("Unable to connect");
                     Thread.Sleep(5000);
+                    _client.Close();
+                    _client = new TcpClient();
+                    enableKeepAlive();
                 }
                 catch (Exception e)
                 {
@@ -198,8 +201,7 @@ namespace SOLNOTEC.Support
             {
                 while (true)
                 {
-                    // Exits the loop when unlinked or when the peer has closed and a reconnect has
-                    // been started.
+                    // Exits the loop when unlinked or when the peer has closed.
                     if( checkPoll() ) break;
                     var i = await _stream.ReadAsync(bts, 0, bts.Length);
                     onConsole?.Invoke($"Rx:[{i}]");
@@ -209,9 +211,10 @@ namespace SOLNOTEC.Support
                     }
                     else
                     {
-                        // Passes the whole 10000-byte buffer, not just the i bytes read, so
-                        // callers see stale tail data from earlier reads.
-                        onRx?.Invoke(bts);
+                        // Passes only the i bytes read.
+                        var rx = new byte[i];
+                        Buffer.BlockCopy(bts, 0, rx, 0, i);
+                        onRx?.Invoke(rx);
                         var rxs = Encoding.UTF8.GetString(bts, 0, i).Trim();
                         onRxTrim?.Invoke(rxs);
                     }
@@ -273,7 +276,8 @@ namespace SOLNOTEC.Support
                 byte[] checkConn = new byte[1];
                 if ((_client.Client.Receive(checkConn, SocketFlags.Peek) == 0))
                 {
-                    blockingState = establishReconnect();
+                    establishReconnect();
+                    blockingState = true;
                 }
             }
             onConsole?.Invoke($"TCP checkPoll {blockingState}");

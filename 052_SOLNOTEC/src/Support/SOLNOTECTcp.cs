@@ -230,6 +230,12 @@ namespace SOLNOTEC.Support
 
                     Thread.Sleep(5000);
 
+                    tcpClient().Close();
+
+                    tcpClient(new TcpClient());
+
+                    enableKeepAlive();
+
                     continue;
                 }
                 catch (Exception ex)
@@ -362,16 +368,20 @@ namespace SOLNOTEC.Support
 
                     onConsole?.Invoke($"bytesToRead='{bytesToRead}'");
 
-                    // A zero-byte read normally means the peer closed; the next pass through
-                    // isTcpConnectionDown detects that.
+                    // A zero-byte read means the peer closed: reconnect or report the disconnect.
                     if (bytesToRead == 0)
                     {
-                        continue;
+                        TCPConnectionDown();
+
+                        break;
                     }
 
-                    // The whole 10000-byte buffer is passed, not just bytesToRead bytes, so stale
-                    // data from earlier reads can follow the new bytes.
-                    onRx?.Invoke(data);
+                    // Only the bytesToRead bytes read are passed.
+                    byte[] received = new byte[bytesToRead];
+
+                    Buffer.BlockCopy(data, 0, received, 0, bytesToRead);
+
+                    onRx?.Invoke(received);
 
                     // Input is decoded as UTF-8 per read, so a message split across reads arrives
                     // as two callbacks.
