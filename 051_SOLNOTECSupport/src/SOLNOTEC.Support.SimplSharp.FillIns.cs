@@ -28,7 +28,7 @@ namespace SOLNOTEC.Support {
         var filePath = new FileInfo(fillInPath);
         if (filePath.Exists) {
           var file = File.ReadAllText(fillInPath);
-          this.entries = JsonConvert.DeserializeObject<List<FillInEntry>>(file);
+          this.entries = JsonConvert.DeserializeObject<List<FillInEntry>>(file) ?? new List<FillInEntry>();
         }
       } catch (Exception ex) {
         ErrorLog.Exception("SOLNOTEC.FillIns Exception", ex);

@@ -86,6 +86,20 @@ public class ButtonsTests
     }
 
     [Fact]
+    public void EmptyFillInsFileLeavesTheCodedDefaults()
+    {
+        var file = "/user/Data/ThirdParty/SOLNOTEC/061_SOLNOTECExtensions.fillins";
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "");
+        try
+        {
+            using (var host = start())
+                Assert.Equal("Movie", host.Properties["B01"]);
+        }
+        finally { File.Delete(file); }
+    }
+
+    [Fact]
     public void StartingPinLocksTheButtonsUntilEnteredAndCanBeChanged()
     {
         var settings = new Dictionary<string, string> { { "button01Text", "Movie" }, { "initialPin", "12" } };

@@ -25,8 +25,8 @@ namespace SOLNOTEC.Support
             var FileInfo = new FileInfo( filename );
             if(!FileInfo.Exists ) return;
             var contents = File.ReadAllText( filename );
-            // A file holding "null" deserializes to null, and later lookups would then throw.
-            _values = JsonConvert.DeserializeObject<List<FillInEntry>>( contents );
+            // A file holding "null", or nothing, leaves the list empty.
+            _values = JsonConvert.DeserializeObject<List<FillInEntry>>( contents ) ?? new List<FillInEntry>();
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace SOLNOTEC.Support
                 // A missing file leaves the empty list, so every lookup falls back to its default.
                 if (!file.Exists) return;
                 var fillins = File.ReadAllText(filepath);
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(fillins);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(fillins) ?? new List<FillInEntry>();
             }
             catch (Exception ex)
             {

@@ -24,7 +24,7 @@ namespace SOLNOTEC.Support
                 if (!fileFlag.Exists) return;
 
                 string json = File.ReadAllText(path);
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json) ?? new List<FillInEntry>();
             }
             catch (Exception e)
             {

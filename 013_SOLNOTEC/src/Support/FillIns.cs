@@ -23,7 +23,7 @@ namespace SOLNOTEC.Support
 
                 string json = File.ReadAllText(path);
 
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json) ?? new List<FillInEntry>();
             }
             catch (Exception e)
             {

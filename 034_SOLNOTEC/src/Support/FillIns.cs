@@ -40,9 +40,8 @@ namespace SOLNOTEC.Support
 
                 string json = File.ReadAllText(FillInFile);
 
-                // Deserializing literal JSON null gives a null list, which makes getParameter
-                // throw.
-                myFillIns = JsonConvert.DeserializeObject<List<FillInEntry>>(json);
+                // Literal JSON null, or an empty file, leaves the list empty.
+                myFillIns = JsonConvert.DeserializeObject<List<FillInEntry>>(json) ?? new List<FillInEntry>();
             }
             catch(Exception ex)
             {

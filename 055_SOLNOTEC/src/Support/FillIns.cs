@@ -28,9 +28,8 @@ namespace SOLNOTEC.Support
 				FileInfo fi = new FileInfo(filename);
 				if (!fi.Exists) return;
 				string json = File.ReadAllText(filename);
-				// A file holding the JSON literal null makes this null, and a later getParameter
-				// call would then throw.
-				_values = JsonConvert.DeserializeObject<List<FillInEntry>>(json);
+				// A file holding the JSON literal null, or nothing, leaves the list empty.
+				_values = JsonConvert.DeserializeObject<List<FillInEntry>>(json) ?? new List<FillInEntry>();
 			}
 			catch (Exception ex)
 			{

@@ -22,7 +22,7 @@ namespace SOLNOTEC.Support
                 if (!fi.Exists) return;
 
                 var json = File.ReadAllText(filePath);
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(json) ?? new List<FillInEntry>();
             }
             catch (Exception e)
             {

@@ -55,7 +55,7 @@ namespace SOLNOTEC.Support
                 {
                     // Unpack The JSON File
                     string json = System.IO.File.ReadAllText(filename);
-                    _values = (List<FillInEntry>)JsonConvert.DeserializeObject(json, typeof(List<FillInEntry>));
+                    _values = (List<FillInEntry>)JsonConvert.DeserializeObject(json, typeof(List<FillInEntry>)) ?? new List<FillInEntry>();
                 }
             }
             catch (Exception e)

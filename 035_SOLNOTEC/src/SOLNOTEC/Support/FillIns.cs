@@ -32,9 +32,8 @@ namespace SOLNOTEC.Support
                 if (!solnotecLogFile.Exists) return;
 
                 var structured = File.ReadAllText(filename);
-                // Deserializing the JSON literal null sets the list to null, and getParameter then
-                // throws.
-                fillInEntrys = JsonConvert.DeserializeObject<List<FillInEntry>>(structured);
+                // The JSON literal null, or an empty file, leaves the list empty.
+                fillInEntrys = JsonConvert.DeserializeObject<List<FillInEntry>>(structured) ?? new List<FillInEntry>();
             }
             catch (Exception e)
             {

@@ -29,7 +29,7 @@ namespace SOLNOTEC.Support
                 if (!fillInFI.Exists) return;
 
                 var jsonString = File.ReadAllText(fillInFile);
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(jsonString);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(jsonString) ?? new List<FillInEntry>();
             }
             catch (Exception e) { ErrorLog.Exception($"SOLNOTEC Fillins", e); }
         }

@@ -33,8 +33,8 @@ namespace SOLNOTEC.Support
                 if (!info.Exists) return;
 
                 String fillText = File.ReadAllText(directory);
-                // A JSON null sets the list to null, and getParameter then throws.
-                fillIn = JsonConvert.DeserializeObject<List<FillInEntry>>(fillText);
+                // A JSON null, or an empty file, leaves the list empty.
+                fillIn = JsonConvert.DeserializeObject<List<FillInEntry>>(fillText) ?? new List<FillInEntry>();
             }
             catch (Exception e) { ErrorLog.Exception($"_ctor_FillIs", e); }
         }
