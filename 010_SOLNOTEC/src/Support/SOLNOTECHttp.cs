@@ -370,7 +370,7 @@ namespace SOLNOTEC.Support {
                     task02.Dispose();
                     doRetry = false;
                 }
-                catch (AggregateException ex) {
+                catch (Exception ex) {
                     doRetry = httpException("patchJSON<T>", ex, retry--);
                 }
             }
@@ -409,7 +409,7 @@ namespace SOLNOTEC.Support {
                     task02.Dispose();
                     doRetry = false;
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     doRetry = httpException("postNoResponse", ex, retry--);
                 }
@@ -451,7 +451,7 @@ namespace SOLNOTEC.Support {
                     task02.Dispose();
                     doRetry = false;
                 }
-                catch (AggregateException ex) {
+                catch (Exception ex) {
                     doRetry = httpException("postJSON<T>", ex, retry--);
                 }
             }

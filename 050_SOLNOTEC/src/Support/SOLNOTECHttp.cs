@@ -485,7 +485,7 @@ namespace SOLNOTEC.Support
                     tsk.Dispose();
                     retry = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     retry = handleReturnException("patchJSON", e, r--);
                 }
@@ -529,7 +529,7 @@ namespace SOLNOTEC.Support
                     tsk.Dispose();
                     retry = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     retry = handleReturnException("postNoResponse", e, r--);
                 }
@@ -563,7 +563,7 @@ namespace SOLNOTEC.Support
                     tsk.Dispose();
                     retry = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     retry = handleReturnException("postNoResponse", e, r--);
                 }
@@ -614,7 +614,7 @@ namespace SOLNOTEC.Support
                     tsk.Dispose();
                     retry = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     retry = handleReturnException("postJSON", e, r--);
                 }

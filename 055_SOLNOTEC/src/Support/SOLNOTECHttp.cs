@@ -411,7 +411,7 @@ namespace SOLNOTEC.Support
 						stop = false;
 					}
 
-					catch (AggregateException agx)
+					catch (Exception agx)
 					{
 						stop = httpException("patchJSON<T>", agx, tries--);
 					}
@@ -450,7 +450,7 @@ namespace SOLNOTEC.Support
 						read.Dispose();
 						stop = false;
 					}
-					catch (AggregateException agx)
+					catch (Exception agx)
 					{
                         stop = httpException("postNoResponse", agx, tries--);
                     }
@@ -497,7 +497,7 @@ namespace SOLNOTEC.Support
 						read.Dispose();
 						stop = false;
 					}
-					catch (AggregateException agx)
+					catch (Exception agx)
 					{
                         stop = httpException("postJSON<T>", agx, tries--);
                     }
