@@ -54,8 +54,9 @@ namespace SOLNOTEC.Support
 
                 schedItem.Description = name;
                 schedItem.DateAndTime.SetAbsoluteEventTime(datetime);
-                // The handler is added on every call, so rescheduling the same name adds it again
-                // and it fires more than once.
+                // Any earlier subscription is removed first, so rescheduling the same name
+                // keeps a single handler.
+                schedItem.UserCallBack -= handleEventFired;
                 schedItem.UserCallBack += handleEventFired;
                 schedItem.Enable();
             }
