@@ -61,6 +61,8 @@ public class DataprobeTests : IDisposable
         _pdu.On[4] = false;
         host.Operation("Refresh");
         Assert.Equal(false, host.Properties["T05"]);
+        // A change made at the device raises the outlet's event when a refresh sees it.
+        Assert.Equal(new[] { "Outlet 5 Turned On", "Outlet 5 Turned Off" }, host.Events);
     }
 
     [Fact]

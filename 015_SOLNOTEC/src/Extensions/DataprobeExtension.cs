@@ -139,12 +139,16 @@ namespace SOLNOTEC.Extensions
         [ProgrammableEvent("Outlet 8 Turned On")] public event Action EOutlet8On;
         [ProgrammableEvent("Outlet 8 Turned Off")] public event Action EOutlet8Off;
 
+        private readonly Dictionary<int, bool> _lastStates = new Dictionary<int, bool>();
+
         private void handleOutletChanged(int outlet)
         {
             // outlet is 1-based; values outside 1 to the outlet count would throw on the list
             // index.
             onConsole($"O:{outlet} S:{_device.Outlets[outlet-1].State}");
             bool state = _device.Outlets[outlet - 1].State;
+            // Recorded so that onUpdate raises no second event for a change setOutlet reported.
+            _lastStates[outlet] = state;
             if( state )
             {
                       if( outlet == 1 ) EOutlet1On?.Invoke();
@@ -297,6 +301,9 @@ namespace SOLNOTEC.Extensions
                 foreach( Outlet item in _device.Outlets )
                 {
                     onConsole($@"{item}");
+                    bool previous;
+                    if( _lastStates.TryGetValue(i, out previous) && previous != item.State ) handleOutletChanged(i);
+                    _lastStates[i] = item.State;
                     ( ( PropertyValue<bool> )_properties[$"T{i:00}"] ).Value = item.State;
                     ( ( PropertyValue<string> )_properties[$"N{i:00}"] ).Value = item.Name;
                     ( ( PropertyValue<bool> )_properties[$"V{i:00}"] ).Value = item.Display;
