@@ -33,7 +33,7 @@ namespace SOLNOTEC.Extensions
         bool _isDebugging { get; set; } = false;
         bool _isOpened { get; set; } = false;
         bool _toggle { get; set; } = false;
-        bool _isVisible { get; set; }
+        bool _isVisible { get; set; } = true;
         int _percentage { get; set; } = 50;
         readonly Dictionary<string, IPropertyValue> _properties = new Dictionary<string, IPropertyValue>();
         readonly AttributeValues _values = new AttributeValues();
