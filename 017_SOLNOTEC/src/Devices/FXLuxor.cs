@@ -98,7 +98,9 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("FXL UnLink");
             _restClient?.Dispose();
+            _restClient = new SOLNOTECHttp();
             _client?.Dispose();
+            _client = new HttpClient();
         }
 
         public void Refresh()
@@ -184,7 +186,7 @@ namespace SOLNOTEC.Devices
                     foreach (var g in tg.Groups)
                     {
                         onConsole?.Invoke(string.Format("    {0:000}:{1}", g.GroupNumber, g.Intensity));
-                        Themes[t.ThemeIndex].Groups.Add(new FXLThemeGroup() { Index = g.GroupNumber, Name = Groups[g.GroupNumber].Name });
+                        Themes[t.ThemeIndex].Groups.Add(new FXLThemeGroup() { Index = g.GroupNumber, Name = Groups[g.GroupNumber].Name, Intensity = g.Intensity });
                     }
                 }
             }
