@@ -282,9 +282,8 @@ namespace SOLNOTEC.HomeAssistant.Platform
         {
             onConsole("onLink " + ext.ID + ":" + ext.Name);
 
-            // A null ID is stored under the empty string; a duplicate ID makes Add throw, which
-            // aborts the rest of Connect.
-            _extensions.Add(ext.ID??"", (IKasaExtension)ext);
+            // A null ID is stored under the empty string; a duplicate ID replaces the earlier entry.
+            _extensions[ext.ID??""] = (IKasaExtension)ext;
             ((GatewayProtocol)Protocol).Add(ext);
 
             ext.onExtensionConsole    += onConsole;
