@@ -216,9 +216,9 @@ namespace SOLNOTEC.Driver.Serial.AVReceiver
 			//@10MMUT0000:^
 			//@10MSRC0000:^
 			string resp=response.TrimEnd(constants.CEOL); //Remove the "\r"
-			int p = resp.IndexOf('#'); //Drop anything before the "#"
-			// From "#" onward, characters 3 to 6 are the four-letter parameter and the rest is
-			// passed on as Data.
+			int p = resp.IndexOfAny(new[] { '@', '#' }); //Drop anything before the "@" or "#"
+			// From the lead character onward, characters 3 to 6 are the four-letter parameter and
+			// the rest is passed on as Data.
 			string strB = resp.Substring(p, resp.Length - p);
 			string parm = strB.Substring(3, 4);
 			string value = strB.Substring(3, strB.Length - 3);

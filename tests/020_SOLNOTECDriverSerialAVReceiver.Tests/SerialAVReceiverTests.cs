@@ -117,6 +117,8 @@ public class SerialAVReceiverTests : IDisposable
             Assert.Equal(c.Key, rx.Data);
             Assert.Equal(c.Value, rx.CommandGroup);
         }
+        // A reply led by "@", as the validator's samples show, is routed the same way.
+        Assert.Equal(CommonCommandGroupType.Power, validator.ValidateResponse("@10MPWR0001\r", CommonCommandGroupType.Unknown).CommandGroup);
     }
 
     [Fact]
