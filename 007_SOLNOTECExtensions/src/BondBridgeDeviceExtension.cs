@@ -247,15 +247,16 @@ namespace SOLNOTEC.Extensions
                 // The stored PIN falls back to the initial PIN; an empty result turns PIN
                 // protection off below.
                 _currentPin = getSetting("currentPin", _initialPin);
-                _isEnabled = getSetting("isEnabled", true);
+                bool savedEnabled = getSetting("isEnabled", true);
 
-                // Runs Enable or Disable even though the flag was just set, so both return at once
-                // on their "already in that state" check; only the license check and console trace
-                // take effect here.
-                if (_isEnabled)
+                // Enable and Disable return at once on their "already in that state" check, so the
+                // opposite state is set first and the saved state is replayed with its event.
+                _isEnabled = !savedEnabled;
+                if (savedEnabled)
                     Enable();
                 else
                     Disable();
+                _isEnabled = savedEnabled;
 
                 onConsole($"E:{_isEnabled} H:{_onHome} R:{_onRoom} CP:{_currentPin}");
 

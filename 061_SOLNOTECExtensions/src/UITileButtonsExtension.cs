@@ -733,13 +733,16 @@ namespace SOLNOTEC.Extensions
 
             try
             {
-                // With no saved setting the extension starts enabled.
-                _isEnabled = getSetting<bool>("isEnabled", true);
+                // With no saved setting the extension starts enabled. ButtonsEnable and ButtonsDisable
+                // ignore a state that is already set, so the opposite state is set first.
+                bool savedEnabled = getSetting<bool>("isEnabled", true);
+                _isEnabled = !savedEnabled;
 
-                if (_isEnabled)
+                if (savedEnabled)
                     ButtonsEnable();
                 else
                     ButtonsDisable();
+                _isEnabled = savedEnabled;
 
                 // The saved PIN applies when one was stored; otherwise the Starting PIN Code does.
                 _currentPin = getSetting<string>("currentPin", _initialPin);

@@ -294,8 +294,12 @@ namespace SOLNOTEC.Extensions
                 // The stored PIN defaults to the Starting PIN Code attribute when no setting exists.
                 _currentPin = base.getSetting("currentPin", _initialPin);
 
-                _isEnabled = base.getSetting("isEnabled", true);
-                if (_isEnabled) DoorLockEnable(); else DoorLockDisable();
+                // DoorLockEnable/DoorLockDisable act only on a change, so the opposite state is set
+                // first and the saved state is replayed with its event.
+                bool savedEnabled = base.getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) DoorLockEnable(); else DoorLockDisable();
+                _isEnabled = savedEnabled;
 
                 _isAutoOn = base.getSetting("isAutoOn", false);
                 if (_isAutoOn) DoorLockAutoOn(); else DoorLockAutoOff();

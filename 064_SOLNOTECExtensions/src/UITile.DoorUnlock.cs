@@ -380,8 +380,10 @@ namespace SOLNOTEC.Extensions
                 _license.Link(_licenseKey);
 
                 _currentPin = getSetting("currentPin" , _currentPin);
-                _isEnabled = getSetting("isEnabled", true);
-                if (_isEnabled) DoorLockEnable(); else DoorLockDisable();
+                bool savedEnabled = getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) DoorLockEnable(); else DoorLockDisable();
+                _isEnabled = savedEnabled;
                 _isAutoOn = getSetting("isAutoOn", false);
                 if (_isAutoOn) DoorLockAutoOn(); else DoorLockAutoOff();
                 _isLocked = getSetting("isLocked", false);

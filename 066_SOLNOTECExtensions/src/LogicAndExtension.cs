@@ -278,11 +278,12 @@ namespace SOLNOTEC.Extensions
 
                 _currentPin = this.getSetting("currentPin", _initialPin);
 
-                _isEnabled = this.getSetting("isEnabled", true);
-                // Replaying the saved state also fires the Enabled or Disabled event on connect,
-                // but the methods return early because _isEnabled is already set, so no event
-                // fires here.
-                if (_isEnabled) FireplaceEnable(); else FireplaceDisable();
+                // Replaying the saved state also fires the Enabled or Disabled event on connect.
+                // The methods return early on the state already set, so the opposite is set first.
+                bool savedEnabled = this.getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) FireplaceEnable(); else FireplaceDisable();
+                _isEnabled = savedEnabled;
 
                 _isOn = this.getSetting("isOn", false);
                 // Because FireplaceOn passes 0 minutes, a restored On comes back with no auto-off

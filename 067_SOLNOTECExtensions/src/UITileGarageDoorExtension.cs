@@ -249,9 +249,12 @@ namespace SOLNOTEC.Extensions {
                 // Restores the saved position by replaying open or close. Passing 0 means no auto
                 // close is set up again after a restart.
                 if (_isOpened) GarageDoorOpen(0); else GarageDoorClose();
-                // Enabled defaults to true when no setting has been saved.
-                _isEnabled = this.getSetting<Boolean>("isEnabled",true);
-                if (_isEnabled) GarageDoorEnable(); else GarageDoorDisable();
+                // Enabled defaults to true when no setting has been saved. Enable and disable act
+                // only on a change, so the opposite state is set first.
+                Boolean savedEnabled = this.getSetting<Boolean>("isEnabled",true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) GarageDoorEnable(); else GarageDoorDisable();
+                _isEnabled = savedEnabled;
                 onUpdate();
             }
             //-----------------------------------------------------

@@ -277,12 +277,13 @@ namespace SOLNOTEC.Extensions
                 if (_isOpened) PoolCoverIsOpened();
                 else PoolCoverIsClosed();
 
-                // _isEnabled is assigned before Enable or Disable is called. Each of those returns
-                // at once when the flag already matches, so on reconnect neither raises its event
-                // nor saves again.
-                _isEnabled = getSetting("isEnabled", true);
-                if (_isEnabled) PoolCoverEnable();
+                // Enable and Disable each return at once when the flag already matches, so the
+                // opposite state is set first and the saved state is replayed with its event.
+                bool savedEnabled = getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) PoolCoverEnable();
                 else PoolCoverDisable();
+                _isEnabled = savedEnabled;
 
                 onConsole(String.Format("O:{0} CP:{1}", _isOpened, _currentPin));
                 // A PIN is enforced only when a non-empty current PIN was saved or configured. An

@@ -302,9 +302,11 @@ namespace SOLNOTEC.Extensions
                 // the saved enabled flag is read below.
                 if (_isToggled) ToggleOn(); else ToggleOff();
 
-                // enabled setup 
-                _isEnabled = this.getSetting<bool>("isEnabled", true);
-                if (_isEnabled) ToggleEnable(); else ToggleDisable();
+                // enabled setup: ToggleEnable/ToggleDisable act only on a change, so the opposite state is set first
+                bool savedEnabled = this.getSetting<bool>("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) ToggleEnable(); else ToggleDisable();
+                _isEnabled = savedEnabled;
 
                 onConsole($"E:{_isEnabled} T:{_isToggled} H:{_onHome} R:{_onRoom} CP:{_currentPin}");
                 // The PIN is active only when the stored or initial PIN is non-empty, so a blank

@@ -25,8 +25,10 @@ public class DeviceTests : IDisposable
             ["httpAddress"] = address ?? "127.0.0.1:" + _bridge.Port, ["localToken"] = token ?? _bridge.Token,
             ["deviceId"] = device, ["initialPin"] = pin
         });
-        // The bridge is linked on its own thread; the tile leaves "Initializing" once that is done.
-        TestSupport.WaitFor(() => host.Properties.TryGetValue("mainStatus", out var s) && s != null && (string)s != "Initializing", 5);
+        // The bridge is linked on its own thread; the tile shows the device's name, or the bad setting, once that is done
+        // (Connect already shows the saved enabled state before it).
+        TestSupport.WaitFor(() => _bridge.Devices.TryGetValue(device, out var d) && TestSupport.Prop(host, "mainTitle") == d.Name
+            || TestSupport.Prop(host, "mainStatus")?.EndsWith("Invalid") == true, 5);
         return host;
     }
 
@@ -53,7 +55,7 @@ public class DeviceTests : IDisposable
         host.Operation("Device Toggle");
         Assert.Equal(0, state["power"]);
         Assert.Equal("gx01 TurnOff {}", _bridge.Received.Last());
-        Assert.Equal(new[] { "Device Is On", "Device Is Off" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Device Is On", "Device Is Off" }, host.Events);
     }
 
     [Fact]
@@ -65,7 +67,8 @@ public class DeviceTests : IDisposable
         Assert.True(TestSupport.WaitFor(() => (string)host.Properties["mainStatus"] == "^On", 5));
         host.Command("off");
         Assert.Equal(0, state["power"]);
-        Assert.Equal(new[] { "Device Is Off" }, host.Events);
+        // Each Connect replays the saved state with its event.
+        Assert.Equal(new[] { "Enabled", "Enabled", "Device Is Off" }, host.Events);
     }
 
     [Fact]
@@ -77,7 +80,7 @@ public class DeviceTests : IDisposable
         Assert.Empty(_bridge.Received);
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal(false, host.Properties["controls"]);
-        Assert.Equal(new[] { "Disabled" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Disabled" }, host.Events);
         var again = start();
         Assert.Equal("^Disabled", again.Properties["mainStatus"]);
         Assert.Equal(false, again.Properties["controls"]);
@@ -124,6 +127,6 @@ public class DeviceTests : IDisposable
         TestSupport.LicenseOff(host);
         host.Command("on");
         Assert.Empty(_bridge.Received);
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Enabled" }, host.Events);
     }
 }

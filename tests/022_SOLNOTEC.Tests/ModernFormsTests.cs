@@ -22,8 +22,9 @@ public class ModernFormsTests : IDisposable
         var settings = new Dictionary<string, string> { ["httpAddress"] = address ?? "127.0.0.1:" + _fan.Port, ["lightingDelta"] = "10" };
         for (var i = 0; i + 1 < more.Length; i += 2) settings[more[i]] = more[i + 1];
         host.Start(settings);
-        // The fan is linked on its own thread; the tile leaves "Initializing" once that is done.
-        TestSupport.WaitFor(() => host.Properties.TryGetValue("mainStatus", out var s) && s != null && (string)s != "Initializing", 5);
+        // The fan is linked on its own thread; the tile shows the fan's name, or the bad address, once that is done
+        // (Connect already shows the saved enabled state before it).
+        TestSupport.WaitFor(() => TestSupport.Prop(host, "mainTitle") == _fan.DeviceName || TestSupport.Prop(host, "mainStatus") == "^HTTPInvalid", 5);
         return host;
     }
 
@@ -62,7 +63,7 @@ public class ModernFormsTests : IDisposable
         host.Command("toggle");
         Assert.Equal(false, state("fanOn"));
         host.Operation("Fan On");
-        Assert.Equal(new[] { "Fan Is On", "Fan Is Off", "Fan Is On" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Fan Is On", "Fan Is Off", "Fan Is On" }, host.Events);
     }
 
     [Fact]
@@ -74,7 +75,7 @@ public class ModernFormsTests : IDisposable
         Assert.Equal("icCheckboxOn", host.Properties["onFanRIcon"]);
         host.Operation("Fan Forward");
         Assert.Equal("forward", state("fanDirection"));
-        Assert.Equal(new[] { "Fan Going Reverse", "Fan Going Forward" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Fan Going Reverse", "Fan Going Forward" }, host.Events);
     }
 
     [Fact]
@@ -108,7 +109,7 @@ public class ModernFormsTests : IDisposable
         Assert.Equal("^Off", host.Properties["lightlabel"]);
         host.Property("lightOn", "true");
         Assert.Equal(true, state("lightOn"));
-        Assert.Equal(new[] { "Light Is On" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Light Is On" }, host.Events);
     }
 
     [Fact]
@@ -121,7 +122,7 @@ public class ModernFormsTests : IDisposable
         Assert.Equal(3L, state("windSpeed"));
         Assert.Equal("icCheckboxOn", host.Properties["onWindIcon"]);
         host.Operation("Wind Off");
-        Assert.Equal(new[] { "Wind Is On", "Wind Is Off" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Wind Is On", "Wind Is Off" }, host.Events);
     }
 
     [Fact]
@@ -137,8 +138,9 @@ public class ModernFormsTests : IDisposable
         Assert.Equal("^Disabled", again.Properties["mainStatus"]);
         again.Operation("Enable");
         Assert.Equal("^Off", again.Properties["mainStatus"]);
-        Assert.Equal(new[] { "Disabled" }, host.Events);
-        Assert.Equal(new[] { "Enabled" }, again.Events);
+        // Connect replays the saved state, and its event, before the operations.
+        Assert.Equal(new[] { "Enabled", "Disabled" }, host.Events);
+        Assert.Equal(new[] { "Disabled", "Enabled" }, again.Events);
     }
 
     [Fact]
@@ -182,6 +184,6 @@ public class ModernFormsTests : IDisposable
         host.Property("lightLevel", "30");
         host.Operation("Wind On");
         Assert.Empty(_fan.Received);
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Enabled" }, host.Events);
     }
 }

@@ -86,7 +86,7 @@ public class SensiboTests : IDisposable
 
         host.Command("off");
         Assert.Equal("False", ac("pod0001", "on"));
-        Assert.Equal(new[] { "Is On", "Is Off" }, host.Events);
+        Assert.Equal(new[] { "Enabled", "Is On", "Is Off" }, host.Events);
     }
 
     [Fact]
@@ -182,12 +182,13 @@ public class SensiboTests : IDisposable
         Assert.Equal("False", ac("pod0001", "on"));
         Assert.Equal("cool", ac("pod0001", "mode"));
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
-        Assert.Equal(new[] { "Disabled" }, host.Events);
+        // Connect replays the saved state, and its event, before the operations.
+        Assert.Equal(new[] { "Enabled", "Disabled" }, host.Events);
 
         var restarted = start();
         Assert.Equal("^Disabled", restarted.Properties["mainStatus"]);
         restarted.Operation("Enable");
-        Assert.Equal(new[] { "Enabled" }, restarted.Events);
+        Assert.Equal(new[] { "Disabled", "Enabled" }, restarted.Events);
         Assert.Equal("^TOff|73°F", restarted.Properties["mainStatus"]);
     }
 
@@ -195,7 +196,7 @@ public class SensiboTests : IDisposable
     public void RoomTemperatureOutsideTheLimitsRaisesItsEvent()
     {
         var host = start("pod0001", "minTemp=70", "maxTemp=80");
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Enabled" }, host.Events);
 
         _cloud.SetRoomTemperature("pod0001", 20);
         host.Command("sync");
@@ -252,6 +253,6 @@ public class SensiboTests : IDisposable
         Assert.Equal(OperationResultCode.Error, property.Result);
         Assert.Equal("False", ac("pod0001", "on"));
         Assert.Equal("cool", ac("pod0001", "mode"));
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Enabled" }, host.Events);
     }
 }

@@ -26,7 +26,7 @@ public class ButtonsTests
         {
             ok(host.Command("button01"));
             host.Operation("Button 10 Press");
-            Assert.Equal(new[] { "Button 01 Pressed", "Button 10 Pressed" }, host.Events);
+            Assert.Equal(new[] { "Buttons Enabled", "Button 01 Pressed", "Button 10 Pressed" }, host.Events);
         }
     }
 
@@ -45,7 +45,7 @@ public class ButtonsTests
             host.Command("button01");
             host.Operation("Buttons Enable");
             host.Operation("Buttons Enable");
-            Assert.Equal(new[] { "Buttons Disabled", "Buttons Enabled" }, host.Events);
+            Assert.Equal(new[] { "Buttons Enabled", "Buttons Disabled", "Buttons Enabled" }, host.Events);
             Assert.Equal(true, host.Properties["V01"]);
         }
     }
@@ -153,7 +153,7 @@ public class ButtonsTests
             Assert.Equal("License Expired", result.Message);
             host.Operation("Button 01 Press");
             host.Operation("Buttons Disable");
-            Assert.Empty(host.Events);
+            Assert.Equal(new[] { "Buttons Enabled" }, host.Events);
         }
     }
 }

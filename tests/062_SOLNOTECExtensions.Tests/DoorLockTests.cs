@@ -29,7 +29,7 @@ public class DoorLockTests
         Assert.Equal("False", TestSupport.Prop(host, "open"));
         host.Command("toggle");
         // Connect replays the saved (unlocked) state first.
-        Assert.Equal(new[] { "Door Lock Unlocked", "Door Lock Locked", "Door Lock Unlocked", "Door Lock Locked" }, host.Events);
+        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Unlocked", "Door Lock Locked", "Door Lock Unlocked", "Door Lock Locked" }, host.Events);
     }
 
     [Fact]
@@ -43,7 +43,7 @@ public class DoorLockTests
         host.Command("close");
         host.Command("autooff");
         host.Command("open");
-        Assert.Equal(new[] { "Door Lock Unlocked", "Door Lock Locked w/Auto", "Door Lock Unlocked" }, host.Events);
+        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Unlocked", "Door Lock Locked w/Auto", "Door Lock Unlocked" }, host.Events);
         Assert.Equal("", TestSupport.Prop(host, "secIcon"));
     }
 
@@ -53,10 +53,10 @@ public class DoorLockTests
         var host = start();
         host.Operation("Door Lock Sensor Locked");
         Assert.Equal("^MLocked", TestSupport.Prop(host, "mainStatus"));
-        Assert.Single(host.Events);
+        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Unlocked" }, host.Events);
         // Toggle follows the state the sensor reported.
         host.Command("toggle");
-        Assert.Equal("Door Lock Unlocked", host.Events[1]);
+        Assert.Equal("Door Lock Unlocked", host.Events[2]);
     }
 
     [Fact]
@@ -69,7 +69,7 @@ public class DoorLockTests
         host.Operation("Door Lock Disable");
         Assert.Equal("^Disabled", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal("icRemoteButtonYellow", TestSupport.Prop(host, "secIcon"));
-        Assert.Equal(new[] { "Door Lock Unlocked", "Door Lock Disabled" }, host.Events);
+        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Unlocked", "Door Lock Disabled" }, host.Events);
         host.Dispose();
 
         var again = start(null, dir);
@@ -77,7 +77,7 @@ public class DoorLockTests
         Assert.Equal(false, again.Properties["controls"]);
         again.Operation("Door Lock Enable");
         again.Operation("Door Lock Lock");
-        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Locked" }, again.Events);
+        Assert.Equal(new[] { "Door Lock Disabled", "Door Lock Enabled", "Door Lock Locked" }, again.Events);
     }
 
     [Fact]
@@ -120,6 +120,6 @@ public class DoorLockTests
         var result = host.Command("close");
         Assert.Equal("License Expired", result.Message);
         host.Operation("Door Lock Lock");
-        Assert.Single(host.Events);
+        Assert.Equal(new[] { "Door Lock Enabled", "Door Lock Unlocked" }, host.Events);
     }
 }

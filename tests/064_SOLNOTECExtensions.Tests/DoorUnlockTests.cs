@@ -8,7 +8,8 @@ using Xunit;
 
 public class DoorUnlockTests
 {
-    const string started = "Door Unlock Closed Latched";
+    // Connect replays the saved enabled state, then the saved lock state, each with its event.
+    const string enabled = "Door Unlock Enabled", started = "Door Unlock Closed Latched";
 
     static DriverHost start(string pin = "", bool freshSettings = true, Dictionary<string, string> settings = null)
     {
@@ -25,9 +26,9 @@ public class DoorUnlockTests
     public void UnlockRaisesTheMomentaryEventOnlyWhenAsked()
     {
         var host = start();
-        Assert.Equal(new[] { started }, host.Events);
+        Assert.Equal(new[] { enabled, started }, host.Events);
         host.Operation("Door Unlock");
-        Assert.Equal(new[] { started, "Door Unlock Opened Momentary" }, host.Events);
+        Assert.Equal(new[] { enabled, started, "Door Unlock Opened Momentary" }, host.Events);
         Assert.Equal("^MUnlocked", host.Properties["mainStatus"]);
     }
 
@@ -36,11 +37,11 @@ public class DoorUnlockTests
     {
         var host = start();
         host.Operation("Door Unlock Auto On");
-        Assert.Equal(new[] { started, "Door Unlock Opened Latched" }, host.Events);
+        Assert.Equal(new[] { enabled, started, "Door Unlock Opened Latched" }, host.Events);
         Assert.Equal("icCheckboxOn", host.Properties["autoIconOn"]);
 
         var restarted = start(freshSettings: false);
-        Assert.Equal(new[] { "Door Unlock Opened Latched" }, restarted.Events);
+        Assert.Equal(new[] { enabled, "Door Unlock Opened Latched" }, restarted.Events);
         Assert.Equal(true, restarted.Properties["autooff"]);
         restarted.Operation("Door Unlock Auto Off");
         Assert.Equal("icCheckboxOff", restarted.Properties["autoIconOn"]);
@@ -71,7 +72,7 @@ public class DoorUnlockTests
 
         host.Command("toggle");
         host.Command("autoon");
-        Assert.Equal(new[] { started, "Door Unlock Opened Momentary", "Door Unlock Opened Latched" }, host.Events);
+        Assert.Equal(new[] { enabled, started, "Door Unlock Opened Momentary", "Door Unlock Opened Latched" }, host.Events);
     }
 
     [Fact]
@@ -99,7 +100,7 @@ public class DoorUnlockTests
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal(false, start(freshSettings: false).Properties["controls"]);
         host.Operation("Door Unlock Enable");
-        Assert.Equal(new[] { started, "Door Unlock Disabled", "Door Unlock Enabled" }, host.Events);
+        Assert.Equal(new[] { enabled, started, "Door Unlock Disabled", "Door Unlock Enabled" }, host.Events);
         Assert.Equal(true, host.Properties["controls"]);
     }
 
@@ -117,7 +118,7 @@ public class DoorUnlockTests
         var host = start();
         CrestronConsole.RunCommand("SOLNOTEC uidu force");
         host.Operation("Door Unlock");
-        Assert.Equal(new[] { started }, host.Events);
+        Assert.Equal(new[] { enabled, started }, host.Events);
         Assert.Equal("^LicenseExpired", host.Properties["mainStatus"]);
     }
 }

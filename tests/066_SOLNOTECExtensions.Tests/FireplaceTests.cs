@@ -28,7 +28,7 @@ public class FireplaceTests
         host.Command("toggle");
         Assert.Equal("icFireplaceOff", TestSupport.Prop(host, "mainIcon"));
         // Connect replays the saved (off) state first.
-        Assert.Equal(new[] { "Fireplace Turned Off", "Fireplace Turned On", "Fireplace Turned Off" }, host.Events);
+        Assert.Equal(new[] { "Fireplace Enabled", "Fireplace Turned Off", "Fireplace Turned On", "Fireplace Turned Off" }, host.Events);
     }
 
     [Fact]
@@ -36,7 +36,7 @@ public class FireplaceTests
     {
         var host = start(new Dictionary<string, string> { { "onClick", "false" } });
         host.Command("toggle");
-        Assert.Single(host.Events);
+        Assert.Equal(new[] { "Fireplace Enabled", "Fireplace Turned Off" }, host.Events);
         Assert.Equal("icFireplaceOff", TestSupport.Prop(host, "mainIcon"));
     }
 
@@ -51,7 +51,7 @@ public class FireplaceTests
         host.Operation("Fireplace Off");
         Thread.Sleep(1200);
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
-        Assert.Equal(new[] { "Fireplace Turned Off", "Fireplace Turned On", "Fireplace Turned Off" }, host.Events);
+        Assert.Equal(new[] { "Fireplace Enabled", "Fireplace Turned Off", "Fireplace Turned On", "Fireplace Turned Off" }, host.Events);
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class FireplaceTests
         Assert.Equal("icFireplaceOff", again.Properties["mainIcon"]);
         host.Operation("Fireplace Enable");
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
-        Assert.Equal(new[] { "Fireplace Turned Off", "Fireplace Disabled", "Fireplace Enabled" }, host.Events);
+        Assert.Equal(new[] { "Fireplace Enabled", "Fireplace Turned Off", "Fireplace Disabled", "Fireplace Enabled" }, host.Events);
     }
 
     [Fact]
@@ -113,6 +113,6 @@ public class FireplaceTests
         Assert.Equal("License Expired", host.Command("on").Message);
         Assert.Equal("License Expired", host.Property("autoOff", "9").Message);
         Assert.Equal("5", TestSupport.Prop(host, "autoOff"));
-        Assert.Single(host.Events);
+        Assert.Equal(new[] { "Fireplace Enabled", "Fireplace Turned Off" }, host.Events);
     }
 }

@@ -28,7 +28,7 @@ public class GarageDoorTests
         Thread.Sleep(1300);
         Assert.Equal("icGarageOpen", TestSupport.Prop(host, "mainIcon"));
         Assert.Equal("^Opened", TestSupport.Prop(host, "mainStatus"));
-        Assert.Equal(new[] { "Garage Door Opening", "Garage Door Opened" }, host.Events);
+        Assert.Equal(new[] { "Garage Door Enabled", "Garage Door Opening", "Garage Door Opened" }, host.Events);
     }
 
     [Fact]
@@ -46,7 +46,7 @@ public class GarageDoorTests
         Assert.Equal("^Closing", TestSupport.Prop(again, "mainStatus"));
         Thread.Sleep(300);
         Assert.Equal("icGarageClosed", TestSupport.Prop(again, "mainIcon"));
-        Assert.Equal(new[] { "Garage Door Closing", "Garage Door Closed" }, again.Events);
+        Assert.Equal(new[] { "Garage Door Enabled", "Garage Door Closing", "Garage Door Closed" }, again.Events);
     }
 
     [Fact]
@@ -58,7 +58,7 @@ public class GarageDoorTests
         Assert.Equal("Closing in 00:00:01", TestSupport.Prop(host, "mainStatus"));
         Thread.Sleep(1000);
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
-        Assert.Equal(new[] { "Garage Door Opening", "Garage Door Opened", "Garage Door Closing", "Garage Door Closed" }, host.Events);
+        Assert.Equal(new[] { "Garage Door Enabled", "Garage Door Opening", "Garage Door Opened", "Garage Door Closing", "Garage Door Closed" }, host.Events);
     }
 
     [Fact]
@@ -72,7 +72,7 @@ public class GarageDoorTests
         host.Operation("Garage Door Open", "0");
         Thread.Sleep(1200);
         Assert.Equal("^Opened", TestSupport.Prop(host, "mainStatus"));
-        Assert.Equal(6, host.Events.Count);
+        Assert.Equal(7, host.Events.Count);
     }
 
     [Fact]
@@ -84,7 +84,7 @@ public class GarageDoorTests
         Thread.Sleep(300);
         Assert.Equal("^Disabled", TestSupport.Prop(host, "mainStatus"));
         Assert.Equal("icRemoteButtonYellow", TestSupport.Prop(host, "secIcon"));
-        Assert.Equal(new[] { "Garage Door Disabled" }, host.Events);
+        Assert.Equal(new[] { "Garage Door Enabled", "Garage Door Disabled" }, host.Events);
         Assert.Equal("icGarageClosed", start("0", AExtensionDevice.SettingsDirectory).Properties["mainIcon"]);
         host.Operation("Garage Door Enable");
         Assert.Equal("^Closed", TestSupport.Prop(host, "mainStatus"));
@@ -99,6 +99,6 @@ public class GarageDoorTests
         Assert.Equal(OperationResultCode.OperationFailed, result.Result);
         Assert.Equal("License Expired", result.Message);
         host.Operation("Garage Door Open", "0");
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Garage Door Enabled" }, host.Events);
     }
 }

@@ -32,7 +32,7 @@ public class HeaterTests
             host.Command("off");
             Assert.Equal("icFireOff", host.Properties["mainIcon"]);
             host.Command("toggle");
-            Assert.Equal(new[] { "Heater Turned Off", "Heater Turned On", "Heater Turned Off", "Heater Turned On" }, host.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned Off", "Heater Turned On", "Heater Turned Off", "Heater Turned On" }, host.Events);
         }
     }
 
@@ -57,7 +57,7 @@ public class HeaterTests
         using (var host = start(new Dictionary<string, string> { { "onClick", "false" } }))
         {
             host.Command("toggle");
-            Assert.Equal(new[] { "Heater Turned Off" }, host.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned Off" }, host.Events);
         }
     }
 
@@ -70,7 +70,7 @@ public class HeaterTests
         host.Dispose();
         using (var again = start(null, false))
         {
-            Assert.Equal(new[] { "Heater Turned On" }, again.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned On" }, again.Events);
             Assert.Equal("icFireOn", again.Properties["mainIcon"]);
         }
     }
@@ -99,7 +99,7 @@ public class HeaterTests
         {
             Assert.Equal(7, again.Properties["autoOff"]);
             again.Command("auto");
-            Assert.Equal(new[] { "Heater Turned Off", "Heater Turned On" }, again.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned Off", "Heater Turned On" }, again.Events);
         }
     }
 
@@ -120,7 +120,7 @@ public class HeaterTests
             }
             host.Operation("Heater Enable");
             host.Operation("Heater On");
-            Assert.Equal(new[] { "Heater Turned Off", "Heater Disabled", "Heater Enabled", "Heater Turned On" }, host.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned Off", "Heater Disabled", "Heater Enabled", "Heater Turned On" }, host.Events);
         }
     }
 
@@ -187,7 +187,7 @@ public class HeaterTests
             Assert.Equal("License Expired", result.Message);
             Assert.Equal("License Expired", host.Property("autoOff", "7").Message);
             host.Operation("Heater On w/Auto Off", "5");
-            Assert.Equal(new[] { "Heater Turned Off" }, host.Events);
+            Assert.Equal(new[] { "Heater Enabled", "Heater Turned Off" }, host.Events);
         }
     }
 }

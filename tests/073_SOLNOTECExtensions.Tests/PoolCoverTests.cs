@@ -51,7 +51,7 @@ public class PoolCoverTests
         host.Operation("Pool Cover Close");
         Assert.Equal("^Closing", host.Properties["mainStatus"]);
         waitFor(host, "Pool Cover Closed");
-        Assert.Equal(new[] { "Pool Cover Opening", "Pool Cover Opened", "Pool Cover Closing", "Pool Cover Closed" }, host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled", "Pool Cover Opening", "Pool Cover Opened", "Pool Cover Closing", "Pool Cover Closed" }, host.Events);
         Assert.Equal("icShadesClosed", host.Properties["mainIcon"]);
     }
 
@@ -60,12 +60,12 @@ public class PoolCoverTests
     {
         var host = start();
         host.Command("stop");
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled" }, host.Events);
         host.Command("open");
         host.Command("stop");
         Assert.Equal("^Opened", host.Properties["mainStatus"]);
         Thread.Sleep(1300);
-        Assert.Equal(new[] { "Pool Cover Opening", "Pool Cover Stopped" }, host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled", "Pool Cover Opening", "Pool Cover Stopped" }, host.Events);
     }
 
     [Fact]
@@ -76,7 +76,7 @@ public class PoolCoverTests
         host.Command("close");
         waitFor(host, "Pool Cover Opened");
         Thread.Sleep(200);
-        Assert.Equal(new[] { "Pool Cover Opening", "Pool Cover Opened" }, host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled", "Pool Cover Opening", "Pool Cover Opened" }, host.Events);
         Assert.Equal("^Opened", host.Properties["mainStatus"]);
     }
 
@@ -92,7 +92,7 @@ public class PoolCoverTests
         host.Operation("Pool Cover Open");
         host.Operation("Pool Cover Enable");
         Assert.Equal(true, host.Properties["controls"]);
-        Assert.Equal(new[] { "Pool Cover Disabled", "Pool Cover Enabled" }, host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled", "Pool Cover Disabled", "Pool Cover Enabled" }, host.Events);
     }
 
     [Fact]
@@ -127,6 +127,6 @@ public class PoolCoverTests
         var result = host.Command("open");
         Assert.Equal(OperationResultCode.AccessDenied, result.Result);
         Assert.Equal("License Expired", result.Message);
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Pool Cover Enabled" }, host.Events);
     }
 }

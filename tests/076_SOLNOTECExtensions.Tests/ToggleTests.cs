@@ -24,7 +24,7 @@ public class ToggleTests
         host.Command("off");
         host.Command("toggle");
         host.Operation("Toggle Toggle");
-        Assert.Equal(new[] { "Toggle Is On", "Toggle Is Off", "Toggle Is On", "Toggle Is Off" }, host.Events);
+        Assert.Equal(new[] { "Toggle Enabled", "Toggle Is On", "Toggle Is Off", "Toggle Is On", "Toggle Is Off" }, host.Events);
         Assert.Equal("Off", host.Properties["mainStatus"]);
     }
 
@@ -36,7 +36,7 @@ public class ToggleTests
         Assert.Equal("icLightsOffRegular", host.Properties["mainIcon"]);
         host.Operation("Toggle Feedback On");
         Assert.Equal("icLightsOnRegular", host.Properties["mainIcon"]);
-        Assert.Equal(new[] { "Toggle Is On" }, host.Events);
+        Assert.Equal(new[] { "Toggle Enabled", "Toggle Is On" }, host.Events);
     }
 
     [Fact]
@@ -48,7 +48,7 @@ public class ToggleTests
         Assert.Equal("^Disabled", host.Properties["mainStatus"]);
         Assert.Equal("icRemoteButtonYellow", host.Properties["secIcon"]);
         host.Operation("Toggle Enable");
-        Assert.Equal(new[] { "Toggle Disabled", "Toggle Enabled" }, host.Events);
+        Assert.Equal(new[] { "Toggle Enabled", "Toggle Disabled", "Toggle Enabled" }, host.Events);
     }
 
     [Fact]
@@ -101,6 +101,6 @@ public class ToggleTests
         TestSupport.LicenseOff(host);
         var result = host.Command("on");
         Assert.Equal("License Expired", result.Message);
-        Assert.Empty(host.Events);
+        Assert.Equal(new[] { "Toggle Enabled" }, host.Events);
     }
 }

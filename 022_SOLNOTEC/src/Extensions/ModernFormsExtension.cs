@@ -560,14 +560,16 @@ namespace SOLNOTEC.Extensions
                 // The PIN and enabled state come from saved settings. The PIN falls back to the
                 // configured initial PIN, and the enabled state defaults to true.
                 _currentPin  = getSetting<string>("currentPin", _initialPin);
-                _isEnabled   = getSetting<bool>("isEnabled", true);
+                bool savedEnabled = getSetting<bool>("isEnabled", true);
+                _isEnabled   = !savedEnabled;
 
                 // The saved state is replayed through the public operations. These guard against
-                // repeating a state that is already set.
-                if (_isEnabled)
+                // repeating a state that is already set, so the opposite state is set first.
+                if (savedEnabled)
                     Enable();
                 else
                     Disable();
+                _isEnabled   = savedEnabled;
 
                 onConsole(string.Format("E:{0} R:{1} H:{2} CP:{3}", _isEnabled, _onRoom, _onHome, _currentPin));
 

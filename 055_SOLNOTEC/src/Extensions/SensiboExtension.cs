@@ -471,12 +471,14 @@ namespace SOLNOTEC.Extensions
                 // below sees the saved PIN.
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
 
-                // Defaults to enabled when no setting has been saved. This path runs
-                // SensiboEnable, but since _isEnabled is already true it returns without firing
-                // Enabled.
-                _isEnabled = getSetting("isEnabled", true);
-                if (_isEnabled) SensiboEnable();
+                // Defaults to enabled when no setting has been saved. SensiboEnable and
+                // SensiboDisable return early on the state already set, so the opposite state is
+                // set first and the saved state is replayed with its event.
+                bool savedEnabled = getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) SensiboEnable();
                 else SensiboDisable();
+                _isEnabled = savedEnabled;
 
                 onConsole($"E:{_isEnabled} CP:{_currentPin}");
 
@@ -552,9 +554,10 @@ namespace SOLNOTEC.Extensions
 
                 // Min Temp fires when the current temperature is below the set minimum. For
                 // example, with a minimum of 18 and a current of 17.5 it fires. It fires again on
-                // every update while the condition holds.
-                if (_minTemp != 0 && _minTemp > _device.TempCurrent) SensiboMin?.Invoke();
-                if (_maxTemp != 0 && _maxTemp < _device.TempCurrent) SensiboMax?.Invoke();
+                // every update while the condition holds, once the pod has been read (not on the
+                // update of the enabled state that Connect replays before the link).
+                if (_isInitialized && _minTemp != 0 && _minTemp > _device.TempCurrent) SensiboMin?.Invoke();
+                if (_isInitialized && _maxTemp != 0 && _maxTemp < _device.TempCurrent) SensiboMax?.Invoke();
 
                 onConsole($"handleUpdate E:{_isEnabled} SP:{_showPin} SCK:{_showCheck} SS:{_showSave} SC:{_showControls}");
                 onConsole($"handleUpdate isO:{_device.isOn} M:{_device.Mode} isS:{_device.isSmart}");
@@ -661,7 +664,9 @@ namespace SOLNOTEC.Extensions
 
                 ((PropertyValue<string>)_properties["topLeftIcon"]).Value = icon;
 
-                ((PropertyValue<string>)_properties["tempTitle"]).Value = _device.Model + " - " + _device.Mode.ToUpperInvariant() + " - " + _device.fanLevel.ToUpperInvariant();
+                // Mode and fan level are unset until the pod is first read; the enabled state that
+                // Connect replays updates the tile before that.
+                ((PropertyValue<string>)_properties["tempTitle"]).Value = _device.Model + " - " + _device.Mode?.ToUpperInvariant() + " - " + _device.fanLevel?.ToUpperInvariant();
 
                 ((PropertyValue<string>)_properties["modeIcon"]).Value = icon;
                 ((PropertyValue<double>)_properties["currentTemp"]).Value = _device.TempCurrent;

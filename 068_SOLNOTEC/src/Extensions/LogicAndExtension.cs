@@ -240,8 +240,11 @@ namespace SOLNOTEC.Extensions
                 _license.Link(this._licenseKey);
                 _currentPin = getSetting("currentPin", _initialPin);
 
-                _isEnabled = getSetting("isEnabled", true);
-                if (_isEnabled) { HeaterEnable(); } else { HeaterDisable(); }
+                // HeaterEnable/HeaterDisable act only on a change, so the opposite state is set first.
+                bool savedEnabled = getSetting("isEnabled", true);
+                _isEnabled = !savedEnabled;
+                if (savedEnabled) { HeaterEnable(); } else { HeaterDisable(); }
+                _isEnabled = savedEnabled;
                 _isOn = getSetting("isOn", false);
                 // Restoring "on" goes through HeaterOn, which passes zero minutes, so no auto-off
                 // timer is restarted after a reconnect.
