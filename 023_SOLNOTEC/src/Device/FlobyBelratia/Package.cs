@@ -149,10 +149,10 @@ namespace SOLNOTEC.Device.FlobyBelratia {
         public string ht_scheduler_ultima_allotted_time_3 { get; set; } //"07:00"
         public int ht_times_per_day { get; set; }                      //3
         /// <summary>
-        /// This is a running byte counter, so it grows over time. Once it passes the int range it
-        /// will fail to load, for the reason noted on alarm_shutoff_time_epoch_sec.
+        /// This is a running byte counter, so it grows over time. It is declared long so that it
+        /// still loads once it passes the int range noted on alarm_shutoff_time_epoch_sec.
         /// </summary>
-        public int log_bytes_sent { get; set; }                    //453321740
+        public long log_bytes_sent { get; set; }                    //453321740
         public bool log_enabled { get; set; }                 //true
         public int log_frequency { get; set; }                         //60
         public bool log_send { get; set; }                    //true
@@ -315,11 +315,11 @@ namespace SOLNOTEC.Device.FlobyBelratia {
     }
 
     /// <summary>
-    /// Latest reading. gpm and tempF are whole numbers, so a fractional value in the JSON would not
-    /// fit these ints. psi keeps decimals, for example 69.76.
+    /// Latest reading. tempF is a whole number, so a fractional value in the JSON would not fit
+    /// this int. gpm and psi keep decimals, for example 69.76.
     /// </summary>
     public class FbyMCurrent {
-        public int gpm { get; set; }                  //0
+        public double gpm { get; set; }                  //0
         public double psi { get; set; }                //69.76
         public int tempF { get; set; }                //69
         public DateTime updated { get; set; }       //"2020-04-04T04:59:00.000Z"
