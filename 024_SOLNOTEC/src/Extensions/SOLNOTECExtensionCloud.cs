@@ -249,7 +249,8 @@ namespace SOLNOTEC.Extensions
                 case "pinClosed":
                         ((PropertyValue<string>)_properties["pinCode"]).Value = String.Empty;
                         _pinCode = string.Empty;
-                        displaySections(pin: false, check: false, save: false, controls: true);
+                        bool pinVerified = _showSave || !_enabledPin;
+                        displaySections(pin: !pinVerified, check: !pinVerified, save: false, controls: pinVerified);
                         onUpdate();
                         Commit();
                         timerStart();
