@@ -521,10 +521,6 @@ namespace SOLNOTEC.Support
             return result;
         }
 
-        /// <summary>
-        /// Only AggregateException is caught, so an error thrown outside Wait, such as a
-        /// serialization failure, leaves the method rather than being retried.
-        /// </summary>
         public T patchJSON<T>(string url, object body, int retrys = 3)
         {
             onConsole?.Invoke(string.Format("patchJSON ({0}): {1}", retrys, url));
@@ -573,7 +569,7 @@ namespace SOLNOTEC.Support
 
                     break;
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     if (
                         RetryException("patchJSON", ex, i) == false
@@ -628,7 +624,7 @@ namespace SOLNOTEC.Support
 
                     break;
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     if (
                         RetryException("postNoResponse", ex, i) == false
@@ -684,7 +680,7 @@ namespace SOLNOTEC.Support
 
                     break;
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     if (
                         RetryException("getJSON error", ex, i) == false
