@@ -19,7 +19,7 @@ namespace SOLNOTEC.Gateway
 		public Action<string, Exception> onException;
 		#endregion
 
-		private readonly Dictionary<string, IPlatformExtension> _pairedDevices = new Dictionary<string, IPlatformExtension>();
+		private readonly Dictionary<string, IPlatformExtension> _pairedDevices = new Dictionary<string, IPlatformExtension>(StringComparer.OrdinalIgnoreCase);
 		public GatewayProtocol(ISerialTransport transport, byte id) : base(transport, id) { }
 
 		public bool Exists(string id) { return _pairedDevices.ContainsKey(id.ToUpper()); }

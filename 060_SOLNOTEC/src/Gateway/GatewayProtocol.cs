@@ -20,15 +20,15 @@ namespace SOLNOTEC.Gateway
                 public Action<string> onConsole;
                 public Action<string, Exception> onException;
 
-                private readonly Dictionary<string, IPlatformExtension> _pairedDevices = new Dictionary<string, IPlatformExtension>();
+                private readonly Dictionary<string, IPlatformExtension> _pairedDevices = new Dictionary<string, IPlatformExtension>(StringComparer.OrdinalIgnoreCase);
 
                 public GatewayProtocol(ISerialTransport transport, byte id) : base(transport, id)
                 {
                 }
 
                 /// <summary>
-                /// The id is upper-cased here, but Add stores info.Id as given, so lookups only
-                /// match ids that are already upper-case.
+                /// The ids are compared ignoring case, so the upper-cased id finds a device that
+                /// Add stored as given.
                 /// </summary>
                 public bool Exists(string id)
                 {
