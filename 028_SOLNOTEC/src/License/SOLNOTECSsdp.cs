@@ -199,7 +199,7 @@ namespace SOLNOTEC.License
             onConsole?.Invoke($"SEND: SSDP response to: {ip}:{port}...");
             string msg =
                 "HTTP/1.1 200 OK\r\n" +
-                $"CACHE-CONTROL: max-age={ip}:{port}" + "\r\n" +
+                $"LOCATION: {ip}:{port}" + "\r\n" +
                 "MAN: \"ssdp:discover\"\r\n" +
                 "\r\n";
 
