@@ -548,9 +548,10 @@ namespace SOLNOTEC.SDK.Device {
         /// </summary>
         private void sendCommand(string originator, IDictionary<string, DriverEntityValue> parms) {
             // The delay is read under the minutes or seconds caption that was registered with the
-            // delay action. It is then passed on as counterIn together with an off request.
+            // delay action. It is then passed on as counterIn together with an on request, as
+            // resetCounter does with the saved counter.
             long counter = SOLNOTECAction.getLong(parms, this.Device.isMinutes ? UI.UI_MinutesCaption : UI.UI_SecondsCaption);
-            this.setFeedback(false, counter, false);
+            this.setFeedback(true, counter, false);
         }
 
         /// <summary>

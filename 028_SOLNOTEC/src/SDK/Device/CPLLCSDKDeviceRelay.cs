@@ -271,12 +271,12 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
-        /// The delayed UI action closes the relay. It passes the delay that setDelay stored most
+        /// The delayed UI action opens the relay. It passes the delay that setDelay stored most
         /// recently as the countdown length.
         /// </summary>
         private void SetUITimer(string arg1, IDictionary<string, DriverEntityValue> arg2)
         {
-            setRecallValue(true, recallValueDelay);
+            setRecallValue(false, recallValueDelay);
         }
 
         /// <summary>
@@ -339,14 +339,14 @@ namespace SOLNOTEC.SDK.Device
                 // ticking.
                 if (device.isOn == false)
                 {
-                    owner.Events["recallValueOne"].Trigger();
+                    if (owner.Events.ContainsKey("recallValueOne")) owner.Events["recallValueOne"].Trigger();
                     SetTimer();
 
 
                 }
                 else
                 {
-                    owner.Events["recallValueTwo"].Trigger();
+                    if (owner.Events.ContainsKey("recallValueTwo")) owner.Events["recallValueTwo"].Trigger();
 
                     if (autoTimer != null) autoTimer.Dispose();
 
@@ -385,7 +385,7 @@ namespace SOLNOTEC.SDK.Device
 
         /// <summary>
         /// Each tick takes one off the remaining seconds. When the count reaches zero, or the relay
-        /// is no longer on, the timer is disposed before setRecallValue runs, so that call starts
+        /// is no longer open, the timer is disposed before setRecallValue runs, so that call starts
         /// from a timer that is already stopped.
         /// </summary>
         void autoTimerCountdown()
@@ -396,12 +396,12 @@ namespace SOLNOTEC.SDK.Device
 
             recallValueOne = _time;
 
-            if (recallValueOne == 0 || device.isOn == false)
+            if (recallValueOne == 0 || device.isOn == true)
             {
 
                 if (autoTimer != null) autoTimer.Dispose();
 
-                setRecallValue(false, 0);
+                setRecallValue(true, 0);
 
                 return;
             }
@@ -589,7 +589,7 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<bool>)owner.Properties["isPulsing"]).Value = device.isOn;
 
 
-                ((SOLNOTECProperty<bool>)owner.Properties["RecallValueDelayed"]).Value = !device.hasAuto && owner.Base.showControls;
+                ((SOLNOTECProperty<bool>)owner.Properties["RecallValueDelayed"]).Value = device.hasAuto && owner.Base.showControls;
 
 
             };
