@@ -168,9 +168,9 @@ namespace SOLNOTEC.SDK.Platform
                     Attributes[strTextActiveTrue].Changed || Attributes[strTextActiveFalse].Changed)
                 {
                     relayDevice.iconClose = Base.nd.getString(strIconActiveTrue);
-                    relayDevice.textClose = Base.nd.getString(strIconActiveFalse);
+                    relayDevice.textClose = Base.nd.getString(strTextActiveTrue);
                     relayDevice.uiClose = relayDevice.textClose;
-                    relayDevice.iconOpen = Base.nd.getString(strTextActiveTrue);
+                    relayDevice.iconOpen = Base.nd.getString(strIconActiveFalse);
                     relayDevice.textOpen = Base.nd.getString(strTextActiveFalse);
                     relayDevice.uiOpen = relayDevice.textOpen;
                     // Clearing isInitialized before onUpdate makes the next UI refresh treat the
