@@ -110,7 +110,7 @@ namespace SOLNOTEC.SDK.Device
         private const string ctCrestronDayOfWeek = "crestron:DayOfWeek";
 
         private const string cpAccessType = "accessType";
-        private const string cpWeeklySchedule = "aweeklyAccessSchedule";
+        private const string cpWeeklySchedule = "weeklyAccessSchedule";
         private const string cpTimerInterval = "timeInterval";
         private const string cpUserId = "userId";
         private const string cpName = "name";
@@ -268,11 +268,12 @@ namespace SOLNOTEC.SDK.Device
             _owner.Actions[ccEntryAddUser].AddReturn<EntryUserManagementAddUserResult>(ctEntryAddUserResult);
             _owner.Actions[ccEntryAddUser].Create(false, false);
             // Every step runs under one try so any failure is reported via onException and
-            // returnedValue is left unset for that call.
+            // returnedValue, cleared first, is left unset for that call.
             _owner.Actions[ccEntryAddUser].onExecuted += (string  a, IDictionary<string, DriverEntityValue> v) => {
                 try
                 {
                     onConsole?.Invoke($"{Device}[{_device.Name}] entryUserManagement:addUser");
+                    _owner.Actions[ccEntryAddUser].returnedValue = null;
                     CrestronConsole.PrintLine($"&&&BB&&&");
                     string name = SOLNOTECAction.getString(v, cpName);
                     CrestronConsole.PrintLine($"&&&CC&&&");
