@@ -41,6 +41,11 @@ namespace SOLNOTEC.Device.BrivoZo
 		public string Controller { get { return _controller; } set { _controller = value;} }
 
 		/// <summary>
+		/// Gets or Sets the login PIN of the controller as a string
+		/// </summary>
+		public string Pin { get; set; } = "1234";
+
+		/// <summary>
 		/// Current Luxor global intensity value as an integer
 		/// </summary>
 		private int _intensity;
@@ -194,7 +199,7 @@ namespace SOLNOTEC.Device.BrivoZo
 				http.onException += this.onException;
 				http.onInvalidUri += this.onInvalidIP;
 				http.onInvalidConnection += this.onInvalidConnection;
-				if (!http.Link(httpClient, "http://" + baseURL + "/userinterface/api/login.json", 180, @"{""pin"":""1234""}"))
+				if (!http.Link(httpClient, "http://" + baseURL + "/userinterface/api/login.json", 180, JsonConvert.SerializeObject(new { pin = Pin })))
 				{
 					return false;
 				}
