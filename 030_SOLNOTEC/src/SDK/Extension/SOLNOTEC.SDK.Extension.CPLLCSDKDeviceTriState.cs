@@ -291,19 +291,19 @@ namespace SOLNOTEC.SDK.Extension
                 // reads it either right away or later when the transition timer completes.
                 this._Owner.Base.timerStart();
                 this._total = time;
+                this._doTimerExecution?.Dispose();
 
-                    // _isCurrent still holds the old state here. true means it is currently open
-                    // and is being closed, so the event pairs are chosen from the old state, not
-                    // from the command.
-                    if (this._isCurrent)
+                    // _isCurrent still holds the old state here, so the event pairs are chosen
+                    // from the command. true means the device is being opened.
+                    if (command)
                     {
-                        if (this._startCloseCloseTransition(true)) { this._Owner.Events["isCloseOpened"].Trigger(); }
+                        if (this._startCloseCloseTransition(true)) { this._Owner.Events["isCloseOpening"].Trigger(); }
                         else { this._Owner.Events["isOpenClosed"].Trigger(); }
                     }
                     else
                     {
-                        if (this._startCloseCloseTransition(false)) { this._Owner.Events["isCloseOpening"].Trigger(); }
-                        else { this._Owner.Events["isOpenClosing"].Trigger(); }
+                        if (this._startCloseCloseTransition(false)) { this._Owner.Events["isOpenClosing"].Trigger(); }
+                        else { this._Owner.Events["isCloseOpened"].Trigger(); }
                     }
 
                 // Returns at once while a transition is running; _doTransitionExecutionComplete
@@ -334,8 +334,8 @@ namespace SOLNOTEC.SDK.Extension
             // single _doTimerExecution slot.
             this._doTimerExecution?.Dispose();
 
-            // cmd true uses the open time; callers pass true when the old state was open, so the
-            // direction here follows the old state. The long setting is cast to int for the timer.
+            // cmd true uses the open time; callers pass true when the device is being opened, so
+            // the direction here follows the command. The long setting is cast to int for the timer.
             if (cmd) { if (this._timeTransitionOpen == 0) { return false; } this._doTimerExecution = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(this._doTransitionExecutionComplete), (int)this._timeTransitionOpen, false, false); }
             else { if (this._timeTransitionClose == 0) { return false; } this._doTimerExecution = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(this._doTransitionExecutionComplete), (int)this._timeTransitionClose, false, false); }
             this._isExecuting = true;
