@@ -506,6 +506,11 @@ namespace SOLNOTEC.Support
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PatchJson]", e, remainingTrys-- );
 				}
+
+				catch ( OperationCanceledException e )
+				{
+					goAgain = HandleTimeouts( "[SOLNOTECHttp::PatchJson]", e, remainingTrys-- );
+				}
 			}
 
 			cancel.Dispose();
@@ -549,6 +554,11 @@ namespace SOLNOTEC.Support
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
 				}
+
+				catch ( OperationCanceledException e )
+				{
+					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
+				}
 			}
 
 			cancel.Dispose();
@@ -585,6 +595,11 @@ namespace SOLNOTEC.Support
 				}
 
 				catch ( AggregateException e )
+				{
+					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
+				}
+
+				catch ( OperationCanceledException e )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
 				}
@@ -633,6 +648,11 @@ namespace SOLNOTEC.Support
 				}
 
 				catch ( AggregateException e )
+				{
+					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostJSON]", e, remainingTrys-- );
+				}
+
+				catch ( OperationCanceledException e )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostJSON]", e, remainingTrys-- );
 				}
