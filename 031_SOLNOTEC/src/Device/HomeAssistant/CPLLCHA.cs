@@ -404,7 +404,7 @@ namespace SOLNOTEC.Device.HomeAssistant {
 		}
 
 		public static bool didStateChange(IHAEntityState entity) {
-			return entity.Current.state == entity.Prior.state;
+			return entity.Current.state != entity.Prior.state;
 		}
 
 		/// <summary>
@@ -502,6 +502,8 @@ namespace SOLNOTEC.Device.HomeAssistant {
 							break;
 						case HttpStatusCode.MethodNotAllowed:
 							onInvalidMethod?.Invoke();
+							return false;
+						default:
 							return false;
 					}
 				}
