@@ -125,8 +125,9 @@ namespace SOLNOTEC.Device.HomeAssistant
 
         void establishAttributes(CPLLCHAState state)
         {
-            // Reads State without refreshing it from the incoming state, so availability reflects
-            // whatever State was set previously, default unknown counts as available.
+            // Refreshes State from the incoming state. A pressed button reports the time of its
+            // last press, which reads as unknown and so counts as available.
+            State = HAExtract.getState(state);
             isAvailable = State != HAStates.unavailable;
         }
 
