@@ -106,9 +106,9 @@ namespace SOLNOTEC.Device.HomeAssistant
             // not found yet, search the loaded assemblies
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                // The fallback looks up the bare domain name, so it only matches types declared
-                // with no namespace or when domain already carries its namespace.
-                type = assembly.GetType(domain);
+                // The fallback looks up the name qualified with this namespace, then the bare
+                // domain name for types declared with no namespace or already qualified.
+                type = assembly.GetType("SOLNOTEC.Device.HomeAssistant." + domain) ?? assembly.GetType(domain);
                 if (type != null)
                     break;
             }
