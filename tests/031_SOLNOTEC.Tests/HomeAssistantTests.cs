@@ -218,6 +218,23 @@ public class HomeAssistantTests : IDisposable
         Assert.Single(tile.Events, e => e == "t1: morning");
         host.Dispose();
     }
+
+    [Fact]
+    public void TheSunTileFiresASettingTriggerOnlyBelowItsNegativeElevation()
+    {
+        _ha.SetState("sun.sun", "above_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 190.0, ["elevation"] = 10.0 });
+        var host = start();
+        var tile = host.Sub("sun.sun");
+        tile.Set("e1", "dusk|200|-6");
+        tile.Apply();
+        _ha.SetState("sun.sun", "below_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 210.0, ["elevation"] = 3.0 });
+        Assert.True(TestSupport.WaitFor(() => tile.Prop("codeEnabled") == "NIGHT"));
+        Thread.Sleep(300);
+        Assert.DoesNotContain("t1: dusk", tile.Events);
+        _ha.SetState("sun.sun", "below_horizon", new Newtonsoft.Json.Linq.JObject { ["azimuth"] = 220.0, ["elevation"] = -7.0 });
+        Assert.True(TestSupport.WaitFor(() => tile.Events.Contains("t1: dusk")));
+        host.Dispose();
+    }
     [Fact]
     public void AServerThatIsNotThereIsRefusedOnTheUrlItem()
     {

@@ -111,7 +111,7 @@ namespace SOLNOTEC.SDK.Platform {
                 nd.addString(
                     string.Format("e{0}", i),
                     string.Format("Trigger {0}", i),
-                    "name|azimuth|elevation, e.g. dusk|200|-6 (setting below 6°) or morning|90|10 (rising above 10°)",
+                    "name|azimuth|elevation, e.g. dusk|200|-6 (setting below -6°) or morning|90|10 (rising above 10°)",
                     string.Empty,
                     false,
                     false
@@ -174,15 +174,15 @@ namespace SOLNOTEC.SDK.Platform {
                         try {
                             double offset = Convert.ToDouble(tString[1]);
                             double elevation = Convert.ToDouble(tString[2]);
-                            // The sign of the elevation gives the direction and the magnitude is
+                            // The sign of the elevation gives the direction and the signed value is
                             // stored. For example, "dusk|200|-6" becomes setting, offset 200,
-                            // elevation 6.
+                            // elevation -6.
                             bool rising = elevation >= 0;
 
                             triggerList.Add(new SOLNOTECSunTrigger {
                                 rising = rising,
                                 offset = offset,
-                                elevation = Math.Abs(elevation),
+                                elevation = elevation,
                                 state = false,
                                 index = i,
                                 data = tString[0]
@@ -249,7 +249,7 @@ namespace SOLNOTEC.SDK.Platform {
                     t.state = true;
                 }
 
-                // A setting trigger fires once the elevation is at or below its stored magnitude.
+                // A setting trigger fires once the elevation is at or below its stored value.
                 List<SOLNOTECSunTrigger> downList = comboList.FindAll(s => (s.rising == false && _device.elevation <= s.elevation));
                 foreach (SOLNOTECSunTrigger t in downList) {
                     onConsole("-║⟞ SETTING: " + t.data);

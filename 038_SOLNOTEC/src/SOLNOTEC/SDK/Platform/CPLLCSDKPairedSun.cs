@@ -150,7 +150,7 @@ namespace SOLNOTEC.SDK.Platform
 
 
         /// <summary>
-        /// A parsed trigger: elevation is stored as a magnitude, isRising keeps its sign, and
+        /// A parsed trigger: elevation is stored signed, isRising keeps its sign, and
         /// isTriggered blocks a second fire until a new cycle starts.
         /// </summary>
         class Trigger
@@ -184,7 +184,7 @@ namespace SOLNOTEC.SDK.Platform
                 {
                     string[] s = nd.getString($"i{i:00}").Split('|');
                     // Only strings with exactly three bar-separated parts are used; others are
-                    // skipped quietly. For example "Dusk|180|-5" gives azimuth 180, elevation 5,
+                    // skipped quietly. For example "Dusk|180|-5" gives azimuth 180, elevation -5,
                     // isRising false.
                     if (s.Length == 3)
                     {
@@ -193,10 +193,8 @@ namespace SOLNOTEC.SDK.Platform
                             double az = Convert.ToDouble(s[1]);
                             double el = Convert.ToDouble(s[2]);
                             // Zero or positive elevation is a rising trigger and fires at or above
-                            // that height; negative is a setting trigger and fires at or below its
-                            // magnitude.
+                            // that height; negative is a setting trigger and fires at or below it.
                             bool isRising = el >= 0;
-                            el = Math.Abs(el);
                             _triggers.Add(new Trigger() { isRising = isRising, azimuth = az, elevation = el, isTriggered = false, index = i, name = s[0] });
                         }
                         catch
@@ -269,8 +267,8 @@ namespace SOLNOTEC.SDK.Platform
                     sl.isTriggered = true;
                 }
 
-                // Setting triggers fire once elevation falls to the limit. With limit 5, elevation
-                // 4.8 fires, 5.2 does not.
+                // Setting triggers fire once elevation falls to the limit. With limit -5, elevation
+                // -5.2 fires, -4.8 does not.
                 List<Trigger> set = list.FindAll(l => !l.isRising && _device.elevation <= l.elevation);
                 foreach (var sl in set)
                 {
