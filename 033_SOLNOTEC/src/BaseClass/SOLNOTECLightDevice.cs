@@ -12,7 +12,7 @@ namespace SOLNOTEC.BaseClass
 		private bool mode = false;
 		private short _I = 0;
 		private double _Isdk = 0;
-		private int _Iadj = 0;
+		private int _Iadj = 1;
 		private short _R = 0;
 		private double _Rsdk = 0;
 		private int _Radj = 0;
