@@ -167,6 +167,17 @@ public class KasaCloudTests : IDisposable
     }
 
     [Fact]
+    public void A_poll_ends_when_the_expired_session_cannot_log_in_again()
+    {
+        Assert.True(_kasa.Link(KasaCloud.User, KasaCloud.Password));
+        Assert.False(_kasa.Link(KasaCloud.User, "wrong"));
+        _cloud.ExpireTokens();
+        var poll = System.Threading.Tasks.Task.Run(() => _kasa.updateDevice(device("Dining")));
+        Assert.True(poll.Wait(5000));
+        Assert.False(poll.Result);
+    }
+
+    [Fact]
     public void Control_sends_relay_dimmer_bulb_and_strip_commands()
     {
         Assert.True(_kasa.Link(KasaCloud.User, KasaCloud.Password));

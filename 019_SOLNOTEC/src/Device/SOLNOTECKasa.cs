@@ -266,7 +266,7 @@ namespace SOLNOTEC.Device
                                 // This code is handled as an expired session. The token is fetched
                                 // again and the loop repeats the request with the new token.
                                 case -20651:
-                                    getToken();
+                                    if (!getToken()) return false;
                                     break;
                                 default:
                                     onError?.Invoke(resp.msg);
@@ -406,7 +406,7 @@ namespace SOLNOTEC.Device
                                 // The session is refreshed and the continue repeats the same
                                 // request with the new token.
                                 case -20651:
-                                    getToken();
+                                    if (!getToken()) return false;
                                     continue;
                                 default:
                                     onError?.Invoke(dr.msg);
@@ -550,7 +550,7 @@ namespace SOLNOTEC.Device
                                     }
                                     return true;
                                 case -20651:
-                                    getToken();
+                                    if (!getToken()) return false;
                                     continue;
                                 default:
                                     onError?.Invoke(dr.msg);
@@ -616,7 +616,7 @@ namespace SOLNOTEC.Device
                                     onUpdate?.Invoke(plug.Parent);
                                     return;
                                 case -20651:
-                                    getToken();
+                                    if (!getToken()) return;
                                     continue;
                                 default:
                                     onError?.Invoke(pr.msg);
@@ -687,8 +687,7 @@ namespace SOLNOTEC.Device
                     @params = p
                 };
 
-                // This call is made once. An expired-session code refreshes the token, but the
-                // command is not sent again.
+                // An expired-session code refreshes the token and sends the command again.
                 KasaJSgDSResponse pr = _restClient.postJSON<KasaJSgDSResponse>($"?token={_token}",
                     r,
                     3);
@@ -702,7 +701,7 @@ namespace SOLNOTEC.Device
                                 onUpdate?.Invoke(sw.Parent);
                                 return;
                             case -20651:
-                                getToken();
+                                if (getToken()) setSwitch(sw, parameters);
                                 break;
                             default:
                                 onError?.Invoke(pr.msg);
@@ -860,7 +859,7 @@ namespace SOLNOTEC.Device
                                     onUpdate?.Invoke(light.Parent);
                                     return;
                                 case -20651:
-                                    getToken();
+                                    if (!getToken()) return;
                                     continue;
                                 default:
                                     onError?.Invoke(pr.msg);

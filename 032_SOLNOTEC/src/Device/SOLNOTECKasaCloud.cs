@@ -306,8 +306,8 @@ namespace SOLNOTEC.Device
                             // is retried with the new token in its path.
                             case -20651:
                             {
-                                getToken();
-                                break;
+                                if (!getToken()) { return false; }
+                                continue;
                             }
                             case 0:
                             {
@@ -376,6 +376,7 @@ namespace SOLNOTEC.Device
                             }
                         }
                     }
+                    return false;
                 }
                 
             }
@@ -425,8 +426,8 @@ namespace SOLNOTEC.Device
                         {
                             case -20651:
                             {
-                                getToken();
-                                break;
+                                if (!getToken()) { return false; }
+                                continue;
                             }
                             case 0:
                             {
@@ -470,6 +471,7 @@ namespace SOLNOTEC.Device
                             }
                         }
                     }
+                    return false;
                 }
             }
             catch (Exception E)
@@ -520,8 +522,8 @@ namespace SOLNOTEC.Device
                         {
                             case -20651:
                             {
-                                getToken();
-                                break;
+                                if (!getToken()) { return false; }
+                                continue;
                             }
                             case 0:
                             {
@@ -592,6 +594,7 @@ namespace SOLNOTEC.Device
                             }
                         }
                     }
+                    return false;
                 }
             }
             catch (Exception E)
@@ -654,14 +657,14 @@ namespace SOLNOTEC.Device
                         {
                             case -20651:
                             {
-                                getToken();
-                                break;
+                                if (!getToken()) { return; }
+                                continue;
                             }
-                            // This error code goes round the loop and sends the same command
-                            // again, with no limit on retries.
+                            // This error code is reported and ends the command.
                             case -20002:
                             {
-                                break;
+                                onError?.Invoke(rt.msg);
+                                return;
                             }
                             case 0:
                             {
@@ -678,6 +681,7 @@ namespace SOLNOTEC.Device
                             }
                         }
                     }
+                    return;
                 }
             }
             catch (Exception E)
@@ -687,8 +691,8 @@ namespace SOLNOTEC.Device
         }
 
         /// <summary>
-        /// Sends switch or dimmer parameters in one attempt, with no loop. After a token refresh or
-        /// a -20002 the command is not sent again.
+        /// Sends switch or dimmer parameters once, with no loop. After a token refresh the
+        /// command is sent again; after a -20002 it is not.
         /// </summary>
         protected override void setSwitch(SOLNOTECKasaSwitch sw, string parameters)
         {                        
@@ -730,7 +734,7 @@ namespace SOLNOTEC.Device
                     {
                         case -20651:
                         {
-                            getToken();
+                            if (getToken()) { setSwitch(sw, parameters); }
 
                             break;
                         }
@@ -803,11 +807,11 @@ namespace SOLNOTEC.Device
                         {
                             case -20651:
                             {
-                                getToken();
+                                if (!getToken()) { return; }
 
-                                break;
+                                continue;
                             }
-                            case -20002: { break; }
+                            case -20002: { onError?.Invoke(rt.msg); return; }
                             case 0:
                             {
                                 // Only bulbs report brightness, hue, saturation and colour
@@ -858,6 +862,7 @@ namespace SOLNOTEC.Device
                             }
                         }
                     }
+                    return;
                 }
             }
             catch (Exception E)

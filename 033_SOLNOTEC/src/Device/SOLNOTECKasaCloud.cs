@@ -198,11 +198,11 @@ namespace SOLNOTEC.Device
                     KasaJSgDevices wd = new KasaJSgDevices();
                     KasaJSpDevices rd = new KasaJSpDevices();
 
-                    // The request is sent through localhttp, but the status below is read from
-                    // solnotecHttp.Response, the login client's last response.
+                    // The request is sent through localhttp, and the status below is read from
+                    // that same client's response.
                     wd = localhttp.postJSON<KasaJSgDevices>($"?token={token}", rd);
 
-                    if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (wd != null && localhttp.Response.StatusCode == HttpStatusCode.OK)
                     {
 
 
@@ -211,8 +211,9 @@ namespace SOLNOTEC.Device
                             // The request string is rebuilt each pass, so the retry after getToken
                             // picks up the new token.
                             case -20651:
-                                getToken();
-                                break;
+                                if (!getToken())
+                                    return false;
+                                continue;
                             case 0:
                                 // Each call appends to Devices without clearing it, so a second
                                 // call lists every device again.
@@ -265,6 +266,7 @@ namespace SOLNOTEC.Device
                                 return false;
                         }
                     }
+                    return false;
 
                 }
 
@@ -305,20 +307,21 @@ namespace SOLNOTEC.Device
                 var localhttp = https[device.URL];
 
 
-                // Retries only on -20651 after a token refresh; a non-OK status on the login
-                // client's response sends the same request again.
+                // Retries only on -20651 after a successful token refresh; a non-OK status on the
+                // device client's response returns false.
                 while (true)
                 {
                     var response = localhttp.postJSON<KasaJSgDSResponse>($"?token={token}", request);
 
 
-                    if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (localhttp.Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (response.error_code)
                         {
                             case -20651:
-                                getToken();
-                                break;
+                                if (!getToken())
+                                    return false;
+                                continue;
                             case 0:
                                 switch (device.ModelType)
                                 {
@@ -347,6 +350,7 @@ namespace SOLNOTEC.Device
                                 return false;
                         }
                     }
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -388,13 +392,14 @@ namespace SOLNOTEC.Device
                     // every retry and ends in the catch.
                     var response = https[device.URL].postJSON<KasaJSgDSResponse>($"?token={token}", request);
 
-                    if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (https[device.URL].Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (response.error_code)
                         {
                             case -20651:
-                                getToken();
-                                break;
+                                if (!getToken())
+                                    return false;
+                                continue;
 
                             case 0:
                                 onConsole?.Invoke($"updateDevice: Model {device.ModelType} - {device.Name}");
@@ -431,6 +436,7 @@ namespace SOLNOTEC.Device
                                 return false;
                         }
                     }
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -480,17 +486,18 @@ namespace SOLNOTEC.Device
                     var response = localhttp.postJSON<KasaJSgDSResponse>($"?token={token}", request);
 
 
-                    if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (localhttp.Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (response.error_code)
                         {
                             case -20651:
-                                getToken();
-                                break;
-                            // -20002 only leaves the switch, so the loop sends the command again
-                            // without a limit.
+                                if (!getToken())
+                                    return;
+                                continue;
+                            // -20002 is reported as an error and ends the command.
                             case -20002:
-                                break;
+                                onError?.Invoke(response.msg);
+                                return;
                             case 0:
                                 var responseObject = JsonConvert.DeserializeObject<KasaJSpOutletResponse>(response.result.responseData); ;
                                 onUpdate?.Invoke(plug);
@@ -502,6 +509,7 @@ namespace SOLNOTEC.Device
                                 return;
                         }
                     }
+                    return;
 
 
 
@@ -521,8 +529,8 @@ namespace SOLNOTEC.Device
 
         /// <summary>
         /// parameters is inserted as the inner body of the JSON object without escaping, so it must
-        /// already be valid JSON members. Unlike the other setters this sends once, with no retry
-        /// after a token refresh.
+        /// already be valid JSON members. After a successful token refresh the command is sent
+        /// again.
         /// </summary>
         protected override void setSwitch(SOLNOTECKasaSwitch sw, string parameters)
         {
@@ -561,12 +569,13 @@ namespace SOLNOTEC.Device
                 var response = localhttp.postJSON<KasaJSgDSResponse>($"?token={token}", request);
 
 
-                if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                if (localhttp.Response.StatusCode == HttpStatusCode.OK)
                 {
                     switch (response.error_code)
                     {
                         case -20651:
-                            getToken();
+                            if (getToken())
+                                setSwitch(sw, parameters);
                             break;
 
                         case -20002:
@@ -626,15 +635,17 @@ namespace SOLNOTEC.Device
                 {
                     var response = localhttp.postJSON<KasaJSgDSResponse>($"?token={token}", request);
 
-                    if (solnotecHttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (localhttp.Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (response.error_code)
                         {
                             case -20651:
-                                getToken();
-                                break;
+                                if (!getToken())
+                                    return;
+                                continue;
                             case -20002:
-                                break;
+                                onError?.Invoke(response.msg);
+                                return;
                             case 0:
 
                                 // Only bulb replies carry brightness, hue, saturation and
@@ -665,6 +676,7 @@ namespace SOLNOTEC.Device
                                 return;
                         }
                     }
+                    return;
                 }
 
 
