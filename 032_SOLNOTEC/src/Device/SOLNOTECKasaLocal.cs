@@ -239,7 +239,7 @@ namespace SOLNOTEC.Device
             try
             {
                 byte[] bytesT = KasaEncryption.Encrypt(j);
-                TcpClient client = new TcpClient();                
+                using (TcpClient client = new TcpClient())
                 
                 // If no connection is made within 5 s, isOffline is raised, execution falls
                 // through and default(T) is returned.

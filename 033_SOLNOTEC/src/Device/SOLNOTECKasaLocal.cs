@@ -178,7 +178,7 @@ namespace SOLNOTEC.Device
             {
                 // Encrypt command
                 var encrypted = KasaEncryption.Encrypt(command);
-                var tcpClient = new TcpClient();
+                using (var tcpClient = new TcpClient())
 
                 // Allows 5 seconds to connect; on timeout it raises isOffline and falls through to
                 // the default return.
