@@ -96,6 +96,17 @@ public class KasaLanTests : IClassFixture<KasaLan>
         // The bulb's replies come back as updates of the entity; the last one carries the temperature.
         Assert.True(TestSupport.WaitFor(() => bulb.Prop("Temperature") == "3000" && bulb.Prop("TuningMode") == "White"));
     }
+
+    [Fact]
+    public void Fade_to_off_dims_the_light()
+    {
+        var dimmer = _kasa.Entity("8006L2");
+        dimmer.Do("SetPowerPercent", new Dictionary<string, string> { ["value"] = "0.5", ["time"] = "0" });
+        Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Hall").Plug.Brightness == 50));
+        dimmer.Do("FadeToOff", new Dictionary<string, string> { ["value"] = "up" });
+        try { Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Hall").Plug.Brightness < 48)); }
+        finally { dimmer.Do("FadeToOff", new Dictionary<string, string> { ["value"] = "down" }); }
+    }
 }
 
 /// <summary>The licence state pushed to every entity, on a platform of its own (it stays revoked).</summary>

@@ -187,12 +187,12 @@ namespace SOLNOTEC.SDK.Platform
                 // Fade commands take a CommandFunction value. Up starts a fade and down stops it.
                 _entity.Commands[LightDimmable.FadeToOff].AddParameter<Definitions.CommandFunction>(SOLNOTECAction.ValueKey, null, null, null, false, false, null);
                 _entity.Commands[LightDimmable.FadeToOff].Create(false, false);
-                _entity.Commands[LightDimmable.FadeToOff].onExecuted += startFade_Up;
+                _entity.Commands[LightDimmable.FadeToOff].onExecuted += startFade_Down;
 
                 _entity.Commands[LightDimmable.FadeToOn] = new SOLNOTECAction(_entity, LightDimmable.FadeToOn, null);
                 _entity.Commands[LightDimmable.FadeToOn].AddParameter<Definitions.CommandFunction>(SOLNOTECAction.ValueKey, null, null, null, false, false, null);
                 _entity.Commands[LightDimmable.FadeToOn].Create(false, false);
-                _entity.Commands[LightDimmable.FadeToOn].onExecuted += startFade_Down;
+                _entity.Commands[LightDimmable.FadeToOn].onExecuted += startFade_Up;
             }
 
             public void Link()
