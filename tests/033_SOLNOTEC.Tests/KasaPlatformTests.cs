@@ -91,8 +91,10 @@ public class KasaLanTests : IClassFixture<KasaLan>
         var bulb = _kasa.Entity("8006L3");
         bulb.Do("SetHue", new Dictionary<string, string> { ["value"] = "0.25", ["time"] = "0" });
         Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Reading Lamp").Plug.Hue == 90));
+        var level = _kasa.Lan.Find("Reading Lamp").Plug.LightBrightness;
         bulb.Do("COLOR", new Dictionary<string, string> { ["t"] = "3000" });
         Assert.True(TestSupport.WaitFor(() => _kasa.Lan.Find("Reading Lamp").Plug.ColorTemp == 3000));
+        Assert.Equal(level, _kasa.Lan.Find("Reading Lamp").Plug.LightBrightness);
         // The bulb's replies come back as updates of the entity; the last one carries the temperature.
         Assert.True(TestSupport.WaitFor(() => bulb.Prop("Temperature") == "3000" && bulb.Prop("TuningMode") == "White"));
     }

@@ -134,6 +134,7 @@ namespace SOLNOTEC.SDK.Platform.Light
 						lightSwitch?.updateValue();
 						lightDim?.updateValue();
 						lightColor?.updateValue();
+						lightCCT?.updateValue();
 					}
 					else 
 					{
@@ -184,9 +185,9 @@ namespace SOLNOTEC.SDK.Platform.Light
                 // reply to an earlier command can't overwrite them before they are sent.
                 lock (device)
                 {
-                    // Missing timing and intensity fall back to 0.
+                    // Missing timing falls back to 0; a missing intensity keeps the current level.
                     device.TTsdk = tt ?? 0;
-                    device.Isdk = s ?? 0;
+                    device.Isdk = s ?? device.Isdk;
                     // The parameter given decides the path: colour when V is present, otherwise
                     // temperature when T is present, otherwise intensity only.
                     if(v != null)
