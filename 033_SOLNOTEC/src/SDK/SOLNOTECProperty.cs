@@ -205,6 +205,12 @@ namespace SOLNOTEC.SDK
                         result = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue(val);
                     }
                     break;
+                case PropertyTypes.DriverEntityValueRelativeRange:
+                    {
+                        Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRelativeRange val = (Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRelativeRange)(object)this._value;
+                        result = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue(val);
+                    }
+                    break;
                 case PropertyTypes.List:
                     {
                         // For List, T must be castable to IEnumerable of
