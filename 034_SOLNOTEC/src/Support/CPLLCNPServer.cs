@@ -15,6 +15,7 @@ namespace SOLNOTEC.Support
         public Action<string> onDataReceived;
         Thread connectThread;
         bool _running = false;
+        NamedPipeServerStream waitingPipe;
         int _sequenceNumber;
         private ConcurrentDictionary<int, NamedPipeServerStream> connectedObjects;
         public CPLLCNPServer()
@@ -30,6 +31,13 @@ namespace SOLNOTEC.Support
             {
 
             connectThread?.Abort();
+            waitingPipe?.Dispose();
+            if (connectedObjects != null)
+            {
+                foreach (NamedPipeServerStream pipe in connectedObjects.Values)
+                    pipe.Dispose();
+                connectedObjects.Clear();
+            }
             }
             catch(ThreadAbortException) { }
             catch(Exception ex)
@@ -56,13 +64,13 @@ namespace SOLNOTEC.Support
         }
 
         /// <summary>
-        /// Dispose runs before _running is cleared, so the accept loop can still begin one more
+        /// _running is cleared before Dispose, so the accept loop does not begin another
         /// wait after Stop.
         /// </summary>
         public void Stop()
         {
-            Dispose();
             _running = false;
+            Dispose();
         }
 
 
@@ -130,6 +138,12 @@ namespace SOLNOTEC.Support
                             -1,
                             PipeTransmissionMode.Byte,
                             PipeOptions.Asynchronous);
+                    waitingPipe = pipeServerStream;
+                    if (!_running)
+                    {
+                        pipeServerStream.Dispose();
+                        break;
+                    }
                     // WaitForConnection blocks, so it runs on a pool thread, and the loop only
                     // builds the next instance after a client has connected.
                     await Task.Run(pipeServerStream.WaitForConnection);
@@ -145,6 +159,9 @@ namespace SOLNOTEC.Support
                     _ = Task.Run(() => readData(seq, pipeServerStream));
                 }
 
+            }
+            catch (ObjectDisposedException) when (!_running)
+            {
             }
             catch (Exception ex)
             {
@@ -178,6 +195,9 @@ namespace SOLNOTEC.Support
             catch(IOException)
             {
 
+            }
+            catch(ObjectDisposedException) when (!_running)
+            {
             }
             catch(Exception ex)
             {
