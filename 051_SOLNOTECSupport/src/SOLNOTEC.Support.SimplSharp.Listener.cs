@@ -77,6 +77,8 @@ namespace SOLNOTEC.Support {
           onConsole?.Invoke(String.Format("SOLNOTECListener.Action:{0}, endpoint:{1}", message, endpoint));
           onMessageReceived?.Invoke(message);
         }
+      } catch (Exception ex) when (!(ex is ThreadAbortException)) {
+        onException?.Invoke("SOLNOTECListener.action failed", ex);
       } finally {
         listener.Close();
       }

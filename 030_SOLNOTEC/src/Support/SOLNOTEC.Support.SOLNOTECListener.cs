@@ -108,6 +108,10 @@ namespace SOLNOTEC.Support
 					onMessageReceived?.Invoke( returnData );
 				}
 			}
+			catch ( Exception e ) when ( !( e is ThreadAbortException ) )
+			{
+				onException?.Invoke( "[SOLNOTECListener::StartListener]", e );
+			}
 			finally
 			{
 				Client.Close();

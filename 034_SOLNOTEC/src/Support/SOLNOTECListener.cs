@@ -78,6 +78,10 @@ namespace SOLNOTEC.Support
                     onMessageReceived?.Invoke(message);
                 }
             }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                onException?.Invoke("Error in Listen", e);
+            }
             finally
             {
                 _udpClient.Close();

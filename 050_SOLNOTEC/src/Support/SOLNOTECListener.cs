@@ -76,6 +76,10 @@ namespace SOLNOTEC.Support
                     onMessageReceived?.Invoke(str);
                 }
             }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                onException?.Invoke($"Failed to read udp client", e);
+            }
             finally
             {
                 Socket.Close();

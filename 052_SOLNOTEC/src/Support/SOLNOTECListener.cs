@@ -79,8 +79,8 @@ namespace SOLNOTEC.Support
             {
                 onConsole?.Invoke($"in ReceiveLoop Listening on UDP port='{_port}'");
 
-                // Runs until the thread is aborted or Receive throws; nothing here catches, so
-                // finally closes the socket on both paths.
+                // Runs until the thread is aborted or Receive throws; finally closes the socket on
+                // both paths.
                 while (true)
                 {
                     IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
@@ -93,6 +93,10 @@ namespace SOLNOTEC.Support
 
                     onMessageReceived?.Invoke(message);
                 }
+            }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                onException?.Invoke($"ReceiveLoop() Error receiving: ", ex);
             }
             finally
             {
