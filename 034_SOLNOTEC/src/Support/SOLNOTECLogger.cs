@@ -48,9 +48,9 @@ namespace SOLNOTEC.Support
             
             string[] locString = Assembly.GetExecutingAssembly().FullName.Split(','); // Device Identification
            
-            // Checked with FileInfo on a directory path, which reports a directory as not
-            // existing, so hasFile stays false here.
-            var directory = new FileInfo(SOLNOTECFile.getSOLNOTECDirectory);
+            // Checked with DirectoryInfo on the directory path, so hasFile is true when the
+            // vendor data folder exists.
+            var directory = new DirectoryInfo(SOLNOTECFile.getSOLNOTECDirectory);
             hasFile = directory.Exists; 
             if(!hasFile) return;
 
