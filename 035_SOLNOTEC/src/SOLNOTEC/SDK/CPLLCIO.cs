@@ -188,8 +188,8 @@ namespace SOLNOTEC.SDK
         public void establishIP(string ipAddress, int ipPort)
         {
             addStep("Establish IP");
-            addString("IP Address", "IP Address", "IP Address", ipAddress, "Value used to populate the device IP Address in the configuration");
-            var port = addNumber("IP Port", "IP Port", "IP Port", ipPort, "Value used to populate the device IP Port in the configuration");
+            addString("IP Address", "IP Address", "Value used to populate the device IP Address in the configuration", ipAddress);
+            var port = addNumber("IP Port", "IP Port", "Value used to populate the device IP Port in the configuration", ipPort);
             // The port range is set after creation, which the int-only addNumber overload does not
             // do.
             port.MaxValue = 65535;
@@ -203,8 +203,8 @@ namespace SOLNOTEC.SDK
         {
             // Login fields follow the IP fields in the same step because no new step is added.
             this.establishIP(ipAddress, ipPort);
-            addString("Username", "Username", "Username", username, "Value used to populate the device Username in the configuration");
-            addString("Password", "Password", "Password", password, "Value used to populate the device Password in the configuration");
+            addString("Username", "Username", "Value used to populate the device Username in the configuration", username);
+            addString("Password", "Password", "Value used to populate the device Password in the configuration", password, true, true);
         }
 
         /// <summary>
