@@ -469,11 +469,11 @@ namespace SOLNOTEC.SDK.Device
                 // so they are published together, not one at a time.
                 using (owner.Entity.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
-                    // A missing intensity becomes 0 here. In every branch below, an HSV or
-                    // temperature call without an Intensity argument also sends intensity 0 to the
-                    // fixture.
+                    // A missing intensity keeps the level already held on the device. In every
+                    // branch below, an HSV or temperature call without an Intensity argument sends
+                    // that level to the fixture.
                     device.TTsdk = nCycleTime.GetValueOrDefault(0);
-                    device.Isdk = dIntensity.GetValueOrDefault(0);
+                    device.Isdk = dIntensity.GetValueOrDefault(device.Isdk);
 
                     // Saturation alone picks colour mode, and a missing Hue then defaults to 0.
                     // Temperature is used only when no saturation is given, so colour takes
@@ -610,9 +610,10 @@ namespace SOLNOTEC.SDK.Device
             {
                 case "Start":
                     {
-                        // Each Start makes a new timer and overwrites the field without disposing
-                        // the one before it, and Raise, Lower, Higher and Lower2 all share this
-                        // one field. Stop therefore disposes only the timer created most recently.
+                        // Each Start disposes the timer before it and then makes a new one, and
+                        // Raise, Lower, Higher and Lower2 all share this one field. Stop therefore
+                        // disposes the only timer still running.
+                        timer?.Dispose();
                         timer = new SOLNOTECTimer(250, true);
                         timer.onTimedout += () =>
                         {
@@ -648,6 +649,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 case "Start":
                     {
+                        timer?.Dispose();
                         timer = new SOLNOTECTimer(250, true);
                         timer.onTimedout += () =>
                         {
@@ -678,6 +680,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 case "Start":
                     {
+                        timer?.Dispose();
                         timer = new SOLNOTECTimer(250, true);
                         timer.onTimedout += () =>
                         {
@@ -712,6 +715,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 case "Start":
                     {
+                        timer?.Dispose();
                         timer = new SOLNOTECTimer(250, true);
                         timer.onTimedout += () =>
                         {
