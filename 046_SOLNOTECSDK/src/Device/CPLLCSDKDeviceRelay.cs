@@ -264,19 +264,17 @@ namespace SOLNOTEC.SDK.Device {
                 // counterIn has to be set before blockTimerOn runs, because blockTimerOn reads it
                 // to size the countdown.
                 this.counterIn = counter;
-                // The on/off events, and with them the auto-off timer, run only when events exist
-                // and are enabled. Without events, no countdown starts and no running timer is
-                // disposed here.
+                // The on/off events run only when events exist and are enabled; the auto-off timer
+                // starts on "on" and is disposed on "off" either way.
                 if (this.Owner.Events.ContainsKey(UI.attrEventClose) && this.Device.hasEvents) {
                     if (isOn) {
                         this.Owner.Events[UI.attrIconTitle].Trigger();
-                        this.blockTimerOn();
                     }
                     else {
                         this.Owner.Events[UI.attrEventClose].Trigger();
-                        this.timer?.Dispose();
                     }
                 }
+                if (isOn) { this.blockTimerOn(); } else { this.timer?.Dispose(); }
                 // In feedback-only mode, command paths still drive the device and fire events but
                 // leave the stored state alone. Only the feedback actions, where isBasic is true,
                 // change isOn.

@@ -265,11 +265,13 @@ namespace SOLNOTEC.SDK.Device
                 // so E_Inactive exists whenever E_Active does.
                 if (ext.Events.ContainsKey(SOLNOTECReg.E_Active) && _device.hasEvents)
                 {
-                    // Turning off cancels any running countdown. Turning on starts one only if the
-                    // caller passed a non-zero time.
-                    if (!_device.isOn) { ext.Events[SOLNOTECReg.E_Inactive].Trigger(); onTimer?.Dispose(); }
-                    else { ext.Events[SOLNOTECReg.E_Active].Trigger(); timeStart(); }
+                    if (!_device.isOn) { ext.Events[SOLNOTECReg.E_Inactive].Trigger(); }
+                    else { ext.Events[SOLNOTECReg.E_Active].Trigger(); }
                 }
+
+                // Turning off cancels any running countdown. Turning on starts one only if the
+                // caller passed a non-zero time.
+                if (!_device.isOn) { onTimer?.Dispose(); } else { timeStart(); }
 
                 // The new state is saved so it can be restored later. This only happens once the
                 // state is accepted, so in feedback-only mode it follows the feedback.
@@ -298,6 +300,7 @@ namespace SOLNOTEC.SDK.Device
             // and 45 seconds gives 45.
             autoTimer = _device.isMinutes ? setupCallback * 60 : setupCallback;
 
+            onTimer?.Dispose();
             onTimer = new SOLNOTECTimer(updateSeconds, 1.0, true, false);
         }
 
@@ -493,8 +496,8 @@ namespace SOLNOTEC.SDK.Device
                     ((SOLNOTECProperty<Int64>)ext.Properties[SOLNOTECReg.P_SetAutoClose]).Value = autoUpdate;
                 }
 
-                ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_isOpen]).Value = _device.isOn;
-                ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_isClosed]).Value = !_device.isOn;
+                ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_isOpen]).Value = !_device.isOn;
+                ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_isClosed]).Value = _device.isOn;
                 ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_EnableClose]).Value = _device.isOn;
                 ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_EnableAutoClose]).Value = _device.hasAuto && ext.Base.showControls;
                 ((SOLNOTECProperty<Boolean>)ext.Properties[SOLNOTECReg.P_hideClose]).Value = _device.hasClose && ext.Base.showControls;
@@ -546,9 +549,9 @@ namespace SOLNOTEC.SDK.Device
 
         void setTimeRate(String name, IDictionary<String, DriverEntityValue> value) 
         {
-            // Setting a time switches the device off and stores the value. No countdown starts,
-            // because it only runs on a switch to on.
-            cplRunState(false, SOLNOTECAction.getLong(value, _device.isMinutes ? "Minutes" : "Seconds"), false);
+            // Like runAuto with the given time: the device switches on and the countdown switches
+            // it off again when the time runs out.
+            cplRunState(true, SOLNOTECAction.getLong(value, _device.isMinutes ? "Minutes" : "Seconds"), false);
         }
 
         void clickRun(String name, IDictionary<String, DriverEntityValue> value) 
