@@ -412,16 +412,16 @@ namespace SOLNOTEC.SDK.Device
                     // A timeout of 0 turns the countdown off.
                     _autoClose = timeout;
 
-                    // The argument to startMoving is the inverse of isOn: opening passes true and
-                    // closing passes false. startMoving then picks transitionClose for true and
-                    // transitonOpen for false, so it is the opposite of what its comment says.
+                    // The argument to startMoving is isOn: opening passes false and gets
+                    // transitonOpen, closing passes true and gets transitionClose.
                     if (!_device.isOn)
                     {
-                        startMoving(true);
+                        startMoving(false);
+                        startAutoClose();
                     }
                     else
                     {
-                        startMoving(false);
+                        startMoving(true);
                         // This runs straight after startMoving. If a move began, isMoving is true
                         // and startAutoClose returns at once; the countdown then starts from
                         // invokeFinishedMoving when travel ends.
@@ -636,8 +636,7 @@ namespace SOLNOTEC.SDK.Device
 
         /// <summary>
         /// Loads the saved position and tilt values, applies the owner's settings, then fires the
-        /// event for the restored direction. Polling starts only when events exist, because the
-        /// early return skips startPolling.
+        /// event for the restored direction and starts polling.
         /// </summary>
         public void handleInitialization()
         {
@@ -662,10 +661,10 @@ namespace SOLNOTEC.SDK.Device
                 _owner.updateTransition(_device);
                 _owner.updateState(_device);
 
-                // Returning here also skips startPolling below.
+                // Without events no event fires; polling still starts.
                 if (!_owner.Events.ContainsKey(Constants.SOLNOTEC_GF_ONCLOSING) ||
                     !_device.hasEvents)
-                { return; }
+                { _owner.startPolling(_device); return; }
 
                 // isOn true means closed, so on start-up the restored state is reported as closing
                 // or opening, not as its settled event.
@@ -869,16 +868,16 @@ namespace SOLNOTEC.SDK.Device
             }
         }
         /// <summary>
-        /// handleOpen passes true, which closes under isOn-means-closed. handleClose passes false.
-        /// The UI handlers below use the opposite mapping.
+        /// handleOpen passes false, which opens under isOn-means-closed. handleClose passes true.
+        /// The UI handlers below use the same mapping.
         /// </summary>
         private void handleOpen(string asset, IDictionary<string, DriverEntityValue> items)
         {
-            handleState(true, 0, false);
+            handleState(false, 0, false);
         }
         private void handleClose(string asset, IDictionary<string, DriverEntityValue> items)
         {
-            handleState(false, 0, false);
+            handleState(true, 0, false);
         }
         /// <summary>
         /// The plain toggle never stops a moving cover. While moving, handleState simply ignores
@@ -908,8 +907,7 @@ namespace SOLNOTEC.SDK.Device
         }
         /// <summary>
         /// The value is read from the minutes or seconds field to match isMinutes, and the cover
-        /// then closes. Under the startMoving mapping a close with a timeout arms no countdown,
-        /// since only the isOn true path calls startAutoClose.
+        /// then opens with it as the timeout, so the countdown closes it again.
         /// </summary>
         private void handleAutoClose(string asset, IDictionary<string, DriverEntityValue> items)
         {
@@ -917,7 +915,7 @@ namespace SOLNOTEC.SDK.Device
                 Constants.SOLNOTEC_JOIN_MINUTES :
                 Constants.SOLNOTEC_JOIN_SECONDS);
 
-            handleState(true, time, false);
+            handleState(false, time, false);
         }
         private void handleUIOpen(string asset, IDictionary<string, DriverEntityValue> items)
         {
