@@ -81,6 +81,10 @@ namespace SOLNOTEC.Support
                     onMessageReceived?.Invoke(receiveString);
                 }
             }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                onException?.Invoke(Strings.message5, e);
+            }
             finally
             {
                 this.udpClient.Close();
