@@ -127,7 +127,8 @@ namespace SOLNOTEC.BaseClass
 
 
         /// <summary>
-        /// Saturation starts at 100, so setting only a hue gives a full colour.
+        /// Saturation starts full (S 100, Ssdk 1 on the SDK's 0.0 - 1.0 scale), so setting only a
+        /// hue gives a full colour.
         /// </summary>
         private short _S { get; set; } = 100;
 
@@ -143,7 +144,7 @@ namespace SOLNOTEC.BaseClass
 
         }
 
-        private double _Ssdk { get; set; }
+        private double _Ssdk { get; set; } = 1;
 
         public double Ssdk
         {
