@@ -31,6 +31,13 @@ public class ListOfTogglesTests
     }
 
     [Fact]
+    public void ClearedNumberItemLeavesTheLaterItemsApplied()
+    {
+        var host = start(new Dictionary<string, string> { { "uiPinSeconds", "" }, { "bu100", "Lamp" } });
+        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
+    }
+
+    [Fact]
     public void ToggleWithoutDescriptionStaysOffTheTile()
     {
         var host = start();

@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK
         {
             establishIP(ipAddress, ipPort);
             addString("username", "User Name", "User Name", username, true, false);
-            addString("password", "Password", "Password", password, true, false);
+            addString("password", "Password", "Password", password, true, true);
         }
 
         public void establishLM(string url = "https://vendor.example")
@@ -149,7 +149,7 @@ namespace SOLNOTEC.SDK
         public void addLogin(string username = "", string password = "", string udesc = "Username", string pdesc = "Password")
         {
             addString("username", "User Name", udesc, username, true, false);
-            addString("password", "Password", pdesc, password, true, false);
+            addString("password", "Password", pdesc, password, true, true);
         }
 
         public void establishLMRequired()

@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK
 
 				foreach (KeyValuePair<string, DriverEntityValue?> item in values)
 				{
-					if (_attributes.ContainsKey(item.Key))
+					if (_attributes.ContainsKey(item.Key) && item.Value != null)
 					{
 						// The cast must match the generic type the attribute was registered with.
 						// All three integer kinds are stored as long, so a number item must be
@@ -543,7 +543,7 @@ namespace SOLNOTEC.SDK
 			// These ids differ from "_Username_" and "_Password_" in establishIP, so both sets can
 			// exist side by side.
 			addString("Username", "Username", udesc, username, required, false);
-			addString("Password", "Password", pdesc, password, required, false);
+			addString("Password", "Password", pdesc, password, required, true);
 		}
 
 

@@ -106,7 +106,7 @@ namespace SOLNOTEC.SDK
                 {
                     // Keys the SDK sends that were never registered through an add method are
                     // ignored.
-                    if (Attributes.ContainsKey(entry.Key))
+                    if (Attributes.ContainsKey(entry.Key) && entry.Value != null)
                     {
                         // The cast below must match the generic type the attribute was created
                         // with, or an InvalidCastException is thrown and caught at the bottom,
@@ -385,7 +385,7 @@ namespace SOLNOTEC.SDK
         public void addLogin(string username = "", string password = "", string udesc = "Username", string pdesc = "Password", bool required = true)
         {
             addString("Username", "Username", udesc, username, required, false);
-            addString("Password", "Password", pdesc, password, required, false);
+            addString("Password", "Password", pdesc, password, required, true);
         }
 
         public void establishLMRequired()

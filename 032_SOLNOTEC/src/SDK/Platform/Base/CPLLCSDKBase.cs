@@ -138,11 +138,11 @@ namespace SOLNOTEC.SDK.Platform.Base
             foreach (var kvp in values)
             {
                 onConsole(string.Format("AttributeName\r\n{0}\r\nValue\r\n{1}", kvp.Key, kvp.Value));
+                // An entry without a value leaves its setting as it was; the others still apply.
+                if (kvp.Value == null) continue;
                 switch (kvp.Key)
                 {
                     case "txtLabel":
-                        // kvp.Value.Value throws if the entry's nullable value is null, so a null
-                        // entry for a matched key stops the loop with an exception.
                         LabelValue(kvp.Value.Value.GetValue<string>());
                         break;
                     case "txtOn":

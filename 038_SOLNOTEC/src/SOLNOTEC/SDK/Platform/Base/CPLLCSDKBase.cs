@@ -106,11 +106,12 @@ namespace SOLNOTEC.SDK.Platform.Base
         {
             base.ApplyConfigurationItems(action, stepId, values);
 
-            // Value.Value throws if an entry has no value. Only the four listed keys are read; all
+            // An entry without a value is passed over. Only the four listed keys are read; all
             // others are ignored.
             foreach (KeyValuePair<string, DriverEntityValue?> keyValuePair in values)
             {
                 onConsole(String.Format("{0}:{1}", keyValuePair.Key, keyValuePair.Value.ToString()));
+                if (keyValuePair.Value == null) continue;
 
                 switch (keyValuePair.Key)
                 {
