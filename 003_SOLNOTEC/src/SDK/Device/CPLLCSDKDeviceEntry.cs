@@ -216,6 +216,7 @@ namespace SOLNOTEC.SDK.Device
       try
       {
         onConsole?.Invoke("[" + device.Name + "] : addUser");
+        owner.Actions["add_user"].returnedValue = null;
         CrestronConsole.PrintLine("addUser Starting");
 
         string userName = SOLNOTECAction.getString(arguments, "userName");

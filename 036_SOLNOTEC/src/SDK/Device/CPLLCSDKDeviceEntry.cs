@@ -59,7 +59,7 @@ namespace SOLNOTEC.SDK.Device
         const string ccEntryModifyUser = "entryUserManagement:modifyUser";
 
         const string cpAccessType = "accessType";
-        const string cpWeeklySchedule = "aweeklyAccessSchedule";
+        const string cpWeeklySchedule = "weeklyAccessSchedule";
         const string cpTimerInterval = "timeInterval";
 
         const string cpUserId = "userId";
@@ -230,6 +230,7 @@ namespace SOLNOTEC.SDK.Device
                 try
                 {
                     this.onConsole?.Invoke("CPLLCSDKDeviceEntry[" + _device.Name + "] entryUserManagement:addUser");
+                    _owner.Actions[ccEntryAddUser].returnedValue = null;
 
                     CrestronConsole.PrintLine("&&&BB&&&");
                     string name = SOLNOTECAction.getString(v, cName);
@@ -274,7 +275,7 @@ namespace SOLNOTEC.SDK.Device
                     }
                     CrestronConsole.PrintLine("&&&KK&&&");
                     // The result is set only once every earlier step has finished. Any exception
-                    // before this point leaves returnedValue as whatever it was before.
+                    // before this point leaves returnedValue cleared.
                     _owner.Actions[ccEntryAddUser].returnedValue = new Definitions.EntryUserManagementAddUserResult(id, Definitions.EntryUserManagementErrorCode.None);
                     CrestronConsole.PrintLine("&&&LL&&&");
                 }
