@@ -613,8 +613,9 @@ namespace SOLNOTEC.SDK.Device
                         {
                             // Without a native ramp, the press starts a repeating timer that adds
                             // 0.01 to the level every 250 ms, so a full 0 to 1 ramp takes about 25
-                            // seconds. Each press replaces the reference without disposing the
-                            // previous timer.
+                            // seconds. Each press disposes any previous timer before replacing the
+                            // reference.
+                            _timer?.Dispose();
                             _timer = new SOLNOTECTimer(rampMS, true, true);
                             _timer.onTimedout += () =>
                             {
@@ -660,6 +661,7 @@ namespace SOLNOTEC.SDK.Device
                         }
                         else
                         {
+                            _timer?.Dispose();
                             _timer = new SOLNOTECTimer(rampMS, true, true);
                             _timer.onTimedout += () =>
                             {
@@ -845,6 +847,7 @@ namespace SOLNOTEC.SDK.Device
                             // Timed fallback steps the temperature by the range step size every
                             // 250 ms, using the 100 K delta set in establishTemperature, so 2700 K
                             // to 6500 K takes 38 steps, about 9.5 seconds.
+                            _timer?.Dispose();
                             _timer = new SOLNOTECTimer(rampMS, true, true);
                             _timer.onTimedout += () =>
                             {
@@ -891,6 +894,7 @@ namespace SOLNOTEC.SDK.Device
                         }
                         else
                         {
+                            _timer?.Dispose();
                             _timer = new SOLNOTECTimer(rampMS, true, true);
                             _timer.onTimedout += () =>
                             {
