@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Device
 		private const string ccSetAutoLock			= "lock:setAutoLock";
 		private const string ccSetAutoLockDelay		= "lock:setAutoLockDelay";
 		private const string ccSetPrivacyMode		= "lock:setPrivacyMode";
-		private const string ccSetWrongPinCodeLimit = "lock:setWrongPinCodeEntyLimit";
+		private const string ccSetWrongPinCodeLimit = "lock:setWrongPinCodeEntryLimit";
 		private const string ccSetVolumeLevel		= "lock:setVolumeLevel";
 
 		private const string cpLockState				= "lock:state";
@@ -348,7 +348,7 @@ namespace SOLNOTEC.SDK.Device
 
 				_owner.Actions[ccSetWrongPinCodeLimit].onExecuted	+= (actionName, values) => 
 				{
-					onConsole?.Invoke("CPLLCSDKDeviceLock[{_device.Name}] lock:setWrongPinCodeEntyLimit");
+					onConsole?.Invoke("CPLLCSDKDeviceLock[{_device.Name}] lock:setWrongPinCodeEntryLimit");
 
 					long change							= SOLNOTECAction.getLong(values, cLimit);
 
