@@ -108,6 +108,7 @@ namespace SOLNOTEC.SDK.Enhancers
             {
                 string userId = GetNextUserId();
                 user = new EntryUserManagementUser(userId, name, enabled, schedule);
+                user.Pin = pin;
                 _users.Add(userId, user);
                 // The position is read from the dictionary's enumeration order while still holding
                 // the lock; the insertion notice uses this index, so it must match the order the
