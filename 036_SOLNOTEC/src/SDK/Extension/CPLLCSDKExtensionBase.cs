@@ -289,7 +289,9 @@ namespace SOLNOTEC.SDK.Extension
             if (!_hasPolling) return;
 
             // This period is _pollingSeconds, which is set only during configuration apply, not
-            // the Device.pollingSeconds value used by the prompt.
+            // the Device.pollingSeconds value used by the prompt. Every apply starts polling
+            // again, so the previous timer is disposed first.
+            if (_polling != null) _polling.Dispose();
             _polling = new SOLNOTECTimer(_pollingSeconds, true, false);
 
             _polling.onTimedout += Device.pollingUpdate;
@@ -420,9 +422,8 @@ namespace SOLNOTEC.SDK.Extension
 
                 // Polling
                 _hasPolling = false;
-                // Polling is turned on only when pollingSeconds changed in this apply. Any
-                // unchanged apply leaves _hasPolling false.
-                if (Attributes.ContainsKey("pollingSeconds") && Attributes["pollingSeconds"].Changed)
+                // Polling follows the configured pollingSeconds on every apply.
+                if (Attributes.ContainsKey("pollingSeconds"))
                 {
                     _pollingSeconds = (int)nd.getLong("pollingSeconds");
                     // A period of 0 seconds means no polling.
@@ -1071,8 +1072,8 @@ namespace SOLNOTEC.SDK.Extension
                 Events["enableThis"].Trigger();
 
                 nd.updateSaveEnabled(isEnabled);
-                // Enabling also persists savedEnabled through the configuration controller.
-                // Disabling only updates nd, so the saved value may differ after a reapply.
+                // nd.updateSaveEnabled persists savedEnabled through the configuration controller
+                // (nd's is this one), on disabling as on enabling; enabling writes it once more.
                 CPLLCIO.SaveValue(ConfigurationController, "savedEnabled", string.Format("{0}", isEnabled));
                 enableUIDefinition();
 
