@@ -50,6 +50,15 @@ public class SensiboPlatformTests : IDisposable
         Assert.Equal("16..31 step 1", host.Children["pod0002"].Prop("100thRH"));
     }
 
+    [Fact]
+    public void TheModeSelectorsAreEnabled()
+    {
+        var pod = start().Children["pod0001"];
+
+        Assert.Contains("101ddEnable", pod.Ui());
+        Assert.Equal("True", pod.Prop("101ddEnable"));
+    }
+
     [Theory]
     [InlineData("wrong")]
     [InlineData("")]

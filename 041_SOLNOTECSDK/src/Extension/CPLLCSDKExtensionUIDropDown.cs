@@ -94,6 +94,7 @@ namespace SOLNOTEC.SDK.Extension
                 _owner.Properties[prDropDownValue] = new SOLNOTECProperty<string>(_owner.Entity, prDropDownValue, null, prDropDownRange);
                 _owner.Properties[prDropDownVisible] = new SOLNOTECProperty<bool>(_owner.Entity, prDropDownVisible);
                 _owner.Properties[prDropDownLabel] = new SOLNOTECProperty<string>(_owner.Entity, prDropDownLabel);
+                _owner.Properties[prDropDownEnable] = new SOLNOTECProperty<bool>(_owner.Entity, prDropDownEnable);
 
             }
             catch (Exception e42)
@@ -219,14 +220,14 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// Only visibility is applied; the enabled argument is ignored here and prDropDownEnable is
-        /// never created in this class.
+        /// Applies the visibility and the enabled state.
         /// </summary>
         public override void updateUI(bool visible = true, bool enabled = true)
         {
             onConsole?.Invoke("CPLLCSDKXUIDropDown updateUI");
 
             ((SOLNOTECProperty<bool>)_owner.Properties[prDropDownVisible]).Value = visible;
+            ((SOLNOTECProperty<bool>)_owner.Properties[prDropDownEnable]).Value = enabled;
 
         }
     }

@@ -146,6 +146,7 @@ namespace SOLNOTEC.SDK.Extension
                 SOLNOTECOwner.Properties[_prValueKey] = new SOLNOTECProperty<string>(SOLNOTECOwner.Entity, _prValueKey, null, _prListKey);
                 SOLNOTECOwner.Properties[_prVisibleKey] = new SOLNOTECProperty<bool>(SOLNOTECOwner.Entity, _prVisibleKey);
                 SOLNOTECOwner.Properties[_prLabelKey] = new SOLNOTECProperty<string>(SOLNOTECOwner.Entity, _prLabelKey);
+                SOLNOTECOwner.Properties[_prEnableKey] = new SOLNOTECProperty<bool>(SOLNOTECOwner.Entity, _prEnableKey);
             }
             catch (Exception e)
             {
@@ -234,6 +235,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format(@"{0}::{1}::SDK::UX::UIX::updateUI::{2}::{3}::{4}", consoleTag(), dropdown, visible, enabled, value));
             ((SOLNOTECProperty<string>)SOLNOTECOwner.Properties[_prValueKey]).Value = value;
             ((SOLNOTECProperty<bool>)SOLNOTECOwner.Properties[_prVisibleKey]).Value = visible && hasVisible;
+            ((SOLNOTECProperty<bool>)SOLNOTECOwner.Properties[_prEnableKey]).Value = enabled;
         }
 
         /// <summary>

@@ -82,6 +82,7 @@ namespace SOLNOTEC.SDK.Extension
                 _owner.Properties[ddValue()] = new SOLNOTECProperty<string>(_owner, ddValue(), null, ddAvail());
                 _owner.Properties[ddVisible()] = new SOLNOTECProperty<bool>(_owner, ddVisible());
                 _owner.Properties[ddLabel()] = new SOLNOTECProperty<string>(_owner, ddLabel());
+                _owner.Properties[ddEnable()] = new SOLNOTECProperty<bool>(_owner, ddEnable());
 
             }
             catch (Exception e)
@@ -200,7 +201,7 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// The label is set only in initializeUI. Here only the value and visibility change.
+        /// The label is set only in initializeUI. Here only the value, visibility and enabled state change.
         /// </summary>
         public override void updateUI(bool visible = true, bool enabled = true)
         {
@@ -208,6 +209,7 @@ namespace SOLNOTEC.SDK.Extension
 
             (_owner.Properties[ddValue()] as SOLNOTECProperty<string>).Value = _dropdownValue;
             (_owner.Properties[ddVisible()] as SOLNOTECProperty<bool>).Value = visible && _dropdownDisplay;
+            (_owner.Properties[ddEnable()] as SOLNOTECProperty<bool>).Value = enabled;
         }
 
         public int totalIDs { get; set; } = 1;

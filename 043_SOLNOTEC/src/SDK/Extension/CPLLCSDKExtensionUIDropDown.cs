@@ -144,6 +144,7 @@ namespace SOLNOTEC.SDK.Extension
                 parent().Properties[prValue()]    = new SOLNOTECProperty<string>(parent(), prValue(), null, prDropdownValues());
                 parent().Properties[prVisible()]  = new SOLNOTECProperty<bool>(parent(), prVisible(), null);
                 parent().Properties[prText()]     = new SOLNOTECProperty<string>(parent(), prText(), null);
+                parent().Properties[prEnable()]   = new SOLNOTECProperty<bool>(parent(), prEnable(), null);
             }
             catch (Exception e)
             {
@@ -240,6 +241,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("[{0}] {1} dropDown .. drop down updated (visible: {2}, enabled: {3}, dropDownSelected: {4})", "updateUI", dropdownType(), visible, enabled, _Value));
             ((SOLNOTECProperty<string>)parent().Properties[prValue()]).Value = _Value;
             ((SOLNOTECProperty<bool>)parent().Properties[prVisible()]).Value = visible && _isUIActive();
+            ((SOLNOTECProperty<bool>)parent().Properties[prEnable()]).Value = enabled;
         }
 
         void command(string action, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> driverValue)

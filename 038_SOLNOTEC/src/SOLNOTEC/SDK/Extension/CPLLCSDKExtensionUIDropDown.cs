@@ -139,6 +139,7 @@ namespace SOLNOTEC.SDK.Extension
                 _owner.Properties[ddValue()] = new SOLNOTECProperty<string>(_owner.Entity, ddValue(), null, ddAvail());
                 _owner.Properties[ddVisible()] = new SOLNOTECProperty<bool>(_owner.Entity, ddVisible());
                 _owner.Properties[ddLabel()] = new SOLNOTECProperty<string>(_owner.Entity, ddLabel());
+                _owner.Properties[ddEnable()] = new SOLNOTECProperty<bool>(_owner.Entity, ddEnable());
             }
             catch (Exception ex)
             {
@@ -271,13 +272,14 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// Only value and visibility are written; the enabled flag is accepted but not applied.
+        /// Writes the value, the visibility and the enabled flag.
         /// </summary>
         public override void updateUI(bool visible = true, bool enabled = true)
         {
             onConsole?.Invoke($"{UIX}[{_dropdownType}] updateUI {visible}:{enabled}:{_dropdownValue}");
             ((SOLNOTECProperty<string>)_owner.Properties[ddValue()]).Value = _dropdownValue;
             ((SOLNOTECProperty<bool>)_owner.Properties[ddVisible()]).Value = visible && _dropdownDisplay;
+            ((SOLNOTECProperty<bool>)_owner.Properties[ddEnable()]).Value = enabled;
         }
     }
 }
