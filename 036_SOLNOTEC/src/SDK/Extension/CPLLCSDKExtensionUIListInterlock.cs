@@ -172,24 +172,26 @@ namespace SOLNOTEC.SDK.Extension
             onStateChanged?.Invoke(getIcon(), getLabel());
 
             // Triggers the inactive event for the previous mode before the active event for the
-            // new one. Find returns null if no button has that text, and any text not matching a
-            // button fails here. Selecting the mode that is already current fires its inactive and
-            // then its active event.
+            // new one. Find returns null if no button has that text, and a text not matching a
+            // button triggers no event. Selecting the mode that is already current fires its
+            // inactive and then its active event.
             if(!string.IsNullOrEmpty(lastMode))
             {
-                var currentlIndex = Buttons.Find(x => x.Value.text == lastMode).Value.index;
-                var newEventName = getInactive(currentlIndex);
-                // The indexer expects an event registered by establishEvents. It exists only if
+                var lastButton = Buttons.Find(x => x.Value.text == lastMode);
+                var newEventName = lastButton != null ? getInactive(lastButton.Value.index) : null;
+                // The event is registered by establishEvents. It exists only if
                 // hasInactive was true and that mode was active when the events were built.
-                _owner.Events[newEventName].Trigger();
+                if (newEventName != null && _owner.Events.ContainsKey(newEventName))
+                    _owner.Events[newEventName].Trigger();
             }
             // lastMode is updated before the active event fires, so the next call knows which mode
             // to mark inactive.
             lastMode = currentMode;
 
-            var index = Buttons.Find(x => x.Value.text == currentMode).Value.index;
-            var eventName = getActive(index);
-            _owner.Events[eventName].Trigger();
+            var currentButton = Buttons.Find(x => x.Value.text == currentMode);
+            var eventName = currentButton != null ? getActive(currentButton.Value.index) : null;
+            if (eventName != null && _owner.Events.ContainsKey(eventName))
+                _owner.Events[eventName].Trigger();
         }
         
         public override void establishProperties()
