@@ -225,9 +225,10 @@ namespace SOLNOTEC.SDK.Extension
         private void triggerOn()
         {
             onConsole?.Invoke("CPLLCSDKXUIRelay[" + _relayType + "] triggerOpening");
-            // The event fires only when the direction changes, so repeated presses of the same
-            // button trigger it once; events established later are required.
-            if (_lastTrigger != 1 && _eventsExist)
+            // Unless _alwaysTrigger is set, the event fires only when the direction changes, so
+            // repeated presses of the same button trigger it once; events established later are
+            // required.
+            if ((_alwaysTrigger || _lastTrigger != 1) && _eventsExist)
             {
                 OnButton.triggerEvent();    
             }
@@ -237,7 +238,7 @@ namespace SOLNOTEC.SDK.Extension
         private void triggerOff()
         {
             onConsole?.Invoke("CPLLCSDKXUIRelay[" + _relayType + "] triggerOpened");
-            if (_lastTrigger != 2 && _eventsExist)
+            if ((_alwaysTrigger || _lastTrigger != 2) && _eventsExist)
             {
                 OffButton.triggerEvent();
             }

@@ -313,14 +313,14 @@ namespace SOLNOTEC.SDK.Extension
 
         /// <summary>
         /// Trigger records the last event fired (1 = press, 2 = release), so a repeated state only
-        /// fires its button event once. WasClicked is set only in establishEvents, so nothing fires
-        /// before the events exist.
+        /// fires its button event once unless AlwaysTrigger is set. WasClicked is set only in
+        /// establishEvents, so nothing fires before the events exist.
         /// </summary>
         private void OnFinishedPress()
         {
             onConsole?.Invoke("[" + ControlName + "_OFP] Button finished press process");
 
-            if (Trigger != 1 && WasClicked) whenTrue.triggerEvent();
+            if ((AlwaysTrigger || Trigger != 1) && WasClicked) whenTrue.triggerEvent();
             Trigger = 1;
         }
 
@@ -328,7 +328,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("[" + ControlName + "_OFR] Button finished release process");
 
-            if (Trigger != 2 && WasClicked) whenFalse.triggerEvent();
+            if ((AlwaysTrigger || Trigger != 2) && WasClicked) whenFalse.triggerEvent();
             Trigger = 2;
         }
 

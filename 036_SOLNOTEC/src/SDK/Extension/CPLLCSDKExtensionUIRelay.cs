@@ -171,15 +171,15 @@ namespace SOLNOTEC.SDK.Extension
         private void triggerOn()
         {
             onConsole?.Invoke(UIX + "[" + _type + "] " + "triggerOn");
-            // _lastTrigger suppresses repeats: pressing On twice fires the On event once. Events
-            // fire only after establishEvents has run.
-            if (_lastTrigger != 1 && _eventsExist) OnButton.triggerEvent();
+            // Unless _alwaysTrigger is set, _lastTrigger suppresses repeats: pressing On twice fires
+            // the On event once. Events fire only after establishEvents has run.
+            if ((_alwaysTrigger || _lastTrigger != 1) && _eventsExist) OnButton.triggerEvent();
             _lastTrigger = 1;
         }
         private void triggerOff()
         {
             onConsole?.Invoke(UIX + "[" + _type + "] " + "triggerOff");
-            if (_lastTrigger != 2 && _eventsExist) OffButton.triggerEvent();
+            if ((_alwaysTrigger || _lastTrigger != 2) && _eventsExist) OffButton.triggerEvent();
             _lastTrigger = 2;
         }
 

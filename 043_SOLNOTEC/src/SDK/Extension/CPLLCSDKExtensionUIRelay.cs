@@ -276,10 +276,10 @@ namespace SOLNOTEC.SDK.Extension
 
             onConsole?.Invoke(CFG.cfgType + Name + CFG.cpRELAY_ON);
 
-            // The On command fires only when the last channel sent was not On and events are
-            // established, so repeated On updates send one command; before establishEvents nothing
-            // is sent, yet channelSent is still set.
-            if (channelSent != 1 && hasChanges) { On_Button.triggerEvent(); }
+            // The On command fires only when the last channel sent was not On (or hasAlways is
+            // set) and events are established, so without hasAlways repeated On updates send one
+            // command; before establishEvents nothing is sent, yet channelSent is still set.
+            if ((hasAlways || channelSent != 1) && hasChanges) { On_Button.triggerEvent(); }
 
             channelSent = 1;
         }
@@ -291,8 +291,8 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(CFG.cfgType + Name + CFG.cpRELAY_OFF);
 
             // Mirrors handleOn: the Off command is suppressed while Off was the last channel sent
-            // or before events are established.
-            if (channelSent != 2 && hasChanges) { Off_Button.triggerEvent(); }
+            // (unless hasAlways is set) or before events are established.
+            if ((hasAlways || channelSent != 2) && hasChanges) { Off_Button.triggerEvent(); }
 
             channelSent = 2;
         }
