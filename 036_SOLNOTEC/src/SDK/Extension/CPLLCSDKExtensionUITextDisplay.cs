@@ -88,7 +88,7 @@ namespace SOLNOTEC.SDK.Extension
                     CPLLCSDKUIX.uititle(prText) +
                     (_lines > 0 ? CPLLCSDKUIX.uiLine1Label(prLine1) : "") +
                     (_lines > 1 ? CPLLCSDKUIX.uiLine2Label(prLine2) : "") +
-                    (_lines > 2 ? CPLLCSDKUIX.uiLine2Label(prLine3) : "") +
+                    (_lines > 2 ? CPLLCSDKUIX.uiLine3Labe(prLine3) : "") +
                     (_hasVisible ? CPLLCSDKUIX.uiVisible(prVisible) : "") +
                     (_hasEnable ? CPLLCSDKUIX.uiEnabled(prEnable) : "") +
                     CPLLCSDKUIX.uiEndofLine(true);
