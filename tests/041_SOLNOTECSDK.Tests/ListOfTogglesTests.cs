@@ -77,6 +77,14 @@ public class ListOfTogglesTests
     }
 
     [Fact]
+    public void OnFeedbackStartsTheAutoOffTimerInFeedbackOnlyMode()
+    {
+        var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "rl100A", "true" }, { "rl100F", "true" } });
+        host.Do("fb105on");
+        Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:04:5")));
+    }
+
+    [Fact]
     public void FeedbackCommandsSetTheState()
     {
         var host = start();

@@ -186,6 +186,9 @@ namespace SOLNOTEC.SDK.Extension
         {
             establishButton();
             _slider.retrieveAttributes(); 
+            // The saved minutes are the timer's value until the slider moves, so a timer that
+            // feedback starts counts down from them.
+            Value = _slider.Value;
             _button.retrieveAttributes();
             // The icon is reset to the on-state icon after the button's attributes are reloaded.
             _button.Value.icon = _on.icon;

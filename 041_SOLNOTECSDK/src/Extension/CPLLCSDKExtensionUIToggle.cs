@@ -124,6 +124,9 @@ namespace SOLNOTEC.SDK.Extension
             if (isTesting) { _relay.onConsole += onConsole; }
             _relay.onException += onException;
             _relay.onButtonPressed += onButtonPressed;
+            // A press on the relay marks the next "on" feedback as its result, so that feedback
+            // does not start the timer.
+            _relay.onButtonPressed += () => { _lastPressed = true; };
             _relay.onStateChanged += fm;
             _relay.Link(isTesting);
 
@@ -345,9 +348,9 @@ namespace SOLNOTEC.SDK.Extension
                 if (!_relay.Value)
                     _autoOff?.cancelTimer();
             }
-            // Set after every state change so that the next "on" feedback is treated as resulting
-            // from a local press and does not restart the timer.
-            _lastPressed = true;
+            // Once the relay is off, a later "on" feedback that no press asked for may start the
+            // timer again.
+            if (!_relay.Value) _lastPressed = false;
             Value = _relay.Value;
             onStateChanged?.Invoke(i, s);
         }

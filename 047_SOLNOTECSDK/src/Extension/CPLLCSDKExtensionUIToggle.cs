@@ -433,6 +433,10 @@ namespace SOLNOTEC.SDK.Extension
             // The auto-close control is enabled only while the relay is off.
             AutoClose?.updateUI(device.hasAuto, !Relay.Value);
 
+            // Once the relay is off (not merely waiting for feedback after a press), a later
+            // on-transition may start the countdown again.
+            if (!Relay.Value && !Relay.isWaiting) mAlreadyClicked = false;
+
             // The countdown starts only on an on-transition that the user did not cause, with no
             // pending relay action and no forced feedback.
             if (Relay.Value && !mAlreadyClicked && !Relay.isWaiting && !device.forceFeedback)

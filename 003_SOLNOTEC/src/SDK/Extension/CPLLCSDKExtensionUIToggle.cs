@@ -524,7 +524,8 @@ namespace SOLNOTEC.SDK.Extension
             this.onConsole?.Invoke($"ðŸ†‚ðŸ…¸ðŸ…¼ðŸ…¿ðŸ…»ðŸ…´ ðŸ†ƒðŸ…¾ðŸ…¶ðŸ…¶ðŸ…»ðŸ…´: {this.name} ðŸ…±ðŸ†„ðŸ†ƒðŸ†ƒðŸ…¾ðŸ…½ âš¡.ï¸ï¸");
             this.onButtonPressed?.Invoke();
             // A manual relay press sets the ignore flag, which stops the state and feedback
-            // handlers from starting the auto-close timer until the auto-close button clears it.
+            // handlers from starting the auto-close timer until the relay turns off or the
+            // auto-close button clears it.
             this._isForceClose = true;
 
             // Cancel Autoclose Timer
@@ -546,6 +547,10 @@ namespace SOLNOTEC.SDK.Extension
 
             // The auto-close control can be used only while the relay is off.
             this._extensionAutoClose?.updateUI(visible: this.device.hasAuto, enabled: !this._extensionRelay.Value);
+
+            // Once the relay is off (not merely waiting for feedback after a press), a later
+            // on-transition may start the countdown again.
+            if (!this._extensionRelay.Value && !this._extensionRelay.isWaiting) this._isForceClose = false;
 
             // The countdown starts only when the relay is on, not after a manual press, not while
             // a request is pending, and not for devices that force feedback.

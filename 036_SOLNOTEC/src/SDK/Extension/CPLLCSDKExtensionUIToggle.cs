@@ -174,8 +174,8 @@ namespace SOLNOTEC.SDK.Extension
 
                 // a manual press cancels the auto-close timer
                 _lastPressed = true;
-                // A manual press sets _lastPressed, which stops the next state change or
-                // on-feedback from starting the auto-off timer.
+                // A manual press sets _lastPressed, which stops state changes or on-feedback
+                // from starting the auto-off timer until the relay turns off.
                 if (_autoOff != null) _autoOff.cancelTimer();
             };
 
@@ -187,6 +187,10 @@ namespace SOLNOTEC.SDK.Extension
                 // The timer UI is updated with the inverse of the relay value, i.e. true while the
                 // relay is off.
                 if (_autoOff != null) _autoOff.updateUI(_device.hasAuto, !_relay.Value);
+
+                // Once the relay is off (not merely waiting for feedback after a press), a later
+                // on-transition may start the timer again.
+                if (_relay.Value == false && _relay.isWaiting == false) _lastPressed = false;
 
                 // The timer starts only on an on-transition that did not come from a manual press,
                 // while the relay is not waiting and feedback is not forced.

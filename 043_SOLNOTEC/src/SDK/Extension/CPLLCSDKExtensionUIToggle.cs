@@ -332,6 +332,10 @@ namespace SOLNOTEC.SDK.Extension
 
             _autoClose?.updateUI(Device.hasAuto, !_relay.Value);
 
+            // Once the relay is off (not merely waiting for feedback after a press), a later
+            // on-transition may start the countdown again.
+            if (!_relay.Value && !_relay.isWaiting) _isManual = false;
+
             if (_relay.Value && !_isManual && !_relay.isWaiting && !Device.forceFeedback)
             {
                 _autoClose?.startTimer();
@@ -348,7 +352,7 @@ namespace SOLNOTEC.SDK.Extension
 
         /// <summary>
         /// A manual relay press marks the state as manual, which suppresses auto-close restarts
-        /// until the auto-close button clears the flag.
+        /// until the relay turns off or the auto-close button clears the flag.
         /// </summary>
         private void _relay_onButtonPressed()
         {
