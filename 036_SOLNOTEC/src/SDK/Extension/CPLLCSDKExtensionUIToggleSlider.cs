@@ -26,8 +26,8 @@ namespace SOLNOTEC.SDK.Extension
         private string _sliderUnits { get; set; }
         private string _unit { get; set; }
 
-        // State of UI (used by 'toggle') - is non-zero
-        public bool State { get { return !EqualityComparer<T>.Default.Equals(Value, default(T)); } }
+        // State of UI (used by 'toggle') - is not at the minimum
+        public bool State { get { return !EqualityComparer<T>.Default.Equals(Value, _min); } }
 
         // Current value of fader
         public T Value { get; set; }
@@ -197,7 +197,7 @@ namespace SOLNOTEC.SDK.Extension
                 onConsole?.Invoke(string.Format("{0}[{1}] establishSliderActions set [{2}]", UIX, _sliderType, b));
 
                 // The toggle sends the slider to its ends: on sets _max and off sets _min, so
-                // State is true only when the max is not default(T).
+                // State is false only when the value is at the min.
                 handleSliderValue(b ? _max : _min);
             };
         }
