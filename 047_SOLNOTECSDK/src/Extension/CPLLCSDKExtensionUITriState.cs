@@ -13,7 +13,7 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtensionUITriState : CPLLCSDKExtensionUIBase
     {
-        public const int                totalIDs = 3;
+        public const int                totalIDs = 5;
 
         /// <summary>
         /// Records what started the current movement: 0 for none or stop, 1 for a user button, 2

@@ -18,7 +18,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Defines the number of individual UIX IDs in the device as single.
         /// </summary>
-        public const int totalIDs = 3;
+        public const int totalIDs = 6;
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;
         private string _label;

@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Extension
         }
         public bool FeedbackOnly { get; set; }
 
-        public const int totalIDs = 3;
+        public const int totalIDs = 6;
 
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;

@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtensionUITriState : CPLLCSDKExtensionUIBase
     {
-        public const int totalIDs = 3;
+        public const int totalIDs = 6;
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;
 
