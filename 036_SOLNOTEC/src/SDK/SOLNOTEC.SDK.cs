@@ -45,11 +45,11 @@ namespace SOLNOTEC.SDK
                 _type = SOLNOTECGetType.getPropertyType<T>();
                 onConsole?.Invoke(string.Format("SOLNOTECProperty[{0}] create {1}", name, _type));
 
-                DriverEntityValueType driverEntityValueType = DriverEntityValueType.Object;
-                DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.List;
+                DriverEntityValueType driverEntityValueType = DriverEntityValueType.List;
+                DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.Object;
 
                 string? itemTypeReference = itemTypeRef;
-                // The outer type is Object and the inner type is List. Only itemTypeReference
+                // The outer type is List and the inner type is Object. Only itemTypeReference
                 // names the item layout, so that type definition must already be registered on the
                 // entity.
                 var driverEntityTypeDefinition = new DriverEntityTypeDefinition(driverEntityValueType, driverEntityValueType1, itemTypeReference, null, null, null, null);
