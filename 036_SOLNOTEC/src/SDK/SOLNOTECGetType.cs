@@ -101,6 +101,10 @@ namespace SOLNOTEC.SDK
                         DriverEntityValueRange dvr = (DriverEntityValueRange)Convert.ChangeType(value, typeof(DriverEntityValueRange));
                         dev = new DriverEntityValue(dvr);
                         break;
+                    case PropertyTypes.DriverEntityValueRelativeRange:
+                        DriverEntityValueRelativeRange dvrr = (DriverEntityValueRelativeRange)(object)value;
+                        dev = new DriverEntityValue(dvrr);
+                        break;
                     case PropertyTypes.DriverEntityAvailableValue:
                         // The double cast through object is required because T cannot be cast
                         // directly to a specific interface; it throws if value is not an

@@ -102,8 +102,8 @@ namespace SOLNOTEC.SDK
             {
                 CrestronConsole.PrintLine($"[DriverEntityValue] [{name}] Property Type determined: {pt}");
             }
-            // Any failure caught below, and any pt with no case here (for example
-            // DriverEntityValueRelativeRange), leaves this default as the result.
+            // Any failure caught below, and any pt with no case here, leaves this default as the
+            // result.
             DriverEntityValue driverEntityValue = default(DriverEntityValue);
             try
             {
@@ -138,6 +138,9 @@ namespace SOLNOTEC.SDK
                     case PropertyTypes.DriverEntityValueRange:
                         var range = (DriverEntityValueRange)Convert.ChangeType(value, typeof(DriverEntityValueRange));
                         driverEntityValue = new DriverEntityValue(range);
+                        break;
+                    case PropertyTypes.DriverEntityValueRelativeRange:
+                        driverEntityValue = new DriverEntityValue((DriverEntityValueRelativeRange)(object)value);
                         break;
                     case PropertyTypes.DriverEntityAvailableValue:
                        // The cast goes through object because a generic T cannot be cast straight
