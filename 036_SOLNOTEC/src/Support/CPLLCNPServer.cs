@@ -19,6 +19,7 @@ namespace SOLNOTEC.Support
         private bool _running { get; set; }
         private int _currentClient { get; set; }
         private ConcurrentDictionary<int, NamedPipeServerStream> _clients { get; set; }
+        private CancellationTokenSource _cts { get; set; }
 
         public CPLLCNPServer()
         {
@@ -29,6 +30,8 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("CPLLCNPServer Dispose");
             try
             {
+                _running = false;
+                _cts?.Cancel();
                 _thread?.Abort();
             }
             catch (System.Threading.ThreadAbortException)
@@ -47,6 +50,7 @@ namespace SOLNOTEC.Support
             {
                 _clients = new ConcurrentDictionary<int, NamedPipeServerStream>();
                 _currentClient = 0;
+                _cts = new CancellationTokenSource();
                 _running = true;
                 _ = Task.Run(() => getClients());
             }
@@ -100,6 +104,7 @@ namespace SOLNOTEC.Support
         private async Task getClients()
         {
             onConsole?.Invoke("CPLLCNPServer getClients Starting Up");
+            CancellationToken token = _cts.Token;
             try
             {
                 while (_running)
@@ -109,15 +114,28 @@ namespace SOLNOTEC.Support
                         NamedPipeServerStream.MaxAllowedServerInstances,
                         PipeTransmissionMode.Byte,
                         PipeOptions.Asynchronous);
-                    await Task.Run(() =>
-                    server.WaitForConnection()
-                    );
+                    try
+                    {
+                        // Mono's wait ignores the token: disposing the pipe on cancel ends it, and a
+                        // client it still accepts after the cancel is dropped.
+                        using (token.Register(server.Dispose))
+                            await server.WaitForConnectionAsync(token);
+                        token.ThrowIfCancellationRequested();
+                    }
+                    catch
+                    {
+                        server.Dispose();
+                        throw;
+                    }
                     onConsole?.Invoke("CPLLCMPServer getClients Connection ");
                     int id = ++_currentClient;
 
                     _clients.TryAdd(id, server);
                     _ = Task.Run(() => getClient(id, server));
                 }
+            }
+            catch (Exception) when (token.IsCancellationRequested)
+            {
             }
             catch (Exception e)
             {
