@@ -30,7 +30,7 @@ namespace SOLNOTEC.Support
 
                 var fileContents = File.ReadAllText(filePath);
 
-                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(fileContents);
+                _values = JsonConvert.DeserializeObject<List<FillInEntry>>(fileContents) ?? new List<FillInEntry>();
             }
             catch (Exception ex)
             {
