@@ -139,12 +139,13 @@ namespace SOLNOTEC.Support
             if (!_useCookies) return;
 
             onConsole?.Invoke("SOLNOTECHttp.ClearCookies()");
-            // A new container replaces the old one, but the handler only takes it if no request
-            // has been sent yet; after that HttpClientHandler rejects changes to its properties
-            // and this throws.
-            _cookieContainer = new CookieContainer();
-            if (_handler != null)
-                _handler.CookieContainer = _cookieContainer;
+            // The handler's container cannot be swapped once a request has been sent, so the
+            // cookies it holds for the last request and linked URIs are expired in place.
+            foreach (Cookie c in GetCookies())
+                c.Expired = true;
+            if (_uri != null && _cookieContainer != null)
+                foreach (Cookie c in _cookieContainer.GetCookies(_uri))
+                    c.Expired = true;
         }
 
         /// <summary>
