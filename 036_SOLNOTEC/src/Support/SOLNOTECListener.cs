@@ -78,6 +78,10 @@ namespace SOLNOTEC.Support
                     onMessageReceived?.Invoke(message);
                 }
             }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                onException?.Invoke("SOLNOTECListener Listen", ex);
+            }
             finally
             {
                 _server.Close();
