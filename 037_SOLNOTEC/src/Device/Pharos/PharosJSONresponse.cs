@@ -123,7 +123,7 @@ namespace SOLNOTEC.Device.Pharos
             }
         }
 
-        public float tade
+        public float fade
         {
             get
             {
@@ -1637,7 +1637,7 @@ namespace SOLNOTEC.Device.Pharos
             }
         }
 
-        public float tade
+        public float fade
         {
             get
             {
