@@ -215,8 +215,9 @@ public class CPLLCSDKExtensionUIAutoClose : CPLLCSDKExtensionUIBase
 			getUiReset().updateUI(true, false);
 		}
 
-		// The new timer replaces the reference without disposing a timer that may already be
-		// running.
+		// Any timer that may already be running is disposed before the new timer replaces the
+		// reference.
+		if (getCountdownTimer() != null) getCountdownTimer().Dispose();
 		setCountdownTimer(new SOLNOTECTimer (countdown, 1, true));
 		isRunning = true;
 	}
