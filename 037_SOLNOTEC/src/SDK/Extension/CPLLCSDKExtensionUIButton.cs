@@ -233,10 +233,13 @@ public class CPLLCSDKExtensionUIButton : CPLLCSDKExtensionUIBase
 	{
 		onConsole?.Invoke("initializeReset" + getButtonType() + " - ");
 
-		//because driver is statred up there is no reason not to go ahead and spit out all the properties for the
+		//because driver is statred up there is no reason not to go ahead and spit out all the created properties for the
 		//UI button
-		((SOLNOTECProperty<string>)Owner().Properties[prText]).Value = label;
-		((SOLNOTECProperty<string>)Owner().Properties[prIcon]).Value = icon;
+		if (isNeeded())
+		{
+			((SOLNOTECProperty<string>)Owner().Properties[prText]).Value = label;
+			((SOLNOTECProperty<string>)Owner().Properties[prIcon]).Value = icon;
+		}
 		((SOLNOTECProperty<bool>)Owner().Properties[prVisible]).Value = isNeeded();
 	}
 
