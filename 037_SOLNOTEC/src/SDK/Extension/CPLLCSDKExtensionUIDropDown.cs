@@ -81,6 +81,7 @@ namespace SOLNOTEC.SDK.Extension
                 Owner.Properties[prDropDownValue] = new SOLNOTECProperty<string>(Owner.Entity, prDropDownValue, null, prDropDownRange);
                 Owner.Properties[prDropDownVisible] = new SOLNOTECProperty<Boolean>(Owner.Entity, prDropDownVisible);
                 Owner.Properties[prDropDownLabel] = new SOLNOTECProperty<string>(Owner.Entity, prDropDownLabel);
+                Owner.Properties[prDropDownEnable] = new SOLNOTECProperty<Boolean>(Owner.Entity, prDropDownEnable);
             }
             catch (Exception ex)
             {
@@ -147,6 +148,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"[{this.dropdownType}.updateUI] isNeeded={isNeeded}");
             if (!isNeeded) return;
             ((SOLNOTECProperty<Boolean>)Owner.Properties[prDropDownVisible]).Value = visible;
+            ((SOLNOTECProperty<Boolean>)Owner.Properties[prDropDownEnable]).Value = enabled;
         }
         // ---------------------------------------------------------------
         void dropdownGet(string action, IDictionary<string, DriverEntityValue> pms)
