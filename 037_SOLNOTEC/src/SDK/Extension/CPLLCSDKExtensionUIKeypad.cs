@@ -60,7 +60,7 @@ namespace SOLNOTEC.SDK.Extension
             // the first one's entry in Owner.Actions.
             Owner.Actions[kKeypad] = new SOLNOTECAction(Owner.Entity, caCommand, caCommand);
             // Declares the key-id parameter that SetKeypadValue reads back.
-            Owner.Actions[kKeypad].AddParameter<string[]>(kKeypadId, null, null, null, false, false, null);
+            Owner.Actions[kKeypad].AddParameter<Int64>(kKeypadId, null, null, null, false, false, null);
             // Create must follow AddParameter so the action is registered with its parameter.
             Owner.Actions[kKeypad].Create(false, false);
             // Subscribing again on repeated calls stacks handlers on the new action object only.
