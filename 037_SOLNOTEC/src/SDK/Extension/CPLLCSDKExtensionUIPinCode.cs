@@ -287,8 +287,8 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void timerStart()
         {
-            // Called without a null check, so onConsole must be set before the panel is hidden.
-            onConsole.Invoke($" -> SOLNOTECExtensionUIPinCode -> timerStart -> pinShow {this.pinShow}");
+            // Console output is optional, so onConsole may be unset when the panel is hidden.
+            onConsole?.Invoke($" -> SOLNOTECExtensionUIPinCode -> timerStart -> pinShow {this.pinShow}");
             if (this.pinShow == true)
             {
                 // timerReached guards against arming a second timer while one is running;
