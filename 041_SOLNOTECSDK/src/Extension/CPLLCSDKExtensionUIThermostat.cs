@@ -378,7 +378,7 @@ namespace SOLNOTEC.SDK.Extension {
 
         /// <summary>
         /// Dual auto turns on both the heat and cool setpoints. If heat is not below cool, cool is
-        /// raised by exactly one, saved and shown. For example, heat 72 and cool 72 gives cool 73.
+        /// set one above heat, saved and shown. For example, heat 72 and cool 70 gives cool 73.
         /// </summary>
         public void setAutoDual() {
             // Any T that is not long is cast as double here.
@@ -386,7 +386,7 @@ namespace SOLNOTEC.SDK.Extension {
                 var sh = (long)(object)_setPointHeat;
                 var sc = (long)(object)_setPointCool;
                 if (sh >= sc) {
-                    ++sc;
+                    sc = sh + 1;
                     _setPointCool = (T)Convert.ChangeType(sc, typeof(T));
                     CPLLCIO.SaveValue(_owner.Base.ConfigurationController, this.ioThermoSaveCool, $"{_setPointCool}");
                     ((SOLNOTECProperty<T>)_owner.Properties[this.prThermoCool]).Value = _setPointCool;
@@ -395,7 +395,7 @@ namespace SOLNOTEC.SDK.Extension {
                 var sh = (double)(object)_setPointHeat;
                 var sc = (double)(object)_setPointCool;
                 if (sh >= sc) {
-                    ++sc;
+                    sc = sh + 1;
                     _setPointCool = (T)Convert.ChangeType(sc, typeof(T));
                     CPLLCIO.SaveValue(_owner.Base.ConfigurationController, this.ioThermoSaveCool, $"{_setPointCool}");
                     ((SOLNOTECProperty<T>)_owner.Properties[this.prThermoCool]).Value = _setPointCool;

@@ -676,12 +676,12 @@ namespace SOLNOTEC.SDK.Extension
                     {
                         long heat = Convert.ToInt64(targetTempHeat);
                         long cool = Convert.ToInt64(targetTempCool);
-                        // In dual mode a cool setpoint at or below the heat setpoint is raised by
-                        // exactly one degree, then saved and pushed to the panel. For example,
-                        // heat 72 and cool 72 gives cool 73; heat 72 and cool 70 gives cool 71.
+                        // In dual mode a cool setpoint at or below the heat setpoint is set one
+                        // degree above heat, then saved and pushed to the panel. For example,
+                        // heat 72 and cool 72 gives cool 73; heat 72 and cool 70 gives cool 73.
                         if (heat >= cool)
                         {
-                            cool++;
+                            cool = heat + 1;
                             targetTempCool = (T)Convert.ChangeType(cool, typeof(T));
                             CPLLCIO.SaveValue(SOLNOTECOwner.Base.ConfigurationController, keyStringCool_seedString, String.Format("{0}", targetTempCool));
                             ((SOLNOTECProperty<T>)SOLNOTECOwner.Properties[coolSetpoint_seedString]).Value = targetTempCool;
@@ -689,14 +689,14 @@ namespace SOLNOTEC.SDK.Extension
                     }
                     else if (typeof(T) == typeof(double))
                     {
-                        // This is the decimal version of the dual-mode adjustment and also adds
-                        // exactly 1.0. For example, heat 21.5 and cool 21.5 gives cool 22.5,
-                        // whatever the step size.
+                        // This is the decimal version of the dual-mode adjustment and also sets
+                        // cool 1.0 above heat. For example, heat 21.5 and cool 21.5 gives cool
+                        // 22.5, whatever the step size.
                         double heat = Convert.ToDouble(targetTempHeat);
                         double cool = Convert.ToDouble(targetTempCool);
                         if (heat >= cool)
                         {
-                            cool++;
+                            cool = heat + 1;
                             targetTempCool = (T)Convert.ChangeType(cool, typeof(T));
                             CPLLCIO.SaveValue(SOLNOTECOwner.Base.ConfigurationController, keyStringCool_seedString, String.Format("{0}", targetTempCool));
                             ((SOLNOTECProperty<T>)SOLNOTECOwner.Properties[coolSetpoint_seedString]).Value = targetTempCool;

@@ -488,8 +488,8 @@ namespace SOLNOTEC.SDK.Extension {
 					Value = _setPointAuto;
 					enableMode(auto:true);
 					break;
-				// Dual mode needs cool above heat. If heat is not below cool, cool is raised once
-				// by one and saved. For example, heat 20 and cool 20 become heat 20 and cool 21.
+				// Dual mode needs cool above heat. If heat is not below cool, cool is set one above
+				// heat and saved. For example, heat 20 and cool 18 become heat 20 and cool 21.
 				case "dual":
 					//check if out of range
 					switch (_setPointHeat) {
@@ -499,7 +499,7 @@ namespace SOLNOTEC.SDK.Extension {
 							long htspoint = (long)(object)_setPointHeat;
 							long ctspoint = (long)(object)_setPointCool;
 							if (htspoint >= ctspoint) {
-								ctspoint++;
+								ctspoint = htspoint + 1;
 								_setPointCool = (T)Convert.ChangeType(ctspoint, typeof(T));
 								CPLLCIO.SaveValue(_owner.Base.ConfigurationController,saveCool(),String.Format("{0}",_setPointCool));
 								((SOLNOTECProperty<T>)_owner.Properties[thermoCool()]).Value = _setPointCool;
@@ -509,7 +509,7 @@ namespace SOLNOTEC.SDK.Extension {
 							double htdpoint = (double)(object)_setPointHeat;
 							double ctdpoint = (double)(object)_setPointCool;
 							if (htdpoint >= ctdpoint) {
-								ctdpoint++;
+								ctdpoint = htdpoint + 1;
 								_setPointCool = (T)Convert.ChangeType(ctdpoint, typeof(T));
 								CPLLCIO.SaveValue(_owner.Base.ConfigurationController,saveCool(),String.Format("{0}",_setPointCool));
 								((SOLNOTECProperty<T>)_owner.Properties[thermoCool()]).Value = _setPointCool;

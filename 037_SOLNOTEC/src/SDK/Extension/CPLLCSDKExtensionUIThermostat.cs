@@ -484,10 +484,10 @@ namespace SOLNOTEC.SDK.Extension
                 long cool = (long)(object) API_GetCool();
 
                 // Dual auto needs cool above heat; if heat is 72 and cool is 72 or lower, cool is
-                // raised by one, e.g. 72 becomes 73, then saved and pushed to the panel.
+                // set to one above heat, e.g. 73, then saved and pushed to the panel.
                 if (heat >= cool) 
                 {
-                    cool++;
+                    cool = heat + 1;
 
                     API_SetCool((T)Convert.ChangeType(cool, typeof(T)));
                     
@@ -502,11 +502,11 @@ namespace SOLNOTEC.SDK.Extension
                 double heat = (double)(object) API_GetHeat();
                 double cool = (double)(object) API_GetCool();
 
-                // Same rule for double setpoints: heat 21.5 with cool 21.0 gives cool 22.0, which
-                // is one above the old cool but still only 0.5 above heat.
+                // Same rule for double setpoints: heat 21.5 with cool 21.0 gives cool 22.5, which
+                // is one above heat.
                 if (heat >= cool) 
                 {
-                    cool = cool + 1.0;
+                    cool = heat + 1.0;
 
                     API_SetCool((T)Convert.ChangeType(cool, typeof(T)));
                     

@@ -652,12 +652,12 @@ namespace SOLNOTEC.SDK.Extension
                                 long _tempCool = (long)(object)_setPointCool;
 								
                                 // In Dual mode, cool must stay above heat. When heat is equal or
-                                // higher, cool is raised by one unit. For example, heat 24 and
-                                // cool 22 becomes cool 23. The new value is saved and pushed, but
-                                // heat is left alone.
+                                // higher, cool is set one unit above heat. For example, heat 24
+                                // and cool 22 becomes cool 25. The new value is saved and pushed,
+                                // but heat is left alone.
                                 if (_tempHeat >= _tempCool)
                                 {
-									++_tempCool;
+									_tempCool = _tempHeat + 1;
                                     this._setPointCool = (T)(object)_tempCool;
                                     CPLLCIO.SaveValue(this._owner.Base.ConfigurationController, saveCool(), $"{this._setPointCool}");
                                     ((SOLNOTECProperty<T>)this._owner.Properties[this.thermoCool()]).Value = this._setPointCool;
@@ -668,7 +668,7 @@ namespace SOLNOTEC.SDK.Extension
                                 double _curCool = (double)(object)this._setPointCool;
                                 if (_curHeat >= _curCool)
                                 {
-                                    ++_curCool;
+                                    _curCool = _curHeat + 1;
                                     this._setPointCool = (T)(object)_curCool;
                                     CPLLCIO.SaveValue(this._owner.Base.ConfigurationController, this.saveCool(), $"{this._setPointCool}");
                                     ((SOLNOTECProperty<T>)this._owner.Properties[this.thermoCool()]).Value = this._setPointCool;
