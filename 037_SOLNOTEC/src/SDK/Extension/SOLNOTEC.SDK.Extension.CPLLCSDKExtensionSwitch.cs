@@ -346,12 +346,16 @@ public class CPLLCSDKExtensionSwitch
 	}
 
 	/// <summary>
-	/// Unlike updateUI this runs with no needsSwitch check, so the visibility and label properties
-	/// must exist before it is called.
+	/// Like updateUI this returns when no switch is needed; otherwise the visibility and label
+	/// properties must exist before it is called.
 	/// </summary>
 	public void initializeUI()
 	{
 		onConsole?.Invoke("initializeUI " + getSwitchBase());
+
+		//if there is not a switch support leave
+		if (!isSwitchNeeded()) 
+			return;
 
 		//because driver is statred up there is no reason not to go ahead and spit out all the properties for the
 		//UI light control when the driver starts up
