@@ -153,15 +153,15 @@ namespace SOLNOTEC.SDK.Platform
                         {
                             double azimuth = Convert.ToDouble(sp[1]);
                             double elevation = Convert.ToDouble(sp[2]);
-                            // The sign of the elevation picks the direction, and its magnitude is
+                            // The sign of the elevation picks the direction, and the signed value is
                             // stored. For example, "Dusk|250|-6" gives isSun false with Elevation
-                            // 6, and "Morning|90|10" gives isSun true with Elevation 10.
+                            // -6, and "Morning|90|10" gives isSun true with Elevation 10.
                             var direction = elevation >= 0;
                             _sunEvents.Add(new SOLNOTECSun
                             {
                                 isSun = direction,
                                 Azimuth = azimuth,
-                                Elevation = Math.Abs(elevation),
+                                Elevation = elevation,
                                 Fired = false,
                                 Tag = ctr,
                                 Name = sp[0]
@@ -227,7 +227,7 @@ namespace SOLNOTEC.SDK.Platform
                 }
                 // A below-horizon event fires once the sun has passed its azimuth and has dropped
                 // to its elevation or lower. For "Dusk|250|-6", that is azimuth ≥ 250 and
-                // elevation ≤ 6.
+                // elevation ≤ -6.
                 List<SOLNOTECSun> afterSunset = trigger.FindAll(AfterSunset);
                 foreach (SOLNOTECSun e in afterSunset)
                 {
@@ -269,7 +269,7 @@ namespace SOLNOTEC.SDK.Platform
         #endregion Which called
 
         /// <summary>
-        /// One configured event: its slot Tag (1 to 20), label, azimuth, elevation magnitude,
+        /// One configured event: its slot Tag (1 to 20), label, azimuth, signed elevation,
         /// direction (isSun true for non-negative input) and fired state.
         /// </summary>
         private sealed class SOLNOTECSun
