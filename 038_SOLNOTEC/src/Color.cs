@@ -182,7 +182,7 @@ public class Color
 
         // A grey input has no hue, so all of its light goes to w and the coloured channels are set
         // to zero.
-        if (delta == 0)
+        if (s == 0)
         {
             normalizedB = 0;
             normalizedG = 0;
@@ -190,8 +190,8 @@ public class Color
         }
         else                  
         {
-            double q = (v < 0.5) ? v * (1 + s) : v + s - v * s;
-            double p = 2 * v - q;
+            double q = v;
+            double p = v * (1 - s);
             normalizedR = hueToRgb(p, q, h + 1d/3);
             normalizedG = hueToRgb(p, q, h);
             normalizedB = hueToRgb(p, q, h - 1d/3);
