@@ -171,12 +171,13 @@ namespace SOLNOTEC.Devices
 
                                 // Reuses the instance stored on the first pass, so later polls
                                 // update the same object that was handed to onAdd.
-                                SensiboHVAC tstat = this.Devices.TryGetValue(res.id, out SensiboHVAC device) ? device : new SensiboHVAC();
+                                bool isNew = !this.Devices.TryGetValue(res.id, out SensiboHVAC device);
+                                SensiboHVAC tstat = isNew ? new SensiboHVAC() : device;
 
                                 // Identity, display flags, temperature unit and mode tables are
-                                // filled only on the first pass. Later polls change live state
-                                // only.
-                                if (firstTime)
+                                // filled only when a pod is first seen. Later polls change live
+                                // state only.
+                                if (isNew)
                                 {
 
                                     tstat.Keeper = this;
@@ -255,9 +256,9 @@ namespace SOLNOTEC.Devices
                                 {
                                     tstat.currentTemp = Math.Round(tstat.currentTemp * 9.0 / 5.0 + 32.0, 1);
                                 }
-                                // The first pass registers the device and raises onAdd. Every
+                                // A newly seen pod is registered and raises onAdd. Every
                                 // later pass raises onUpdate on the same instance.
-                                if (firstTime)
+                                if (isNew)
                                 {
                                     onConsole?.Invoke($"FFFFFFFFFF {tstat} FFFFFFFFFF");
                                     this.Devices[tstat.ID] = tstat;
@@ -573,8 +574,8 @@ namespace SOLNOTEC.Devices
                 var setProperties = new SensiboJSONSetACState
                 {
                     on = isOn,
-                    mode = mode,
-                    fanLevel = fanMode,
+                    mode = mode == null || mode == "Off" ? null : mode.ToLower(),
+                    fanLevel = fanMode?.ToLower(),
                     targetTemperature = (Int32)temp,
                 };
                 var f = new SensiboJSONsetCurrent
