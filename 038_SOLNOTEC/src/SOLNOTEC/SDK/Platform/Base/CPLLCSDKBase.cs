@@ -115,10 +115,10 @@ namespace SOLNOTEC.SDK.Platform.Base
 
                 switch (keyValuePair.Key)
                 {
-                    case "raiseIcon": _raiseIcon = keyValuePair.Value.Value.GetValue<String>(); break;
-                    case "raiseText": _raiseText = keyValuePair.Value.Value.GetValue<String>(); break;
-                    case "lowerIcon": _lowerIcon = keyValuePair.Value.Value.GetValue<String>(); break;
-                    case "lowerText": _lowerText = keyValuePair.Value.Value.GetValue<String>(); break;
+                    case "raisedIcon": _raiseIcon = keyValuePair.Value.Value.GetValue<String>(); break;
+                    case "raisedText": _raiseText = keyValuePair.Value.Value.GetValue<String>(); break;
+                    case "loweredIcon": _lowerIcon = keyValuePair.Value.Value.GetValue<String>(); break;
+                    case "loweredText": _lowerText = keyValuePair.Value.Value.GetValue<String>(); break;
 
                 }
             }
