@@ -75,6 +75,10 @@ namespace SOLNOTEC.Support
                     onMessageReceived?.Invoke(message);
                 }
             }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                onException?.Invoke("SOLNOTECListener Listen", e);
+            }
             finally
             {
                 _server.Close();
