@@ -199,6 +199,7 @@ namespace SOLNOTEC.SDK.Device
             // The countdown always runs in seconds. A stored value of 5 gives 300 ticks in minutes
             // mode and 5 ticks in seconds mode.
             countdownSeconds = device.isMinutes ? (autoSeconds * 60) : autoSeconds;
+            autoTimer?.Dispose();
             // The timer fires autoElapsed every second and repeats. A zero value or a disabled
             // auto close returns above without creating a timer.
             autoTimer = new SOLNOTECTimer(autoElapsed, 1, true, false);
@@ -216,14 +217,14 @@ namespace SOLNOTEC.SDK.Device
             // on the first tick and the display never shows zero.
             countdownSeconds = (oldCount - 1);
 
-            // The countdown also ends on any tick where the door no longer reads as closed, so a
+            // The countdown also ends on any tick where the door no longer reads as open, so a
             // manual change stops it within one second. Both exits stop the timer before calling
             // soCloseMove, so no further ticks arrive.
-            if ((countdownSeconds == 0) || (device.isOn != true))
+            if ((countdownSeconds == 0) || (device.isOn == true))
             {
 
                 autoTimer?.Dispose();
-                soCloseMove(false, 0);
+                soCloseMove(true, 0);
 
                 return;
 
@@ -307,7 +308,7 @@ namespace SOLNOTEC.SDK.Device
                 if (!(device.isOn))
                 {
 
-                    owner.Events["onOpen"].Trigger();
+                    if (owner.Events.ContainsKey("onOpen")) { owner.Events["onOpen"].Trigger(); }
 
                     // Plain open and close commands pass 0 seconds, so autoStart returns without a
                     // timer. Only the auto actions pass a nonzero time.
@@ -317,7 +318,7 @@ namespace SOLNOTEC.SDK.Device
                 else
                 {
 
-                    owner.Events["onClose"].Trigger();
+                    if (owner.Events.ContainsKey("onClose")) { owner.Events["onClose"].Trigger(); }
                     // Closing stops any countdown still running, so a later tick cannot act on a
                     // door that is already closed.
                     autoTimer?.Dispose();
@@ -372,7 +373,7 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
-        /// Closes the device
+        /// Opens the device with the saved auto close time
         /// </summary>
         /// <param name="key"></param>
         /// <param name="args"></param>
@@ -382,7 +383,7 @@ namespace SOLNOTEC.SDK.Device
             // This uses the last value set through doAutoUpdate, or the value loaded from
             // "saveAuto" at startup. It is 0 until either has run.
             var sec = autoOldValue;
-            soCloseMove(true, sec);
+            soCloseMove(false, sec);
 
         }
 
