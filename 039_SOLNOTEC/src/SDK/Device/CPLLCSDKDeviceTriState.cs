@@ -354,6 +354,7 @@ namespace SOLNOTEC.SDK.Device
                 if (!Device.hasTransition)
                 {
                     // Without a transition the state changes at once, and isMoving stays false.
+                    useTimer1?.Dispose();
                     return false;
                 }
                 useTimer1?.Dispose();
@@ -395,7 +396,8 @@ namespace SOLNOTEC.SDK.Device
             // seconds gives 5 ticks.
             useTimerTime = Device.isMinutes ? useAutoTime * 60 : useAutoTime;
             // The third argument appears to make the timer repeat every 1 second. The previous
-            // useTimer1 is replaced without being disposed first.
+            // useTimer1 is disposed before it is replaced.
+            useTimer1?.Dispose();
             useTimer1 = new SOLNOTECTimer(onTimer1Elapsed, 1, true);
         }
         /// <summary>
@@ -410,9 +412,9 @@ namespace SOLNOTEC.SDK.Device
             if (useTimerTime == 0)
             {
                 useTimer1?.Dispose();
-                // At zero this issues an open command (false) with no auto time, so the countdown
+                // At zero this issues a close command (true) with no auto time, so the countdown
                 // does not start again.
-                toggleStateAction(false, 0);
+                toggleStateAction(true, 0);
                 return;
             }
             // The remaining seconds are shown as a TimeSpan. For example, 90 formats as 00:01:30.
@@ -629,13 +631,13 @@ namespace SOLNOTEC.SDK.Device
         //pressed via execute, normal button
         void SDKDevice_onExecutedOpen(string name, IDictionary<string, DriverEntityValue> arguments)
         {
-            // The plain open action passes true, and close passes false. The UI handlers below use
-            // the opposite mapping.
-            toggleStateAction(true, 0);
+            // The plain open action passes false, and close passes true. The UI handlers below use
+            // the same mapping.
+            toggleStateAction(false, 0);
         }
         void SDKDevice_onExecutedClose(string name, IDictionary<string, DriverEntityValue> arguments)
         {
-            toggleStateAction(false, 0);
+            toggleStateAction(true, 0);
         }
         void SDKDevice_onExecutedStop(string name, IDictionary<string, DriverEntityValue> arguments)
         {
@@ -652,7 +654,7 @@ namespace SOLNOTEC.SDK.Device
         {
             long time = SOLNOTECAction.getLong(arguments, Device.isMinutes ? App.GARAGE_DOOR_MINUTES1 : App.GARAGE_DOOR_SECONDS1);
             // The minutes or seconds from the request become the auto time for this command.
-            toggleStateAction(true, time);
+            toggleStateAction(false, time);
         }
 
         //in dialog, to show open, close and stop button and get the trigger action, if stop pressed while moving then stop
