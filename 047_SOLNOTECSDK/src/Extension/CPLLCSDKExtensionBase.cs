@@ -1439,7 +1439,7 @@ namespace SOLNOTEC.SDK.Extension
 			// EnterPIN takes a "numbers" parameter, which the handler reads as a single long key
 			// code.
 			Actions["EnterPIN"] = new SOLNOTECAction(this, "EnterPIN", "EnterPIN");
-			Actions["EnterPIN"].AddParameter<string[]>("numbers", null, null,null, false, false, null, null);
+			Actions["EnterPIN"].AddParameter<long>("numbers", null, null,null, false, false, null, null);
 			Actions["EnterPIN"].Create(false, false);
 			Actions["EnterPIN"].onExecuted += onEnterPinExecuted; 
 			

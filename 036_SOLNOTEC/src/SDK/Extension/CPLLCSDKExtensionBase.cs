@@ -1635,7 +1635,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // **  Keypress
             Actions["pinKeypress"] = new SOLNOTECAction(this, "pinKeypress", "pinKeypress");
-            Actions["pinKeypress"].AddParameter<string[]>("args", null);
+            Actions["pinKeypress"].AddParameter<long>("args", null);
             Actions["pinKeypress"].Create(false,false);
             Actions["pinKeypress"].onExecuted += (a, v) =>
             {

@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Extension
       // The action is stored under the fixed key "pinKeypress". A second keypad on the same owner
       // replaces the first one's entry in Actions.
       _owner.Actions["pinKeypress"] = new SOLNOTECAction(_owner, caCommand, caCommand);
-      _owner.Actions["pinKeypress"].AddParameter<string[]>("args");
+      _owner.Actions["pinKeypress"].AddParameter<long>("args");
       _owner.Actions["pinKeypress"].Create();
       _owner.Actions["pinKeypress"].onExecuted += (a, v) =>
       {

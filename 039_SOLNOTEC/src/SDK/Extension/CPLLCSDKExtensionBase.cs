@@ -251,7 +251,7 @@ namespace SOLNOTEC.SDK.Extension
       SOLNOTECAction.UI(this, Actions, "ShowSave").onExecuted += CPLLCSDKExtensionBase_onExecuted5;
 
       Actions["Button"] = new SOLNOTECAction(this, "Button", "Button");
-      Actions["Button"].AddParameter<string[]>("ButtonDown", null, null, null);
+      Actions["Button"].AddParameter<long>("ButtonDown", null, null, null);
       Actions["Button"].Create();
       Actions["Button"].onExecuted += CPLLCSDKExtensionBase_onExecuted6;
 

@@ -981,10 +981,9 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECAction.UI(this, Actions, SOLNOTECPlus.cd(-469195864)).onExecuted += eventSave;      // save pin code
 
-            // The extension action takes a string array parameter but its handler reads the value
-            // as a long.
+            // The extension action takes a long parameter, as its handler reads it.
             Actions[SOLNOTECPlus.cd(-469181039)] = new SOLNOTECAction(this, SOLNOTECPlus.cd(-469181039), SOLNOTECPlus.cd(-469181039));
-            Actions[SOLNOTECPlus.cd(-469181039)].AddParameter<string[]>(SOLNOTECPlus.cd(-469180960), null, null, null, false, false, null);
+            Actions[SOLNOTECPlus.cd(-469181039)].AddParameter<long>(SOLNOTECPlus.cd(-469180960), null, null, null, false, false, null);
             Actions[SOLNOTECPlus.cd(-469181039)].Create(false, false);
             Actions[SOLNOTECPlus.cd(-469181039)].onExecuted += eventExtension;
 

@@ -419,7 +419,7 @@ namespace SOLNOTEC.SDK.Extension {
             SOLNOTECAction.UI(this, Actions, Strings.CPLLCSDKExtensionBase.ch).onExecuted          += actionPinClear;
             SOLNOTECAction.UI(this, Actions, Strings.CPLLCSDKExtensionBase.bw).onExecuted          += actionPinCheck;
             Actions[Strings.CPLLCSDKExtensionBase.ci]        = new SOLNOTECAction(this, Strings.CPLLCSDKExtensionBase.ci, Strings.CPLLCSDKExtensionBase.ci);
-            Actions[Strings.CPLLCSDKExtensionBase.ci].AddParameter<string[]>(Strings.CPLLCSDKExtensionBase.cj, null, null, null, false, false, null);
+            Actions[Strings.CPLLCSDKExtensionBase.ci].AddParameter<long>(Strings.CPLLCSDKExtensionBase.cj, null, null, null, false, false, null);
             Actions[Strings.CPLLCSDKExtensionBase.ci].Create(false, false);
             Actions[Strings.CPLLCSDKExtensionBase.ci].onExecuted                                += actionPinDigit;
         }
