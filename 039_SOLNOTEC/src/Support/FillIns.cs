@@ -27,8 +27,8 @@ namespace SOLNOTEC.Support {
                 // A missing file leaves the list empty, so every lookup returns its fallback.
                 if (!fileinfo.Exists) return;
                 var file = File.ReadAllText(filename);
-                // A file containing JSON null leaves the list null.
-                this._entries = JsonConvert.DeserializeObject<List<FillInEntry>>(file);
+                // A file containing JSON null, or nothing, leaves the list empty.
+                this._entries = JsonConvert.DeserializeObject<List<FillInEntry>>(file) ?? new List<FillInEntry>();
             }
             catch (Exception ex) {
                 ErrorLog.Exception(@"FillIns Constructor Exception ~ Is your file located within? /user/Data/ThirdParty/SOLNOTEC/", ex);
