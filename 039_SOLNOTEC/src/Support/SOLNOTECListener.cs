@@ -61,6 +61,11 @@ namespace SOLNOTEC.Support {
                     onMessageReceived?.Invoke(data);
                 }
             }
+            catch (ThreadAbortException) {
+            }
+            catch (Exception ex) {
+                onException?.Invoke($"{nameof(SOLNOTECListener)} Exception", ex);
+            }
             finally {
                 this._client.Close();
             }
