@@ -185,6 +185,7 @@ namespace SOLNOTEC.Support
 				
 				using (var client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) 
                 {
+					client.EnableBroadcast = this.Broadcast;
 					client.SendTo(data, ep);
                 }
 			}

@@ -120,6 +120,7 @@ namespace SOLNOTEC.Support {
                 // Send uses a fresh unbound socket each time, so replies do not come from the
                 // listening port.
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+                    socket.EnableBroadcast = this._broadcast;
                     socket.SendTo(data, ep);
                 }
             }

@@ -118,6 +118,7 @@ namespace SOLNOTEC.Support
             try
             {
                 var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                socket.EnableBroadcast = _broadcast;
                 var sent = socket.SendTo(data, _sendEP);
                 socket.Dispose();
             }

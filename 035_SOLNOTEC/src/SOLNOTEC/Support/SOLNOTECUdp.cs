@@ -148,6 +148,7 @@ namespace SOLNOTEC.Support
                 // Start.
                 using (Socket x = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                 {
+                    x.EnableBroadcast = this.g2;
                     x.SendTo(data, ep);
                 }
             }
