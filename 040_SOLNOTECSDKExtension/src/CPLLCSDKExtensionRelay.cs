@@ -160,10 +160,10 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("{\"kind\":\"message\",\"name\":\"" + device.Name + "\",\"func\":\"toggleEventClosed\",\"message\":\"Triggering event because toggling is happening multiple times\"}");
 
-            // Triggers the EV.closed entry, not evClosed, so for a non-default instance the name
-            // that is looked up differs from the one that was registered.
+            // Triggers the evClosed entry, so the name that is looked up is the one that was
+            // registered.
             if (toggleEventType != 1)
-                owner.Events[EV.closed].Trigger();
+                owner.Events[evClosed].Trigger();
             toggleEventType = 1;
         }
 
@@ -172,7 +172,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("{\"kind\":\"message\",\"name\":\"" + device.Name + "\",\"func\":\"toggleEventOpened\",\"message\":\"Triggering event because toggling is happening multiple times\"}");
 
             if (toggleEventType != 2)
-                owner.Events[EV.opened].Trigger();
+                owner.Events[evOpened].Trigger();
             toggleEventType = 2;
         }
 
