@@ -73,8 +73,8 @@ namespace SOLNOTEC.SDK.Extension
             owner.Properties[prSliderRange] = new SOLNOTECProperty<DriverEntityValueRange>(owner.Entity, prSliderRange, null, null, null, null, false, true, false);
             ((SOLNOTECProperty<DriverEntityValueRange>)owner.Properties[prSliderRange]).Value = range;
             // The value property names prSliderRange, which is why the range is created and filled
-            // first; it is declared as long, while updateUI casts it to the type for T.
-            owner.Properties[prSliderValue] = new SOLNOTECProperty<long>(owner.Entity, prSliderValue, prSliderRange, null, null, null, false, true, false);
+            // first; it is declared with the type for T, which updateUI casts it to.
+            owner.Properties[prSliderValue] = new SOLNOTECProperty<T>(owner.Entity, prSliderValue, prSliderRange, null, null, null, false, true, false);
             owner.Properties[prSliderVisible] = new SOLNOTECProperty<bool>(owner.Entity, prSliderVisible, null, null, null, null, false, true, false);
             owner.Properties[prSliderLabel] = new SOLNOTECProperty<string>(owner.Entity, prSliderLabel, null, null, null, null, false, true, false);
         }
@@ -131,13 +131,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole.Invoke("{\"func\":\"sliderSetEventExecuted\",\"kind\":\"message\"}");
+                onConsole?.Invoke("{\"func\":\"sliderSetEventExecuted\",\"kind\":\"message\"}");
                 var value = data[sliderType].GetValue<T>();
                 this.value = onFunc(value);
             }
             catch (Exception ex)
             {
-                onException.Invoke("sliderSetEventExecuted", ex);
+                onException?.Invoke("sliderSetEventExecuted", ex);
             }
         }
 
