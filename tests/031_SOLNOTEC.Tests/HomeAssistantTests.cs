@@ -171,6 +171,19 @@ public class HomeAssistantTests : IDisposable
     }
 
     [Fact]
+    public void TheButtonTileRaisesPressedOnlyForAPress()
+    {
+        var host = start();
+        var tile = host.Sub("button.doorbell");
+        tile.Apply();
+        tile.Do("enabled");
+        Assert.DoesNotContain(tile.Events, e => e.StartsWith("cePressed"));
+        tile.Do("buttonPress");
+        Assert.Single(tile.Events, e => e.StartsWith("cePressed"));
+        host.Dispose();
+    }
+
+    [Fact]
     public void FanStepsComeFromPercentageStep()
     {
         var host = start();

@@ -27,6 +27,7 @@ namespace SOLNOTEC.SDK.Device
 
         internal SOLNOTECButtonDevice _device { get; set; }
         internal ICPLLCOwner _owner { get; set; }
+        private bool _pressPending = false;
 
         public CPLLCSDKDeviceButton(ICPLLCOwner owner, SOLNOTECButtonDevice device)
         {
@@ -161,7 +162,8 @@ namespace SOLNOTEC.SDK.Device
                     }
                 }
                 // The base refresh runs even when the entity is not a device, so the panel is
-                // redrawn after every accepted press.
+                // redrawn after every accepted press, and that refresh raises the pressed event.
+                if (state) _pressPending = true;
                 _owner.Base.onUpdate();
             }
             catch (Exception e)
@@ -241,9 +243,12 @@ namespace SOLNOTEC.SDK.Device
                     ((SOLNOTECProperty<bool>)_owner.Properties["cpress"]).Value = _device.hasPress && _owner.Base.showControls;
                 }
                 if (_device.hasEvents == false) return;
-                // Every successful refresh fires the pressed event when it exists, not only a real
-                // press.
-                if (_owner.Events.ContainsKey(cePressed)) _owner.Events[cePressed].Trigger();
+                // The pressed event fires on the first successful refresh after a real press.
+                if (_pressPending && _owner.Events.ContainsKey(cePressed))
+                {
+                    _pressPending = false;
+                    _owner.Events[cePressed].Trigger();
+                }
             }
             catch (Exception e)
             {

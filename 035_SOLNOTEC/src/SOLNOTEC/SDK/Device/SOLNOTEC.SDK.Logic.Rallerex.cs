@@ -28,6 +28,8 @@ namespace SOLNOTEC.SDK.Device
 
         ICPLLCOwner _owner;
 
+        bool _pressPending;
+
         /// <summary>
         /// constructs an instance of the extension
         /// </summary>
@@ -191,6 +193,7 @@ namespace SOLNOTEC.SDK.Device
                     }
                 }
 
+                if (state) _pressPending = true;
                 owner.Base.onUpdate();
             }
             catch (Exception e)
@@ -304,11 +307,13 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<bool>)owner.Properties["UIPressVisible"]).Value = dev.hasPress && owner.Base.showControls;
             }
 
-            // Only the press event fires on update; release is never triggered from here.
-            if (!dev.hasEvents)
+            // Only the press event fires on update, on the first one after a press; release is
+            // never triggered from here.
+            if (!dev.hasEvents || !_pressPending)
             {
                 return;
             }
+            _pressPending = false;
 
             if (owner.Events.ContainsKey("SDKPress"))
             {
