@@ -276,6 +276,17 @@ public class HomeAssistantTests : IDisposable
     }
 
     [Fact]
+    public void SettingTheColourWithoutAnIntensityKeepsTheLevel()
+    {
+        var host = start();
+        var light = host.Sub("light.kitchen");
+        light.Do("lightTunable:setLevels", new Dictionary<string, string> { ["hue"] = (1 / 3.0).ToString("R"), ["saturation"] = "0.5" });
+        Assert.Equal(120, (int)_ha.State("light.kitchen")["attributes"]["hs_color"][0]);
+        Assert.Equal(128, (int)_ha.State("light.kitchen")["attributes"]["brightness"]);
+        host.Dispose();
+    }
+
+    [Fact]
     public void WebsocketDiagnosticsAnswerThroughOnMessageReceived()
     {
         var host = start();

@@ -258,10 +258,10 @@ namespace SOLNOTEC.SDK.Device
                         return;
                     using (((BaseDriverEntity)_owner.Entity).PropertyChangeTracker.StartBatchedUpdate(false))
                     {
-                        // Missing values become 0, so a setLevels call without intensity sends
-                        // level 0 along with any colour or temperature change.
+                        // A missing transition becomes 0; a setLevels call without intensity
+                        // keeps the current level along with any colour or temperature change.
                         _device.TTsdk = transitionTime.GetValueOrDefault();
-                        _device.Isdk = dimLevel.GetValueOrDefault();
+                        _device.Isdk = dimLevel ?? _device.Isdk;
                         // Saturation decides the branch, not hue: a call carrying hue without
                         // saturation falls through to the temperature or intensity path, and a
                         // missing hue with saturation present is sent as 0.
@@ -424,9 +424,10 @@ namespace SOLNOTEC.SDK.Device
                 var action = v["action"].ToString();
                 if (action == "high")
                 {
-                    // Each press replaces the shared timer without disposing the previous one, and
-                    // raise, lower and both temperature ramps all share this one field, so a
-                    // release only stops the most recent ramp.
+                    // Each press disposes the previous timer before replacing it; raise, lower and
+                    // both temperature ramps all share this one field, so only one ramp runs at a
+                    // time and a release stops it.
+                    _timer?.Dispose();
                     _timer = new SOLNOTECTimer(250, true, true);
                     _timer.onTimedout += () =>
                     {
@@ -454,6 +455,7 @@ namespace SOLNOTEC.SDK.Device
                 var actionType = v["action"].ToString();
                 if (actionType == "high")
                 {
+                    _timer?.Dispose();
                     _timer = new SOLNOTECTimer(250, true, true);
                     _timer.onTimedout += () =>
                     {
@@ -584,6 +586,7 @@ namespace SOLNOTEC.SDK.Device
                 var actionType = v["action"].ToString();
                 if (actionType == "high")
                 {
+                    _timer?.Dispose();
                     _timer = new SOLNOTECTimer(250, true, true);
                     _timer.onTimedout += () =>
                     {
@@ -611,6 +614,7 @@ namespace SOLNOTEC.SDK.Device
                 var actionType = v["action"].ToString();
                 if (actionType == "high")
                 {
+                    _timer?.Dispose();
                     _timer = new SOLNOTECTimer(250, true, true);
                     _timer.onTimedout += () =>
                     {
