@@ -165,6 +165,7 @@ namespace SOLNOTEC.SDK.Extension
         public void initializeUI()
         {
             onConsole?.Invoke("CPLLCSDKExtensionSwitch initializeUI " + _switchType);
+            if (!_needsSwitch) return;
 
             (_owner.Properties[prVisibleToggle] as SOLNOTECProperty<bool>).Value = _needsSwitch;
             (_owner.Properties[prLabelToggle] as SOLNOTECProperty<string>).Value = _switchType??"";

@@ -65,8 +65,7 @@ namespace SOLNOTEC.SDK.Extension
         public void establishSwitchProperties()
         {
             onConsole?.Invoke("CPLLCSDKExtensionSwitch :: establishSwitchProperties()");
-            // Without a switch no properties are added, so initializeUI, which reads
-            // prVisibleToggle and prLabelToggle, needs needsSwitch to be true.
+            // Without a switch no properties are added, and initializeUI then reads none.
             if (!needsSwitch) return;
 
             owner.Properties[prIconToggle] = new SOLNOTECProperty<string>(owner, prIconToggle);
@@ -130,6 +129,7 @@ namespace SOLNOTEC.SDK.Extension
         public void initializeUI()
         {
             onConsole?.Invoke("CPLLCSDKExtensionSwitch :: initializeUI() | switchType = " + switchType);
+            if (!needsSwitch) return;
             ((SOLNOTECProperty<bool>)owner.Properties[prVisibleToggle]).Value = needsSwitch;
             ((SOLNOTECProperty<string>)owner.Properties[prLabelToggle]).Value = switchType ?? string.Empty;
         }

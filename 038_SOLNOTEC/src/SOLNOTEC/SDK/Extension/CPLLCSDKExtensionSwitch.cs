@@ -120,8 +120,7 @@ namespace SOLNOTEC.SDK.Extension
         public void establishSwitchProperties()
         {
             onConsole?.Invoke("CPLLCSDKExtensionSwitch establishSwitchProperties");
-            // Without needsSwitch nothing is registered, yet initializeUI still writes these
-            // properties, so it must not be called in that case.
+            // Without needsSwitch nothing is registered, and initializeUI then writes nothing.
             if (!_needsSwitch) return;
             _owner.Properties[prIconToggle] = new SOLNOTECProperty<string>(_owner.Entity, prIconToggle);
             _owner.Properties[prLabelToggle] = new SOLNOTECProperty<string>(_owner.Entity, prLabelToggle);
@@ -212,6 +211,7 @@ namespace SOLNOTEC.SDK.Extension
         public void initializeUI()
         {
             onConsole?.Invoke("CPLLCSDKExtensionSwitch initializeUI " + _switchType);
+            if (!_needsSwitch) return;
             ((SOLNOTECProperty<bool>)_owner.Properties[prVisibleToggle]).Value = _needsSwitch;
             ((SOLNOTECProperty<string>)_owner.Properties[prLabelToggle]).Value = _switchType ?? "";
         }
