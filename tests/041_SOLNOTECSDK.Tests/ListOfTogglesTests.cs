@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using SOLNOTEC.License;
@@ -82,6 +83,16 @@ public class ListOfTogglesTests
         var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "rl100A", "true" }, { "rl100F", "true" } });
         host.Do("fb105on");
         Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:04:5")));
+    }
+
+    [Fact]
+    public void RestartedAutoOffStillCountsDownOnceASecond()
+    {
+        var host = start();
+        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
+        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
+        Thread.Sleep(3500);
+        Assert.Matches("^Off in 00:00:5[5-9]$", host.Prop("tg100S"));
     }
 
     [Fact]

@@ -133,8 +133,8 @@ namespace SOLNOTEC.SDK.Extension
                 _button.updateUI(true, false);
             }
 
-            // Ticks every second; a previous timer is not disposed here, so cancel before
-            // restarting.
+            // Ticks every second; a previous timer is disposed before the new one starts.
+            _autoTimer?.Dispose();
             _autoTimer = new Support.SOLNOTECTimer(handleUITimer, 1.0, true, false);
             isRunning = true;
             onTimerStarted?.Invoke();
