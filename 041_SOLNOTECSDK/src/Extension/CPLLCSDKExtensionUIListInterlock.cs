@@ -141,16 +141,20 @@ public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIBase
 		{
 			// The previous mode's Inactive event fires before the new mode's Active event, so
 			// listeners see the old state end before the new one begins.
-			var lastIndex = Buttons.Find(x => x.Value.text == lastMode).Value.index;
-			var s = getInactive(lastIndex);
-		    _owner.Events[s].Trigger();
+			var lastButton = Buttons.Find(x => x.Value.text == lastMode);
+			if (lastButton != null)
+			{
+				var s = getInactive(lastButton.Value.index);
+				if (_owner.Events.ContainsKey(s)) _owner.Events[s].Trigger();
+			}
 		}
 		lastMode = currentMode;
-		// This lookup assumes the selected text matches a configured mode. A value from the select
-		// action that matches none would make Find return null here.
-		var cI = Buttons.Find(x => x.Value.text == currentMode).Value.index;
-		var a = getActive(cI);
-		_owner.Events[a].Trigger();
+		// A selected text that matches no configured mode, or a mode without an Active event,
+		// raises no Active event.
+		var cB = Buttons.Find(x => x.Value.text == currentMode);
+		if (cB == null) return;
+		var a = getActive(cB.Value.index);
+		if (_owner.Events.ContainsKey(a)) _owner.Events[a].Trigger();
 	}
 	#region Base Overrides
 	public override void establishProperties()
