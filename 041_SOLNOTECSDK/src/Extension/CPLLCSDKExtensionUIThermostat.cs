@@ -172,7 +172,9 @@ namespace SOLNOTEC.SDK.Extension {
             _setPointMode = _owner.nd.getString(this.ioThermoSaveMode);
             // Replays the mode so the enabled flags and mode icon match what was stored. This also
             // writes the mode back to configuration.
-            this.setMode(_setPointMode);
+            if (_needsThermo) {
+                this.setMode(_setPointMode);
+            }
         }
 
         //--------------------------------------------------------------------------

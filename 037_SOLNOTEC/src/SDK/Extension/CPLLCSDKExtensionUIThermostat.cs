@@ -231,8 +231,10 @@ namespace SOLNOTEC.SDK.Extension
             // to storage and refreshes the mode icons.
             API_SetMode(API_GetOwner().Attributes.getString(ioThermoSaveMode));
 
-            // setMode lowercases its argument, so a null saved mode throws here.
-            setMode(API_GetMode());
+            // setMode lowercases its argument, so a null saved mode throws here. Its mode flags
+            // and icon exist only when the panel is needed.
+            if (API_GetIsNeeded ())
+                setMode(API_GetMode());
         }
 
         public void establishProperties (T min, T max, T step)
