@@ -126,6 +126,9 @@ namespace SOLNOTEC.SDK
                     DriverEntityValueRange rtn = (DriverEntityValueRange)Convert.ChangeType(_value, typeof(DriverEntityValueRange));
                     v = new DriverEntityValue(rtn);
                     break;
+                case PropertyTypes.DriverEntityValueRelativeRange:
+                    v = new DriverEntityValue((DriverEntityValueRelativeRange)(object)_value);
+                    break;
                 case PropertyTypes.List:
                     v = new DriverEntityValue((IEnumerable<DriverEntityAvailableValue>)(object)_value);
                     break;

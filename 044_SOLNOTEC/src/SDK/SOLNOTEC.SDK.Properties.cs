@@ -193,6 +193,8 @@ namespace SOLNOTEC.SDK
                     var v_range = (DriverEntityValueRange)Convert.ChangeType(Tvalue, typeof(DriverEntityValueRange));
                     data = new DriverEntityValue(v_range);
                     break;
+                case PropertyTypes.DriverEntityValueRelativeRange:
+                    data = new DriverEntityValue((DriverEntityValueRelativeRange)(object)Tvalue); break;
                 case PropertyTypes.List:
                     data = new DriverEntityValue((IEnumerable<DriverEntityAvailableValue>)(Object)Tvalue); break;
             }

@@ -272,6 +272,9 @@ namespace SOLNOTEC.SDK
 						driverEntityValue = new DriverEntityValue(range);
 					}
 					break;
+				case PropertyTypes.DriverEntityValueRelativeRange:
+					driverEntityValue = new DriverEntityValue((DriverEntityValueRelativeRange)(object)_getValue());
+					break;
 				case PropertyTypes.List:
 					// The double cast through object lets a generic T be treated as the list type
 					// without a compile-time constraint.

@@ -214,6 +214,9 @@ namespace SOLNOTEC.SDK
                             value = new DriverEntityValue(range);
                             break;
                         }
+                    case PropertyTypes.DriverEntityValueRelativeRange:
+                        value = new DriverEntityValue((DriverEntityValueRelativeRange)(object)_value);
+                        break;
                     case PropertyTypes.List:
                     // The double cast through object is needed because T is not known to be a list
                     // at compile time.
