@@ -47,6 +47,25 @@ public class ModesTests
     }
 
     [Fact]
+    public void ModeWithoutIndexDoesNotStopLaterSelections()
+    {
+        var host = start(new Dictionary<string, string>(twoModes) { ["SOLNOTEC_SDK_Mode1_Index"] = "" });
+        host.Do("SelectMode1");
+        host.Do("SelectMode2");
+        Assert.Equal("Dinner", host.Prop("SOLNOTEC_SDK_Modes"));
+    }
+
+    [Fact]
+    public void ClearedModeLosesItsCommands()
+    {
+        var host = start();
+        host.Set("SOLNOTEC_SDK_Mode2_Name", "");
+        host.Apply();
+        Assert.Null(host.Entity.GetCommand("SelectMode2"));
+        Assert.Null(host.Entity.GetCommand("2"));
+    }
+
+    [Fact]
     public void TileCommandSelectsTheMode()
     {
         var host = start();

@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Extension
                     // Find returns null when no mode has this number, and the next line then
                     // throws into the catch below.
                     ModeItem item1 = Modes.Find((_) => { return _.Number == Selected; });
-                    Events[$"onMode{item1.Number}"].Trigger();
+                    if (Events.ContainsKey($"onMode{item1.Number}")) Events[$"onMode{item1.Number}"].Trigger();
                 }
 
                 // The value is saved before the events and properties change, so a failure further
@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.Extension
                 ModeItem item2 = Modes.Find((_) => { return _.Number == Selected; });
                 // The off event of the previous mode fires first and the on event of the new one
                 // after it.
-                Events[$"onModeOn{item2.Number}"].Trigger();
+                if (Events.ContainsKey($"onModeOn{item2.Number}")) Events[$"onModeOn{item2.Number}"].Trigger();
 
                 SelectedName = item2.Name;
                 SelectedIndex = item2.Index;
@@ -156,8 +156,8 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// Builds one select action and one UI action for each enabled mode, removing an earlier
-        /// select action first so that reapplying does not duplicate it.
+        /// Builds one select action and one UI action for each enabled mode, removing earlier
+        /// actions of every mode first so that reapplying does not duplicate or keep them.
         /// </summary>
         private void doActions()
         {
@@ -167,9 +167,10 @@ namespace SOLNOTEC.SDK.Extension
 
             IEnumerable<ModeItem> items = Modes.Where((_) => { return _.IsEnabled; });
 
-            foreach (ModeItem item in items)
+            foreach (ModeItem item in Modes)
             {
                 if (Actions.ContainsKey($"SelectMode{item.Number}")) Actions[$"SelectMode{item.Number}"].Remove();
+                if (Actions.ContainsKey($"{item.Number}")) Actions[$"{item.Number}"].Remove();
                 if (item.IsEnabled)
                 {
                     // A null index becomes an empty string so the action still gets a label.
@@ -181,8 +182,7 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// A mode without an index gets no events, so selecting it throws when its event lookup
-        /// fails.
+        /// A mode without an index gets no events, so selecting it fires no events.
         /// </summary>
         private void doEvents()
         {
