@@ -84,8 +84,19 @@ namespace SOLNOTEC.Support
                     var bytes = _udpClient.Receive(ref source);
                     String returnData = Encoding.ASCII.GetString(bytes);
                     onConsole?.Invoke($"Received |{returnData}| from |{source}|");
-                    onMessageReceived?.Invoke(returnData);
+                    try
+                    {
+                        onMessageReceived?.Invoke(returnData);
+                    }
+                    catch (Exception e)
+                    {
+                        onException?.Invoke($"", e);
+                    }
                 }
+            }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                onException?.Invoke($"", e);
             }
             finally
             {
