@@ -134,7 +134,7 @@ namespace SOLNOTEC.Support
         {
             onConsole?.Invoke($"send data |{data.Length}|");
             // A fresh socket is used for each send, so the source port is not the bound port.
-            try { using (Socket _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) _socket.SendTo(data, ep); }
+            try { using (Socket _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) { _socket.EnableBroadcast = _broadcast; _socket.SendTo(data, ep); } }
             catch (Exception e) { onException?.Invoke($"sendbytes_with_ep", e); }
         }
 
