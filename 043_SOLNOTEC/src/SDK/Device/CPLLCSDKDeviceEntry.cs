@@ -210,9 +210,9 @@ namespace SOLNOTEC.SDK.Device
             // The pin parameter passes PROPERTY_retryCount as its second argument, so this
             // property must already exist from establishProperties.
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, false, null, null);
-            // The schedule parameter is typed as a schedule but passes the method class as its
+            // The schedule parameter is typed as a schedule and passes the schedule class as its
             // type name.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_addUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
+            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_addUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_addUser_parameter_enabled, null, null, null, true, false, null, null);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult>(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].Create(false, false);
@@ -229,11 +229,10 @@ namespace SOLNOTEC.SDK.Device
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_id, null, null, null, false, false, null, null);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_name, null, null, null, true, true, null, null);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, true, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_updateUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
+            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_updateUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_updateUser_parameter_enabled, null, null, null, true, true, null, null);
-            // The return is added to ACTION_removeUser, not updateUser, so updateUser is created
-            // without a return and removeUser gets a second return.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
+            // The update-user action returns an error-code enum value.
+            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].Create(false, false);
             this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedUpdateUser);
         }
@@ -283,10 +282,11 @@ namespace SOLNOTEC.SDK.Device
         {
             
             // Any failure before line 263 skips setting the return value, so the caller gets no
-            // add-user result.
+            // add-user result (the one of an earlier call is cleared first).
             try
             {
                 onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedAddUser);
+                this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = null;
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug1);
                 string str;
                 string _name = SOLNOTECAction.getString(parameters, SOLNOTECDefinitions.ACTION_addUser_parameter_name);
@@ -358,10 +358,10 @@ namespace SOLNOTEC.SDK.Device
         /// <param name="parameters">Action parameters</param>
         private void handleActionExecutedUpdateUser(string id, IDictionary<string, DriverEntityValue> parameters)
         {
-            // Sets removeUser's return value rather than updateUser's, and no user data is
+            // Sets updateUser's return value, and no user data is
             // changed.
             onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedUpdateUser);
-            _ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
+            _ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
         }
         #endregion
     }
