@@ -49,7 +49,6 @@ namespace SOLNOTEC.SDK.Extension
             get { return value; }
             set
             {
-                this.value = value;
                 establish(value);
             }
         }

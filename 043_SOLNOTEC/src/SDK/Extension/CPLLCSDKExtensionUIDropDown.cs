@@ -61,7 +61,7 @@ namespace SOLNOTEC.SDK.Extension
         public String Value 
         {
             get { return _Value; }
-            set { _Value = value; onValueChanged(value); }
+            set { onValueChanged(value); }
         }
 
         public int totalIDs
