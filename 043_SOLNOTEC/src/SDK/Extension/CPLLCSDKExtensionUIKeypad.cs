@@ -57,8 +57,8 @@ namespace SOLNOTEC.SDK.Extension
             // equals caCommand, re-running this step replaces the earlier registration.
             SOLNOTECAction.Remove(owner, caUiCommand);
             owner.Actions["keypadInput"] = new SOLNOTECAction(owner, caCommand, caCommand);
-            // The digit parameter is declared as string[], but OnKeypadPress reads it as a long.
-            owner.Actions["keypadInput"].AddParameter<string[]>("digit");
+            // The digit parameter is declared as long, matching how OnKeypadPress reads it.
+            owner.Actions["keypadInput"].AddParameter<long>("digit");
             owner.Actions["keypadInput"].Create();
             owner.Actions["keypadInput"].onExecuted += OnKeypadPress;
         }
