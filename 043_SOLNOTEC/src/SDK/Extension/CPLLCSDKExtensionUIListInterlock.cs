@@ -249,20 +249,34 @@ namespace SOLNOTEC.SDK.Extension
             if (!string.IsNullOrEmpty(lastMode))
             {
                 // Find returns null if the last text no longer matches any button, for example
-                // after the texts were changed, and then .Value throws.
-                string lastTag = GetInactiveEventTag(Buttons.Find(x => x.Value.text == lastMode).Value.index);
-                // The indexer throws if the tag was never created, which happens when the button
-                // was inactive or hasInactive was false.
-                buiOwner.Events[lastTag].Trigger();
+                // after the texts were changed, and then nothing is reset.
+                CPLLCSDKExtensionUIButton lastButton = Buttons.Find(x => x.Value.text == lastMode);
+                if (lastButton != null)
+                {
+                    string lastTag = GetInactiveEventTag(lastButton.Value.index);
+                    // The tag is never created when the button was inactive or hasInactive was
+                    // false.
+                    if (buiOwner.Events.ContainsKey(lastTag))
+                    {
+                        buiOwner.Events[lastTag].Trigger();
+                    }
+                }
             }
 
             // save last mode
             lastMode = currentMode;
 
             // execute script
-            string tag = GetEventTag(Buttons.Find(x => x.Value.text == currentMode).Value.index);
-            // Same rule: the press event exists only for active buttons created with hasActive.
-            buiOwner.Events[tag].Trigger();
+            CPLLCSDKExtensionUIButton currentButton = Buttons.Find(x => x.Value.text == currentMode);
+            if (currentButton != null)
+            {
+                string tag = GetEventTag(currentButton.Value.index);
+                // Same rule: the press event exists only for active buttons created with hasActive.
+                if (buiOwner.Events.ContainsKey(tag))
+                {
+                    buiOwner.Events[tag].Trigger();
+                }
+            }
         }
 
         public override void establishProperties()
