@@ -229,7 +229,8 @@ namespace SOLNOTEC.SDK.Extension
         #region Actions
 
         /// <summary>
-        /// The change action and the reload action share one id string, e.g. "07" for id 7.
+        /// The change action uses the padded id string, e.g. "07" for id 7; the reload action adds
+        /// a suffix, e.g. "07Reload", so the two never collide.
         /// </summary>
         private string actionUIChangeID
         {
@@ -243,7 +244,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             get
             {
-                return string.Format("{0:00}", id);
+                return string.Format("{0:00}Reload", id);
             }
         }
 
