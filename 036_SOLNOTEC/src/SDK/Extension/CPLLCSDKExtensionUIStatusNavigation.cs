@@ -27,8 +27,8 @@ namespace SOLNOTEC.SDK.Extension
             _type = _device.coverType;
             Value = button;
             _id = id;
-            // Setting and event keys use the "sn" prefix, for example "sn007". The ceEvent name
-            // below uses "sb", so the event's own name differs from its key in Events.
+            // Setting and event keys use the "sn" prefix, for example "sn007", as does the ceEvent
+            // name below, so the event's own name is its key in Events.
             Value.id = string.Format("sn{0:000}", id);
         }
 
@@ -98,7 +98,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public Action onButtonPressed;
 
-        private string ceEvent() { return string.Format("sb{0:000}", _id); }
+        private string ceEvent() { return string.Format("sn{0:000}", _id); }
 
         public void establishEvents(bool usePress = true, bool useEvents = true, bool triggerEvent = true)
         {

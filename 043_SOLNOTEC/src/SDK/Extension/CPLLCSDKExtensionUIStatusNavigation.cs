@@ -206,7 +206,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             get
             {
-                return string.Format("{0:00}", id);
+                return string.Format("N{0:00}", id);
             }
         }
 
@@ -218,8 +218,8 @@ namespace SOLNOTEC.SDK.Extension
             this.useEvents = useEvents;
             this.triggerEvents = triggerEvent;
 
-            // The event is removed and re-created under the padded id ("07") but stored in Events
-            // under Value.id ("N07"). No path in this class ever triggers it.
+            // The event is removed and re-created under the prefixed id ("N07"), the same key it is
+            // stored under in Events. No path in this class ever triggers it.
             SOLNOTECEvent.Remove(owner, eventExecutedID);
 
             if (this.useEvents)
