@@ -191,7 +191,7 @@ namespace SOLNOTEC.SDK.Extension
                 CPLLCSDKUIX.uititle(prText) +
                 (hasLines > 0 ? CPLLCSDKUIX.uiLine1Label(prLine1) : string.Empty) +
                 (hasLines > 1 ? CPLLCSDKUIX.uiLine2Label(prLine2) : string.Empty) +
-                (hasLines > 2 ? CPLLCSDKUIX.uiLine2Label(prLine3) : string.Empty) +
+                (hasLines > 2 ? CPLLCSDKUIX.uiLine3Labe(prLine3) : string.Empty) +
                 (establishVisible() ? CPLLCSDKUIX.uiVisible(prVisible) : string.Empty) +
                 (establishStatus() ? CPLLCSDKUIX.uiEnabled(prEnable) : string.Empty) +
                 CPLLCSDKUIX.uiEndofLine(true);
