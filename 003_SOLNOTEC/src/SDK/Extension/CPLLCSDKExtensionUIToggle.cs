@@ -64,8 +64,8 @@ namespace SOLNOTEC.SDK.Extension
             idStart = id;
             uiList = isList;
 
-            // The navigation target is formatted from name as it stands when the constructor runs,
-            // so renaming later does not change it.
+            // The navigation target is formatted from name as it stands when the constructor runs;
+            // the Name setter formats it again from the name given.
             this._CPLLCSDKUIXButtonY = new CPLLCSDKUIXButton
             {
                 active = false
@@ -175,6 +175,7 @@ namespace SOLNOTEC.SDK.Extension
             set
             {
                 this.name = value;
+                this.Button.Value.navigation = String.Format("{0}Page", value);
 
                 // Set name
                 this._CPLLCSDKExtensionUIRelay.Name = value;

@@ -42,8 +42,8 @@ namespace SOLNOTEC.SDK.Extension
             // isList.
             isProp = isList;
 
-            // The navigation key is built from Name while the object is still being constructed,
-            // before the Name setter has run on this instance.
+            // The navigation key is built from Name while the object is still being constructed;
+            // the Name setter rebuilds it from the name given, so each toggle gets its own key.
             _nav = new CPLLCSDKUIXButton
             {
                 active = false,
@@ -102,6 +102,7 @@ namespace SOLNOTEC.SDK.Extension
             set
             {
                 nameExtension = value;
+                Button.Value.navigation = string.Format("aToggle{0}", value);
                 _relay.Name = value;
                 _autoClose.Name = value;
                 _feedback.Name = value;
