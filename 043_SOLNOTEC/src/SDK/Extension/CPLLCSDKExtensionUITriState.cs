@@ -33,8 +33,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             Device = device;
-            // The moving flag starts from the device cover type and is not changed anywhere in
-            // this class.
+            // The moving flag starts from the device cover type and then follows the trigger's
+            // transitions.
             _isMoving = Device.coverType;
 
             _open = open;
@@ -298,6 +298,7 @@ namespace SOLNOTEC.SDK.Extension
         private void _lOCS_onTransitionStarted()
         {
             onConsole?.Invoke("CPLLCSDKExtensionUITriState[" + _uiPage + "]\t" + "_lTri_onTransitionStarted");
+            _isMoving = true;
 
             // Auto-close is disabled while a transition is in progress.
             _autoClose.updateUI(Device.hasAuto, false);
@@ -306,11 +307,13 @@ namespace SOLNOTEC.SDK.Extension
         private void _lOCS_onTransitionStopped()
         {
             onConsole?.Invoke(string.Format("{0}{1}\t{2}: _lTri_onTransitionStopped\t_pressed: {3}\tvalue: {4}", CPLLCSDKUIParam.TAB, "CPLLCSDKExtensionUITriState", _uiPage, _pressed, _trigger.Value));
+            _isMoving = false;
         }
 
         private void _lOCS_onTransitionStoppedOpening()
         {
             onConsole?.Invoke(string.Format("{0}{1}\t{2}: _lTri_onTransitionStoppedOpening\t_trigMove: {3}", CPLLCSDKUIParam.TAB, "CPLLCSDKExtensionUITriState", _uiPage, _pressed));
+            _isMoving = false;
             // The countdown restarts after an opening stops only when that opening came from the
             // auto-close button, where _pressed is 2.
             if (_pressed == 2)
@@ -322,6 +325,7 @@ namespace SOLNOTEC.SDK.Extension
         private void _lOCS_onTransitionStoppedClosing()
         {
             onConsole?.Invoke(string.Format("{0}{1}\t{2}: _lTri_onTransitionStoppedClosing\t_trigMove: {3}", CPLLCSDKUIParam.TAB, "CPLLCSDKExtensionUITriState", _uiPage, _pressed));
+            _isMoving = false;
         }
 
         private void _autoClose_onButtonPressed()
