@@ -126,12 +126,12 @@ namespace SOLNOTEC.SDK
 						{
 							if(isTesting)
 								CrestronConsole.PrintLine($"&&&000&&&& {typeof(T).Name}" );
-							// Each element is cast to T itself, so for a List<X> the casts target
-							// List<X> rather than X.
-							IEnumerable<T> o = convertToIEnumerable(value);
+							// T here is the collection type itself, so the elements are taken as they
+							// are rather than cast back to T.
+							IEnumerable<object> o = value is IEnumerable items ? items.Cast<object>() : Enumerable.Repeat<object>(value, 1);
 							if(isTesting)
 								CrestronConsole.PrintLine($"&&&001&&&& {o}" );
-							dev = owner.Base.getDriverEntityObjects<T>(o );
+							dev = owner.Base.getDriverEntityObjects<object>(o );
 						}
 						if(isTesting)
 							CrestronConsole.PrintLine($"&&&002&&&&" );

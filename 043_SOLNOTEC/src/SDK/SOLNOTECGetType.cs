@@ -107,7 +107,7 @@ namespace SOLNOTEC.SDK
             DriverEntityValue driverEntityValue = default(DriverEntityValue);
             try
             {
-                IEnumerable<T> driverEntityValues = null;
+                IEnumerable<object> driverEntityValues = null;
                 switch (pt)
                 {
                     case PropertyTypes.String:
@@ -168,9 +168,9 @@ namespace SOLNOTEC.SDK
                                 CrestronConsole.PrintLine($"[DriverEntityValue] Converting value to IEnumerable, Type: {typeof(T).Name}");
                             }
 
-                            // T here is the collection type itself, so each element is cast back
-                            // to T.
-                            driverEntityValues = convertToIEnumerable(value);
+                            // T here is the collection type itself, so the elements are taken as they
+                            // are rather than cast back to T.
+                            driverEntityValues = value is IEnumerable items ? items.Cast<object>() : Enumerable.Repeat<object>(value, 1);
 
                             if (isTesting)
                             {
