@@ -52,10 +52,10 @@ namespace SOLNOTEC.SDK
                 _Type(SOLNOTECGetType.getPropertyType<T>());
                 onConsole?.Invoke($"SOLNOTECProperty {name} Type: {_Type()}");
 
-                var driverEntityValueType = DriverEntityValueType.Object;
-                var itemDriverEntityValueType = DriverEntityValueType.List;
+                var driverEntityValueType = DriverEntityValueType.List;
+                var itemDriverEntityValueType = DriverEntityValueType.Object;
 
-                // Every list property is declared as an Object holding List items of itemTypeRef,
+                // Every list property is declared as a List holding Object items of itemTypeRef,
                 // whatever T maps to.
                 var typeDef = new DriverEntityTypeDefinition(driverEntityValueType, itemDriverEntityValueType, itemTypeRef, null, null, null, null);
                 var propertyDefinition = new DriverEntityPropertyDefinition(new DriverEntityLocalizedString(), null, typeDef, null, null, null, null);
