@@ -558,7 +558,7 @@ namespace SOLNOTEC.Support
             {
                 try
                 {
-                    var underlyingRequest = new HttpRequestMessage(new HttpMethod("put"), url);
+                    var underlyingRequest = new HttpRequestMessage(new HttpMethod("PUT"), url);
                     // After a failed send the content may be disposed or consumed by the previous
                     // request, so a retry can fail again on reuse.
                     underlyingRequest.Content = content;
@@ -614,7 +614,7 @@ namespace SOLNOTEC.Support
                     StringContent jsonContent = new StringContent(serializedBody, Encoding.UTF8, ApplicationTypes.JSON);
                     onConsole?.Invoke("Submitted JSON ==> " + serializedBody + ", Length:= ");
 
-                    var underlyingRequest = new HttpRequestMessage(new HttpMethod("patch"), url);
+                    var underlyingRequest = new HttpRequestMessage(new HttpMethod("PATCH"), url);
 
                     underlyingRequest.Content = jsonContent;
 
@@ -642,7 +642,7 @@ namespace SOLNOTEC.Support
                     content.Dispose();
                     again = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     again = this.onTriggeredException("Inside patchJSON...", e, retry--);
                 }
@@ -682,7 +682,7 @@ namespace SOLNOTEC.Support
                     content.Dispose();
                     again = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     again = this.onTriggeredException("Inside postNoResponse...", e, retry--);
                 }
@@ -724,7 +724,7 @@ namespace SOLNOTEC.Support
                     fromContent.Dispose();
                     again = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     again = this.onTriggeredException("Inside postNoResponse...", e, retry--);
                 }
@@ -789,7 +789,7 @@ namespace SOLNOTEC.Support
                     content.Dispose();
                     again = false;
                 }
-                catch (AggregateException e)
+                catch (Exception e)
                 {
                     again = this.onTriggeredException("Inside postJSON...", e, retry--);
                 }
