@@ -42,7 +42,7 @@ namespace SOLNOTEC.Support
                 // through onException when Start is called.
                 _udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
 
-                _listenThread = new Thread(Listen);
+                _listenThread = new Thread(Listen) { IsBackground = true };
                 _listenThread.Start();
 
             }

@@ -75,6 +75,7 @@ namespace SOLNOTEC.Support
                 this.listener.Client.Bind(new IPEndPoint(IPAddress.Any, this.port));
 
                 this.connection = new Thread(new System.Threading.ThreadStart(this.Listen));
+                this.connection.IsBackground = true;
                 this.connection.Start();
             }
             catch( Exception e ) 
@@ -112,6 +113,10 @@ namespace SOLNOTEC.Support
                     // the socket is closed.
                     this.onMessageReceived?.Invoke(message);
                 }
+            }
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                this.onException?.Invoke("Inside Listen...", e);
             }
             finally
             {

@@ -43,7 +43,7 @@ namespace SOLNOTEC.Support
                 // onException and no thread starts.
                 this.udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, this.port));
 
-                this.thread = new Thread(new ThreadStart(listener));
+                this.thread = new Thread(new ThreadStart(listener)) { IsBackground = true };
                 this.thread.Start();
             }
             catch (Exception e)

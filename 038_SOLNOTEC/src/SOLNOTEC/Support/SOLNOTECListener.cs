@@ -40,7 +40,7 @@ namespace SOLNOTEC.Support
                 // fails, no thread is started.
                 _server.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
 
-                _thread = new Thread(Listen);
+                _thread = new Thread(Listen) { IsBackground = true };
                 _thread.Start();
 
             }

@@ -53,7 +53,7 @@ namespace SOLNOTEC.Support
                 // Binding fails if another process holds the port exclusively, and then no thread
                 // starts.
                 _udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
-                _receiveThread = new Thread(new ThreadStart(ReceiveMessages));
+                _receiveThread = new Thread(new ThreadStart(ReceiveMessages)) { IsBackground = true };
                 _receiveThread.Start();
             }
             catch (Exception e)
