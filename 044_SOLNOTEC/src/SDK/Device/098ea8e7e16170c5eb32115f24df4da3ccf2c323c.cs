@@ -210,6 +210,7 @@ namespace SOLNOTEC.SDK.Device
 							// Opening cancels auto-close, so an open request cannot be followed by
 							// an automatic close from an earlier countdown.
 							autoTimer?.Dispose();
+							owner.cancelAutoTimer();
 						}
 						else
 						{
@@ -599,7 +600,7 @@ namespace SOLNOTEC.SDK.Device
 				// including any auto-close cancellation.
 				if ((!owner.isEnabled) || (!owner.isLicensed)) { return; }
 
-				if (device.isDevice)
+				if ((device.isDevice) && (!feedback))
 				{
 					onConsole?.Invoke(string.Format("{0:s} {1:s} prompting device to state {2:b}", "CPLLCSDKDeviceTriState", device.Name, device.isOn));
 					if (state)
@@ -839,12 +840,12 @@ namespace SOLNOTEC.SDK.Device
 				string _image = string.Empty;
 				string _caption = string.Empty;
 
-				// While moving, the motion image is shown, and the caption is chosen from isOn:
-				// opening when false, closing when true.
+				// While moving, the motion image is shown, and the caption follows the direction
+				// of travel. In feedback-only mode isOn still holds the state being left.
 				if (device.isMoving)
 				{
 					_image = SOLNOTECConstants.titleMove;
-					_caption = !device.isOn ? device.uiOpening : device.uiClosing;
+					_caption = (device.useOnlyFeedback ? device.isOn : !device.isOn) ? device.uiOpening : device.uiClosing;
 				}
 				else
 				{
