@@ -335,8 +335,9 @@ namespace SOLNOTEC.SDK.Device
 
 			if (command == "Start")
 			{
-				// A Start replaces the field without disposing any timer already held there, so
-				// only the newest timer can be stopped by a later Stop.
+				// A Start disposes any timer already held in the field before replacing it, so
+				// only one ramp runs at a time and a later Stop ends it.
+				this.timer?.Dispose();
 				this.timer = new SOLNOTECTimer(250, true, true);
 				this.timer.onTimedout += lightStart;
 			}
@@ -366,6 +367,7 @@ namespace SOLNOTEC.SDK.Device
 
 			if (command == "Start")
 			{
+				this.timer?.Dispose();
 				this.timer = new SOLNOTECTimer(250, true, true);
 				this.timer.onTimedout += lightStop;
 			}
@@ -522,6 +524,7 @@ namespace SOLNOTEC.SDK.Device
 
 			if (command == "Start")
 			{
+				this.timer?.Dispose();
 				this.timer = new SOLNOTECTimer(250, true, true);
 				this.timer.onTimedout += OldTemperatureUpLoop;
 			}
@@ -552,6 +555,7 @@ namespace SOLNOTEC.SDK.Device
 
 			if (command == "Start")
 			{
+				this.timer?.Dispose();
 				this.timer = new SOLNOTECTimer(250, true, true);
 				this.timer.onTimedout += OldTemperatureDownLoop;
 			}
@@ -665,9 +669,9 @@ namespace SOLNOTEC.SDK.Device
 				using (anchor.Entity.PropertyChangeTracker.StartBatchedUpdate(false)) // Notice the false argument.  
 				{
 					// Transition time and intensity are written before any branch, so every path
-					// below sends them with its own device call.
+					// below sends them with its own device call; a missing intensity keeps the level.
 					this.device.TTsdk = TransitionTime ?? 0;
-					this.device.Isdk = finalIntensity ?? 0;
+					this.device.Isdk = finalIntensity ?? this.device.Isdk;
 
 					// A non-null "Delay Duration" selects the colour branch, a non-null "Final
 					// Temperature" the white branch, and otherwise only intensity is sent. The
