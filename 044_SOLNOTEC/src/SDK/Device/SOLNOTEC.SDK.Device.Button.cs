@@ -41,6 +41,7 @@ namespace SOLNOTEC.SDK.Device
         #region Properties
         SOLNOTECButtonDevice Base { get; set; }
         ICPLLCOwner Parent { get; set; }
+        Boolean pressPending;
         #endregion
 
         #region Methods
@@ -157,10 +158,11 @@ namespace SOLNOTEC.SDK.Device
             
             if (Base.hasPress)
             {
-                // A pulse is sent as a press only, and no release follows.
+                // A pulse is sent as a press followed by a release.
                 SOLNOTECAction.SQ(Parent.Entity, Parent.Actions, "PulseControl", Base.coverType + "-PulseControl").onExecuted += delegate (String s, IDictionary<string, DriverEntityValue> d)
                 {
                     setDevice(true);
+                    setDevice(false);
                 };
             }
 
@@ -217,7 +219,8 @@ namespace SOLNOTEC.SDK.Device
                             Base.setRelease();
                     }
                 }
-                // The owner refresh runs even when isDevice is false.
+                // The owner refresh runs even when isDevice is false, and raises the press event.
+                if (newValue) pressPending = true;
                 Parent.Base.onUpdate();
             }
             catch (Exception ex)
@@ -318,8 +321,10 @@ namespace SOLNOTEC.SDK.Device
 
                     ((SOLNOTECProperty<Boolean>)Parent.Properties["ShowControls"]).Value = (Base.hasPress && Parent.Base.showControls);
                 }
-                // The press event fires on every successful refresh, not only on an actual press.
+                // The press event fires on a successful refresh that follows an actual press.
                 if (!Base.hasEvents) return;
+                if (!pressPending) return;
+                pressPending = false;
                 if (Parent.Events.ContainsKey("press"))
                 {
                     Parent.Events["press"].Trigger();
