@@ -498,6 +498,8 @@ namespace SOLNOTEC.SDK.Extension {
             if (!_hasPolling) { return; }
 
             // The polling timer runs every _pollingSeconds and calls the device's pollingUpdate.
+            // Every apply starts polling again, so the previous timer is disposed first.
+            _polling?.Dispose();
             _polling = new SOLNOTECTimer(_pollingSeconds, true, false);
             _polling.onTimedout += Device.pollingUpdate;
         }
@@ -636,9 +638,9 @@ namespace SOLNOTEC.SDK.Extension {
                     }
                 }
 
-                //reset polling
+                //reset polling: it follows the configured pollingSeconds on every apply
                 _hasPolling = false;
-                if (Attributes.ContainsKey("pollingSeconds") && Attributes["pollingSeconds"].Changed) {
+                if (Attributes.ContainsKey("pollingSeconds")) {
                     _pollingSeconds = (int)nd.getLong("pollingSeconds");
                     // A polling interval of zero means no polling.
                     _hasPolling = _pollingSeconds != 0;

@@ -301,7 +301,10 @@ namespace SOLNOTEC.SDK.Extension
 				return;
 								
 			// The period in seconds is passed as a double; each expiry calls the device's
-			// pollingUpdate.
+			// pollingUpdate. Every apply starts polling again, so the previous timer is disposed
+			// first.
+			if (_timerPolling != null)
+				_timerPolling.Dispose();
 			_timerPolling = new SOLNOTECTimer((double)_pollingSeconds, true, false);
 			_timerPolling.onTimedout += Device.pollingUpdate;
 		}
@@ -402,10 +405,10 @@ namespace SOLNOTEC.SDK.Extension
 				
 				nd.Update(values);
 				
-				// Polling is reset on every apply and turned on again only when the polling field
-				// changed in this pass and is non-zero.
+				// Polling is reset on every apply and turned on again when the polling field is
+				// non-zero.
 				_hasPolling = false;
-				if (Attributes.ContainsKey("polling") && Attributes["polling"].Changed) {
+				if (Attributes.ContainsKey("polling")) {
 					_pollingSeconds = (int) nd.getLong("polling");
 					_hasPolling = (_pollingSeconds != 0);
 				}

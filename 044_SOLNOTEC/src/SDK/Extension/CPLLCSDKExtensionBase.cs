@@ -270,7 +270,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole(string.Format(SOLNOTECPlus.cd(-469195247), _hasPolling, _pollingSeconds));
             if (!_hasPolling) return;
             // A repeating timer at the polling interval; it runs only when polling was turned on
-            // during the configuration apply.
+            // during the configuration apply. Every apply starts polling again, so the previous
+            // timer is disposed first.
+            pollingTimer?.Dispose();
             pollingTimer = new SOLNOTECTimer(_pollingSeconds, true, false);
             pollingTimer.onTimedout += Device.pollingUpdate;
 
@@ -419,15 +421,14 @@ namespace SOLNOTEC.SDK.Extension
                     establishEnableDisableState();      // establish the enable / disable state
                 }
 
-                // Reset before the check below so that a polling value of zero, a missing
-                // attribute or an unchanged attribute all leave polling off.
+                // Reset before the check below so that a polling value of zero or a missing
+                // attribute leave polling off.
                 _hasPolling = false;
 
-                if (Attributes.ContainsKey(SOLNOTECPlus.cd(-469203177)) && Attributes[SOLNOTECPlus.cd(-469203177)].Changed)
+                if (Attributes.ContainsKey(SOLNOTECPlus.cd(-469203177)))
                 {
-                    // _pollingSeconds is only reread when the polling attribute changed in this
-                    // apply; otherwise _hasPolling stays false from the line above, so a reapply
-                    // without a polling change turns polling off even if seconds were set before.
+                    // _pollingSeconds is reread on every apply, so a reapply without a polling
+                    // change keeps the configured polling interval.
                     _pollingSeconds = (int)nd.getLong(SOLNOTECPlus.cd(-469203177));
                     _hasPolling = (_pollingSeconds == 0) ? false : true;
                 }

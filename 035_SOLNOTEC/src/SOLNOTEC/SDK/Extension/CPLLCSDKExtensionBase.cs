@@ -312,7 +312,7 @@ namespace SOLNOTEC.SDK.Extension {
 
         private SOLNOTECTimer _pollingTimer { get; set; }
         /// <summary>
-        /// Each start creates a new timer without disposing the previous one.
+        /// Each start disposes the previous timer before creating a new one.
         /// </summary>
         public void startPolling(SOLNOTECBaseDevice device) {
             onConsole(string.Format(Strings.CPLLCSDKExtensionBase.bi, _hasPolling, _pollingSeconds));
@@ -321,6 +321,7 @@ namespace SOLNOTEC.SDK.Extension {
 
             // A zero interval is never reached here, because applying configuration sets
             // _hasPolling only for a non-zero value.
+            _pollingTimer?.Dispose();
             _pollingTimer                               = new SOLNOTECTimer(_pollingSeconds, true, false);
             _pollingTimer.onTimedout                    += device.pollingUpdate;
         }
@@ -554,11 +555,10 @@ namespace SOLNOTEC.SDK.Extension {
                     establishEnableDisableState();
                 }
 
-                // _hasPolling is cleared on every apply and set again only when the polling
-                // attribute changed in this call, so an apply that leaves polling unchanged turns
-                // polling off.
+                // _hasPolling is cleared on every apply and set again from the polling attribute,
+                // so an apply that leaves polling unchanged keeps it.
                 _hasPolling                 = false;
-                if(Attributes.ContainsKey(AttributeNames.Polling) && Attributes[AttributeNames.Polling].Changed) {
+                if(Attributes.ContainsKey(AttributeNames.Polling)) {
                     // The long is cast to int without a range check, so a value beyond int range
                     // wraps.
                     _pollingSeconds             = (int)io.getLong(AttributeNames.Polling);
