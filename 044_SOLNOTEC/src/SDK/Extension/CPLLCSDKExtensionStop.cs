@@ -303,10 +303,9 @@ namespace SOLNOTEC.SDK.Extension
             // Open Events are not removed as they should have already been established.
             if (!_owner.Events.ContainsKey(this.evStop) && this._device.hasEvents == true)
             {
-                // The evOpened event is created with coverType + "Close", unlike the other three,
-                // whose suffix matches their own state.
+                // Each event is created with coverType plus a suffix that matches its own state.
                 _owner.Events[this.evOpened] = new SOLNOTEC.BaseClass.SOLNOTECEvent(_owner.Entity,
-                        this.evOpened, this._device.coverType + "Close",
+                        this.evOpened, this._device.coverType + "Opened",
                         true);
                 _owner.Events[this.evOpening] = new SOLNOTEC.BaseClass.SOLNOTECEvent(_owner.Entity,
                         this.evOpening, this._device.coverType + "Opening",
@@ -321,7 +320,7 @@ namespace SOLNOTEC.SDK.Extension
             }
 
             // Stop Events
-            SOLNOTEC.BaseClass.SOLNOTECEvent.Remove(_owner.Entity, _owner.Events, "evStop");
+            SOLNOTEC.BaseClass.SOLNOTECEvent.Remove(_owner.Entity, _owner.Events, this.evStop);
             if (this._device.hasStop == true)
             {
                 // evStop is created only when the device has a stop, so code that reads
