@@ -317,8 +317,11 @@ namespace SOLNOTEC.SDK.Extension
         public void initializeUI()
         {
             this.onConsole?.Invoke("---- CPLLCSDKExtensionSwitch initializeUI " + this._switchType);
-            ((SOLNOTEC.BaseClass.SOLNOTECProperty<bool>)this._owner.Properties[this.prVisibleToggle]).Value = this._needsSwitch;
-            ((SOLNOTEC.BaseClass.SOLNOTECProperty<string>)this._owner.Properties[this.prLabelToggle]).Value = this._switchType ?? string.Empty;
+            if (this._needsSwitch == true)
+            {
+                ((SOLNOTEC.BaseClass.SOLNOTECProperty<bool>)this._owner.Properties[this.prVisibleToggle]).Value = this._needsSwitch;
+                ((SOLNOTEC.BaseClass.SOLNOTECProperty<string>)this._owner.Properties[this.prLabelToggle]).Value = this._switchType ?? string.Empty;
+            }
         }
 
         /// <summary>
