@@ -118,6 +118,10 @@ namespace SOLNOTEC.Support
                     this.onMessageReceived?.Invoke(receivedMessage);
                 }
             }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                this.onException?.Invoke(@"Listener Exception", ex);
+            }
             finally
             {
                 this._listener.Close();
