@@ -22,6 +22,7 @@ namespace SOLNOTEC.SDK.Device
 
         private SOLNOTECButtonDevice _device;
         private ICPLLCOwner _owner;
+        private bool _eventPending;
 
         public CPLLCSDKDeviceButton(ICPLLCOwner owner, SOLNOTECButtonDevice device)
         {
@@ -207,6 +208,7 @@ namespace SOLNOTEC.SDK.Device
                 // The state is stored before the device call and before onUpdate, so the update
                 // and any events it raises see the new state.
                 Device.isOn = e;
+                _eventPending = true;
 
                 if (Device.isDevice)
                 {
@@ -246,11 +248,11 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
-        /// Passes the same value as a press, so every Toggle action takes the pressed path.
+        /// Flips the current state; a device without Press support always takes the released path.
         /// </summary>
         private void executeProcessingToggle(String key, IDictionary<string, DriverEntityValue> args)
         {
-            executeProcessingGeneral(true); 
+            executeProcessingGeneral(Device.hasPress && !Device.isOn); 
             
         }
 
@@ -352,8 +354,10 @@ namespace SOLNOTEC.SDK.Device
             }
 
 
-            if (!Device.hasEvents)
+            // The event is raised once, on the update that follows a press or release.
+            if (!Device.hasEvents || !_eventPending)
                 return;
+            _eventPending = false;
 
             // Process Events
             if (Device.isOn)
