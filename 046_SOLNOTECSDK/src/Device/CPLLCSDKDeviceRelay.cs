@@ -409,9 +409,9 @@ namespace SOLNOTEC.SDK.Device {
                 if (this.Device.useSaveState) {
                     this.Device.isOn = this.Owner.nd.getBool(UI.uiSaveState);
                 }
-                // Without events, startup stops here, after the counter and saved state have been
-                // restored, and startPolling is not reached.
+                // Without events, startup fires no event; polling still starts.
                 if (!this.Owner.Events.ContainsKey(UI.attrEventClose) || !this.Device.hasEvents) {
+                    this.Owner.startPolling(this.Device);
                     return;
                 }
                 // At startup the event matching the restored state is fired, so listeners start

@@ -452,6 +452,10 @@ namespace SOLNOTEC.SDK.Device
             // true until something outside this method clears it.
             if (!Device.hasMultiState)
             {
+                // Any earlier transition or countdown timer is disposed first so that only one
+                // executeMoved callback is pending.
+                movingTimer?.Dispose();
+
                 if (!Device.hasTransition)
                 {
                     // With no transition configured the move counts as instant: isMoving is left
@@ -459,11 +463,7 @@ namespace SOLNOTEC.SDK.Device
                     return false;
                 }
 
-                // Any earlier transition or countdown timer is disposed first so that only one
-                // executeMoved callback is pending.
-                movingTimer?.Dispose();
-
-                if (!isOpen)
+                if (isOpen)
                 {
                     // A transition time of zero is treated as no transition: isMoving is not set
                     // and the method returns false.
@@ -497,6 +497,7 @@ namespace SOLNOTEC.SDK.Device
             // Time is counted in seconds. For example, 2 minutes gives 120 ticks and 45 seconds
             // gives 45 ticks.
             timeLeft = Device.isMinutes ? currentAutoTime * 60 : currentAutoTime;
+            movingTimer?.Dispose();
             // This repeating timer reuses the movingTimer slot, so a later executeInitiateTimer or
             // executeEnable disposes the countdown.
             movingTimer = new SOLNOTECTimer(Timer, 1, true, false);
@@ -631,7 +632,10 @@ namespace SOLNOTEC.SDK.Device
                 if (Device.useSaveState) { Device.isOn = Owner.nd.getBool("SG: Device.isOn"); }
 
                 if (!Owner.Events.ContainsKey("Event Actual Closing") || !Device.hasEvents)
+                {
+                    Owner.startPolling(Device);
                     return;
+                }
 
                 // On startup the event for the restored direction is fired so listeners learn the
                 // current state.
@@ -811,7 +815,7 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         private void onActionOpen(string hint, IDictionary<string, DriverEntityValue> parameters)
         {
-            executeOpenClose(true, 0);
+            executeOpenClose(false, 0);
         }
 
         /// <summary>
@@ -819,7 +823,7 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         private void onActionClose(string hint, IDictionary<string, DriverEntityValue> parameters)
         {
-            executeOpenClose(false, 0);
+            executeOpenClose(true, 0);
         }
 
         /// <summary>
@@ -848,7 +852,7 @@ namespace SOLNOTEC.SDK.Device
         private void onActionAuto(string hint, IDictionary<string, DriverEntityValue> parameters)
         {
             long autoTime = SOLNOTECAction.getLong(parameters, Device.isMinutes ? "Minutes" : "Seconds");
-            executeOpenClose(true, autoTime);
+            executeOpenClose(false, autoTime);
         }
 
         /// <summary>
