@@ -241,6 +241,9 @@ namespace SOLNOTEC.SDK
                     var valueRange = (DriverEntityValueRange)Convert.ChangeType(Value, typeof(DriverEntityValueRange));
                     value = new DriverEntityValue(valueRange);
                     break;
+                case PropertyTypes.DriverEntityValueRelativeRange: // Relative Range
+                    value = new DriverEntityValue((DriverEntityValueRelativeRange)(object)Value);
+                    break;
                 case PropertyTypes.List: // List
                     // Boxing to object first lets the generic T be cast to the list interface.
                     // This throws at runtime unless T is a list of DriverEntityAvailableValue.
