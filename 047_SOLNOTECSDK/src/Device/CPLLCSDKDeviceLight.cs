@@ -294,9 +294,10 @@ namespace SOLNOTEC.SDK.Device
                 using (var changeBlock = ((BaseDriverEntity)this.owner.Entity).PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     // Transition time and intensity are stored before any branch runs, so every
-                    // branch sends them. Omitted values become 0.
+                    // branch sends them. An omitted time becomes 0; an omitted intensity keeps the
+                    // level.
                     device.TTsdk = TTsdk.GetValueOrDefault();
-                    device.Isdk = intensity.GetValueOrDefault();
+                    device.Isdk = intensity.GetValueOrDefault(device.Isdk);
 
                     // Branch order decides the command: a Saturation value wins, then
                     // "Temperature", then intensity only. "Hue" alone does not select the colour
@@ -535,6 +536,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 // Ramps tick every 250 ms. One field holds the ramp timer for both intensity and
                 // temperature, and Stop disposes whichever timer was started last.
+                timer?.Dispose();
                 timer = new SOLNOTECTimer(250, true, true);
                 timer.onTimedout += onTimeoutIntensityIncrement;
             }
@@ -563,6 +565,7 @@ namespace SOLNOTEC.SDK.Device
 
             if (function == "Start")
             {
+                timer?.Dispose();
                 timer = new SOLNOTECTimer(250, true, true);
                 timer.onTimedout += onTimeoutIntensityDecrement;
             }
@@ -707,6 +710,7 @@ namespace SOLNOTEC.SDK.Device
 
             if (function == "Start")
             {
+                timer?.Dispose();
                 timer = new SOLNOTECTimer(250, true, true);
                 timer.onTimedout += onTimeoutTemperatureIncrement;
             }
@@ -732,6 +736,7 @@ namespace SOLNOTEC.SDK.Device
 
             if (function == "Start")
             {
+                timer?.Dispose();
                 timer = new SOLNOTECTimer(250, true, true);
                 timer.onTimedout += onTimeoutTemperatureDecrement;
             }
