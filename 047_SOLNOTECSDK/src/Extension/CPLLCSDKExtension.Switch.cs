@@ -133,9 +133,10 @@ namespace SOLNOTEC.SDK.Extension
         // UI: Initialize
         public void initializeUI()
             {
-            // Casts assume establishSwitchProperties already ran with hasSwitch true; otherwise
-            // the lookups fail, because there is no guard here.
+            // Casts assume establishSwitchProperties already ran; without a switch no toggle
+            // properties exist, so there is nothing to initialize.
             onConsole?.Invoke($"[SOLNOTECExtensionSwitch: initializeUI toggles:{this.prKey}");
+            if (!this.hasSwitch) { return; }
             ((SOLNOTECProperty<bool>)this.owner.Properties[this.prVisibleToggle]).Value = this.hasSwitch;
             ((SOLNOTECProperty<string>)this.owner.Properties[this.prLabelToggle]).Value = this.prKey != null ? this.prKey : string.Empty;
             }
