@@ -871,7 +871,7 @@ namespace SOLNOTEC.SDK.Extension
 			
 			if (t.hasSetSpeed) {
 				Properties["breezeunits"] =  new SOLNOTECProperty<DriverEntityValueRange>(this, "breeze.range");
-				((SOLNOTECProperty<DriverEntityValueRange>) Properties["breeze.range"]).Value = new DriverEntityValueRange(t.breezeMin, t.breezeMax, t.breezeStep);
+				((SOLNOTECProperty<DriverEntityValueRange>) Properties["breezeunits"]).Value = new DriverEntityValueRange(t.breezeMin, t.breezeMax, t.breezeStep);
 					
 				Properties["breeze.value"] =  new SOLNOTECProperty<long>(this, "breeze.value", "breezeunits");
 			}
