@@ -138,8 +138,8 @@ namespace SOLNOTEC.SDK.Extension
 
             // Base-Action Only.  One-Way
             Owner().Actions[Constants.DigitalKey.caKeypad] = new SOLNOTECAction(Owner().Entity, caCommand, caCommand);
-            // The parameter is declared as string[], but OnKeypadAction reads it as long.
-            _ = Owner().Actions[Constants.DigitalKey.caKeypad].AddParameter<string[]>(Constants.DigitalKey.pmKeyPad);
+            // The parameter is declared as long, matching how OnKeypadAction reads it.
+            _ = Owner().Actions[Constants.DigitalKey.caKeypad].AddParameter<long>(Constants.DigitalKey.pmKeyPad);
             _ = Owner().Actions[Constants.DigitalKey.caKeypad].Create();
             // Removing the old action before recreating it means repeated establishActions calls
             // do not leave a stale action behind.
