@@ -45,8 +45,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this.Value = button;
             this.index = id;
-            // The id becomes "status_button_3" for id 3; it is also the NVRAM attribute key and
-            // the Events dictionary key used by UIPressed.
+            // The id becomes "status_button_3" for id 3; it is also the NVRAM attribute key.
             this.Value.id = string.Format("status_button_{0}", id);
         }
 
@@ -250,9 +249,8 @@ namespace SOLNOTEC.SDK.Extension
 
             if (hasEvent && doTriggered)
             {
-                // Events are stored under Value.id here, while triggerEvent looks them up under
-                // eventUI.
-                this.owner.Events[this.Value.id].Trigger();
+                // Events are stored under eventUI, the same key triggerEvent looks them up under.
+                this.owner.Events[this.eventUI].Trigger();
             }
         }
 
@@ -283,7 +281,7 @@ namespace SOLNOTEC.SDK.Extension
                 // [UI_Refresher[F]]=1"; with usePress false it is "light=0 - R = [UI_Refresher[F".
                 string eventValue = this.device.coverType + (usePress ? string.Empty : "=0") + @" - R = [UI_Refresher[" + LFeedback + (usePress ? "]]=1" : string.Empty);
 
-                this.owner.Events[this.Value.id] = new SOLNOTECEvent(this.owner.Entity, this.eventUI, eventValue, true);
+                this.owner.Events[this.eventUI] = new SOLNOTECEvent(this.owner.Entity, this.eventUI, eventValue, true);
             }
         }
 
