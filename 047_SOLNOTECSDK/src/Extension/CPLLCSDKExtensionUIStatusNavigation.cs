@@ -201,11 +201,10 @@ namespace SOLNOTEC.SDK.Extension
 
                 // Same event text format as the status button, e.g. "light - R =
                 // [UI_Refresher[F]]=1" when usePress is true.
-                string eventValue = this.device.coverType + (usePress ? string.Empty : "=0") + @" - R = [UI_Refresher[" + LFeedback + (usePress ? "]]=1" : string.Empty);
+                string eventValue = this.device.coverType + (usePress ? string.Empty : "=0") + @" - R = [UI_Refresher[" + LFeedback + (usePress ? "]]=1" : "]]");
 
-                // Stored under Value.id, so a later establishEvents replaces the entry under the
-                // same key.
-                this.owner.Events[this.Value.id] = new SOLNOTECEvent(this.owner.Entity, this.eventUI, eventValue, true);
+                // Stored under eventUI, the same key a later establishEvents removes it by.
+                this.owner.Events[this.eventUI] = new SOLNOTECEvent(this.owner.Entity, this.eventUI, eventValue, true);
             }
         }
 
