@@ -583,7 +583,7 @@ namespace SOLNOTEC.SDK.Extension
             // once.
             if ((coolTimeoutType != 2) && (coolTimeoutAllow != false))
             {
-                SOLNOTECOwner.Events["OnHeatSetpointChanged"].Trigger();
+                SOLNOTECOwner.Events[OnHeatSetpointChanged_seedString].Trigger();
             }
             // The type is recorded even when nothing fired, so the next call of the same kind
             // stays quiet.
@@ -595,7 +595,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("CPLLCSDKExtensionUIThermostat::triggerCoolCoolTimeout(" + BaseDevice.coverType + "): PROBABLY DEPRECATED");
             if ((coolTimeoutType != 3) && (coolTimeoutAllow != false))
             {
-                SOLNOTECOwner.Events["OnCoolSetpointChanged"].Trigger();
+                SOLNOTECOwner.Events[OnCoolSetpointChanged_seedString].Trigger();
             }
             coolTimeoutType = 3;
         }
