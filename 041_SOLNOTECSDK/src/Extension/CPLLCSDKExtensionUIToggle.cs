@@ -66,7 +66,7 @@ namespace SOLNOTEC.SDK.Extension
         private CPLLCSDKExtensionUIRelay _relay { get; set; }
         private CPLLCSDKExtensionUIAutoClose _autoOff { get; set; }
         private CPLLCSDKExtensionUIFeedback _feedback { get; set; }
-        public int totalIDs { get; set; } = 5;
+        public int totalIDs { get; set; } = 6;
         /// <summary>
         /// Child ids are handed out in sequence: each child starts where the previous child's
         /// totalIDs run ends. With id 10 and a button using 5 ids, the relay starts at 15.

@@ -16,9 +16,9 @@ namespace SOLNOTEC.SDK.Extension
     {
         /// <summary>
         /// Matches the IDs the constructor hands out: one for the button, two for the relay, two
-        /// for the auto-close block.
+        /// for the auto-close block and one for the feedback.
         /// </summary>
-        public const int totalIDs = 5;
+        public const int totalIDs = 6;
 
         public System.Action<string, string> onStateChanged;
         public System.Action onButtonPressed;

@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Must match how far the constructor advances id: 1 for the button, 2 for the relay and 2
         /// for the timer, so the next control can start at id + 5.
         /// </summary>
-        public const int totalIDs = 5;                              // total Ids used for UI (button, toggleslider, timer)
+        public const int totalIDs = 6;                              // total Ids used for UI (button, toggleslider, timer, feedback)
 
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;

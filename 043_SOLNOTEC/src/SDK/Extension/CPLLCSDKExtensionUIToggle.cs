@@ -13,7 +13,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Number of IDs this extension reserves for its children.
         /// </summary>
-        public const int totalIDs = 5;
+        public const int totalIDs = 6;
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;
 
