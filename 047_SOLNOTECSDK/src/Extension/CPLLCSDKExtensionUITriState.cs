@@ -190,7 +190,7 @@ namespace SOLNOTEC.SDK.Extension
         }
         
         /// <summary>
-        /// Moving is never set true here, so these checks depend on code outside this class.
+        /// Moving is set while an OCS transition runs and cleared when it stops.
         /// </summary>
         public bool isMoving { get { return Moving; } }
 
@@ -436,16 +436,19 @@ namespace SOLNOTEC.SDK.Extension
 
             // The auto-close control is disabled while a transition runs.
             AutoClose.updateUI(device.hasAuto, false);
+            Moving = true;
         }
 
         private void OCSOnTransitionStopped()
         {
             onConsole?.Invoke(string.Format(o.kLog_busy_change_ocs_status, o.kLogTriState, CoverType, UserState, OCS.Value));
+            Moving = false;
         }
 
         private void OCSOnTransitionStoppedOpening()
         {
             onConsole?.Invoke(string.Format(o.kLog_busy_change_ocs_state, o.kLogTriState, CoverType, UserState));
+            Moving = false;
 
             // Only a move started from the auto-close button arms the timer once opening has
             // finished.
@@ -458,6 +461,7 @@ namespace SOLNOTEC.SDK.Extension
         private void OCSOnTransitionStoppedClosing()
         {
             onConsole?.Invoke(string.Format(o.kLog_busy_change_ocs_stateClosing, o.kLogTriState, CoverType, UserState));
+            Moving = false;
         }
         
         private void AutoCloseOnOnTimerStarted()
