@@ -239,12 +239,13 @@ namespace SOLNOTEC.SDK.Extension
             onStateChanged?.Invoke(getIcon(), getLabel());
 
             // Fires the inactive event of the previous selection before the active event of the
-            // new one. Both lookups assume the label matches a button and its event exists, so an
-            // unmatched label or a missing event throws here.
+            // new one. An event is raised only when the label matches a button and its event exists.
             if (!string.IsNullOrEmpty(lastMode))
             {
-                string lastEvent = establishEventInactiveId(Buttons.Find(x => x.Value.text == lastMode).Value.index);
-	            owner.Events[lastEvent].Trigger();
+                var lastButton = Buttons.Find(x => x.Value.text == lastMode);
+                string lastEvent = lastButton != null ? establishEventInactiveId(lastButton.Value.index) : null;
+                if (lastEvent != null && owner.Events.ContainsKey(lastEvent))
+	                owner.Events[lastEvent].Trigger();
             }
 
             // lastMode is updated only when events are raised, so the next inactive event refers
@@ -252,8 +253,10 @@ namespace SOLNOTEC.SDK.Extension
             lastMode = currentMode;
 
             {
-                string currentEvent = establishEventActiveId(Buttons.Find(x => x.Value.text == currentMode).Value.index);
-	            owner.Events[currentEvent].Trigger();
+                var currentButton = Buttons.Find(x => x.Value.text == currentMode);
+                string currentEvent = currentButton != null ? establishEventActiveId(currentButton.Value.index) : null;
+                if (currentEvent != null && owner.Events.ContainsKey(currentEvent))
+	                owner.Events[currentEvent].Trigger();
             }
         }
 
