@@ -522,7 +522,10 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("[" + ControlName + "_UIRL] Establishing Relay UI Initializations - On: '" + On.text + "' Off: '" + Off.text);
 
-            ((SOLNOTECProperty<string>)Owner.Properties[getTitleKey()]).Value = Device.uiTitle;
+            if (!IsList)
+            {
+                ((SOLNOTECProperty<string>)Owner.Properties[getTitleKey()]).Value = Device.uiTitle;
+            }
 
             // Establish all the child button UI Initializations
             whenTrue.initializeUI();
