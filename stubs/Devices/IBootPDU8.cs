@@ -89,8 +89,8 @@ namespace Devices
             if ((body["names"] ?? new JArray()).Any(n => (string)n == "outlets"))
             {
                 var names = new JObject();
-                for (var i = 0; i < Names.Length; i++) names[(i + 1).ToString()] = Names[i];
-                answer["names"] = new JObject { ["outletNames"] = names };
+                for (var i = 0; i < Names.Length; i++) names["name" + (i + 1)] = Names[i];
+                answer["names"] = new JObject { ["outlets"] = names };
             }
             reply(context, 200, answer);
         }

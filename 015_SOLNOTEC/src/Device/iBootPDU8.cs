@@ -423,44 +423,25 @@ namespace SOLNOTEC.Device
     {
         [JsonProperty("outlets")]
         public returnOutletName outlets { get; set; }
-        // A reply that names its outlets under "outletNames", keyed 1 to 8, is read too.
-        [JsonProperty("outletNames")]
-        returnOutletName outletNames { set { outlets = value; } }
     }
     public class returnOutletName
     {
         [JsonProperty("name1")]
         public string name1 { get; set; }
-        [JsonProperty("1")]
-        string number1 { set { name1 = value; } }
         [JsonProperty("name2")]
         public string name2 { get; set; }
-        [JsonProperty("2")]
-        string number2 { set { name2 = value; } }
         [JsonProperty("name3")]
         public string name3 { get; set; }
-        [JsonProperty("3")]
-        string number3 { set { name3 = value; } }
         [JsonProperty("name4")]
         public string name4 { get; set; }
-        [JsonProperty("4")]
-        string number4 { set { name4 = value; } }
         [JsonProperty("name5")]
         public string name5 { get; set; }
-        [JsonProperty("5")]
-        string number5 { set { name5 = value; } }
         [JsonProperty("name6")]
         public string name6 { get; set; }
-        [JsonProperty("6")]
-        string number6 { set { name6 = value; } }
         [JsonProperty("name7")]
         public string name7 { get; set; }
-        [JsonProperty("7")]
-        string number7 { set { name7 = value; } }
         [JsonProperty("name8")]
         public string name8 { get; set; }
-        [JsonProperty("8")]
-        string number8 { set { name8 = value; } }
     }
 
     #endregion
