@@ -22,7 +22,7 @@ namespace SOLNOTEC.Support
         public static void checkDirectory()
         {
             var solnotecDir = new DirectoryInfo(getSOLNOTECDirectory);
-            if (solnotecDir.Exists) return;
+            if (solnotecDir.Exists && Directory.Exists(getSOLNOTECLogger)) return;
 
             var loggerDir = new DirectoryInfo(getSOLNOTECLogger);
             if (!loggerDir.Exists)

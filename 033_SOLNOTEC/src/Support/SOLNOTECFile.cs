@@ -8,13 +8,12 @@ namespace SOLNOTEC.Support
         public const string getSOLNOTECLogger = @"/user/Data/ThirdParty/SOLNOTEC/logs/";
 
         /// <summary>
-        /// Creates the data folder and its logs subfolder when the data folder does not yet exist.
+        /// Creates the data folder and its logs subfolder when either does not yet exist.
         /// </summary>
         public static void checkDirectory()
         {
             var _dirSOLNOTEC = new DirectoryInfo(getSOLNOTECDirectory);
-            // If the data folder already exists, a missing logs folder is not created.
-            if (_dirSOLNOTEC.Exists) return;
+            if (_dirSOLNOTEC.Exists && Directory.Exists(getSOLNOTECLogger)) return;
             var _dirLogger = new DirectoryInfo(getSOLNOTECLogger);
             // Creating the logs folder also creates its parent, so the next line usually finds the
             // data folder already there.

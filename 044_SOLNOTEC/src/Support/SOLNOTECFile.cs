@@ -23,9 +23,7 @@ namespace SOLNOTEC.Support
         public static void checkDirectory()
         {
             DirectoryInfo SOLNOTECDirInfo = new DirectoryInfo(getSOLNOTECDirectory);
-            // If the main directory exists the method returns at once, even when the logs
-            // subfolder is missing.
-            if (SOLNOTECDirInfo.Exists)
+            if (SOLNOTECDirInfo.Exists && Directory.Exists(getSOLNOTECLogger))
 
                 return;
 

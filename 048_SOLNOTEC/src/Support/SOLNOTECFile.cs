@@ -23,9 +23,8 @@ namespace SOLNOTEC.Support
         public static void checkDirectory()
         {
             var di = new DirectoryInfo(getSOLNOTECDirectory);
-            // If the main directory already exists, the logs subfolder is not checked and may
-            // still be missing.
-            if (di.Exists)
+            // If the main directory and the logs subfolder already exist, there is nothing to create.
+            if (di.Exists && Directory.Exists(getSOLNOTECLogger))
             {
                 return;
             }

@@ -11,13 +11,12 @@ namespace SOLNOTEC.Support
         { }
 
         /// <summary>
-        /// Both folders are created only when the base folder is missing. A missing logs folder
-        /// under an existing base folder is not created.
+        /// Creates the base folder and its logs folder when either is missing.
         /// </summary>
         public static void checkDirectory()
         {
             DirectoryInfo baseDirectory = new DirectoryInfo(SOLNOTECFile.getSOLNOTECDirectory);
-            if (baseDirectory.Exists == false)
+            if (baseDirectory.Exists == false || Directory.Exists(SOLNOTECFile.getSOLNOTECLogger) == false)
             {
                 DirectoryInfo logDirectory = new DirectoryInfo(SOLNOTECFile.getSOLNOTECLogger);
                 if (logDirectory.Exists == false)
