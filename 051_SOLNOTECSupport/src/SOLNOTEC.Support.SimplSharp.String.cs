@@ -52,7 +52,7 @@ namespace SOLNOTEC.Support {
             try {
               short a = Convert.ToInt16(commands[0]);
               short b = (commands.Length > 1) ? Convert.ToInt16(commands[1]) : a;
-              for (short c = a; c < b + 1; c++) log.Add(c);
+              for (int c = a; c < b + 1; c++) log.Add(c);
             } catch (Exception) { }
           }
         }

@@ -71,7 +71,7 @@ namespace SOLNOTEC.Support
                             // while "5-3" adds nothing.
                             short _start = Convert.ToInt16(_pieces[0]);
                             short _end = _pieces.Length > 1 ? Convert.ToInt16(_pieces[1]) : _start;
-                            for (short i = _start; i < _end + 1; i++)
+                            for (int i = _start; i < _end + 1; i++)
                             {
                                 response.Add(i);
                             }
