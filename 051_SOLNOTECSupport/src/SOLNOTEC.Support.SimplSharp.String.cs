@@ -24,10 +24,11 @@ namespace SOLNOTEC.Support {
       var entire = input.Split('\\');
 
       foreach (string ele in entire) {
-        if (ele.Length == 3 && ele[0] == 'x') {
+        if (ele.Length >= 3 && ele[0] == 'x') {
           try {
-            byte _byte = Convert.ToByte(ele.Substring(1), 16);
+            byte _byte = Convert.ToByte(ele.Substring(1, 2), 16);
             sb.Append((char)_byte);
+            sb.Append(ele.Substring(3));
           } catch (Exception) {
             return null;
           }

@@ -59,10 +59,11 @@ public class SerialSendTests : IDisposable
     [Fact]
     public void ButtonsSendTheirDecodedPayloadOutOfTheComPort()
     {
-        var host = start(settings());
+        var host = start(settings("Icon 3=Input 1|icInput|\\x02IN 1\\x03"));
+        host.Do("command3");
         host.Do("command1");
         host.Do("extension:doCommand", new Dictionary<string, string> { { "command", "Icon 2" } });
-        Assert.Equal("PWR ON\rVOL+\r\n", received(device, "PWR ON\rVOL+\r\n"));
+        Assert.Equal("\x02IN 1\x03PWR ON\rVOL+\r\n", received(device, "\x02IN 1\x03PWR ON\rVOL+\r\n"));
         Assert.Equal("Volume Up", host.Prop("handheld"));
     }
 

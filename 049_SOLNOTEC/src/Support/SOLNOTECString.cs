@@ -30,14 +30,15 @@ namespace SOLNOTEC.Support
             // that are not part of an escape.
             foreach (string _char in input.Split('\\'))
             {
-                // Only a piece of exactly "x" plus two characters is decoded. A piece like "x41z"
-                // is copied as it stands, with its 'x'.
-                if (_char.Length == 3 && _char[0] == 'x')
+                // A piece "x" plus two hex characters is decoded; what follows them, as the "z" of
+                // "x41z", is copied as it stands.
+                if (_char.Length >= 3 && _char[0] == 'x')
                 {
                     try
                     {
-                        byte c = Convert.ToByte(_char.Substring(1), 16);
+                        byte c = Convert.ToByte(_char.Substring(1, 2), 16);
                         response.Append((char)c);
+                        response.Append(_char.Substring(3));
                     }
                     catch (Exception)
                     {
