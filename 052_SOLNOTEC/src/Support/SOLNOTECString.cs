@@ -32,13 +32,14 @@ namespace SOLNOTEC.Support
             var checkSpecial = input.Split('\\');
             foreach (var element in checkSpecial)
             {
-                if (element.Length == 3 && element[0] == 'x')
+                if (element.Length >= 3 && element[0] == 'x')
                 {
                     try
                     {
-                        Byte convertedByte = System.Convert.ToByte(element.Substring(1), 16);
+                        Byte convertedByte = System.Convert.ToByte(element.Substring(1, 2), 16);
 
                         output.Append((char)convertedByte);
+                        output.Append(element.Substring(3));
                     }
                     catch (Exception ex)
                     {
