@@ -77,7 +77,7 @@ namespace SOLNOTEC.Support
             var remoteClient = new IPEndPoint(IPAddress.Any, _port);
 
             // The outer loop keeps listening after an error is reported. After Stop, a disposed
-            // client makes Receive keep throwing, so errors can be reported again and again.
+            // client ends the loop.
             while (true)
             {
                 try
@@ -98,6 +98,10 @@ namespace SOLNOTEC.Support
                 catch (ThreadAbortException) 
                 { 
                 
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
                 }
                 catch (Exception ex)
                 {
