@@ -50,6 +50,7 @@ namespace SOLNOTEC.Networking
                 {
                     NetworkStream stream = _client.GetStream();
                     int i = stream.Read(bytes, 0, bytes.Length);
+                    if (i == 0) break;
                     string result = Encoding.UTF8.GetString(bytes, 0, i);
                     onConsole?.Invoke($"TCP Rx:" + result);
                     onReceived?.Invoke(result);
@@ -74,7 +75,7 @@ namespace SOLNOTEC.Networking
         public void Disconnect()
         {
             onConsole?.Invoke("TCP Disconnecting");
-            _client.GetStream()?.Close();
+            try { _client.GetStream()?.Close(); } catch (InvalidOperationException) {}
             _client.Close();
         }
     }
