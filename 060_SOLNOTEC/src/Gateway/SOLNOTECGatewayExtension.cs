@@ -155,9 +155,9 @@ namespace SOLNOTEC.Gateway
 
                 protected void establishAttributesPinCode(string start = "")
                 {
-                        // The attribute is declared Boolean but its data type is String, and its
+                        // The attribute is declared String with a String data type, and its
                         // value reaches onStrings as initialPin.
-                        AddUserAttribute(UserAttributeType.Boolean, "initialPin", "Starting PIN Code", cPin, true, UserAttributeRequiredForConnectionType.JoinNumber, UserAttributeDataType.String, start);
+                        AddUserAttribute(UserAttributeType.String, "initialPin", "Starting PIN Code", cPin, true, UserAttributeRequiredForConnectionType.JoinNumber, UserAttributeDataType.String, start);
                 }
 
                 /// <summary>
