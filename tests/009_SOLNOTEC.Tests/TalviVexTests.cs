@@ -64,6 +64,23 @@ public class TalviVexTests : IDisposable
     }
 
     [Fact]
+    public void ConnectAgainAfterADisconnectPairsTheTilesAgainAndSendsEachCommandOnce()
+    {
+        var host = start();
+        var gateway = (PlatformGateway)host.Driver;
+
+        gateway.Disconnect();
+        Assert.Empty(host.Children);
+        gateway.Connect();
+
+        Assert.True(TestSupport.WaitFor(() => host.Children.Count == 5, 5), "discovery");
+        Assert.Equal(Paired, host.Children.Select(c => c.Information.Id));
+        host.Child("UID11.A").Command("on");
+        Assert.True(sent("#1.1.1.LED=ON:2;"));
+        Assert.Single(_controller.Received, r => r == "#1.1.1.LED=ON:2;");
+    }
+
+    [Fact]
     public void ConnectionDefaultsComeFromTheFillInsFile()
     {
         var file = "/user/Data/ThirdParty/SOLNOTEC/009_SOLNOTEC.fillins";

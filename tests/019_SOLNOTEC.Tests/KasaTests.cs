@@ -60,6 +60,21 @@ public class KasaTests : IDisposable
     }
 
     [Fact]
+    public void ConnectAgainAfterADisconnectPairsTheTilesAgainAndTheirCommandsReachTheCloud()
+    {
+        var host = start();
+        var gateway = (PlatformGateway)host.Driver;
+
+        gateway.Disconnect();
+        Assert.Empty(host.Children);
+        gateway.Connect();
+
+        Assert.Equal(Paired, host.Children.Select(c => c.Information.Id));
+        host.Child("8006C1").Command("off");
+        Assert.Equal(0, _cloud.Device("8006C1").Relay);
+    }
+
+    [Fact]
     public void AccountAndPollDefaultsComeFromTheFillInsFile()
     {
         var file = "/user/Data/ThirdParty/SOLNOTEC/019_SOLNOTEC.fillins";

@@ -56,6 +56,24 @@ public class TekmarTests : IDisposable
     }
 
     [Fact]
+    public void ConnectAgainAfterADisconnectPairsTheZonesAgainAndSendsEachFrameOnce()
+    {
+        var host = start();
+        var gateway = (TekmarPlatformGateway)host.Driver;
+
+        gateway.Disconnect();
+        Assert.Empty(host.Children);
+        gateway.Connect();
+
+        Assert.True(TestSupport.WaitFor(() => host.Children.Count == 4));
+        Assert.Equal(new[] { "Overview", "0001", "0002", "0003" }, host.Children.Select(c => c.Information.Id));
+        host.Child("0001").Operation("Mode", "Cool");
+        Assert.True(shows(host.Child("0001"), "modes", "Cool"));
+        Assert.Equal(2, _gateway.Received.Count(r => r == "1 167 00 00"));
+        Assert.Single(_gateway.Received, r => r == "0 127 01 00 03");
+    }
+
+    [Fact]
     public void TemperatureReportsReachTheTileTheOverviewAndTheLimitEvents()
     {
         var host = start();

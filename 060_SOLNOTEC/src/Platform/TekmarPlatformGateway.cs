@@ -427,6 +427,9 @@ namespace SOLNOTEC.Platform
       onConsole("Tekmar Platform Disconnect");
       onPlatformDisconnect?.Invoke();
       _device?.Dispose();
+      _device = new TekmartHA482 { doRxDump = _device.doRxDump, doTxDump = _device.doTxDump };
+      if (_deviceDebug) _device.onConsole += onConsole;
+      _extensions.Clear();
       ((GatewayProtocol)Protocol).Dispose();
 
       base.Disconnect();

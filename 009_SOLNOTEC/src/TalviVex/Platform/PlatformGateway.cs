@@ -429,6 +429,8 @@ namespace SOLNOTEC.TalviVex.Platform
             ((GatewayProtocol)Protocol).Dispose();
 
             _device.Dispose();
+            _device = new SOLNOTECCs();
+            _extensions.Clear();
         }
 
         public override void Dispose()

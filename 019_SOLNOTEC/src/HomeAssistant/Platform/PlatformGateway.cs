@@ -232,8 +232,8 @@ namespace SOLNOTEC.HomeAssistant.Platform
 
                 _license.Link(_licenseKey);
 
-                // Handlers are added with += on every call, so a second Connect doubles each
-                // callback.
+                // Handlers are added with += on every call; Disconnect makes a fresh device, so a
+                // Connect after it subscribes each callback once.
                 _device.onConsole   += onConsole;
                 _device.onException += onException;
                 _device.onError     += onError;
@@ -317,6 +317,7 @@ namespace SOLNOTEC.HomeAssistant.Platform
             Protocol.Dispose();
 
             _device?.Dispose();
+            _device = new SOLNOTECKasa();
         }
 
         public override void Dispose()
