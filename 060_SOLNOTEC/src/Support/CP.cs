@@ -50,6 +50,7 @@ namespace SOLNOTEC.Support
                 {
                         _name = name;
                         _thread = new System.Threading.Thread(new System.Threading.ThreadStart(handleDequeue));
+                        _thread.IsBackground = true;
                         _thread.Start();
                 }
 
@@ -178,6 +179,7 @@ namespace SOLNOTEC.Support
                                 // target.
                                 if (_multicast) _client.JoinMulticastGroup(System.Net.IPAddress.Parse(_ip));
                                 _thread = new System.Threading.Thread(new System.Threading.ThreadStart(onDataReceived));
+                                _thread.IsBackground = true;
                                 _thread.Start();
                         }
                         catch (Exception e) { onException?.Invoke("Network Listener Start", e); }
