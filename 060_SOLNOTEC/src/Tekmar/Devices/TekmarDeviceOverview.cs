@@ -293,7 +293,7 @@ namespace SOLNOTEC.Tekmar.Devices
 
             // Nothing past this point is drawn while controls are hidden, so the device list is
             // not shown before a valid PIN.
-            if (!_showControls) return; 
+            if (!_showControls) { Commit(); return; }
 
             ((PropertyValue<String>)(_properties["mainIcon"])).Value = "icClimateRegular";
             ((PropertyValue<String>)(_properties["mainStatus"])).Value = "Tekmar 482 Gateway";
