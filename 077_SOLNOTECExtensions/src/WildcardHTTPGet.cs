@@ -72,7 +72,7 @@ namespace SOLNOTEC.Extensions
 
                         var s = Convert.ToInt16(esub[0]);
                         var t = esub.Length > 1 ? Convert.ToInt16(esub[1]) : s;
-                        for (var x = s; x < t + 1; x++) triggerEvent(x);
+                        for (int x = s; x < t + 1; x++) triggerEvent(x);
                     } catch(Exception) { }
                 }
             }
