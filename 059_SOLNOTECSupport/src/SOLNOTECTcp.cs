@@ -28,6 +28,7 @@ namespace SOLNOTEC.Support
         int keepAliveRepeat { get; set; } = 10;
         Thread _rxThread { get; set; }
         Thread _rcThread { get; set; }
+        readonly object _rcLock = new object();
         TcpClient _client { get; set; }
         NetworkStream _stream { get; set; }
         public bool autoReconnect { get; set; } = false;
@@ -93,6 +94,7 @@ namespace SOLNOTEC.Support
                 {
                     _client.Connect(_ipAddress, _ipPort);
                     _stream = _client.GetStream();
+                    _rcThread = null; // done: a drop the new reader finds starts the next reconnect
                     _rxThread = new Thread(Rx);
                     _rxThread.Start();
                     onReconnected?.Invoke();
@@ -282,9 +284,15 @@ namespace SOLNOTEC.Support
                 }
                 else
                 {
-                    onReconnecting?.Invoke();
-                    _rcThread = new Thread(Reconnect);
-                    _rcThread.Start();
+                    // One reconnect at a time: the reader and a Tx can both find the link dead, and
+                    // a Tx while the reconnect still retries polls its unconnected client.
+                    lock (_rcLock)
+                    {
+                        if (_rcThread?.IsAlive == true) return true;
+                        onReconnecting?.Invoke();
+                        _rcThread = new Thread(Reconnect);
+                        _rcThread.Start();
+                    }
                 }
             }
             return autoReconnect;

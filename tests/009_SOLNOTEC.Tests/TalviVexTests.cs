@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using CrestronHome;
 using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
@@ -169,6 +172,26 @@ public class TalviVexTests : IDisposable
         Assert.True(sent("#1.1.1.LED=ON:7;"));
         Assert.True(TestSupport.WaitFor(() => _controller.State("UID11.A").On));
         Assert.Equal("icLightsOnRegular", island.Properties["mainIcon"]);
+    }
+
+    [Fact]
+    public void ALostControllerIsDialledAgainOnceWhileCommandsWait()
+    {
+        var island = start().Child("UID11.A");
+        var port = _controller.Port;
+        _controller.Dispose();
+        // The reconnect retries every 5 s; each command meanwhile finds the link down too.
+        for (var i = 0; i < 3; i++) { Thread.Sleep(300); island.Command("toggle"); }
+        var back = new TcpListener(IPAddress.Loopback, port);
+        var calls = new List<TcpClient>();
+        back.Start();
+        new Thread(() => { try { while (true) { var call = back.AcceptTcpClient(); lock (calls) calls.Add(call); } } catch (Exception) { } }) { IsBackground = true }.Start();
+        try
+        {
+            Assert.True(TestSupport.WaitFor(() => { lock (calls) return calls.Count > 0; }, 8));
+            Assert.False(TestSupport.WaitFor(() => { lock (calls) return calls.Count > 1; }, 6));
+        }
+        finally { back.Stop(); lock (calls) calls.ForEach(c => c.Close()); }
     }
 
     [Fact]

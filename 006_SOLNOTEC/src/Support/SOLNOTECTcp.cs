@@ -60,6 +60,8 @@ namespace SOLNOTEC.Support
 
         private Thread _rcThread { get; set; }
 
+        private readonly object _rcLock = new object();
+
         private TcpClient _client { get; set; }
 
         private NetworkStream _stream { get; set; }
@@ -108,9 +110,10 @@ namespace SOLNOTEC.Support
                 enableKeepAlive();
                 _client.Connect(_ipAddress, _ipPort);
                 _stream = _client.GetStream();
+                // Set before the reader starts: checkPoll ends it at once while isLinked is false.
+                isLinked = true;
                 _rxThread = new Thread(Rx);
                 _rxThread.Start();
-                isLinked = true;
                 onConnected?.Invoke();
             }
             catch (SocketException sx)
@@ -137,6 +140,7 @@ namespace SOLNOTEC.Support
                 {
                     _client.Connect(_ipAddress, _ipPort);
                     _stream = _client.GetStream();
+                    _rcThread = null; // done: a drop the new reader finds starts the next reconnect
                     // Each successful reconnect starts a fresh receive thread, since the previous
                     // one ended when the drop was detected.
                     _rxThread = new Thread(Rx);
@@ -319,10 +323,15 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke($"TCP establishReconnect {autoReconnect}");
             if (autoReconnect)
             {
-                // if auto reconnect attempt a reconnect - reconnect will be started
-                onReconnecting?.Invoke();
-                _rcThread = new Thread(Reconnect);
-                _rcThread.Start();
+                // if auto reconnect attempt a reconnect - reconnect will be started, one at a time:
+                // the reader and a Tx can both find the link dead.
+                lock (_rcLock)
+                {
+                    if (_rcThread?.IsAlive == true) return true;
+                    onReconnecting?.Invoke();
+                    _rcThread = new Thread(Reconnect);
+                    _rcThread.Start();
+                }
             }
             else
             {

@@ -30,6 +30,7 @@ namespace SOLNOTEC.Support
 
         private Thread _rxThread { get; set; }
         private Thread _rcThread { get; set; }
+        private readonly object _rcLock = new object();
 
         private TcpClient _client { get; set; }
         private NetworkStream _stream { get; set; }
@@ -76,9 +77,10 @@ namespace SOLNOTEC.Support
                 enableKeepAlive();
                 _client.Connect(_ipAddress, _ipPort);
                 _stream = _client.GetStream();
+                // Set before the reader starts: checkPoll ends it at once while isLinked is false.
+                isLinked = true;
                 _rxThread = new Thread(Rx);
                 _rxThread.Start();
-                isLinked = true;
                 onConnected?.Invoke();
             }
             catch (SocketException sockEx)
@@ -107,6 +109,7 @@ namespace SOLNOTEC.Support
                 {
                     _client.Connect(_ipAddress, _ipPort);
                     _stream = _client.GetStream();
+                    _rcThread = null; // done: a drop the new reader finds starts the next reconnect
                     _rxThread = new Thread(Rx);
                     _rxThread.Start();
                     onReconnected?.Invoke();
@@ -292,9 +295,14 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke($"TCP establishReconnect {autoReconnect}");
             if (autoReconnect)
             {
-                onReconnecting?.Invoke();
-                _rcThread = new Thread(Reconnect);
-                _rcThread.Start();
+                // One reconnect at a time: the reader and a Tx can both find the link dead.
+                lock (_rcLock)
+                {
+                    if (_rcThread?.IsAlive == true) return true;
+                    onReconnecting?.Invoke();
+                    _rcThread = new Thread(Reconnect);
+                    _rcThread.Start();
+                }
             }
             else
             {

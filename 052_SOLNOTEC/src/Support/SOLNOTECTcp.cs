@@ -35,6 +35,7 @@ namespace SOLNOTEC.Support
         private NetworkStream tcpStream_;
         private bool isAutoReconnect_ = false;
         private bool isLinked_ = false;
+        private readonly object reconnectLock_ = new object();
 
         public SOLNOTECTcp()
         {
@@ -172,13 +173,13 @@ namespace SOLNOTEC.Support
 
                 tcpStream(tcpClient().GetStream());
 
+                // The flag is set before the receive thread starts, since isTcpConnectionDown
+                // returns true while it is false.
+                isLinked = true; // This is so the TCPStartAck() has this attribute ready for the PROCESSRX()
+
                 TCPStartAck(new Thread(ProcessRx));
 
                 TCPStartAck().Start();
-
-                // The flag is set only after the receive thread has started, yet
-                // isTcpConnectionDown returns true while it is false.
-                isLinked = true; // This is so the TCPStartAck() has this attribute ready for the PROCESSRX()
 
                 onConnected?.Invoke();
             }
@@ -216,6 +217,8 @@ namespace SOLNOTEC.Support
                     tcpClient().Connect(ipAddress(), ipPort());
 
                     tcpStream(tcpClient().GetStream());
+
+                    TCPReconnect(null); // done: a drop the new receive thread finds starts the next reconnect
 
                     TCPStartAck(new Thread(ProcessRx));
 
@@ -534,11 +537,20 @@ namespace SOLNOTEC.Support
             /***************************************************************/
             else
             {
-                onReconnecting?.Invoke();
+                // One reconnect at a time: ProcessRx and a Tx can both find the link down.
+                lock (reconnectLock_)
+                {
+                    if (TCPReconnect()?.IsAlive == true)
+                    {
+                        return true;
+                    }
 
-                TCPReconnect(new Thread(doReconnect));
+                    onReconnecting?.Invoke();
 
-                TCPReconnect().Start();
+                    TCPReconnect(new Thread(doReconnect));
+
+                    TCPReconnect().Start();
+                }
             }
             /***************************************************************/
             return autoReconnect;
