@@ -364,6 +364,7 @@ namespace SOLNOTEC.Support
                         task.Dispose();
                     } catch (Exception)
                     {
+                        bc = new StringContent(bodyString, Encoding.UTF8, "application/json");
                         Task<HttpResponseMessage> task = _client.PutAsync(url, bc);
                         task.Wait();
                         onConsole?.Invoke($"URL:[{task.Result.RequestMessage.RequestUri.AbsoluteUri}]");
@@ -417,6 +418,7 @@ namespace SOLNOTEC.Support
                     }
                     catch (Exception)
                     {
+                        bc = new StringContent(bodyString, Encoding.UTF8, "application/json");
                         Task<HttpResponseMessage> task = _client.PutAsync(url, bc);
                         task.Wait();
                         onConsole?.Invoke($"URL:[{task.Result.RequestMessage.RequestUri.AbsoluteUri}]");

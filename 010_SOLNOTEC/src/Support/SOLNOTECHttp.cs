@@ -285,20 +285,17 @@ namespace SOLNOTEC.Support {
             cs.Dispose();
         }
 
-        /// <summary>
-        /// Content is built once outside the loop, so it is shared by every attempt.
-        /// </summary>
         public T putJSON<T>(string url, object body, int retrys=3) {
             onConsole?.Invoke($"PutJSON<T> {retrys} {url}");
             T t = default(T);
             CancellationTokenSource cs = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));
             string b = JsonConvert.SerializeObject(body);
-            StringContent c = new StringContent(b, System.Text.Encoding.UTF8, "application/json");
             onConsole?.Invoke($"BODY:[{b}]");
             var retry = retrys;
             bool doRetry = true;
             while (retry > 0 & doRetry) {
                 try {
+                    StringContent c = new StringContent(b, System.Text.Encoding.UTF8, "application/json");
                     // Sent through SendAsync with an explicit method rather than PutAsync; the
                     // reply is parsed as in getJSON.
                     var method = new HttpMethod("PUT");

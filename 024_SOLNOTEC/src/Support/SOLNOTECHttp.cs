@@ -463,9 +463,7 @@ namespace SOLNOTEC.Support
             T result = default(T);
             var cts = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));
 
-            // The content is built once outside the loop and reused by each retry.
             var json = JsonConvert.SerializeObject(body);
-            StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
 
             onConsole?.Invoke("putObject sending " + json + " bytes...");
 
@@ -475,6 +473,7 @@ namespace SOLNOTEC.Support
                 {
                     // A new HttpRequestMessage is needed on every attempt because one message
                     // cannot be sent twice.
+                    StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
                     HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PUT"), url)
                     { Content = content };
 

@@ -417,7 +417,6 @@ namespace SOLNOTEC.Support
 			T value = default( T );
 			var cancel = new CancellationTokenSource( TimeSpan.FromSeconds( TimeOut ) );
 			string str = JsonConvert.SerializeObject( body );
-			StringContent content = new StringContent( str, Encoding.UTF8, "application/json" );
 			onConsole?.Invoke( "Content to be put online:" + str + "\n\n" );
 			int remainingTrys = retrys;
 			bool goAgain = true;
@@ -426,6 +425,7 @@ namespace SOLNOTEC.Support
 			{
 				try
 				{
+					StringContent content = new StringContent( str, Encoding.UTF8, "application/json" );
 					var request = new HttpRequestMessage( new HttpMethod( "PUT" ), url ) { Content = content };
 					Task<HttpResponseMessage> putTask = Client.SendAsync( request );
 					putTask.Wait( cancel.Token );

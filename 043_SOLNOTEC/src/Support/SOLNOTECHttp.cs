@@ -545,9 +545,7 @@ namespace SOLNOTEC.Support
             T jsonResult = default(T);
             var canceler = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));
 
-            // Content is built once outside the loop and reused by every retry.
             string serializedBody = JsonConvert.SerializeObject(body);
-            StringContent content = new StringContent(serializedBody, Encoding.UTF8, ApplicationTypes.JSON);
 
             onConsole?.Invoke("Submitted JSON ==> " + serializedBody + ", Length:= ");
 
@@ -559,8 +557,7 @@ namespace SOLNOTEC.Support
                 try
                 {
                     var underlyingRequest = new HttpRequestMessage(new HttpMethod("PUT"), url);
-                    // After a failed send the content may be disposed or consumed by the previous
-                    // request, so a retry can fail again on reuse.
+                    StringContent content = new StringContent(serializedBody, Encoding.UTF8, ApplicationTypes.JSON);
                     underlyingRequest.Content = content;
                     // Retrieve the response.
                     Task<HttpResponseMessage> call = _client.SendAsync(underlyingRequest);

@@ -395,7 +395,6 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke($"Start PutJSON {retrys}:{url}");
             var cts = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));       // default max ttl timeout to the global default std timeout (sometimes it does not default to 30 seconds...)
             var json = JsonConvert.SerializeObject(body);                               // Newton's Serialization has much more flexibility than underlying Crestron Method, will be a default method later.
-            var request = new StringContent(json, Encoding.UTF8, "application/json");
             onConsole?.Invoke("JSON Body: " + json + "\r\n");
 
             var r = retrys;
@@ -405,6 +404,7 @@ namespace SOLNOTEC.Support
             {
                 try
                 {
+                    var request = new StringContent(json, Encoding.UTF8, "application/json");
                     var req = new HttpRequestMessage(new HttpMethod("PUT"), url) { Content = request }; // required since this Http Client wrapper does not take an additional parameter (HttpContent)   
                     var task = _httpClient.SendAsync(req);
                     task.Wait(cts.Token);           // default to 30 seconds originally, now we get to define our own timeout (debug PutJSON version was overriding the 30 second TimeSpan without the use of a cancellation token.

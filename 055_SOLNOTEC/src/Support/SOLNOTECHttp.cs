@@ -320,10 +320,7 @@ namespace SOLNOTEC.Support
 
 			using (CancellationTokenSource token = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut)))
 			{
-				// The content is built once, outside the loop, so a retry reuses content the first
-				// send may already have disposed.
 				string js = JsonConvert.SerializeObject(body);
-				StringContent content = new StringContent(js, Encoding.UTF8, "application/json");
 				onConsole?.Invoke($"BODY:[{js}]");
 
 				int tries = retrys;
@@ -332,6 +329,7 @@ namespace SOLNOTEC.Support
 				{
 					try
 					{
+						StringContent content = new StringContent(js, Encoding.UTF8, "application/json");
 						HttpMethod method = new HttpMethod("PUT");
 						HttpRequestMessage request = new HttpRequestMessage(method, url) { Content = content };
 
