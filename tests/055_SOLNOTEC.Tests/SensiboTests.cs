@@ -187,6 +187,7 @@ public class SensiboTests : IDisposable
 
         var restarted = start();
         Assert.Equal("^Disabled", restarted.Properties["mainStatus"]);
+        Assert.Equal(false, restarted.Properties["controls"]);
         restarted.Operation("Enable");
         Assert.Equal(new[] { "Disabled", "Enabled" }, restarted.Events);
         Assert.Equal("^TOff|73°F", restarted.Properties["mainStatus"]);

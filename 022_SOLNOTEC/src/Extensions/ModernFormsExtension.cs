@@ -574,12 +574,12 @@ namespace SOLNOTEC.Extensions
                 onConsole(string.Format("E:{0} R:{1} H:{2} CP:{3}", _isEnabled, _onRoom, _onHome, _currentPin));
 
                 // An empty or null PIN turns the PIN gate off. With a PIN set, the keypad sections
-                // are shown instead of the controls.
+                // are shown instead of the controls; a disabled fan shows neither.
                 _enabledPin = !string.IsNullOrEmpty(_currentPin);
                 if (_enabledPin)
-                    displaySections(true, true, false, false);
+                    displaySections(_isEnabled, _isEnabled, false, false);
                 else
-                    displaySections(false, false, false, true);
+                    displaySections(false, false, false, _isEnabled);
 
                 // The HTTP link runs on its own thread, so Connect returns without waiting for the
                 // fan to answer.

@@ -508,8 +508,8 @@ namespace SOLNOTEC.Extensions
             onConsole($"spinUp {_enabledPin}");
 
             // With a PIN set, the keypad sections are shown first. Without a PIN, the controls
-            // section is shown.
-            displaySections(_enabledPin, _enabledPin, false, !_enabledPin);
+            // section is shown. A disabled device shows neither.
+            displaySections(_isEnabled && _enabledPin, _isEnabled && _enabledPin, false, _isEnabled && !_enabledPin);
 
             // The key, device id and poll interval must already be loaded by onStrings and
             // onUShorts before this runs.
