@@ -134,7 +134,7 @@ public class Color
     }
 
     /// <summary>
-    /// Rebuilds r, g and b from h, s and v with an HSL-style formula, and w from the smallest of
+    /// Rebuilds r, g and b from h, s and v with the HSV formula, and w from the smallest of
     /// the incoming channels.
     /// </summary>
     private void CalculateRGBW()
@@ -171,10 +171,7 @@ public class Color
         double normalizedB = b / (double)255;
 
         // estimate white portion based on saturated color RGB 
-        double max = Math.Max(normalizedR, Math.Max(normalizedG, normalizedB));
         double min = Math.Min(normalizedR, Math.Min(normalizedG, normalizedB));
- 
-        double delta = max - min;
 
         // The white part is the shared minimum; for example (255, 128, 0) gives w = 0, and (200,
         // 200, 200) gives w = 200.
