@@ -165,8 +165,6 @@ namespace SOLNOTEC.SDK.Extension
 
             establishActionsEnableDisable("SOLNOTEC_EnableDisable");
 
-            IEnumerable<ModeItem> items = Modes.Where((_) => { return _.IsEnabled; });
-
             foreach (ModeItem item in Modes)
             {
                 if (Actions.ContainsKey($"SelectMode{item.Number}")) Actions[$"SelectMode{item.Number}"].Remove();
