@@ -80,7 +80,7 @@ namespace SOLNOTEC.Devices
 
                 // The first fetch must succeed before onBegin is raised. Any failure, including
                 // 403, makes Link return false.
-                if (!getAllDevices(true))
+                if (!getAllDevices())
                     return false;
 
                 this.onBegin?.Invoke();
@@ -131,7 +131,7 @@ namespace SOLNOTEC.Devices
             try
             {
                 onConsole?.Invoke($"SOLNOTECSensibo handleChecker");
-                getAllDevices(false);
+                getAllDevices();
             }
             catch (Exception ex)
             {
@@ -150,7 +150,7 @@ namespace SOLNOTEC.Devices
             _restClient?.Dispose();
         }
 
-        private bool getAllDevices(bool firstTime = true)
+        private bool getAllDevices()
         {
             try
             {
