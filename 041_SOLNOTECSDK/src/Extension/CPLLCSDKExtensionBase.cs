@@ -499,7 +499,7 @@ namespace SOLNOTEC.SDK.Extension {
 
             // The polling timer runs every _pollingSeconds and calls the device's pollingUpdate.
             // Every apply starts polling again, so the previous timer is disposed first.
-            _polling?.Dispose();
+            stopPolling();
             _polling = new SOLNOTECTimer(_pollingSeconds, true, false);
             _polling.onTimedout += Device.pollingUpdate;
         }

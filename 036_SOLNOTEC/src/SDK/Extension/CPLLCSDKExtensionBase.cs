@@ -291,7 +291,7 @@ namespace SOLNOTEC.SDK.Extension
             // This period is _pollingSeconds, which is set only during configuration apply, not
             // the Device.pollingSeconds value used by the prompt. Every apply starts polling
             // again, so the previous timer is disposed first.
-            if (_polling != null) _polling.Dispose();
+            stopPolling();
             _polling = new SOLNOTECTimer(_pollingSeconds, true, false);
 
             _polling.onTimedout += Device.pollingUpdate;

@@ -321,7 +321,7 @@ namespace SOLNOTEC.SDK.Extension {
 
             // A zero interval is never reached here, because applying configuration sets
             // _hasPolling only for a non-zero value.
-            _pollingTimer?.Dispose();
+            stopPolling(device);
             _pollingTimer                               = new SOLNOTECTimer(_pollingSeconds, true, false);
             _pollingTimer.onTimedout                    += device.pollingUpdate;
         }
