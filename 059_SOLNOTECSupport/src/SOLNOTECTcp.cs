@@ -83,13 +83,13 @@ namespace SOLNOTEC.Support
         private void Reconnect()
         {
             onConsole?.Invoke(string.Format("Reconnecting {0}:{1}", _ipAddress, _ipPort));
-            // A closed TcpClient cannot connect again, so a new one is made. Keep-alive is then
-            // applied again because it belongs to the socket.
-            _client.Close();
-            _client = new TcpClient();
-            enableKeepAlive();
             while (true)
             {
+                // A closed TcpClient cannot connect again, so a new one is made. Keep-alive is then
+                // applied again because it belongs to the socket.
+                _client.Close();
+                _client = new TcpClient();
+                enableKeepAlive();
                 try
                 {
                     _client.Connect(_ipAddress, _ipPort);
@@ -107,9 +107,6 @@ namespace SOLNOTEC.Support
                     // Retries every 5 s with no limit until connected or the thread is aborted.
                     // Any other error ends the attempts.
                     Thread.Sleep(5000); /// in ms count
-                    _client.Close();
-                    _client = new TcpClient();
-                    enableKeepAlive();
                     continue;
                 }
                 catch (Exception e)

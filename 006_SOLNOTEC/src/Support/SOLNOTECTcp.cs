@@ -129,13 +129,13 @@ namespace SOLNOTEC.Support
         private void Reconnect()
         {
             onConsole?.Invoke($"TCP Reconnecting {_ipAddress}:{_ipPort}");
-            _client.Close();
-            _client = new TcpClient();
-            enableKeepAlive();
             // Retries every 5 seconds for as long as the host refuses or is unreachable; any
             // non-socket error ends the retry without reconnecting.
             while (true)
             {
+                _client.Close();
+                _client = new TcpClient();
+                enableKeepAlive();
                 try
                 {
                     _client.Connect(_ipAddress, _ipPort);
@@ -153,9 +153,6 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke(ex.Message);
                     onConsole?.Invoke("Unable to connect");
                     Thread.Sleep(5000);
-                    _client.Close();
-                    _client = new TcpClient();
-                    enableKeepAlive();
                     continue;
                 }
                 catch (Exception ex)

@@ -100,11 +100,11 @@ namespace SOLNOTEC.Support
         private void Reconnect()
         {
             onConsole?.Invoke($"TCP Reconnecting {_ipAddress}:{_ipPort}");
-            _client.Close();
-            _client = new TcpClient();
-            enableKeepAlive();
             while (true)
             {
+                _client.Close();
+                _client = new TcpClient();
+                enableKeepAlive();
                 try
                 {
                     _client.Connect(_ipAddress, _ipPort);
@@ -120,9 +120,6 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke(e.Message ?? "");
                     onConsole?.Invoke("Unable to connect");
                     Thread.Sleep(5000);
-                    _client.Close();
-                    _client = new TcpClient();
-                    enableKeepAlive();
                 }
                 catch (Exception e)
                 {

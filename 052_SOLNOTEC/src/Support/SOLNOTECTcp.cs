@@ -203,15 +203,15 @@ namespace SOLNOTEC.Support
             /***************************************************************/
             onConsole?.Invoke($"doReconnect({ipAddress()}, {ipPort()})");
 
-            tcpClient().Close();
-
-            tcpClient(new TcpClient());
-
-            enableKeepAlive();
-
             while (true)
             {
                 /***********************************************************/
+                tcpClient().Close();
+
+                tcpClient(new TcpClient());
+
+                enableKeepAlive();
+
                 try
                 {
                     tcpClient().Connect(ipAddress(), ipPort());
@@ -232,12 +232,6 @@ namespace SOLNOTEC.Support
                     onConsole?.Invoke("re-connecting in 5 seconds");
 
                     Thread.Sleep(5000);
-
-                    tcpClient().Close();
-
-                    tcpClient(new TcpClient());
-
-                    enableKeepAlive();
 
                     continue;
                 }
