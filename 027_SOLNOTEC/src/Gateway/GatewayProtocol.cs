@@ -22,7 +22,7 @@ namespace SOLNOTEC.Gateway
 		private readonly Dictionary<string, IPlatformExtension> _pairedDevices = new Dictionary<string, IPlatformExtension>(StringComparer.OrdinalIgnoreCase);
 		public GatewayProtocol(ISerialTransport transport, byte id) : base(transport, id) { }
 
-		public bool Exists(string id) { return _pairedDevices.ContainsKey(id.ToUpper()); }
+		public bool Exists(string id) { return _pairedDevices.ContainsKey(id); }
 		public void Add(IPlatformExtension device)
 		{
 			try

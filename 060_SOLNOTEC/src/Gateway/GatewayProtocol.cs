@@ -27,12 +27,12 @@ namespace SOLNOTEC.Gateway
                 }
 
                 /// <summary>
-                /// The ids are compared ignoring case, so the upper-cased id finds a device that
-                /// Add stored as given.
+                /// The ids are compared ignoring case, so an id in any case finds the device Add
+                /// stored.
                 /// </summary>
                 public bool Exists(string id)
                 {
-                        return _pairedDevices.ContainsKey(id.ToUpper());
+                        return _pairedDevices.ContainsKey(id);
                 }
 
                 public void Add(IPlatformExtension device)
