@@ -409,18 +409,15 @@ namespace SOLNOTEC.SDK.Device {
                 if (this.Device.useSaveState) {
                     this.Device.isOn = this.Owner.nd.getBool(UI.uiSaveState);
                 }
-                // Without events, startup fires no event; polling still starts.
-                if (!this.Owner.Events.ContainsKey(UI.attrEventClose) || !this.Device.hasEvents) {
-                    this.Owner.startPolling(this.Device);
-                    return;
-                }
-                // At startup the event matching the restored state is fired, so listeners start
-                // out in sync with the relay.
-                if (this.Device.isOn) {
-                    this.Owner.Events[UI.attrEventClose].Trigger();
-                }
-                else {
-                    this.Owner.Events[UI.attrIconTitle].Trigger();
+                // With events, startup fires the event matching the restored state, so listeners
+                // start out in sync with the relay; polling starts either way.
+                if (this.Owner.Events.ContainsKey(UI.attrEventClose) && this.Device.hasEvents) {
+                    if (this.Device.isOn) {
+                        this.Owner.Events[UI.attrEventClose].Trigger();
+                    }
+                    else {
+                        this.Owner.Events[UI.attrIconTitle].Trigger();
+                    }
                 }
                 this.Owner.startPolling(this.Device);
             } catch (Exception e) {

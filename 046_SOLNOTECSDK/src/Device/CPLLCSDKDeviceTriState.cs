@@ -631,21 +631,18 @@ namespace SOLNOTEC.SDK.Device
                 // This restores the state saved by executeOpenClose (true means closed).
                 if (Device.useSaveState) { Device.isOn = Owner.nd.getBool("SG: Device.isOn"); }
 
-                if (!Owner.Events.ContainsKey("Event Actual Closing") || !Device.hasEvents)
-                {
-                    Owner.startPolling(Device);
-                    return;
-                }
-
                 // On startup the event for the restored direction is fired so listeners learn the
-                // current state.
-                if (Device.isOn)
+                // current state; polling starts with or without events.
+                if (Owner.Events.ContainsKey("Event Actual Closing") && Device.hasEvents)
                 {
-                    Owner.Events["Event Actual Closing"].Trigger();
-                }
-                else
-                {
-                    Owner.Events["Event Actual Opening"].Trigger();
+                    if (Device.isOn)
+                    {
+                        Owner.Events["Event Actual Closing"].Trigger();
+                    }
+                    else
+                    {
+                        Owner.Events["Event Actual Opening"].Trigger();
+                    }
                 }
 
                 Owner.startPolling(Device);

@@ -414,19 +414,11 @@ namespace SOLNOTEC.SDK.Device
 
                     // The argument to startMoving is isOn: opening passes false and gets
                     // transitonOpen, closing passes true and gets transitionClose.
-                    if (!_device.isOn)
-                    {
-                        startMoving(false);
-                        startAutoClose();
-                    }
-                    else
-                    {
-                        startMoving(true);
-                        // This runs straight after startMoving. If a move began, isMoving is true
-                        // and startAutoClose returns at once; the countdown then starts from
-                        // invokeFinishedMoving when travel ends.
-                        startAutoClose();
-                    }
+                    startMoving(_device.isOn);
+                    // This runs straight after startMoving. If a move began, isMoving is true
+                    // and startAutoClose returns at once; the countdown then starts from
+                    // invokeFinishedMoving when travel ends.
+                    startAutoClose();
 
                     _owner.nd.updateSaveState(openclose);
                     _owner.Base.onUpdate();
@@ -661,20 +653,20 @@ namespace SOLNOTEC.SDK.Device
                 _owner.updateTransition(_device);
                 _owner.updateState(_device);
 
-                // Without events no event fires; polling still starts.
-                if (!_owner.Events.ContainsKey(Constants.SOLNOTEC_GF_ONCLOSING) ||
-                    !_device.hasEvents)
-                { _owner.startPolling(_device); return; }
-
                 // isOn true means closed, so on start-up the restored state is reported as closing
-                // or opening, not as its settled event.
-                if (_device.isOn)
+                // or opening, not as its settled event. Without events no event fires; polling
+                // starts either way.
+                if (_owner.Events.ContainsKey(Constants.SOLNOTEC_GF_ONCLOSING) &&
+                    _device.hasEvents)
                 {
-                    _owner.Events[Constants.SOLNOTEC_GF_ONCLOSING].Trigger();
-                }
-                else
-                {
-                    _owner.Events[Constants.SOLNOTEC_GF_ONOPENING].Trigger();
+                    if (_device.isOn)
+                    {
+                        _owner.Events[Constants.SOLNOTEC_GF_ONCLOSING].Trigger();
+                    }
+                    else
+                    {
+                        _owner.Events[Constants.SOLNOTEC_GF_ONOPENING].Trigger();
+                    }
                 }
 
                 _owner.startPolling(_device);
