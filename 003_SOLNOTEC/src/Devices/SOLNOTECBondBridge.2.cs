@@ -138,7 +138,7 @@ namespace SOLNOTEC.Devices
                 // Udp Messages
                 Udp()?.Dispose();
                 if (Messages() != null) Messages().onDequeued -= Messages_onDequeued;
-                (Messages() as IDisposable)?.Dispose();
+                Messages()?.Dispose();
                 Messages(new PCQueue<string>($"bridgeUpdMessages", System.Threading.ThreadPriority.Highest, 100));
                 Messages().onDequeued += Messages_onDequeued;
 
