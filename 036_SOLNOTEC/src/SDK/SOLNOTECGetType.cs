@@ -128,7 +128,7 @@ namespace SOLNOTEC.SDK
 								CrestronConsole.PrintLine($"&&&000&&&& {typeof(T).Name}" );
 							// T here is the collection type itself, so the elements are taken as they
 							// are rather than cast back to T.
-							IEnumerable<object> o = value is IEnumerable items ? items.Cast<object>() : Enumerable.Repeat<object>(value, 1);
+							IEnumerable<object> o = convertToIEnumerable<object>(value);
 							if(isTesting)
 								CrestronConsole.PrintLine($"&&&001&&&& {o}" );
 							dev = owner.Base.getDriverEntityObjects<object>(o );

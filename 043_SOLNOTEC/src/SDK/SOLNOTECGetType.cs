@@ -170,7 +170,7 @@ namespace SOLNOTEC.SDK
 
                             // T here is the collection type itself, so the elements are taken as they
                             // are rather than cast back to T.
-                            driverEntityValues = value is IEnumerable items ? items.Cast<object>() : Enumerable.Repeat<object>(value, 1);
+                            driverEntityValues = convertToIEnumerable<object>(value);
 
                             if (isTesting)
                             {
