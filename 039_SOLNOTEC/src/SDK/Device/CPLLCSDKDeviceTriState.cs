@@ -351,13 +351,12 @@ namespace SOLNOTEC.SDK.Device
             // stay moving until a stop, because onElapsed1 is never scheduled for them.
             if (!Device.hasMultiState)
             {
+                useTimer1?.Dispose();
                 if (!Device.hasTransition)
                 {
                     // Without a transition the state changes at once, and isMoving stays false.
-                    useTimer1?.Dispose();
                     return false;
                 }
-                useTimer1?.Dispose();
                 if (tOpen)
                 {
                     if (useTimerOpen == 0)
