@@ -291,7 +291,6 @@ namespace SOLNOTEC.SDK.Extension
                 // reads it either right away or later when the transition timer completes.
                 this._Owner.Base.timerStart();
                 this._total = time;
-                this._doTimerExecution?.Dispose();
 
                     // _isCurrent still holds the old state here, so the event pairs are chosen
                     // from the command. true means the device is being opened.
@@ -328,11 +327,10 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private bool _startCloseCloseTransition (bool cmd)
         {
-            if (!this._Device.hasTransition) { return false; }
-
             // Any countdown or earlier transition timer is disposed first, because both share the
             // single _doTimerExecution slot.
             this._doTimerExecution?.Dispose();
+            if (!this._Device.hasTransition) { return false; }
 
             // cmd true uses the open time; callers pass true when the device is being opened, so
             // the direction here follows the command. The long setting is cast to int for the timer.
