@@ -502,12 +502,7 @@ namespace SOLNOTEC.Support
 					goAgain = false;
 				}
 
-				catch ( AggregateException e )
-				{
-					goAgain = HandleTimeouts( "[SOLNOTECHttp::PatchJson]", e, remainingTrys-- );
-				}
-
-				catch ( OperationCanceledException e )
+				catch ( Exception e ) when ( e is AggregateException || e is OperationCanceledException )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PatchJson]", e, remainingTrys-- );
 				}
@@ -550,12 +545,7 @@ namespace SOLNOTEC.Support
 					goAgain = false;
 				}
 
-				catch ( AggregateException e )
-				{
-					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
-				}
-
-				catch ( OperationCanceledException e )
+				catch ( Exception e ) when ( e is AggregateException || e is OperationCanceledException )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
 				}
@@ -594,12 +584,7 @@ namespace SOLNOTEC.Support
 					goAgain = false;
 				}
 
-				catch ( AggregateException e )
-				{
-					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
-				}
-
-				catch ( OperationCanceledException e )
+				catch ( Exception e ) when ( e is AggregateException || e is OperationCanceledException )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostNoResponse]", e, remainingTrys-- );
 				}
@@ -647,12 +632,7 @@ namespace SOLNOTEC.Support
 					goAgain = false;
 				}
 
-				catch ( AggregateException e )
-				{
-					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostJSON]", e, remainingTrys-- );
-				}
-
-				catch ( OperationCanceledException e )
+				catch ( Exception e ) when ( e is AggregateException || e is OperationCanceledException )
 				{
 					goAgain = HandleTimeouts( "[SOLNOTECHttp::PostJSON]", e, remainingTrys-- );
 				}
