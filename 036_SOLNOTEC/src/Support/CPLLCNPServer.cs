@@ -64,7 +64,6 @@ namespace SOLNOTEC.Support
         public void Stop()
         {
             Dispose();
-            _running = false;
         }
 
         public void broadcastMessage(string message)
