@@ -285,7 +285,7 @@ namespace SOLNOTEC.Support
         }
 
         /// <summary>
-        /// Returns true only when a reconnect thread was started.
+        /// Returns true when a reconnect thread was started or one is already running.
         /// </summary>
         private bool establishReconnect()
         {

@@ -166,8 +166,8 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// Only the relay, auto-close and feedback extensions follow a rename; the button and
-        /// prompts keep their own names.
+        /// The relay, auto-close and feedback extensions follow a rename and the button's navigation
+        /// is formatted again from it; the button and prompts keep their own names.
         /// </summary>
         public override string Name
         {
