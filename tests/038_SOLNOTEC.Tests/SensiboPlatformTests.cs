@@ -48,13 +48,6 @@ public class SensiboPlatformTests : IDisposable
         Assert.Equal("[Stopped=Stopped, RangeFull=RangeFull]", pod.Prop("103ddAvail"));
         Assert.Equal("61..86 step 1", pod.Prop("100thRH"));
         Assert.Equal("16..31 step 1", host.Children["pod0002"].Prop("100thRH"));
-    }
-
-    [Fact]
-    public void TheModeSelectorsAreEnabled()
-    {
-        var pod = start().Children["pod0001"];
-
         Assert.Contains("101ddEnable", pod.Ui());
         Assert.Equal("True", pod.Prop("101ddEnable"));
     }

@@ -22,20 +22,14 @@ public class ListOfTogglesTests
     [Fact]
     public void ConfigurationBuildsTheToggleTileAndItsUi()
     {
-        var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "tileIcon", "icLightOn" }, { "pageHeader", "Garden" } });
+        // The cleared number field comes as a null value; the items after it are still applied.
+        var host = start(new Dictionary<string, string> { { "uiPinSeconds", "" }, { "bu100", "Lamp" }, { "tileIcon", "icLightOn" }, { "pageHeader", "Garden" } });
         Assert.Empty(host.Errors);
         Assert.Equal("icLightOn", host.Prop("mainIcon"));
         Assert.Equal("Garden", host.Prop("mainTitle"));
         Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
         Assert.Contains("<layout id=\"tg100\" title=\"Lamp\"", host.Ui());
         Assert.NotNull(host.Entity.GetCommand("setBu101"));
-    }
-
-    [Fact]
-    public void ClearedNumberItemLeavesTheLaterItemsApplied()
-    {
-        var host = start(new Dictionary<string, string> { { "uiPinSeconds", "" }, { "bu100", "Lamp" } });
-        Assert.Equal("Lamp (Off)", host.Prop("bu100L"));
     }
 
     [Fact]
@@ -75,6 +69,10 @@ public class ListOfTogglesTests
         host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
         Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:0")));
         Assert.StartsWith("Off in 00:0", host.Prop("tg100S"));
+        // Started again, the countdown still runs once a second.
+        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
+        Thread.Sleep(3500);
+        Assert.Matches("^Off in 00:00:5[5-9]$", host.Prop("tg100S"));
     }
 
     [Fact]
@@ -83,16 +81,6 @@ public class ListOfTogglesTests
         var host = start(new Dictionary<string, string> { { "bu100", "Lamp" }, { "rl100A", "true" }, { "rl100F", "true" } });
         host.Do("fb105on");
         Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:04:5")));
-    }
-
-    [Fact]
-    public void RestartedAutoOffStillCountsDownOnceASecond()
-    {
-        var host = start();
-        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
-        host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
-        Thread.Sleep(3500);
-        Assert.Matches("^Off in 00:00:5[5-9]$", host.Prop("tg100S"));
     }
 
     [Fact]

@@ -81,18 +81,8 @@ public class ButtonsTests
                 Assert.Equal("Dinner", host.Properties["B02"]);
                 Assert.Equal(true, host.Properties["V02"]);
             }
-        }
-        finally { File.Delete(file); }
-    }
-
-    [Fact]
-    public void EmptyFillInsFileLeavesTheCodedDefaults()
-    {
-        var file = "/user/Data/ThirdParty/SOLNOTEC/061_SOLNOTECExtensions.fillins";
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, "");
-        try
-        {
+            // An empty file leaves the coded defaults.
+            File.WriteAllText(file, "");
             using (var host = start())
                 Assert.Equal("Movie", host.Properties["B01"]);
         }
