@@ -74,11 +74,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0}\t{1}\tKeypad::createUI: Extension UI ID is {2}\tindent = {3}", "\t\t", Name, base_id, indent));
             // An empty caption takes the "xB,$00" form; otherwise it uses "xS,".
-            string str12 = (string.IsNullOrEmpty(text1) ? "xB,$00" : "xS,");
-            string str13 = (string.IsNullOrEmpty(text2) ? "xB,$00" : "xS,");
+            string text1Form = (string.IsNullOrEmpty(text1) ? "xB,$00" : "xS,");
+            string text2Form = (string.IsNullOrEmpty(text2) ? "xB,$00" : "xS,");
             return CPLLCSDKUIX.uiBeginOfLine("xK", indent) + CPLLCSDKUIX.uiId(string.Format("{0}", base_id)) + ",$00,\"" + caCommand + ':' + "[*]\"" + CPLLCSDKUIX.uiVisible(prVisible) + CPLLCSDKUIX.uiEnabled(prEnable) +
-                CPLLCSDKUIX.uiEndofLine(false) + CPLLCSDKUIX.uiBeginOfLine(indent + 9) + "xML,$01," + str12 + '"' + text1 + '"' + ':' + "[*]\"" + CPLLCSDKUIX.uiEndofLine(false) +
-                CPLLCSDKUIX.uiBeginOfLine(indent + 9) + "xMR,$01," + str13 + '"' + text2 + '"' + ':' + "[*]\"" + CPLLCSDKUIX.uiEndofLine(true);
+                CPLLCSDKUIX.uiEndofLine(false) + CPLLCSDKUIX.uiBeginOfLine(indent + 9) + "xML,$01," + text1Form + '"' + text1 + '"' + ':' + "[*]\"" + CPLLCSDKUIX.uiEndofLine(false) +
+                CPLLCSDKUIX.uiBeginOfLine(indent + 9) + "xMR,$01," + text2Form + '"' + text2 + '"' + ':' + "[*]\"" + CPLLCSDKUIX.uiEndofLine(true);
         }
 
         public override void initializeUI()
@@ -101,13 +101,13 @@ namespace SOLNOTEC.SDK.Extension
 
         #region Actions
 
-        private void OnKeypadPress(string param0, IDictionary<string, DriverEntityValue> param1)
+        private void OnKeypadPress(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
             try
             {
                 // A missing key or a non-numeric value throws here and is reported through
                 // onException.
-                long num = param1["digit"].GetValue<long>();
+                long num = parameters["digit"].GetValue<long>();
                 onConsole?.Invoke(string.Format("{0}\t{1}\tKeypad::OnKeypadPress: digit = {2}\tisLicensed is {3}", "\t\t", Name, num, owner.isLicensed));
                 // When the owner is unlicensed, presses are ignored and no change is reported.
                 if (!owner.isLicensed)
