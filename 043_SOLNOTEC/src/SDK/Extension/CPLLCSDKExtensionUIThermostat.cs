@@ -422,26 +422,26 @@ namespace SOLNOTEC.SDK.Extension
             }
 
             SOLNOTECAction.Remove(this.getOwner(), this.getIdActSetTemperatureForHeat());
-            var act5 = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForHeat());
+            var actSetHeat = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForHeat());
             // set can return null, in which case no handler is attached and the action does
             // nothing here.
-            if (null != act5)
+            if (null != actSetHeat)
             {
-                act5.onExecuted += onSetTemperatureForHeat;
+                actSetHeat.onExecuted += onSetTemperatureForHeat;
             }
 
             SOLNOTECAction.Remove(this.getOwner(), this.getIdActSetTemperatureForCool());
-            var act6 = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForCool());
-            if (null != act6)
+            var actSetCool = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForCool());
+            if (null != actSetCool)
             {
-                act6.onExecuted += onSetTemperatureForCool;
+                actSetCool.onExecuted += onSetTemperatureForCool;
             }
 
             SOLNOTECAction.Remove(this.getOwner(), this.getIdActSetTemperatureForAuto());
-            var act7 = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForAuto());
-            if (null != act7)
+            var actSetAuto = SOLNOTECAction.set<T>(this.getOwner(), this.getIdActSetTemperatureForAuto());
+            if (null != actSetAuto)
             {
-                act7.onExecuted += onSetTemperatureForAuto;
+                actSetAuto.onExecuted += onSetTemperatureForAuto;
             }
         }
 
@@ -879,31 +879,31 @@ namespace SOLNOTEC.SDK.Extension
         /// Handler for the heat get action. The parameter key must match the one passed to
         /// SOLNOTECAction.get, and a missing key throws from the dictionary indexer.
         /// </summary>
-        private void getHeatSetpoint(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void getHeatSetpoint(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke($"{this.getBaseClass().coverType} -> {this.methodName} -> Getting...");
 
-            T val = arg2["XGEN-Get-Temp-Heat"].GetValue<T>();
+            T val = parameters["XGEN-Get-Temp-Heat"].GetValue<T>();
 
             applyHeatSetpoint(val);
         }
 
-        private void getCoolSetpoint(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void getCoolSetpoint(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke($"{this.getBaseClass().coverType} -> {this.methodName} -> Getting...");
 
-            T val = arg2["XGEN-Get-Temp-Cool"].GetValue<T>();
+            T val = parameters["XGEN-Get-Temp-Cool"].GetValue<T>();
             
             applyCoolSetpoint(val);
         }
 
-        private void getAutoSetpoint(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void getAutoSetpoint(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke($"{this.getBaseClass().coverType} -> {this.methodName} -> Getting...");
 
             // This key is always "XGEN-Get-Temp-Auto", even when the description drops the suffix
             // for single-setpoint devices.
-            T val = arg2["XGEN-Get-Temp-Auto"].GetValue<T>();
+            T val = parameters["XGEN-Get-Temp-Auto"].GetValue<T>();
             
             applyAutoSetpoint(val);
         }
@@ -912,19 +912,19 @@ namespace SOLNOTEC.SDK.Extension
         /// The set actions pass their argument under "value" and go through the same
         /// license-checked apply path as the get actions.
         /// </summary>
-        private void onSetTemperatureForHeat(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void onSetTemperatureForHeat(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
-            applyHeatSetpoint(arg2["value"].GetValue<T>());
+            applyHeatSetpoint(parameters["value"].GetValue<T>());
         }
 
-        private void onSetTemperatureForCool(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void onSetTemperatureForCool(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
-            applyCoolSetpoint(arg2["value"].GetValue<T>());
+            applyCoolSetpoint(parameters["value"].GetValue<T>());
         }
 
-        private void onSetTemperatureForAuto(string arg1, IDictionary<string, DriverEntityValue> arg2)
+        private void onSetTemperatureForAuto(string actionId, IDictionary<string, DriverEntityValue> parameters)
         {
-            applyAutoSetpoint(arg2["value"].GetValue<T>());
+            applyAutoSetpoint(parameters["value"].GetValue<T>());
         }
 
         #endregion
