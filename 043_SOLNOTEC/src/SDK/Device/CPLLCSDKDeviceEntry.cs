@@ -288,7 +288,7 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedAddUser);
                 this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = null;
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug1);
-                string str;
+                string userId;
                 string _name = SOLNOTECAction.getString(parameters, SOLNOTECDefinitions.ACTION_addUser_parameter_name);
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug2);
                 string _pin = SOLNOTECAction.getString(parameters, SOLNOTECDefinitions.ACTION_addUser_parameter_pin);
@@ -302,15 +302,15 @@ namespace SOLNOTEC.SDK.Device
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug5);
                 // Each add generates a fresh GUID as the id, so the dictionary key cannot collide
                 // and Add at line 250 does not throw for duplicates.
-                str = Guid.NewGuid().ToString();
+                userId = Guid.NewGuid().ToString();
                 // The pin is only masked as four asterisks, or empty when absent; the pin value
                 // itself is never printed or stored in the user.
-                CrestronConsole.PrintLine(string.Format(Prompts.handleActionExecutedAddUser_debug6, SOLNOTECDefinitions.ACTION_addUser, _name, string.IsNullOrEmpty(_pin) ? string.Empty : "****", _enabled, str));
+                CrestronConsole.PrintLine(string.Format(Prompts.handleActionExecutedAddUser_debug6, SOLNOTECDefinitions.ACTION_addUser, _name, string.IsNullOrEmpty(_pin) ? string.Empty : "****", _enabled, userId));
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug7);
                 // The pin is not passed into the user, so it is read only for the masked log.
-                SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser user = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser(str, _name, _enabled, _schedule);
+                SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser user = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser(userId, _name, _enabled, _schedule);
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug8);
-                _users.Add(str, user);
+                _users.Add(userId, user);
                 // The new user's index is the count minus one, which matches the list position
                 // only while both collections grow in step and are never removed from.
                 int index = _users.Count - 1;
@@ -328,7 +328,7 @@ namespace SOLNOTEC.SDK.Device
                 }
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug12);
                 // The result always carries ErrorCode None once this line is reached.
-                this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult(str, SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None);
+                this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult(userId, SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None);
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug13);
             }
             catch (Exception e)

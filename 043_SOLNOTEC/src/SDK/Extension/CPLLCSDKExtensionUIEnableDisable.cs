@@ -63,8 +63,8 @@ namespace SOLNOTEC.SDK.Extension
         void enable(bool b)
         {
             parent().isEnabled = b;
-            string str = parent().isEnabled ? "enabled" : "disabled";
-            CPLLCIO.SaveValue(parent().ConfigurationController, "enableValue", str);
+            string state = parent().isEnabled ? "enabled" : "disabled";
+            CPLLCIO.SaveValue(parent().ConfigurationController, "enableValue", state);
         }
 
         public void establishEvents(string description = "Extension")

@@ -281,8 +281,8 @@ namespace SOLNOTEC.SDK.Extension
             // eventExecuted.
             SOLNOTECAction.Remove(owner, actionUIChangeID);
 
-            var y = SOLNOTECAction.UI(owner, actionUIChangeID);
-            y.onExecuted += UIChangeExecuted;
+            var changeAction = SOLNOTECAction.UI(owner, actionUIChangeID);
+            changeAction.onExecuted += UIChangeExecuted;
         }
 
         #endregion
@@ -480,7 +480,7 @@ namespace SOLNOTEC.SDK.Extension
 
         #region Actions
 
-        private void ActionExecuted(string s, IDictionary<string, DriverEntityValue> p)
+        private void ActionExecuted(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             onConsole?.Invoke("STATUS_BUTTON " + type + "[" + this.Value.id + "] ActionExecuted");
 
