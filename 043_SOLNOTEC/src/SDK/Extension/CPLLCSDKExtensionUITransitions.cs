@@ -38,8 +38,8 @@ namespace SOLNOTEC.SDK.Extension
         /// Keys are built from Name each time they are read, so renaming after the attributes are
         /// registered breaks the lookup in retrieveAttributes.
         /// </summary>
-        private string _tKey1 => string.Format("solnotec.sdk.extension.{0}.transition.open", Name);
-        private string _tKey2 => string.Format("solnotec.sdk.extension.{0}.transition.close", Name);
+        private string _openKey => string.Format("solnotec.sdk.extension.{0}.transition.open", Name);
+        private string _closeKey => string.Format("solnotec.sdk.extension.{0}.transition.close", Name);
 
         public override void establishAttributes()
         {
@@ -57,8 +57,8 @@ namespace SOLNOTEC.SDK.Extension
 
             // Current device values are the defaults, cast to int. Travel times beyond int range
             // would not survive this cast.
-            Owner.nd.addNumber(_tKey2, "The seconds required for the device to fully close (0 - N)", NumberType.INT, (int)device.transitionClose);
-            Owner.nd.addNumber(_tKey1, "The seconds required for the device to fully open (0 - N)", NumberType.INT, (int)device.transitionOpen);
+            Owner.nd.addNumber(_closeKey, "The seconds required for the device to fully close (0 - N)", NumberType.INT, (int)device.transitionClose);
+            Owner.nd.addNumber(_openKey, "The seconds required for the device to fully open (0 - N)", NumberType.INT, (int)device.transitionOpen);
         }
 
         public override void retrieveAttributes()
@@ -74,8 +74,8 @@ namespace SOLNOTEC.SDK.Extension
                 return;
 
             // Reads back as long into the device, replacing its open and close travel times.
-            device.transitionOpen   = Owner.nd.getLong(_tKey1);
-            device.transitionClose  = Owner.nd.getLong(_tKey2);
+            device.transitionOpen   = Owner.nd.getLong(_openKey);
+            device.transitionClose  = Owner.nd.getLong(_closeKey);
         }
 
         public override void establishActions()
