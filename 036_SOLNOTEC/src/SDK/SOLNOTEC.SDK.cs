@@ -46,18 +46,18 @@ namespace SOLNOTEC.SDK
                 onConsole?.Invoke(string.Format("SOLNOTECProperty[{0}] create {1}", name, _type));
 
                 DriverEntityValueType driverEntityValueType = DriverEntityValueType.List;
-                DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.Object;
+                DriverEntityValueType itemDriverEntityValueType = DriverEntityValueType.Object;
 
                 string? itemTypeReference = itemTypeRef;
                 // The outer type is List and the inner type is Object. Only itemTypeReference
                 // names the item layout, so that type definition must already be registered on the
                 // entity.
-                var driverEntityTypeDefinition = new DriverEntityTypeDefinition(driverEntityValueType, driverEntityValueType1, itemTypeReference, null, null, null, null);
-                var driverEntityPropertyMetadata1 = new DelegatePropertyInstance(new DriverEntityPropertyDefinition(default(DriverEntityLocalizedString), null, driverEntityTypeDefinition, null, null, null, null), null, getValue);
-                _property = driverEntityPropertyMetadata1;
+                var driverEntityTypeDefinition = new DriverEntityTypeDefinition(driverEntityValueType, itemDriverEntityValueType, itemTypeReference, null, null, null, null);
+                var propertyInstance = new DelegatePropertyInstance(new DriverEntityPropertyDefinition(default(DriverEntityLocalizedString), null, driverEntityTypeDefinition, null, null, null, null), null, getValue);
+                _property = propertyInstance;
                 // Registration is skipped without an owner. The property then exists only locally
                 // and nothing is published.
-                _entity?.AddProperty(_entity, Name, driverEntityPropertyMetadata1);
+                _entity?.AddProperty(_entity, Name, propertyInstance);
 
             }
             catch (Exception ex)
@@ -179,7 +179,7 @@ namespace SOLNOTEC.SDK
                 onConsole?.Invoke(string.Format("SOLNOTECProperty[{0}] create {1}", name, _type));
 
                 DriverEntityValueType driverEntityValueType = DriverEntityValueType.Null;
-                DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.Null;
+                DriverEntityValueType itemDriverEntityValueType = DriverEntityValueType.Null;
                 // A non-null typeref makes the property refer to a named type definition. The
                 // inline type definition below is then dropped, so the switch result is ignored.
                 string typereferance = typeref; // Reference to a Type Defintion.
@@ -227,7 +227,7 @@ namespace SOLNOTEC.SDK
                     case PropertyTypes.DriverEntityAvailableValue:
                         driverEntityValueType = DriverEntityValueType.List;
                         // Available values are published as a List whose items are AvailableValue.
-                        driverEntityValueType1 = DriverEntityValueType.AvailableValue;
+                        itemDriverEntityValueType = DriverEntityValueType.AvailableValue;
                         break;
 
                     case PropertyTypes.Enum:
@@ -256,7 +256,7 @@ namespace SOLNOTEC.SDK
 
                 }
 
-                var driverEntityTypeDefinition = (typereferance == null) ? new DriverEntityTypeDefinition(driverEntityValueType, driverEntityValueType1, itemTypeReference, driverEntityValueRange, units, _availableValues, null) : null;
+                var driverEntityTypeDefinition = (typereferance == null) ? new DriverEntityTypeDefinition(driverEntityValueType, itemDriverEntityValueType, itemTypeReference, driverEntityValueRange, units, _availableValues, null) : null;
 
                 var driverEntityPropertyDefinition = new DriverEntityPropertyDefinition(default(DriverEntityLocalizedString), typereferance, driverEntityTypeDefinition, range, null, units, avail);
                 // When prog, ui and refresh are all false, no metadata is sent at all rather than
@@ -464,12 +464,12 @@ namespace SOLNOTEC.SDK
             // The member's value type comes from T1's property type. Units are stored both in the
             // type definition and on the property.
             DriverEntityValueType driverEntityValueType = SOLNOTECGetType.getDriverEntityValueType<T>(_owner, propertytype);
-            DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.Null;
+            DriverEntityValueType itemDriverEntityValueType = DriverEntityValueType.Null;
 
   
   
 
-            DriverEntityTypeDefinition driverEntityTypeDefinition = new DriverEntityTypeDefinition(driverEntityValueType, driverEntityValueType1, null, null, units, null, null);
+            DriverEntityTypeDefinition driverEntityTypeDefinition = new DriverEntityTypeDefinition(driverEntityValueType, itemDriverEntityValueType, null, null, units, null, null);
             DriverEntityPropertyDefinition driverEntityPropertyDefinition = new DriverEntityPropertyDefinition(default(DriverEntityLocalizedString), typeRef, driverEntityTypeDefinition, rangeProperty, relativeRange, units, availableValues);
             // Members keep insertion order. A repeated name is accepted here but makes Create
             // throw when building its dictionary.
@@ -496,11 +496,11 @@ namespace SOLNOTEC.SDK
 
             PropertyTypes propertytype = SOLNOTECGetType.getPropertyType<T>();
             DriverEntityValueType datatype = SOLNOTECGetType.getDriverEntityValueType<T>(_owner, propertytype);
-            DriverEntityValueType driverEntityValueType1 = DriverEntityValueType.Null;
+            DriverEntityValueType itemDriverEntityValueType = DriverEntityValueType.Null;
 
             // The whole definition is built only here. Members or values added after Create are
             // not published unless Create is called again.
-            var typeInstance = new CPLLCSDKEntityTypeInstance(new DriverEntityTypeDefinition(datatype, driverEntityValueType1, null, null, null, driverEntityAvailableValue, driverEntityPropertyDefinition));
+            var typeInstance = new CPLLCSDKEntityTypeInstance(new DriverEntityTypeDefinition(datatype, itemDriverEntityValueType, null, null, null, driverEntityAvailableValue, driverEntityPropertyDefinition));
             // Commands and properties that reference Name resolve only after this call.
             _entity.AddTypeReference(Name, typeInstance);
             onConsole?.Invoke("SOLNOTECTypeDefinition[" + Name + "] Created");

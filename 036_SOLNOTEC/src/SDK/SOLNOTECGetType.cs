@@ -209,9 +209,9 @@ namespace SOLNOTEC.SDK
                 return Enumerable.Empty<T>();
             }
 
-            if (input is IEnumerable enumerable1)
+            if (input is IEnumerable enumerable)
             {
-                return enumerable1.Cast<T>();
+                return enumerable.Cast<T>();
             }
 
             return Enumerable.Repeat(input, 1);

@@ -68,14 +68,14 @@ namespace SOLNOTEC.SDK.Extension
             // Storage and property keys come from the list type. With the spaces removed,
             // "Operating Modes" gives prList "operatingmodes", prValues "operatingmodesValues" and
             // ioSave "bloperatingmodesSave".
-            var str1 = CPLLCSDKUIX.uiRemoveSpaces(_type).ToLower();
-            var str2 = CPLLCSDKUIX.uiSingular(_type);
+            var listKey = CPLLCSDKUIX.uiRemoveSpaces(_type).ToLower();
+            var singular = CPLLCSDKUIX.uiSingular(_type);
 
-            ioSave = "bl" + str1 + "Save";
-            prList = str1;
-            prValues = str1 + "Values";
-            prSelect = "Select " + str2;
-            prSingular = str2.ToLower();
+            ioSave = "bl" + listKey + "Save";
+            prList = listKey;
+            prValues = listKey + "Values";
+            prSelect = "Select " + singular;
+            prSingular = singular.ToLower();
 
             for (int index = 1; index < _number + 1; index++)
                 Buttons.Add(new CPLLCSDKExtensionUIButton(_owner, _device, new CPLLCSDKUIXButton()
@@ -92,18 +92,18 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{UIX}[{_type}] Link {isTesting}");
             var index = 0;
-            foreach (var unused in Buttons)
+            foreach (var button in Buttons)
             {
                 ++index;
                 if (isTesting)
-                    unused.onConsole += onConsole;
-                unused.onException += onException;
+                    button.onConsole += onConsole;
+                button.onException += onException;
                 // The lambda captures the loop variable, so each button selects its own text.
                 // Calling Link twice adds the handlers a second time, and each press then runs
                 // setButton twice.
-                unused.onButtonPressed += () =>
+                button.onButtonPressed += () =>
                 {
-                    setButton(unused.Value.text);
+                    setButton(button.Value.text);
                 };
             }
         }
@@ -199,8 +199,8 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("CPLLCSDKXUIListButton[" + _type + "] establishProperties");
             _owner.Properties[cpHeader] = (ICPLLCProperty)new SOLNOTECProperty<string>(_owner, cpHeader, (string)null, (string)null, (string)null, (string)null, false, true, false, (string)null);
 
-            foreach (CPLLCSDKExtensionUIButton unused in Buttons)
-                unused?.establishProperties();
+            foreach (CPLLCSDKExtensionUIButton button in Buttons)
+                button?.establishProperties();
         }
 
         #endregion
@@ -274,8 +274,8 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishActions()
         {
             onConsole?.Invoke("CPLLCSDKXUIListButton[" + _type + "] establishActions " + _type);
-            foreach (CPLLCSDKExtensionUIButton unused in Buttons)
-                unused.establishActions(false, false, false);
+            foreach (CPLLCSDKExtensionUIButton button in Buttons)
+                button.establishActions(false, false, false);
 
             SOLNOTECAction.Remove(_owner, prList);
             _owner.Actions[prList] = new SOLNOTECAction(_owner, prList, prSelect);

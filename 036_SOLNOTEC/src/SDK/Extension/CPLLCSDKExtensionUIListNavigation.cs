@@ -52,14 +52,14 @@ namespace SOLNOTEC.SDK.Extension
         public override void Link(bool isTesting = false)
         {
             onConsole?.Invoke($"{UIX}[{_type}] Link {isTesting}");
-            foreach (var unused in Buttons)
+            foreach (var button in Buttons)
             {
                 if (isTesting)
-                    unused.onConsole += onConsole;
-                unused.onException += onException;
+                    button.onConsole += onConsole;
+                button.onException += onException;
                 // The current onButtonPressed delegate is attached by value. Handlers added to
                 // this list after Link are not passed on to the buttons.
-                unused.onButtonPressed += this.onButtonPressed;
+                button.onButtonPressed += this.onButtonPressed;
             }
         }
         #endregion
@@ -69,8 +69,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("CPLLCSDKXUIListNavigation[" + _type + "] establishProperties");
 
-            foreach (CPLLCSDKExtensionUIButton unused in Buttons)
-                unused?.establishProperties();
+            foreach (CPLLCSDKExtensionUIButton button in Buttons)
+                button?.establishProperties();
         }
 
         private const string cpHeader = "header";
@@ -88,22 +88,22 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             onConsole?.Invoke("CPLLCSDKXUIListNavigation[" + _type + "] retrieveAttributes");
-            foreach (var unused in Buttons)
+            foreach (var button in Buttons)
             {
                 // Each button's text is read using the button's id as the attribute key. Blank
                 // text makes the button inactive, which hides it from createUI and initializeUI.
-                unused.Value.text = _owner.nd.getString(unused.Value.id);
-                unused.Value.uiText = unused.Value.text;
-                unused.Value.uiFeedback = unused.Value.text;
-                unused.Value.active = !string.IsNullOrEmpty(unused.Value.text);
+                button.Value.text = _owner.nd.getString(button.Value.id);
+                button.Value.uiText = button.Value.text;
+                button.Value.uiFeedback = button.Value.text;
+                button.Value.active = !string.IsNullOrEmpty(button.Value.text);
             }
         }
 
         public override void establishActions()
         {
             onConsole?.Invoke("CPLLCSDKXUIListNavigation[" + _type + "] establishActions " + _type);
-            foreach (CPLLCSDKExtensionUIButton unused in Buttons)
-                unused.establishActions(false);
+            foreach (CPLLCSDKExtensionUIButton button in Buttons)
+                button.establishActions(false);
         }
         #endregion
 

@@ -137,11 +137,11 @@ namespace SOLNOTEC.SDK.Extension {
 			string newMode = _device.useSaveState ? _owner.nd.getString(saveMode()) : _localDevice?.currentMode;
 			switch (_setPointHeat) {
 				case long dummy:
-				long swing = _device.useSaveState ? _owner.nd.getLong(saveHeat()) : (long)_localDevice?.targetTempHeat;
-					long frost = _device.useSaveState ? _owner.nd.getLong(saveCool()) : (long)_localDevice?.targetTempCool;
+				long heat = _device.useSaveState ? _owner.nd.getLong(saveHeat()) : (long)_localDevice?.targetTempHeat;
+					long cool = _device.useSaveState ? _owner.nd.getLong(saveCool()) : (long)_localDevice?.targetTempCool;
 					long auto = _device.useSaveState ? _owner.nd.getLong(saveAuto()) : (long)_localDevice?.targetTempAuto;
-					_setPointHeat = (T)Convert.ChangeType(swing, typeof(T));
-					_setPointCool = (T)Convert.ChangeType(frost, typeof(T));
+					_setPointHeat = (T)Convert.ChangeType(heat, typeof(T));
+					_setPointCool = (T)Convert.ChangeType(cool, typeof(T));
 					_setPointAuto = (T)Convert.ChangeType(auto, typeof(T));
 					break;
 				case double dummy:

@@ -123,9 +123,9 @@ namespace SOLNOTEC.SDK.Extension
                     _close, _open, id);
             id += 0;
 
-            SOLNOTECTriStateDevice device1 = (SOLNOTECTriStateDevice)_device;
+            SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)_device;
 
-            if (device1.hasOpenTilt)
+            if (triStateDevice.hasOpenTilt)
             {
                 _openTilt = new CPLLCSDKUIXButton()
                 {
@@ -140,7 +140,7 @@ namespace SOLNOTEC.SDK.Extension
                 id++;
             }
 
-            if (device1.hasCloseTilt)
+            if (triStateDevice.hasCloseTilt)
             {
                 _closeTilt = new CPLLCSDKUIXButton()
                 {
