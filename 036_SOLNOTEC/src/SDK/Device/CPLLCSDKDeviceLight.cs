@@ -712,7 +712,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 onConsole?.Invoke(String.Format("{0}[{1}] {2}  L:{3} TT:{4} LCN:{5}", Device, _device.Name, clLDSet, SOLNOTECAction.getDoubleDisplay(level), SOLNOTECAction.getLongDisplay(transitionTime), _owner.isLicensed));
 
-                _device.Isdk = (Double)level;
+                _device.Isdk = level;
 
                 if (transitionTime != null)
                 {

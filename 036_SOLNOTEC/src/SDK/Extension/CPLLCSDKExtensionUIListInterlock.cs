@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.Extension
                     index = index
                 }, _id++)
                 {
-                    Name = string.Format("button{0:00}", (object)index)
+                    Name = string.Format("button{0:00}", index)
                 });
         }
         #endregion
@@ -197,7 +197,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishProperties()
         {
             onConsole?.Invoke("CPLLCSDKXUIListButton[" + _type + "] establishProperties");
-            _owner.Properties[cpHeader] = (ICPLLCProperty)new SOLNOTECProperty<string>(_owner, cpHeader, (string)null, (string)null, (string)null, (string)null, false, true, false, (string)null);
+            _owner.Properties[cpHeader] = new SOLNOTECProperty<string>(_owner, cpHeader, null, null, null, null, false, true, false, null);
 
             foreach (CPLLCSDKExtensionUIButton button in Buttons)
                 button?.establishProperties();
@@ -236,7 +236,7 @@ namespace SOLNOTEC.SDK.Extension
             if (_owner.Properties.ContainsKey(prList))
                 _owner.Properties[prList].Remove();
 
-            _owner.Properties[prValues] = (ICPLLCProperty)new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(_owner, prValues, (string)null, (string)null, (string)null, (string)null, false, true, false, (string)null);
+            _owner.Properties[prValues] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(_owner, prValues, null, null, null, null, false, true, false, null);
             var property = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)_owner.Properties[prValues];
             List<DriverEntityAvailableValue> values = new List<DriverEntityAvailableValue>();
 

@@ -222,9 +222,9 @@ namespace SOLNOTEC.SDK.Extension {
 					_units = "Fahrenheit";
 					break;
 				case double dummy:
-					double _mindouble = (double)min;
-					double _maxdouble = (double)max;
-					double _stepdouble = (double)step;
+					double _mindouble = min;
+					double _maxdouble = max;
+					double _stepdouble = step;
 					rangeH = new DriverEntityValueRange(_mindouble,_maxdouble,_stepdouble);
 					rangeC = new DriverEntityValueRange(_mindouble+1,_maxdouble+1,_stepdouble);
 					_units = "Celsius";
