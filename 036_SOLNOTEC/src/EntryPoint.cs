@@ -17,9 +17,7 @@ public sealed class EntryPoint : DriverAssemblyEntryPoint
 
         // The entity and its configuration controller are registered together under the entity's
         // controller id.
-        var deviceController = new DispatchingDeviceController(
+        return new DispatchingDeviceController(
             new ConfigurableDriverEntity(entity.ControllerId, entity, entity.ConfigurationController), args);
-
-        return deviceController;
     }
 }

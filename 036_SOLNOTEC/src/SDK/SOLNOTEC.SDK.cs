@@ -312,8 +312,7 @@ namespace SOLNOTEC.SDK
         {
             onConsole?.Invoke(string.Format("$SOLNOTECProperty[{{name}}] getValue [{0}]:[{1}]",0,l));
             onConsole?.Invoke("$SOLNOTECProperty[{name}] getValue [" + _typeRef + "]:[" + _itemTypeRef + "]");
-            var driverEntityValue = SOLNOTECGetType.getDriverEntityValue<T>(_owner, _type, _value, Name, _isTesting);
-            return driverEntityValue;
+            return SOLNOTECGetType.getDriverEntityValue<T>(_owner, _type, _value, Name, _isTesting);
         }
 
 

@@ -409,13 +409,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole($"{Device}[{_device.Name}] enableUI H:{_device.hasHome} R:{_device.hasRoom} C:{_device.hasClick} T:{_device.hasTileOnly} P:{_device.hasPin}");
 
-            string result = CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom, _device.hasClick, _device.hasTileOnly, _device.hasPin)
+            return CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom, _device.hasClick, _device.hasTileOnly, _device.hasPin)
                           + CPLLCSDKUIX.uiPageBegin("MainPage", true)
 
                           + CPLLCSDKUIX.uiPageEnd()
                           + CPLLCSDKUIX.uiFooter();
-
-            return result;
         }
 
         private string disableUI()
@@ -423,13 +421,11 @@ namespace SOLNOTEC.SDK.Extension
             onConsole($"{Device}[{_device.Name}] disableUI");
 
             // The disabled header leaves out the click, tile-only and PIN options.
-            string result = CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom)
+            return CPLLCSDKUIX.uiHeader(_device.hasHome, _device.hasRoom)
                           + CPLLCSDKUIX.uiPageBegin("MainPage", true)
 
                           + CPLLCSDKUIX.uiPageEnd()
                           + CPLLCSDKUIX.uiFooter();
-
-            return result;
         }
 
         /// <summary>
