@@ -629,7 +629,7 @@ namespace SOLNOTEC.SDK.Device
                         break;
                     // "low" is the release of the held button and ends whichever ramp was started,
                     // native or timed.
-                    case "low":
+                    case clLow:
                         if (_device.hasIntRamp)
                         {
                             _device.setIntStop();
@@ -673,7 +673,7 @@ namespace SOLNOTEC.SDK.Device
                             };
                         }
                         break;
-                    case "low":
+                    case clLow:
                         if (_device.hasIntRamp)
                         {
                             _device.setIntStop();
@@ -859,7 +859,7 @@ namespace SOLNOTEC.SDK.Device
                             };
                         }
                         break;
-                    case "low":
+                    case clLow:
                         if (_device.hasCCTRamp)
                         {
                             _device.setCCTStop();
@@ -904,7 +904,7 @@ namespace SOLNOTEC.SDK.Device
                             };
                         }
                         break;
-                    case "low":
+                    case clLow:
                         if (_device.hasCCTRamp)
                         {
                             _device.setCCTStop();
