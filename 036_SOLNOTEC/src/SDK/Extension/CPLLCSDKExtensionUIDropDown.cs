@@ -105,8 +105,8 @@ namespace SOLNOTEC.SDK.Extension
             SOLNOTECAction.Remove(_owner, getAction());
             // With useSet on, the action description gets a "Set " prefix. The parameter key is
             // always the dropdown type.
-            string whoing = (useSet ? "Set " : "") + $"{_dropdownType}";
-            SOLNOTECAction.get<string>(_owner, getAction(), whoing, _dropdownType, null, null, ddAvail()).onExecuted += (a, v) =>
+            string friendlyName = (useSet ? "Set " : "") + $"{_dropdownType}";
+            SOLNOTECAction.get<string>(_owner, getAction(), friendlyName, _dropdownType, null, null, ddAvail()).onExecuted += (a, v) =>
            {
                try
                {
