@@ -19,8 +19,8 @@ namespace SOLNOTEC.Support
         {
             // The full name begins with the simple name before the first comma, e.g. "MyModule,
             // Version=..." gives "MyModule".
-            var aA = sender.FullName.Split(',');
-            var process = aA[0];
+            var nameParts = sender.FullName.Split(',');
+            var process = nameParts[0];
             var filename = SOLNOTECFile.getSOLNOTECDirectory + process + ( string.IsNullOrEmpty( paired ) ? "" : "-" + paired )+ ".fillins";
             var FileInfo = new FileInfo( filename );
             if(!FileInfo.Exists ) return;
