@@ -112,7 +112,7 @@ namespace SOLNOTEC.Extensions {
             // Dispose any running expiry timer before replacing it, so a restart never leaves two
             // timers that both call doExpired.
             _clockTimer?.Dispose();
-            _clockTimer = new SOLNOTECTimer(doExpired,(double)seconds,_autoReset);
+            _clockTimer = new SOLNOTECTimer(doExpired,seconds,_autoReset);
             _isExecuting = true;
 
             // The one-second tick timer is replaced the same way, so a restart never has two
@@ -328,7 +328,7 @@ namespace SOLNOTEC.Extensions {
                     (_properties["mainIcon"] as PropertyValue<string>).Value = "icSpinner";
                     // The "c" format gives hh:mm:ss, so 3725 seconds shows as 01:02:05. A full day
                     // from StartTimer's maximum of 86400 shows as 1.00:00:00.
-                    TimeSpan ts = TimeSpan.FromSeconds((double)_numSeconds);
+                    TimeSpan ts = TimeSpan.FromSeconds(_numSeconds);
                     (_properties["mainStatus"] as PropertyValue<string>).Value = String.Format("{0:c}", ts);
                 }
                 else {

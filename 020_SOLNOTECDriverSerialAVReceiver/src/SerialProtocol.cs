@@ -140,7 +140,7 @@ namespace SOLNOTEC.Driver.Serial.AVReceiver
 			if (volume != _volume.uShortValue)
 				_volume.uShortValue = (ushort)volume;
 			// Percent to dB. Example: 50 gives 92 × 0.5 − 80 = −34 dB.
-			double v = (((high - low) * (volume / ((double)100.0))) + low);
+			double v = (((high - low) * (volume / 100.0)) + low);
 			// −34 dB gives 1000 − 340 = 660; 100 percent gives 1120 and 0 percent gives 200. The
 			// cast truncates toward zero.
 			int d = (int)(1000.0 + (v * 10.0)); //Lexicon protocol for send is 1000 plus dB value to nearest 1/10th of db

@@ -187,12 +187,12 @@ namespace SOLNOTEC.Support
 
         public void disableKeepAlive()
         {
-            establishKeepAlive((int)0);
+            establishKeepAlive(0);
         }
 
         public void enableKeepAlive()
         {
-            establishKeepAlive((int)1);
+            establishKeepAlive(1);
         }
 
         private void establishKeepAlive(int state)
