@@ -128,8 +128,7 @@ namespace SOLNOTEC.Support
 
             float outRange = outHigh - outLow;
 
-            short scaled = (short)((norm * outRange) + outLow);
-            return scaled;
+            return (short)((norm * outRange) + outLow);
         }
 
         public ushort IncrementCrestron(ushort percentage)
