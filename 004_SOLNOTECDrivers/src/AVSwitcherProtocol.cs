@@ -130,26 +130,26 @@ namespace SOLNOTEC.Drivers
         public override void RouteAudioInput(string inputId, string outputId)
         {
             if (isDebugging) CrestronConsole.PrintLine("AUDIO I:" + inputId + " O:" + outputId);
-            var outKey = GetExtenderById(outputId);
+            var outExtender = GetExtenderById(outputId);
 
             // An empty input means "no source": the zone is routed to input 00 and then powered
             // off.
             if (String.IsNullOrEmpty(inputId))
             {
-                serialTransport.Send("Z" + outKey.ApiIdentifier + "INP00;", null);
-                outKey.PowerOff();
+                serialTransport.Send("Z" + outExtender.ApiIdentifier + "INP00;", null);
+                outExtender.PowerOff();
             }
             else
             {
                 // The zone is powered on before routing, so the route command follows the power
                 // command on the wire.
-                if(!outKey.PowerIsOn)
+                if(!outExtender.PowerIsOn)
                 {
-                    outKey.PowerOn();
+                    outExtender.PowerOn();
                 }
 
-                var inKey = GetExtenderById(inputId);
-                serialTransport.Send("Z" + outKey.ApiIdentifier + "INP" + inKey.ApiIdentifier + ";", null);
+                var inExtender = GetExtenderById(inputId);
+                serialTransport.Send("Z" + outExtender.ApiIdentifier + "INP" + inExtender.ApiIdentifier + ";", null);
             }
 
         }
