@@ -93,7 +93,7 @@ namespace SOLNOTEC.Extensions {
 
         // Internal Variables
         private SOLNOTECTimer _clockTimer { get; set; }
-        private SOLNOTECTimer _seconds { get; set; }
+        private SOLNOTECTimer _tickTimer { get; set; }
         private int _numSeconds { get; set; }
         private int _currentSeconds { get; set; }
 
@@ -117,9 +117,9 @@ namespace SOLNOTEC.Extensions {
 
             // The one-second tick timer is replaced the same way, so a restart never has two
             // tickers decrementing the countdown twice per second.
-            _seconds?.Dispose();
-            _seconds = new SOLNOTECTimer(1.0,true);
-            _seconds.onTimedout += () => {
+            _tickTimer?.Dispose();
+            _tickTimer = new SOLNOTECTimer(1.0,true);
+            _tickTimer.onTimedout += () => {
                 // Only _numSeconds counts down and drives the display. _currentSeconds keeps the
                 // starting length, so starting at 90 shows 00:01:30 and shows 00:01:00 after 30
                 // ticks.
@@ -179,7 +179,7 @@ namespace SOLNOTEC.Extensions {
         }
         private void doReset() {
             _clockTimer?.Dispose();
-            _seconds?.Dispose();
+            _tickTimer?.Dispose();
             // With _isExecuting false, onUpdate shows the idle or disabled icon instead of the
             // countdown.
             _isExecuting = false;
