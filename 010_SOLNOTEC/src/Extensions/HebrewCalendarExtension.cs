@@ -625,9 +625,9 @@ namespace  SOLNOTEC.Extensions
             // midnight and becomes 00:01. The lookup below only matches if info entries sit at
             // exactly that minute, and the value stored in _lastDetail keeps the same offset so
             // left/right stepping still matches.
-            DateTime _now = Convert.ToDateTime(date).AddMinutes(1);
-            _lastDetail = _now;
-            HebrewCalenderEntry entry = _calendar.Entries.Find(x => x.Occurs == _now && x.Type == eEntryType.info);
+            DateTime infoTime = Convert.ToDateTime(date).AddMinutes(1);
+            _lastDetail = infoTime;
+            HebrewCalenderEntry entry = _calendar.Entries.Find(x => x.Occurs == infoTime && x.Type == eEntryType.info);
 
             // Find returns null when no info entry has this exact timestamp: the detail pane stays.
             if (entry == null)
