@@ -508,9 +508,9 @@ namespace SOLNOTEC.Device
                 if (entryDate.DayOfWeek == DayOfWeek.Saturday)
                 {
                     string holiday = item.memo.Replace("Erev ", "");
-                    DateTime nextDay = entryDate.AddDays(-1);
-                    HebrewCalenderEntry ne = establishInfo(nextDay);
-                    ne.Messages.Add($"{holiday} candle lighting tomorrow @ {nextDay:hh:mmtt}");
+                    DateTime prevDay = entryDate.AddDays(-1);
+                    HebrewCalenderEntry pe = establishInfo(prevDay);
+                    pe.Messages.Add($"{holiday} candle lighting tomorrow @ {prevDay:hh:mmtt}");
                 }
                 HebrewCalenderEntry existing = establishInfo(entryDate);
                 existing.Messages.Add($"{(onDisplayHebrew ? item.hebrew : "Candle lighting")} @ {entryDate:hh:mmtt}");
