@@ -130,13 +130,13 @@ namespace SOLNOTEC.Devices
 			// isOn is set before the request goes out, so it shows the requested state until the
 			// next hub update.
 			isOn = true;
-			Owner.aPIPUT((IBBDevice)this, "TurnOn", null);
+			Owner.setAction(this, "TurnOn", null);
 		}
 		public void turnOffPower()
 		{
 			onConsole?.Invoke(@"Turning bidet off - " + Device.ID);
 			isOn = false; 
-			Owner.aPIPUT((IBBDevice)this, "TurnOff", null);
+			Owner.setAction(this, "TurnOff", null);
 		}
 		public void togglePower()
 		{
@@ -144,7 +144,7 @@ namespace SOLNOTEC.Devices
 			// Toggling flips the local flag, so a stale isOn sends the opposite of what the device
 			// really is.
 			isOn = !isOn; 
-			Owner.aPIPUT((IBBDevice)this, "TogglePower", null);
+			Owner.setAction(this, "TogglePower", null);
 		}
 
 	}

@@ -127,7 +127,7 @@ namespace SOLNOTEC.Devices
 			// isOn is set before the request goes out, so it shows the requested state until the
 			// next hub update.
 			isOn = true;
-			Owner.aPIPUT((IBBDevice)this, "TurnOn", null);
+			Owner.setAction(this, "TurnOn", null);
 		}
 
 		/// <summary>
@@ -139,7 +139,7 @@ namespace SOLNOTEC.Devices
 			// Open means current stops, so setOpen turns the load off.
 			onConsole?.Invoke(@"Turning device off - " + Device.ID);
 			isOn = false;
-			Owner.aPIPUT((IBBDevice)this, "TurnOff", null);
+			Owner.setAction(this, "TurnOff", null);
 		}
 
 		public void setToggle()
@@ -148,7 +148,7 @@ namespace SOLNOTEC.Devices
 			// Toggling flips the local flag, so a stale isOn sends the opposite of what the device
 			// really is.
 			isOn = !isOn;
-			Owner.aPIPUT((IBBDevice)this, "TogglePower", null);
+			Owner.setAction(this, "TogglePower", null);
 		}
 	}
 }

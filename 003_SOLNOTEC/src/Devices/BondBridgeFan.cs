@@ -52,7 +52,7 @@ namespace SOLNOTEC.Devices
         public bool Link()
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.Link: " + Device.ID);
-            var properties = Owner.__GetProperties__(this);
+            var properties = Owner.getProperties(this);
             hasSetSpeed = Device.has(@"SetSpeed");
             hasDirection = Device.has(@"SetDirection") || Device.has(@"ToggleDirection");
             hasToggleDirection = Device.has(@"ToggleDirection");
@@ -140,13 +140,13 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.setClose: " + this.Device.ID);
             this.isOn = true;
-            Owner.__Issue__(this, @"TurnOn");
+            Owner.setAction(this, @"TurnOn");
         }
         public override void setOpen()
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.setOff: " + this.Device.ID);
             this.isOn = false;
-            Owner.__Issue__(this, @"TurnOff");
+            Owner.setAction(this, @"TurnOff");
         }
 
         public void setToggle()
@@ -154,7 +154,7 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeFan.setToggle: " + this.Device.ID);
             // Local state flips before any report arrives; the bridge performs the real toggle.
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, @"TogglePower");
+            Owner.setAction(this, @"TogglePower");
         }
 
         /// <summary>The fan adapter switches the fan by these: on is close, off is open.</summary>
@@ -177,7 +177,7 @@ namespace SOLNOTEC.Devices
             // Setting a fixed speed clears breeze mode locally.
             this.breeze = false;
 
-            Owner.__Issue__(this, @"SetSpeed", value);
+            Owner.setAction(this, @"SetSpeed", value);
         }
 
         public override void setFanDirection(bool reverse)
@@ -187,10 +187,10 @@ namespace SOLNOTEC.Devices
             // toggle when the requested direction differs from the cached one, so a stale cache
             // can leave the fan the wrong way round.
             if (Device.has(@"SetDirection"))
-                Owner.__Issue__(this, @"SetDirection", reverse ? -1 : 1);
+                Owner.setAction(this, @"SetDirection", reverse ? -1 : 1);
             else
             if (reverse != speedDirection)
-                Owner.__Issue__(this, @"ToggleDirection", null);
+                Owner.setAction(this, @"ToggleDirection", null);
 
             this.speedDirection = reverse;
         }
@@ -201,7 +201,7 @@ namespace SOLNOTEC.Devices
             this.breeze = on;
             if (on) this.isOn = true;
 
-            Owner.__Issue__(this, on ? @"BreezeOn" : @"BreezeOff", null);
+            Owner.setAction(this, on ? @"BreezeOn" : @"BreezeOff", null);
         }
 
         public override void setFanBreezeSpeed(long value)
@@ -213,7 +213,7 @@ namespace SOLNOTEC.Devices
 
             // Breeze is sent as [1, speed, variance]; variance is truncated to an int, e.g. 50.7
             // becomes 50.
-            Owner.__Issue__(this, @"SetBreeze", new int[] { 1, (int)value, (int)this.breezeVariance });
+            Owner.setAction(this, @"SetBreeze", new int[] { 1, (int)value, (int)this.breezeVariance });
         }
 
         // The fan adapter's light controls drive the fan's light features.

@@ -164,7 +164,7 @@ namespace SOLNOTEC.Devices
             this.lightOn = true;
             this.isOn = true;
             this.Isdk = this.isDimmable ? this.lightDown : 1;
-            Owner.__Issue__(this, __GetFunction__(@"TurnLightOn", @"TurnUpLightOn", @"TurnDownLightOn"));
+            Owner.setAction(this, __GetFunction__(@"TurnLightOn", @"TurnUpLightOn", @"TurnDownLightOn"));
         }
         public override void setOff()
         {
@@ -176,7 +176,7 @@ namespace SOLNOTEC.Devices
             this.isOn = false;
             this.Isdk = 0;
             // Up and down lights have no explicit off action, so they are sent ToggleLight.
-            Owner.__Issue__(this, __GetFunction__(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
+            Owner.setAction(this, __GetFunction__(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
         }
 
         public void setToggle()
@@ -198,7 +198,7 @@ namespace SOLNOTEC.Devices
             {
                 this.isOn = !this.isOn;
                 this.Isdk = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;
-                Owner.__Issue__(this, sFunction);
+                Owner.setAction(this, sFunction);
             }
         }
 
@@ -228,7 +228,7 @@ namespace SOLNOTEC.Devices
             this.isOn = true;
             this.lightDown = this.Isdk;
 
-            Owner.__Issue__(this, __GetFunction__(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"), value);
+            Owner.setAction(this, __GetFunction__(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"), value);
         }
 
         private string __GetFunction__(string global, string up, string down)

@@ -44,7 +44,7 @@ namespace SOLNOTEC.Devices
         public bool Link()
         {
             if (onConsole != null) onConsole(@"BondBridgeFirePlace.Link: " + Device.ID);
-            var properties = Owner.__GetProperties__(this);
+            var properties = Owner.getProperties(this);
             hasSetFlame = Device.has(@"SetFlame");
             hasIncreaseFlame = Device.has(@"IncreaseFlame");
             hasDecreaseFlame = Device.has(@"DecreaseFlame");
@@ -110,13 +110,13 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"FirePlace.setClose: " + this.Device.ID);
             this.isOn = true;
-            Owner.__Issue__(this, @"TurnOn");
+            Owner.setAction(this, @"TurnOn");
         }
         public override void setOpen()
         {
             if (onConsole != null) onConsole(@"FirePlace.setOff: " + this.Device.ID);
             this.isOn = false;
-            Owner.__Issue__(this, @"TurnOff");
+            Owner.setAction(this, @"TurnOff");
         }
 
         // The fireplace adapter switches the fireplace with these.
@@ -128,13 +128,13 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"FirePlace.setToggle: " + this.Device.ID);
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, @"TogglePower");
+            Owner.setAction(this, @"TogglePower");
         }
 
         public void setStop()
         {
             if (onConsole != null) onConsole(@"FirePlace.setStop: " + this.Device.ID);
-            Owner.__Issue__(this, @"Stop");
+            Owner.setAction(this, @"Stop");
         }
 
         public override void setFirePlaceFlame(long value)
@@ -150,7 +150,7 @@ namespace SOLNOTEC.Devices
             this.currentFlame = (int)value;
             this.isOn = true;
 
-            Owner.__Issue__(this, @"SetFlame", value);
+            Owner.setAction(this, @"SetFlame", value);
         }
 
         /// <summary>
@@ -162,13 +162,13 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameUp: {0}:{1}", Device.ID, amount));
             this.isOn = true;
 
-            Owner.__Issue__(this, @"IncreaseFlame", amount);
+            Owner.setAction(this, @"IncreaseFlame", amount);
         }
         public void setFlameDown(int amount = 1)
         {
             // Unlike setFlameUp, this leaves isOn unchanged.
             if (onConsole != null) onConsole(string.Format(@"FirePlace.setFlameDown:{0}:{1}", Device.ID, amount));
-            Owner.__Issue__(this, @"DecreaseFlame", amount);
+            Owner.setAction(this, @"DecreaseFlame", amount);
         }
 
         // The fireplace adapter's flame up and down buttons step the flame once.
@@ -180,14 +180,14 @@ namespace SOLNOTEC.Devices
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOn: " + this.Device.ID);
             this.fanIsOn = true;
-            Owner.__Issue__(this, @"TurnFpFanOn");
+            Owner.setAction(this, @"TurnFpFanOn");
         }
 
         public override void setFanOff()
         {
             if (onConsole != null) onConsole(@"FirePlace.setFanOff: " + this.Device.ID);
             this.fanIsOn = false;
-            Owner.__Issue__(this, @"TurnFpFanOff");
+            Owner.setAction(this, @"TurnFpFanOff");
         }
 
         public override void setFanSpeed(long value)
@@ -204,7 +204,7 @@ namespace SOLNOTEC.Devices
             this.currentFanSpeed = (int)value;
             this.fanIsOn = true;
 
-            Owner.__Issue__(this, @"SetFpFan", value);
+            Owner.setAction(this, @"SetFpFan", value);
         }
 
 

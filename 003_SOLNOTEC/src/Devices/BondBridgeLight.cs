@@ -39,7 +39,7 @@ namespace SOLNOTEC.Devices
             {
                 // Properties are fetched before the capability flags are set, so a failure here
                 // leaves the light uninitialized and Link returns false.
-                var remote = Owner.__GetProperties__(this);
+                var remote = Owner.getProperties(this);
 
                 this.isDimmable = Device.has(@"SetBrightness");
                 this.isCCT = Device.has(@"SetColorTemp");
@@ -104,21 +104,21 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeLight.setOn: " + Device.ID);
             this.isOn = true;
             // Each command prefers the light-specific action and falls back to the generic one.
-            Owner.__Issue__(this, Device.has(@"TurnLightOn") ? @"TurnLightOn" : @"TurnOn");
+            Owner.setAction(this, Device.has(@"TurnLightOn") ? @"TurnLightOn" : @"TurnOn");
         }
 
         public override void setOff()
         {
             if (onConsole != null) onConsole(@"BondBridgeLight.setOff: " + Device.ID);
             this.isOn = false;
-            Owner.__Issue__(this, Device.has(@"TurnLightOff") ? @"TurnLightOff" : @"TurnOff");
+            Owner.setAction(this, Device.has(@"TurnLightOff") ? @"TurnLightOff" : @"TurnOff");
         }
 
         public void setToggle()
         {
             if (onConsole != null) onConsole(@"BondBridgeLight.setToggle: " + Device.ID);
             this.isOn = !this.isOn;
-            Owner.__Issue__(this, Device.has(@"ToggleLight") ? @"ToggleLight" : @"Toggle");
+            Owner.setAction(this, Device.has(@"ToggleLight") ? @"ToggleLight" : @"Toggle");
         }
 
         public override void setI()
@@ -138,7 +138,7 @@ namespace SOLNOTEC.Devices
             }
 
             this.isOn = true;
-            Owner.__Issue__(this, @"SetBrightness", this.__GetValue__(Isdk));
+            Owner.setAction(this, @"SetBrightness", this.__GetValue__(Isdk));
         }
 
         public override void setT()
@@ -147,7 +147,7 @@ namespace SOLNOTEC.Devices
             if (!this.isCCT) return;
             this.isOn = true;
 
-            Owner.__Issue__(this, @"SetColorTemp", this.__GetColorTemp__());
+            Owner.setAction(this, @"SetColorTemp", this.__GetColorTemp__());
         }
         public override void setTV()
         {
@@ -178,21 +178,21 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeLight.setIntUp: " + Device.ID);
             // Ramp commands are sent only when the device lists increasing, decreasing and Stop.
             if (!this.hasIntRamp) return;
-            Owner.__Issue__(this, @"StartIncreasingBrightness");
+            Owner.setAction(this, @"StartIncreasingBrightness");
         }
 
         public override void setIntDown()
         {
             if (onConsole != null) onConsole(@"BondBridgeLight.setIntDown: " + Device.ID);
             if (!this.hasIntRamp) return;
-            Owner.__Issue__(this, @"StartDecreasingBrightness");
+            Owner.setAction(this, @"StartDecreasingBrightness");
         }
 
         public override void setIntStop()
         {
             if (onConsole != null) onConsole(@"BondBridgeLight.setIntStop: " + Device.ID);
             if (!this.hasIntRamp) return;
-            Owner.__Issue__(this,@"Stop");
+            Owner.setAction(this,@"Stop");
         }
 
         private void __SetHSV__(bool light)
@@ -217,7 +217,7 @@ namespace SOLNOTEC.Devices
 
             this.isOn = true;
 
-            Owner.__Issue__(this, @"SetColor", zHSV);
+            Owner.setAction(this, @"SetColor", zHSV);
         }
 
         #endregion

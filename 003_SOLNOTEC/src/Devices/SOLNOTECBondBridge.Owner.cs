@@ -3,16 +3,10 @@ using Newtonsoft.Json.Linq;
 namespace SOLNOTEC.Devices
 {
     /// <summary>
-    /// The names the device wrappers call the bridge by: an action (setAction) and the properties (getProperties).
+    /// What a device wrapper asks of the bridge when it links, beside setAction and getProperties: its state.
     /// </summary>
     public partial class SOLNOTECBondBridge
     {
-        internal bool __Issue__(IBBDevice device, string action, object arg = null) { return setAction(device, action, arg); }
-
-        internal bool aPIPUT(IBBDevice device, string action, object arg) { return setAction(device, action, arg); }
-
-        internal JSONBondBridgeProperties __GetProperties__(IBBDevice device) { return getProperties(device); }
-
         /// <summary>A wrapper's link: its state as the bridge reports it now, applied as a pushed state is.</summary>
         internal void readState(IBBDevice device)
         {
