@@ -12,21 +12,21 @@ namespace SOLNOTEC.Devices
     /// </summary>
     public class BondBridgeFan : SOLNOTECFanDevice, IBBDevice, IBBLights
     {
-        private SOLNOTECBondBridge sOwner;
-        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
+        private SOLNOTECBondBridge _owner;
+        public SOLNOTECBondBridge Owner { get { return _owner; } set { _owner = value; } }
 
-        private BondBridgeEntry zDevice;
-        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
+        private BondBridgeEntry _device;
+        public BondBridgeEntry Device { get { return _device; } set { _device = value; } }
 
-        private BondBridgeDeviceTypes enType;
-        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+        private BondBridgeDeviceTypes _type;
+        public BondBridgeDeviceTypes Type { get { return _type; } set { _type = value; } }
 
-        private double scale = 50;
+        private double _breezeVariance = 50;
         /// <summary>
         /// Breeze variance is sent as the third SetBreeze parameter; it stays 50 until a state
         /// report supplies one.
         /// </summary>
-        public double breezeVariance { get { return scale; } set { scale = value; } }
+        public double breezeVariance { get { return _breezeVariance; } set { _breezeVariance = value; } }
 
         public BondBridgeFan(SOLNOTECBondBridge owner, BondBridgeEntry device)
         {
@@ -41,9 +41,9 @@ namespace SOLNOTEC.Devices
             Type = BondBridgeDeviceTypes.fan;
         }
 
-        private List<BondBridgeFeatureLight> zLights = new List<BondBridgeFeatureLight>();
-        public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
-        private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
+        private List<BondBridgeFeatureLight> _lights = new List<BondBridgeFeatureLight>();
+        public List<BondBridgeFeatureLight> Lights { get { return _lights; } }
+        private void setLights(List<BondBridgeFeatureLight> value) { _lights = value; }
 
         /// <summary>
         /// Link: the capabilities from the device's actions, the top speed from its properties, its light features
@@ -65,7 +65,7 @@ namespace SOLNOTEC.Devices
             breezeMax = 100;
             breezeStep = 1;
             if (properties.max_speed != null) speedMax = (int)properties.max_speed;
-            __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            setLights(BondBridgeFeatureLight.examineDevice(this));
             // The tile's light controls, for the light features the fan has.
             hasLight = light(BondBridgeLightFeature.light) != null;
             hasLightLevel = hasLight && light(BondBridgeLightFeature.light).isDimmable;
@@ -81,12 +81,12 @@ namespace SOLNOTEC.Devices
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.updateState: " + Device.ID);
-            // A null token or a failed conversion reaches the overload below as null, and the
+            // A null token or a failed conversion reaches applyState below as null, and the
             // whole report is then ignored.
-            __SetLights__(state?.ToObject<JSONBondBridgeFanState>());
+            applyState(state?.ToObject<JSONBondBridgeFanState>());
         }
 
-        private void __SetLights__(JSONBondBridgeFanState value)
+        private void applyState(JSONBondBridgeFanState value)
         {
             if (onConsole != null) onConsole(@"BondBridgeFan.updateState: " + Device.ID + ":" + (value == null ? @" no state" : string.Empty));
             if (value == null) return;
@@ -110,13 +110,13 @@ namespace SOLNOTEC.Devices
             if (value.breeze != null && value.breeze.Length > 0)
             {
                 breeze = value.breeze[0] == 1;
-                if (value.breeze.Length > 1) breezeSpeed = (int)__Scale__(value.breeze[1]);
-                if (value.breeze.Length > 2) breezeVariance = __Scale__(value.breeze[2]);
+                if (value.breeze.Length > 1) breezeSpeed = (int)toPercent(value.breeze[1]);
+                if (value.breeze.Length > 2) breezeVariance = toPercent(value.breeze[2]);
             }
 
             // Light fields are passed on even when all are null, since each feature light skips
             // null inputs.
-            BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+            BondBridgeFeatureLight.applyLights(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
             var main = light(BondBridgeLightFeature.light);
             if (main != null) { lightIsOn = main.isOn; lightBrightness = (int)(main.Isdk * 100); }
         }
@@ -125,7 +125,7 @@ namespace SOLNOTEC.Devices
         /// Fractions strictly between 0 and 1 become percentages, e.g. 0.35 becomes 35; 0, 1 and
         /// larger values pass through unchanged.
         /// </summary>
-        private static double __Scale__(double value)
+        private static double toPercent(double value)
         {
             return (value > 0) && (value < 1) ? value * 100 : value;
         }

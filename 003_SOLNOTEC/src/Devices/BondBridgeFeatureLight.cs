@@ -12,38 +12,38 @@ namespace SOLNOTEC.Devices
     public class BondBridgeFeatureLight : SOLNOTECLightDevice, IBBDevice
     {
         /// <summary>
-        /// lightOn is the shared bulb state, lightUp is the state of this up or down channel, and
-        /// lightDown is the last dimmed level in the 0-1 scale.
+        /// lightOn is the shared bulb state, channelOn is the state of this up or down channel, and
+        /// dimLevel is the last dimmed level in the 0-1 scale.
         /// </summary>
         private bool lightOn = false;
-        private bool lightUp = true;
-        private double lightDown = (double)1;
-        private SOLNOTECBondBridge sOwner;
-        private BondBridgeEntry zDevice;
-        private BondBridgeDeviceTypes enType;
+        private bool channelOn = true;
+        private double dimLevel = (double)1;
+        private SOLNOTECBondBridge _owner;
+        private BondBridgeEntry _device;
+        private BondBridgeDeviceTypes _type;
 
-        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
-        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
-        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+        public SOLNOTECBondBridge Owner { get { return _owner; } set { _owner = value; } }
+        public BondBridgeEntry Device { get { return _device; } set { _device = value; } }
+        public BondBridgeDeviceTypes Type { get { return _type; } set { _type = value; } }
 
-        private IBBDevice zActor;
-        public IBBDevice Parent { get { return zActor; } }
-        private void __SetParent__(IBBDevice value) { zActor = value; }
+        private IBBDevice _parent;
+        public IBBDevice Parent { get { return _parent; } }
+        private void setParent(IBBDevice value) { _parent = value; }
 
-        private BondBridgeLightFeature enFeature;
-        public BondBridgeLightFeature Feature { get { return enFeature; } }
-        private void __SetFeature__(BondBridgeLightFeature value) { enFeature = value; }
+        private BondBridgeLightFeature _feature;
+        public BondBridgeLightFeature Feature { get { return _feature; } }
+        private void setFeature(BondBridgeLightFeature value) { _feature = value; }
 
         public BondBridgeFeatureLight(IBBDevice parent, BondBridgeLightFeature feature)
         {
-            string sFunction = feature == BondBridgeLightFeature.downLight ? @"Down" : feature == BondBridgeLightFeature.upLight ? @"Up" : @"Bond Light";
+            string label = feature == BondBridgeLightFeature.downLight ? @"Down" : feature == BondBridgeLightFeature.upLight ? @"Up" : @"Bond Light";
             // Throws InvalidCastException if the parent is not a SOLNOTECBaseDevice.
-            var ICPLLC = (SOLNOTECBaseDevice)parent;
+            var parentDevice = (SOLNOTECBaseDevice)parent;
 
             this.Owner = parent.Owner;
             this.Device = parent.Device;
-            this.__SetParent__(parent);
-            this.__SetFeature__(feature);
+            this.setParent(parent);
+            this.setFeature(feature);
 
             this.Type = BondBridgeDeviceTypes.light;
 
@@ -51,13 +51,13 @@ namespace SOLNOTEC.Devices
             this.ID = parent.ID + @"." + feature.ToString().ToLowerInvariant();
 
             // Clean up the Bond naming to something more friendly.
-            this.Name = ICPLLC.Name + @":" + sFunction;
+            this.Name = parentDevice.Name + @":" + label;
 
             this.Manufacturer = @"Squiggle";
-            this.Model = ICPLLC.Model + ":" + sFunction;
+            this.Model = parentDevice.Model + ":" + label;
 
             // Dimmable only when the parent lists the brightness action that matches this feature.
-            this.isDimmable = Device.has(__GetFunction__(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"));
+            this.isDimmable = Device.has(featureAction(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"));
 
             // In case of dimmer, int scale by default to Bond-standard 0-100.
             this.IScale.deviceMin = 0;
@@ -73,12 +73,12 @@ namespace SOLNOTEC.Devices
         internal static List<BondBridgeFeatureLight> examineDevice(IBBDevice b)
         {
             ((SOLNOTECBaseDevice)b).onConsole?.Invoke(@"BondBridgeFeatureLight.examineDevice: " + b.ID);
-            List<BondBridgeFeatureLight> zSpawn = new List<BondBridgeFeatureLight>();
-            BondBridgeEntry zDevice = b.Device;
-            if (zDevice.has(@"TurnLightOn") || zDevice.has(@"ToggleLight")) zSpawn.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.light));
-            if (zDevice.has(@"MoveUpLightBrightness") || zDevice.has(@"SetUpLightBrightness")) zSpawn.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.upLight));
-            if (zDevice.has(@"MoveDownLightBrightness") || zDevice.has(@"SetDownLightBrightness")) zSpawn.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.downLight));
-            return zSpawn;
+            List<BondBridgeFeatureLight> lights = new List<BondBridgeFeatureLight>();
+            BondBridgeEntry device = b.Device;
+            if (device.has(@"TurnLightOn") || device.has(@"ToggleLight")) lights.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.light));
+            if (device.has(@"MoveUpLightBrightness") || device.has(@"SetUpLightBrightness")) lights.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.upLight));
+            if (device.has(@"MoveDownLightBrightness") || device.has(@"SetDownLightBrightness")) lights.Add(new BondBridgeFeatureLight(b, BondBridgeLightFeature.downLight));
+            return lights;
         }
 
         public bool Link()
@@ -93,37 +93,37 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeFeatureLight.updateState: " + ID);
             // Light state arrives in the same shape as a fan state report, so fan-state fields are
             // read here.
-            var needState = state?.ToObject<JSONBondBridgeFanState>();
+            var lightState = state?.ToObject<JSONBondBridgeFanState>();
             {
-                if (needState != null) this.__SetLight__(needState.light, needState.brightness, needState.up_light, needState.down_light, needState.up_light_brightness, needState.down_light_brightness);
+                if (lightState != null) this.applyLight(lightState.light, lightState.brightness, lightState.up_light, lightState.down_light, lightState.up_light_brightness, lightState.down_light_brightness);
             }
         }
 
-        internal void __SetLight__(long? bulb, long? power, long? up, long? down, long? upP, long? downP)
+        internal void applyLight(long? bulb, long? brightness, long? up, long? down, long? upBrightness, long? downBrightness)
         {
             if (onConsole != null) onConsole(@"BondBridgeFeatureLight.updateLight: " + ID);
-            // Main light has no per-channel bit, so lightUp keeps its previous value for it.
-            long? lightBit = (this.Feature == BondBridgeLightFeature.upLight ? up : this.Feature == BondBridgeLightFeature.downLight ? down : null);
+            // Main light has no per-channel bit, so channelOn keeps its previous value for it.
+            long? channelBit = (this.Feature == BondBridgeLightFeature.upLight ? up : this.Feature == BondBridgeLightFeature.downLight ? down : null);
             // Main light takes its level from the general brightness field; up and down take their
             // own fields.
-            long? powerBit = (this.Feature == BondBridgeLightFeature.upLight ? upP : this.Feature == BondBridgeLightFeature.downLight ? downP : power);
+            long? levelBit = (this.Feature == BondBridgeLightFeature.upLight ? upBrightness : this.Feature == BondBridgeLightFeature.downLight ? downBrightness : brightness);
             if (bulb != null) this.lightOn = bulb == 1;                                                                                     // Global light state.
-            if (lightBit != null) this.lightUp = lightBit == 1;                                                                             // Differential Up/Down Light state.
+            if (channelBit != null) this.channelOn = channelBit == 1;                                                                             // Differential Up/Down Light state.
             // A level of zero or less never overwrites the stored level, so turning back on
             // restores the last non-zero brightness.
-            if (isDimmable && (powerBit != null) && ((long)powerBit > 0)) this.lightDown = IScale.fromDevice((long)powerBit);        // Differential Up/Down Power state.
+            if (isDimmable && (levelBit != null) && ((long)levelBit > 0)) this.dimLevel = IScale.fromDevice((long)levelBit);        // Differential Up/Down Power state.
             // Up and down lights are lit only when both the shared bulb state and their own
             // channel are on.
-            this.isOn = (this.lightOn) && ((this.Feature == BondBridgeLightFeature.light) || (this.lightUp));                           // Running state; depends on feature & above states.
+            this.isOn = (this.lightOn) && ((this.Feature == BondBridgeLightFeature.light) || (this.channelOn));                           // Running state; depends on feature & above states.
             // Non-dimmable lights report full, 1; off always reports 0.
-            this.Isdk = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;                                                                // Feature illumination, return result.
+            this.Isdk = this.isOn ? (this.isDimmable ? this.dimLevel : 1) : 0;                                                                // Feature illumination, return result.
         }
 
-        internal static void __SetLights__(List<BondBridgeFeatureLight> zFeatr, long? bulb, long? power, long? up, long? down, long? upP, long? downP)
+        internal static void applyLights(List<BondBridgeFeatureLight> lights, long? bulb, long? brightness, long? up, long? down, long? upBrightness, long? downBrightness)
         {
             // A pushed state waits for a level being sent (set below), which it would otherwise overwrite.
-            foreach (BondBridgeFeatureLight zFeat in zFeatr)
-                lock (zFeat) zFeat.__SetLight__(bulb, power, up, down, upP, downP);
+            foreach (BondBridgeFeatureLight light in lights)
+                lock (light) light.applyLight(bulb, brightness, up, down, upBrightness, downBrightness);
         }
 
         /// <summary>
@@ -160,11 +160,11 @@ namespace SOLNOTEC.Devices
         public override void setOn()
         {
             if (onConsole != null) onConsole(@"BondBridgeFeatureLight.setOn: " + ID);
-            this.lightUp = true;
+            this.channelOn = true;
             this.lightOn = true;
             this.isOn = true;
-            this.Isdk = this.isDimmable ? this.lightDown : 1;
-            Owner.setAction(this, __GetFunction__(@"TurnLightOn", @"TurnUpLightOn", @"TurnDownLightOn"));
+            this.Isdk = this.isDimmable ? this.dimLevel : 1;
+            Owner.setAction(this, featureAction(@"TurnLightOn", @"TurnUpLightOn", @"TurnDownLightOn"));
         }
         public override void setOff()
         {
@@ -172,11 +172,11 @@ namespace SOLNOTEC.Devices
             // Off clears the shared state only for the main light; up and down clear just their
             // own channel.
             if (this.Feature == BondBridgeLightFeature.light) this.lightOn = false;
-            else this.lightUp = false;
+            else this.channelOn = false;
             this.isOn = false;
             this.Isdk = 0;
             // Up and down lights have no explicit off action, so they are sent ToggleLight.
-            Owner.setAction(this, __GetFunction__(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
+            Owner.setAction(this, featureAction(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
         }
 
         public void setToggle()
@@ -184,10 +184,10 @@ namespace SOLNOTEC.Devices
             if (onConsole != null) onConsole(@"BondBridgeFeatureLight.setToggle: " + ID);
 
             // Up and down use their own toggle actions here.
-            string sFunction = __GetFunction__(@"ToggleLight", @"ToggleUpLight", @"ToggleDownLight");
+            string action = featureAction(@"ToggleLight", @"ToggleUpLight", @"ToggleDownLight");
             // Without that action the toggle falls back to explicit on or off, chosen from the
             // cached state.
-            if (!Device.has(sFunction))
+            if (!Device.has(action))
             {
                 if (this.isOn)
                     setOff();
@@ -197,8 +197,8 @@ namespace SOLNOTEC.Devices
             else
             {
                 this.isOn = !this.isOn;
-                this.Isdk = this.isOn ? (this.isDimmable ? this.lightDown : 1) : 0;
-                Owner.setAction(this, sFunction);
+                this.Isdk = this.isOn ? (this.isDimmable ? this.dimLevel : 1) : 0;
+                Owner.setAction(this, action);
             }
         }
 
@@ -223,15 +223,15 @@ namespace SOLNOTEC.Devices
             // level never sends 0, which would read as off.
             if (value < 1) value = 1;
 
-            this.lightUp = true;
+            this.channelOn = true;
             this.lightOn = true;
             this.isOn = true;
-            this.lightDown = this.Isdk;
+            this.dimLevel = this.Isdk;
 
-            Owner.setAction(this, __GetFunction__(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"), value);
+            Owner.setAction(this, featureAction(@"SetBrightness", @"SetUpLightBrightness", @"SetDownLightBrightness"), value);
         }
 
-        private string __GetFunction__(string global, string up, string down)
+        private string featureAction(string global, string up, string down)
         {
 
             return Feature == BondBridgeLightFeature.upLight ? up : Feature == BondBridgeLightFeature.downLight ? down : global;

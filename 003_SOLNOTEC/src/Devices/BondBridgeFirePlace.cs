@@ -11,14 +11,14 @@ namespace SOLNOTEC.Devices
     /// </summary>
     public class BondBridgeFirePlace : SOLNOTECFirePlaceDevice, IBBDevice, IBBLights
     {
-        private SOLNOTECBondBridge sOwner;
-        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
+        private SOLNOTECBondBridge _owner;
+        public SOLNOTECBondBridge Owner { get { return _owner; } set { _owner = value; } }
 
-        private BondBridgeEntry zDevice;
-        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
+        private BondBridgeEntry _device;
+        public BondBridgeEntry Device { get { return _device; } set { _device = value; } }
 
-        private BondBridgeDeviceTypes enType;
-        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+        private BondBridgeDeviceTypes _type;
+        public BondBridgeDeviceTypes Type { get { return _type; } set { _type = value; } }
 
         public BondBridgeFirePlace(SOLNOTECBondBridge owner, BondBridgeEntry device)
         {
@@ -33,9 +33,9 @@ namespace SOLNOTEC.Devices
             Type = BondBridgeDeviceTypes.fireplace;
         }
 
-        private List<BondBridgeFeatureLight> zLights = new List<BondBridgeFeatureLight>();
-        public List<BondBridgeFeatureLight> Lights { get { return zLights; } }
-        private void __SetLights__(List<BondBridgeFeatureLight> value) { zLights = value; }
+        private List<BondBridgeFeatureLight> _lights = new List<BondBridgeFeatureLight>();
+        public List<BondBridgeFeatureLight> Lights { get { return _lights; } }
+        private void setLights(List<BondBridgeFeatureLight> value) { _lights = value; }
 
         /// <summary>
         /// Link: the capabilities from the device's actions, the flame and fan limits from its properties, its light
@@ -54,7 +54,7 @@ namespace SOLNOTEC.Devices
             hasFan = hasFanOn || hasFanOff || hasSetFan;
             if (properties.max_flame != null) flameMax = (int)properties.max_flame;
             if (properties.max_fpfan_speed != null) fanMax = (int)properties.max_fpfan_speed;
-            __SetLights__(BondBridgeFeatureLight.examineDevice(this));
+            setLights(BondBridgeFeatureLight.examineDevice(this));
             // The tile's light controls, for the light features the fireplace has.
             hasLight = light(BondBridgeLightFeature.light) != null;
             hasLightLevel = hasLight && light(BondBridgeLightFeature.light).isDimmable;
@@ -70,10 +70,10 @@ namespace SOLNOTEC.Devices
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID);
-            __SetLights__(state?.ToObject<JSONBondBridgeFirePlaceState>());
+            applyState(state?.ToObject<JSONBondBridgeFirePlaceState>());
         }
 
-        private void __SetLights__(JSONBondBridgeFirePlaceState value)
+        private void applyState(JSONBondBridgeFirePlaceState value)
         {
             if (onConsole != null) onConsole(@"FirePlace.updateState: " + Device.ID + ":" + (value == null ? @" no state" : string.Empty));
             if (value == null) return;
@@ -96,7 +96,7 @@ namespace SOLNOTEC.Devices
 
             // Light fields are forwarded to every feature light; null fields are skipped per
             // light.
-            BondBridgeFeatureLight.__SetLights__(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
+            BondBridgeFeatureLight.applyLights(Lights, value.light, value.brightness, value.up_light, value.down_light, value.up_light_brightness, value.down_light_brightness);
             var main = light(BondBridgeLightFeature.light);
             if (main != null) { lightIsOn = main.isOn; lightBrightness = (int)(main.Isdk * 100); }
         }

@@ -11,13 +11,13 @@ namespace SOLNOTEC.Devices
     /// </summary>
     public class BondBridgeLight : SOLNOTECLightDevice, IBBDevice
     {
-        private SOLNOTECBondBridge sOwner;
-        private BondBridgeEntry zDevice;
-        private BondBridgeDeviceTypes enType;
+        private SOLNOTECBondBridge _owner;
+        private BondBridgeEntry _device;
+        private BondBridgeDeviceTypes _type;
 
-        public SOLNOTECBondBridge Owner { get { return sOwner; } set { sOwner = value; } }
-        public BondBridgeEntry Device { get { return zDevice; } set { zDevice = value; } }
-        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+        public SOLNOTECBondBridge Owner { get { return _owner; } set { _owner = value; } }
+        public BondBridgeEntry Device { get { return _device; } set { _device = value; } }
+        public BondBridgeDeviceTypes Type { get { return _type; } set { _type = value; } }
 
         public BondBridgeLight(SOLNOTECBondBridge owner, BondBridgeEntry device)
         {
@@ -69,31 +69,31 @@ namespace SOLNOTEC.Devices
         public void updateState(JToken state)
         {
             if (onConsole != null) onConsole(@"BondBridgeLight.updateState: " + Device.ID);
-            __SetState__(state?.ToObject<JSONBondBridgeLightState>());
+            applyState(state?.ToObject<JSONBondBridgeLightState>());
         }
 
-        private void __SetState__(JSONBondBridgeLightState needState)
+        private void applyState(JSONBondBridgeLightState lightState)
         {
-            if (onConsole != null) onConsole(@"BondBridgeLight.updateState: " + Device.ID + ":" + (needState == null ? @" no state" : string.Empty));
-            if (needState == null) return;
+            if (onConsole != null) onConsole(@"BondBridgeLight.updateState: " + Device.ID + ":" + (lightState == null ? @" no state" : string.Empty));
+            if (lightState == null) return;
 
             // The light field takes priority; power is used only when light is absent.
-            if (needState.light != null)
-                this.isOn = (bool)(needState.light == 1);
+            if (lightState.light != null)
+                this.isOn = (bool)(lightState.light == 1);
             else
-            if (needState.power != null)
-                this.isOn = (bool)(needState.power == 1);
+            if (lightState.power != null)
+                this.isOn = (bool)(lightState.power == 1);
 
             // Brightness is ignored while the light is off, so off always reports level 0.
-            if (this.isDimmable && needState.brightness != null) this.Isdk = this.isOn ? this.IScale.fromDevice((long)needState.brightness) : 0;
+            if (this.isDimmable && lightState.brightness != null) this.Isdk = this.isOn ? this.IScale.fromDevice((long)lightState.brightness) : 0;
             else this.Isdk = this.isOn ? 1 : 0;
 
             // A colour temperature of zero or less is ignored.
-            if (this.isCCT) if ((needState.color_temp != null) && ((long)needState.color_temp > 0)) this.T = (short)needState.color_temp;
-            if (this.isColor && needState.hsv != null)
+            if (this.isCCT) if ((lightState.color_temp != null) && ((long)lightState.color_temp > 0)) this.T = (short)lightState.color_temp;
+            if (this.isColor && lightState.hsv != null)
             {
-                if (needState.hsv.h != null) this.Hsdk = this.HScale.fromDevice((long)needState.hsv.h);
-                if (needState.hsv.s != null) this.Ssdk = this.SScale.fromDevice((long)needState.hsv.s);
+                if (lightState.hsv.h != null) this.Hsdk = this.HScale.fromDevice((long)lightState.hsv.h);
+                if (lightState.hsv.s != null) this.Ssdk = this.SScale.fromDevice((long)lightState.hsv.s);
             }
         }
 
@@ -138,7 +138,7 @@ namespace SOLNOTEC.Devices
             }
 
             this.isOn = true;
-            Owner.setAction(this, @"SetBrightness", this.__GetValue__(Isdk));
+            Owner.setAction(this, @"SetBrightness", this.toDeviceLevel(Isdk));
         }
 
         public override void setT()
@@ -147,7 +147,7 @@ namespace SOLNOTEC.Devices
             if (!this.isCCT) return;
             this.isOn = true;
 
-            Owner.setAction(this, @"SetColorTemp", this.__GetColorTemp__());
+            Owner.setAction(this, @"SetColorTemp", this.bondColorTemp());
         }
         public override void setTV()
         {
@@ -160,17 +160,17 @@ namespace SOLNOTEC.Devices
 
         public override void setH()
         {
-            this.__SetHSV__(false);
+            this.sendColor(false);
         }
 
         public override void setS()
         {
-            this.__SetHSV__(false);
+            this.sendColor(false);
         }
 
         public override void setHSV()
         {
-            this.__SetHSV__(true);
+            this.sendColor(true);
         }
 
         public override void setIntUp()
@@ -195,13 +195,13 @@ namespace SOLNOTEC.Devices
             Owner.setAction(this,@"Stop");
         }
 
-        private void __SetHSV__(bool light)
+        private void sendColor(bool light)
         {
             if (onConsole != null) onConsole(string.Format(@"BondBridgeLight.H:S.I: {0}->{1}:{2}:{3}", Device.ID, Hsdk, Ssdk, (light ? Isdk.ToString() : string.Empty)));
             if (!this.isColor) return;
 
             // Hue wraps modulo 360, e.g. 360 becomes 0.
-            Dictionary<string, long> zHSV = new Dictionary<string, long>() { { @"h", this.HScale.toDevice(this.Hsdk) % 360 }, { @"s", this.SScale.toDevice(this.Ssdk) } };
+            Dictionary<string, long> hsv = new Dictionary<string, long>() { { @"h", this.HScale.toDevice(this.Hsdk) % 360 }, { @"s", this.SScale.toDevice(this.Ssdk) } };
             if (light)
             {
                 // With a value requested, a level of zero or less turns the light off instead of
@@ -212,17 +212,17 @@ namespace SOLNOTEC.Devices
                     return;
                 }
 
-                zHSV[@"v"] = this.__GetValue__(Isdk);
+                hsv[@"v"] = this.toDeviceLevel(Isdk);
             }
 
             this.isOn = true;
 
-            Owner.setAction(this, @"SetColor", zHSV);
+            Owner.setAction(this, @"SetColor", hsv);
         }
 
         #endregion
 
-        private long __GetValue__(double value)
+        private long toDeviceLevel(double value)
         {
             // Sent levels are kept at least 1, e.g. a level that scales to 0 is sent as 1.
             long temp = IScale.toDevice(value);
@@ -233,7 +233,7 @@ namespace SOLNOTEC.Devices
         /// Bond expects color temperature in 100-Kelvin increments.
         /// This method formats the device default to the Bond default.
         /// </summary>
-        private int __GetColorTemp__()
+        private int bondColorTemp()
         {
             // Clamps T to [cct.min, cct.max] and rounds to the nearest 100, e.g. 2749 becomes 2700
             // and 2750 becomes 2800 (midpoints round to even hundreds).
