@@ -6,29 +6,29 @@ namespace SOLNOTEC.Devices
     // Generic Bond entry returned within a device list of available devices on a Bridge.
     public class BondBridgeEntry
     {
-        private string sID;
+        private string _id;
 
         public BondBridgeEntry() { }
 
-        public string ID { get { return sID; } set { sID = value; } }
+        public string ID { get { return _id; } set { _id = value; } }
 
-        private string sName;
-        public string Name { get { return sName; } set { sName = value; } }
+        private string _name;
+        public string Name { get { return _name; } set { _name = value; } }
 
-        private BondBridgeDeviceTypes enType;
-        public BondBridgeDeviceTypes Type { get { return enType; } set { enType = value; } }
+        private BondBridgeDeviceTypes _type;
+        public BondBridgeDeviceTypes Type { get { return _type; } set { _type = value; } }
 
-        private string sSubType;
-        public string SubType { get { return sSubType; } set { sSubType = value; } }
+        private string _subType;
+        public string SubType { get { return _subType; } set { _subType = value; } }
 
-        private List<string> _zActions = new List<string>();
-        public List<string> Actions { get { return _zActions; } set { _zActions = value; } }
+        private List<string> _actions = new List<string>();
+        public List<string> Actions { get { return _actions; } set { _actions = value; } }
 
         private bool _isGroup = false;
         public bool isGroup { get { return _isGroup; } set { _isGroup = value; } }
 
-        private List<string> _zMembers = new List<string>();
-        public List<string> Members { get { return _zMembers; } set { _zMembers = value; } }
+        private List<string> _members = new List<string>();
+        public List<string> Members { get { return _members; } set { _members = value; } }
 
         /// <summary>
         /// Null-safe: an entry whose Actions list was set to null reports every action as

@@ -143,18 +143,18 @@ namespace SOLNOTEC.Devices
             {
                 foreach (var id in this.getIds("devices"))
                 {
-                    var prop = new BondBridgeEntry();
-                    if (this.readDevice(id, prop))
-                        this.addDevice(prop);
+                    var entry = new BondBridgeEntry();
+                    if (this.readDevice(id, entry))
+                        this.addDevice(entry);
                 }
 
                 // Groups are loaded after devices and flagged isGroup, so a group and a device
                 // with the same ID stay distinct.
                 foreach (var id in this.getIds("groups"))
                 {
-                    var prop = new BondBridgeEntry() { isGroup = true };                    
-                    if (this.readGroup(id, prop))
-                        this.addDevice(prop);
+                    var entry = new BondBridgeEntry() { isGroup = true };                    
+                    if (this.readGroup(id, entry))
+                        this.addDevice(entry);
                 }
             }
             catch (Exception e)
@@ -163,39 +163,39 @@ namespace SOLNOTEC.Devices
             }
         }
 
-        private void addDevice(BondBridgeEntry prop)
+        private void addDevice(BondBridgeEntry entry)
         {
-            onConsole?.Invoke($" -SOLNOTECBondBridge.addDevice {prop}");
+            onConsole?.Invoke($" -SOLNOTECBondBridge.addDevice {entry}");
 
             IBBDevice dev = null;
 
             // Unknown types are silently skipped and never added.
-            switch (prop.Type)
+            switch (entry.Type)
             {
                 case BondBridgeDeviceTypes.device:
                 case BondBridgeDeviceTypes.smartSwitch:
                 case BondBridgeDeviceTypes.heater:
-                    dev = new BondBridgeDevice(this, prop);
+                    dev = new BondBridgeDevice(this, entry);
                     break;
 
                 case BondBridgeDeviceTypes.fan:
-                    dev = new BondBridgeFan(this, prop);
+                    dev = new BondBridgeFan(this, entry);
                     break;
 
                 case BondBridgeDeviceTypes.fireplace:
-                    dev = new BondBridgeFirePlace(this, prop);
+                    dev = new BondBridgeFirePlace(this, entry);
                     break;
 
                 case BondBridgeDeviceTypes.shades:
-                    dev = new BondBridgeShades(this, prop);
+                    dev = new BondBridgeShades(this, entry);
                     break;
 
                 case BondBridgeDeviceTypes.light:
-                    dev = new BondBridgeLight(this, prop);
+                    dev = new BondBridgeLight(this, entry);
                     break;
 
                 case BondBridgeDeviceTypes.bidet:
-                    dev = new BondBridgeBidet(this, prop);
+                    dev = new BondBridgeBidet(this, entry);
                     break;
 
                 default:
@@ -286,7 +286,7 @@ namespace SOLNOTEC.Devices
             return null;
         }
 
-        private bool readDevice(string id, BondBridgeEntry prop)
+        private bool readDevice(string id, BondBridgeEntry entry)
         {
             onConsole?.Invoke($" -BondBridgeDriver.readDevice {id}");
 
@@ -297,17 +297,17 @@ namespace SOLNOTEC.Devices
                 {
                     case HttpStatusCode.OK:
                         if (json == null) return false;
-                        prop.ID = id;
-                        prop.Name = json.name;
-                        prop.SubType = json.subtype;
-                        prop.Actions = json.actions ?? new List<string>();
+                        entry.ID = id;
+                        entry.Name = json.name;
+                        entry.SubType = json.subtype;
+                        entry.Actions = json.actions ?? new List<string>();
                         var type = parseType(json.type);
                         if (type == null)
                         {
                             onConsole?.Invoke($" -BondBridgeDriver.readDevice {id} Unmatched type: {json.type}");
                             return false;
                         }
-                        prop.Type = (BondBridgeDeviceTypes)type;
+                        entry.Type = (BondBridgeDeviceTypes)type;
                         return true;
 
                     case HttpStatusCode.Unauthorized:
@@ -331,7 +331,7 @@ namespace SOLNOTEC.Devices
             return false;
         }
 
-        private bool readGroup(string id, BondBridgeEntry prop)
+        private bool readGroup(string id, BondBridgeEntry entry)
         {
             onConsole?.Invoke($" -BondBridgeDriver.readGroup {id}");
             try
@@ -356,11 +356,11 @@ namespace SOLNOTEC.Devices
                             return false;
                         }
                         
-                        prop.ID = id;
-                        prop.Name = json.name;
-                        prop.Type = (BondBridgeDeviceTypes)type;
-                        prop.Actions = json.actions ?? new List<string>();
-                        prop.Members = json.devices ?? new List<string>();
+                        entry.ID = id;
+                        entry.Name = json.name;
+                        entry.Type = (BondBridgeDeviceTypes)type;
+                        entry.Actions = json.actions ?? new List<string>();
+                        entry.Members = json.devices ?? new List<string>();
                         return true;
 
                     case HttpStatusCode.Unauthorized:
@@ -400,15 +400,15 @@ namespace SOLNOTEC.Devices
                 if (json.max_speed != null && json.max_flame != null && json.max_fpfan_speed != null && json.min_color_temp != null && json.max_color_temp != null && json.min_tilt != null && json.max_tilt != null)
                     break;
 
-                var j2 = this.readProperties($"devices/{member}");
-                json.max_speed = min(json.max_speed, j2.max_speed);
-                json.max_flame = min(json.max_flame, j2.max_flame);
-                json.max_fpfan_speed = min(json.max_fpfan_speed, j2.max_fpfan_speed);
-                json.max_color_temp = min(json.max_color_temp, j2.max_color_temp);
-                json.max_tilt = min(json.max_tilt, j2.max_tilt);
+                var memberProperties = this.readProperties($"devices/{member}");
+                json.max_speed = min(json.max_speed, memberProperties.max_speed);
+                json.max_flame = min(json.max_flame, memberProperties.max_flame);
+                json.max_fpfan_speed = min(json.max_fpfan_speed, memberProperties.max_fpfan_speed);
+                json.max_color_temp = min(json.max_color_temp, memberProperties.max_color_temp);
+                json.max_tilt = min(json.max_tilt, memberProperties.max_tilt);
 
-                json.min_color_temp = max(json.min_color_temp, j2.min_color_temp);
-                json.min_tilt = max(json.min_tilt, j2.min_tilt);
+                json.min_color_temp = max(json.min_color_temp, memberProperties.min_color_temp);
+                json.min_tilt = max(json.min_tilt, memberProperties.min_tilt);
             }
             return json;
         }
