@@ -17,7 +17,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         private bool lightOn = false;
         private bool channelOn = true;
-        private double dimLevel = (double)1;
+        private double dimLevel = 1;
         private SOLNOTECBondBridge _owner;
         private BondBridgeEntry _device;
         private BondBridgeDeviceTypes _type;

@@ -46,8 +46,8 @@ namespace SOLNOTEC.Devices
                 this.isColor = Device.has(@"SetColor");
                 this.hasIntRamp = Device.has(@"StartIncreasingBrightness") && Device.has(@"StartDecreasingBrightness") && Device.has(@"Stop");
 
-                this.IScale.deviceMin = (long)0;
-                this.IScale.deviceMax = (long)100;
+                this.IScale.deviceMin = 0;
+                this.IScale.deviceMax = 100;
 
                 if (remote.min_color_temp != null) cct.min = ((long)remote.min_color_temp);
                 if (remote.max_color_temp != null) cct.max = ((long)remote.max_color_temp);
@@ -79,10 +79,10 @@ namespace SOLNOTEC.Devices
 
             // The light field takes priority; power is used only when light is absent.
             if (lightState.light != null)
-                this.isOn = (bool)(lightState.light == 1);
+                this.isOn = lightState.light == 1;
             else
             if (lightState.power != null)
-                this.isOn = (bool)(lightState.power == 1);
+                this.isOn = lightState.power == 1;
 
             // Brightness is ignored while the light is off, so off always reports level 0.
             if (this.isDimmable && lightState.brightness != null) this.Isdk = this.isOn ? this.IScale.fromDevice((long)lightState.brightness) : 0;
@@ -226,7 +226,7 @@ namespace SOLNOTEC.Devices
         {
             // Sent levels are kept at least 1, e.g. a level that scales to 0 is sent as 1.
             long temp = IScale.toDevice(value);
-            return temp < 1 ? (long)1 : temp;
+            return temp < 1 ? 1 : temp;
         }
 
         /// <summary>
