@@ -122,8 +122,7 @@ namespace SOLNOTEC.Devices
 			try
 			{
 				onConsole?.Invoke("ModernForms getStaticStatus");
-				var a = new MFJSONStaticQuery() { queryStaticShadowData = 1 };
-				var r = _restClient.postJSON<MFJSONpostStaticShadowData>(@"mf", a, 3);
+				var r = _restClient.postJSON<MFJSONpostStaticShadowData>(@"mf", new MFJSONStaticQuery() { queryStaticShadowData = 1 }, 3);
 				switch (_restClient.Response.StatusCode)
 				{
 					case HttpStatusCode.OK: break;
@@ -146,8 +145,7 @@ namespace SOLNOTEC.Devices
 			fanSpeed = 3;
 			lightState = false;
 			lightLevel = 50;
-			var a = new MFJSONDynamicQuery() { queryDynamicShadowData = 1 };
-			sendCommand(a);
+			sendCommand(new MFJSONDynamicQuery() { queryDynamicShadowData = 1 });
 		}
 
 
@@ -165,20 +163,17 @@ namespace SOLNOTEC.Devices
 		public void setFan(bool state)
 		{
 			fanState = state;
-			var a = new MFJSONFanOn() { fanOn = state };
-			sendCommand(a);
+			sendCommand(new MFJSONFanOn() { fanOn = state });
 		}
 		public void setFanSpeed(int speed)
 		{
 			fanSpeed = speed;
-			var a = new MFJSONFanSpeed() { fanSpeed = speed };
-			sendCommand(a);
+			sendCommand(new MFJSONFanSpeed() { fanSpeed = speed });
 		}
 		public void setFanDirection(bool direction)
 		{
 			fanDirection = direction;
-			var a = new MFJSONFanDirection() { fanDirection = direction ? "forward" : "reverse" };
-			sendCommand(a);
+			sendCommand(new MFJSONFanDirection() { fanDirection = direction ? "forward" : "reverse" });
 		}
 		public void setFanTimer(DateTime dt)
 		{
@@ -186,14 +181,12 @@ namespace SOLNOTEC.Devices
 		public void setLight(bool state)
 		{
 			lightState = state;
-			var a = new MFJSONSetLight() { lightOn = state };
-			sendCommand(a);
+			sendCommand(new MFJSONSetLight() { lightOn = state });
 		}
 		public void setLightLevel(int level)
 		{
 			lightLevel = level;
-			var a = new MFJSONSetLightLevel() { lightBrightness = level, lightOn = (level != 0) };
-			sendCommand(a);
+			sendCommand(new MFJSONSetLightLevel() { lightBrightness = level, lightOn = (level != 0) });
 		}
 		public void setLightTimer(DateTime dt)
 		{
@@ -201,14 +194,12 @@ namespace SOLNOTEC.Devices
 		public void setWind(bool state)
 		{
 			windState = state;
-			var a = new MFJSONSetWind() { wind = state };
-			sendCommand(a);
+			sendCommand(new MFJSONSetWind() { wind = state });
 		}
 		public void setWindSpeed(int speed)
 		{
 			windSpeed = speed;
-			var a = new MFJSONSetWindSpeed() { windSpeed = speed };
-			sendCommand(a);
+			sendCommand(new MFJSONSetWindSpeed() { windSpeed = speed });
 		}
 
 		private void sendCommand(object command)
