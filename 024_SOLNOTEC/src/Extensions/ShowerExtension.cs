@@ -55,12 +55,12 @@ namespace SOLNOTEC.Extensions {
 
         #region Private
 
-        private UbyBelratia _()
+        private UbyBelratia shower()
         {
             return _ubymoen;
         }
 
-        private void _(UbyBelratia value)
+        private void setShower(UbyBelratia value)
         {
             _ubymoen = value;
         }
@@ -145,24 +145,24 @@ namespace SOLNOTEC.Extensions {
             {
                 // Each of these thirteen commands maps to a fixed preset index from 0 to 12. If
                 // the device has fewer presets, the index is passed through unchecked.
-                if (command == cj(-979994848)) _().turnOn(0);
-                else if (command == cj(-979994797)) _().turnOn(1);
-                else if (command == cj(-979994814)) _().turnOn(2);
-                else if (command == cj(-979994763)) _().turnOn(3);
-                else if (command == cj(-979994780)) _().turnOn(4);
-                else if (command == cj(-979994729)) _().turnOn(5);
-                else if (command == cj(-979994746)) _().turnOn(6);
-                else if (command == cj(-979994743)) _().turnOn(7);
-                else if (command == cj(-979994696)) _().turnOn(8);
-                else if (command == cj(-979994709)) _().turnOn(9);
-                else if (command == cj(-979994662)) _().turnOn(10);
-                else if (command == cj(-979994675)) _().turnOn(11);
-                else if (command == cj(-979994628)) _().turnOn(12);
-                else if (command == cj(-979994641)) _().raiseTemp();
-                else if (command == cj(-979995117)) _().lowerTemp();
-                else if (command == cj(-979995129)) _().turnOff();
+                if (command == cj(-979994848)) shower().turnOn(0);
+                else if (command == cj(-979994797)) shower().turnOn(1);
+                else if (command == cj(-979994814)) shower().turnOn(2);
+                else if (command == cj(-979994763)) shower().turnOn(3);
+                else if (command == cj(-979994780)) shower().turnOn(4);
+                else if (command == cj(-979994729)) shower().turnOn(5);
+                else if (command == cj(-979994746)) shower().turnOn(6);
+                else if (command == cj(-979994743)) shower().turnOn(7);
+                else if (command == cj(-979994696)) shower().turnOn(8);
+                else if (command == cj(-979994709)) shower().turnOn(9);
+                else if (command == cj(-979994662)) shower().turnOn(10);
+                else if (command == cj(-979994675)) shower().turnOn(11);
+                else if (command == cj(-979994628)) shower().turnOn(12);
+                else if (command == cj(-979994641)) shower().raiseTemp();
+                else if (command == cj(-979995117)) shower().lowerTemp();
+                else if (command == cj(-979995129)) shower().turnOff();
                 else if (command == cj(-979995123)) disconnect();
-                else if (command == cj(-979995073)) { _().getShower(); onUpdate(); }
+                else if (command == cj(-979995073)) { shower().getShower(); onUpdate(); }
             }
             catch (Exception e)
             {
@@ -181,7 +181,7 @@ namespace SOLNOTEC.Extensions {
         /// </summary>
         public List<string> Names()
         {
-            return _().Names;
+            return shower().Names;
         }
 
         [ProgrammableOperation("Shower On")]
@@ -189,15 +189,15 @@ namespace SOLNOTEC.Extensions {
         {
             // Looks up the preset by display name, so a name that is not found does nothing. With
             // duplicate names, the first match wins.
-            var i = _().Names.FindIndex(x => x == preset);
+            var i = shower().Names.FindIndex(x => x == preset);
             if (i < 0) return;
-            _().turnOn(i);
+            shower().turnOn(i);
         }
 
         [ProgrammableOperation("Shower Off")]
         public void ShowerTurnOff()
         {
-            _().turnOff();
+            shower().turnOff();
         }
 
         #endregion
@@ -455,21 +455,21 @@ namespace SOLNOTEC.Extensions {
         {
             try {
                 _license.Link(_licenseKey);
-                _(new SOLNOTEC.Device.UbyBelratia.UbyBelratia { CloudUrl = _cloudUrl, SocketUrl = _socketUrl });
-                _().onBegin += onBegin;
-                _().onConsole += onConsole;
-                _().onConnected += _connected;
-                _().onDisconnected += _disconnected;
-                _().onModeChanged += _modeChanged;
-                _().onNameChanged += _nameChanged;
-                _().onTempChanged += _tempChanged;
-                _().onTargetChanged += _tempChanged;
-                _().onPresetsChanged += _presetsChanged;
-                _().onInvalidLogin += _invalidLogin;
-                _().onInvalidSerialNumber += _invalidSerial;
-                _().onEnd += onEnd;
+                setShower(new SOLNOTEC.Device.UbyBelratia.UbyBelratia { CloudUrl = _cloudUrl, SocketUrl = _socketUrl });
+                shower().onBegin += onBegin;
+                shower().onConsole += onConsole;
+                shower().onConnected += _connected;
+                shower().onDisconnected += _disconnected;
+                shower().onModeChanged += _modeChanged;
+                shower().onNameChanged += _nameChanged;
+                shower().onTempChanged += _tempChanged;
+                shower().onTargetChanged += _tempChanged;
+                shower().onPresetsChanged += _presetsChanged;
+                shower().onInvalidLogin += _invalidLogin;
+                shower().onInvalidSerialNumber += _invalidSerial;
+                shower().onEnd += onEnd;
                 // Signs in with whatever username, password and serial are stored at this moment.
-                _().Link(_username_(), _password_(), _trident_());
+                shower().Link(_username_(), _password_(), _trident_());
             }
             catch (Exception e) {
                 onException(cj(-979995069), e);
@@ -481,20 +481,20 @@ namespace SOLNOTEC.Extensions {
         /// </summary>
         public override void Disconnect() {
             onConsole(cj(-979995020));
-            if (_() != null) {
-                _().onBegin -= onBegin;
-                _().onConsole -= onConsole;
-                _().onDisconnected -= _disconnected;
-                _().onModeChanged -= _modeChanged;
-                _().onNameChanged -= _nameChanged;
-                _().onTempChanged -= _tempChanged;
-                _().onTargetChanged -= _tempChanged;
-                _().onPresetsChanged -= _presetsChanged;
-                _().onInvalidLogin -= _invalidLogin;
-                _().onInvalidSerialNumber -= _invalidSerial;
-                _().onEnd -= onEnd;
+            if (shower() != null) {
+                shower().onBegin -= onBegin;
+                shower().onConsole -= onConsole;
+                shower().onDisconnected -= _disconnected;
+                shower().onModeChanged -= _modeChanged;
+                shower().onNameChanged -= _nameChanged;
+                shower().onTempChanged -= _tempChanged;
+                shower().onTargetChanged -= _tempChanged;
+                shower().onPresetsChanged -= _presetsChanged;
+                shower().onInvalidLogin -= _invalidLogin;
+                shower().onInvalidSerialNumber -= _invalidSerial;
+                shower().onEnd -= onEnd;
             }
-            _()?.Dispose();
+            shower()?.Dispose();
             base.Disconnect();
         }
 
@@ -502,7 +502,7 @@ namespace SOLNOTEC.Extensions {
         {
             onConsole(cj(-979998339));
             try {
-                _()?.Dispose();
+                shower()?.Dispose();
                 base.Dispose();
             }
             catch (Exception e) {
@@ -553,9 +553,9 @@ namespace SOLNOTEC.Extensions {
         {
             try
             {
-                onConsole(string.Format(cj(-979994938), _initializing, _hasError, _().Errors));
-                if (_hasError || _initializing || _().hasErrors) { return; }
-                int size = _().Names.Count;
+                onConsole(string.Format(cj(-979994938), _initializing, _hasError, shower().Errors));
+                if (_hasError || _initializing || shower().hasErrors) { return; }
+                int size = shower().Names.Count;
                 // Hides any slots beyond the device's current preset count, for example slots 4 to
                 // 12 when there are 4 presets.
                 for (int i = size; i < 13; i++)
@@ -567,17 +567,17 @@ namespace SOLNOTEC.Extensions {
                 for (int i = 0; i < size && i < 13; i++)
                 {
                     ((PropertyValue<bool>)_properties[string.Format(cj(-979994470), i)]).Value = true;
-                    ((PropertyValue<bool>)_properties[string.Format(cj(-979994484), i)]).Value = !_().isActive || i == _().Active;
-                    ((PropertyValue<string>)_properties[string.Format(cj(-979994513), i)]).Value = _().Names[i];
-                    ((PropertyValue<string>)_properties[string.Format(cj(-979994434), i)]).Value = (i == _().Active) ? cj(-979995374) : cj(-979994883);
+                    ((PropertyValue<bool>)_properties[string.Format(cj(-979994484), i)]).Value = !shower().isActive || i == shower().Active;
+                    ((PropertyValue<string>)_properties[string.Format(cj(-979994513), i)]).Value = shower().Names[i];
+                    ((PropertyValue<string>)_properties[string.Format(cj(-979994434), i)]).Value = (i == shower().Active) ? cj(-979995374) : cj(-979994883);
                 }
-                ((PropertyValue<string>)_properties[cj(-979994498)]).Value = _().Name;
-                ((PropertyValue<bool>)_properties[cj(-979994449)]).Value = _().isActive;
-                ((PropertyValue<bool>)_properties[cj(-979994411)]).Value = _().isActive;
-                ((PropertyValue<bool>)_properties[cj(-979994405)]).Value = _().isActive;
-                ((PropertyValue<bool>)_properties[cj(-979994431)]).Value = _().isActive;
-                ((PropertyValue<string>)_properties[cj(-979993327)]).Value = (_().Active < 0) ? cj(-979995333) : cj(-979995384);
-                ((PropertyValue<string>)_properties[cj(-979992884)]).Value = (_().Active < 0) ? cj(-979994883) : cj(-979995374);
+                ((PropertyValue<string>)_properties[cj(-979994498)]).Value = shower().Name;
+                ((PropertyValue<bool>)_properties[cj(-979994449)]).Value = shower().isActive;
+                ((PropertyValue<bool>)_properties[cj(-979994411)]).Value = shower().isActive;
+                ((PropertyValue<bool>)_properties[cj(-979994405)]).Value = shower().isActive;
+                ((PropertyValue<bool>)_properties[cj(-979994431)]).Value = shower().isActive;
+                ((PropertyValue<string>)_properties[cj(-979993327)]).Value = (shower().Active < 0) ? cj(-979995333) : cj(-979995384);
+                ((PropertyValue<string>)_properties[cj(-979992884)]).Value = (shower().Active < 0) ? cj(-979994883) : cj(-979995374);
                 ((PropertyValue<string>)_properties[cj(-979994580)]).Value = cj(-979995350);
                 ((PropertyValue<string>)_properties[cj(-979994532)]).Value = cj(-979995302);
                 ((PropertyValue<bool>)_properties[cj(-979994545)]).Value = true;
@@ -590,12 +590,12 @@ namespace SOLNOTEC.Extensions {
             }
         }
 
-        private eModes _mode_()
+        private eModes currentMode()
         {
             return _mode;
         }
 
-        private void _(eModes value)
+        private void setMode(eModes value)
         {
             _mode = value;
         }
@@ -607,7 +607,7 @@ namespace SOLNOTEC.Extensions {
         private void _modeChanged(eModes mode)
         {
             onConsole(string.Format(cj(-979995320), mode));
-            _(mode);
+            setMode(mode);
             switch (mode)
             {
                 case eModes.off: _onOff?.Invoke(); break;
@@ -632,10 +632,10 @@ namespace SOLNOTEC.Extensions {
         /// </summary>
         private void _tempChanged(int target)
         {
-            double p = _().targetTemp == 0 ? 0 : (int) (_().currentTemp / (double) _().targetTemp * 100.0);
+            double p = shower().targetTemp == 0 ? 0 : (int) (shower().currentTemp / (double) shower().targetTemp * 100.0);
             ((PropertyValue<double>) _properties[cj(-979994377)]).Value = p;
-            ((PropertyValue<string>) _properties[cj(-979994393)]).Value = string.Format(cj(-979995284), _().currentTemp, '°');
-            ((PropertyValue<string>) _properties[cj(-979994859)]).Value = string.Format(cj(-979995284), _().targetTemp, '°');
+            ((PropertyValue<string>) _properties[cj(-979994393)]).Value = string.Format(cj(-979995284), shower().currentTemp, '°');
+            ((PropertyValue<string>) _properties[cj(-979994859)]).Value = string.Format(cj(-979995284), shower().targetTemp, '°');
             Commit();
         }
 
