@@ -16,7 +16,7 @@ namespace SOLNOTEC.Device.UbyBelratia
         public Action<string> onConsole;
         public Action<string, Exception> onException;
         private HttpClient Http { get; set; } = new HttpClient();
-        private SOLNOTECHttp CPlient { get; set; } = new SOLNOTECHttp();
+        private SOLNOTECHttp RestClient { get; set; } = new SOLNOTECHttp();
         public Action onBegin;
         public Action onEnd;
         public Action onInvalidLogin;
@@ -128,9 +128,9 @@ namespace SOLNOTEC.Device.UbyBelratia
             {
                 // These handlers are added on every call, so calling Link twice forwards each
                 // console line and exception twice.
-                CPlient.onConsole += onConsole;
-                CPlient.onException += onException;
-                CPlient.Link(Http, CloudUrl, 180,
+                RestClient.onConsole += onConsole;
+                RestClient.onException += onException;
+                RestClient.Link(Http, CloudUrl, 180,
                     "SOLNOTEC.UbyBelratia/1.0");
 
                 onBegin?.Invoke();
@@ -155,7 +155,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             try
             {
                 Pusher?.Dispose();
-                CPlient?.Dispose();
+                RestClient?.Dispose();
                 Http?.Dispose();
             }
             catch (Exception e)
@@ -173,8 +173,8 @@ namespace SOLNOTEC.Device.UbyBelratia
             onConsole?.Invoke("Get Token:");
             try
             {
-                var ret = CPlient.getJSON<getToken>($"{CloudUrl}/auth?client_secret={Uri.EscapeDataString(Password)}&client_id={Uri.EscapeDataString(Email)}", 3);
-                switch (CPlient.Response.StatusCode)
+                var ret = RestClient.getJSON<getToken>($"{CloudUrl}/auth?client_secret={Uri.EscapeDataString(Password)}&client_id={Uri.EscapeDataString(Email)}", 3);
+                switch (RestClient.Response.StatusCode)
                 {
                     case System.Net.HttpStatusCode.OK:
                         Token = ret?.token;
@@ -182,7 +182,7 @@ namespace SOLNOTEC.Device.UbyBelratia
                         onConsole?.Invoke("Token: " + (String.IsNullOrEmpty(Token) ? "none" : "received"));
                         // Added even when the token is empty, which then sends an empty
                         // Authorization value.
-                        CPlient.AddDefaultHeader("Authorization", Token);
+                        RestClient.AddDefaultHeader("Authorization", Token);
 
                         break;
                     case HttpStatusCode.NotFound:
@@ -203,8 +203,8 @@ namespace SOLNOTEC.Device.UbyBelratia
             if (hasErrors) return;
             try
             {
-                var ret = CPlient.getJSON<gsRoot>($"{CloudUrl}/shower/{Serial}", 3);
-                switch (CPlient.Response.StatusCode)
+                var ret = RestClient.getJSON<gsRoot>($"{CloudUrl}/shower/{Serial}", 3);
+                switch (RestClient.Response.StatusCode)
                 {
                     case System.Net.HttpStatusCode.OK:
                         GsRoot = ret;
@@ -231,7 +231,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             if (hasErrors) return;
             try
             {
-                var ret = CPlient.getJSON<getCredentials>(
+                var ret = RestClient.getJSON<getCredentials>(
                     $"{CloudUrl}/socket_credentials?token={Token}&socket_id={Serial}", 3);
 
                 // Stored without a status check, so a failed request can leave Credentials null
@@ -270,14 +270,14 @@ namespace SOLNOTEC.Device.UbyBelratia
             Pusher.onConsole += onConsole;
             Pusher.onException += onException;
             Pusher.Initialize(Credentials, auth, GsRoot);
-            _xConnect();
+            connectPusher();
         }
 
         /// <summary>
         /// Connect then Subscribe; also re-run on every disconnect, so it must tolerate repeated
         /// calls on the same Pusher.
         /// </summary>
-        private void _xConnect()
+        private void connectPusher()
         {
             try
             {
@@ -330,7 +330,7 @@ namespace SOLNOTEC.Device.UbyBelratia
                 onDisconnected?.Invoke();
                 // Reconnects straight away with no delay or retry limit, so a server that keeps
                 // dropping causes a tight reconnect loop.
-                _xConnect();
+                connectPusher();
             }
         }
 
