@@ -228,12 +228,12 @@ namespace SOLNOTEC.Gateway
 				onConsole?.Invoke(string.Format("{0} getUIDefinition C:{1} H:{2} R:{3} F:{4}", Extension, _onClick, _onHome, _onRoom, file));
 				var text = File.ReadAllText(file);
 
-				var text_1 = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
-				var text_2 = !_onClick && !_onlyTile ? text_1.Replace("action=\"command:toggle\"", "") : text_1;
-				var text_3 = _onHome ? text_2.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : text_2;
-				var text_4 = _onRoom ? text_3.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : text_3;
+				var textTile = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
+				var textClick = !_onClick && !_onlyTile ? textTile.Replace("action=\"command:toggle\"", "") : textTile;
+				var textHome = _onHome ? textClick.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : textClick;
+				var textRoom = _onRoom ? textHome.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : textHome;
 
-				return text_4;
+				return textRoom;
 			}
 			catch (Exception e) { onException?.Invoke(Extension + " getUIDefinition", e); }
 			return "";

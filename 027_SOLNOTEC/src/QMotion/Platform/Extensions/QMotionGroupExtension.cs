@@ -214,9 +214,9 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
 
             // The object string takes the form "^Percent|<level>", e.g. "^Percent|40" for a level
             // of 40.
-            var z = String.Format("^Percent|{0}", _group.Level);
-            onConsole?.Invoke("Percent: " + z);
-            _properties["Percent"].Value = z;
+            var percent = String.Format("^Percent|{0}", _group.Level);
+            onConsole?.Invoke("Percent: " + percent);
+            _properties["Percent"].Value = percent;
             // The cast to short keeps the slider property in step with the 0–100 Short definition
             // above.
             _properties["level"].Value = (short)_group.Level;

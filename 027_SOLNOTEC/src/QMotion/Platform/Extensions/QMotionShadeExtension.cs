@@ -196,9 +196,9 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
             _properties["mainStatus"].Value = Name;
 
             // For example, a level of 75 gives "^Percent|75".
-            var z = String.Format("^Percent|{0}", _shade.Level);
-            onConsole?.Invoke("Percent: " + z);
-            _properties["Percent"].Value = z;
+            var percent = String.Format("^Percent|{0}", _shade.Level);
+            onConsole?.Invoke("Percent: " + percent);
+            _properties["Percent"].Value = percent;
             _properties["level"].Value = (short)_shade.Level;
 
             Commit();
