@@ -277,8 +277,7 @@ namespace SOLNOTEC.Devices
         // true.
         shade.isOpened = (moveTo == 100) ? false : true;
         shade.Level = moveTo;
-        var data = new QMotionJSONmoveDevice(moveTo);
-        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/single/" + shade.ID + "/liftPercentage", data, 3);
+        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/single/" + shade.ID + "/liftPercentage", new QMotionJSONmoveDevice(moveTo), 3);
         switch (_restClient.Response.StatusCode)
         {
           case HttpStatusCode.OK:
@@ -296,8 +295,7 @@ namespace SOLNOTEC.Devices
         onConsole?.Invoke("QMotion stopShade");
         // Stopping a shade marks it as opened because it may halt anywhere short of closed.
         shade.isOpened = true;
-        var data = new QMotionJSONnoData();
-        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/single/" + shade.ID + "/stopShutterMove", data, 3);
+        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/single/" + shade.ID + "/stopShutterMove", new QMotionJSONnoData(), 3);
         switch (_restClient.Response.StatusCode)
         {
           case HttpStatusCode.OK:
@@ -348,8 +346,7 @@ namespace SOLNOTEC.Devices
         // Same optimistic update as moveShade: the state is set before the cloud replies.
         group.isOpened = (moveTo == 100) ? false : true;
         group.Level = moveTo;
-        var data = new QMotionJSONmoveDevice(moveTo);
-        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/group/" + group.ID + "/liftPercentage", data, 3);
+        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/group/" + group.ID + "/liftPercentage", new QMotionJSONmoveDevice(moveTo), 3);
         switch (_restClient.Response.StatusCode)
         {
           case HttpStatusCode.OK:
@@ -365,8 +362,7 @@ namespace SOLNOTEC.Devices
       try
       {
         onConsole?.Invoke("QMotion stopGroup");
-        var data = new QMotionJSONnoData();
-        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/group/" + group.ID + "/stopShutterMove", data, 3);
+        var response = _restClient.postJSON<QMotionJSONmoveResponse>("/command/group/" + group.ID + "/stopShutterMove", new QMotionJSONnoData(), 3);
         switch (_restClient.Response.StatusCode)
         {
           case HttpStatusCode.OK:
