@@ -130,12 +130,12 @@ namespace SOLNOTEC.Device.FlobyBelratia
                 onConsole?.Invoke("SOLNOTECFlobyBelratia getToken");
                 resetHeaders(_restClientv1);
 
-                var pjA = new Dictionary<object, object>
+                var param = new Dictionary<object, object>
                 {
                     { "username", _username },
                     { "password",_password }
                 };
-                var r = _restClientv1.postJSON<FbyMpostAuthResponse>("v1/users/auth", pjA, 3);
+                var r = _restClientv1.postJSON<FbyMpostAuthResponse>("v1/users/auth", param, 3);
 
                 switch (_restClientv1.Response.StatusCode)
                 {
@@ -249,7 +249,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
             {
                 onConsole?.Invoke("SOLNOTECFlobyBelratia getAlerts");
 
-                var pjA = new fbyMgetAlertsParameters
+                var param = new fbyMgetAlertsParameters
                 {
                     locationId = _locationID,
                     severity = "warning",
@@ -286,7 +286,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
             try
             {
                 onConsole?.Invoke($"SOLNOTECFlobyBelratia setValue {state}");
-                var pjA = new FbyMsetValue
+                var param = new FbyMsetValue
                 {
                     valve = new FbyMTarget
                     {
@@ -297,7 +297,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
                 while (true)
                 {
                     resetHeaders(_restClientv2);
-                    var r = _restClientv2.postJSON<FbyMgetDevice>("v2/devices/" + _deviceID, pjA, 3);
+                    var r = _restClientv2.postJSON<FbyMgetDevice>("v2/devices/" + _deviceID, param, 3);
                     switch (_restClientv2.Response.StatusCode)
                     {
                         case System.Net.HttpStatusCode.OK:
