@@ -1062,9 +1062,9 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// SDKPower On Open/Close Changed
         /// </summary>
-        /// <param name="stateF0">String</param>
-        /// <param name="stateF1">String</param>
-        private void SDKPower_onStateChanged(String stateF0, String stateF1)
+        /// <param name="shadeFeedback">String</param>
+        /// <param name="coverFeedback">String</param>
+        private void SDKPower_onStateChanged(String shadeFeedback, String coverFeedback)
         {
             this.onConsole?.Invoke(
                 String.Format(
@@ -1079,21 +1079,21 @@ namespace SOLNOTEC.SDK.Device
             // Update Fake Current Position!
             using (this.owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                // stateF0 goes to the shade feedback. stateF1 is written to both the cover
-                // feedback and the cover type.
+                // shadeFeedback goes to the shade feedback. coverFeedback is written to both the
+                // cover feedback and the cover type.
                 this.owner.Properties[
                     this.owner.Base.PropertyNames.ShadeCurFeedback
-                    ].Value = stateF0;
+                    ].Value = shadeFeedback;
 
                 // Dynamic (Update UI Feedback)
                 this.owner.Properties[
                     this.owner.Base.PropertyNames.CoverCurFeedback
-                    ].Value = stateF1;
+                    ].Value = coverFeedback;
 
                 // Dynamic (Update UI Feedback)
                 this.owner.Properties[
                     this.owner.Base.PropertyNames.CoverType
-                    ].Value = stateF1;
+                    ].Value = coverFeedback;
             }
 
             // The panel feedback above is updated even when this is not a real device. Only a real
