@@ -1363,49 +1363,49 @@ namespace SOLNOTEC.SDK.Extension
 			}
 		}
 		
-		int _on2;
+		int _lastMovementState;
 		public void stateEvent() {
 		}
 		
 		public void stateEventClosed() {
 			onConsole($"PROCESS: Fully Closed Event /  {Device}/{Device.Name}");
 			
-			// _on2 holds the last reported movement state (1 closed, 2 closing, 3 opening, 4
-			// opened). Each event fires only on a change into its state.
-			if (_on2 != 1) {
+			// _lastMovementState: 1 closed, 2 closing, 3 opening, 4 opened. Each event fires only
+			// on a change into its state.
+			if (_lastMovementState != 1) {
 				Events["closed"].Trigger();
 			}
-			_on2 = 1;
+			_lastMovementState = 1;
 		}
 		
 		public void stateEventClosing() {
 			onConsole($"PROCESS: Closing Event /  {Device}/{Device.Name}");
 			
-			if (_on2 != 2) {
+			if (_lastMovementState != 2) {
 				Events["closing"].Trigger();
 			}
 
-			_on2 = 2;
+			_lastMovementState = 2;
 		}
 		
 		public void stateEventOpening() {
 			onConsole($"PROCESS: Opening Event /  {Device}/{Device.Name}");
 			
-			if (_on2 != 3) {
+			if (_lastMovementState != 3) {
 				Events["opening"].Trigger();
 			}
 
-			_on2 = 3;
+			_lastMovementState = 3;
 		}
 		
 		public void stateEventOpened() {
 			onConsole($"PROCESS: Opened Event /  {Device}/{Device.Name}");
 			
-			if (_on2 != 4) {
+			if (_lastMovementState != 4) {
 				Events["opened"].Trigger();
 			}
 
-			_on2 = 4;
+			_lastMovementState = 4;
 		}
 		#endregion
 		
