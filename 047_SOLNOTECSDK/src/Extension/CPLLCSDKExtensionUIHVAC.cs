@@ -583,7 +583,7 @@ namespace SOLNOTEC.SDK.Extension
                 _dropdownSwing.onException += onException;
 
                 _dropdownSwing.onDropDownSelected += OnSwingSelected;
-                _dropdownSwing.onDeviceUpdate += SendInternalDrop3;
+                _dropdownSwing.onDeviceUpdate += SendInternalSwing;
             }
 
             if (Device().displaySmart)
@@ -596,7 +596,7 @@ namespace SOLNOTEC.SDK.Extension
                 _dropdownSmart.onException += onException;
 
                 _dropdownSmart.onDropDownSelected += OnSmartSelected;
-                _dropdownSmart.onDeviceUpdate += SendInternalDrop4;
+                _dropdownSmart.onDeviceUpdate += SendInternalSmart;
             }
 
             if (Device().displaySync)
@@ -897,10 +897,10 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// The SendInternalDrop3
+        /// The SendInternalSwing
         /// </summary>
         /// <param name="str">The str<see cref="string"/></param>
-        private void SendInternalDrop3(string str)
+        private void SendInternalSwing(string str)
         {
             onConsole?.Invoke("SOLNOTEC:: [" + Name + "] Device Updating: " + str);
             Device().sendSwingCommand(str);
@@ -917,10 +917,10 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// The SendInternalDrop4
+        /// The SendInternalSmart
         /// </summary>
         /// <param name="str">The str<see cref="string"/></param>
-        private void SendInternalDrop4(string str)
+        private void SendInternalSmart(string str)
         {
             onConsole?.Invoke("SOLNOTEC:: [" + Name + "] Device Updating: " + str);
             Device().sendSmartCommand(str);
