@@ -49,19 +49,19 @@ namespace SOLNOTEC.SDK.Extension
             // Each action is removed before it is added again, so calling this more than once
             // keeps a single handler on it.
             SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca1);
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca1, SOLNOTECDevice.coverType + @"::send::text::" + _btnOn.text).onExecuted += establishActions;
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca1, SOLNOTECDevice.coverType + @"::send::text::" + _btnOn.text).onExecuted += onFeedbackOnExecuted;
 
             SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca2);
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca2, SOLNOTECDevice.coverType + @"::send::text::" + _btnOff.text).onExecuted += establishActions1;
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca2, SOLNOTECDevice.coverType + @"::send::text::" + _btnOff.text).onExecuted += onFeedbackOffExecuted;
         }
 
-        private void establishActions(string t, IDictionary<string, DriverEntityValue> u)
+        private void onFeedbackOnExecuted(string t, IDictionary<string, DriverEntityValue> u)
         {
             onConsole?.Invoke(@"CPLLCSDKExtensionUIFeedback [" + SOLNOTECType + @"] Source : SOLNOTEC.SDK.UIX.Extension::feedback::establishActions::cr " + _btnOn.text);
             if (onFeedbackReceived != null)
                 onFeedbackReceived(true);
         }
-        private void establishActions1(string t, IDictionary<string, DriverEntityValue> u)
+        private void onFeedbackOffExecuted(string t, IDictionary<string, DriverEntityValue> u)
         {
             onConsole?.Invoke(@"CPLLCSDKExtensionUIFeedback [" + SOLNOTECType + @"] Source : SOLNOTEC.SDK.UIX.Extension::feedback::establishActions::cr " + _btnOff.text);
             if (onFeedbackReceived != null)
