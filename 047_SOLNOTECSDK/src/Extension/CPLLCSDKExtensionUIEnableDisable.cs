@@ -47,14 +47,14 @@ namespace SOLNOTEC.SDK.Extension
         public void establishActions(string description = @"Extension")
         {
             onConsole?.Invoke(@"CPLLCSDKExtensionUIEnableDisable [" + SOLNOTECType + @"::establishActions::" + description);
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, @"enabled", description + @"::set::enable::feedback").onExecuted += CPLLCSDKExtensionUIEnableDisable_onExecuted;
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, @"disabled", description + @"::set::disable::feedback").onExecuted += CPLLCSDKExtensionUIEnableDisable_onExecuted1;
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, @"enabled", description + @"::set::enable::feedback").onExecuted += onEnabledExecuted;
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, @"disabled", description + @"::set::disable::feedback").onExecuted += onDisabledExecuted;
         }
         /// <summary>
         /// Sets the owner state and saves it as enabled or disabled under the same key that
         /// retrieveAttributes reads.
         /// </summary>
-        private void CPLLCSDKExtensionUIEnableDisable_onExecuted(bool b)
+        private void saveEnableDisable(bool b)
         {
             SOLNOTECOwner.isEnabled = b;
             string str = SOLNOTECOwner.isEnabled ? @"enabled" : @"disabled";
@@ -71,23 +71,23 @@ namespace SOLNOTEC.SDK.Extension
             SOLNOTECOwner.Events[@"extension::disable"] = new SOLNOTECEvent(SOLNOTECOwner.Entity, @"extension::disable", description + @"::feedback::disabled");
         }
 
-        private void CPLLCSDKExtensionUIEnableDisable_onExecuted(string t, IDictionary<string, DriverEntityValue> u)
+        private void onEnabledExecuted(string t, IDictionary<string, DriverEntityValue> u)
         {
             onConsole?.Invoke(string.Format(@"{0}::licensed::{1}::enabled::{2}", @"CPLLCSDKExtensionUIEnableDisable.onExecuted", SOLNOTECOwner.isLicensed, SOLNOTECOwner.isEnabled));
             // Enabling is skipped when unlicensed or already enabled, so the event and callback
             // fire only on a real change.
             if (!SOLNOTECOwner.isLicensed || SOLNOTECOwner.isEnabled) return;
-            CPLLCSDKExtensionUIEnableDisable_onExecuted(true);
+            saveEnableDisable(true);
             SOLNOTECOwner.Events[@"extension::enable"].Trigger();
             if (onStateChanged != null)
                 onStateChanged(true);
         }
-        private void CPLLCSDKExtensionUIEnableDisable_onExecuted1(string t, IDictionary<string, DriverEntityValue> u)
+        private void onDisabledExecuted(string t, IDictionary<string, DriverEntityValue> u)
         {
             onConsole?.Invoke(string.Format(@"{0}::licensed::{1}::enabled::{2}", @"CPLLCSDKExtensionUIEnableDisable.onExecuted", SOLNOTECOwner.isLicensed, SOLNOTECOwner.isEnabled));
             // Disabling is skipped when unlicensed or already disabled.
             if (!SOLNOTECOwner.isLicensed || !SOLNOTECOwner.isEnabled) return;
-            CPLLCSDKExtensionUIEnableDisable_onExecuted(false);
+            saveEnableDisable(false);
             SOLNOTECOwner.Events[@"extension::disable"].Trigger();
             if (onStateChanged != null)
                 onStateChanged(false);
