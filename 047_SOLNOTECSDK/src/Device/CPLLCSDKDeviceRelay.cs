@@ -26,7 +26,7 @@ namespace SOLNOTEC.SDK.Device
 		internal SOLNOTECRelayDevice _device { get; set; }
 		internal ICPLLCOwner _owner { get; set; }
 		private CPLLCSDKExtensionUIScreen _uiScreen { get; set; }
-		private CPLLCSDKExtensionUIPrompts _uiY { get; set; }
+		private CPLLCSDKExtensionUIPrompts _uiPrompts { get; set; }
 		private CPLLCSDKExtensionUIEnableDisable _uiEnableDisable { get; set; }
 		private CPLLCSDKExtensionUIPinCode _uiPinCode { get; set; }
 		private CPLLCSDKExtensionUIToggle _uiToggle { get; set; }
@@ -79,8 +79,8 @@ namespace SOLNOTEC.SDK.Device
 
 			_uiScreen?.Dispose();
 
-			// _uiY is never assigned here, so this call does nothing unless it is set elsewhere.
-			_uiY?.Dispose();
+			// _uiPrompts is never assigned here, so this call does nothing unless it is set elsewhere.
+			_uiPrompts?.Dispose();
 
 			_uiPinCode?.Dispose();
 
