@@ -90,11 +90,9 @@ namespace SOLNOTEC.SDK.Extension
 				
 				// Both executors resolve commands by key through GetCommand, so doCommand and
 				// SetPropertyValue share one command table.
-				var exec1 = new ExtensionDoCommandExecutor((string key) => GetCommand(key), resources.Logger);
-				base.AddCommand(this, "doCommand", exec1);
+				base.AddCommand(this, "doCommand", new ExtensionDoCommandExecutor((string key) => GetCommand(key), resources.Logger));
 
-				var exec2 = new ExtensionSetPropertyValueExecutor((string key) => GetCommand(key), resources.Logger);
-				base.AddCommand(this, "SetPropertyValue", exec2);
+				base.AddCommand(this, "SetPropertyValue", new ExtensionSetPropertyValueExecutor((string key) => GetCommand(key), resources.Logger));
 
 				// The definition property is created up front because the error display and UI
 				// updates are skipped whenever it is absent.
