@@ -397,7 +397,7 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<string>)this.owner.Properties["ui_room_label"]).Value = label;
             }
         }
-        private void onUIHold(string prehold, IDictionary<string, DriverEntityValue> posthold)
+        private void onUIHold(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(String.Format("{0}-{1}:onUIHold: Able To Cal-{2}", "Device", this.Device.Name, this.Device.hasClick));
             // A button hold only cycles to the next button when the device allows clicks.

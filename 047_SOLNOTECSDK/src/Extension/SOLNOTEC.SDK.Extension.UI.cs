@@ -612,7 +612,7 @@ namespace SOLNOTEC.SDK.Extension
         // CALLED BY: establishActions()
         // ---------------------------------------------------------------------------------------------
 
-        private void Clicked(string _a, IDictionary<string, DriverEntityValue> _b)
+        private void Clicked(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             onConsole?.Invoke($"[_UIRL] {ControlName} Clicked - Has Click: {Device.hasClick}");
 
