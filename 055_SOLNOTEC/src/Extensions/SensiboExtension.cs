@@ -60,7 +60,7 @@ namespace SOLNOTEC.Extensions
             establishPropertiesMain();
             establishPropertiesPincode();
 
-            var mnew = new List<IPropertyAvailableValue>
+            var modeValues = new List<IPropertyAvailableValue>
             {
                 new PropertyAvailableValue<string>("cool", DevicePropertyType.String, "Cool", null),
                 new PropertyAvailableValue<string>("heat", DevicePropertyType.String, "Heat", null),
@@ -70,9 +70,9 @@ namespace SOLNOTEC.Extensions
             };
             // The keys here ("cool", "heat" and so on) are lowercase. SensiboMode lowercases its
             // input so that the capitalised _modes list sends the same values.
-            _properties["modes"] = CreateProperty<string>(new PropertyDefinition("modes", "", DevicePropertyType.String, mnew));
+            _properties["modes"] = CreateProperty<string>(new PropertyDefinition("modes", "", DevicePropertyType.String, modeValues));
 
-            var fnew = new List<IPropertyAvailableValue>
+            var fanModeValues = new List<IPropertyAvailableValue>
             {
                 new PropertyAvailableValue<string>("low", DevicePropertyType.String, "Low", null),
                 new PropertyAvailableValue<string>("medium", DevicePropertyType.String, "Medium", null),
@@ -80,7 +80,7 @@ namespace SOLNOTEC.Extensions
                 new PropertyAvailableValue<string>("auto", DevicePropertyType.String, "Auto", null),
                 new PropertyAvailableValue<string>("strong", DevicePropertyType.String, "Strong", null)
             };
-            _properties["fanModes"] = CreateProperty<string>(new PropertyDefinition("fanModes", "", DevicePropertyType.String, fnew));
+            _properties["fanModes"] = CreateProperty<string>(new PropertyDefinition("fanModes", "", DevicePropertyType.String, fanModeValues));
 
             var swing = new List<IPropertyAvailableValue>
             {
