@@ -409,9 +409,9 @@ namespace SOLNOTEC.Support
 						stop = false;
 					}
 
-					catch (Exception agx)
+					catch (Exception ex)
 					{
-						stop = httpException("patchJSON<T>", agx, tries--);
+						stop = httpException("patchJSON<T>", ex, tries--);
 					}
 				}
 			}
@@ -448,9 +448,9 @@ namespace SOLNOTEC.Support
 						read.Dispose();
 						stop = false;
 					}
-					catch (Exception agx)
+					catch (Exception ex)
 					{
-                        stop = httpException("postNoResponse", agx, tries--);
+                        stop = httpException("postNoResponse", ex, tries--);
                     }
 				}
 			}
@@ -495,9 +495,9 @@ namespace SOLNOTEC.Support
 						read.Dispose();
 						stop = false;
 					}
-					catch (Exception agx)
+					catch (Exception ex)
 					{
-                        stop = httpException("postJSON<T>", agx, tries--);
+                        stop = httpException("postJSON<T>", ex, tries--);
                     }
 				}
 			}
