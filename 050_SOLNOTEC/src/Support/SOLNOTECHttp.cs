@@ -84,8 +84,8 @@ namespace SOLNOTEC.Support
         public void AddBasicAuthetication(string username, string password)
         {
             onConsole?.Invoke($"Adding basic authentication,,, Username: {username}");
-            var crdnt = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
-            AddDefaultHeader("Authorization", "Basic " + crdnt);
+            var credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
+            AddDefaultHeader("Authorization", "Basic " + credentials);
         }
 
         public void AddBearerAuthetication(string token)
