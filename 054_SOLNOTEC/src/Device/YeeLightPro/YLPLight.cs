@@ -362,10 +362,10 @@ namespace SOLNOTEC.Device.YeeLightPro
             // the cached mode.
             if (SOLNOTECBaseDevice.hasParameter(node.p, CPLLCYLProP.POWER_STATE))
                 {
-                bool isn = isOn;
+                bool wasOn = isOn;
                 isOn = SOLNOTECBaseDevice.getValue<bool>(node.p, CPLLCYLProP.POWER_STATE);
                 // hasChanged reflects only a power flip and overwrites any earlier setting.
-                hasChanged = (isn != isOn);
+                hasChanged = (wasOn != isOn);
                 I = _lastI;
                 Mode = _lastM;
                 if (_lastM)
@@ -394,11 +394,11 @@ namespace SOLNOTEC.Device.YeeLightPro
 
         private void setON()
             {
-            bool isn = isOn;
+            bool wasOn = isOn;
             // For example, I=0 gives isOn=false and a set holding only the power state; I=40 sends
             // power true with brightness 40.
             isOn = (I != 0);
-            hasChanged = (isn != isOn);
+            hasChanged = (wasOn != isOn);
             List<KeyValuePair<string, object>> pars = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>(CPLLCYLProP.POWER_STATE, isOn) };
             if (isOn)
                 {
@@ -441,9 +441,9 @@ namespace SOLNOTEC.Device.YeeLightPro
 
         private void setTempVirt()
             {
-            bool isn = isOn;
+            bool wasOn = isOn;
             isOn = (I != 0);
-            hasChanged = (isn != isOn);
+            hasChanged = (wasOn != isOn);
             List<KeyValuePair<string, object>> pars = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>(CPLLCYLProP.POWER_STATE, isOn) };
             if (isOn)
                 {
