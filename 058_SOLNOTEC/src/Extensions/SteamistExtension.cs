@@ -567,33 +567,33 @@ namespace SOLNOTEC.Extensions
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<Boolean>)_properties["save"]).Value = _save;
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<Boolean>)_properties["controls"]).Value = _controls;
 
-            string i = "";
-            string m = "";
-            string n = "";
+            string icon = "";
+            string status = "";
+            string line2 = "";
             switch (_memory)
             {
                 case 0:
-                    i = "icStop";
-                    m = "^Off";
-                    n = "^Off";
+                    icon = "icStop";
+                    status = "^Off";
+                    line2 = "^Off";
                     break;
                 case 1:
-                    i = "icRemoteButtonGreen";
-                    m = "^Memory1R";
-                    n = "^Memory1";
+                    icon = "icRemoteButtonGreen";
+                    status = "^Memory1R";
+                    line2 = "^Memory1";
                     break;
                 case 2:
-                    i = "icRemoteButtonGreen";
-                    m = "^Memory2R";
-                    n = "^Memory2";
+                    icon = "icRemoteButtonGreen";
+                    status = "^Memory2R";
+                    line2 = "^Memory2";
                     break;
             }
 
-            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["mainIcon"]).Value = i;
-            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["mainStatus"]).Value = m;
-            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["pinCode"]).Value = m;
+            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["mainIcon"]).Value = icon;
+            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["mainStatus"]).Value = status;
+            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["pinCode"]).Value = status;
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["name"]).Value = _device.Name;
-            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["line2"]).Value = n;
+            ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["line2"]).Value = line2;
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["line3"]).Value = $"{_device.Temperature:00}{degree} {_device.Units}";
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<Boolean>)_properties["enabled"]).Value = _device.Memory != 0;
             ((RAD.DeviceTypes.ExtensionDevice.PropertyValue<string>)_properties["I01"]).Value = _memory == 1 ? "icCheckboxOn" : "icCheckboxOff";
