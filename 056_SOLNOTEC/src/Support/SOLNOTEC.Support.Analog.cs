@@ -99,13 +99,13 @@ namespace SOLNOTEC.Support
         public static ushort ToCrestron(int percentage)
         {
             // No range check: values above 100 or below 0 wrap when cast to ushort.
-            return (ushort)(percentage == 100 ? 65535 : percentage * 658);
+            return (ushort)(percentage == 100 ? Crestron100Percent : percentage * Crestron1Percent);
         }
 
         public static ushort FromCrestron(ushort percentage)
         {
             int result;
-            if (percentage != 65535)
+            if (percentage != Crestron100Percent)
                 result = (short)(percentage / 658f + 0.5);
             else
                 result = 100;
