@@ -117,12 +117,11 @@ namespace SOLNOTEC.Support
         /// </summary>
         public static short Scale(short value, short inLow, short inHigh, short outLow, short outHigh)
         {
-            float mm = value - inLow;
-            float mmrange = inHigh - inLow;
-            float percentage = mm / mmrange;
-            float cmrange = outHigh - outLow;
-            short cm = (short)(percentage * cmrange + outLow);
-            return cm;
+            float distance = value - inLow;
+            float sourcerange = inHigh - inLow;
+            float percentage = distance / sourcerange;
+            float targetrange = outHigh - outLow;
+            return (short)(percentage * targetrange + outLow);
         }
 
         public ushort IncrementCrestron(ushort percentage)
