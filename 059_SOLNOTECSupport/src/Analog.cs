@@ -118,8 +118,7 @@ namespace SOLNOTEC.Support
             float sourcerange = inHigh - inLow;
             float normalized = distance / sourcerange;
             float targetrange = outHigh - outLow;
-            short outval = (short)(normalized * targetrange + outLow);
-            return outval;
+            return (short)(normalized * targetrange + outLow);
         }
 
         public ushort IncrementCrestron(ushort percentage)
