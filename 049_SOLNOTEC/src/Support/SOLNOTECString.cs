@@ -28,17 +28,17 @@ namespace SOLNOTEC.Support
             StringBuilder response = new StringBuilder();
             // Splitting on the backslash removes every backslash from the result, including ones
             // that are not part of an escape.
-            foreach (string _char in input.Split('\\'))
+            foreach (string _piece in input.Split('\\'))
             {
                 // A piece "x" plus two hex characters is decoded; what follows them, as the "z" of
                 // "x41z", is copied as it stands.
-                if (_char.Length >= 3 && _char[0] == 'x')
+                if (_piece.Length >= 3 && _piece[0] == 'x')
                 {
                     try
                     {
-                        byte c = Convert.ToByte(_char.Substring(1, 2), 16);
+                        byte c = Convert.ToByte(_piece.Substring(1, 2), 16);
                         response.Append((char)c);
-                        response.Append(_char.Substring(3));
+                        response.Append(_piece.Substring(3));
                     }
                     catch (Exception)
                     {
@@ -48,7 +48,7 @@ namespace SOLNOTEC.Support
                 }
                 else
                 {
-                    response.Append(_char);
+                    response.Append(_piece);
                 }
             }
             return response.ToString();
