@@ -45,19 +45,19 @@ namespace SOLNOTEC.Support {
     /// </summary>
     public static List<int> toEvents(string input) {
       try {
-        List<int> log = new List<int>();
-        string[] str = input.TrimStart('?').Split(',');
-        foreach (string command in str) {
-          if (!string.IsNullOrEmpty(command)) {
-            string[] commands = command.Split('-');
+        List<int> events = new List<int>();
+        string[] entries = input.TrimStart('?').Split(',');
+        foreach (string entry in entries) {
+          if (!string.IsNullOrEmpty(entry)) {
+            string[] bounds = entry.Split('-');
             try {
-              short a = Convert.ToInt16(commands[0]);
-              short b = (commands.Length > 1) ? Convert.ToInt16(commands[1]) : a;
-              for (int c = a; c < b + 1; c++) log.Add(c);
+              short a = Convert.ToInt16(bounds[0]);
+              short b = (bounds.Length > 1) ? Convert.ToInt16(bounds[1]) : a;
+              for (int c = a; c < b + 1; c++) events.Add(c);
             } catch (Exception) { }
           }
         }
-        return log;
+        return events;
       } catch (Exception) { }
       return null;
     }
