@@ -460,27 +460,26 @@ namespace SOLNOTEC.SDK.Extension
                 return;
             }
 
-            var itemsProcessed = values.Split('|');
+            var parts = values.Split('|');
 
-            var cleanProcessedItems = itemsProcessed;
             // Three parts mean no payload and four mean a payload; any other count marks the slot
             // as an error without touching Command, Icon, URL or Display, so values from an
             // earlier good entry stay in place.
-            switch (cleanProcessedItems.Length)
+            switch (parts.Length)
             {
                 case 3:
-                    mycommand.Command = cleanProcessedItems[0];
-                    mycommand.Icon = cleanProcessedItems[1];
-                    mycommand.URL = cleanProcessedItems[2];
+                    mycommand.Command = parts[0];
+                    mycommand.Icon = parts[1];
+                    mycommand.URL = parts[2];
                     mycommand.Payload = string.Empty;
                     mycommand.Display = true;
                     break;
 
                 case 4:
-                    mycommand.Command = cleanProcessedItems[0];
-                    mycommand.Icon = cleanProcessedItems[1];
-                    mycommand.URL = cleanProcessedItems[2];
-                    mycommand.Payload = cleanProcessedItems[3];
+                    mycommand.Command = parts[0];
+                    mycommand.Icon = parts[1];
+                    mycommand.URL = parts[2];
+                    mycommand.Payload = parts[3];
                     mycommand.Display = true;
                     break;
 
