@@ -87,19 +87,19 @@ namespace SOLNOTEC.Support
                 try
                 {
                     HttpListenerContext context = listener.GetContext();
-                    string bytes = new StreamReader(context.Request.InputStream, context.Request.ContentEncoding).ReadToEnd();
+                    string body = new StreamReader(context.Request.InputStream, context.Request.ContentEncoding).ReadToEnd();
                     if (RemoveCRLF)
                     {
                         // Each CR and LF becomes a space rather than being removed, so the body
                         // length stays the same.
-                        bytes = bytes.Replace('\n', ' ').Replace('\r', ' ');
+                        body = body.Replace('\n', ' ').Replace('\r', ' ');
                     }
-                    onConsole?.Invoke("HttpCws RECEIVED [" + bytes + "]");
+                    onConsole?.Invoke("HttpCws RECEIVED [" + body + "]");
                     // The path, without its leading '/', names what the request is for.
                     onUrl?.Invoke(context.Request.Url.AbsolutePath.TrimStart('/'));
                     // Queued before the response is closed, so the caller only gets 200 once the
                     // body is held.
-                    _queue.Enqueue(bytes);
+                    _queue.Enqueue(body);
                     context.Response.StatusCode = (int)HttpStatusCode.OK;
                     context.Response.StatusDescription = "OK";
                     context.Response.Close();
