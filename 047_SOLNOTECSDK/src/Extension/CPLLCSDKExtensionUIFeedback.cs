@@ -43,16 +43,16 @@ namespace SOLNOTEC.SDK.Extension
             CPLLCSDKUIX.uiRemoveSpaces(SOLNOTECType);
             // Both action names come from ceDeviceType, so two instances with the same device type
             // replace each other's actions.
-            string ca1 = string.Format(@"extension_on_{0}", ceDeviceType);
-            string ca2 = string.Format(@"extension_off_{0}", ceDeviceType);
+            string onActionId = string.Format(@"extension_on_{0}", ceDeviceType);
+            string offActionId = string.Format(@"extension_off_{0}", ceDeviceType);
 
             // Each action is removed before it is added again, so calling this more than once
             // keeps a single handler on it.
-            SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca1);
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca1, SOLNOTECDevice.coverType + @"::send::text::" + _btnOn.text).onExecuted += onFeedbackOnExecuted;
+            SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, onActionId);
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, onActionId, SOLNOTECDevice.coverType + @"::send::text::" + _btnOn.text).onExecuted += onFeedbackOnExecuted;
 
-            SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca2);
-            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, ca2, SOLNOTECDevice.coverType + @"::send::text::" + _btnOff.text).onExecuted += onFeedbackOffExecuted;
+            SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, offActionId);
+            SOLNOTECAction.SQ(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, offActionId, SOLNOTECDevice.coverType + @"::send::text::" + _btnOff.text).onExecuted += onFeedbackOffExecuted;
         }
 
         private void onFeedbackOnExecuted(string t, IDictionary<string, DriverEntityValue> u)
