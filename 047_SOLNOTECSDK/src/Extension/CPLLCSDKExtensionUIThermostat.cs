@@ -356,9 +356,9 @@ namespace SOLNOTEC.SDK.Extension
             }
             else if (typeof(T) == typeof(double))
             {
-                double minIndexer = (double)min;
-                double maxIndexer = (double)max;
-                double stepIndexer = (double)step;
+                double minIndexer = min;
+                double maxIndexer = max;
+                double stepIndexer = step;
                 heatRange = new DriverEntityValueRange(minIndexer, maxIndexer, stepIndexer);
                 // This is the same one-degree shift for decimals. For example, 15.0..30.0 step 0.5
                 // gives cool 16.0..31.0 with the same step.
