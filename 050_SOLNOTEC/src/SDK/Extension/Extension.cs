@@ -502,15 +502,13 @@ namespace SOLNOTEC.SDK.Extension
                 return;
             }
 
-            // Despite the name, this is true when any single slot failed to parse, not only when
-            // all of them did.
-            bool noCommandsLoaded = _commands.Any(c => c.Error == true);
+            bool anyCommandFailed = _commands.Any(c => c.Error == true);
 
             // The batched update publishes all the property changes together instead of one at a
             // time.
             using (PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                ((SOLNOTECProperty<string>)Properties["Error"]).Value = noCommandsLoaded ? "NO" : displayIcon;
+                ((SOLNOTECProperty<string>)Properties["Error"]).Value = anyCommandFailed ? "NO" : displayIcon;
                 ((SOLNOTECProperty<string>)Properties["Status"]).Value = displayName;
                 ((SOLNOTECProperty<string>)Properties["Methods"]).Value = string.Empty;
 
