@@ -483,8 +483,7 @@ namespace SOLNOTEC.Extensions
                 var xmlPath = uiFolderPath + "/UiDefinition.xml";
                 handleConsole($"getUIDefinition {_isVisible}:{xmlPath}");
                 var xmlFile = File.ReadAllText(xmlPath);
-                var xmlData = !_isVisible ? xmlFile : xmlFile.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"");
-                return xmlData;
+                return !_isVisible ? xmlFile : xmlFile.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"");
             }
             catch (Exception ex)
             {
