@@ -97,10 +97,10 @@ namespace SOLNOTEC.SDK.Extension
                 _owner.Properties[prDropDownEnable] = new SOLNOTECProperty<bool>(_owner.Entity, prDropDownEnable);
 
             }
-            catch (Exception e42)
+            catch (Exception e)
             {
                 // This string lacks the $ prefix, so the braces are logged literally.
-                onException?.Invoke("CPLLCSDKXUIDropDown[{_device.Name}] establishDropDownProperties", e42);
+                onException?.Invoke("CPLLCSDKXUIDropDown[{_device.Name}] establishDropDownProperties", e);
             }
         }
 
@@ -116,7 +116,7 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECAction.Remove(_owner.Entity,_owner.Actions, acDropDownGet);
 
-            var ag81 = SOLNOTECAction.get<string>(
+            var getAction = SOLNOTECAction.get<string>(
                    _owner.Entity,
                    _owner.Actions,
                    acDropDownGet,
@@ -131,7 +131,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // The get action reads the parameter named after the dropdown type, saves it and
             // notifies the listener; it does not write prDropDownValue.
-            ag81.onExecuted += (a, v) =>
+            getAction.onExecuted += (a, v) =>
             {
 
                 try
@@ -145,11 +145,11 @@ namespace SOLNOTEC.SDK.Extension
                     onDropDownSelected?.Invoke(_dropdownValue);
                 }
 
-                catch (Exception e31)
+                catch (Exception e)
                 {
                     // Unlike the other callbacks, this uses a plain Invoke, so a null onException
                     // throws inside the catch.
-                    onException.Invoke("CPLLCSDKXUIDropDown[" + _dropdownType + "] establishActions get", e31);
+                    onException.Invoke("CPLLCSDKXUIDropDown[" + _dropdownType + "] establishActions get", e);
 
                 }
             };
@@ -158,7 +158,7 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, acDropDownSet);
 
-            var ag83 = SOLNOTECAction.set<string>(
+            var setAction = SOLNOTECAction.set<string>(
                 _owner.Entity,
                 _owner.Actions,
                 acDropDownSet
@@ -167,7 +167,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // The set action updates the shown value, persists it and notifies the listener; a
             // null value is saved as an empty string.
-            ag83.onExecuted += (a, v) =>
+            setAction.onExecuted += (a, v) =>
             {
                 onConsole?.Invoke("CPLLCSDKXUIDropDown[" + _dropdownType + "] establishActions set");
 

@@ -74,14 +74,14 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("CPLLCSDKXUIEnableDisable[" + _relayType + "] establishActions " + description);
 
-            var d4 = SOLNOTECAction.SQ(
+            var enableAction = SOLNOTECAction.SQ(
                 _owner.Entity,
                 _owner.Actions,
                 "enabled",
                 description + " Enable"
                 );
 
-           d4.onExecuted += (a, v) =>
+           enableAction.onExecuted += (a, v) =>
             {
                 
                  onConsole?.Invoke($"{UIX} extensionEnabled L:{_owner.isLicensed} E:{_owner.isEnabled}" );
@@ -101,14 +101,14 @@ namespace SOLNOTEC.SDK.Extension
 
             };
 
-            var d5 = SOLNOTECAction.SQ(
+            var disableAction = SOLNOTECAction.SQ(
                 _owner.Entity,
                 _owner.Actions,
                 "disabled",
                 description + " Disable"
                 );
 
-                       d5.onExecuted += (a, v) =>
+                       disableAction.onExecuted += (a, v) =>
             {
                 
                     onConsole?.Invoke($"{UIX} extensionDisabled L:{_owner.isLicensed} E:{_owner.isEnabled}" );

@@ -67,13 +67,13 @@ namespace SOLNOTEC.SDK.Extension
             // set actions
             SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, commandOn);
 
-            var d1 = SOLNOTECAction.SQ(_owner.Entity,
+            var onAction = SOLNOTECAction.SQ(_owner.Entity,
                      _owner.Actions,
                      commandOn, 
                      _relayType + " Feedback " + _on.text
                      );
 
-            d1.onExecuted += (a, v) =>
+            onAction.onExecuted += (a, v) =>
 
             {
                 
@@ -84,13 +84,13 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECAction.Remove(_owner.Entity, _owner.Actions,  commandOff);
 
-            var d2 = SOLNOTECAction.SQ(_owner.Entity,
+            var offAction = SOLNOTECAction.SQ(_owner.Entity,
                      _owner.Actions,
                      commandOff,
                      _relayType + " Feedback " + _off.text
                      );
 
-            d2.onExecuted += (a, v) =>
+            offAction.onExecuted += (a, v) =>
             {
 
                 onConsole?.Invoke("CPLLCSDKXUIFeedback[" + _relayType + "] Feedback " + _off.text);

@@ -122,9 +122,9 @@ namespace SOLNOTEC.SDK.Extension
                     
 
                 }
-                catch (Exception e23)
+                catch (Exception e)
                 { 
-                    onException.Invoke($"CPLLCSDKXUIKeypad[{_keypadType}] keypress", e23);
+                    onException.Invoke($"CPLLCSDKXUIKeypad[{_keypadType}] keypress", e);
                 }
             };
         }
