@@ -110,15 +110,15 @@ namespace SOLNOTEC.SDK.Platform
             onPlatformDebug += paired.onDebuggingStateChange;
             onPlatformDisconnect += paired.onPlatformDisconnect;
 
-            var x = (ReflectedAttributeDriverEntity)paired;
-            var y = (SOLNOTEC.SDK.Platform.Interfaces.IPlatformDevice)paired;
+            var entity = (ReflectedAttributeDriverEntity)paired;
+            var platformDevice = (SOLNOTEC.SDK.Platform.Interfaces.IPlatformDevice)paired;
 
-            var cDevice = new ConfigurableDriverEntity(x.ControllerId, x, y.ConfigurationController);
+            var cDevice = new ConfigurableDriverEntity(entity.ControllerId, entity, platformDevice.ConfigurationController);
             controllersToAdd.Add(cDevice);
-            var PlatformDevice = new Definitions.PlatformManagedDevice(ux, device.Name, device.Manufacturer, device.Model, device.SerialNumber);
+            var managedDevice = new Definitions.PlatformManagedDevice(ux, device.Name, device.Manufacturer, device.Model, device.SerialNumber);
             // ManagedDevices.Add throws if the controller ID is already present, before the device
             // is recorded in _paired.
-            ManagedDevices.Add(x.ControllerId, PlatformDevice);
+            ManagedDevices.Add(entity.ControllerId, managedDevice);
 
             if (isTesting) paired.onExtensionConsole += onConsole;
             paired.onExtensionException += onException;
