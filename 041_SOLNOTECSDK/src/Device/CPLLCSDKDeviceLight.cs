@@ -428,7 +428,7 @@ namespace SOLNOTEC.SDK.Device
                     // both temperature ramps all share this one field, so only one ramp runs at a
                     // time and a release stops it.
                     _timer?.Dispose();
-                    _timer = new SOLNOTECTimer(250, true, true);
+                    _timer = new SOLNOTECTimer(rampMS, true, true);
                     _timer.onTimedout += () =>
                     {
                         // The ramp stops at 1.0, so levels are on a 0 to 1 scale; each 250 ms tick
@@ -456,7 +456,7 @@ namespace SOLNOTEC.SDK.Device
                 if (actionType == "high")
                 {
                     _timer?.Dispose();
-                    _timer = new SOLNOTECTimer(250, true, true);
+                    _timer = new SOLNOTECTimer(rampMS, true, true);
                     _timer.onTimedout += () =>
                     {
                         // Lowering stops once the level reaches 0; a step from 0.005 can still go
@@ -587,7 +587,7 @@ namespace SOLNOTEC.SDK.Device
                 if (actionType == "high")
                 {
                     _timer?.Dispose();
-                    _timer = new SOLNOTECTimer(250, true, true);
+                    _timer = new SOLNOTECTimer(rampMS, true, true);
                     _timer.onTimedout += () =>
                     {
                         // Temperature ramps move one step of the range (ctDelta, 100 K) per 250 ms
@@ -615,7 +615,7 @@ namespace SOLNOTEC.SDK.Device
                 if (actionType == "high")
                 {
                     _timer?.Dispose();
-                    _timer = new SOLNOTECTimer(250, true, true);
+                    _timer = new SOLNOTECTimer(rampMS, true, true);
                     _timer.onTimedout += () =>
                     {
                         if (Temp <= tempRange.Minimum)
