@@ -102,8 +102,8 @@ namespace SOLNOTEC.SDK.Extension
             
             // Falls back to an all-zero range when T is neither long nor double.
             var range = new DriverEntityValueRange(0, 0, 0);
-            if (min is long) range = new DriverEntityValueRange(Convert.ToInt64((object)min), Convert.ToInt64((object)max), Convert.ToInt64((object)step));
-            if (min is double) range = new DriverEntityValueRange(Convert.ToDouble((object)min), Convert.ToDouble((object)max), Convert.ToDouble((object)step));
+            if (min is long) range = new DriverEntityValueRange(Convert.ToInt64(min), Convert.ToInt64(max), Convert.ToInt64(step));
+            if (min is double) range = new DriverEntityValueRange(Convert.ToDouble(min), Convert.ToDouble(max), Convert.ToDouble(step));
 
             _owner.Properties[prSliderRange] = new SOLNOTECProperty<DriverEntityValueRange>(_owner.Entity, prSliderRange);
             (_owner.Properties[prSliderRange] as SOLNOTECProperty<DriverEntityValueRange>).Value = range;

@@ -115,9 +115,9 @@ namespace SOLNOTEC.SDK.Extension
 				case double _:
                     {
                         this.onConsole?.Invoke($"{UIX}[{_device.coverType}] double {tempHeat}:{tempCool}:{tempAuto} &&&&&&&&&&&&&&&&&&&&&&&&&&");
-						_owner.nd.addData<double>(this.saveHeat(), (double)tempHeat);
-						_owner.nd.addData<double>(this.saveCool(), (double)tempCool);
-						_owner.nd.addData<double>(this.saveAuto(), (double)tempAuto);
+						_owner.nd.addData<double>(this.saveHeat(), tempHeat);
+						_owner.nd.addData<double>(this.saveCool(), tempCool);
+						_owner.nd.addData<double>(this.saveAuto(), tempAuto);
 					}
 					break;
 			}
@@ -276,9 +276,9 @@ namespace SOLNOTEC.SDK.Extension
 					break;
 				case double _:
 					{
-						double _min = (double)min;
-						double _max = (double)max;
-						double _step = (double)step;
+						double _min = min;
+						double _max = max;
+						double _step = step;
 						rh = new DriverEntityValueRange(_min, _max, _step);
 						rc = new DriverEntityValueRange(_min + 1, _max + 1, _step);
 
