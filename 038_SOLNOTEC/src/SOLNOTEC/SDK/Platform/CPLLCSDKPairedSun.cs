@@ -136,9 +136,7 @@ namespace SOLNOTEC.SDK.Platform
         void establishEvents()
         {
             beginEvents();
-            // This starts at 1, which equals cBegin, so changing cBegin means changing this line
-            // as well.
-            for (int i = 1; i < cLength + cBegin; i++)
+            for (int i = cBegin; i < cLength + cBegin; i++)
             {
                 String e = $"e{i:00}";
                 SOLNOTECEvent.Remove(Entity, Events, e);
