@@ -116,12 +116,12 @@ namespace SOLNOTEC.SDK.Platform
 
             // Every slot is removed and only configured slots are re-added. A slot that was
             // cleared or is invalid therefore loses its event.
-            for (int i0 = 1; i0 < 21; i0++)
+            for (int slot = 1; slot < 21; slot++)
             {
-                string str = string.Format(i.i("QzoxUiY2HhWKTF2ofG7"), i0);
+                string str = string.Format(i.i("QzoxUiY2HhWKTF2ofG7"), slot);
                 SOLNOTECEvent.Remove(Entity, Events, str);
                 // Tag holds the 1-based slot number, so the event key matches the setting index.
-                SOLNOTECSun events = _sunEvents.Find(x => x.Tag == i0);
+                SOLNOTECSun events = _sunEvents.Find(x => x.Tag == slot);
                 if (events != null)
                 {
                     Events[str] = new SOLNOTECEvent(Entity, str, events.Name ?? string.Empty, true);
