@@ -120,7 +120,7 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
-            RelayDevice((SOLNOTECRelayDevice)((object)device));
+            RelayDevice((SOLNOTECRelayDevice)device);
         }
 
         public override void Link()

@@ -118,7 +118,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
             // The cast throws InvalidCastException if the device is not a button device.
-            ButtonDevice((SOLNOTECButtonDevice)((object)device));
+            ButtonDevice((SOLNOTECButtonDevice)device);
         }
 
         public override void Link()

@@ -105,7 +105,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
             // The cast throws InvalidCastException if the device is not a tri-state device.
-            TriStateDevice((SOLNOTECTriStateDevice)((object)device));
+            TriStateDevice((SOLNOTECTriStateDevice)device);
         }
 
         public override void Link()

@@ -126,7 +126,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
             // The cast throws InvalidCastException if the device is not a fan device.
-            FanDevice((SOLNOTECFanDevice)((object)device));
+            FanDevice((SOLNOTECFanDevice)device);
         }
 
         public override void Link()

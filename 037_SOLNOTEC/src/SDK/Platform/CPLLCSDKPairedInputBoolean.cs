@@ -117,7 +117,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
             // The cast throws InvalidCastException if the device is not a relay device.
-            RelayDevice((SOLNOTECRelayDevice)((object)device));
+            RelayDevice((SOLNOTECRelayDevice)device);
         }
 
         public override void Link()
