@@ -43,8 +43,7 @@ namespace SOLNOTEC.SDK.Platform
             {
                 // The type needs a constructor taking (owner, device, testing), or CreateInstance
                 // throws.
-                var o = Activator.CreateInstance(t, owner, device, testing);
-                return o;
+                return Activator.CreateInstance(t, owner, device, testing);
             }
             else
             {
@@ -60,8 +59,7 @@ namespace SOLNOTEC.SDK.Platform
                 }
                 if (t != null)
                 {
-                    var o = Activator.CreateInstance(t, owner, device, testing);
-                    return o;
+                    return Activator.CreateInstance(t, owner, device, testing);
                 }
                 else
                 {
