@@ -490,10 +490,10 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// action executed when the enter pin is pressed
         /// </summary>
-        /// <param name="b"> Target Pin </param>
-        private void pinValueChanged(string b)
+        /// <param name="pinCode"> Target Pin </param>
+        private void pinValueChanged(string pinCode)
         {
-            neCurrentPinCode = b;
+            neCurrentPinCode = pinCode;
             onConsole?.Invoke(sConsoleLine + pinType + " button change");
 
             ((SOLNOTECProperty<string>)owner.Properties["cp123PinCode"]).Value = neCurrentPinCode;

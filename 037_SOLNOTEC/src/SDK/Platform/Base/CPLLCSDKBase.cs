@@ -130,9 +130,9 @@ namespace SOLNOTEC.SDK.Platform.Base
             return parameter;
         }
 
-        private void Parameter(string b)
+        private void Parameter(string value)
         {
-            parameter = b;
+            parameter = value;
         }
 
         private string getParameterArguments()
@@ -140,9 +140,9 @@ namespace SOLNOTEC.SDK.Platform.Base
             return parameterArguments;
         }
 
-        private void ParameterArguments(string b)
+        private void ParameterArguments(string value)
         {
-            parameterArguments = b;
+            parameterArguments = value;
         }
 
         private string getParameterFeedback()
@@ -150,9 +150,9 @@ namespace SOLNOTEC.SDK.Platform.Base
             return parameterFeedback;
         }
 
-        private void ParameterFeedback(string b)
+        private void ParameterFeedback(string value)
         {
-            parameterFeedback = b;
+            parameterFeedback = value;
         }
 
         private string getParameterConfirm()
@@ -160,9 +160,9 @@ namespace SOLNOTEC.SDK.Platform.Base
             return parameterConfirm;
         }
 
-        private void ParameterConfirm(string b)
+        private void ParameterConfirm(string value)
         {
-            parameterConfirm = b;
+            parameterConfirm = value;
         }
         #endregion
 
