@@ -127,7 +127,7 @@ namespace SOLNOTEC.SDK.Extension
             // A press on the relay marks the next "on" feedback as its result, so that feedback
             // does not start the timer.
             _relay.onButtonPressed += () => { _lastPressed = true; };
-            _relay.onStateChanged += fm;
+            _relay.onStateChanged += handleRelayStateChanged;
             _relay.Link(isTesting);
 
             if (isTesting) { _autoOff.onConsole += onConsole; }
@@ -336,12 +336,12 @@ namespace SOLNOTEC.SDK.Extension
         /// the auto-off controls only while the relay is off, and cancels any countdown once the
         /// relay turns off.
         /// </summary>
-        void fm(string i, string s)
+        void handleRelayStateChanged(string icon, string feedback)
         {
             onConsole?.Invoke($"{UIX}[{_relayType}] onStateChanged");
             using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                if (_isList) Button?.initializeUI(getButtonText(s), i);
+                if (_isList) Button?.initializeUI(getButtonText(feedback), icon);
                 _relay.updateUI();
 
                 _autoOff?.updateUI(_useAuto, !_relay.Value);
@@ -352,7 +352,7 @@ namespace SOLNOTEC.SDK.Extension
             // timer again.
             if (!_relay.Value) _lastPressed = false;
             Value = _relay.Value;
-            onStateChanged?.Invoke(i, s);
+            onStateChanged?.Invoke(icon, feedback);
         }
     }
 }
