@@ -135,8 +135,8 @@ namespace SOLNOTEC.SDK.Extension
             // Create action to accept driver command
             string name = CPLLCSDKUIX.uiRemoveSpaces(this.onoffType);
             // The action key uses the space-free name, while the label uses onoffType as given.
-            string q = kIo + name + kOnOff;
-            var action = SOLNOTECAction.SQ(Owner.Entity, Owner.Actions, q, this.onoffType + kActFirmware);
+            string actionKey = kIo + name + kOnOff;
+            var action = SOLNOTECAction.SQ(Owner.Entity, Owner.Actions, actionKey, this.onoffType + kActFirmware);
             // The driver command toggles rather than sets, so each execution flips the current
             // Value.
             action.onExecuted += isOnOff;
