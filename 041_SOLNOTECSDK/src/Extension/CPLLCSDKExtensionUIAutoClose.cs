@@ -211,10 +211,10 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"CPLLCSDKXUIAutoClose[{_buttonType}] establishActions");
             // Action id such as "ac007oo" for id 7; any previous action with this id is removed
             // before re-adding, so repeated calls do not duplicate it.
-            var c = string.Format("ac{0:000}oo", _id);
+            var actionId = string.Format("ac{0:000}oo", _id);
 
-            SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, c);
-            SOLNOTECAction.get<long>(_owner.Entity, _owner.Actions, c, _but.text, _sliderLabel, _sliderLabel, _slider.prSliderRange).onExecuted += (a, v) =>
+            SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, actionId);
+            SOLNOTECAction.get<long>(_owner.Entity, _owner.Actions, actionId, _but.text, _sliderLabel, _sliderLabel, _slider.prSliderRange).onExecuted += (a, v) =>
             {
                 Value = SOLNOTECAction.getLong(v, _sliderLabel);
                 onConsole?.Invoke($"{UIX}[{_buttonType}] establishActions getMinutes {Value}");
