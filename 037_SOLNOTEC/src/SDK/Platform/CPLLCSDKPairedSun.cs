@@ -121,10 +121,10 @@ namespace SOLNOTEC.SDK.Platform
                 string str = string.Format(i.i("QzoxUiY2HhWKTF2ofG7"), slot);
                 SOLNOTECEvent.Remove(Entity, Events, str);
                 // Tag holds the 1-based slot number, so the event key matches the setting index.
-                SOLNOTECSun events = _sunEvents.Find(x => x.Tag == slot);
-                if (events != null)
+                SOLNOTECSun sunEvent = _sunEvents.Find(x => x.Tag == slot);
+                if (sunEvent != null)
                 {
-                    Events[str] = new SOLNOTECEvent(Entity, str, events.Name ?? string.Empty, true);
+                    Events[str] = new SOLNOTECEvent(Entity, str, sunEvent.Name ?? string.Empty, true);
                 }
             }
         }
