@@ -122,17 +122,17 @@ namespace SOLNOTEC.SDK.Extension
             Actions[Strings.actions15] = new SOLNOTECAction(this, Strings.actions15, Strings.actions7);
             Actions[Strings.actions15].AddParameter<string>(Strings.actions2, null, null, Strings.actions3, false, false, null);
             Actions[Strings.actions15].Create();
-            Actions[Strings.actions15].onExecuted += execute1;
+            Actions[Strings.actions15].onExecuted += doRelayOn;
 
             Actions[Strings.actions16] = new SOLNOTECAction(this, Strings.actions4, Strings.actions4);
             Actions[Strings.actions16].AddParameter<string>(Strings.actions2, null, null, Strings.actions3, false, false, null);
             Actions[Strings.actions16].Create();
-            Actions[Strings.actions16].onExecuted += execute2;
+            Actions[Strings.actions16].onExecuted += doRelayOff;
 
-            // One boolean action per slot; execute3 recovers the slot number from the action name.
+            // One boolean action per slot; doRelaySet recovers the slot number from the action name.
             for (int i = 1; i < 21; i++)
             {
-                SOLNOTECAction.set<bool>(Entity, Actions, string.Format(Strings.actions17, i)).onExecuted += execute3;
+                SOLNOTECAction.set<bool>(Entity, Actions, string.Format(Strings.actions17, i)).onExecuted += doRelaySet;
             }
         }
         /// <summary>
@@ -216,14 +216,14 @@ namespace SOLNOTEC.SDK.Extension
                 Properties[Strings.actions3] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(this, Strings.actions3);
                 var aggregator = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)Properties[Strings.actions3];
 
-                var mcvs = new List<DriverEntityAvailableValue>();
+                var relayNames = new List<DriverEntityAvailableValue>();
                 foreach (var rallerex in ralleRexRelays)
                 {
                     if (!string.IsNullOrEmpty(rallerex.name))
-                        mcvs.Add(CPLLCIO.CreateAvailableValue(rallerex.name, rallerex.name));
+                        relayNames.Add(CPLLCIO.CreateAvailableValue(rallerex.name, rallerex.name));
                 }
 
-                aggregator.Value = mcvs;
+                aggregator.Value = relayNames;
 
                 scenes = nd.getString(Strings.config8);
                 globalScene = nd.getString(Strings.config1);
@@ -343,14 +343,14 @@ namespace SOLNOTEC.SDK.Extension
         /// Looks up the relay by its configured name; Find returns null for an unknown name, which
         /// then throws on rallerex.number.
         /// </summary>
-        private void execute1(string action, IDictionary<string, DriverEntityValue> args)
+        private void doRelayOn(string action, IDictionary<string, DriverEntityValue> args)
         {
             var id = args[Strings.actions2].GetValue<string>();
             var rallerex = ralleRexRelays.Find(l => l.name == id);
 
             sendRALLEREXRelayOn(rallerex.number, true);
         }
-        private void execute2(string action, IDictionary<string, DriverEntityValue> args)
+        private void doRelayOff(string action, IDictionary<string, DriverEntityValue> args)
         {
             var id = args[Strings.actions2].GetValue<string>();
             var rallerex = ralleRexRelays.Find(l => l.name == id);
@@ -361,7 +361,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Takes two characters at index 4 of the action name as the 1-based slot number, so for
         /// slot 7 the name must hold "07" there.
         /// </summary>
-        private void execute3(string action, IDictionary<string, DriverEntityValue> args)
+        private void doRelaySet(string action, IDictionary<string, DriverEntityValue> args)
         {
             int relay = Convert.ToInt32(action.Substring(4,2));
             bool on = SOLNOTECAction.getBool(args, Strings.actions0);
