@@ -70,14 +70,14 @@ namespace SOLNOTEC.Support
 
                 while (true)
                 {
-                    IPEndPoint ROremoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
+                    IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                     // Receive blocks until a datagram arrives and fills the endpoint with the
                     // sender.
-                    Byte[] receiveBytes = this.udpClient.Receive(ref ROremoteIpEndPoint);
+                    Byte[] receiveBytes = this.udpClient.Receive(ref remoteIpEndPoint);
                     string receiveString = Encoding.ASCII.GetString(receiveBytes);
 
-                    onConsole?.Invoke(string.Format(Strings.message7, receiveString, ROremoteIpEndPoint));
+                    onConsole?.Invoke(string.Format(Strings.message7, receiveString, remoteIpEndPoint));
                     onMessageReceived?.Invoke(receiveString);
                 }
             }

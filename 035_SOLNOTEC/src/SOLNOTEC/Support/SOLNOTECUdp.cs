@@ -20,23 +20,23 @@ namespace SOLNOTEC.Support
 
         private string ip;
         private int port;
-        private bool g1, g2, g3;
+        private bool loopback, broadcast, multicast;
 
         private UdpClient udp;
         private Thread thread;
         private IPEndPoint serverEndpoint;
-        private IPEndPoint mipa;
+        private IPEndPoint sendEndpoint;
 
         public SOLNOTECUdp(string ip, int port, bool loopback = false, bool multicast = false, bool broadcast = true)
         {
             this.ip = ip;
             this.port = port;
-            this.g3 = multicast;
-            this.g1 = loopback;
-            this.g2 = broadcast;
+            this.multicast = multicast;
+            this.loopback = loopback;
+            this.broadcast = broadcast;
 
             this.serverEndpoint = new IPEndPoint(IPAddress.Any, this.port);
-            this.mipa = new IPEndPoint(IPAddress.Parse(this.ip), this.port);
+            this.sendEndpoint = new IPEndPoint(IPAddress.Parse(this.ip), this.port);
         }
 
         public void Start()
@@ -47,9 +47,9 @@ namespace SOLNOTEC.Support
 
                 // Binds the local port; a port already in use makes this throw and is reported
                 // through onException.
-                this.udp = new UdpClient(port: this.port) { DontFragment = true, MulticastLoopback = this.g1, EnableBroadcast = this.g2 };
+                this.udp = new UdpClient(port: this.port) { DontFragment = true, MulticastLoopback = this.loopback, EnableBroadcast = this.broadcast };
 
-                if (this.g3)
+                if (this.multicast)
                 {
                     onConsole?.Invoke(Strings.message2);
                     // Multicast TTL of 10 hops.
@@ -91,13 +91,13 @@ namespace SOLNOTEC.Support
                     {
                         // Blocks on the async receive through Result; after Dispose the error is
                         // reported and the loop repeats.
-                        var ROremoteIpEndPoint = this.udp.ReceiveAsync().Result;
+                        var receiveResult = this.udp.ReceiveAsync().Result;
 
-                        onConsole?.Invoke(string.Format(Strings.message17, ROremoteIpEndPoint.Buffer.Length));
-                        onDataBytes?.Invoke(ROremoteIpEndPoint.RemoteEndPoint, ROremoteIpEndPoint.Buffer);
+                        onConsole?.Invoke(string.Format(Strings.message17, receiveResult.Buffer.Length));
+                        onDataBytes?.Invoke(receiveResult.RemoteEndPoint, receiveResult.Buffer);
 
-                        var receiveString = Encoding.ASCII.GetString(ROremoteIpEndPoint.Buffer);
-                        onDataString?.Invoke(ROremoteIpEndPoint.RemoteEndPoint, receiveString);
+                        var receiveString = Encoding.ASCII.GetString(receiveResult.Buffer);
+                        onDataString?.Invoke(receiveResult.RemoteEndPoint, receiveString);
                     }
                 }
                 catch (ThreadAbortException)
@@ -113,7 +113,7 @@ namespace SOLNOTEC.Support
 
         public void Send(string data)
         {
-            Send(data, this.mipa);
+            Send(data, this.sendEndpoint);
         }
 
         public void Send(string data, IPEndPoint ep)
@@ -135,7 +135,7 @@ namespace SOLNOTEC.Support
 
         public void Send(byte[] data)
         {
-            Send(data, this.mipa);
+            Send(data, this.sendEndpoint);
         }
 
         public void Send(byte[] data, IPEndPoint ep)
@@ -148,7 +148,7 @@ namespace SOLNOTEC.Support
                 // Start.
                 using (Socket x = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                 {
-                    x.EnableBroadcast = this.g2;
+                    x.EnableBroadcast = this.broadcast;
                     x.SendTo(data, ep);
                 }
             }
@@ -180,7 +180,7 @@ namespace SOLNOTEC.Support
             {
                 // Needs Start to have created udp; the returned task is not awaited, so send
                 // failures after this point are not reported.
-                udp.SendAsync(data, data.Length, this.mipa);
+                udp.SendAsync(data, data.Length, this.sendEndpoint);
             }
             catch (Exception e)
             {
