@@ -302,16 +302,16 @@ namespace SOLNOTEC.SDK.Device
             target = device.Isdk;
         }
 
-        void setIntensity(double prm_s, long? t)
+        void setIntensity(double intensity, long? t)
         {
             try
             {
-                onConsole?.Invoke(string.Format("SOLNOTECLight::setIntensity::{0}::{1}::{2}::{3}::{4}", device.Name, Definitions.A_SetIntensity, SOLNOTECAction.getDoubleDisplay(prm_s), SOLNOTECAction.getLongDisplay(t), owner.isLicensed));
+                onConsole?.Invoke(string.Format("SOLNOTECLight::setIntensity::{0}::{1}::{2}::{3}::{4}", device.Name, Definitions.A_SetIntensity, SOLNOTECAction.getDoubleDisplay(intensity), SOLNOTECAction.getLongDisplay(t), owner.isLicensed));
 
                 // The value and fade time are set on the device before setI, which reads them. The
                 // property is refreshed after the send, and that refresh also moves the ramp
                 // target.
-                device.Isdk = prm_s;
+                device.Isdk = intensity;
                 // A missing cycle time means an instant change, not a fade.
                 device.TTsdk = t.GetValueOrDefault(0);
 
@@ -405,7 +405,7 @@ namespace SOLNOTEC.SDK.Device
             (owner.Properties[Definitions.LP_TuningMode] as SOLNOTECProperty<Definitions.LightTunableTuningMode>).Value = Definitions.LightTunableTuningMode.White;
         }
 
-        void setTemperature(long prm_s, long? t)
+        void setTemperature(long temperature, long? t)
         {
             try
             {
@@ -413,7 +413,7 @@ namespace SOLNOTEC.SDK.Device
 
                 // The same short cast applies here. Ramp steps come from the temperature range, so
                 // they stay in bounds only when the range limits fit in a short.
-                device.T = (short)prm_s;
+                device.T = (short)temperature;
                 device.TT = t.GetValueOrDefault(0);
 
                 // The property is updated before the fixture command is sent, so the UI shows the

@@ -328,12 +328,12 @@ namespace SOLNOTEC.SDK.Device
 
             // The remaining count is read as seconds for display. For example, 89 left shows as
             // 00:01:29.
-            TimeSpan v_LSpan = TimeSpan.FromSeconds(autoTimer);
+            TimeSpan autoTimeSpan = TimeSpan.FromSeconds(autoTimer);
 
-            string LStrBuild = String.Format(SOLNOTECDataStrings.KStrAutoTimePR, _device.defAuto, v_LSpan);
+            string autoText = String.Format(SOLNOTECDataStrings.KStrAutoTimePR, _device.defAuto, autoTimeSpan);
 
-            ((ICPLLCProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoText]).Value = LStrBuild;
-            ((ICPLLCProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoState]).Value = LStrBuild;
+            ((ICPLLCProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoText]).Value = autoText;
+            ((ICPLLCProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoState]).Value = autoText;
         }
 
         /// <summary>
