@@ -146,7 +146,7 @@ namespace SOLNOTEC.SDK
             }
 
 
-            var units1 = new DriverEntityLocalizedString();
+            var title = new DriverEntityLocalizedString();
             // The range and available-values metadata are read from properties already present in
             // the entity state. If a property named by range or avail is not registered yet, or
             // the name is null or empty, its metadata stays null. Register those properties before
@@ -157,7 +157,7 @@ namespace SOLNOTEC.SDK
             if (!string.IsNullOrEmpty(avail) && Driver.GetState().PropertyValues.ContainsKey(avail))
                 valuesCollection = Driver.GetState().PropertyValues[avail].GetValueAsList<DriverEntityAvailableValue>();
 
-            var metaEntity = DriverEntityPropertyDefinition.Create(primaryValueType, listItemValueType, tuningMode, units1, valueRange, units, valuesCollection, range, (string)null, avail);
+            var metaEntity = DriverEntityPropertyDefinition.Create(primaryValueType, listItemValueType, tuningMode, title, valueRange, units, valuesCollection, range, (string)null, avail);
 
             var metaData = new DriverEntityPropertyMetadata(reset, ui, refresh);
 

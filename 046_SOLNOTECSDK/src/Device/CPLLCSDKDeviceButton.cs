@@ -335,7 +335,7 @@ namespace SOLNOTEC.SDK.Device
                 updateUIInitialize();
 
             // When enabled, both strings are empty and clear any earlier disabled markers.
-            String _noa = !Owner.isEnabled ? " (Disabled)" : String.Empty;
+            String _disabledMark = !Owner.isEnabled ? " (Disabled)" : String.Empty;
             String _called = !Owner.isEnabled ? "false ~ Integration Is Disabled." : String.Empty;
 
             // The four metadata properties are published as a single batch, so observers see them
@@ -348,8 +348,8 @@ namespace SOLNOTEC.SDK.Device
 
                 ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.LastUpdate"]).Value = "Updated";
                 ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.Called"]).Value = _called;
-                ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.EnableDisable"]).Value = _noa;
-                ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.EnableDisable1"]).Value = _noa;
+                ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.EnableDisable"]).Value = _disabledMark;
+                ((SOLNOTECProperty<string>)Owner.Properties["FWMeta.EnableDisable1"]).Value = _disabledMark;
 
             }
 
