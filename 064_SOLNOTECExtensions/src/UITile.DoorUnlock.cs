@@ -470,9 +470,8 @@ namespace SOLNOTEC.Extensions
                 string path = uiFolderPath + "/UiDefinition.xml";
                 handleConsole($"getUIDefinition V:{_isVisible} C:{_isClickable}:{path}");
                 var def = File.ReadAllText(path);
-                var ret1 = (_isVisible) ? def.Replace(@"showinhomepage=""#false""", "showinhomepage=\"#true\"") : def;
-                var ret2 = (!_isClickable) ? ret1.Replace(@"action=""command:toggle""", "") : ret1;
-                return ret2 ;
+                var homeDef = (_isVisible) ? def.Replace(@"showinhomepage=""#false""", "showinhomepage=\"#true\"") : def;
+                return (!_isClickable) ? homeDef.Replace(@"action=""command:toggle""", "") : homeDef;
             }
             catch (Exception e)
             {
