@@ -213,10 +213,10 @@ namespace SOLNOTEC.Tekmar.Devices
                 switch (propertyKey)
                 {
                     case "modes":
-                        TekmarMode((string)value.ToString());
+                        TekmarMode(value.ToString());
                         break;
                     case "fanModes":
-                        TekmarFanMode((string)value.ToString());
+                        TekmarFanMode(value.ToString());
                         break;
                     // The incoming value is routed by _isFarenheit, not by _device.Scale, to the
                     // Fahrenheit or Celsius setter. Only heat and cool setpoints are writable
