@@ -168,15 +168,15 @@ namespace SOLNOTEC.Extensions
 
                 if (_isEnabled)
                 {
-                    ((PropertyValue<string>)(object)_properties["secIcon"]).Value = "";
-                    ((PropertyValue<string>)(object)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
-                    ((PropertyValue<string>)(object)_properties["mainStatus"]).Value = _isOpened ? "^Opened" : "^Closed";
+                    ((PropertyValue<string>)_properties["secIcon"]).Value = "";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
+                    ((PropertyValue<string>)_properties["mainStatus"]).Value = _isOpened ? "^Opened" : "^Closed";
                 }
                 else
                 {
-                    ((PropertyValue<string>)(object)_properties["secIcon"]).Value = "icRemoteButtonYellow";
-                    ((PropertyValue<string>)(object)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
-                    ((PropertyValue<string>)(object)_properties["mainStatus"]).Value = "^Disabled";
+                    ((PropertyValue<string>)_properties["secIcon"]).Value = "icRemoteButtonYellow";
+                    ((PropertyValue<string>)_properties["mainIcon"]).Value = _isOpened ? _open : _close;
+                    ((PropertyValue<string>)_properties["mainStatus"]).Value = "^Disabled";
                 }
 
                 Commit();
