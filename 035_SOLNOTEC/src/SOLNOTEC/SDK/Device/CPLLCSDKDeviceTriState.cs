@@ -23,10 +23,10 @@ namespace SOLNOTEC.SDK.Device
 
         private long _autoClose = 0;
 
-        private long _area = 0;
+        private long _tiltPosition = 0;
 
         //set value from input
-        private long _time = 0;
+        private long _position = 0;
 
         //timers
         private SOLNOTECTimer _timer;
@@ -637,15 +637,15 @@ namespace SOLNOTEC.SDK.Device
                 //intialize
                 onConsole?.Invoke(Constants.SOLNOTEC_LN_HEADER + _device.Name + Constants.SOLNOTEC_LN_INITIALIZE);
 
-                _time =
+                _position =
                     _owner.nd.getLong(Constants.SOLNOTEC_GF_FORCETRANSITION);
                 ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_FORCETRANSITION]).Value =
-                    _time;
+                    _position;
 
-                _area =
+                _tiltPosition =
                     _owner.nd.getLong(Constants.SOLNOTEC_GF_SETPOSITIONFEEDBACK);
                 ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_SETPOSITIONFEEDBACK]).Value =
-                    _area;
+                    _tiltPosition;
 
                 _owner.Base.establishEnableDisableState();
                 _owner.updateUISettings(_device);
@@ -955,13 +955,13 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         private void handleSetPosition(string asset, IDictionary<string, DriverEntityValue> items)
         {
-            _time = SOLNOTECAction.getLong(items, Constants.SOLNOTEC_JOIN_VALUE);
-            ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_FORCETRANSITION]).Value = _time;
+            _position = SOLNOTECAction.getLong(items, Constants.SOLNOTEC_JOIN_VALUE);
+            ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_FORCETRANSITION]).Value = _position;
             CPLLCIO.SaveValue(_owner.ConfigurationController,
                 Constants.SOLNOTEC_GF_FORCETRANSITION,
                 string.Format(Constants.SOLNOTEC_JN_MSGN,
-                _time));
-            _device.setPosition((int)_time);
+                _position));
+            _device.setPosition((int)_position);
             _owner.Base.timerStart();
         }
         /// <summary>
@@ -969,13 +969,13 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         private void handleSetTiltPosition(string asset, IDictionary<string, DriverEntityValue> items)
         {
-            _area = SOLNOTECAction.getLong(items, Constants.SOLNOTEC_JOIN_VALUE);
-            ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_SETPOSITIONFEEDBACK]).Value = _area;
+            _tiltPosition = SOLNOTECAction.getLong(items, Constants.SOLNOTEC_JOIN_VALUE);
+            ((SOLNOTECProperty<long>)_owner.Properties[Constants.SOLNOTEC_GF_SETPOSITIONFEEDBACK]).Value = _tiltPosition;
             CPLLCIO.SaveValue(_owner.ConfigurationController,
                 Constants.SOLNOTEC_GF_SETPOSITIONFEEDBACK,
                 string.Format(Constants.SOLNOTEC_JN_MSGN,
-                _area));
-            _device.setTiltPosition((int)_area);
+                _tiltPosition));
+            _device.setTiltPosition((int)_tiltPosition);
             _owner.Base.timerStart();
         }
     }
