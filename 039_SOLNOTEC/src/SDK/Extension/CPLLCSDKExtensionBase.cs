@@ -233,8 +233,8 @@ namespace SOLNOTEC.SDK.Extension
       // for the whole set, so the actions and events must always be added together.
       if (Actions.ContainsKey("Enable")) return;
 
-      SOLNOTECAction.SQ(this, Actions, "Enable", $"{description} Enable").onExecuted += CPLLCSDKExtensionBase_onExecuted;
-      SOLNOTECAction.SQ(this, Actions, "Disable", $"{description} Disable").onExecuted += CPLLCSDKExtensionBase_onExecuted1;
+      SOLNOTECAction.SQ(this, Actions, "Enable", $"{description} Enable").onExecuted += onEnableExecuted;
+      SOLNOTECAction.SQ(this, Actions, "Disable", $"{description} Disable").onExecuted += onDisableExecuted;
 
     }
 
@@ -245,15 +245,15 @@ namespace SOLNOTEC.SDK.Extension
 
       if (Actions.ContainsKey("Cancel")) return;
 
-      SOLNOTECAction.UI(this, Actions, "Cancel").onExecuted += CPLLCSDKExtensionBase_onExecuted2;
-      SOLNOTECAction.UI(this, Actions, "SubmitPinCode").onExecuted += CPLLCSDKExtensionBase_onExecuted3;
-      SOLNOTECAction.UI(this, Actions, "AuthorizePinCode").onExecuted += CPLLCSDKExtensionBase_onExecuted4;
-      SOLNOTECAction.UI(this, Actions, "ShowSave").onExecuted += CPLLCSDKExtensionBase_onExecuted5;
+      SOLNOTECAction.UI(this, Actions, "Cancel").onExecuted += onCancelExecuted;
+      SOLNOTECAction.UI(this, Actions, "SubmitPinCode").onExecuted += onSubmitPinCodeExecuted;
+      SOLNOTECAction.UI(this, Actions, "AuthorizePinCode").onExecuted += onAuthorizePinCodeExecuted;
+      SOLNOTECAction.UI(this, Actions, "ShowSave").onExecuted += onShowSaveExecuted;
 
       Actions["Button"] = new SOLNOTECAction(this, "Button", "Button");
       Actions["Button"].AddParameter<long>("ButtonDown", null, null, null);
       Actions["Button"].Create();
-      Actions["Button"].onExecuted += CPLLCSDKExtensionBase_onExecuted6;
+      Actions["Button"].onExecuted += onButtonExecuted;
 
     }
 
@@ -605,7 +605,7 @@ namespace SOLNOTEC.SDK.Extension
 
     #region Event Handlers
 
-    private void CPLLCSDKExtensionBase_onExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onEnableExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       // Enable acts only when licensed and currently disabled, so repeated presses do not
       // retrigger the event or rewrite the configuration.
@@ -624,7 +624,7 @@ namespace SOLNOTEC.SDK.Extension
 
       onUpdate();
     }
-    private void CPLLCSDKExtensionBase_onExecuted1(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onDisableExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       // This mirrors Enable: it acts only when licensed and currently enabled.
       if (!isLicensed || !isEnabled) return;
@@ -639,7 +639,7 @@ namespace SOLNOTEC.SDK.Extension
       onUpdate();
     }
 
-    private void CPLLCSDKExtensionBase_onExecuted2(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onCancelExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       onConsole("CPLLCSDKExtension::onExecuted2 ... canceling");
 
@@ -650,7 +650,7 @@ namespace SOLNOTEC.SDK.Extension
 
       timerStart();
     }
-    private void CPLLCSDKExtensionBase_onExecuted3(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onSubmitPinCodeExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       onConsole("CPLLCSDKExtension::onExecuted3 ... submitting");
 
@@ -666,7 +666,7 @@ namespace SOLNOTEC.SDK.Extension
 
       timerStart();
     }
-    private void CPLLCSDKExtensionBase_onExecuted4(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onAuthorizePinCodeExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       onConsole("CPLLCSDKExtension::onExecuted4 ... authorizing");
       _pinAuthorized = false;
@@ -678,7 +678,7 @@ namespace SOLNOTEC.SDK.Extension
       timerStart();
     }
 
-    private void CPLLCSDKExtensionBase_onExecuted5(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onShowSaveExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       onConsole("CPLLCSDKExtension::onExecuted5 ... save");
 
@@ -715,7 +715,7 @@ namespace SOLNOTEC.SDK.Extension
     }
 
 
-    private void CPLLCSDKExtensionBase_onExecuted6(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onButtonExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
     {
       try
       {
