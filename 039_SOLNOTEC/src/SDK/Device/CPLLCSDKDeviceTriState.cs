@@ -191,7 +191,7 @@ namespace SOLNOTEC.SDK.Device
         /// One timer slot shared by the travel timer and the countdown. Creating either one
         /// replaces the reference held here.
         /// </summary>
-        SOLNOTECTimer useTimer1 { get; set; }
+        SOLNOTECTimer activeTimer { get; set; }
         /// <summary>
         /// Here the actions that the user select to show in device tile or dialog, duplicated actions could be ok
         /// </summary>
@@ -267,7 +267,7 @@ namespace SOLNOTEC.SDK.Device
             owner.Events[App.TRI_STATE_EVENT_STOP].Trigger();
             // Disposing the timer cancels either a travel in progress or an auto-close countdown,
             // whichever is running.
-            useTimer1?.Dispose();
+            activeTimer?.Dispose();
             // After a stop the door counts as open (isOn false) and not moving.
             Device.isOn = false;
             Device.isMoving = false;
@@ -325,7 +325,7 @@ namespace SOLNOTEC.SDK.Device
                     startTransition(false);
                 }
 
-                // If startTransition set isMoving, this returns at once. onElapsed1 calls it again
+                // If startTransition set isMoving, this returns at once. onTransitionElapsed calls it again
                 // when travel ends.
                 autoCloseStart();
                 // This saves the requested state and not whether travel has finished, so a restart
@@ -348,10 +348,10 @@ namespace SOLNOTEC.SDK.Device
             onConsole?.Invoke(string.Format(App.SOLNOTEC_SDK_DEVICE_TRI_STATE_ESTABLISH_DEVICE_TRANSITION, Device.Name, tOpen, Device.hasTransition, Device.hasMultiState));
 
             // Multi-state devices skip the timers completely but are still marked as moving. They
-            // stay moving until a stop, because onElapsed1 is never scheduled for them.
+            // stay moving until a stop, because onTransitionElapsed is never scheduled for them.
             if (!Device.hasMultiState)
             {
-                useTimer1?.Dispose();
+                activeTimer?.Dispose();
                 if (!Device.hasTransition)
                 {
                     // Without a transition the state changes at once, and isMoving stays false.
@@ -366,7 +366,7 @@ namespace SOLNOTEC.SDK.Device
                         return false;
                     }
                     // The int cast truncates any long travel time beyond the int range.
-                    useTimer1 = new SOLNOTECTimer(onElapsed1, (int)useTimerOpen);
+                    activeTimer = new SOLNOTECTimer(onTransitionElapsed, (int)useTimerOpen);
                 }
                 else
                 {
@@ -374,7 +374,7 @@ namespace SOLNOTEC.SDK.Device
                     {
                         return false;
                     }
-                    useTimer1 = new SOLNOTECTimer(onElapsed1, (int)useTimerClose);
+                    activeTimer = new SOLNOTECTimer(onTransitionElapsed, (int)useTimerClose);
                 }
             }
             Device.isMoving = true;
@@ -395,14 +395,14 @@ namespace SOLNOTEC.SDK.Device
             // seconds gives 5 ticks.
             useTimerTime = Device.isMinutes ? useAutoTime * 60 : useAutoTime;
             // The third argument appears to make the timer repeat every 1 second. The previous
-            // useTimer1 is disposed before it is replaced.
-            useTimer1?.Dispose();
-            useTimer1 = new SOLNOTECTimer(onTimer1Elapsed, 1, true);
+            // activeTimer is disposed before it is replaced.
+            activeTimer?.Dispose();
+            activeTimer = new SOLNOTECTimer(onAutoCloseTick, 1, true);
         }
         /// <summary>
         /// Each time time elapsed, if it finish reset state and go to initial state
         /// </summary>
-        void onTimer1Elapsed()
+        void onAutoCloseTick()
         {
             long val = useTimerTime;
             // The count is decremented before the check. If a 0 ever reached this point, the value
@@ -410,7 +410,7 @@ namespace SOLNOTEC.SDK.Device
             useTimerTime = val - 1;
             if (useTimerTime == 0)
             {
-                useTimer1?.Dispose();
+                activeTimer?.Dispose();
                 // At zero this issues a close command (true) with no auto time, so the countdown
                 // does not start again.
                 toggleStateAction(true, 0);
@@ -425,7 +425,7 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// After transition changes to false, time elapsed, reset to false, update ui
         /// </summary>
-        void onElapsed1()
+        void onTransitionElapsed()
         {
             // Travel has finished. Clearing isMoving before autoCloseStart lets its moving guard
             // pass.
