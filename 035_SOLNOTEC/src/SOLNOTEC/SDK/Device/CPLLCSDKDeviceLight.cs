@@ -388,7 +388,7 @@ namespace SOLNOTEC.SDK.Device
             owner.Actions[Definitions.A_Lower2] = new SOLNOTECAction(owner.Entity, Definitions.A_Lower2);
             owner.Actions[Definitions.A_Lower2].AddParameter<Definitions.CommandFunction>(Definitions.P_Function, null, null, null, false, false, null);
             owner.Actions[Definitions.A_Lower2].Create(false);
-            owner.Actions[Definitions.A_Lower2].onExecuted += actionLower3;
+            owner.Actions[Definitions.A_Lower2].onExecuted += actionLowerTemperature;
         }
 
         public void updateTemperature()
@@ -705,7 +705,7 @@ namespace SOLNOTEC.SDK.Device
                     break;
             }
         }
-        void actionLower3(string key, System.Collections.Generic.IDictionary<string, DriverEntityValue> args)
+        void actionLowerTemperature(string key, System.Collections.Generic.IDictionary<string, DriverEntityValue> args)
         {
             if (!owner.isLicensed) return;
 
