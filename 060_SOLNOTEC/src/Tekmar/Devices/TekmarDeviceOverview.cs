@@ -348,7 +348,7 @@ namespace SOLNOTEC.Tekmar.Devices
             ((PropertyValue<Boolean>)(_properties["autoenabled"])).Value = item.isAuto;
 
             ((PropertyValue<Boolean>)(_properties["offV"])).Value = _showControls;
-            ((PropertyValue<String>)(_properties["offI"])).Value = ((int)item.Mode == 0) ? "icCheckboxOn" : "icCheckboxOff";
+            ((PropertyValue<String>)(_properties["offI"])).Value = (item.Mode == tkmMode.Off) ? "icCheckboxOn" : "icCheckboxOff";
             ((PropertyValue<Boolean>)(_properties["heatV"])).Value = ((item.hasHeat || item.hasSlab) && _showControls);
             ((PropertyValue<String>)(_properties["heatI"])).Value = (item.Mode == tkmMode.Heat) ? "icCheckboxOn" : "icCheckboxOff";
 
