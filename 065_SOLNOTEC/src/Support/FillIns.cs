@@ -15,9 +15,9 @@ namespace SOLNOTEC.Support
         {
             try
             {
-                var a = sender.FullName.Split(',');
-                var b = a[0];
-                string filePath = SOLNOTECFile.getSOLNOTECDirectory + b + (string.IsNullOrEmpty(paired) ? "" : "-" + paired) + ".fillins";
+                var nameParts = sender.FullName.Split(',');
+                var assemblyName = nameParts[0];
+                string filePath = SOLNOTECFile.getSOLNOTECDirectory + assemblyName + (string.IsNullOrEmpty(paired) ? "" : "-" + paired) + ".fillins";
                 var fi = new FileInfo(filePath);
                 if (!fi.Exists) return;
 
