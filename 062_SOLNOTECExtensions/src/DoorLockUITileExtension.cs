@@ -10,9 +10,9 @@ namespace SOLNOTEC.Extensions
 
     public class DoorLockUITileExtension : SOLNOTECExtensionCloud
     {
-        private const string _xSig = "DoorLockUITile";     //SOLNOTEC.Extensions.DoorLockUITileExtension
-        private const string _iSig = "uidl";
-        private const bool _quId   = false;
+        private const string en = "DoorLockUITile";     //SOLNOTEC.Extensions.DoorLockUITileExtension
+        private const string ei = "uidl";
+        private const bool et   = false;
 
         /// <summary>
         /// Constructor failures are logged instead of thrown, so the device still loads with
