@@ -478,8 +478,8 @@ namespace SOLNOTEC.Extensions
             for (int foo = 1; foo < 11; foo++)
                 ((PropertyValue<bool>)_properties[string.Format("V{0:00}", foo)]).Value = false;
         }
-        private string _mi { get; set; }
-        private string _ms { get; set; }
+        private string _mainIcon { get; set; }
+        private string _mainStatus { get; set; }
         protected override void onUpdate()              // Update all the buttons
         {
             try
@@ -495,9 +495,9 @@ namespace SOLNOTEC.Extensions
                     ((PropertyValue<bool>)_properties[string.Format("V{0:00}", x.Index)]).Value = x.Display && _isEnabled;
                 }
                 // The tile icon stands in until a mode with an icon is chosen.
-                ((PropertyValue<string>)_properties["mainIcon"]).Value = string.IsNullOrEmpty(_mi) ? _tileicon : _mi;
+                ((PropertyValue<string>)_properties["mainIcon"]).Value = string.IsNullOrEmpty(_mainIcon) ? _tileicon : _mainIcon;
                 ((PropertyValue<string>)_properties["secIcon"]).Value = (_isEnabled ? "" : "icRemoteButtonYellow");
-                ((PropertyValue<string>)_properties["mainStatus"]).Value = _ms;
+                ((PropertyValue<string>)_properties["mainStatus"]).Value = _mainStatus;
                 ((PropertyValue<string>)_properties["header"]).Value = _header;
                 Commit();
             }
@@ -600,8 +600,8 @@ namespace SOLNOTEC.Extensions
             // Expects a number from 1 to 10; any other number leaves b null and the next line
             // throws.
             Button b = _buttons.Find(x => x.Index == _lastButton);
-            _mi = b.Icon;
-            _ms = b.Text;
+            _mainIcon = b.Icon;
+            _mainStatus = b.Text;
             onUpdate();
         }
         #endregion
