@@ -109,8 +109,8 @@ namespace SOLNOTEC.Platform
       if (_device == null) return;
       // Commands are split on single spaces and the third word selects the action, so a command
       // with fewer than three words throws here.
-      string[] co = command.Split(' ');
-      switch (co[2].ToLower())
+      string[] words = command.Split(' ');
+      switch (words[2].ToLower())
       {
         case "rx": _device.doRxDump = !_device.doRxDump; break;
         case "tx": _device.doTxDump = !_device.doTxDump; break;

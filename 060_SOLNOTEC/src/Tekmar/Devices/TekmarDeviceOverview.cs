@@ -331,10 +331,10 @@ namespace SOLNOTEC.Tekmar.Devices
 
             // The fan controls appear only for a device with a fan and no slab, whose fan display
             // is on, and only while controls are visible.
-            var controlF = item.hasFanP && !item.hasSlab && item.showFan && _showControls;
+            var controlsFan = item.hasFanP && !item.hasSlab && item.showFan && _showControls;
 
             ((PropertyValue<Boolean>)(_properties["controlsMode"])).Value = _showControls;
-            ((PropertyValue<Boolean>)(_properties["controlsFan"])).Value = controlF;
+            ((PropertyValue<Boolean>)(_properties["controlsFan"])).Value = controlsFan;
             ((PropertyValue<Boolean>)(_properties["controlsHum"])).Value = item.hasHum && item.showHumidity && _showControls;
             ((PropertyValue<Boolean>)(_properties["thV"])).Value = _showControls;
 
@@ -355,9 +355,9 @@ namespace SOLNOTEC.Tekmar.Devices
             ((PropertyValue<Boolean>)(_properties["coolV"])).Value = item.hasCool && _showControls;
             ((PropertyValue<String>)(_properties["coolI"])).Value = (item.Mode == tkmMode.Cool) ? "icCheckboxOn" : "icCheckboxOff";
 
-            ((PropertyValue<Boolean>)(_properties["fanAutoV"])).Value = controlF;
+            ((PropertyValue<Boolean>)(_properties["fanAutoV"])).Value = controlsFan;
             ((PropertyValue<String>)(_properties["fanAutoI"])).Value = (item.Fan == 0) ? "icCheckboxOn" : "icCheckboxOff";
-            ((PropertyValue<Boolean>)(_properties["fanOnV"])).Value = controlF;
+            ((PropertyValue<Boolean>)(_properties["fanOnV"])).Value = controlsFan;
             ((PropertyValue<String>)(_properties["fanOnI"])).Value = (item.Fan != 0) ? "icCheckboxOn" : "icCheckboxOff";
 
             // These range values are read only for the log line below; the slider range stays as
