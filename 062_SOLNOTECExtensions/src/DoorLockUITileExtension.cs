@@ -82,13 +82,13 @@ namespace SOLNOTEC.Extensions
             if (!_license.isLicensed)
                 return new OperationResult(OperationResultCode.Error, "License Expired");
 
-            var xRes = new OperationResult(OperationResultCode.Success);
+            var result = new OperationResult(OperationResultCode.Success);
             try
             {
                 // With a PIN set, a command runs only once processUiInputsPinCode accepts it. A
                 // rejected PIN returns an error and changes no state.
                 if (_enabledPin && !processUiInputsPinCode(command, parameters))
-                    xRes = new OperationResult(OperationResultCode.Error, "Invalid Pin Code");
+                    result = new OperationResult(OperationResultCode.Error, "Invalid Pin Code");
 
                 else
                     switch (command)
@@ -105,7 +105,7 @@ namespace SOLNOTEC.Extensions
             catch (Exception xEx) { onException("DoCommand", xEx); }
             // Unknown commands fall through the switch and still return Success. Exceptions are
             // logged, and the result stays as it was set before the throw.
-            return xRes;
+            return result;
         }
 
         #endregion
