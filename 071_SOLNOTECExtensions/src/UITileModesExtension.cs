@@ -102,11 +102,11 @@ namespace SOLNOTEC.Extensions
             _properties["header"] = CreateProperty<string>(new PropertyDefinition("header", "", DevicePropertyType.String));
             // Creates the I01..I10, B01..B10 and V01..V10 properties that onUpdate writes by mode
             // number; the range must match the ten modes.
-            for (int foo = 1; foo < 11; foo++)
+            for (int slot = 1; slot < 11; slot++)
             {
-                _properties[string.Format("I{0:00}", foo)] = CreateProperty<string>(new PropertyDefinition(string.Format("I{0:00}", foo), "", DevicePropertyType.String));
-                _properties[string.Format("B{0:00}", foo)] = CreateProperty<string>(new PropertyDefinition(string.Format("B{0:00}", foo), "", DevicePropertyType.String));
-                _properties[string.Format("V{0:00}", foo)] = CreateProperty<bool>(new PropertyDefinition(string.Format("V{0:00}", foo), "", DevicePropertyType.Boolean));
+                _properties[string.Format("I{0:00}", slot)] = CreateProperty<string>(new PropertyDefinition(string.Format("I{0:00}", slot), "", DevicePropertyType.String));
+                _properties[string.Format("B{0:00}", slot)] = CreateProperty<string>(new PropertyDefinition(string.Format("B{0:00}", slot), "", DevicePropertyType.String));
+                _properties[string.Format("V{0:00}", slot)] = CreateProperty<bool>(new PropertyDefinition(string.Format("V{0:00}", slot), "", DevicePropertyType.Boolean));
             }
         }
         #endregion
@@ -475,8 +475,8 @@ namespace SOLNOTEC.Extensions
         }
         protected override void onClear(string message)
         {
-            for (int foo = 1; foo < 11; foo++)
-                ((PropertyValue<bool>)_properties[string.Format("V{0:00}", foo)]).Value = false;
+            for (int slot = 1; slot < 11; slot++)
+                ((PropertyValue<bool>)_properties[string.Format("V{0:00}", slot)]).Value = false;
         }
         private string _mainIcon { get; set; }
         private string _mainStatus { get; set; }
