@@ -57,8 +57,8 @@ namespace SOLNOTEC.SDK.Extension
                 {
                     // Find returns null when no mode has this number, and the next line then
                     // throws into the catch below.
-                    ModeItem item1 = Modes.Find((_) => { return _.Number == Selected; });
-                    if (Events.ContainsKey($"onMode{item1.Number}")) Events[$"onMode{item1.Number}"].Trigger();
+                    ModeItem previousMode = Modes.Find((_) => { return _.Number == Selected; });
+                    if (Events.ContainsKey($"onMode{previousMode.Number}")) Events[$"onMode{previousMode.Number}"].Trigger();
                 }
 
                 // The value is saved before the events and properties change, so a failure further
@@ -69,13 +69,13 @@ namespace SOLNOTEC.SDK.Extension
 
                 // The lookup runs against Modes as last built by ApplyConfigurationItems, so the
                 // number must be 1 to 10.
-                ModeItem item2 = Modes.Find((_) => { return _.Number == Selected; });
+                ModeItem selectedMode = Modes.Find((_) => { return _.Number == Selected; });
                 // The off event of the previous mode fires first and the on event of the new one
                 // after it.
-                if (Events.ContainsKey($"onModeOn{item2.Number}")) Events[$"onModeOn{item2.Number}"].Trigger();
+                if (Events.ContainsKey($"onModeOn{selectedMode.Number}")) Events[$"onModeOn{selectedMode.Number}"].Trigger();
 
-                SelectedName = item2.Name;
-                SelectedIndex = item2.Index;
+                SelectedName = selectedMode.Name;
+                SelectedIndex = selectedMode.Index;
 
                 // Pushes the new name and index to the tile properties.
                 onUpdate();
