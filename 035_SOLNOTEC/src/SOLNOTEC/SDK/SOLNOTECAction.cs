@@ -180,20 +180,17 @@ using SOLNOTEC.SDK.Models;
         /// </summary>
         public static long getLong(IDictionary<string, DriverEntityValue> args, string key)
 		{
-            var value = args[key].GetValue<long>();
-            return value;
+            return args[key].GetValue<long>();
 		}
 
         public static double getDouble(IDictionary<string, DriverEntityValue> args, string key)
         {
-            var value = args[key].GetValue<double>();
-            return value;
+            return args[key].GetValue<double>();
         }
 
         public static bool getBool(IDictionary<string, DriverEntityValue> args, string key)
         {
-            var value = args[key].GetValue<bool>();
-            return value;
+            return args[key].GetValue<bool>();
         }
 
         public static long? getLongNull(IDictionary<string, DriverEntityValue> args, string key)
@@ -213,8 +210,7 @@ using SOLNOTEC.SDK.Models;
             if (!args.ContainsKey(key))
                 return null;
 
-            var value = args[key].GetValue<string>();
-            return value;
+            return args[key].GetValue<string>();
         }
 
         public static double? getDoubleNull(IDictionary<string, DriverEntityValue> args, string key)
