@@ -605,7 +605,7 @@ namespace SOLNOTEC.SDK.Extension
 
     #region Event Handlers
 
-    private void onEnableExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onEnableExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       // Enable acts only when licensed and currently disabled, so repeated presses do not
       // retrigger the event or rewrite the configuration.
@@ -624,7 +624,7 @@ namespace SOLNOTEC.SDK.Extension
 
       onUpdate();
     }
-    private void onDisableExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onDisableExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       // This mirrors Enable: it acts only when licensed and currently enabled.
       if (!isLicensed || !isEnabled) return;
@@ -639,7 +639,7 @@ namespace SOLNOTEC.SDK.Extension
       onUpdate();
     }
 
-    private void onCancelExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onCancelExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       onConsole("CPLLCSDKExtension::onExecuted2 ... canceling");
 
@@ -650,7 +650,7 @@ namespace SOLNOTEC.SDK.Extension
 
       timerStart();
     }
-    private void onSubmitPinCodeExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onSubmitPinCodeExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       onConsole("CPLLCSDKExtension::onExecuted3 ... submitting");
 
@@ -666,7 +666,7 @@ namespace SOLNOTEC.SDK.Extension
 
       timerStart();
     }
-    private void onAuthorizePinCodeExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onAuthorizePinCodeExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       onConsole("CPLLCSDKExtension::onExecuted4 ... authorizing");
       _pinAuthorized = false;
@@ -678,7 +678,7 @@ namespace SOLNOTEC.SDK.Extension
       timerStart();
     }
 
-    private void onShowSaveExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onShowSaveExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       onConsole("CPLLCSDKExtension::onExecuted5 ... save");
 
@@ -715,13 +715,13 @@ namespace SOLNOTEC.SDK.Extension
     }
 
 
-    private void onButtonExecuted(string arg1, IDictionary<string, DriverEntityValue> arg2)
+    private void onButtonExecuted(string action, IDictionary<string, DriverEntityValue> args)
     {
       try
       {
         // This throws if "ButtonDown" is absent or not convertible to long; the catch below logs
         // it and leaves pinCode unchanged.
-        long value = arg2["ButtonDown"].GetValue<long>();
+        long value = args["ButtonDown"].GetValue<long>();
         onConsole($"CPLLCSDKExtension::OnExecuted6 ... {value} ... isLicensed = {isLicensed}");
         if (!isLicensed) return;
 
