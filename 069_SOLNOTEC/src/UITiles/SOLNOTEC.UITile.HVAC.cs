@@ -238,9 +238,9 @@ namespace SOLNOTEC.UITiles {
 
     protected override string GetUiDefinition(string uiFolderPath) {
       try {
-        string final = uiFolderPath + "/UiDefinition.xml";
-        handleConsole($"getUIDefinition {_isVisible}:{final}");
-        var uiDefFile = File.ReadAllText(final);
+        string path = uiFolderPath + "/UiDefinition.xml";
+        handleConsole($"getUIDefinition {_isVisible}:{path}");
+        var uiDefFile = File.ReadAllText(path);
 
         // Unchanged file when not shown on the home page.
         if ( !_isVisible ) return uiDefFile;
