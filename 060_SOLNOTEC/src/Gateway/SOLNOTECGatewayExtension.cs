@@ -396,19 +396,19 @@ namespace SOLNOTEC.Gateway
                 /// </summary>
                 protected T getSetting<T>(string key, T original)
                 {
-                        var _writeup = original;
-                        var _target = GetSetting(key);
-                        if (_target != null)
+                        var setting = original;
+                        var stored = GetSetting(key);
+                        if (stored != null)
                         {
                                 // A stored value that cannot be converted to T throws here.
-                                var _temp = (T)Convert.ChangeType(_target, typeof(T), CultureInfo.InvariantCulture);
-                                _writeup = (T)_temp;
+                                var _temp = (T)Convert.ChangeType(stored, typeof(T), CultureInfo.InvariantCulture);
+                                setting = (T)_temp;
                         }
                         else
                         {
                                 SaveSetting(key, original);
                         }
-                        return _writeup;
+                        return setting;
                 }
                 
                 public override void Dispose()
