@@ -401,8 +401,7 @@ namespace SOLNOTEC.Gateway
                         if (stored != null)
                         {
                                 // A stored value that cannot be converted to T throws here.
-                                var _temp = (T)Convert.ChangeType(stored, typeof(T), CultureInfo.InvariantCulture);
-                                setting = (T)_temp;
+                                setting = (T)Convert.ChangeType(stored, typeof(T), CultureInfo.InvariantCulture);
                         }
                         else
                         {
