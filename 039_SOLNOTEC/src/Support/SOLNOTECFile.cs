@@ -13,9 +13,9 @@ namespace SOLNOTEC.Support {
             DirectoryInfo directory = new DirectoryInfo(getSOLNOTECDirectory);
             if (directory.Exists) return;
 
-            DirectoryInfo directory2 = directory.Parent;
-            if (!directory2.Exists) {
-                directory2.Create();
+            DirectoryInfo parentDirectory = directory.Parent;
+            if (!parentDirectory.Exists) {
+                parentDirectory.Create();
             }
             if (!directory.Exists) {
                 directory.Create();

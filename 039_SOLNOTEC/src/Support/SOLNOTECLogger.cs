@@ -33,9 +33,9 @@ namespace SOLNOTEC.Support {
             string[] reflectionParts = Assembly.GetExecutingAssembly().FullName.Split(',');
             // With no data directory, file logging is switched off and messages are only
             // displayed.
-            var directory2 = new DirectoryInfo(@"\user\Data");
+            var dataDirectory = new DirectoryInfo(@"\user\Data");
 
-            this.directoryGood = directory2.Exists;
+            this.directoryGood = dataDirectory.Exists;
 
             if (!this.directoryGood) return;
 

@@ -17,12 +17,12 @@ namespace SOLNOTEC.Support
         /// </summary>
         public static void checkDirectory()
         {
-            DirectoryInfo j = new DirectoryInfo(Strings.message0);
-            if (!j.Exists)
+            DirectoryInfo directory = new DirectoryInfo(Strings.message0);
+            if (!directory.Exists)
             {
-                DirectoryInfo j1 = new DirectoryInfo(Strings.message4);
-                if (!j1.Exists) j1.Create();
-                if (!j.Exists) j.Create();
+                DirectoryInfo parentDirectory = new DirectoryInfo(Strings.message4);
+                if (!parentDirectory.Exists) parentDirectory.Create();
+                if (!directory.Exists) directory.Create();
             }
         }
 
