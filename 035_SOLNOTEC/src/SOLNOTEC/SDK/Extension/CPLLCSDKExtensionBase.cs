@@ -263,9 +263,9 @@ namespace SOLNOTEC.SDK.Extension {
                     // promptAuto and promptFields assume the device is a
                     // SOLNOTECBaseDeviceOpenCloseStop; any other type throws InvalidCastException
                     // here.
-                    var device2 = (SOLNOTECBaseDeviceOpenCloseStop)device;
+                    var openCloseDevice = (SOLNOTECBaseDeviceOpenCloseStop)device;
 
-                    io.addAuto(device2.defAuto);
+                    io.addAuto(openCloseDevice.defAuto);
                 }
 
                 if(device.promptStop) {
@@ -293,11 +293,11 @@ namespace SOLNOTEC.SDK.Extension {
             }
 
             if(device.promptFields) {
-                var device2 = (SOLNOTECBaseDeviceOpenCloseStop)device;
+                var openCloseDevice = (SOLNOTECBaseDeviceOpenCloseStop)device;
 
-                io.addControlsTitle(device2.coverType);
-                io.addControlsClose(device2.iconClose, device2.textClose, device2.uiClose, device2.uiCloseFeedback);
-                io.addControlsOpen(device2.iconOpen, device2.textOpen, device2.uiOpen, device2.uiOpenFeedback);
+                io.addControlsTitle(openCloseDevice.coverType);
+                io.addControlsClose(openCloseDevice.iconClose, openCloseDevice.textClose, openCloseDevice.uiClose, openCloseDevice.uiCloseFeedback);
+                io.addControlsOpen(openCloseDevice.iconOpen, openCloseDevice.textOpen, openCloseDevice.uiOpen, openCloseDevice.uiOpenFeedback);
             }
         }
 
