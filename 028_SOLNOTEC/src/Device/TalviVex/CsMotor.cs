@@ -212,12 +212,12 @@ namespace SOLNOTEC.Device.TalviVex
         /// </summary>
         public override void setRecall()
         {
-            ((SOLNOTECCs)Keeper).SendIntensity(this, (int)Preset, "Preset", Ramp);
+            ((SOLNOTECCs)Keeper).SendIntensity(this, Preset, "Preset", Ramp);
         }
 
         public override void setStore()
         {
-            ((SOLNOTECCs)Keeper).SendIntensity(this, (int)Preset, "Store", Ramp);
+            ((SOLNOTECCs)Keeper).SendIntensity(this, Preset, "Store", Ramp);
         }
 
         /// <summary>
