@@ -293,8 +293,7 @@ namespace SOLNOTEC.Device.HomeAssistant
             public int percentage { get => _percentage; set => _percentage = value; }
             public postFanPercentage(HAFan device) : base(device)
             {
-                // The cast truncates the percentage; it does not round.
-                percentage = (int)device.speedCurrent;
+                percentage = device.speedCurrent;
             }
             public override string ToString()
             {
