@@ -343,7 +343,7 @@ namespace SOLNOTEC.Device
             onConsole?.Invoke($"SOLNOTEC.Kasa.setDimmer - Setting Light: {sw.Parent.Name}, Level: {sw.I}");
             // The on state follows the level: any nonzero level counts as on.
             sw.isOn = sw.I != 0;
-            this.setSwitch(sw, getBrightness((int)sw.I) + "," + getDuration(sw.TT));
+            this.setSwitch(sw, getBrightness(sw.I) + "," + getDuration(sw.TT));
         }
 
         /// <summary>
@@ -381,21 +381,21 @@ namespace SOLNOTEC.Device
             // Brings isOn into line with the current level before the state fragment is built from
             // it.
             light.isOnHasChanged();
-            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getTransition(light.TT));
+            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness(light.I) + "," + getTransition(light.TT));
         }
 
         internal void setColor(SOLNOTECKasaLight light)
         {
             onConsole?.Invoke($"SOLNOTEC.Kasa.setColor - Setting Color: {light.Parent.Name}, Hue: {light.H}, Saturation: {light.S}, Brightness: {light.I}, Hold: {light.TT}");
             light.isOnHasChanged();
-            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getColorHue((int)light.H) + "," + getColorSaturation((int)light.S) + "," + getColorVibrance(0) + "," + getTransition(light.TT) + "," + getColorMode(false));
+            this.setLight(light, getLightOnOff(light.isOn) + "," + getBrightness(light.I) + "," + getColorHue(light.H) + "," + getColorSaturation(light.S) + "," + getColorVibrance(0) + "," + getTransition(light.TT) + "," + getColorMode(false));
         }
 
         internal void setColorTemperature(SOLNOTECKasaLight light)
         {
             onConsole?.Invoke($"SOLNOTEC.Kasa.setColorTemperature - Setting Color: {light.Parent.Name}, Kelvin: {light.T}, Brightness: {light.I}, Hold: {light.TT}");
             light.isOnHasChanged();
-            setLight(light, getLightOnOff(light.isOn) + "," + getBrightness((int)light.I) + "," + getColorTemperature((int)light.T) + "," + getTransition(light.TT));
+            setLight(light, getLightOnOff(light.isOn) + "," + getBrightness(light.I) + "," + getColorTemperature(light.T) + "," + getTransition(light.TT));
         }
         #endregion Declaration
     }
