@@ -19,25 +19,25 @@ namespace SOLNOTEC.SDK.Platform.Light
             this.entity = entity;
 
             this.lightDevice = entity.device;
-            entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis] = (ICPLLCProperty)new SOLNOTECProperty<DriverEntityValueRange>(this.entity, "HighestPriorityColorControlAxis", null, null, (string)null, (string)null, false, true, false);
+            entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis] = new SOLNOTECProperty<DriverEntityValueRange>(this.entity, "HighestPriorityColorControlAxis", null, null, null, null, false, true, false);
             // The range runs from the device's warm value to its cool value, with a step of 100.
             // Each ramp tick moves the temperature by one step, e.g. 2700 to 2800.
             this.driverEntityValueRange = new DriverEntityValueRange(lightDevice.Warm, lightDevice.Cool, 100.0);
             ((SOLNOTECProperty<DriverEntityValueRange>)entity.Properties[PropertyDefinitions.HighestPriorityColorControlAxis]).Value = this.driverEntityValueRange;
             // This property is bound to the range registered just above, so that range must exist
             // before the property is created.
-            entity.Properties[PropertyDefinitions.Temperature] = (ICPLLCProperty)new SOLNOTECProperty<long>(this.entity, "Temperature", "HighestPriorityColorControlAxis", (string)null, "TemperatureRange", (string)null, false, true, false);
-            entity.Actions[ActionDefinitions.SetTemperature] = new SOLNOTECAction(this.entity, "SetTemperature", (string)null);
-            entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("Temperature", "HighestPriorityColorControlAxis", (string)null, (string)null, false, false, "TemperatureRange");
-            entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("TransitionTime", (string)null, (string)null, (string)null, true, true, "TransitionTimeRange");
+            entity.Properties[PropertyDefinitions.Temperature] = new SOLNOTECProperty<long>(this.entity, "Temperature", "HighestPriorityColorControlAxis", null, "TemperatureRange", null, false, true, false);
+            entity.Actions[ActionDefinitions.SetTemperature] = new SOLNOTECAction(this.entity, "SetTemperature", null);
+            entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("Temperature", "HighestPriorityColorControlAxis", null, null, false, false, "TemperatureRange");
+            entity.Actions[ActionDefinitions.SetTemperature].AddParameter<long>("TransitionTime", null, null, null, true, true, "TransitionTimeRange");
             entity.Actions[ActionDefinitions.SetTemperature].Create(false, false);
             entity.Actions[ActionDefinitions.SetTemperature].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(on_SetTemperature);
-            entity.Actions[ActionDefinitions.BrightenTemperature] = new SOLNOTECAction(this.entity, "BrightenTemperature", (string)null);
-            entity.Actions[ActionDefinitions.BrightenTemperature].AddParameter<Definitions.CommandFunction>("CommandFunction", (string)null, (string)null, (string)null, false, false, (string)null);
+            entity.Actions[ActionDefinitions.BrightenTemperature] = new SOLNOTECAction(this.entity, "BrightenTemperature", null);
+            entity.Actions[ActionDefinitions.BrightenTemperature].AddParameter<Definitions.CommandFunction>("CommandFunction", null, null, null, false, false, null);
             entity.Actions[ActionDefinitions.BrightenTemperature].Create(false, false);
             entity.Actions[ActionDefinitions.BrightenTemperature].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(on_BrightenTemperature);
-            entity.Actions["DimTemperature"] = new SOLNOTECAction(this.entity, "DimTemperature", (string)null);
-            entity.Actions["DimTemperature"].AddParameter<Definitions.CommandFunction>("CommandFunction", (string)null, (string)null, (string)null, false, false, (string)null);
+            entity.Actions["DimTemperature"] = new SOLNOTECAction(this.entity, "DimTemperature", null);
+            entity.Actions["DimTemperature"].AddParameter<Definitions.CommandFunction>("CommandFunction", null, null, null, false, false, null);
             entity.Actions["DimTemperature"].Create(false, false);
             entity.Actions["DimTemperature"].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(on_DimTemperature);
         }

@@ -42,8 +42,8 @@ namespace SOLNOTEC.SDK.Platform.Outlet
                 establishPropertiesMain();
                 // HighLimit and LowLimit carry the on/off state as text. onUpdate sets them, so
                 // they must exist before it runs below.
-                Properties[PropertyDefinitions.HighLimit] = (ICPLLCProperty)new SOLNOTECProperty<string>(this, "HighLimit", null, (string)null, (string)null, (string)null, false, true, false);
-                Properties[PropertyDefinitions.LowLimit] = (ICPLLCProperty)new SOLNOTECProperty<string>(this, "LowLimit", null, null, null, null, false, true, false);
+                Properties[PropertyDefinitions.HighLimit] = new SOLNOTECProperty<string>(this, "HighLimit", null, null, null, null, false, true, false);
+                Properties[PropertyDefinitions.LowLimit] = new SOLNOTECProperty<string>(this, "LowLimit", null, null, null, null, false, true, false);
                 setLastProperty(true);
                 setSelectedProperty(true);
                 setHiddenProperty(false);
