@@ -21,7 +21,7 @@ namespace SOLNOTEC.Device
         private string mToken;
         private string _mUrl;
         /// <summary>
-        /// This client and its cpHttp1 wrapper serve only the login call to the root cloud domain;
+        /// This client and its loginHttp wrapper serve only the login call to the root cloud domain;
         /// device calls use the per-server clients below.
         /// </summary>
         private HttpClient httpClient = new HttpClient();
@@ -57,12 +57,12 @@ namespace SOLNOTEC.Device
             get { return mToken; }
             set { mToken = value; }
         }      
-        private HttpClient httpClient1
+        private HttpClient loginHttpClient
         {
             get { return httpClient; }
             set { httpClient = value; }
         }
-        private SOLNOTECHttp cpHttp1
+        private SOLNOTECHttp loginHttp
         {
             get { return cpHttp; }
             set { cpHttp = value; }
@@ -104,18 +104,18 @@ namespace SOLNOTEC.Device
                 if (isTesting) 
                 {
                     // Console logging from the HTTP layer is attached only in test mode.
-                    cpHttp1.onConsole += this.onConsole;
+                    loginHttp.onConsole += this.onConsole;
                 }
 
                 // These handlers are added on every call, so calling Link twice on one instance
                 // makes each event fire twice.
-                cpHttp1.onException += this.onException;
-                cpHttp1.onInvalidConnection += this.onInvalidLogin;
-                cpHttp1.onInvalidUri += this.onInvalidLogin;
+                loginHttp.onException += this.onException;
+                loginHttp.onInvalidConnection += this.onInvalidLogin;
+                loginHttp.onInvalidUri += this.onInvalidLogin;
 
                 // Every request after this is sent relative to this base address, which is why
                 // getToken posts to an empty path.
-                if (!cpHttp1.Link(httpClient1, 
+                if (!loginHttp.Link(loginHttpClient, 
                     GlobalOmKasa.KasaCloudDomain,
                     180, GlobalOmKasa.KasaHeaderMedia))
                 {
@@ -123,7 +123,7 @@ namespace SOLNOTEC.Device
                 }
 
                 // Add in default headers stipulated.
-                cpHttp1.AddDefaultHeader(GlobalOmKasa.KasaHeaderContentType,
+                loginHttp.AddDefaultHeader(GlobalOmKasa.KasaHeaderContentType,
                     GlobalOmKasa.KasaHeaderContentTypeValue);
 
                 // 1) Get token - stop if unable
@@ -166,8 +166,8 @@ namespace SOLNOTEC.Device
         {
             onConsole?.Invoke(GlobalOmKasa.KasaExcDispose);
 
-            cpHttp1?.Dispose();
-            httpClient1?.Dispose();
+            loginHttp?.Dispose();
+            loginHttpClient?.Dispose();
 
             _timer?.Dispose();
 
@@ -201,9 +201,9 @@ namespace SOLNOTEC.Device
                 KasaJSgToken gToken = new KasaJSgToken(username, password);
 
                 KasaJSgTokenResp resp = 
-                    cpHttp1.postJSON<KasaJSgTokenResp>(string.Empty, gToken);
+                    loginHttp.postJSON<KasaJSgTokenResp>(string.Empty, gToken);
 
-                switch (cpHttp1.Response.StatusCode)
+                switch (loginHttp.Response.StatusCode)
                 {
                     case HttpStatusCode.OK:
                     {
@@ -706,12 +706,12 @@ namespace SOLNOTEC.Device
 
                 // If the parameters include brightness, the brightness command keys are used.
                 // Otherwise the device-state keys are used.
-                string j1 = parameters.Contains(GlobalOmKasa.KasaJPBrightness) ?
+                string commandPrefix = parameters.Contains(GlobalOmKasa.KasaJPBrightness) ?
                     GlobalOmKasa.KasaCJBrightness : GlobalOmKasa.KasaCJDevState;
                 var p = new KasaJSParams
                 {
                     deviceId = sw.Parent.ID,
-                    requestData = j1 + parameters 
+                    requestData = commandPrefix + parameters 
                         + GlobalOmKasa.KasaCJBrace
                 };
 
@@ -777,14 +777,14 @@ namespace SOLNOTEC.Device
 
                 // Bulbs and light strips use different command keys, chosen by model type.
                 // Anything that is not smartlight is treated as a strip.
-                string j1 = 
+                string commandPrefix = 
                     (light.Parent.ModelType == KasaModelType.smartlight) ?
                     GlobalOmKasa.KasaCJLselfLss : GlobalOmKasa.KasaCJLslStrip;
 
                 var p = new KasaJSParams
                 {
                     deviceId = light.Parent.ID,
-                    requestData = j1 + parameters
+                    requestData = commandPrefix + parameters
                         + GlobalOmKasa.KasaCJBrace
                 };
 

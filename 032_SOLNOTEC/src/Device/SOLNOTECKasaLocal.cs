@@ -413,7 +413,7 @@ namespace SOLNOTEC.Device
         /// <summary>
         /// Sets the on/off of the bulb
         /// </summary>
-        private async void setLightAsync(SOLNOTECKasaLight light, string ex)
+        private async void setLightAsync(SOLNOTECKasaLight light, string parameters)
         {
             try
             {
@@ -422,11 +422,11 @@ namespace SOLNOTEC.Device
                     light.Parent.Name, light.isOn, 
                     light.Parent.ModelType));
 
-                string j1 = (light.Parent.ModelType == KasaModelType.smartlight) ?
+                string commandPrefix = (light.Parent.ModelType == KasaModelType.smartlight) ?
                     GlobalOmKasa.KasaCJLselfLss : GlobalOmKasa.KasaCJLslStrip;
 
                 // Strips use a different service key and command key from bulbs.
-                string lightAction = j1 + ex + GlobalOmKasa.KasaCJBrace;
+                string lightAction = commandPrefix + parameters + GlobalOmKasa.KasaCJBrace;
 
                 // The number of this command: a reply is applied only if no later command was sent to the light.
                 int sent = Interlocked.Increment(ref light.Sent);
