@@ -220,18 +220,18 @@ namespace SOLNOTEC.SDK.Extension
             SOLNOTECAction.Add<long>(owner.Entity, owner.Actions, Resources.SetAutoSeconds).onExecuted += SOLNOTECAction_onSetAutoSeconds;
         }
 
-        private void SOLNOTECAction_onExecutedOn(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onExecutedOn(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             // Plain On passes time 0, so no auto-off countdown starts.
             timerTrigger(true, 0);
         }
 
-        private void SOLNOTECAction_onExecutedOff(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onExecutedOff(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             timerTrigger(false, 0);
         }
 
-        private void SOLNOTECAction_onExecutedAuto(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onExecutedAuto(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             // The duration comes from the parameter named for the configured unit.
             // autoTimerHandler converts minutes to seconds.
@@ -239,31 +239,31 @@ namespace SOLNOTEC.SDK.Extension
             timerTrigger(true, time);
         }
 
-        private void SOLNOTECAction_onDisplayOn(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onDisplayOn(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             timerTrigger(true, 0);
         }
 
-        private void SOLNOTECAction_onDisplayOff(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onDisplayOff(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             timerTrigger(false, 0);
         }
 
-        private void SOLNOTECAction_onDisplayToggle(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onDisplayToggle(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             // Toggle asks for the opposite of the tracked state, so it never repeats the current
             // state.
             timerTrigger(!isStateOn, 0);
         }
 
-        private void SOLNOTECAction_onAutoOn(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onAutoOn(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             // This starts the countdown with the saved timeout instead of a value passed with the
             // action.
             timerTrigger(true, timerMax);
         }
 
-        private void SOLNOTECAction_onSetAutoSeconds(string go, IDictionary<string, DriverEntityValue> data)
+        private void SOLNOTECAction_onSetAutoSeconds(string commandId, IDictionary<string, DriverEntityValue> data)
         {
             // The new timeout is shown on the tile and also saved to configuration, so it survives
             // a restart.
