@@ -361,8 +361,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void _doCountDownByOneSecond()
         {
-            long l = this._current;
-            this._current = l - 1;
+            this._current = this._current - 1;
 
             // _current is only checked for equality with 0, so a start value of 0 or less would
             // never close; _startTimerDuration only arms the timer when _total is nonzero.
