@@ -565,8 +565,8 @@ namespace SOLNOTEC.Device.HomeAssistant {
 					if (httpHelper.Response.StatusCode == HttpStatusCode.OK) {
 						// mIsCorrectSubscribe drops ids already collected, so an entity matched by
 						// two filter parts is listed once.
-						foreach (var item2 in data.Where(mIsCorrectSubscribe)) {
-							cSelectedDevices.Add(item2);
+						foreach (var entityId in data.Where(mIsCorrectSubscribe)) {
+							cSelectedDevices.Add(entityId);
 						}
 					}
 				}
