@@ -115,8 +115,8 @@ namespace SOLNOTEC.Support
             //c# 7.3.0 compatibliility
             foreach (int k in keysToRemove)
             {
-                NamedPipeServerStream KVP;
-                connectedObjects.TryRemove(k, out KVP);
+                NamedPipeServerStream removedStream;
+                connectedObjects.TryRemove(k, out removedStream);
             }
         }
 
