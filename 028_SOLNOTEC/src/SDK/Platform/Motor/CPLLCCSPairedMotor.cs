@@ -338,15 +338,15 @@ namespace SOLNOTEC.SDK.Platform.Motor
         {
             // This runs before any state changes, so a parse failure leaves the property, the
             // saved value and presetTo untouched.
-            var cct = Convert.ToInt16(value.Substring(1));
-            onConsole(string.Format(HardCodedStrings.Get(1787276930), name, value, cct));
+            var preset = Convert.ToInt16(value.Substring(1));
+            onConsole(string.Format(HardCodedStrings.Get(1787276930), name, value, preset));
 
             ((SOLNOTECProperty<string>)Properties[HardCodedStrings.Get(1787277052)]).Value = value;
             CPLLCIO.SaveValue(ConfigurationController, HardCodedStrings.Get(1787274121), value);
 
             presetTo = value;
 
-            _cscMot.setPreset(cct);
+            _cscMot.setPreset(preset);
         }
 
         /// <summary>
