@@ -88,13 +88,13 @@ namespace SOLNOTEC.SDK.Extension
             // a second handler.
             SOLNOTECAction.Remove(owner.Entity, owner.Actions, acSliderGet);
             // The get action reads its argument by the sliderType key, which
-            // sliderSetEventExecuted expects.
-            SOLNOTECAction.get<long>(owner.Entity, owner.Actions, acSliderGet, sliderType + "Cont", sliderType, sliderType, null).onExecuted += sliderSetEventExecuted;
+            // sliderGetActionExecuted expects.
+            SOLNOTECAction.get<long>(owner.Entity, owner.Actions, acSliderGet, sliderType + "Cont", sliderType, sliderType, null).onExecuted += sliderGetActionExecuted;
 
             SOLNOTECAction.Remove(owner.Entity, owner.Actions, acSliderSet);
-            // The set action carries its argument under "value", which sliderGetEventExecuted
+            // The set action carries its argument under "value", which sliderSetActionExecuted
             // reads.
-            SOLNOTECAction.set<T>(owner.Entity, owner.Actions, acSliderSet).onExecuted += sliderGetEventExecuted;
+            SOLNOTECAction.set<T>(owner.Entity, owner.Actions, acSliderSet).onExecuted += sliderSetActionExecuted;
         }
         public void establishSliderEvents()
         {
@@ -127,7 +127,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Any failure while reading or handling the value goes to onException rather than to the
         /// SDK.
         /// </summary>
-        void sliderSetEventExecuted(string name, IDictionary<string, DriverEntityValue> data)
+        void sliderGetActionExecuted(string name, IDictionary<string, DriverEntityValue> data)
         {
             try
             {
@@ -141,7 +141,7 @@ namespace SOLNOTEC.SDK.Extension
             }
         }
 
-        void sliderGetEventExecuted(string name, IDictionary<string, DriverEntityValue> data)
+        void sliderSetActionExecuted(string name, IDictionary<string, DriverEntityValue> data)
         {
             // Unlike the other handler, a missing "value" key or a failed cast is not caught here.
             var value = data["value"].GetValue<T>();
