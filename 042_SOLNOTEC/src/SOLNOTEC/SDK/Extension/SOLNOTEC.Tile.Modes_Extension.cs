@@ -229,20 +229,20 @@ namespace SOLNOTEC.SDK.Extension
 
                 for (Int32 i = 1; i < 11; i++)
                 {
-                    string text = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Name"])).Value;
-                    string textoriginal = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Name"])).Original;
+                    string name = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Name"])).Value;
+                    string originalName = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Name"])).Original;
                     string index = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Index"])).Value;
-                    string indexoriginal = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Index"])).Original;
+                    string originalIndex = ((SOLNOTECAttribute<string>)(Attributes[$"SOLNOTEC_SDK_Mode{i}_Index"])).Original;
                     bool changed = Attributes[$"SOLNOTEC_SDK_Mode{i}_Name"].Changed || Attributes[$"SOLNOTEC_SDK_Mode{i}_Index"].Changed;
                     Modes.Add(new ModeItem()
                     {
                         Number = i,
-                        Name = text,
+                        Name = name,
                         Index = index,
-                        IsEnabled = !string.IsNullOrEmpty(text),
+                        IsEnabled = !string.IsNullOrEmpty(name),
                         Changed = changed,
-                        OriginalName = textoriginal,
-                        OriginalIndex = indexoriginal
+                        OriginalName = originalName,
+                        OriginalIndex = originalIndex
                     });
                 }
 
