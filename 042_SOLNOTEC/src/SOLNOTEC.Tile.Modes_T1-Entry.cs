@@ -23,8 +23,6 @@ public sealed class EntryPoint : DriverAssemblyEntryPoint
         var entity = new SOLNOTEC.SDK.Extension.Extension(args, resources);
         // The entity is wrapped with its configuration controller, so configuration reaches
         // ApplyConfigurationItems.
-        var deviceController = new DispatchingDeviceController(new ConfigurableDriverEntity(entity.ControllerId, entity, entity.ConfigurationController), args);
-
-        return deviceController;
+        return new DispatchingDeviceController(new ConfigurableDriverEntity(entity.ControllerId, entity, entity.ConfigurationController), args);
     }
 }
