@@ -468,14 +468,14 @@ namespace SOLNOTEC.SDK.Device
             // before the state is drawn.
             if (!ext.isInitialized) updateUIInitialize();
 
-            String LIcon = String.Empty;
-            String LState = String.Empty;
+            String icon = String.Empty;
+            String stateText = String.Empty;
 
             // The icon and text follow the on state. While disabled, the feedback text below
             // replaces the state text.
-            LIcon = !_device.isOn ? _device.iconOpen : _device.iconClose;
-            LState = !_device.isOn ? _device.uiOpen : _device.uiClose;
-            LState = !ext.isEnabled ? _device.uiCloseFeedback : LState;
+            icon = !_device.isOn ? _device.iconOpen : _device.iconClose;
+            stateText = !_device.isOn ? _device.uiOpen : _device.uiClose;
+            stateText = !ext.isEnabled ? _device.uiCloseFeedback : stateText;
 
             // The disabled message is shown only while disabled. Otherwise the field is cleared.
             String _info = !ext.isEnabled ? _device.uiDisabled : String.Empty;
@@ -486,10 +486,10 @@ namespace SOLNOTEC.SDK.Device
             {
                 ext.Base.setSections();
 
-                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_wcProperty]).Value = LIcon;
+                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_wcProperty]).Value = icon;
                 ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_currentState]).Value = _info;
-                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoText]).Value = LState;
-                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoState]).Value = LState;
+                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoText]).Value = stateText;
+                ((SOLNOTECProperty<String>)ext.Properties[SOLNOTECReg.P_uiAutoState]).Value = stateText;
 
                 if (_device.promptAuto)
                 {
