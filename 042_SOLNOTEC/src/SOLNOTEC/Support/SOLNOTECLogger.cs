@@ -47,14 +47,14 @@ namespace SOLNOTEC.Support
         {
             string[] exAssemblyName = Assembly.GetExecutingAssembly().FullName.Split(',');
 
-            DirectoryInfo verify = new DirectoryInfo("/user/Data/ThirdParty/SOLNOTEC/logging/");
+            DirectoryInfo loggingDirectory = new DirectoryInfo("/user/Data/ThirdParty/SOLNOTEC/logging/");
             // File logging is on only when the logging folder already exists; this code never
             // creates it.
-            _loggingOn = verify.Exists;
+            _loggingOn = loggingDirectory.Exists;
             if (!_loggingOn) return;
 
-            DirectoryInfo xDir = new DirectoryInfo("/user/Data/ThirdParty/SOLNOTEC/logs/");
-            if (!xDir.Exists) xDir.Create();
+            DirectoryInfo logsDirectory = new DirectoryInfo("/user/Data/ThirdParty/SOLNOTEC/logs/");
+            if (!logsDirectory.Exists) logsDirectory.Create();
 
             // For example, an assembly named Foo at 14:03:05 on a given day gives a name like
             // Foo_yyyyMMdd_140305.log.
