@@ -263,13 +263,13 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// Actions when opening or closing the door
         /// </summary>
-        /// <param name="isOpen"></param>
+        /// <param name="isClosed"></param>
         /// <param name="secondsIfOpen"></param>
-        private void soCloseMove(bool isOpen, long secondsIfOpen)
+        private void soCloseMove(bool isClosed, long secondsIfOpen)
         {
             try
             {
-                onConsole?.Invoke(String.Format("SOLNOTEC.SDK.UITile.GarageDoor > soCloseMove > {0}, isOpen: {1}, secondsIfOpen: {2}, isEnabled: {3}, isLicensed: {4}, currentState: {5}", device.Name, isOpen, secondsIfOpen, owner.isEnabled, owner.isLicensed, device.isOn));
+                onConsole?.Invoke(String.Format("SOLNOTEC.SDK.UITile.GarageDoor > soCloseMove > {0}, isOpen: {1}, secondsIfOpen: {2}, isEnabled: {3}, isLicensed: {4}, currentState: {5}", device.Name, isClosed, secondsIfOpen, owner.isEnabled, owner.isLicensed, device.isOn));
 
                 // A disabled or unlicensed driver ignores every command. The state is not changed,
                 // the relay is not driven, no event fires and nothing is saved.
@@ -277,7 +277,7 @@ namespace SOLNOTEC.SDK.Device
 
                 // isOn true means closed and false means open. doOpen passes false and doClose
                 // passes true, and onClose fires when isOn is true.
-                device.isOn = isOpen;
+                device.isOn = isClosed;
 
                 if (device.isDevice)
                 {
