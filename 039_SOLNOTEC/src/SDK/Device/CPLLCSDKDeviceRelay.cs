@@ -367,8 +367,7 @@ namespace SOLNOTEC.SDK.Device
         private void doOpenClose(string key, IDictionary<string, DriverEntityValue> args)
         {
 
-            var newValue = !(device.isOn);
-            soCloseMove(newValue, 0);
+            soCloseMove(!(device.isOn), 0);
 
         }
 
@@ -382,8 +381,7 @@ namespace SOLNOTEC.SDK.Device
 
             // This uses the last value set through doAutoUpdate, or the value loaded from
             // "saveAuto" at startup. It is 0 until either has run.
-            var sec = autoOldValue;
-            soCloseMove(false, sec);
+            soCloseMove(false, autoOldValue);
 
         }
 
@@ -397,8 +395,7 @@ namespace SOLNOTEC.SDK.Device
 
             // The argument key must match the parameter name registered for the "auto" action,
             // which also depends on isMinutes.
-            var sec = SOLNOTECAction.getLong(args, device.isMinutes ? "minutes" : "seconds");
-            soCloseMove(false, sec);
+            soCloseMove(false, SOLNOTECAction.getLong(args, device.isMinutes ? "minutes" : "seconds"));
 
         }
 
