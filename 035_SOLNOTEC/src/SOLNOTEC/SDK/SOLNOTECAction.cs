@@ -146,7 +146,7 @@ using SOLNOTEC.SDK.Models;
             //public DriverEntityCommandMetadata(bool programmingCommand = false, bool familyAction = false)
             var metadata = new DriverEntityCommandMetadata(prog, false);
             //public DelegateCommandInstance(string instanceId, DriverEntityCommandDefinition definition, DriverEntityCommandMetadata metadata, ExecuteMethod method, IEnumerable<string> parameterOrder)
-            this._action = new DelegateCommandInstance(Name, commandRef, metadata, __action, this._parameters?.Select((a) => a.Key));
+            this._action = new DelegateCommandInstance(Name, commandRef, metadata, Execute, this._parameters?.Select((a) => a.Key));
             
             //public void AddCommand(object sender, string commandId, CommandInstance command)
             _entity.AddCommand(_entity, Name, _action);
@@ -164,7 +164,7 @@ using SOLNOTEC.SDK.Models;
         /// Every call is reported as Completed right after onExecuted returns, so handlers should
         /// not rely on the result to signal failure.
         /// </summary>
-        private void __action(string instanceId, object target, IDictionary<string, DriverEntityValue> arguments, EntityTypeLookup typeLookup, Action<DriverEntityCommandResult> resultCallback)
+        private void Execute(string instanceId, object target, IDictionary<string, DriverEntityValue> arguments, EntityTypeLookup typeLookup, Action<DriverEntityCommandResult> resultCallback)
         {
             onConsole?.Invoke("SOLNOTEC.Action() " + Name + " called");
 
