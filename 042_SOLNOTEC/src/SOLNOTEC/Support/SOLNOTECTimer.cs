@@ -28,11 +28,11 @@ namespace SOLNOTEC.Support
             timer = ms ? new Timer(seconds) : new Timer(seconds * 1000);
             timer.Enabled = true;
             timer.AutoReset = autoReset;
-            timer.Elapsed += _do;
+            timer.Elapsed += onTimerElapsed;
             timer.Start();
         }
 
-        private void _do(object sender, ElapsedEventArgs e) { onTimedout?.Invoke(); }
+        private void onTimerElapsed(object sender, ElapsedEventArgs e) { onTimedout?.Invoke(); }
 
         public void Dispose()
         {
