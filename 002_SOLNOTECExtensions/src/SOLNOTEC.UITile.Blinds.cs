@@ -163,14 +163,14 @@ namespace SOLNOTEC.Extensions
             _timerAutoClose?.Dispose();
             _timerCountDown?.Dispose();
 
-            double tiikerSeconds = 0.1;
+            double timerSeconds = 0.1;
             // Full travel time applies only when the blinds actually change state; opening blinds
             // already opened finishes after 0.1 s. With movingTime 5, closed blinds report Opened
             // after 5 s, while opened blinds report it after 0.1 s.
-            if (!_isOpened && _movingTime != 0) tiikerSeconds = _movingTime;
+            if (!_isOpened && _movingTime != 0) timerSeconds = _movingTime;
 
             _isMoving = true;
-            _timerOpen = new SOLNOTECTimer(doOpenTimer, tiikerSeconds, false);
+            _timerOpen = new SOLNOTECTimer(doOpenTimer, timerSeconds, false);
             
             if (seconds != 0)
             {
@@ -195,11 +195,11 @@ namespace SOLNOTEC.Extensions
             _timerCountDown?.Dispose();
             _timerAutoClose?.Dispose();
 
-            double tiikerSeconds = 0.1;
-            if (_isOpened && _movingTime != 0) tiikerSeconds = _movingTime;
+            double timerSeconds = 0.1;
+            if (_isOpened && _movingTime != 0) timerSeconds = _movingTime;
 
             _isMoving = true;
-            _timerClose = new SOLNOTECTimer(doCloseTimer, tiikerSeconds, false);
+            _timerClose = new SOLNOTECTimer(doCloseTimer, timerSeconds, false);
 
             onUpdate();
             BlindsClosing?.Invoke();
