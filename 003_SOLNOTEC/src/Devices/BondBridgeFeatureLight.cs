@@ -106,12 +106,12 @@ namespace SOLNOTEC.Devices
             long? channelBit = (this.Feature == BondBridgeLightFeature.upLight ? up : this.Feature == BondBridgeLightFeature.downLight ? down : null);
             // Main light takes its level from the general brightness field; up and down take their
             // own fields.
-            long? levelBit = (this.Feature == BondBridgeLightFeature.upLight ? upBrightness : this.Feature == BondBridgeLightFeature.downLight ? downBrightness : brightness);
+            long? level = (this.Feature == BondBridgeLightFeature.upLight ? upBrightness : this.Feature == BondBridgeLightFeature.downLight ? downBrightness : brightness);
             if (bulb != null) this.lightOn = bulb == 1;                                                                                     // Global light state.
             if (channelBit != null) this.channelOn = channelBit == 1;                                                                             // Differential Up/Down Light state.
             // A level of zero or less never overwrites the stored level, so turning back on
             // restores the last non-zero brightness.
-            if (isDimmable && (levelBit != null) && ((long)levelBit > 0)) this.dimLevel = IScale.fromDevice((long)levelBit);        // Differential Up/Down Power state.
+            if (isDimmable && (level != null) && ((long)level > 0)) this.dimLevel = IScale.fromDevice((long)level);        // Differential Up/Down Power state.
             // Up and down lights are lit only when both the shared bulb state and their own
             // channel are on.
             this.isOn = (this.lightOn) && ((this.Feature == BondBridgeLightFeature.light) || (this.channelOn));                           // Running state; depends on feature & above states.
