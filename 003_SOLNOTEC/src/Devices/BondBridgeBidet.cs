@@ -78,9 +78,7 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke("Updating deviceState for device: " + Device.ID);
 
 			// A null token yields a null result, which applyState logs and then ignores.
-			var result = state?.ToObject<JSONBondBridgeBidetState>();
-
-			applyState(result);
+			applyState(state?.ToObject<JSONBondBridgeBidetState>());
 		}
 
 		/// <summary>

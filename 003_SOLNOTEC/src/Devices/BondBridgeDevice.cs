@@ -90,9 +90,7 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke("Updating deviceState for device: " + Device.ID);
 
 			// A null token yields a null result, which applyState logs and then ignores.
-			var result = state?.ToObject<JSONBondBridgeGenericState>();
-
-			applyState(result);
+			applyState(state?.ToObject<JSONBondBridgeGenericState>());
 		}
 
 		/// <summary>
