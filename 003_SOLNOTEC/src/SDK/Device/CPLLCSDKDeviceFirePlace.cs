@@ -701,7 +701,7 @@ namespace SOLNOTEC.SDK.Device
             string updateUI = state ? this.uiDevice() : this.uiDisabled();
 
             // The cover status is cleared while enabled and shows the closed text while disabled.
-            string dCover = state ? String.Empty : this.device.uiClosed;
+            string coverStatus = state ? String.Empty : this.device.uiClosed;
 
             // While enabled, the feedback comes from the power toggle. The same value is written
             // to both CoverCurFeedback and CoverType below.
@@ -713,7 +713,7 @@ namespace SOLNOTEC.SDK.Device
             {
 
                 this.owner.Properties[this.owner.Base.PropertyNames.UpdateUI].Value = updateUI;
-                this.owner.Properties[this.owner.Base.PropertyNames.CoverStatus].Value = dCover;
+                this.owner.Properties[this.owner.Base.PropertyNames.CoverStatus].Value = coverStatus;
                 this.owner.Properties[this.owner.Base.PropertyNames.CoverCurFeedback].Value = fb;
                 this.owner.Properties[this.owner.Base.PropertyNames.CoverType].Value = fb;
             }
