@@ -311,8 +311,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void WatchDog()
         {
-            var nowCounter = _cancelCounter;
-            _cancelCounter = nowCounter - 1;
+            _cancelCounter--;
             // Using <= rather than == means a counter that starts at zero or below still expires,
             // instead of counting down forever.
             if (_cancelCounter <= 0)
