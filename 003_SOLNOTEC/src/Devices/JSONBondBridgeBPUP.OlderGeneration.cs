@@ -60,9 +60,9 @@ namespace SOLNOTEC.Devices
     /// </summary>
     public class JSONBondBridgeBPUP
     {
-        private bool b = true;
+        private bool _broadcast = true;
 
-        public bool broadcast { get => b; set => b = value; }
+        public bool broadcast { get => _broadcast; set => _broadcast = value; }
     }
 
 }
