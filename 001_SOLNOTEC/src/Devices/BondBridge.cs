@@ -84,7 +84,7 @@ namespace SOLNOTEC.Devices{
                 var devices = getDevices(httpAddress, token);
                 foreach(var deviceid in devices){
                     
-                    var actions = getDevice(httpAddress, token, deviceid);
+                    var found = getDevice(httpAddress, token, deviceid);
                     var entry = new BondBridgeEntry{
                         ID = deviceid,
                         Name = this.Name
