@@ -58,39 +58,39 @@ namespace SOLNOTEC.SDK.Extension {
 		public CPLLCSDKExtensionUIPinCode(ICPLLCOwner owner, SOLNOTECBaseDevice device, int id)	{
 			establishOwner(owner);
 			establishDevice(device);
-			establishType(bgc().coverType);
+			establishType(getDevice().coverType);
 			establishID(id);
 			//
-			prPCVisible = bgd() + pinEntryMode;
-			prPCCVisible = bgd() + pinCurrentMode;
-			prPCUVisible = bgd() + pinChangeMode;
+			prPCVisible = getID() + pinEntryMode;
+			prPCCVisible = getID() + pinCurrentMode;
+			prPCUVisible = getID() + pinChangeMode;
 
-			_attrPinPrompt_ = bgd() + "-" + attrPinPrompt;
-			_attrPinSeconds_ = bgd() + "-" + attrPinSeconds;
-			_attrPinCode_ = bgd() + "-" + attrPinCode;
+			_attrPinPrompt_ = getID() + "-" + attrPinPrompt;
+			_attrPinSeconds_ = getID() + "-" + attrPinSeconds;
+			_attrPinCode_ = getID() + "-" + attrPinCode;
 
-			_pinKeypad_ = new CPLLCSDKExtensionUIKeypad(aeq(), bgc(), bgd()) { Name = pinKeypadNum };
+			_pinKeypad_ = new CPLLCSDKExtensionUIKeypad(getOwner(), getDevice(), getID()) { Name = pinKeypadNum };
 
 			// Each button takes the next ID, so the button order here sets which ID each one gets.
-			establishID(bgd() + 1);
-			_pinButtonEnter_ = new CPLLCSDKExtensionUIButton(aeq(), bgc(), new CPLLCSDKUIXButton(), bgd()) { Name = pinButtonEnter };
-			establishID(bgd() + 1);
-			_pinButtonCancel_ = new CPLLCSDKExtensionUIButton(aeq(), bgc(), new CPLLCSDKUIXButton(), bgd()) { Name = pinButtonCancel };
-			establishID(bgd() + 1);
-			_pinButtonTest_ = new CPLLCSDKExtensionUIButton(aeq(), bgc(), new CPLLCSDKUIXButton(), bgd()) { Name = pinButtonTest };
-			establishID(bgd() + 1);
-			_pinButtonChange_ = new CPLLCSDKExtensionUIButton(aeq(), bgc(), new CPLLCSDKUIXButton(), bgd()) { Name = pinButtonChange };
+			establishID(getID() + 1);
+			_pinButtonEnter_ = new CPLLCSDKExtensionUIButton(getOwner(), getDevice(), new CPLLCSDKUIXButton(), getID()) { Name = pinButtonEnter };
+			establishID(getID() + 1);
+			_pinButtonCancel_ = new CPLLCSDKExtensionUIButton(getOwner(), getDevice(), new CPLLCSDKUIXButton(), getID()) { Name = pinButtonCancel };
+			establishID(getID() + 1);
+			_pinButtonTest_ = new CPLLCSDKExtensionUIButton(getOwner(), getDevice(), new CPLLCSDKUIXButton(), getID()) { Name = pinButtonTest };
+			establishID(getID() + 1);
+			_pinButtonChange_ = new CPLLCSDKExtensionUIButton(getOwner(), getDevice(), new CPLLCSDKUIXButton(), getID()) { Name = pinButtonChange };
 			//
 			useUI = false;
 		}
 		public override void Dispose()
 		{
-			onConsole?.Invoke("End: " + bge() + disposed);
+			onConsole?.Invoke("End: " + getType() + disposed);
 			_pinTimer?.Dispose();
 		}
 		public override void Link(bool isTesting = false)
 		{
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("Link") + isTesting);
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("Link") + isTesting);
 			#region PIN Code
 			// Console output from child controls is only forwarded while testing. Exceptions and
 			// value or press handlers are always wired.
@@ -117,7 +117,7 @@ namespace SOLNOTEC.SDK.Extension {
 		}
 		public override void establishActions()
 		{
-			onConsole?.Invoke("Begin: " + bge() + establishActionsCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishActionsCalled);
 			#region PIN Code
 			_pinKeypad_.establishActions();
 			_pinButtonEnter_.establishActions();
@@ -128,11 +128,11 @@ namespace SOLNOTEC.SDK.Extension {
 		}
 		public override void establishProperties()
 		{
-			onConsole?.Invoke("Begin: " + bge() + establishPropertiesCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishPropertiesCalled);
 			#region Visibility Switches
-			aeq().Properties[prPCVisible]	= new SOLNOTECProperty<bool>(aeq(), prPCVisible);
-			aeq().Properties[prPCCVisible]	= new SOLNOTECProperty<bool>(aeq(), prPCCVisible);
-			aeq().Properties[prPCUVisible]	= new SOLNOTECProperty<bool>(aeq(), prPCUVisible);
+			getOwner().Properties[prPCVisible]	= new SOLNOTECProperty<bool>(getOwner(), prPCVisible);
+			getOwner().Properties[prPCCVisible]	= new SOLNOTECProperty<bool>(getOwner(), prPCCVisible);
+			getOwner().Properties[prPCUVisible]	= new SOLNOTECProperty<bool>(getOwner(), prPCUVisible);
 			#endregion
 			#region PIN Code
 			_pinKeypad_.establishProperties();
@@ -147,23 +147,23 @@ namespace SOLNOTEC.SDK.Extension {
 		/// </summary>
 		public virtual void displaySection(bool pin, bool check, bool save, bool controls)
 		{
-			onConsole?.Invoke("Begin: " + bge() + displaySectionCalled(pin, check, save, controls));
+			onConsole?.Invoke("Begin: " + getType() + displaySectionCalled(pin, check, save, controls));
 			#region Prompt Settings
-			aeq().Base.showPin		=	pin;
-			aeq().Base.showCheck		=	check;
-			aeq().Base.showSave		=	save;
-			aeq().Base.showControls	=	controls;
+			getOwner().Base.showPin		=	pin;
+			getOwner().Base.showCheck		=	check;
+			getOwner().Base.showSave		=	save;
+			getOwner().Base.showControls	=	controls;
 			#endregion
 		}
 		public void establishEvents(string name = "Pin")
 		{
-			onConsole?.Invoke("Begin: " + bge() + establishEventsCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishEventsCalled);
 			// Registering once only. If this is called again, the locked and unlocked events are
 			// not replaced.
-			if (aeq().Events.ContainsKey(eventPinLocked)) return;
+			if (getOwner().Events.ContainsKey(eventPinLocked)) return;
 			#region Pin Locked & Unlocked
-			aeq().Events[eventPinLocked] = new SOLNOTECEvent(aeq(), eventPinLocked, name + eventPinLockedDescription, true);
-			aeq().Events[eventPinUnLocked] = new SOLNOTECEvent(aeq(), eventPinUnLocked, name + eventPinUnLockedDescription, true);
+			getOwner().Events[eventPinLocked] = new SOLNOTECEvent(getOwner(), eventPinLocked, name + eventPinLockedDescription, true);
+			getOwner().Events[eventPinUnLocked] = new SOLNOTECEvent(getOwner(), eventPinUnLocked, name + eventPinUnLockedDescription, true);
 			#endregion
 			// From here on, show and hide also trigger the device events.
 			useEvents = true;
@@ -184,17 +184,17 @@ namespace SOLNOTEC.SDK.Extension {
 			_pinVerified_ = false;
 			pinPrompt = string.Empty;
 			_pinKeypad_.Value = pinPrompt;
-			using (aeq().Base.PropertyChangeTracker.StartBatchedUpdate()) {
-				((SOLNOTECProperty<string>)aeq().Properties[prPCCode]).Value		= pinPrompt;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCVisible]).Value		= true;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCCVisible]).Value	= true;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCUVisible]).Value	= false;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCRequestEntry]).Value	= false;
+			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate()) {
+				((SOLNOTECProperty<string>)getOwner().Properties[prPCCode]).Value		= pinPrompt;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCVisible]).Value		= true;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCCVisible]).Value	= true;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCUVisible]).Value	= false;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCRequestEntry]).Value	= false;
 				// The callback runs inside the batch, so anything it changes is published together
 				// with the visibility switches.
 				onPinLocked?.Invoke();
 			};
-			if (useEvents) aeq().Events[eventPinLocked].Trigger();
+			if (useEvents) getOwner().Events[eventPinLocked].Trigger();
 		}
 		/// <summary>
 		/// Unlocks the panel. It clears the entry, hides the pop-up and then starts the relock
@@ -206,45 +206,45 @@ namespace SOLNOTEC.SDK.Extension {
 			_pinVerified_ = false;
 			pinPrompt = string.Empty;
 			_pinKeypad_.Value = pinPrompt;
-			using (aeq().Base.PropertyChangeTracker.StartBatchedUpdate()) {
-				((SOLNOTECProperty<string>)aeq().Properties[prPCCode]).Value		= pinPrompt;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCVisible]).Value		= false;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCCVisible]).Value		= false;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCUVisible]).Value		= false;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCRequestEntry]).Value	= true;
+			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate()) {
+				((SOLNOTECProperty<string>)getOwner().Properties[prPCCode]).Value		= pinPrompt;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCVisible]).Value		= false;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCCVisible]).Value		= false;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCUVisible]).Value		= false;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCRequestEntry]).Value	= true;
 				onPinUnLocked?.Invoke();
 			};
-			if (useEvents) aeq().Events[eventPinUnLocked].Trigger();
+			if (useEvents) getOwner().Events[eventPinUnLocked].Trigger();
 			// This does nothing when no PIN is configured, so an unlocked panel without a PIN
 			// never relocks.
 			timerStart();
 		}
 		public override void establishAttributes()
 		{
-			onConsole?.Invoke("Begin: " + bge() + establishAttributesCalled + bgc().hasUi + bgc().promptPin);
+			onConsole?.Invoke("Begin: " + getType() + establishAttributesCalled + getDevice().hasUi + getDevice().promptPin);
 			// The stored PIN is always registered, even without UI or a prompt, so a code saved
 			// through Change has somewhere to persist.
-			aeq().nd.addData<string>(_attrPinCode_, string.Empty);
-			if (!bgc().hasUi) return;
-			if (!bgc().promptPin) return;
+			getOwner().nd.addData<string>(_attrPinCode_, string.Empty);
+			if (!getDevice().hasUi) return;
+			if (!getDevice().promptPin) return;
 			// forcePin is passed as the last argument of the prompt attribute.
-			aeq().nd.addString(_attrPinPrompt_, pinEnterCurrentCodeName, pinEnterCurrentCodeDescription, string.Empty, bgc().forcePin);
+			getOwner().nd.addString(_attrPinPrompt_, pinEnterCurrentCodeName, pinEnterCurrentCodeDescription, string.Empty, getDevice().forcePin);
 			// The relock delay defaults to 10 seconds.
-			aeq().nd.addNumber(_attrPinSeconds_, pinSecondsName, pinSecondsDescription, 10, true);
+			getOwner().nd.addNumber(_attrPinSeconds_, pinSecondsName, pinSecondsDescription, 10, true);
 		}
 		public override void retrieveAttributes()
 		{
-			onConsole?.Invoke("Begin: " + bge() + retrieveAttributesCalled + bgc().hasUi + bgc().promptPin);
+			onConsole?.Invoke("Begin: " + getType() + retrieveAttributesCalled + getDevice().hasUi + getDevice().promptPin);
 			// The saved code wins over the configured one. The configured prompt value is only
 			// used when nothing has been saved yet.
-			pinCode = aeq().nd.getString(_attrPinCode_);
-			pinConfigured = aeq().nd.getString(_attrPinPrompt_);
-			pinSeconds = aeq().nd.getLong(_attrPinSeconds_);
+			pinCode = getOwner().nd.getString(_attrPinCode_);
+			pinConfigured = getOwner().nd.getString(_attrPinPrompt_);
+			pinSeconds = getOwner().nd.getLong(_attrPinSeconds_);
 			// Locking depends only on the configured prompt. A saved code alone does not make
 			// hasPinCode true.
 			hasPinCode = !string.IsNullOrEmpty(pinConfigured);
 			if (string.IsNullOrEmpty(pinCode)) pinCode = pinConfigured;
-			onConsole?.Invoke("End: " + bge() + " hasPinCode: " + hasPinCode);
+			onConsole?.Invoke("End: " + getType() + " hasPinCode: " + hasPinCode);
 		}
 		private string pinCode {
 			get { return _pinCode_;  }
@@ -268,7 +268,7 @@ namespace SOLNOTEC.SDK.Extension {
 		/// to int for the timer.
 		/// </summary>
 		public void timerStart() {
-			onConsole?.Invoke("Begin: " + bge() + timerStartCalled + hasPinCode);
+			onConsole?.Invoke("Begin: " + getType() + timerStartCalled + hasPinCode);
 			if (!hasPinCode) return;
 			_pinTimer?.Dispose();
 			_pinTimer = new SOLNOTECTimer(timerStop, (int)pinSeconds, false, false);
@@ -281,13 +281,13 @@ namespace SOLNOTEC.SDK.Extension {
 		/// relock, because timerStop clears _forceNew_.
 		/// </summary>
 		public void timerExtend() {
-			onConsole?.Invoke("Begin: " + bge() + timerExtendCalled(hasPinCode, _forceNew_));
+			onConsole?.Invoke("Begin: " + getType() + timerExtendCalled(hasPinCode, _forceNew_));
 			if (!hasPinCode || !_forceNew_) return;
 			_pinTimer?.Dispose();
 			_pinTimer = new SOLNOTECTimer(timerStop, (int)pinSeconds, false, false);
 		}
 		public void timerStop() {
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("timerStop"));
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("timerStop"));
 			// Cleared before relocking so a late extend cannot revive the timer.
 			_forceNew_ = false;
 			_pinTimer?.Dispose();
@@ -301,7 +301,7 @@ namespace SOLNOTEC.SDK.Extension {
 		/// and Change row follows prPCUVisible. The numbers are indent levels.
 		/// </summary>
 		public string createUI() {
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("createUI"));
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("createUI"));
 
 			return
 				// This is the pop-up wrapper to create the pin entry pop-up
@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Extension {
 		}
 		public override void initializeUI()
 		{
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("initializeUI") + hasPinCode);
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("initializeUI") + hasPinCode);
 			// The UI starts locked when a PIN is configured, and unlocked with the relock timer
 			// running otherwise.
 			if (hasPinCode) showPinCode(); else hidePinCode();
@@ -335,7 +335,7 @@ namespace SOLNOTEC.SDK.Extension {
 		}
 		public override void updateUI(bool visible = true, bool enabled = true)
 		{
-			onConsole?.Invoke("Begin: " + bge() + updateUICalled(_pinTimer, visible, enabled, useUI));
+			onConsole?.Invoke("Begin: " + getType() + updateUICalled(_pinTimer, visible, enabled, useUI));
 			if (!useUI) initializeUI();
 			_pinKeypad_?.updateUI();
 			_pinButtonEnter_?.updateUI();
@@ -351,44 +351,44 @@ namespace SOLNOTEC.SDK.Extension {
 		/// </summary>
 		private void _pinKeypad_Changed(string value)	{
 			pinPrompt = value;
-			onConsole?.Invoke("Begin: " + bge() + pinCurrentValue);
-			((SOLNOTECProperty<string>)aeq().Properties[prPCCode]).Value = pinPrompt;
+			onConsole?.Invoke("Begin: " + getType() + pinCurrentValue);
+			((SOLNOTECProperty<string>)getOwner().Properties[prPCCode]).Value = pinPrompt;
 		}
 		private void _pinButtonEnter_Pressed()	{
-			onConsole?.Invoke("Begin: " + bge() + pinButtonEnterPressed);
+			onConsole?.Invoke("Begin: " + getType() + pinButtonEnterPressed);
 			// The match ignores case under the current culture. On success the Enter and Cancel
 			// row is swapped for the Test and Change row.
 			if (string.Equals(pinPrompt, pinCode, StringComparison.CurrentCultureIgnoreCase)) {
 					_pinVerified_ = true;
-					using (aeq().Base.PropertyChangeTracker.StartBatchedUpdate()) {
-						((SOLNOTECProperty<bool>)aeq().Properties[prPCCVisible]).Value	= false;
-						((SOLNOTECProperty<bool>)aeq().Properties[prPCUVisible]).Value	= true;
+					using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate()) {
+						((SOLNOTECProperty<bool>)getOwner().Properties[prPCCVisible]).Value	= false;
+						((SOLNOTECProperty<bool>)getOwner().Properties[prPCUVisible]).Value	= true;
 					}
 			}
 		}
 		private void _pinButtonCancel_Pressed()	{ 
-			onConsole?.Invoke("Begin: " + bge() + pinButtonCancelPressed);
+			onConsole?.Invoke("Begin: " + getType() + pinButtonCancelPressed);
 			// Cancel unlocks only when the entry matches the code. Otherwise the pop-up stays up.
 			if (string.Equals(pinPrompt, pinCode, StringComparison.CurrentCultureIgnoreCase)) hidePinCode();
 		}
 		private void _pinButtonTest_Pressed()	{
-			onConsole?.Invoke("Begin: " + bge() + pinButtonTestPressed);
+			onConsole?.Invoke("Begin: " + getType() + pinButtonTestPressed);
 			// Goes back to the Enter and Cancel row and drops verification, so Change needs a new
 			// Enter.
 			_pinVerified_ = false;
-			using (aeq().Base.PropertyChangeTracker.StartBatchedUpdate()) {
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCCVisible]).Value	= true;
-				((SOLNOTECProperty<bool>)aeq().Properties[prPCUVisible]).Value	= false;
+			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate()) {
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCCVisible]).Value	= true;
+				((SOLNOTECProperty<bool>)getOwner().Properties[prPCUVisible]).Value	= false;
 			}
 		}
 		private void _pinButtonChange_Pressed()	{ 
-			onConsole?.Invoke("Begin: " + bge() + pinButtonChangePressed);
+			onConsole?.Invoke("Begin: " + getType() + pinButtonChangePressed);
 			// Change is ignored unless Enter succeeded since the last lock or Test.
 			if (!_pinVerified_) return;
 			// The new code is whatever is currently on the keypad. It is saved to the
 			// configuration under the stored-code key before unlocking.
 			pinCode = pinPrompt;
-			CPLLCIO.SaveValue(aeq().Base.ConfigurationController, _attrPinCode_, pinCode);
+			CPLLCIO.SaveValue(getOwner().Base.ConfigurationController, _attrPinCode_, pinCode);
 			hidePinCode();
 		}
 		#endregion

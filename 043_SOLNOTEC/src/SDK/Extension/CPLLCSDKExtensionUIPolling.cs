@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Extension {
 			establishID(id);
 		}
 		public override void Dispose() { 
-			onConsole?.Invoke("End: " + bge() + disposed);
+			onConsole?.Invoke("End: " + getType() + disposed);
 			// The timer is disposed before the thread is aborted, so it cannot fire into a stopped
 			// worker.
 			_timer?.Dispose();
@@ -35,30 +35,30 @@ namespace SOLNOTEC.SDK.Extension {
 		}
 		
 		public override void establishProperties() { 
-			onConsole?.Invoke("Begin: " + bge() + establishPropertiesCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishPropertiesCalled);
 			// Uses the configured seconds as they stand at this point, not the value retrieved
 			// later from attributes.
-			aeq().nd.addPolling(bgc().pollingSeconds);
+			getOwner().nd.addPolling(getDevice().pollingSeconds);
 		}
 		private string attrPollingSeconds { 
-			get { return bgd() + "-" + attrPolling;  }
+			get { return getID() + "-" + attrPolling;  }
 		}
 		public override void establishAttributes() { 
-			onConsole?.Invoke("Begin: " + bge() + establishAttributesCalled + bgc().pollingSeconds + bgc().pollingMin + bgc().pollingMax);
+			onConsole?.Invoke("Begin: " + getType() + establishAttributesCalled + getDevice().pollingSeconds + getDevice().pollingMin + getDevice().pollingMax);
 			// The installer's value is limited to the range pollingMin to pollingMax and defaults
 			// to pollingSeconds.
-			aeq().nd.addNumber(attrPollingSeconds, pollingSecondsName, pollingSecondsDescription, bgc().pollingSeconds, bgc().pollingMin, bgc().pollingMax, true);
+			getOwner().nd.addNumber(attrPollingSeconds, pollingSecondsName, pollingSecondsDescription, getDevice().pollingSeconds, getDevice().pollingMin, getDevice().pollingMax, true);
 		}
 		public override void retrieveAttributes() { 
-			onConsole?.Invoke("Begin: " + bge() + retrieveAttributesCalled);
+			onConsole?.Invoke("Begin: " + getType() + retrieveAttributesCalled);
 			// The stored long is narrowed to int and written back to the shared config.
-			bgc().pollingSeconds = (int)aeq().nd.getLong(attrPollingSeconds);
+			getDevice().pollingSeconds = (int)getOwner().nd.getLong(attrPollingSeconds);
 		}
 		public void establishActions(string description = "Extension") { 
-			onConsole?.Invoke("Begin: " + bge() + establishActionsCalled + description);
+			onConsole?.Invoke("Begin: " + getType() + establishActionsCalled + description);
 		}
 		public void establishEvents(string description = "Extension") { 
-			onConsole?.Invoke("Begin: " + bge() + establishEventsCalled + description);
+			onConsole?.Invoke("Begin: " + getType() + establishEventsCalled + description);
 		}
 	}
 }

@@ -19,92 +19,92 @@ namespace SOLNOTEC.SDK.Extension {
 		public CPLLCSDKExtensionUIPrompts(ICPLLCOwner owner, SOLNOTECBaseDevice device, int id, bool isList = false)	{
 			establishOwner(owner);
 			establishDevice(device);
-			establishType(bgc().coverType);
+			establishType(getDevice().coverType);
 			establishID(id);
 			establishList(isList);
 		}
 		public override void Dispose() { 
-			onConsole?.Invoke("End: " + bge() + disposed);
+			onConsole?.Invoke("End: " + getType() + disposed);
 		}
 
 		#region Properties
 		public override void establishProperties() { 
-			onConsole?.Invoke("Begin: " + bge() + establishPropertiesCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishPropertiesCalled);
 		}
 		#endregion
 		#region Attributes
 		private string attrClick { 
-			get { return bgd() + "-" + attrPromptClick;  }
+			get { return getID() + "-" + attrPromptClick;  }
 		}
 		private string attrAuto { 
-			get { return bgd() + "-" + attrPromptAuto;  }
+			get { return getID() + "-" + attrPromptAuto;  }
 		}
 		private string attrFeedback { 
-			get { return bgd() + "-" + attrPromptFeedback;  }
+			get { return getID() + "-" + attrPromptFeedback;  }
 		}
 		private string attrPromptTileOnly { 
-			get { return bgd() + "-" + attrPromptTileOnlyName;  }
+			get { return getID() + "-" + attrPromptTileOnlyName;  }
 		}
 		public override void establishAttributes() { 
-			onConsole?.Invoke("Begin: " + bge() + establishAttributesCalled);
-			// The list entries are prefixed with bge() to tell rows apart, and they never offer
+			onConsole?.Invoke("Begin: " + getType() + establishAttributesCalled);
+			// The list entries are prefixed with getType() to tell rows apart, and they never offer
 			// tile-only.
 			if (isListEntry()) {
 				#region Toggled Variant
-				if (bgc().promptClick) 
-					aeq().nd.addBoolean(attrClick, bge() + promptClickListName, promptClickListDescription, bgc().defClick, true);
-				if (bgc().promptAuto) 
-					aeq().nd.addBoolean(attrAuto, bge() + promptAutoListName, promptAutoDescription, false, true);
-				if (bgc().promptFeedback) 
-					aeq().nd.addBoolean(attrFeedback, bge() + promptFeedback, promptFeedbackDescription, bgc().defFeedback, true);
+				if (getDevice().promptClick) 
+					getOwner().nd.addBoolean(attrClick, getType() + promptClickListName, promptClickListDescription, getDevice().defClick, true);
+				if (getDevice().promptAuto) 
+					getOwner().nd.addBoolean(attrAuto, getType() + promptAutoListName, promptAutoDescription, false, true);
+				if (getDevice().promptFeedback) 
+					getOwner().nd.addBoolean(attrFeedback, getType() + promptFeedback, promptFeedbackDescription, getDevice().defFeedback, true);
 				#endregion
 			} else {
 				#region Normal Variant
-				if (bgc().promptClick) 
-					aeq().nd.addBoolean(attrClick, promptClickName, promptClickDescription, bgc().defClick, true);
-				if (bgc().promptTileOnly) 
-					aeq().nd.addBoolean(attrPromptTileOnly, promptTileOnlyName, promptTileOnlyDescription, bgc().defTileOnly, true);
-				if (bgc().promptAuto) 
-					aeq().nd.addBoolean(attrAuto, promptAutoName, promptAutoDescription, false, true);
-				if (bgc().promptFeedback) 
-					aeq().nd.addBoolean(attrFeedback, promptFeedbackName, promptFeedbackDescription, bgc().defFeedback, true);
+				if (getDevice().promptClick) 
+					getOwner().nd.addBoolean(attrClick, promptClickName, promptClickDescription, getDevice().defClick, true);
+				if (getDevice().promptTileOnly) 
+					getOwner().nd.addBoolean(attrPromptTileOnly, promptTileOnlyName, promptTileOnlyDescription, getDevice().defTileOnly, true);
+				if (getDevice().promptAuto) 
+					getOwner().nd.addBoolean(attrAuto, promptAutoName, promptAutoDescription, false, true);
+				if (getDevice().promptFeedback) 
+					getOwner().nd.addBoolean(attrFeedback, promptFeedbackName, promptFeedbackDescription, getDevice().defFeedback, true);
 				#endregion
 			}
 		}
 		public override void retrieveAttributes() { 
-			onConsole?.Invoke("Begin: " + bge() + retrieveAttributesCalled);
+			onConsole?.Invoke("Begin: " + getType() + retrieveAttributesCalled);
 			// A setting that was not prompted falls back to its default, so reading it never
 			// depends on a missing attribute.
-			bgc().hasClick = bgc().promptClick ? aeq().nd.getBool(attrClick) : bgc().defClick;
-			bgc().hasTileOnly = bgc().promptTileOnly ? aeq().nd.getBool(attrPromptTileOnly) : bgc().defTileOnly;
-			bgc().hasAuto = aeq().nd.getBool(attrAuto);
-			bgc().useOnlyFeedback = bgc().promptFeedback ? aeq().nd.getBool(attrFeedback) : bgc().defFeedback;
+			getDevice().hasClick = getDevice().promptClick ? getOwner().nd.getBool(attrClick) : getDevice().defClick;
+			getDevice().hasTileOnly = getDevice().promptTileOnly ? getOwner().nd.getBool(attrPromptTileOnly) : getDevice().defTileOnly;
+			getDevice().hasAuto = getOwner().nd.getBool(attrAuto);
+			getDevice().useOnlyFeedback = getDevice().promptFeedback ? getOwner().nd.getBool(attrFeedback) : getDevice().defFeedback;
 		}
 		#endregion
 
 		#region Actions
 		public override void establishActions() { 
-			onConsole?.Invoke("Begin: " + bge() + establishActionsCalled + isListEntry());
+			onConsole?.Invoke("Begin: " + getType() + establishActionsCalled + isListEntry());
 		}
 		#endregion
 
 		#region UIX
 		public override void establishEvents() { 
-			onConsole?.Invoke("Begin: " + bge() + establishEventsCalled);
+			onConsole?.Invoke("Begin: " + getType() + establishEventsCalled);
 		}
 
 		public override string createUI(int indent) {
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("createUI") + indent);
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("createUI") + indent);
 			// There is no markup, because the prompts live only in the installer's attributes.
 			return string.Empty;
 		}
 		public override void initializeUI()	{
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("initializeUI"));
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("initializeUI"));
 			useUI = true;
 		}
 		public override void updateUI(bool visible = true, bool enabled = true)
 		{
-			onConsole?.Invoke("Begin: " + bge() + calledFrom("updateUI"));
+			onConsole?.Invoke("Begin: " + getType() + calledFrom("updateUI"));
 			if (!useUI) initializeUI();
 		}
 
