@@ -95,7 +95,7 @@ namespace SOLNOTEC.Device.Pharos
     {
         string _target;
         int _num;
-        float _tade;
+        float _fade;
 
         public string target
         {
@@ -127,12 +127,12 @@ namespace SOLNOTEC.Device.Pharos
         {
             get
             {
-                return _tade;
+                return _fade;
             }
 
             set
             {
-                _tade = value;
+                _fade = value;
             }
         }
     }
@@ -1543,7 +1543,7 @@ namespace SOLNOTEC.Device.Pharos
         int _green;
         int _blue;
         int _temperature;
-        float _tade;
+        float _fade;
         string _path;
 
         public string target
@@ -1641,12 +1641,12 @@ namespace SOLNOTEC.Device.Pharos
         {
             get
             {
-                return _tade;
+                return _fade;
             }
 
             set
             {
-                _tade = value;
+                _fade = value;
             }
         }
 
