@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private bool alwaysTrigger = false;
         private string _ioOnOffSave;
-        private bool _increasingIO;
+        private bool _value;
         private bool _waiting;
         private bool _moving;
 
@@ -110,7 +110,7 @@ namespace SOLNOTEC.SDK.Extension
 
         //Save IO
         public string ioOnOffSave { get { return _ioOnOffSave; } set { _ioOnOffSave = value; } }
-        public bool Value { get { return _increasingIO; } set { _increasingIO = value; } }
+        public bool Value { get { return _value; } set { _value = value; } }
         public bool isWaiting { get { return _waiting; } set { _waiting = value; } }
         public bool isMoving { get { return _moving; } set { _moving = value; } }
 

@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
         private string _ioOnOffSave;
 
         //Save States
-        private bool _increasingIO;
+        private bool _value;
 
         //Buttons
         private CPLLCSDKExtensionUIButton _buttonOn;
@@ -73,7 +73,7 @@ namespace SOLNOTEC.SDK.Extension
 
         //Owner Name|Control-Title
         public string ioOnOffSave { get { return _ioOnOffSave; } set { _ioOnOffSave = value; } }
-        public bool Value { get { return _increasingIO; } set { _increasingIO = value; } }
+        public bool Value { get { return _value; } set { _value = value; } }
 
         private CPLLCSDKExtensionUIButton getButtonOnObject() { return _buttonOn; }
         private void setButtonOn(CPLLCSDKExtensionUIButton b) { _buttonOn = b; }
