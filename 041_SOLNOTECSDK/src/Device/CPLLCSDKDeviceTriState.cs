@@ -42,9 +42,9 @@ namespace SOLNOTEC.SDK.Device
                 _device = device;
                 _owner = owner;
 
-                CPLLCSDKUIXButton oci = CPLLCSDKUIX.closeButton(_device);
-                CPLLCSDKUIXButton oii = CPLLCSDKUIX.openButton(_device);
-                CPLLCSDKUIXButton sti = CPLLCSDKUIX.stopButton(_device);
+                CPLLCSDKUIXButton closeButton = CPLLCSDKUIX.closeButton(_device);
+                CPLLCSDKUIXButton openButton = CPLLCSDKUIX.openButton(_device);
+                CPLLCSDKUIXButton stopButton = CPLLCSDKUIX.stopButton(_device);
 
                 // _enabled stays null when the device has no enable/disable, and every later use
                 // goes through a null check or the else branch in Link.
@@ -56,9 +56,9 @@ namespace SOLNOTEC.SDK.Device
                 // The trailing numbers 10, 20, 30 and 40 are passed to each sub-extension in
                 // ascending order, one per extension.
                 _pinCode = new CPLLCSDKExtensionUIPinCode(_owner, _device.coverType, 10);
-                _triState = new CPLLCSDKExtensionUITriState(_owner, _device.coverType, oci, oii, sti, 20);
-                _feedBack = new CPLLCSDKExtensionUIFeedback(_owner, _device.coverType, oci, oii, 30);
-                _autoOff = new CPLLCSDKExtensionUIAutoClose(_owner, _device.coverType, oci, oii, 40, false);
+                _triState = new CPLLCSDKExtensionUITriState(_owner, _device.coverType, closeButton, openButton, stopButton, 20);
+                _feedBack = new CPLLCSDKExtensionUIFeedback(_owner, _device.coverType, closeButton, openButton, 30);
+                _autoOff = new CPLLCSDKExtensionUIAutoClose(_owner, _device.coverType, closeButton, openButton, 40, false);
                 createPosition();
             }
             catch (Exception e)
