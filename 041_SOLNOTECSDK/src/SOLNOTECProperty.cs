@@ -123,8 +123,7 @@ namespace SOLNOTEC.SDK
                     v = new DriverEntityValue(((T)Convert.ChangeType(_value, typeof(T))).ToString());
                     break;
                 case PropertyTypes.DriverEntityValueRange:
-                    DriverEntityValueRange rtn = (DriverEntityValueRange)Convert.ChangeType(_value, typeof(DriverEntityValueRange));
-                    v = new DriverEntityValue(rtn);
+                    v = new DriverEntityValue((DriverEntityValueRange)Convert.ChangeType(_value, typeof(DriverEntityValueRange)));
                     break;
                 case PropertyTypes.DriverEntityValueRelativeRange:
                     v = new DriverEntityValue((DriverEntityValueRelativeRange)(object)_value);
