@@ -24,8 +24,7 @@ namespace SOLNOTEC.SDK
             try
             {
                 //Notice any cross over wih new Types place it within the PropertyTypes in SOLNOTECCollection.cs
-                PropertyTypes pType = (PropertyTypes)Enum.Parse(typeof(PropertyTypes), typeof(T).Name);
-                return pType;
+                return (PropertyTypes)Enum.Parse(typeof(PropertyTypes), typeof(T).Name);
             }
             catch (Exception)
             {

@@ -221,8 +221,7 @@ namespace SOLNOTEC.SDK.Extension
             // with the entry line.
             string htmlRange = useSlider == true ? CPLLCSDKUIX.uiBeginOfLine("Range", 15) + CPLLCSDKUIX.uiId(idGetName) + CPLLCSDKUIX.uiLabel(prSliderLabel) + CPLLCSDKUIX.uiValue(prSliderValue) + CPLLCSDKUIX.uiVisible(prSliderVisible) + CPLLCSDKUIX.uiEnabled(prSliderEnable) + CPLLCSDKUIX.uiEndofLine(true) : string.Empty;
             string htmlEntry = CPLLCSDKUIX.uiBeginOfLine("Entry", 15) + CPLLCSDKUIX.uiId(idSetName) + CPLLCSDKUIX.uiLabel(prSliderLabel) + CPLLCSDKUIX.uiValue(prSliderValue) + CPLLCSDKUIX.uiVisible(prSliderVisible) + CPLLCSDKUIX.uiEnabled(prSliderEnable) + CPLLCSDKUIX.uiFormat("u") + CPLLCSDKUIX.uiEndofLine(true);
-            string html = (useSlider == true ? CPLLCSDKUIX.uiControlGroupBegin(12) : string.Empty) + htmlRange + htmlEntry + (useSlider == true ? CPLLCSDKUIX.uiControlGroupEnd(12) : string.Empty);
-            return html;
+            return (useSlider == true ? CPLLCSDKUIX.uiControlGroupBegin(12) : string.Empty) + htmlRange + htmlEntry + (useSlider == true ? CPLLCSDKUIX.uiControlGroupEnd(12) : string.Empty);
         }
 
         /// <summary>
