@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// SOLNOTEC base class owner
         /// </summary>
-        private ICPLLCOwner _ownr;
+        private ICPLLCOwner _owner;
         /// <summary>
         /// Never taken by any method in this class, so handleActionExecutedAddUser is not
         /// serialized by it.
@@ -68,7 +68,7 @@ namespace SOLNOTEC.SDK.Device
         {
             // Both references are stored without null checks, so a null device surfaces later as
             // an exception inside Link or the establish methods.
-            _ownr = owner;
+            _owner = owner;
             _device = device;
         }
         #endregion
@@ -113,56 +113,56 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.establishTypeDefinitions);
                 // Enum types come first because the class types below refer to them by name as
                 // property types.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek] = new SOLNOTECTypeDefinition<string>(_ownr, SOLNOTECDefinitions.TYPE_enumDayOfWeek);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.DayOfWeek>();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek].Create();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError] = new SOLNOTECTypeDefinition<string>(_ownr, SOLNOTECDefinitions.TYPE_enumEntryError);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryError>();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError].Create();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState] = new SOLNOTECTypeDefinition<string>(_ownr, SOLNOTECDefinitions.TYPE_enumEntryState);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryState>();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState].Create();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType] = new SOLNOTECTypeDefinition<string>(_ownr, SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAccessType>();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType].Create();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode] = new SOLNOTECTypeDefinition<string>(_ownr, SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>();
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek] = new SOLNOTECTypeDefinition<string>(_owner, SOLNOTECDefinitions.TYPE_enumDayOfWeek);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.DayOfWeek>();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumDayOfWeek].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError] = new SOLNOTECTypeDefinition<string>(_owner, SOLNOTECDefinitions.TYPE_enumEntryError);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryError>();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryError].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState] = new SOLNOTECTypeDefinition<string>(_owner, SOLNOTECDefinitions.TYPE_enumEntryState);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryState>();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryState].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType] = new SOLNOTECTypeDefinition<string>(_owner, SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAccessType>();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode] = new SOLNOTECTypeDefinition<string>(_owner, SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].Create();
                 // The schedule class must be created before the method class, which uses it as a
                 // property type at line 127.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule] = new SOLNOTECTypeDefinition<object>(_ownr, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
                 // The days-of-week list property is typed by TYPE_enumDayOfWeek, so that enum must
                 // already exist.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<ICollection<SOLNOTEC.SDK.SOLNOTECDefinitions.DayOfWeek>>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_daysOfWeek, SOLNOTECDefinitions.TYPE_enumDayOfWeek);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<ICollection<SOLNOTEC.SDK.SOLNOTECDefinitions.DayOfWeek>>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_daysOfWeek, SOLNOTECDefinitions.TYPE_enumDayOfWeek);
                 // Begin and end are plain Int64 values; no unit or range is enforced here.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_beginDateUtcTimestamp);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_endDateUtcTimestamp);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_beginDateUtcTimestamp);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule_endDateUtcTimestamp);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule].Create();
                 // Start and end of the time period are also plain Int64 values with no ordering
                 // check.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod] = new SOLNOTECTypeDefinition<object>(_ownr, SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod_start);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod_end);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod_start);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].AddProperty<Int64>(SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod_end);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod].Create();
                 // The method class refers to the access-type enum, the schedule class and the
                 // time-period class, so all three must already be created.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod] = new SOLNOTECTypeDefinition<object>(_ownr, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_entry, SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_schedule, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_timePeriod, SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_entry, SOLNOTECDefinitions.TYPE_enumEntryUserManagementAccessType);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_schedule, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_timePeriod, SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].Create();
                 // The user class refers to the method class, so it must come after line 129.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser] = new SOLNOTECTypeDefinition<object>(_ownr, SOLNOTECDefinitions.TYPE_classEntryUserManagementUser);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_id);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_name);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<bool>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_enabled);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_method, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementUser);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_id);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_name);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<bool>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_enabled);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_method, SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].Create();
                 // The add-user result pairs the new user's id with an error-code enum value.
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult] = new SOLNOTECTypeDefinition<object>(_ownr, SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult_id);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult_errorCode, SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
-                _ownr.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].Create();
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult_id);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult_errorCode, SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
+                _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult].Create();
             }
             catch (Exception e)
             {
@@ -180,16 +180,16 @@ namespace SOLNOTEC.SDK.Device
             // reaches the caller.
             onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.establishProperties);
             // The range has min 1, max 6 and step 1, so it offers the six values 1 through 6.
-            this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_retryCount] = new SOLNOTECProperty<DriverEntityValueRange>(this._ownr, SOLNOTECDefinitions.PROPERTY_retryCount);
-            ((SOLNOTECProperty<DriverEntityValueRange>)this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_retryCount]).Value = new DriverEntityValueRange(new double?(1), new double?(6), new double?(1));
+            this._owner.Properties[SOLNOTECDefinitions.PROPERTY_retryCount] = new SOLNOTECProperty<DriverEntityValueRange>(this._owner, SOLNOTECDefinitions.PROPERTY_retryCount);
+            ((SOLNOTECProperty<DriverEntityValueRange>)this._owner.Properties[SOLNOTECDefinitions.PROPERTY_retryCount]).Value = new DriverEntityValueRange(new double?(1), new double?(6), new double?(1));
             // The value is 10 with no unit stated here.
-            this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_delayBetweenRetries] = new SOLNOTECProperty<long>(this._ownr, SOLNOTECDefinitions.PROPERTY_delayBetweenRetries);
-            ((SOLNOTECProperty<long>)this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_delayBetweenRetries]).Value = 10L;
+            this._owner.Properties[SOLNOTECDefinitions.PROPERTY_delayBetweenRetries] = new SOLNOTECProperty<long>(this._owner, SOLNOTECDefinitions.PROPERTY_delayBetweenRetries);
+            ((SOLNOTECProperty<long>)this._owner.Properties[SOLNOTECDefinitions.PROPERTY_delayBetweenRetries]).Value = 10L;
             // The list is bound to the user class type, so establishTypeDefinitions must have run
             // first.
-            this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_users] = new SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>(this._ownr, SOLNOTECDefinitions.PROPERTY_users, SOLNOTECDefinitions.TYPE_classEntryUserManagementUser);
-            ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_users]).onConsole += onConsole;
-            ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_users]).onException += onException;
+            this._owner.Properties[SOLNOTECDefinitions.PROPERTY_users] = new SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>(this._owner, SOLNOTECDefinitions.PROPERTY_users, SOLNOTECDefinitions.TYPE_classEntryUserManagementUser);
+            ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._owner.Properties[SOLNOTECDefinitions.PROPERTY_users]).onConsole += onConsole;
+            ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._owner.Properties[SOLNOTECDefinitions.PROPERTY_users]).onException += onException;
         }
         /// <summary>
         /// Required SOLNOTEC establish actions
@@ -198,43 +198,43 @@ namespace SOLNOTEC.SDK.Device
         {
             // Unlike the other prompts in this class, this one is a format string whose arguments
             // are the bold escape, the device name and the owner.
-            onConsole?.Invoke(string.Format(Prompts.establishActions, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, this._ownr));
+            onConsole?.Invoke(string.Format(Prompts.establishActions, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, this._owner));
             // The console and exception handlers are copied at this moment, so handlers attached
             // to this class afterward never reach the action.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser] = new SOLNOTECAction(this._ownr, SOLNOTECDefinitions.ACTION_addUser);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].onConsole += this.onConsole;
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].onException += this.onException;
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser] = new SOLNOTECAction(this._owner, SOLNOTECDefinitions.ACTION_addUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].onConsole += this.onConsole;
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].onException += this.onException;
             // Every parameter is added before Create at line 174; the onExecuted handler is
             // attached only after Create.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_name, null, null, null, true, false, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_name, null, null, null, true, false, null, null);
             // The pin parameter passes PROPERTY_retryCount as its second argument, so this
             // property must already exist from establishProperties.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, false, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, false, null, null);
             // The schedule parameter is typed as a schedule and passes the schedule class as its
             // type name.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_addUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_addUser_parameter_enabled, null, null, null, true, false, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult>(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].Create(false, false);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_addUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_addUser_parameter_enabled, null, null, null, true, false, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult>(SOLNOTECDefinitions.TYPE_classEntryUserManagementAddUserResult);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].Create(false, false);
             // The handler is attached with +=, so calling this method twice registers the handler
             // twice.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedAddUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedAddUser);
             // The remove-user action attaches no console or exception handlers, unlike add-user.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser] = new SOLNOTECAction(this._ownr, SOLNOTECDefinitions.ACTION_removeUser);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_removeUser_parameter_id, null, null, null, false, false, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].Create(false, false);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedRemoveUser);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser] = new SOLNOTECAction(this._ownr, SOLNOTECDefinitions.ACTION_updateUser);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_id, null, null, null, false, false, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_name, null, null, null, true, true, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, true, null, null);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_updateUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_updateUser_parameter_enabled, null, null, null, true, true, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_removeUser] = new SOLNOTECAction(this._owner, SOLNOTECDefinitions.ACTION_removeUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_removeUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_removeUser_parameter_id, null, null, null, false, false, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_removeUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_removeUser].Create(false, false);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_removeUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedRemoveUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser] = new SOLNOTECAction(this._owner, SOLNOTECDefinitions.ACTION_updateUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_id, null, null, null, false, false, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_name, null, null, null, true, true, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_updateUser_parameter_pin, SOLNOTECDefinitions.PROPERTY_retryCount, null, null, false, true, null, null);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(SOLNOTECDefinitions.ACTION_updateUser_parameter_schedule, null, null, null, true, true, null, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddParameter<bool>(SOLNOTECDefinitions.ACTION_updateUser_parameter_enabled, null, null, null, true, true, null, null);
             // The update-user action returns an error-code enum value.
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].Create(false, false);
-            this._ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedUpdateUser);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].AddReturn<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>(SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].Create(false, false);
+            this._owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].onExecuted += new Action<string, IDictionary<string, DriverEntityValue>>(this.handleActionExecutedUpdateUser);
         }
         /// <summary>
         /// Required SOLNOTEC establish events
@@ -242,7 +242,7 @@ namespace SOLNOTEC.SDK.Device
         public void establishEvents()
         {
             // Only logs; this device defines no events.
-            onConsole?.Invoke(string.Format(Prompts.establishEvents, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, this._ownr));
+            onConsole?.Invoke(string.Format(Prompts.establishEvents, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, this._owner));
         }
         /// <summary>
         /// Required SOLNOTEC handle initialize
@@ -254,7 +254,7 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleInitialization);
                 // Polling starts through the owner; any failure is caught and reported, not
                 // thrown.
-                this._ownr.startPolling();
+                this._owner.startPolling();
             }
             catch (Exception e)
             {
@@ -268,7 +268,7 @@ namespace SOLNOTEC.SDK.Device
         {
             // Logs the owner's license state and the device's on, moving and available flags;
             // nothing is sent to the device.
-            onConsole?.Invoke(string.Format(Prompts.UpdateComplete, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, _device.Name, this._ownr.isLicensed, _device.isOn, _device.isMoving, _device.isAvailable));
+            onConsole?.Invoke(string.Format(Prompts.UpdateComplete, CrComLib.ANSI_ESC_SEQ.BOLD_, _device.Name, _device.Name, this._owner.isLicensed, _device.isOn, _device.isMoving, _device.isAvailable));
         }
         #endregion
 
@@ -286,7 +286,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedAddUser);
-                this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = null;
+                this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = null;
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug1);
                 string userId;
                 string _name = SOLNOTECAction.getString(parameters, SOLNOTECDefinitions.ACTION_addUser_parameter_name);
@@ -319,7 +319,7 @@ namespace SOLNOTEC.SDK.Device
                 try
                 {
                     CrestronConsole.PrintLine(string.Format(Prompts.handleActionExecutedAddUser_debug9, _users.Count));
-                    ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._ownr.Properties[SOLNOTECDefinitions.PROPERTY_users]).Add<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>(index, user);
+                    ((SOLNOTECPropertyList<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>)this._owner.Properties[SOLNOTECDefinitions.PROPERTY_users]).Add<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser>(index, user);
                     CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug10);
                 }
                 catch (Exception e)
@@ -328,7 +328,7 @@ namespace SOLNOTEC.SDK.Device
                 }
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug12);
                 // The result always carries ErrorCode None once this line is reached.
-                this._ownr.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult(userId, SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None);
+                this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].returnedValue = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementAddUserResult(userId, SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None);
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug13);
             }
             catch (Exception e)
@@ -349,7 +349,7 @@ namespace SOLNOTEC.SDK.Device
             // result is always None.
             onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedRemoveUser);
             string _id = SOLNOTECAction.getString(parameters, SOLNOTECDefinitions.ACTION_removeUser_parameter_id);
-            _ownr.Actions[SOLNOTECDefinitions.ACTION_removeUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
+            _owner.Actions[SOLNOTECDefinitions.ACTION_removeUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
         }
         /// <summary>
         /// SOLNOTEC base class action handler for the action UpdateUser
@@ -361,7 +361,7 @@ namespace SOLNOTEC.SDK.Device
             // Sets updateUser's return value, and no user data is
             // changed.
             onConsole?.Invoke(Prompts.LinkStart + _device.Name + Prompts.handleActionExecutedUpdateUser);
-            _ownr.Actions[SOLNOTECDefinitions.ACTION_updateUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
+            _owner.Actions[SOLNOTECDefinitions.ACTION_updateUser].returnedValue = SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode.None;
         }
         #endregion
     }

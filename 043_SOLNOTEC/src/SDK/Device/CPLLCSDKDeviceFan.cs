@@ -51,7 +51,7 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// Property
         /// </summary>
-        private ICPLLCOwner _ownr;
+        private ICPLLCOwner _owner;
         /// <summary>
         /// Never read in this class; only the wrapper property at line 488 touches it.
         /// </summary>
@@ -80,14 +80,14 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 _device = device;
-                _ownr = owner;
+                _owner = owner;
                 // The receive queue handler is wired before the extensions exist, so a dequeue
                 // during construction could reach handle_setFanOnOff early.
-                _ownr.Rx.onDequeued += new Action<toggle>(handle_setFanOnOff);
+                _owner.Rx.onDequeued += new Action<toggle>(handle_setFanOnOff);
                 // The close button comes before the open button, with 10 as the fifth argument and
                 // both flags false.
                 _ext_onOff = new CPLLCSDKExtensionUIRelay(
-                    _ownr,
+                    _owner,
                     _device,
                     CPLLCSDKUIX.closeButton(_device),
                     CPLLCSDKUIX.openButton(_device),
@@ -98,7 +98,7 @@ namespace SOLNOTEC.SDK.Device
                 // The breeze switch routes toggles to fanBreezeOnOffSwitch, which updates the
                 // device and fires the on or off event.
                 _ext_breeze = new CPLLCSDKExtensionSwitch(
-                    _ownr,
+                    _owner,
                     isOnSwitch.Primary,
                     _device.hasBreeze,
                     _device.breeze,
@@ -107,12 +107,12 @@ namespace SOLNOTEC.SDK.Device
                 // The speed slider is built with an empty string and 20, while the breeze slider
                 // uses 30; no send handler such as setSpeedSendSlider is passed in here.
                 _ext_setFanSpeed = new CPLLCSDKExtensionUISlider<Int64>(
-                    _ownr,
+                    _owner,
                     UISliderSignals.setSpeedSend,
                     String.Empty, 20
                 );
                 _ext_setFanBreezeSpeed = new CPLLCSDKExtensionUISlider<Int64>(
-                    _ownr,
+                    _owner,
                     UISliderSignals.fanBreezeSpeedSend,
                     String.Empty,
                     30
@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke(Prompts.handleConstructor + _device.Name + Prompts.handleLink);
                 // Console output from each extension is forwarded only in testing mode, while
                 // exceptions are always forwarded.
-                if (_ownr.isTesting)
+                if (_owner.isTesting)
                 {
                     _ext_onOff.onConsole += this.onConsole;
                 }
@@ -143,7 +143,7 @@ namespace SOLNOTEC.SDK.Device
                 // were constructed regardless.
                 if (_device.hasBreeze)
                 {
-                    if (_ownr.isTesting)
+                    if (_owner.isTesting)
                     {
                         _ext_breeze.onConsole += this.onConsole;
                     }
@@ -151,7 +151,7 @@ namespace SOLNOTEC.SDK.Device
                 }
                 if(_device.hasSetSpeed)
                 {
-                    if (_ownr.isTesting)
+                    if (_owner.isTesting)
                     {
                         _ext_setFanSpeed.onConsole += this.onConsole;
                     }
@@ -159,7 +159,7 @@ namespace SOLNOTEC.SDK.Device
                 }
                 if (_device.hasBreezeSpeed)
                 {
-                    if (_ownr.isTesting)
+                    if (_owner.isTesting)
                     {
                         _ext_setFanBreezeSpeed.onConsole += this.onConsole;
                     }
@@ -186,14 +186,14 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(string.Format(Prompts.handleAttributes, Prompts.handleConstructor, _device.Name, _ownr.isTesting, _device.Model, _device.ID, _ownr));
+                onConsole?.Invoke(string.Format(Prompts.handleAttributes, Prompts.handleConstructor, _device.Name, _owner.isTesting, _device.Model, _device.ID, _owner));
                 // Extension steps run between beginExtension and endExtension, so handlers on
                 // addAttributes contribute to the same configuration that func applies.
-                this._ownr.beginExtension(false);
-                this._ownr.nd.addStep(Prompts.handleAttribute_createValueSetByCommand);
-                this._ownr.standardPromptsExtension();
+                this._owner.beginExtension(false);
+                this._owner.nd.addStep(Prompts.handleAttribute_createValueSetByCommand);
+                this._owner.standardPromptsExtension();
                 addAttributes?.Invoke();
-                this._ownr.endExtension(func);
+                this._owner.endExtension(func);
             }
             catch (Exception e)
             {
@@ -207,9 +207,9 @@ namespace SOLNOTEC.SDK.Device
             {
                 // The base UI, main and auto-close properties are set up before the extension
                 // properties.
-                _ownr.Base.establishPropertiesUI();
-                _ownr.Base.establishPropertiesMain();
-                _ownr.Base.establishPropertiesAutoClose();
+                _owner.Base.establishPropertiesUI();
+                _owner.Base.establishPropertiesMain();
+                _owner.Base.establishPropertiesAutoClose();
                 _ext_onOff.establishProperties(); //onOff
                 _ext_breeze.establishSwitchProperties(); //breeze
                 // The breeze speed slider never gets properties, actions or events, only the speed
@@ -233,12 +233,12 @@ namespace SOLNOTEC.SDK.Device
             {
                 // The on/off actions are set up before the feedback actions, then breeze, speed
                 // and auto-close.
-                _ownr.beginActions(String.Empty);
+                _owner.beginActions(String.Empty);
                 _ext_onOff.establishActions();
-                _ownr.establishActionsFeedback();
+                _owner.establishActionsFeedback();
                 _ext_breeze.establishSwitchActions(); // setBreeze
                 _ext_setFanSpeed.establishActions(true);
-                _ownr.establishActionsAutoClose(true);
+                _owner.establishActionsAutoClose(true);
             }
             catch (Exception e)
             {
@@ -254,7 +254,7 @@ namespace SOLNOTEC.SDK.Device
             _device.setFanBreeze(state);
             // The base update runs before the switch event, so listeners see the updated breeze
             // state.
-            _ownr.Base.onUpdate();
+            _owner.Base.onUpdate();
             if (state) { _ext_breeze.switchEventOn(); } else { _ext_breeze.switchEventOff(); }
             return state;
         }
@@ -286,10 +286,10 @@ namespace SOLNOTEC.SDK.Device
             bool _device_sending_back_feedback = values.feedback;
             try
             {
-                onConsole?.Invoke(string.Format(Prompts.handleSetFanOnOff, Prompts.handleConstructor, _device.Name, _state, _feedback, _device_sending_back_feedback, _ownr.isEnabled, _ownr.isLicensed, _device.isOn, _device.isDevice));
+                onConsole?.Invoke(string.Format(Prompts.handleSetFanOnOff, Prompts.handleConstructor, _device.Name, _state, _feedback, _device_sending_back_feedback, _owner.isEnabled, _owner.isLicensed, _device.isOn, _device.isDevice));
                 // Input is dropped when the owner is disabled or unlicensed, with no event or UI
                 // update.
-                if (!_ownr.isEnabled || !_ownr.isLicensed) { return; }
+                if (!_owner.isEnabled || !_owner.isLicensed) { return; }
                 // Feedback units are stored before the feedback check, so both paths record them.
                 _fanBreezeSpeedSafeValue = _feedback;
                 // A non-feedback toggle is a command: it drives the device, starts the timer and
@@ -303,34 +303,34 @@ namespace SOLNOTEC.SDK.Device
                         if (_state) { _device.setFanOn(); }
                         else { _device.setFanOff(); }
                     }
-                    _ownr.Base.timerStart();
+                    _owner.Base.timerStart();
                     // Only the true trigger's key is checked, yet the false trigger is indexed, so
                     // a missing false event throws and the exception is reported at line 574.
-                    if (_ownr.Events.ContainsKey(SOLNOTECDefinitions.FEEDBACK_isOn_trigger_true) && _device.hasEvents)
+                    if (_owner.Events.ContainsKey(SOLNOTECDefinitions.FEEDBACK_isOn_trigger_true) && _device.hasEvents)
                     {
                         if (!_state)
                         {
                             onConsole?.Invoke(string.Format(Prompts.handleSetFanOnOffDebug2, _device.Name, _device.isOn));
-                            _ownr.Events[SOLNOTECDefinitions.FEEDBACK_isOn_trigger_false].Trigger();
+                            _owner.Events[SOLNOTECDefinitions.FEEDBACK_isOn_trigger_false].Trigger();
                         }
                         else
                         {
                             onConsole?.Invoke(string.Format(Prompts.handleSetFanOnOffDebug3, _device.Name, _device.isOn));
-                            _ownr.Events[SOLNOTECDefinitions.FEEDBACK_isOn_trigger_true].Trigger();
+                            _owner.Events[SOLNOTECDefinitions.FEEDBACK_isOn_trigger_true].Trigger();
                             // Auto-close is checked only on turning on.
-                            _ownr.checkForAutoClose();
+                            _owner.checkForAutoClose();
                         }
                     }
                     // With useOnlyFeedback, local state waits for device feedback instead of being
                     // assumed from the command.
-                    if (!_device.useOnlyFeedback) { _device.isOn = _state; _ownr.nd.updateSaveState(_device.isOn); _ownr.Base.onUpdate(); }
+                    if (!_device.useOnlyFeedback) { _device.isOn = _state; _owner.nd.updateSaveState(_device.isOn); _owner.Base.onUpdate(); }
                 }
                 else
                 {
                     // Device feedback always overwrites state, saves it and refreshes the UI.
                     _device.isOn = _state;
-                    _ownr.nd.updateSaveState(_device.isOn);
-                    _ownr.Base.onUpdate();
+                    _owner.nd.updateSaveState(_device.isOn);
+                    _owner.Base.onUpdate();
                 }
             }
             catch (Exception e)
@@ -344,7 +344,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 // Begins the event block before the on/off, breeze and speed extensions add their
                 // events.
-                _ownr.beginEvents(String.Empty);
+                _owner.beginEvents(String.Empty);
                 _ext_onOff.establishEvents();
                 _ext_breeze.establishSwitchEvents();
                 _ext_setFanSpeed.establishEvents();
@@ -360,8 +360,8 @@ namespace SOLNOTEC.SDK.Device
             {
                 onConsole?.Invoke(Prompts.handleConstructor + _device.Name + Prompts.handleInitialization);
                 // State is refreshed before polling starts.
-                _ownr.updateState();
-                _ownr.startPolling();
+                _owner.updateState();
+                _owner.startPolling();
             }
             catch(Exception e)
             {
@@ -374,11 +374,11 @@ namespace SOLNOTEC.SDK.Device
             onConsole?.Invoke(Prompts.handleConstructor + _device.Name + Prompts.updateUI_iconInitializeClose + _device.iconClose + Prompts.updateUI_iconInitializeOpen + _device.uiClose);
             onConsole?.Invoke(Prompts.handleConstructor + _device.Name + Prompts.updateUI_iconInitializeClose + _device.iconOpen + Prompts.updateUI_iconInitializeOpen + _device.uiOpen);
             // The batched update groups these property writes into one change notification.
-            using (((BaseDriverEntity)_ownr.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UICLOSE]).Value = _device.iconClose;
-                ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UIOPEN]).Value = _device.iconOpen;
-                ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UITEXT]).Value = _device.uiTitle;
+                ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UICLOSE]).Value = _device.iconClose;
+                ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UIOPEN]).Value = _device.iconOpen;
+                ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UITEXT]).Value = _device.uiTitle;
                 // The extension UI is initialized inside the same batch as the icons.
                 _ext_onOff.initializeUI();
                 _ext_breeze.initializeUI();
@@ -386,22 +386,22 @@ namespace SOLNOTEC.SDK.Device
                 // The auto label and value pick minutes or seconds from isMinutes.
                 if (_device.hasAuto)
                 {
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UILABEL_AUTO]).Value = _device.isMinutes ? SOLNOTECDefinitions.AUTO_LABEL_M : SOLNOTECDefinitions.AUTO_LABEL_S; ;
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UIAUTO]).Value = _device.isMinutes ? _device.uiAutoMinutes : _device.uiAutoSeconds;
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UILABEL_AUTO]).Value = _device.isMinutes ? SOLNOTECDefinitions.AUTO_LABEL_M : SOLNOTECDefinitions.AUTO_LABEL_S; ;
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UIAUTO]).Value = _device.isMinutes ? _device.uiAutoMinutes : _device.uiAutoSeconds;
                 }
             }
             // This is set after the batch, even when hasAuto is false.
-            _ownr.isInitialized = true;
+            _owner.isInitialized = true;
         }
         public void updateUI()
         {
             try
             {
-                onConsole?.Invoke(string.Format(Prompts.handleUpdateDebug, Prompts.handleConstructor, _device.Name, _ownr.Base._hasError, _ownr.initializing, _ownr.isLicensed, _ownr.isEnabled, _device.isOn));
+                onConsole?.Invoke(string.Format(Prompts.handleUpdateDebug, Prompts.handleConstructor, _device.Name, _owner.Base._hasError, _owner.initializing, _owner.isLicensed, _owner.isEnabled, _device.isOn));
                 // No UI is pushed while in error, while initializing or while unlicensed.
-                if (_ownr.Base._hasError || _ownr.initializing || !_ownr.isLicensed) { return; }
+                if (_owner.Base._hasError || _owner.initializing || !_owner.isLicensed) { return; }
                 // When Link has not run, this initializes the UI first.
-                if (!_ownr.isInitialized) { updateUIInitialize(); }
+                if (!_owner.isInitialized) { updateUIInitialize(); }
                 onConsole?.Invoke(Prompts.handleConstructor + _device.Name + Prompts.updateUI_iconCloseFB + _device.uiCloseFeedback + Prompts.updateUI_iconInitializeOpen + _device.uiOpenFeedback);
                 string _cState = String.Empty; //Get the correct state for the icon
                 string _uiState = String.Empty; //Get the correct state for the ui
@@ -410,28 +410,28 @@ namespace SOLNOTEC.SDK.Device
                 _uiState = !_device.isOn ? _device.uiOpenFeedback : _device.uiCloseFeedback;
                 // A disabled owner replaces the state text with the disabled prompt and sets the
                 // disabled icon class.
-                string _uiText = !_ownr.isEnabled ? Prompts.disabled : _uiState;
-                string _ui_icon = !_ownr.isEnabled ? Prompts.feedback_isEnabled_icon_false : String.Empty;
-                using (((BaseDriverEntity)_ownr.Base).PropertyChangeTracker.StartBatchedUpdate(false)) //Make sure we only send one update.
+                string _uiText = !_owner.isEnabled ? Prompts.disabled : _uiState;
+                string _ui_icon = !_owner.isEnabled ? Prompts.feedback_isEnabled_icon_false : String.Empty;
+                using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate(false)) //Make sure we only send one update.
                 {
                     // Sections are shown or hidden before the values inside them are set.
-                    _ownr.Base.setSections(); //Show and hide sections
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.ICONCURRENT]).Value = _cState; //Update State Based Icon
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.CSSCLASS]).Value = _ui_icon; //Toggle Main Icon On or Off
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.UICURRENT]).Value = _uiText; //Set UI Text to current UI.
-                    ((SOLNOTECProperty<string>)_ownr.Properties[SOLNOTECDefinitions.ARIA_LABEL]).Value = _uiText; //Set the accessibility text to current UI.
+                    _owner.Base.setSections(); //Show and hide sections
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.ICONCURRENT]).Value = _cState; //Update State Based Icon
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.CSSCLASS]).Value = _ui_icon; //Toggle Main Icon On or Off
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.UICURRENT]).Value = _uiText; //Set UI Text to current UI.
+                    ((SOLNOTECProperty<string>)_owner.Properties[SOLNOTECDefinitions.ARIA_LABEL]).Value = _uiText; //Set the accessibility text to current UI.
                     _ext_onOff.updateUI(true, true);
                     _ext_breeze.updateUI();
                     // The speed slider is visible only if the device supports speed and the base
                     // shows controls.
-                    _ext_setFanSpeed.updateUI(_device.hasSetSpeed && _ownr.Base.showControls, true);
+                    _ext_setFanSpeed.updateUI(_device.hasSetSpeed && _owner.Base.showControls, true);
                     // The auto-close amount is pushed only when promptAuto is set, but the device
                     // flag below is always written.
                     if (_device.promptAuto)
                     {
-                        ((SOLNOTECProperty<long>)_ownr.Properties[SOLNOTECDefinitions.AUTO_CLOSE_AMOUNT]).Value = _device.autoClose;
+                        ((SOLNOTECProperty<long>)_owner.Properties[SOLNOTECDefinitions.AUTO_CLOSE_AMOUNT]).Value = _device.autoClose;
                     }
-                    ((SOLNOTECProperty<bool>)_ownr.Properties[SOLNOTECDefinitions.AUTO_CLOSE_AMOUNT_DEVICE]).Value = _device.hasAuto && _ownr.Base.showControls;
+                    ((SOLNOTECProperty<bool>)_owner.Properties[SOLNOTECDefinitions.AUTO_CLOSE_AMOUNT_DEVICE]).Value = _device.hasAuto && _owner.Base.showControls;
                 }
             }
             catch (Exception e)
