@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension
         public Action onButtonPressed;
 
         private string _uiPage;
-        private CPLLCSDKUIXButton _cls;
+        private CPLLCSDKUIXButton _close;
         private CPLLCSDKUIXButton _open;
         private CPLLCSDKUIXButton _stop;
 
@@ -38,7 +38,7 @@ namespace SOLNOTEC.SDK.Extension
             _isMoving = Device.coverType;
 
             _open = open;
-            _cls = close;
+            _close = close;
             _stop = stop;
             ID = id;
 
@@ -48,13 +48,13 @@ namespace SOLNOTEC.SDK.Extension
             transitions = new CPLLCSDKExtensionUITransitions(Owner, device, id);
             id += CPLLCSDKExtensionUITransitions.totalIDs;
 
-            _trigger = new CPLLCSDKExtensionUIOCS(Owner, Device, _cls, _open, _stop, id);
+            _trigger = new CPLLCSDKExtensionUIOCS(Owner, Device, _close, _open, _stop, id);
             id += CPLLCSDKExtensionUIOCS.totalIDs;
 
-            _autoClose = new CPLLCSDKExtensionUIAutoClose(Owner, Device, _cls, _open, id);
+            _autoClose = new CPLLCSDKExtensionUIAutoClose(Owner, Device, _close, _open, id);
             id += CPLLCSDKExtensionUIAutoClose.totalIDs;
 
-            _feedback = new CPLLCSDKExtensionUIFeedback(Owner, device, _cls, _open, id);
+            _feedback = new CPLLCSDKExtensionUIFeedback(Owner, device, _close, _open, id);
             id += CPLLCSDKExtensionUIFeedback.totalIDs;
         }
 
@@ -84,7 +84,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public string getLabel()
         {
-            return Value ? _cls.uiText : _open.uiText;
+            return Value ? _close.uiText : _open.uiText;
         }
 
         public string getIcon()
@@ -93,7 +93,7 @@ namespace SOLNOTEC.SDK.Extension
             if (_isMoving)
                 return "LowPower";
 
-            return Value ? _cls.icon : _open.icon;
+            return Value ? _close.icon : _open.icon;
         }
 
         public string getFB()
@@ -105,9 +105,9 @@ namespace SOLNOTEC.SDK.Extension
             }
 
             if (_isMoving)
-                return Value ? _cls.uiMoving : _open.uiMoving;
+                return Value ? _close.uiMoving : _open.uiMoving;
 
-            return Value ? _cls.uiFeedback : _open.uiFeedback;
+            return Value ? _close.uiFeedback : _open.uiFeedback;
         }
 
         #region IGenericUI Implementation
