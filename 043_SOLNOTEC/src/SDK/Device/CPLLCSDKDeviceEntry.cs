@@ -301,7 +301,7 @@ namespace SOLNOTEC.SDK.Device
                 SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule _schedule = SOLNOTECAction.getType<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementSchedule>(parameters, SOLNOTECDefinitions.ACTION_addUser_parameter_schedule);
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug5);
                 // Each add generates a fresh GUID as the id, so the dictionary key cannot collide
-                // and Add at line 250 does not throw for duplicates.
+                // and the Add below does not throw for duplicates.
                 userId = Guid.NewGuid().ToString();
                 // The pin is only masked as four asterisks, or empty when absent; the pin value
                 // itself is never printed or stored in the user.
