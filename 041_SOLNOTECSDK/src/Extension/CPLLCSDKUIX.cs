@@ -63,8 +63,8 @@ namespace SOLNOTEC.SDK.Extension
             // it only toggles.
             string navigation = !tile ? "navigation=\"show:MainPage\"" : "";
 
-            // Given the normalisation above, this re-sets the same navigation that line 51 already
-            // set whenever tile is false.
+            // Given the normalisation above, this re-sets the same navigation already
+            // set above whenever tile is false.
             if (!tile && !click)
                 navigation = "navigation=\"show:MainPage\"";
 

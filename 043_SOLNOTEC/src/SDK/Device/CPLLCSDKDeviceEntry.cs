@@ -129,7 +129,7 @@ namespace SOLNOTEC.SDK.Device
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].AddEnumAvailableValues<SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementErrorCode>();
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_enumEntryUserManagementErrorCode].Create();
                 // The schedule class must be created before the method class, which uses it as a
-                // property type at line 127.
+                // property type below.
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
                 // The days-of-week list property is typed by TYPE_enumDayOfWeek, so that enum must
                 // already exist.
@@ -151,7 +151,7 @@ namespace SOLNOTEC.SDK.Device
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_schedule, SOLNOTECDefinitions.TYPE_classEntryUserManagementSchedule);
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].AddProperty(SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod_timePeriod, SOLNOTECDefinitions.TYPE_classEntryUserManagementTimePeriod);
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementMethod].Create();
-                // The user class refers to the method class, so it must come after line 129.
+                // The user class refers to the method class, so it must come after it.
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser] = new SOLNOTECTypeDefinition<object>(_owner, SOLNOTECDefinitions.TYPE_classEntryUserManagementUser);
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_id);
                 _owner.TypeDefinitions[SOLNOTECDefinitions.TYPE_classEntryUserManagementUser].AddProperty<string>(SOLNOTECDefinitions.TYPE_classEntryUserManagementUser_name);
@@ -204,7 +204,7 @@ namespace SOLNOTEC.SDK.Device
             this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser] = new SOLNOTECAction(this._owner, SOLNOTECDefinitions.ACTION_addUser);
             this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].onConsole += this.onConsole;
             this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].onException += this.onException;
-            // Every parameter is added before Create at line 174; the onExecuted handler is
+            // Every parameter is added before Create below; the onExecuted handler is
             // attached only after Create.
             this._owner.Actions[SOLNOTECDefinitions.ACTION_addUser].AddParameter<string>(SOLNOTECDefinitions.ACTION_addUser_parameter_name, null, null, null, true, false, null, null);
             // The pin parameter passes PROPERTY_retryCount as its second argument, so this
@@ -281,7 +281,7 @@ namespace SOLNOTEC.SDK.Device
         private void handleActionExecutedAddUser(string id, IDictionary<string, DriverEntityValue> parameters)
         {
             
-            // Any failure before line 263 skips setting the return value, so the caller gets no
+            // Any failure before the end skips setting the return value, so the caller gets no
             // add-user result (the one of an earlier call is cleared first).
             try
             {

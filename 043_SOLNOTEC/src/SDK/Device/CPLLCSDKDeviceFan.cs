@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         private ICPLLCOwner _owner;
         /// <summary>
-        /// Never read in this class; only the wrapper property at line 488 touches it.
+        /// Never read in this class; only its wrapper property touches it.
         /// </summary>
         private long setFanSpeedSafeValue;
         /// <summary>
@@ -305,7 +305,7 @@ namespace SOLNOTEC.SDK.Device
                     }
                     _owner.Base.timerStart();
                     // Only the true trigger's key is checked, yet the false trigger is indexed, so
-                    // a missing false event throws and the exception is reported at line 574.
+                    // a missing false event throws and the exception is reported by the catch below.
                     if (_owner.Events.ContainsKey(SOLNOTECDefinitions.FEEDBACK_isOn_trigger_true) && _device.hasEvents)
                     {
                         if (!_state)
