@@ -447,15 +447,15 @@ namespace SOLNOTEC.SDK.Extension
             return handleApplyConfigurationItemsReturn();
         }
 
-        private void setCommand(int commandEntry, string command)
+        private void setCommand(int slot, string command)
         {
-            onConsole(string.Format("device.sc-01: Setting Command ({0}) with CommandString ({1})", commandEntry, command));
+            onConsole(string.Format("device.sc-01: Setting Command ({0}) with CommandString ({1})", slot, command));
 
             // A new entry clears an earlier error, and an empty one hides the slot.
-            _commands[commandEntry].Error = false;
+            _commands[slot].Error = false;
             if (string.IsNullOrEmpty(command))
             {
-                _commands[commandEntry].Display = false;
+                _commands[slot].Display = false;
                 return;
             }
 
@@ -466,23 +466,23 @@ namespace SOLNOTEC.SDK.Extension
             switch (data.Length)
             {
                 case 3:
-                    _commands[commandEntry].Command = data[0];
-                    _commands[commandEntry].Icon = data[1];
-                    _commands[commandEntry].URL = data[2];
-                    _commands[commandEntry].Payload = string.Empty;
-                    _commands[commandEntry].Display = true;
+                    _commands[slot].Command = data[0];
+                    _commands[slot].Icon = data[1];
+                    _commands[slot].URL = data[2];
+                    _commands[slot].Payload = string.Empty;
+                    _commands[slot].Display = true;
                     break;
                 case 4:
-                    _commands[commandEntry].Command = data[0];
-                    _commands[commandEntry].Icon = data[1];
-                    _commands[commandEntry].URL = data[2];
-                    _commands[commandEntry].Payload = data[3];
-                    _commands[commandEntry].Display = true;
+                    _commands[slot].Command = data[0];
+                    _commands[slot].Icon = data[1];
+                    _commands[slot].URL = data[2];
+                    _commands[slot].Payload = data[3];
+                    _commands[slot].Display = true;
                     break;
                 default:
                     // Display keeps its previous value.
-                    _commands[commandEntry].Error = true;
-                    onConsole(string.Format("device.sc-02: Command Error.. {0}", _commands[commandEntry]));
+                    _commands[slot].Error = true;
+                    onConsole(string.Format("device.sc-02: Command Error.. {0}", _commands[slot]));
                     break;
             }
         }
