@@ -331,9 +331,9 @@ namespace SOLNOTEC.SDK.Extension
 
                     tcpListenerDevice.onException += onException;
 
-                    // Every trimmed block of received text goes to _timerCallback, which maps it
+                    // Every trimmed block of received text goes to _receivedCallback, which maps it
                     // to events.
-                    tcpListenerDevice.onRxTrim += _timerCallback;
+                    tcpListenerDevice.onRxTrim += _receivedCallback;
 
                     tcpListenerDevice.Link(otpPort());
 
@@ -361,7 +361,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Handles one trimmed receive, e.g. "?1,3-5" fires slots 1, 3, 4 and 5 in that order.
         /// </summary>
-        void _timerCallback(string trim)
+        void _receivedCallback(string trim)
         {
             /***************************************************************/
             try
