@@ -68,7 +68,7 @@ namespace SOLNOTEC.Device.YeeLightPro
 
                 /* TCP EVENTS */
                 this.tcpClient.onException += this.onException;
-                this.tcpClient.onInvalidAddress += this.GsOnInvalidAddress;
+                this.tcpClient.onInvalidAddress += this.TcpClientOnInvalidAddress;
 
                 // The gateway listens on the fixed port 65443; an address "host:port" names another.
                 int colon = this._ipAddress.LastIndexOf(':');
@@ -99,7 +99,7 @@ namespace SOLNOTEC.Device.YeeLightPro
             }
             return false;
         }
-        private void GsOnInvalidAddress(System.Exception ex) { this.onInvalidIP?.Invoke(); }
+        private void TcpClientOnInvalidAddress(System.Exception ex) { this.onInvalidIP?.Invoke(); }
         #endregion
         #region Transmit
         private void SendAppend(string tx) { this.sendHandler.Enqueue(tx); }
