@@ -384,9 +384,9 @@ namespace SOLNOTEC.Device.YeeLightPro
 
         #region Private
 
-        private void setON(bool isIt)
+        private void setON(bool on)
             {
-            isOn = isIt;
+            isOn = on;
             hasChanged = true;
             List<KeyValuePair<string, object>> pars = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>(CPLLCYLProP.POWER_STATE, isOn) };
             SendSet(pars);
