@@ -161,8 +161,8 @@ namespace SOLNOTEC.Devices
             try
             {
                 uint ram = CrestronEnvironment.SystemInfo.RamFree;
-                uint tram = CrestronEnvironment.SystemInfo.TotalRamSize;
-                onConsole?.Invoke(String.Format("handleChecker RM:{0} TM:{1}", ram,tram));
+                uint totalRam = CrestronEnvironment.SystemInfo.TotalRamSize;
+                onConsole?.Invoke(String.Format("handleChecker RM:{0} TM:{1}", ram,totalRam));
 
                 //Get device Capability and Status
                 if (!getDevice(false))
