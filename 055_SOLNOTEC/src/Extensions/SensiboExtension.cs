@@ -82,12 +82,12 @@ namespace SOLNOTEC.Extensions
             };
             _properties["fanModes"] = CreateProperty<string>(new PropertyDefinition("fanModes", "", DevicePropertyType.String, fanModeValues));
 
-            var swing = new List<IPropertyAvailableValue>
+            var swingValues = new List<IPropertyAvailableValue>
             {
                 new PropertyAvailableValue<string>("stopped", DevicePropertyType.String, "Stopped", null),
                 new PropertyAvailableValue<string>("rangeFull", DevicePropertyType.String, "Moving", null)
             };
-            _properties["swing"] = CreateProperty<string>(new PropertyDefinition("swing", "", DevicePropertyType.String, swing));
+            _properties["swing"] = CreateProperty<string>(new PropertyDefinition("swing", "", DevicePropertyType.String, swingValues));
 
             // The Fahrenheit range 61 to 86 matches the Min and Max on SensiboTargetTempF. The
             // Celsius range 16 to 31 matches SensiboTargetTempC, so keep each pair in step.
