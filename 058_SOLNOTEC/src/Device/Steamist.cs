@@ -19,7 +19,7 @@ namespace SOLNOTEC.Device
         public Action onUpdate;
         private int _tcpPort { get; set; } = 9761;
         private Timer _timer { get; set; } = new Timer(15000);
-        private bool _version { get; set; } = false;
+        private bool _discovered { get; set; } = false;
         public int Memory { get; set; } = 0;
 
         public Steamist() { }
@@ -97,7 +97,7 @@ namespace SOLNOTEC.Device
 
             // Request a fresh reply at once so the new preset shows without waiting up to 15
             // seconds for the timer.
-            _client.Send(_version ? "stmaster" : "stdisc");
+            _client.Send(_discovered ? "stmaster" : "stdisc");
 
         }
         public void Stop()
@@ -119,10 +119,10 @@ namespace SOLNOTEC.Device
         {
             try
             {
-                // Replies are parsed by fixed offsets; _version selects the layout. False means
+                // Replies are parsed by fixed offsets; _discovered selects the layout. False means
                 // only the discovery reply has been seen, true means later status replies are
                 // expected.
-                if (_version == true)
+                if (_discovered == true)
                 {
                     if (!data.StartsWith("STM"))
                         return;
@@ -140,8 +140,8 @@ namespace SOLNOTEC.Device
                     Peripherals = data.Substring(13, 1);
 
 
-                    // _version is always true here, so only onUpdate is raised for status replies.
-                    if (_version != true)
+                    // _discovered is always true here, so only onUpdate is raised for status replies.
+                    if (_discovered != true)
                         onEnd?.Invoke();
                     else
                         onUpdate?.Invoke();
@@ -167,7 +167,7 @@ namespace SOLNOTEC.Device
 
                     // Set only after a full discovery parse, so a malformed reply leaves polling
                     // on "stdisc".
-                    _version = true;
+                    _discovered = true;
                 }
             }
             catch (Exception e)
@@ -179,7 +179,7 @@ namespace SOLNOTEC.Device
         {
             try
             {
-                _client.Send(_version ? "stmaster" : "stdisc");
+                _client.Send(_discovered ? "stmaster" : "stdisc");
             }
             catch (Exception e)
             {
