@@ -551,30 +551,30 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Button and action path: raises onButtonPressed, then runs a normal timed toggle.
         /// </summary>
-        private void toggle(bool b, bool e)
+        private void toggle(bool state, bool isFeedback)
         {
             onConsole?.Invoke(string.Format(
                 "CPLLCSDKExtensionUIOCS[{0}].toggle(b:{1},e:{2})",
                 coverType(),
-                b, e));
+                state, isFeedback));
 
             onButtonPressed?.Invoke();
-            toggle(b, e, false);
+            toggle(state, isFeedback, false);
         }
 
         /// <summary>
-        /// b is the target value. e set to true applies b at once as confirmed feedback. g set to
-        /// true skips starting the transition timer. All UI and property updates below are grouped
-        /// into one batched change.
+        /// state is the target value. isFeedback set to true applies state at once as confirmed
+        /// feedback. isManual set to true skips starting the transition timer. All UI and property
+        /// updates below are grouped into one batched change.
         /// </summary>
-        private void toggle(bool b, bool e, bool g)
+        private void toggle(bool state, bool isFeedback, bool isManual)
         {
             try
             {
                 onConsole?.Invoke(string.Format(
                     "CPLLCSDKExtensionUIOCS[{0}].toggle(b:{1},isMoving:{2},e:{3},hasFeedback:{4},isManual:{5})",
                     coverType(),
-                    b, isMoving, e, device().useOnlyFeedback, g));
+                    state, isMoving, isFeedback, device().useOnlyFeedback, isManual));
 
                 if (!owner().isEnabled ||
                     !owner().isLicensed)
@@ -583,7 +583,7 @@ namespace SOLNOTEC.SDK.Extension
                 }
 
                 // A new request is ignored while moving, unless it carries confirmed feedback.
-                if (isMoving && !e)
+                if (isMoving && !isFeedback)
                 {
                     return;
                 }
@@ -592,23 +592,23 @@ namespace SOLNOTEC.SDK.Extension
 
                 using (this.owner().Base.PropertyChangeTracker.StartBatchedUpdate())
                 {
-                    // Confirmed state: clears waiting and moving, stores and saves b, then fires
+                    // Confirmed state: clears waiting and moving, stores and saves state, then fires
                     // the matching event once.
-                    if (e)
+                    if (isFeedback)
                     {
                         onConsole?.Invoke(string.Format(
                             "CPLLCSDKExtensionUIOCS[{0}].toggle(b:{1},e:true)",
-                            coverType(), b));
+                            coverType(), state));
 
                         isWaiting = false;
                         isMoving = false;
-                        setValue(b);
+                        setValue(state);
 
                         updateUI(true, true);
 
                         onStateChanged?.Invoke();
 
-                        if (b)
+                        if (state)
                         {
                             Disable_Fired();
                             onTransitionStoppedClosing?.Invoke();
@@ -623,7 +623,7 @@ namespace SOLNOTEC.SDK.Extension
                     {
                         onConsole?.Invoke(string.Format(
                             "CPLLCSDKExtensionUIOCS[{0}].toggle(isMoving:{1},b:{2},e:false,hasFeedback:{3},isManual:{4})",
-                            coverType(), isMoving, b, device().useOnlyFeedback, g));
+                            coverType(), isMoving, state, device().useOnlyFeedback, isManual));
 
                         if (isMoving)
                         {
@@ -631,15 +631,15 @@ namespace SOLNOTEC.SDK.Extension
                         }
 
                         // With useOnlyFeedback set, the control waits for confirmation and Value
-                        // stays unchanged here. It is applied later only through the e path.
+                        // stays unchanged here. It is applied later only through the isFeedback path.
                         isWaiting = device().useOnlyFeedback;
 
                         // startTimer sets isMoving only when the device has a transition of
                         // non-zero length. Checks of isMoving below therefore tell a timed move
                         // apart from an instant switch.
-                        if (!g)
+                        if (!isManual)
                         {
-                            startTimer(b);
+                            startTimer(state);
                         }
 
                         updateUI(true, true);
@@ -652,8 +652,8 @@ namespace SOLNOTEC.SDK.Extension
                         }
 
                         // A timed move fires the directional moving event. An instant switch fires
-                        // the resting event for the side that b selects.
-                        if (b)
+                        // the resting event for the side that state selects.
+                        if (state)
                         {
                             if (isMoving)
                             {
@@ -680,7 +680,7 @@ namespace SOLNOTEC.SDK.Extension
                         // starting side during the move.
                         if (!device().useOnlyFeedback)
                         {
-                            setValue(b);
+                            setValue(state);
                         }
                     }
                 }
