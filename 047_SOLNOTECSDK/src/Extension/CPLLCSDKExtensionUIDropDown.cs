@@ -167,10 +167,10 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caKey);
             string description = (useSet ? @"set::" : string.Empty) + dropdown;
-            SOLNOTECAction.get<string>(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caKey, description, dropdown, null, null, _prListKey).onExecuted += establish;
+            SOLNOTECAction.get<string>(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caKey, description, dropdown, null, null, _prListKey).onExecuted += dropdownGet;
 
             SOLNOTECAction.Remove(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caSetKey);
-            SOLNOTECAction.set<string>(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caSetKey).onExecuted += establishActions;
+            SOLNOTECAction.set<string>(SOLNOTECOwner.Entity, SOLNOTECOwner.Actions, _caSetKey).onExecuted += dropdownSet;
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Reads the selection from the parameter named after the drop-down type; a missing key is
         /// reported through onException and not thrown.
         /// </summary>
-        private void establish(string u, IDictionary<string, DriverEntityValue> d)
+        private void dropdownGet(string u, IDictionary<string, DriverEntityValue> d)
         {
             try
             {
@@ -258,7 +258,7 @@ namespace SOLNOTEC.SDK.Extension
         /// The set action carries its selection in the parameter named value. There is no try here,
         /// so a missing key is not caught in this method.
         /// </summary>
-        private void establishActions(string t, IDictionary<string, DriverEntityValue> u)
+        private void dropdownSet(string t, IDictionary<string, DriverEntityValue> u)
         {
             onConsole?.Invoke(@"CPLLCSDKExtensionUIDropDown [" + dropdown + @"::set::myFunc");
             string _value = u[@"value"].GetValue<string>();
