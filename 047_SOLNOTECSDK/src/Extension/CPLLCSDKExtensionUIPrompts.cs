@@ -44,22 +44,22 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("establishProperties() - " + Title() + " [Establish Extender Properites]");
         }
 
-        private String __click()
+        private String getClick()
         {
             return String.Format("ttClick{0:0}", ID());
         }
 
-        private String __auto()
+        private String getAuto()
         {
             return String.Format("ttAuto{0:0}", ID());
         }
 
-        private String __feedback()
+        private String getFeedback()
         {
             return String.Format("ttFeedback{0:0}", ID());
         }
 
-        private String __tile()
+        private String getTile()
         {
             return String.Format("ttTile{0:0}", ID());
         }
@@ -76,40 +76,40 @@ namespace SOLNOTEC.SDK.Extension
             {
                 if (Device().promptClick)
                 {
-                    Owner().nd.addBoolean(__click(), Title() + " ?click=true?", "Setting | ID=1", Device().defClick, true, false);
+                    Owner().nd.addBoolean(getClick(), Title() + " ?click=true?", "Setting | ID=1", Device().defClick, true, false);
                 }
 
                 if (Device().promptAuto)
                 {
                     // The order option always defaults to false. It has no device default.
-                    Owner().nd.addBoolean(__auto(), Title() + " ?order=true?", "Display | ID=1", false, true, false);
+                    Owner().nd.addBoolean(getAuto(), Title() + " ?order=true?", "Display | ID=1", false, true, false);
                 }
 
                 if (Device().promptFeedback)
                 {
-                    Owner().nd.addBoolean(__feedback(), Title() + " ?feedback=true?", "Display | ID=2", Device().defFeedback, true, false);
+                    Owner().nd.addBoolean(getFeedback(), Title() + " ?feedback=true?", "Display | ID=2", Device().defFeedback, true, false);
                 }
             }
             else
             {
                 if (Device().promptClick)
                 {
-                    Owner().nd.addBoolean(__click(), "Has Click |  ?click=true?", "Setting | ID=2", Device().defClick, true, false);
+                    Owner().nd.addBoolean(getClick(), "Has Click |  ?click=true?", "Setting | ID=2", Device().defClick, true, false);
                 }
 
                 if (Device().promptTileOnly)
                 {
-                    Owner().nd.addBoolean(__tile(), "Use Tile Only |  ?tile=true?", "Setting | ID=3", Device().defTileOnly, true, false);
+                    Owner().nd.addBoolean(getTile(), "Use Tile Only |  ?tile=true?", "Setting | ID=3", Device().defTileOnly, true, false);
                 }
 
                 if (Device().promptAuto)
                 {
-                    Owner().nd.addBoolean(__auto(), "Show in Order |  ?order=true?", "Display | ID=1", false, true, false);
+                    Owner().nd.addBoolean(getAuto(), "Show in Order |  ?order=true?", "Display | ID=1", false, true, false);
                 }
 
                 if (Device().promptFeedback)
                 {
-                    Owner().nd.addBoolean(__feedback(), "Feedback Only |  ?feedback=true?", "Display | ID=2", Device().defFeedback, true, false);
+                    Owner().nd.addBoolean(getFeedback(), "Feedback Only |  ?feedback=true?", "Display | ID=2", Device().defFeedback, true, false);
                 }
             }
         }
@@ -120,12 +120,12 @@ namespace SOLNOTEC.SDK.Extension
 
             onConsole?.Invoke("retrieveAttributes() - " + Title() + " [Set Extender Attributes]");
 
-            Device().hasClick = Device().promptClick ? Owner().nd.getBool(__click()) : Device().defClick;
-            Device().hasTileOnly = Device().promptTileOnly ? Owner().nd.getBool(__tile()) : Device().defTileOnly;
+            Device().hasClick = Device().promptClick ? Owner().nd.getBool(getClick()) : Device().defClick;
+            Device().hasTileOnly = Device().promptTileOnly ? Owner().nd.getBool(getTile()) : Device().defTileOnly;
             // Read whether or not it was prompted for, so a device without promptAuto gets
             // whatever the store returns for an unregistered key.
-            Device().hasAuto = Owner().nd.getBool(__auto());
-            Device().useOnlyFeedback = Device().promptFeedback ? Owner().nd.getBool(__feedback()) : Device().defFeedback;
+            Device().hasAuto = Owner().nd.getBool(getAuto());
+            Device().useOnlyFeedback = Device().promptFeedback ? Owner().nd.getBool(getFeedback()) : Device().defFeedback;
         }
 
         public override void establishActions()
