@@ -69,7 +69,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner().nd.addPolling(Device().pollingSeconds, 0, 0);
         }
 
-        private string __polling()
+        private string getPolling()
         {
             // The key includes the ID. With the default id of 100 it is "Polling100".
             return String.Format("Polling{0:0}", ID());
@@ -81,7 +81,7 @@ namespace SOLNOTEC.SDK.Extension
 
             onConsole?.Invoke("establishAttributes() - " + Title() + " [Polling Seconds = " + Device().pollingSeconds + "] [Polling Min = " + Device().pollingMin + "] [Polling Max = " + Device().pollingMax + "]");
 
-            Owner().nd.addNumber(__polling(), "Polling Seconds:", "Polling | ID=1", Device().pollingSeconds, Device().pollingMin, Device().pollingMax, true, false);
+            Owner().nd.addNumber(getPolling(), "Polling Seconds:", "Polling | ID=1", Device().pollingSeconds, Device().pollingMin, Device().pollingMax, true, false);
         }
 
         public override void retrieveAttributes()
@@ -91,7 +91,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke("retrieveAttributes() - " + Title() + " [Set Extender Attributes]");
 
             // The stored long is cast to int.
-            Device().pollingSeconds = (int)Owner().nd.getLong(__polling());
+            Device().pollingSeconds = (int)Owner().nd.getLong(getPolling());
         }
 
         public void establishActions(String description = "Extension")
