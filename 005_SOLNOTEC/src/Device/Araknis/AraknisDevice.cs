@@ -355,15 +355,15 @@ namespace SOLNOTEC.Device.Araknis
 
                 // The device echoes the command, so the echo is removed and any paged-in text is
                 // put in front before trimming.
-                var p0 = string.IsNullOrEmpty(command) ? _response : _response.Replace(command, "");
+                var withoutEcho = string.IsNullOrEmpty(command) ? _response : _response.Replace(command, "");
 
-                var p1 = string.IsNullOrEmpty(_partial) ? p0 : _partial + p0;
+                var withPages = string.IsNullOrEmpty(_partial) ? withoutEcho : _partial + withoutEcho;
 
-                var p2 = string.IsNullOrEmpty(p1) ? p1 : p1.Trim('*', '\n', '\r', ' ');
+                var trimmed = string.IsNullOrEmpty(withPages) ? withPages : withPages.Trim('*', '\n', '\r', ' ');
 
-                onConsole?.Invoke("Araknis Rx$[" + p2 + "]");
+                onConsole?.Invoke("Araknis Rx$[" + trimmed + "]");
 
-                return p2;
+                return trimmed;
             }
             catch (Exception ex)
             {
@@ -473,10 +473,10 @@ namespace SOLNOTEC.Device.Araknis
 
             try
             {
-                var t1 = TxRx("config");
-                var t2 = TxRx(string.Format("int giga {0}", port.Number));
-                var t3 = TxRx("poe state " + (state ? "enable" : "disable"));
-                var t4 = TxRx("end");
+                var configReply = TxRx("config");
+                var interfaceReply = TxRx(string.Format("int giga {0}", port.Number));
+                var poeReply = TxRx("poe state " + (state ? "enable" : "disable"));
+                var endReply = TxRx("end");
             }
             catch (Exception ex)
             {
@@ -504,10 +504,10 @@ namespace SOLNOTEC.Device.Araknis
             onUpdateUI?.Invoke();
             onPortChanged?.Invoke(port);
 
-            var t1 = TxRx("config");
-            var t2 = TxRx(string.Format("int giga {0}", port.Number));
-            var t3 = TxRx("desc " + port.Name);
-            var t4 = TxRx("end");
+            var configReply = TxRx("config");
+            var interfaceReply = TxRx(string.Format("int giga {0}", port.Number));
+            var descReply = TxRx("desc " + port.Name);
+            var endReply = TxRx("end");
 
             Disconnect();
         }
