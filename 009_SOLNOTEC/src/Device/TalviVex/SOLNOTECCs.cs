@@ -643,12 +643,12 @@ namespace SOLNOTEC.Device.TalviVex
             // Convert.ToInt16 could throw.
             if (data[0][1] > '9' || data[0][1] < '0')
                 return;
-            short node = Convert.ToInt16(data[0].Substring(1, data[0].Length - 1));
-            short zone = Convert.ToInt16(data[1]);
-            short group = Convert.ToInt16(data[2]);
-            // The lookup string is built as node.zone.group in that order, e.g. tokens 3, 1, 2
-            // give "3.1.2", so it matches only if Address uses the same order.
-            var address = string.Format("{0}.{1}.{2}", node, zone, group);
+            short zone = Convert.ToInt16(data[0].Substring(1, data[0].Length - 1));
+            short group = Convert.ToInt16(data[1]);
+            short node = Convert.ToInt16(data[2]);
+            // The lookup string is built as zone.group.node, the order Address uses, e.g. tokens
+            // 3, 1, 2 give "3.1.2".
+            var address = string.Format("{0}.{1}.{2}", zone, group, node);
             var device = Devices.Find(b => b.Address == address);
             if (device == null)
                 return;
