@@ -104,15 +104,15 @@ namespace SOLNOTEC.Support {
             // matches &&.
             while (retry > 0 & doRetry) {
                 try {
-                    var t = _client.GetAsync(url);
-                    t.Wait();
-                    onConsole?.Invoke($"{retry} URL:[{t.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = t.Result;
-                    var t2 = t.Result.Content.ReadAsStringAsync();
-                    t2.Wait();
-                    text = t2.Result.TrimEnd(_trim);
-                    t.Dispose();
-                    t2.Dispose();
+                    var responseTask = _client.GetAsync(url);
+                    responseTask.Wait();
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    var bodyTask = responseTask.Result.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    text = bodyTask.Result.TrimEnd(_trim);
+                    responseTask.Dispose();
+                    bodyTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex) {
@@ -171,13 +171,13 @@ namespace SOLNOTEC.Support {
             bool doRetry = true;
             while (retry > 0 & doRetry) {
                 try {
-                    var task01 = _client.GetAsync(url);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
-                    var task02 = task01.Result.Content.ReadAsStringAsync();
-                    task02.Wait();
-                    string value = task02.Result.TrimEnd(_trim);
+                    var responseTask = _client.GetAsync(url);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    var bodyTask = responseTask.Result.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    string value = bodyTask.Result.TrimEnd(_trim);
                     // The stripped form is only for logging; the parser still receives the
                     // original text.
                     string final = RemoveCRLF ? value.Replace("\r","").Replace("\n","") : value;
@@ -187,8 +187,8 @@ namespace SOLNOTEC.Support {
                             t = JsonConvert.DeserializeObject<T>(value, _settings);
                             break;
                     }
-                    task01.Dispose();
-                    task02.Dispose();
+                    responseTask.Dispose();
+                    bodyTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex) {
@@ -210,12 +210,12 @@ namespace SOLNOTEC.Support {
             while (retry > 0 & doRetry)
             {
                 try {
-                    var task01 = _client.DeleteAsync(url);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
+                    var responseTask = _client.DeleteAsync(url);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode}");
-                    task01.Dispose();
+                    responseTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex) {
@@ -238,12 +238,12 @@ namespace SOLNOTEC.Support {
             {
                 try
                 {
-                    var task01 = _client.PutAsync(url, null);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
+                    var responseTask = _client.PutAsync(url, null);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode}");
-                    task01.Dispose();
+                    responseTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex)
@@ -269,12 +269,12 @@ namespace SOLNOTEC.Support {
                     string b = JsonConvert.SerializeObject(body);
                     StringContent c = new StringContent(b, System.Text.Encoding.UTF8, "application/json");
                     onConsole?.Invoke($"BODY:[{b}]");
-                    Task<HttpResponseMessage> task01 = _client.PutAsync(url, c);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
+                    Task<HttpResponseMessage> responseTask = _client.PutAsync(url, c);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode}");
-                    task01.Dispose();
+                    responseTask.Dispose();
                     c.Dispose();
                     doRetry = false;
                 }
@@ -300,14 +300,14 @@ namespace SOLNOTEC.Support {
                     // reply is parsed as in getJSON.
                     var method = new HttpMethod("PUT");
                     var request = new HttpRequestMessage(method, url) { Content = c };
-                    var task01 = _client.SendAsync(request);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
-                    task01.Dispose();
-                    var task02 = Response.Content.ReadAsStringAsync();
-                    task02.Wait();
-                    string value = task02.Result.TrimEnd(_trim);
+                    var responseTask = _client.SendAsync(request);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    responseTask.Dispose();
+                    var bodyTask = Response.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    string value = bodyTask.Result.TrimEnd(_trim);
                     string final = RemoveCRLF ? value.Replace("\r","").Replace("\n","") : value;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode} [{final}] ");
                     switch (Response.StatusCode) {
@@ -316,7 +316,7 @@ namespace SOLNOTEC.Support {
                             break;
                     }
 
-                    task02.Dispose();
+                    bodyTask.Dispose();
                     c.Dispose();
                     doRetry = false;
                 }
@@ -346,13 +346,13 @@ namespace SOLNOTEC.Support {
                     onConsole?.Invoke($"BODY:[{b}]");
                     var method = new HttpMethod("PATCH");
                     var request = new HttpRequestMessage(method, url) { Content = c };
-                    Task<HttpResponseMessage> task01 = _client.SendAsync(request);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
-                    var task02 = task01.Result.Content.ReadAsStringAsync();
-                    task02.Wait();
-                    string value = task02.Result.TrimEnd(_trim);
+                    Task<HttpResponseMessage> responseTask = _client.SendAsync(request);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    var bodyTask = responseTask.Result.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    string value = bodyTask.Result.TrimEnd(_trim);
                     string final = RemoveCRLF ? value.Replace("\r","").Replace("\n","") : value;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode} [{final}] ");
                     switch (Response.StatusCode) {
@@ -363,8 +363,8 @@ namespace SOLNOTEC.Support {
 
                     c.Dispose();
                     request.Dispose();
-                    task01.Dispose();
-                    task02.Dispose();
+                    responseTask.Dispose();
+                    bodyTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex) {
@@ -393,17 +393,17 @@ namespace SOLNOTEC.Support {
                     string b = JsonConvert.SerializeObject(body);
                     StringContent c = new StringContent(b, System.Text.Encoding.UTF8, "application/json");
                     onConsole?.Invoke($"BODY:[{b}]");
-                    Task<HttpResponseMessage> task01 = _client.PostAsync(url, c);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
-                    var task02 = task01.Result.Content.ReadAsStringAsync();
-                    task02.Wait();
-                    string value = task02.Result.TrimEnd(_trim);
+                    Task<HttpResponseMessage> responseTask = _client.PostAsync(url, c);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    var bodyTask = responseTask.Result.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    string value = bodyTask.Result.TrimEnd(_trim);
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode} [{value}] ");
                     c.Dispose();
-                    task01.Dispose();
-                    task02.Dispose();
+                    responseTask.Dispose();
+                    bodyTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex)
@@ -428,13 +428,13 @@ namespace SOLNOTEC.Support {
                     string b = JsonConvert.SerializeObject(body);
                     StringContent c = new StringContent(b, System.Text.Encoding.UTF8, "application/json");
                     onConsole?.Invoke($"BODY:[{b}]");
-                    Task<HttpResponseMessage> task01 = _client.PostAsync(url, c);
-                    task01.Wait(cs.Token);
-                    onConsole?.Invoke($"{retry} URL:[{task01.Result.RequestMessage.RequestUri.AbsoluteUri}]");
-                    Response = task01.Result;
-                    var task02 = task01.Result.Content.ReadAsStringAsync();
-                    task02.Wait();
-                    string value = task02.Result.TrimEnd(_trim);
+                    Task<HttpResponseMessage> responseTask = _client.PostAsync(url, c);
+                    responseTask.Wait(cs.Token);
+                    onConsole?.Invoke($"{retry} URL:[{responseTask.Result.RequestMessage.RequestUri.AbsoluteUri}]");
+                    Response = responseTask.Result;
+                    var bodyTask = responseTask.Result.Content.ReadAsStringAsync();
+                    bodyTask.Wait();
+                    string value = bodyTask.Result.TrimEnd(_trim);
                     string final = RemoveCRLF ? value.Replace("\r","").Replace("\n","") : value;
                     onConsole?.Invoke($"RESPONSE: SC:{Response.StatusCode} [{final}] ");
                     switch (Response.StatusCode) {
@@ -444,8 +444,8 @@ namespace SOLNOTEC.Support {
                     }
 
                     c.Dispose();
-                    task01.Dispose();
-                    task02.Dispose();
+                    responseTask.Dispose();
+                    bodyTask.Dispose();
                     doRetry = false;
                 }
                 catch (Exception ex) {
