@@ -200,21 +200,21 @@ namespace SOLNOTEC.Device
                 List<HebCalItem> secondHTValue = retrieveHalachicTimes(next.Year, next.Month);
                 if (secondValue == null)
                     return;
-                DateTime second = next.AddMonths(1);
-                HebCalJSON thirdValue = retrieveHebCal(second.Year, second.Month);
-                List<HebCalItem> thirdHTValue = retrieveHalachicTimes(second.Year, second.Month);
+                DateTime third = next.AddMonths(1);
+                HebCalJSON thirdValue = retrieveHebCal(third.Year, third.Month);
+                List<HebCalItem> thirdHTValue = retrieveHalachicTimes(third.Year, third.Month);
                 if (thirdValue == null)
                     return;
-                List<HebCalItem> first = new List<HebCalItem>();
-                first.AddRange(firstValue.items);
-                first.AddRange(firstHTValue);
-                first.AddRange(secondValue.items);
-                first.AddRange(secondHTValue);
-                first.AddRange(thirdValue.items);
-                first.AddRange(thirdHTValue);
+                List<HebCalItem> combined = new List<HebCalItem>();
+                combined.AddRange(firstValue.items);
+                combined.AddRange(firstHTValue);
+                combined.AddRange(secondValue.items);
+                combined.AddRange(secondHTValue);
+                combined.AddRange(thirdValue.items);
+                combined.AddRange(thirdHTValue);
                 // The sort is on the raw date string, which orders correctly only while every item
                 // uses the same ISO-style format.
-                Calendar = first.OrderBy(x => x.date).ToList();
+                Calendar = combined.OrderBy(x => x.date).ToList();
                 if(!local) refresh(DateTime.Now);
                 onEnd?.Invoke(false);
             }
@@ -419,16 +419,16 @@ namespace SOLNOTEC.Device
         /// </summary>
         void addItems(List<HebCalItem> items, Dictionary<string, string> times, string description, string hebrew = "")
         {
-            foreach (string key in times.Values)
+            foreach (string time in times.Values)
             {
-                DateTime date = Convert.ToDateTime(key);
+                DateTime date = Convert.ToDateTime(time);
                 // The lower-case am/pm suffix comes from the current culture. A culture without
                 // AM/PM designators produces an empty suffix.
                 string pm = date.ToString("tt").ToLower();
                 HebCalItem item = new HebCalItem()
                 {
                     title = $"{description}: {date:h:mm}{pm}",
-                    date = key,
+                    date = time,
                     category = "halachic",
                     subcat = description,
                     title_orig = "",
