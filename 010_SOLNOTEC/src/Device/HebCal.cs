@@ -467,8 +467,7 @@ namespace SOLNOTEC.Device
                 // The cutoff is midnight of asOfDate, so entries earlier on the same day are kept.
                 DateTime cutoff = new DateTime(asOfDate.Year, asOfDate.Month, asOfDate.Day, 0, 0, 0);
                 Entries.RemoveAll(x => x.Occurs < cutoff);
-                List<HebrewCalenderEntry> firstEntries = Entries.OrderBy(x => x.Occurs).ToList();
-                Entries = firstEntries;
+                Entries = Entries.OrderBy(x => x.Occurs).ToList();
                 // Candle entries whose Holiday mentions Pesach, except Pesach VI, are retyped so
                 // that onTrigger can tell them apart.
                 List<HebrewCalenderEntry> pesach = Entries.FindAll(x => !string.IsNullOrEmpty(x.Holiday) && x.Holiday.Contains("Pesach") && !x.Holiday.Contains("Pesach VI") && x.Type == eEntryType.holidaycandle);
