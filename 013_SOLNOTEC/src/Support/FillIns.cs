@@ -13,8 +13,8 @@ namespace SOLNOTEC.Support
         {
             try
             {
-                string[] file = sender.FullName.Split(',');
-                string name = file[0];
+                string[] nameParts = sender.FullName.Split(',');
+                string name = nameParts[0];
 
                 string path = SOLNOTECFile.getSOLNOTECDirectory + name + (string.IsNullOrEmpty (paired) ? "" : "-" + paired) + ".fillins";
 

@@ -9,13 +9,13 @@ namespace SOLNOTEC.Support
 
         public static void checkDirectory()
         {
-            DirectoryInfo di1 = new DirectoryInfo(getSOLNOTECDirectory);
-            if (di1.Exists) return;
+            DirectoryInfo solnotecDirectory = new DirectoryInfo(getSOLNOTECDirectory);
+            if (solnotecDirectory.Exists) return;
 
-            DirectoryInfo di2 = new DirectoryInfo(getTPDirectory);
-            if (!di2.Exists) di2.Create();
+            DirectoryInfo tpDirectory = new DirectoryInfo(getTPDirectory);
+            if (!tpDirectory.Exists) tpDirectory.Create();
 
-            if (!di1.Exists) di1.Create();
+            if (!solnotecDirectory.Exists) solnotecDirectory.Create();
         }
     }
 }
