@@ -69,9 +69,9 @@ namespace SOLNOTEC.Device
         {
             Adjust = String.Equals(Name, name);
             Name = name;
-            var x = State;
+            var previous = State;
             State = state.ToLower() == "on" || state == "1";
-            Changed = x != State;
+            Changed = previous != State;
             if (!Adjust) Adjust = Changed;
             return Changed;
         }
