@@ -13,22 +13,22 @@ namespace SOLNOTEC.Support
         /// </summary>
         public static void checkDirectory()
         {
-            DirectoryInfo di1 = new DirectoryInfo(@"/user/Data/ThirdParty/SOLNOTEC/");
+            DirectoryInfo solnotecDirectory = new DirectoryInfo(@"/user/Data/ThirdParty/SOLNOTEC/");
             // Nothing to do when the folder already exists.
-            if (di1.Exists)
+            if (solnotecDirectory.Exists)
             {
                 // platform and base dirs exist
                 return;
             }
-            DirectoryInfo di2 = new DirectoryInfo(@"/user/Data/ThirdParty");
-            if (!di2.Exists)
+            DirectoryInfo tpDirectory = new DirectoryInfo(@"/user/Data/ThirdParty");
+            if (!tpDirectory.Exists)
             {
                 // The parent is created first, so the last level can be made on its own.
-                di2.Create();
+                tpDirectory.Create();
             }
-            if (!di1.Exists)
+            if (!solnotecDirectory.Exists)
             {
-                di1.Create();
+                solnotecDirectory.Create();
             }
         }
     }
