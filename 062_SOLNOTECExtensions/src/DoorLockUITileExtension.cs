@@ -18,7 +18,7 @@ namespace SOLNOTEC.Extensions
         /// Constructor failures are logged instead of thrown, so the device still loads with
         /// whatever attributes were set before the error.
         /// </summary>
-        public DoorLockUITileExtension() : base("uidl", "DoorLockUITile", false)
+        public DoorLockUITileExtension() : base(ei, en, et)
         {
             try
             {
