@@ -408,8 +408,7 @@ namespace SOLNOTEC.Extensions
             var attrObj = GetSetting(key);
             if (attrObj != null)
             {
-                object obj = Convert.ChangeType(attrObj, typeof(T), CultureInfo.InvariantCulture);
-                setting = (T)obj;
+                setting = (T)Convert.ChangeType(attrObj, typeof(T), CultureInfo.InvariantCulture);
             }
             else
             {

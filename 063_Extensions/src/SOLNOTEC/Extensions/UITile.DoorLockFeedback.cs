@@ -517,8 +517,7 @@ namespace SOLNOTEC.Extensions
             object ov = GetSetting(key);
             if (ov != null)
             {
-                object cvt = Convert.ChangeType(ov, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-                v = (T)cvt;
+                v = (T)Convert.ChangeType(ov, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
