@@ -442,8 +442,7 @@ namespace SOLNOTEC.Gateway
                                 // The replacements only turn placement on; the file must contain
                                 // the #false forms for these options to have any effect.
                                 var shome = _onHome ? sclick.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : sclick;
-                                var sroom = _onRoom ? shome.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : shome;
-                                return sroom;
+                                return _onRoom ? shome.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : shome;
                         }
                         catch(Exception e) { onException("getUIDefinition", e); }
                         return "";

@@ -174,12 +174,11 @@ namespace SOLNOTEC.Platform
           EnableTxDebug = InternalEnableTxDebug
         };
 
-        GatewayProtocol prot = new GatewayProtocol(ConnectionTransport, Id)
+        Protocol = new GatewayProtocol(ConnectionTransport, Id)
         {
           EnableLogging = InternalEnableLogging,
           CustomLogger = InternalCustomLogger
         };
-        Protocol = prot;
 
         ((GatewayProtocol)Protocol).onString += onStrings;
         ((GatewayProtocol)Protocol).onBool += onBools;

@@ -230,8 +230,7 @@ namespace SOLNOTEC.Support
                         onConsole?.Invoke("SOLNOTECUdp Send String " + data);
                         try
                         {
-                                var sendBytes = System.Text.Encoding.UTF8.GetBytes(data);
-                                Send(sendBytes);
+                                Send(System.Text.Encoding.UTF8.GetBytes(data));
                         }
                         catch (Exception e) { onException?.Invoke("SOLNOTECUdp Send String", e); }
                 }
