@@ -33,16 +33,16 @@ namespace SOLNOTEC.Support
                 /// </summary>
                 public static string Hex(string lead, byte[] data)
                 {
-                        // Despite its name, isFirst is false only for the first row and is set
-                        // true after it, which suppresses lead on later rows.
-                        var isFirst = false;
+                        // pastFirstRow is false only for the first row and is set true after it,
+                        // which suppresses lead on later rows.
+                        var pastFirstRow = false;
                         var result = string.Empty;
                         for (int i = 0; i < data.Length; i += 20)
                         {
-                                var temp = isFirst ? string.Empty : lead; 
+                                var temp = pastFirstRow ? string.Empty : lead; 
                                 for (int j = i; j < data.Length && j < i + 20; j++) temp += string.Format("{0:X2} ", data[j]);
                                 result += temp + "\n\r";
-                                isFirst = true;
+                                pastFirstRow = true;
                         }
                         // Drops the trailing row separator; empty data yields an empty string.
                         return result.TrimEnd('\n', '\r');
