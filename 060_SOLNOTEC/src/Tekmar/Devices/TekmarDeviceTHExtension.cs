@@ -544,10 +544,10 @@ namespace SOLNOTEC.Tekmar.Devices
                 // The home and room page flags are switched only by exact text replacement. A file
                 // whose attributes are written differently is returned unchanged. Any read failure
                 // yields an empty definition.
-                string newXmlFileAsString1 = _onHome ? xmlFileAsString.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : xmlFileAsString;
-                string newXmlFileAsString2 = _onRoom ? newXmlFileAsString1.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : newXmlFileAsString1;
+                string homeXml = _onHome ? xmlFileAsString.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : xmlFileAsString;
+                string roomXml = _onRoom ? homeXml.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : homeXml;
 
-                xml = newXmlFileAsString2;
+                xml = roomXml;
             }
             catch (Exception E)
             {
