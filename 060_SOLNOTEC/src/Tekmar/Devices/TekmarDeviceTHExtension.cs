@@ -545,9 +545,7 @@ namespace SOLNOTEC.Tekmar.Devices
                 // whose attributes are written differently is returned unchanged. Any read failure
                 // yields an empty definition.
                 string homeXml = _onHome ? xmlFileAsString.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : xmlFileAsString;
-                string roomXml = _onRoom ? homeXml.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : homeXml;
-
-                xml = roomXml;
+                xml = _onRoom ? homeXml.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : homeXml;
             }
             catch (Exception E)
             {
