@@ -177,20 +177,20 @@ namespace SOLNOTEC.SDK.Device
 		public void enableDisableUI(bool state)
 		{
 			onConsole?.Invoke($"{Device}[{_device.Name}] enableDisableUI");
-			string uI = state ? enableUI() : disableUI();
-			string gI = state ? "" : "icRemoteButtonYellow";
+			string definition = state ? enableUI() : disableUI();
+			string secIcon = state ? "" : "icRemoteButtonYellow";
 			// Both mainStatus and pinCode show this text; the caret prefix is kept as written.
-			string lI = state ? _button.Value.text : "^Disabled";
+			string status = state ? _button.Value.text : "^Disabled";
 			// All four properties are batched so the controller never sees a new UI definition
 			// paired with stale status or icon values.
 			using( _owner.Base.PropertyChangeTracker.StartBatchedUpdate() )
 			{
-				(_owner.Properties["extension:uiDefinition"] as SOLNOTECProperty<string>).Value = uI;
-				(_owner.Properties["secIcon"] as SOLNOTECProperty<string>).Value = gI;
-				(_owner.Properties["mainStatus"] as SOLNOTECProperty<string>).Value = lI;
-				(_owner.Properties["pinCode"] as SOLNOTECProperty<string>).Value = lI;
+				(_owner.Properties["extension:uiDefinition"] as SOLNOTECProperty<string>).Value = definition;
+				(_owner.Properties["secIcon"] as SOLNOTECProperty<string>).Value = secIcon;
+				(_owner.Properties["mainStatus"] as SOLNOTECProperty<string>).Value = status;
+				(_owner.Properties["pinCode"] as SOLNOTECProperty<string>).Value = status;
 			}
-			onConsole?.Invoke("****\n\n\r" + uI + "\n\n");
+			onConsole?.Invoke("****\n\n\r" + definition + "\n\n");
 		}
 		private string enableUI()
 		{
