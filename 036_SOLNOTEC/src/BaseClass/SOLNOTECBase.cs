@@ -209,11 +209,11 @@ namespace SOLNOTEC.BaseClass
         {
             var value = default(T);
             if (!hasParameter(dictionary, key)) return value;
-            var og = dictionary[key];
+            var parameter = dictionary[key];
             // Conversion uses the invariant culture, so "1.5" parses the same on any locale. A
             // value that cannot convert throws InvalidCastException or FormatException to the
             // caller.
-            if (og != null) value = (T)Convert.ChangeType(og, typeof(T), CultureInfo.InvariantCulture);
+            if (parameter != null) value = (T)Convert.ChangeType(parameter, typeof(T), CultureInfo.InvariantCulture);
             return value;
         }
 
