@@ -207,10 +207,10 @@ namespace SOLNOTEC.Devices
         {
             get
             {
-                List<string> S = new List<string>() { "Off" };
-                if (hasHeat || hasSlab) S.Add("Heat");
-                if (hasCool)            S.Add("Cool");
-                return S;
+                List<string> names = new List<string>() { "Off" };
+                if (hasHeat || hasSlab) names.Add("Heat");
+                if (hasCool)            names.Add("Cool");
+                return names;
             }
         }
 
