@@ -317,8 +317,7 @@ namespace SOLNOTEC.Extensions
             var obj = GetSetting(key);
             if (obj != null)
             {
-                var cnv = Convert.ChangeType(obj, typeof(T), CultureInfo.InvariantCulture);
-                rc = (T)cnv;
+                rc = (T)Convert.ChangeType(obj, typeof(T), CultureInfo.InvariantCulture);
             }
             else
             {

@@ -481,8 +481,7 @@ namespace SOLNOTEC.Extension
             {
                 // Convert.ChangeType throws if the stored value cannot convert to T. Nothing here
                 // catches that.
-                object value = Convert.ChangeType(obj, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-                result = (T)value;
+                result = (T)Convert.ChangeType(obj, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

@@ -203,8 +203,7 @@ namespace SOLNOTEC.Gateway
 			var lsetting = GetSetting(key);
 			if (lsetting != null)
 			{
-				var val = Convert.ChangeType(lsetting, typeof(T), CultureInfo.InvariantCulture);
-				value = (T)val;
+				value = (T)Convert.ChangeType(lsetting, typeof(T), CultureInfo.InvariantCulture);
 			}
 			else
 			{

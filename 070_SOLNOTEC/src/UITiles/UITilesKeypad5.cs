@@ -360,8 +360,7 @@ namespace SOLNOTEC.UITiles
             var settingValue = GetSetting(key);
             if (settingValue != null)
             {
-                var value = Convert.ChangeType(settingValue, typeof(T), CultureInfo.InvariantCulture);
-                rVal = (T)value;
+                rVal = (T)Convert.ChangeType(settingValue, typeof(T), CultureInfo.InvariantCulture);
             }
             else
             {

@@ -244,8 +244,7 @@ namespace SOLNOTEC.QMotion.Platform
       var setting = GetSetting(key);
       if (setting != null)
       {
-        var parsed = Convert.ChangeType(setting, typeof(T), CultureInfo.InvariantCulture);
-        result = (T)parsed;
+        result = (T)Convert.ChangeType(setting, typeof(T), CultureInfo.InvariantCulture);
       }
       else
       {
