@@ -28,7 +28,7 @@ namespace SOLNOTEC.Extensions {
         private Action _onOffline;
         private String _username;
         private String _password;
-        private String _trident;
+        private String _serial;
         private eModes _mode;
         private String _cloudUrl = "https://api.iot.tylrsc.com";
         private String _socketUrl = "wss://{0}.pusher.com";
@@ -389,14 +389,14 @@ namespace SOLNOTEC.Extensions {
             _password = value;
         }
 
-        private String _trident_()
+        private String _serial_()
         {
-            return _trident;
+            return _serial;
         }
 
-        private void _trident_(String value)
+        private void _serial_(String value)
         {
-            _trident = value;
+            _serial = value;
         }
 
         #endregion
@@ -414,7 +414,7 @@ namespace SOLNOTEC.Extensions {
             } else if (key == cj(-979994258)) {
                 _password_(value);
             } else if (key == cj(-979994163)) {
-                _trident_(value);
+                _serial_(value);
             } else if (key == "cloudUrl") {
                 _cloudUrl = value;
             } else if (key == "socketUrl") {
@@ -469,7 +469,7 @@ namespace SOLNOTEC.Extensions {
                 shower().onInvalidSerialNumber += _invalidSerial;
                 shower().onEnd += onEnd;
                 // Signs in with whatever username, password and serial are stored at this moment.
-                shower().Link(_username_(), _password_(), _trident_());
+                shower().Link(_username_(), _password_(), _serial_());
             }
             catch (Exception e) {
                 onException(cj(-979995069), e);
