@@ -373,7 +373,7 @@ namespace SOLNOTEC.Device.UbyBelratia
 		/// This needs _socket_id from the connection_established message. It blocks on .Result and
 		/// runs inside the message handler, so other messages wait until the POST finishes.
 		/// </summary>
-		private void authorizePioneer()
+		private void authorizePusher()
 		{
 			onConsole?.Invoke("\nPUSH: authorizePioneer...");
 
@@ -417,7 +417,7 @@ namespace SOLNOTEC.Device.UbyBelratia
 					onConsole?.Invoke("\nPUSH: authorizePioneer... Pusher Socket Id: " + _socket_id + "\n");
 					// The auth token must be stored before the signal, because Subscribe uses it
 					// as soon as Connect returns.
-					authorizePioneer();
+					authorizePusher();
 					_waitForUpdate.SignalAndWait();
 					break;
 
