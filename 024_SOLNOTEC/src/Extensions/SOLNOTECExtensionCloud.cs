@@ -398,10 +398,10 @@ namespace SOLNOTEC.Extensions
                 onConsole($"GetUiDefinition(): onClick({_onClick}), Home({_onHome}), Room({_onRoom}) at {uiDefinitionPath}");
 
                 var embeddedResource = System.IO.File.ReadAllText(uiDefinitionPath);
-                var ontork = _onlyTile ? embeddedResource.Replace($"$if(not isRemoteFlow ${{ this.within_popup ${{=>ubyBelratiaEvents_onlyTile_0>}} }} )$", string.Empty) : embeddedResource;
-                var onFour = !_onClick && !_onlyTile ? ontork.Replace($"remoteClick: true", string.Empty) : ontork;
-                var onFive = _onHome ? onFour.Replace($"${{homeScreenVisible:false}}", "${homeScreenVisible:true}") : onFour;
-                return _onRoom ? onFive.Replace($"${{roomScreenVisible:false}}", $"${{roomScreenVisible:true}}") : onFive;
+                var textTile = _onlyTile ? embeddedResource.Replace($"$if(not isRemoteFlow ${{ this.within_popup ${{=>ubyBelratiaEvents_onlyTile_0>}} }} )$", string.Empty) : embeddedResource;
+                var textClick = !_onClick && !_onlyTile ? textTile.Replace($"remoteClick: true", string.Empty) : textTile;
+                var textHome = _onHome ? textClick.Replace($"${{homeScreenVisible:false}}", "${homeScreenVisible:true}") : textClick;
+                return _onRoom ? textHome.Replace($"${{roomScreenVisible:false}}", $"${{roomScreenVisible:true}}") : textHome;
             }
             catch (Exception ex)
             {
