@@ -221,9 +221,9 @@ namespace SOLNOTEC.Device.TalviVex{
         /// <summary>
         /// Builds a query such as "#1.2.3?STATUS;" for a device with Address "1.2.3".
         /// </summary>
-        private void getFunctionAndDevice(ICsDevice od, string perameter) {
-            onConsole?.Invoke("CS get_" + perameter + " : " + od.Name + " : " + od.Address);
-            establish_Send("#" + od.Address + "?" + perameter + ";");
+        private void getFunctionAndDevice(ICsDevice device, string perameter) {
+            onConsole?.Invoke("CS get_" + perameter + " : " + device.Name + " : " + device.Address);
+            establish_Send("#" + device.Address + "?" + perameter + ";");
         }
 
         public void getPosition(ICsDevice device) {
@@ -345,11 +345,11 @@ namespace SOLNOTEC.Device.TalviVex{
                         // Marks the end of login. Position is queried for every motor channel
                         // known so far, then Link is released.
                         if (command.StartsWith("!Welcome to distributed controller")) {
-                            foreach (var ii in Devices) {
-                                if (ii is CsLight) { continue; }
-                                var d = ii as CsMotor;
+                            foreach (var device in Devices) {
+                                if (device is CsLight) { continue; }
+                                var d = device as CsMotor;
                                 if (d != null && d.isChannel) {
-                                    getPosition(ii);
+                                    getPosition(device);
                                 }
                             }
                             onEnd?.Invoke();
