@@ -272,11 +272,11 @@ namespace SOLNOTEC.Devices
                     onConsole?.Invoke($"{device} playChime invalid slot [{slot}]");
                     return false;
                 }
-                Dictionary<string, object> _pz = new Dictionary<string, object>();
+                Dictionary<string, object> playbackZones = new Dictionary<string, object>();
                 // Enables Zone1 through Zone8, so the chime plays on all eight zones.
                 for (int i = 1; i <= 8; i++)
                 {
-                    _pz[$"Zone{i}"] = new { IsEnabled = true };
+                    playbackZones[$"Zone{i}"] = new { IsEnabled = true };
                 }
 
                 var configure = new
@@ -288,7 +288,7 @@ namespace SOLNOTEC.Devices
                             FilterType = "All",
                             DefaultChimes = new Dictionary<string, object>
                             {
-                                { slot, new { RepeatCount = repeat, PlaybackZones = _pz } }
+                                { slot, new { RepeatCount = repeat, PlaybackZones = playbackZones } }
                             }
                         }
                     }
@@ -311,7 +311,7 @@ namespace SOLNOTEC.Devices
                             FilterType = "All",
                             DefaultChimes = new Dictionary<string, object>
                             {
-                                { slot, new { Play = true, RepeatCount = repeat, PlaybackZones = _pz } }
+                                { slot, new { Play = true, RepeatCount = repeat, PlaybackZones = playbackZones } }
                             }
                         }
                     }
