@@ -358,8 +358,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void AutoTimeout()
         {
-            var x = timerRemains;
-            timerRemains = x - 1;
+            timerRemains = timerRemains - 1;
             // The countdown ends when the count reaches zero or when the relay is already off. The
             // timer is disposed before the switch-off so that no further ticks run.
             if (timerRemains == 0 || !isStateOn)
