@@ -117,8 +117,8 @@ namespace SOLNOTEC.SDK.Extension
 
                 // The repeat count runs from 1 to 10 in steps of 1, which bounds the repeat
                 // parameter of the chime action that references this key.
-                Properties["repeatRange"] = new SOLNOTECProperty<DriverEntityValueRange>(this, "repeatRange", null, null, null, null, false, true, false, null);
-                ((SOLNOTECProperty<DriverEntityValueRange>)Properties["repeatRange"]).Value = new DriverEntityValueRange((double)1, (double)10, (double)1);
+                Properties[cpRepeatRange] = new SOLNOTECProperty<DriverEntityValueRange>(this, cpRepeatRange, null, null, null, null, false, true, false, null);
+                ((SOLNOTECProperty<DriverEntityValueRange>)Properties[cpRepeatRange]).Value = new DriverEntityValueRange((double)1, (double)10, (double)1);
 
              }
             catch (Exception e)
@@ -137,12 +137,12 @@ namespace SOLNOTEC.SDK.Extension
         {
             beginActions(_device.debugPrefix);
 
-            SOLNOTECAction.Remove(this, "Selected Chime");
-            Actions["Selected Chime"] = new SOLNOTECAction(this, "Selected Chime", "Select Chime");
-            Actions["Selected Chime"].AddParameter<string>("Selected Chime", null, null, "presentValues", false, false, null, null);
-            Actions["Selected Chime"].AddParameter<long>("Repeat Chime Number (1-10)", "repeatRange", null, null, false, false, null, null);
-            Actions["Selected Chime"].Create(true, false);
-            Actions["Selected Chime"].onExecuted += (string s, IDictionary<string, DriverEntityValue> a) =>
+            SOLNOTECAction.Remove(this, caChimes);
+            Actions[caChimes] = new SOLNOTECAction(this, caChimes, caSelectMode);
+            Actions[caChimes].AddParameter<string>(caChimes, null, null, cpPresentValues, false, false, null, null);
+            Actions[caChimes].AddParameter<long>(caRepeat, cpRepeatRange, null, null, false, false, null, null);
+            Actions[caChimes].Create(true, false);
+            Actions[caChimes].onExecuted += (string s, IDictionary<string, DriverEntityValue> a) =>
             {
                 try
                 {
@@ -152,8 +152,8 @@ namespace SOLNOTEC.SDK.Extension
                         return;
                     }
 
-                    string chimeName = a["Selected Chime"].GetValue<string>();
-                    int repeatTimes = (int)a["Repeat Chime Number (1-10)"].GetValue<long>();
+                    string chimeName = a[caChimes].GetValue<string>();
+                    int repeatTimes = (int)a[caRepeat].GetValue<long>();
 
                     // Find returns null for an unknown name, which plays nothing.
                     SOLNOTEC.Devices.CPLLCNAXChime chime = _keeper.Chimes.Find(x => { return x.name == chimeName; });
@@ -227,17 +227,17 @@ namespace SOLNOTEC.SDK.Extension
                         // Old properties are removed before being re-added so a reconfiguration
                         // does not hit a duplicate key. Chimes with empty names are skipped so
                         // they are never offered as choices.
-                        if (Properties.ContainsKey("presentValues"))
+                        if (Properties.ContainsKey(cpPresentValues))
                         {
-                            Properties[$"presentValues"].Remove();
+                            Properties[cpPresentValues].Remove();
                         }
-                        if (Properties.ContainsKey("chimes"))
+                        if (Properties.ContainsKey(cpChimes))
                         {
-                            Properties[$"chimes"].Remove();
+                            Properties[cpChimes].Remove();
                         }
 
-                        Properties["presentValues"] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(this, "presentValues", null, null, null, null, false, true, false, null);
-                        var property = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)Properties["presentValues"];
+                        Properties[cpPresentValues] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(this, cpPresentValues, null, null, null, null, false, true, false, null);
+                        var property = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)Properties[cpPresentValues];
                         var chimes = new List<DriverEntityAvailableValue>();
                         foreach (var chime in _keeper.Chimes)
                         {
