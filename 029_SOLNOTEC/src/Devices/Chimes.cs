@@ -328,7 +328,7 @@ namespace SOLNOTEC.Devices
             }
             catch (Exception E)
             {
-                onException?.Invoke($"CPLLCNAXChimes playChime", E);
+                onException?.Invoke($"{device} playChime", E);
             }
 
             return false;
