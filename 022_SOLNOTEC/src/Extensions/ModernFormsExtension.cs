@@ -18,10 +18,10 @@ namespace SOLNOTEC.Extensions
     {
         private const string name  = "ModernForms";
         private const string token = "mf";
-        private const bool   SERVER = false;
+        private const bool   testing = false;
         private ModernForms _device { get; set; } = new ModernForms();
 
-        public ModernFormsExtension() : base(token, name, SERVER)
+        public ModernFormsExtension() : base(token, name, testing)
         {
             try
             {
