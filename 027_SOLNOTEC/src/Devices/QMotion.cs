@@ -56,10 +56,9 @@ namespace SOLNOTEC.Devices
         onConsole?.Invoke("QMotion getToken: " + code);
         if (string.IsNullOrEmpty(code))
           return false;
-        var token = new QMotionJSONgetToken();
         // The request body carries only the integration's name and description; the code travels
         // in the path. The 3 is handed to the REST client with every request in this class.
-        var result = _restClient.patchJSON<QMotionJSONgetTokenResponse>("codes/" + code, token, 3);
+        var result = _restClient.patchJSON<QMotionJSONgetTokenResponse>("codes/" + code, new QMotionJSONgetToken(), 3);
         switch (_restClient.Response.StatusCode)
         {
           case HttpStatusCode.OK:
