@@ -177,7 +177,7 @@ namespace SOLNOTEC.QMotion.Platform.Extensions
         public override void Dispose()
         {
             onConsole?.Invoke(Extension + " Extension Dispose");
-            onDisconnect?.Invoke(this as IPlatformExtension);
+            onDisconnect?.Invoke(this);
             base.Dispose();
         }
 
