@@ -362,27 +362,27 @@ namespace SOLNOTEC.Device.TalviVex{
                         }
 
 
-                        var tString = command.Split(new char[] { '.' });
+                        var fields = command.Split(new char[] { '.' });
                         // The first dot-separated field without its leading '!'. For
                         // "!1.2.3.Tunable..." this gives "1", so it matches a device whose Address
                         // is a single token, such as an ID.
-                        var t_Add = tString[0].Substring(1, tString[0].Length - 1);
+                        var address = fields[0].Substring(1, fields[0].Length - 1);
 
-                        var t_D = Devices.Find((ics) => { return (ics.Address == t_Add); });
+                        var target = Devices.Find((ics) => { return (ics.Address == address); });
 
                         // A multi-channel device is redirected to the wildcard listed for its
                         // zone, if one exists. Feedback then updates that wildcard.
-                        if (t_D != null && t_D.numChannels != 0) {
-                            var t_Wild = Devices.Find((ics) => { return (ics.Address == $"Wildcard{t_D.Zone}"); });
-                            if (t_Wild != null) { t_D = t_Wild; }
+                        if (target != null && target.numChannels != 0) {
+                            var zoneWildcard = Devices.Find((ics) => { return (ics.Address == $"Wildcard{target.Zone}"); });
+                            if (zoneWildcard != null) { target = zoneWildcard; }
                         }
 
                         // Panel lines with no matching device are dropped instead of being treated
                         // as zone data.
-                        if (tString[0].Contains("Panel") && t_D == null) { return; }
+                        if (fields[0].Contains("Panel") && target == null) { return; }
 
-                        if (t_D != null) { process_Feedback(t_D, tString); }
-                        else { process_Zone_Define(tString); }
+                        if (target != null) { process_Feedback(target, fields); }
+                        else { process_Zone_Define(fields); }
                         #endregion
                         break;
                     case '#':
@@ -534,13 +534,13 @@ namespace SOLNOTEC.Device.TalviVex{
                     // address.
                     if (device.Owner != null && !((ICsDevice)device.Owner).isAdded) {
                         device.Owner = (device.Device) ? (SOLNOTECBaseDevice)new CsLight() : (SOLNOTECBaseDevice)new CsMotor();
-                        var t_owner = (ICsDevice)device.Owner;
-                        t_owner.Zone = device.Zone;
-                        t_owner.Group = device.Group;
-                        t_owner.Node = 0;
-                        t_owner.Address = $"{device.Zone}.{device.Group}.{device.Node}";
-                        t_owner.isAdded = true;
-                        onConsole?.Invoke(string.Format("Adding Wildcard: {0} : {1} : {2} : [Device({3}) : numChn({4})]", device.Owner.Address, t_owner.ID, device.Owner.Name, device.Device, device.numChannels));
+                        var owner = (ICsDevice)device.Owner;
+                        owner.Zone = device.Zone;
+                        owner.Group = device.Group;
+                        owner.Node = 0;
+                        owner.Address = $"{device.Zone}.{device.Group}.{device.Node}";
+                        owner.isAdded = true;
+                        onConsole?.Invoke(string.Format("Adding Wildcard: {0} : {1} : {2} : [Device({3}) : numChn({4})]", device.Owner.Address, owner.ID, device.Owner.Name, device.Device, device.numChannels));
 
                         // A replacement owner is announced only for motors that do not have
                         // exactly one channel.
@@ -645,8 +645,8 @@ namespace SOLNOTEC.Device.TalviVex{
             var group = Convert.ToInt16(parms[1]);
             var node = Convert.ToInt16(parms[2]);
 
-            var Add = $"{zone}.{group}.{node}";
-            var d = Devices.Find(x => { return x.Address == Add; });
+            var address = $"{zone}.{group}.{node}";
+            var d = Devices.Find(x => { return x.Address == address; });
             if (d == null) { return; }
 
             #region buisness logic
