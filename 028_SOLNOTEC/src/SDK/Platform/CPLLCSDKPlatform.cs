@@ -54,10 +54,10 @@ namespace SOLNOTEC.SDK.Platform
 
             if (isTesting())
             {
-                // The logger's output is routed to L, which prints to the Crestron console
+                // The logger's output is routed to printMessage, which prints to the Crestron console
                 // prefixed with debugPrefix.
                 logger.Start();
-                logger.displayMessage  += L;
+                logger.displayMessage  += printMessage;
             }
 
 
@@ -367,7 +367,7 @@ namespace SOLNOTEC.SDK.Platform
             onConsole("*****      " + debugPrefix + " ****************************************");
         }
         #endregion
-        private void L(string toLog)
+        private void printMessage(string toLog)
         {
             CrestronConsole.PrintLine(this.debugPrefix + ": " + toLog);
         }
