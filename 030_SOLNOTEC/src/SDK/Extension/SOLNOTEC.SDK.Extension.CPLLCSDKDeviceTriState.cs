@@ -296,12 +296,12 @@ namespace SOLNOTEC.SDK.Extension
                     // from the command. true means the device is being opened.
                     if (command)
                     {
-                        if (this._startCloseCloseTransition(true)) { this._Owner.Events["isCloseOpening"].Trigger(); }
+                        if (this._startOpenCloseTransition(true)) { this._Owner.Events["isCloseOpening"].Trigger(); }
                         else { this._Owner.Events["isOpenClosed"].Trigger(); }
                     }
                     else
                     {
-                        if (this._startCloseCloseTransition(false)) { this._Owner.Events["isOpenClosing"].Trigger(); }
+                        if (this._startOpenCloseTransition(false)) { this._Owner.Events["isOpenClosing"].Trigger(); }
                         else { this._Owner.Events["isCloseOpened"].Trigger(); }
                     }
 
@@ -325,7 +325,7 @@ namespace SOLNOTEC.SDK.Extension
         /// has no transition or the configured time for that direction is 0, so the caller raises
         /// the "done" event instead of the "in progress" one.
         /// </summary>
-        private bool _startCloseCloseTransition (bool cmd)
+        private bool _startOpenCloseTransition (bool cmd)
         {
             // Any countdown or earlier transition timer is disposed first, because both share the
             // single _doTimerExecution slot.
