@@ -664,13 +664,13 @@ namespace SOLNOTEC.Support
 
                     sTask.Wait();
 
-                    var body2 = sTask.Result.TrimEnd(_crlf);
-                    var strippedBody = RemoveCRLF ? body2.Replace("\n", string.Empty).Replace("\r", string.Empty) : body2;
+                    var responseBody = sTask.Result.TrimEnd(_crlf);
+                    var strippedBody = RemoveCRLF ? responseBody.Replace("\n", string.Empty).Replace("\r", string.Empty) : responseBody;
                     onConsole?.Invoke(string.Format("getJSON ({0}) parsing [{1}]...", Response.StatusCode, strippedBody));
 
                     if (Response.StatusCode == HttpStatusCode.OK)
                     {
-                        result = JsonConvert.DeserializeObject<T>(body2, _settings);
+                        result = JsonConvert.DeserializeObject<T>(responseBody, _settings);
                     }
 
                     content.Dispose();
