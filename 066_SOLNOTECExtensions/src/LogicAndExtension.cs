@@ -13,13 +13,13 @@ namespace SOLNOTEC.Extensions
     /// </summary>
     public class LogicAndExtension : SOLNOTECExtensionCloud
     {
-        private const string _l_type = "UITileFireplace";
-        private const string _l_key = "uifp";
-        private const bool _l_licensed = false;
+        private const string en = "UITileFireplace";
+        private const string ei = "uifp";
+        private const bool et = false;
         private const string _open = "icFireplaceOn";
         private const string _close = "icFireplaceOff";
 
-        public LogicAndExtension() : base(_l_key, _l_type, _l_licensed)
+        public LogicAndExtension() : base(ei, en, et)
         {
             try
             {
