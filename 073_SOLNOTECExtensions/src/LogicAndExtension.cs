@@ -142,7 +142,7 @@ namespace SOLNOTEC.Extensions
             // When the cover is already open, or movingOpen is 0, the timer still runs, for a tenth
             // of a second, so the Opening then Opened sequence and its save always happen. Otherwise
             // it waits the configured travel time, e.g. movingOpen of 10 gives a 10 second timer.
-            double useTime = _isOpened == true || _movingOpen == 0 ? 0.1 : (double)_movingOpen;
+            double useTime = _isOpened == true || _movingOpen == 0 ? 0.1 : _movingOpen;
             // _isMoving is set before onUpdate so the panel shows the spinner during travel.
             _isMoving = true;
             _timerOpen = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(this.PoolCoverIsOpened), useTime, false);

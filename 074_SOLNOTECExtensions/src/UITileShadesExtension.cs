@@ -165,7 +165,7 @@ namespace SOLNOTEC.Extensions
                 // The auto-close timer starts when the command arrives, not when opening finishes,
                 // so the travel time is added. For example, 600 seconds with a travel time of 5
                 // fires close at 605 seconds, which is 600 seconds after the shades report opened.
-                _timerAutoClose = new SOLNOTECTimer(doAutoClose, (double)(seconds + _movingTime), true);
+                _timerAutoClose = new SOLNOTECTimer(doAutoClose, seconds + _movingTime, true);
             }
             onUpdate();
             ShadesOpening?.Invoke();
