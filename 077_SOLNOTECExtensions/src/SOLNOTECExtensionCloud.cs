@@ -343,9 +343,7 @@ namespace SOLNOTEC.Extensions
                 var _textC = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
                 var _textO = (!_onClick && !_onlyTile) ? _textC.Replace("action=\"command:toggle\"", "") : _textC;
                 var _textH = _onHome ? _textO.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : _textO;
-                var _textR = _onRoom ? _textH.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : _textH;
-
-                return _textR;
+                return _onRoom ? _textH.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : _textH;
             }
             catch (Exception e)
             {
