@@ -340,10 +340,10 @@ namespace SOLNOTEC.Extensions
                 onConsole($"getUIDefinition C:{_onClick} H:{_onHome} R:{_onRoom} F:{fileName}");
                 var text = System.IO.File.ReadAllText(fileName);
 
-                var _textC = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
-                var _textO = (!_onClick && !_onlyTile) ? _textC.Replace("action=\"command:toggle\"", "") : _textC;
-                var _textH = _onHome ? _textO.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : _textO;
-                return _onRoom ? _textH.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : _textH;
+                var tileOnlyText = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
+                var clickText = (!_onClick && !_onlyTile) ? tileOnlyText.Replace("action=\"command:toggle\"", "") : tileOnlyText;
+                var homeText = _onHome ? clickText.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : clickText;
+                return _onRoom ? homeText.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : homeText;
             }
             catch (Exception e)
             {
