@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// The device properties every update writes: its name, whether it is online, and the connection texts.
         /// </summary>
-        protected void set_DefaultInternFunction()
+        protected void setDefaultProperties()
         {
             setProperty("FriendlyName", string.Empty);
             setProperty("Online", false);

@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Platform.Outlet
                 setHiddenProperty(false);
                 setVisibleProperty(true);
                 setGroupNameProperty("Outlet");
-                set_DefaultInternFunction();
+                setDefaultProperties();
                 onUpdate();
             }
             catch (Exception ex)
