@@ -195,18 +195,18 @@ namespace SOLNOTEC.Device
                 // retries.
                 while (true)
                 {
-                    KasaJSgDevices wd = new KasaJSgDevices();
-                    KasaJSpDevices rd = new KasaJSpDevices();
+                    KasaJSgDevices devices = new KasaJSgDevices();
+                    KasaJSpDevices devicePayload = new KasaJSpDevices();
 
                     // The request is sent through localhttp, and the status below is read from
                     // that same client's response.
-                    wd = localhttp.postJSON<KasaJSgDevices>($"?token={token}", rd);
+                    devices = localhttp.postJSON<KasaJSgDevices>($"?token={token}", devicePayload);
 
-                    if (wd != null && localhttp.Response.StatusCode == HttpStatusCode.OK)
+                    if (devices != null && localhttp.Response.StatusCode == HttpStatusCode.OK)
                     {
 
 
-                        switch (wd.error_code)
+                        switch (devices.error_code)
                         {
                             // The request string is rebuilt each pass, so the retry after getToken
                             // picks up the new token.
@@ -217,7 +217,7 @@ namespace SOLNOTEC.Device
                             case 0:
                                 // Each call appends to Devices without clearing it, so a second
                                 // call lists every device again.
-                                foreach (KasaJSDevice device in wd.result.deviceList)
+                                foreach (KasaJSDevice device in devices.result.deviceList)
                                 {
                                     var dev = new SOLNOTECKasaDevice
                                     {
@@ -262,7 +262,7 @@ namespace SOLNOTEC.Device
                                 return true;
 
                             default:
-                                onError?.Invoke(wd.msg);
+                                onError?.Invoke(devices.msg);
                                 return false;
                         }
                     }
