@@ -190,7 +190,7 @@ namespace SOLNOTEC.Device.HomeAssistant
             hasWhoosh = Owner.EntityDB.ContainsKey(whooshKey());
             if (!hasWhoosh) { return; }
             _ = Owner.EntityDB[whooshKey()];
-            HASwitch haf = new HASwitch(Owner) { 
+            HASwitch whooshSwitch = new HASwitch(Owner) { 
                 Parent = this, 
                 ID = whooshKey(),
                 Name="Whoosh",
@@ -200,21 +200,21 @@ namespace SOLNOTEC.Device.HomeAssistant
                 isDevice = true,
                 Subordinate= true
             };
-            SubStates.Add(haf.ID, haf);
+            SubStates.Add(whooshSwitch.ID, whooshSwitch);
             if (isTesting)
-                haf.onConsole += onConsole;
-            haf.onException += onException;
+                whooshSwitch.onConsole += onConsole;
+            whooshSwitch.onException += onException;
             // Keeps speedWoosh in step when the hub reports a change on the whoosh switch.
-            haf.onChanged += Haf_onChanged;
+            whooshSwitch.onChanged += WhooshSwitch_onChanged;
             CPLLCHAState js = Owner.getState(whooshKey());
             // Without a current state the child keeps its defaults and speedWoosh is not updated.
             if (js != null)
             {
-                haf.State = HAExtract.getState(js);
-                haf.isOn = haf.State == HAStates.on;
-                speedWoosh = haf.isOn;
+                whooshSwitch.State = HAExtract.getState(js);
+                whooshSwitch.isOn = whooshSwitch.State == HAStates.on;
+                speedWoosh = whooshSwitch.isOn;
             }
-            Owner.Devices.Add(haf);
+            Owner.Devices.Add(whooshSwitch);
         }
         private void HandleOn()
         {
@@ -282,7 +282,7 @@ namespace SOLNOTEC.Device.HomeAssistant
         /// <summary>
         /// Only subscribed after the child is stored in SubStates, so the lookup finds it.
         /// </summary>
-        private void Haf_onChanged()
+        private void WhooshSwitch_onChanged()
         {
             speedWoosh = ((HASwitch)SubStates[whooshKey()]).isOn;
         }
