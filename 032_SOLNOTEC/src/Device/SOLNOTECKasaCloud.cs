@@ -272,18 +272,18 @@ namespace SOLNOTEC.Device
                 // This client and wrapper are made fresh on every call, go to the regional URL
                 // from getToken, and are never stored or disposed.
                 var hc = new HttpClient();
-                var cpHtt = new SOLNOTECHttp();
+                var regionHttp = new SOLNOTECHttp();
 
                 if (isTesting)
                 {
-                    cpHtt.onConsole += this.onConsole;
+                    regionHttp.onConsole += this.onConsole;
                 }
 
-                cpHtt.Link(hc, this.mUrl, 180,
+                regionHttp.Link(hc, this.mUrl, 180,
                     GlobalOmKasa.KasaHeaderMedia);
 
                 // Add in default headers stipulated.
-                cpHtt.AddDefaultHeader(GlobalOmKasa.KasaHeaderContentType,
+                regionHttp.AddDefaultHeader(GlobalOmKasa.KasaHeaderContentType,
                     GlobalOmKasa.KasaHeaderContentTypeValue);
 
                 // The loop only repeats when the token has expired and a new one was fetched. Any
@@ -294,11 +294,11 @@ namespace SOLNOTEC.Device
                         new KasaJSpDevices();
 
                     KasaJSgDevices devices = 
-                        cpHtt.postJSON<KasaJSgDevices>
+                        regionHttp.postJSON<KasaJSgDevices>
                         (GlobalOmKasa.KasaCloudPath + this.token,
                         devicePayload);
 
-                    if (cpHtt.Response.StatusCode == HttpStatusCode.OK)
+                    if (regionHttp.Response.StatusCode == HttpStatusCode.OK)
                     {
                         switch (devices.error_code)
                         {
