@@ -12,7 +12,7 @@ namespace SOLNOTEC.BaseClass
 		private bool closing = false;
 		private bool closed = false;
 		private bool moving = false;
-		private bool self = false;
+		private bool _motorType = false;
 
 		public SOLNOTECMotorDevice()
 		{
@@ -52,12 +52,12 @@ namespace SOLNOTEC.BaseClass
 		}
 
 		/// <summary>
-		/// Backed by a field named self; the meaning of true is left to subclasses.
+		/// The meaning of true is left to subclasses.
 		/// </summary>
 		public bool motorType
 		{
-			get { return self; }
-			set { self = value; }
+			get { return _motorType; }
+			set { _motorType = value; }
 		}
 
 		public virtual void setRetract() { }
