@@ -113,7 +113,7 @@ namespace SOLNOTEC.SDK
 
             // An empty localized string is sent as the units label, while the units parameter goes
             // in a separate argument.
-            DriverEntityLocalizedString units2 = new DriverEntityLocalizedString();
+            DriverEntityLocalizedString unitsLabel = new DriverEntityLocalizedString();
 
             // Range and available-values names are looked up in the entity's current state; a name
             // that is absent is still passed to the definition, just without a resolved value.
@@ -133,7 +133,7 @@ namespace SOLNOTEC.SDK
                 }
             }
 
-            DriverEntityPropertyDefinition driverEntityProperty = DriverEntityPropertyDefinition.Create(valueType, valueTypeRef, enumTypeRef, units2, valueRange, units, availableValues, range, null, avail);
+            DriverEntityPropertyDefinition driverEntityProperty = DriverEntityPropertyDefinition.Create(valueType, valueTypeRef, enumTypeRef, unitsLabel, valueRange, units, availableValues, range, null, avail);
             DriverEntityPropertyMetadata property = new DriverEntityPropertyMetadata(prog, ui, refresh);
             // The definition holds getValue as a delegate, so every read by the controller sees
             // the current _value and not a copy taken here.
