@@ -285,10 +285,10 @@ namespace SOLNOTEC.Device.HomeAssistant {
 
 				// The same flag selects https here and wss for the websocket, so both channels
 				// always use the same scheme and port.
-				var https2 = cHTTPs ? "s" : string.Empty;
+				var httpsSuffix = cHTTPs ? "s" : string.Empty;
 
 				//Set base address for pegasus get
-				var triedurl = httpHelper.Link(cHTTP, $"http{https2}://{cURL}:{cPort}/api/", 180, "application/json");
+				var triedurl = httpHelper.Link(cHTTP, $"http{httpsSuffix}://{cURL}:{cPort}/api/", 180, "application/json");
 
 				if (!triedurl) {
 					return false;
