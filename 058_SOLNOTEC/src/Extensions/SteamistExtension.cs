@@ -462,8 +462,7 @@ namespace SOLNOTEC.Extensions
             var loadValue = GetSetting(key);
             if (loadValue != null)
             {
-                var result = Convert.ChangeType(loadValue, typeof(T), CultureInfo.InvariantCulture);
-                returnValue = (T) result;
+                returnValue = (T)Convert.ChangeType(loadValue, typeof(T), CultureInfo.InvariantCulture);
             }
             else
             {
