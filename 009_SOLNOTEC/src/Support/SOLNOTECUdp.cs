@@ -101,8 +101,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("SOLNOTECUdp Send String " + data);
             try
             {
-                var bts = System.Text.Encoding.UTF8.GetBytes(data);
-                Send(bts);
+                Send(System.Text.Encoding.UTF8.GetBytes(data));
             } catch( Exception e)
             {
                 onException?.Invoke("SOLNOTECUdp Send String", e);

@@ -102,8 +102,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("SOLNOTECUdp Send String " + data);
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(data);
-                Send(bytes);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {

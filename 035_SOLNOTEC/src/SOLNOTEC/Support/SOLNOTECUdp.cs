@@ -124,8 +124,7 @@ namespace SOLNOTEC.Support
             {
                 // String sends use UTF-8 while received data is decoded as ASCII, so non-ASCII
                 // text does not round-trip.
-                var sendBytes = Encoding.UTF8.GetBytes(data);
-                Send(sendBytes, ep);
+                Send(Encoding.UTF8.GetBytes(data), ep);
             }
             catch (Exception e)
             {
@@ -163,8 +162,7 @@ namespace SOLNOTEC.Support
 
             try
             {
-                var sendBytes = Encoding.UTF8.GetBytes(data);
-                SendAsync(sendBytes);
+                SendAsync(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {
