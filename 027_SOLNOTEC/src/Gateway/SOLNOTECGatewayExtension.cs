@@ -230,9 +230,7 @@ namespace SOLNOTEC.Gateway
 				var textTile = _onlyTile ? text.Replace("navigation=\"show:MainPage\"", "") : text;
 				var textClick = !_onClick && !_onlyTile ? textTile.Replace("action=\"command:toggle\"", "") : textTile;
 				var textHome = _onHome ? textClick.Replace("showinhomepage=\"#false\"", "showinhomepage=\"#true\"") : textClick;
-				var textRoom = _onRoom ? textHome.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : textHome;
-
-				return textRoom;
+				return _onRoom ? textHome.Replace("showinroompage=\"#false\"", "showinroompage=\"#true\"") : textHome;
 			}
 			catch (Exception e) { onException?.Invoke(Extension + " getUIDefinition", e); }
 			return "";
