@@ -106,7 +106,7 @@ namespace SOLNOTEC.Support
         {
             int result;
             if (percentage != Crestron100Percent)
-                result = (short)(percentage / 658f + 0.5);
+                result = (short)(percentage / (float)Crestron1Percent + 0.5);
             else
                 result = 100;
             return (ushort)result;
