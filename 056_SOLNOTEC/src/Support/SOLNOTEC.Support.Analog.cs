@@ -119,9 +119,9 @@ namespace SOLNOTEC.Support
         {
             float distance = value - inLow;
             float sourcerange = inHigh - inLow;
-            float percentage = distance / sourcerange;
+            float normalized = distance / sourcerange;
             float targetrange = outHigh - outLow;
-            return (short)(percentage * targetrange + outLow);
+            return (short)(normalized * targetrange + outLow);
         }
 
         public ushort IncrementCrestron(ushort percentage)
