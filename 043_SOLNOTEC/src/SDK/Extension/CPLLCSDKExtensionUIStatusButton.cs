@@ -273,8 +273,8 @@ namespace SOLNOTEC.SDK.Extension
 
             if (this.hasActions)
             {
-                var x = SOLNOTECAction.SQ(owner, actionUIReloadID, name);
-                x.onExecuted += ActionExecuted;
+                var reloadAction = SOLNOTECAction.SQ(owner, actionUIReloadID, name);
+                reloadAction.onExecuted += ActionExecuted;
             }
 
             // The change action is always registered, whatever hasActions is. Both actions end in
