@@ -159,7 +159,7 @@ namespace SOLNOTEC.Device.Araknis
 
                 // Turning off paging here keeps most output in one read; the pager handling in
                 // TxRx still covers any page breaks.
-                var pagingOff = TxRx("terminal length 0", false);
+                var pagingReply = TxRx("terminal length 0", false);
             }
             catch (SocketException se)
             {
