@@ -198,8 +198,8 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{UIX}[{_relayType}] establishProperties");
             // The subtitle property is keyed from the list button's navigation, so
             // establishProperties must run after the constructor has built Button.
-            var a = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
-            _owner.Properties[a] = new SOLNOTECProperty<string>(_owner.Entity, a);
+            var pageSubTitle = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
+            _owner.Properties[pageSubTitle] = new SOLNOTECProperty<string>(_owner.Entity, pageSubTitle);
             if (_isList)
                 Button?.establishProperties();
             _relay?.establishProperties();

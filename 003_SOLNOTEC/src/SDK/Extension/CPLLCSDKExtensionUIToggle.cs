@@ -353,10 +353,10 @@ namespace SOLNOTEC.SDK.Extension
             // The property name is derived from the button's navigation target. The countdown
             // handler writes to a property name derived the same way from uiPage, so both only
             // match when uiPage equals that navigation value.
-            string pageName = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
-            this.owner.Properties[pageName] = new SOLNOTECProperty<string>(
+            string pageSubTitle = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
+            this.owner.Properties[pageSubTitle] = new SOLNOTECProperty<string>(
                     owner: this.owner
-                    , name: pageName
+                    , name: pageSubTitle
                     , isLogged: false
                 );
 

@@ -325,8 +325,8 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("{0}[{1}] establishProperties", UIX, _type));
 
             // create navigation subtitle
-            string t = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
-            _owner.Properties[t] = new SOLNOTECProperty<string>(_owner, t, null, null, null, null, false, true);
+            string pageSubTitle = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
+            _owner.Properties[pageSubTitle] = new SOLNOTECProperty<string>(_owner, pageSubTitle, null, null, null, null, false, true);
 
             if (_isList == true) Button?.establishProperties();
             _relay?.establishProperties();

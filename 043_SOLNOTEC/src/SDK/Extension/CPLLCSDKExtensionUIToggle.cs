@@ -188,8 +188,8 @@ namespace SOLNOTEC.SDK.Extension
 
             // The subtitle property is keyed from the nav button's navigation string and is
             // created with a null value.
-            string uiSourcestr = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
-            Owner.Properties[uiSourcestr] = new SOLNOTECProperty<string>(Owner, uiSourcestr, null);
+            string pageSubTitle = CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation);
+            Owner.Properties[pageSubTitle] = new SOLNOTECProperty<string>(Owner, pageSubTitle, null);
 
             if (hasUI)
             {
