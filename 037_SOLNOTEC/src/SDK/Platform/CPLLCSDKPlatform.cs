@@ -170,16 +170,16 @@ namespace SOLNOTEC.SDK.Platform
             onPlatformDisconnect += paired.onPlatformDisconnect;
             // The paired object must be both a ReflectedAttributeDriverEntity and an
             // IPlatformDevice; any other type throws here before anything is registered.
-            ReflectedAttributeDriverEntity zoneType = (ReflectedAttributeDriverEntity)paired;
-            IPlatformDevice zoneInterface = (IPlatformDevice)paired;
+            ReflectedAttributeDriverEntity entity = (ReflectedAttributeDriverEntity)paired;
+            IPlatformDevice platformDevice = (IPlatformDevice)paired;
             // add child items
-            ConfigurableDriverEntity item = new ConfigurableDriverEntity(zoneType.ControllerId, zoneType, zoneInterface.ConfigurationController);
+            ConfigurableDriverEntity item = new ConfigurableDriverEntity(entity.ControllerId, entity, platformDevice.ConfigurationController);
             SubControllers.Add(item);
             // add to managed items too
             Definitions.PlatformManagedDevice managed = new Definitions.PlatformManagedDevice(ux, device.Name, device.Manufacturer, device.Model, device.SerialNumber);
             // Adding throws on a duplicate controller id, which would leave the sub controller
             // added but the device unpaired.
-            this.ManagedDevices.Add(zoneType.ControllerId, managed);
+            this.ManagedDevices.Add(entity.ControllerId, managed);
 
             // add logging if in testing
             if (IsTestMode)
