@@ -13,7 +13,7 @@ namespace SOLNOTEC.Support
 
         private PCQueue<string> messageQueue;
         private FileInfo solnotecLogFile;
-        private bool consoleLoggingEnabled;
+        private bool fileLoggingEnabled;
 
         public SOLNOTECLogger()
         {
@@ -41,17 +41,17 @@ namespace SOLNOTEC.Support
         public void Reset()
         {
             var versions = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split(',');
-            var solnotecLogFile = new FileInfo(Strings.message5);
+            var loggingFlagFile = new FileInfo(Strings.message5);
 
             // File logging is on only when the marker file exists; otherwise the log file stays
             // null and enQueued never uses it.
-            this.consoleLoggingEnabled = solnotecLogFile.Exists;
+            this.fileLoggingEnabled = loggingFlagFile.Exists;
 
-            if (!this.consoleLoggingEnabled) return;
+            if (!this.fileLoggingEnabled) return;
 
-            var newFile = Strings.message12;
+            var logDirectoryPath = Strings.message12;
 
-            DirectoryInfo solnotecLogDirectory = new DirectoryInfo(newFile);
+            DirectoryInfo solnotecLogDirectory = new DirectoryInfo(logDirectoryPath);
             if (!solnotecLogDirectory.Exists)
             {
                 solnotecLogDirectory.Create();
@@ -59,13 +59,13 @@ namespace SOLNOTEC.Support
 
             // The file name joins the assembly's simple name with a format that receives the
             // current time.
-            var filename = string.Format(newFile + versions[0] + Strings.message1, DateTime.Now);
+            var filename = string.Format(logDirectoryPath + versions[0] + Strings.message1, DateTime.Now);
             this.solnotecLogFile = new FileInfo(filename);
         }
 
         private void enQueued(string message)
         {
-            if (this.consoleLoggingEnabled)
+            if (this.fileLoggingEnabled)
             {
                 using (StreamWriter sw = this.solnotecLogFile.AppendText())
                 {
