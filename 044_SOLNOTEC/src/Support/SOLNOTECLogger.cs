@@ -98,8 +98,8 @@ namespace SOLNOTEC.Support
 
             // Each Reset starts a new file whose name holds the assembly name and the current
             // DateTime text.
-            string date = string.Format(@"{0}{1}_{2:yyyy-MM-dd_HH-mm-ss}.txt", "/user/Data/ThirdParty/SOLNOTEC/logs/", dllInfo[0], DateTime.Now);
-            this.file = new FileInfo(date);
+            string fileName = string.Format(@"{0}{1}_{2:yyyy-MM-dd_HH-mm-ss}.txt", "/user/Data/ThirdParty/SOLNOTEC/logs/", dllInfo[0], DateTime.Now);
+            this.file = new FileInfo(fileName);
         }
 
         /// <summary>
