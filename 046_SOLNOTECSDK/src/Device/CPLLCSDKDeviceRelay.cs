@@ -472,11 +472,11 @@ namespace SOLNOTEC.SDK.Device {
             // When disabled, the status shows the unavailable text instead of the on/off label,
             // and the secondary text carries the explanation.
             var displayUI = (!this.Owner.isEnabled ? UI.UI_Unavailable : strUI);
-            var display2UI = !(this.Owner.isEnabled) ? UI.UI_UnavailableText : string.Empty;
+            var displayText = !(this.Owner.isEnabled) ? UI.UI_UnavailableText : string.Empty;
             using (var tracker = this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
                 this.Owner.Base.setSections();
                 ((SOLNOTECProperty<string>)this.Owner.Properties[UI.attrIcon]).Value = icon;
-                ((SOLNOTECProperty<string>)this.Owner.Properties[UI.attrText]).Value = display2UI;
+                ((SOLNOTECProperty<string>)this.Owner.Properties[UI.attrText]).Value = displayText;
                 ((SOLNOTECProperty<string>)this.Owner.Properties[UI.attrUI]).Value = displayUI;
                 ((SOLNOTECProperty<string>)this.Owner.Properties[UI.attrUIStatus]).Value = displayUI;
                 ((SOLNOTECProperty<long>)this.Owner.Properties[UI.uiCounter]).Value = this.counterPin;
