@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Device
 	{
 		internal SOLNOTECLightDevice device { get; set; }
 
-		internal ICPLLCOwner anchor { get; set; }
+		internal ICPLLCOwner owner { get; set; }
 
 		private SOLNOTECTimer timer { get; set; }
 
@@ -34,7 +34,7 @@ namespace SOLNOTEC.SDK.Device
 
 		public CPLLCSDKDeviceLight(ICPLLCOwner owner, SOLNOTECLightDevice device)
 		{
-			this.anchor = owner;
+			this.owner = owner;
 
 			this.device = device;
 		}
@@ -53,9 +53,9 @@ namespace SOLNOTEC.SDK.Device
 				// These three properties exist for every category, and the category-specific link
 				// methods below add to them. The link methods must run before
 				// RaiseDefinitionChangedEvent so the published definition includes them.
-				anchor.Properties["Available"] = new SOLNOTECProperty<bool>(anchor.Entity, "Available", null, null, null, null, false, true, false);
-				anchor.Properties["Power"] = new SOLNOTECProperty<bool>(anchor.Entity, "Power", null, null, null, null, false, true, false) { Value = true };
-				anchor.Properties["LightTuningMode"] = new SOLNOTECProperty<Definitions.LightTunableTuningMode>(anchor.Entity, "LightTuningMode", null, null, null, null, false, true, false);
+				owner.Properties["Available"] = new SOLNOTECProperty<bool>(owner.Entity, "Available", null, null, null, null, false, true, false);
+				owner.Properties["Power"] = new SOLNOTECProperty<bool>(owner.Entity, "Power", null, null, null, null, false, true, false) { Value = true };
+				owner.Properties["LightTuningMode"] = new SOLNOTECProperty<Definitions.LightTunableTuningMode>(owner.Entity, "LightTuningMode", null, null, null, null, false, true, false);
 
 				// we have different properties for each category
 				if (this.device.isDimmable)
@@ -86,11 +86,11 @@ namespace SOLNOTEC.SDK.Device
 
 				// The definition is raised before Update and polling start, so the first values
 				// land on properties the control system already knows.
-				anchor.Entity.RaiseDefinitionChangedEvent();
+				owner.Entity.RaiseDefinitionChangedEvent();
 
 				Update();
 
-				anchor.startPolling();
+				owner.startPolling();
 			}
 			catch (Exception e)
 			{
@@ -104,13 +104,13 @@ namespace SOLNOTEC.SDK.Device
 		/// </summary>
 		public void licenseStateChanged(bool state)
 		{
-			((SOLNOTECProperty<bool>)anchor.Properties["Available"]).Value = state;
+			((SOLNOTECProperty<bool>)owner.Properties["Available"]).Value = state;
 		}
 
 		public void Dispose()
 		{
 			// Dispose only stops polling; a ramp timer still running is not disposed here.
-			anchor.stopPolling();
+			owner.stopPolling();
 		}
 
 		public void establishAttributes(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
@@ -123,15 +123,15 @@ namespace SOLNOTEC.SDK.Device
 					return;
 
 				onConsole?.Invoke(string.Format("Establishing Device {0}: isTesting:{1} Model:{2} ID:{3}", this.device.Name,
-					anchor.isTesting, this.device.Model, this.device.ID));
+					owner.isTesting, this.device.Model, this.device.ID));
 
-				anchor.beginExtension();
+				owner.beginExtension();
 
 				// This registers a single GET step repeated every pollingSeconds.
-				anchor.nd.addStep("GET");
-				anchor.nd.addPolling(this.device.pollingSeconds);
+				owner.nd.addStep("GET");
+				owner.nd.addPolling(this.device.pollingSeconds);
 
-				anchor.endExtension(func);
+				owner.endExtension(func);
 			}
 			catch (Exception e)
 			{
@@ -153,7 +153,7 @@ namespace SOLNOTEC.SDK.Device
 			try
 			{
 				onConsole?.Invoke("Establishing Initialization: " + this.device.Name + ".");
-				anchor.startPolling();
+				owner.startPolling();
 			}
 			catch (Exception e)
 			{
@@ -168,19 +168,19 @@ namespace SOLNOTEC.SDK.Device
 		public void Update()
 		{
 			onConsole?.Invoke(string.Format("Updating {0} cat:{1} I:{2} licensed:{3} on:{4} mode:{5} avail:{6}",
-				this.device.Name, this.device.Category, this.device.I, anchor.isLicensed, this.device.isOn, this.device.Mode, this.device.isAvailable));
+				this.device.Name, this.device.Category, this.device.I, owner.isLicensed, this.device.isOn, this.device.Mode, this.device.isAvailable));
 
 			// Unlicensed drivers publish nothing, not even Available; licenseStateChanged sets
 			// that separately.
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			try
 			{
 				// for visibility
-				using (anchor.Entity.PropertyChangeTracker.StartBatchedUpdate(false)) // Notice the false argument.  
+				using (owner.Entity.PropertyChangeTracker.StartBatchedUpdate(false)) // Notice the false argument.  
 				{
-					((SOLNOTECProperty<bool>)anchor.Properties["Available"]).Value = this.device.isAvailable;
+					((SOLNOTECProperty<bool>)owner.Properties["Available"]).Value = this.device.isAvailable;
 
 					// An unreachable light keeps its last published levels, and only Available is
 					// updated.
@@ -190,7 +190,7 @@ namespace SOLNOTEC.SDK.Device
 					switch (this.device.Category)
 					{
 						case SOLNOTECLightCat.switched:
-							((SOLNOTECProperty<bool>)anchor.Properties["Power"]).Value = this.device.isOn;
+							((SOLNOTECProperty<bool>)owner.Properties["Power"]).Value = this.device.isOn;
 							break;
 						case SOLNOTECLightCat.dimmable:
 							updateIntensity();
@@ -239,61 +239,61 @@ namespace SOLNOTEC.SDK.Device
 		{
 			onConsole?.Invoke("Updating " + this.device.Name + " stairs.");
 
-			anchor.Actions["LightStair"] = new SOLNOTECAction(anchor.Entity, "LightStair", null);
-			anchor.Actions["LightStair"].AddParameter<double>("Intensity", null, "Ramp Duration", null, true, true, null);
-			anchor.Actions["LightStair"].AddParameter<double>("Delay Duration", "DelayDuration", null, null, true, true, null);
-			anchor.Actions["LightStair"].AddParameter<double>("Final Intensity", null, "Target Intensity", null, true, true, null);
-			anchor.Actions["LightStair"].AddParameter<long>("Temperature", "Temperature", null, null, true, true, "Light Temperature");
-			anchor.Actions["LightStair"].AddParameter<long>("Final Temperature", "FinalTemperature", null, null, true, true, "Light Temperature");
-			anchor.Actions["LightStair"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
-			anchor.Actions["LightStair"].AddParameter<bool>("Night Light", null, null, null, true, true, null);
-			anchor.Actions["LightStair"].Create(false, false);
-			anchor.Actions["LightStair"].onExecuted += this.executeLightStair;
+			owner.Actions["LightStair"] = new SOLNOTECAction(owner.Entity, "LightStair", null);
+			owner.Actions["LightStair"].AddParameter<double>("Intensity", null, "Ramp Duration", null, true, true, null);
+			owner.Actions["LightStair"].AddParameter<double>("Delay Duration", "DelayDuration", null, null, true, true, null);
+			owner.Actions["LightStair"].AddParameter<double>("Final Intensity", null, "Target Intensity", null, true, true, null);
+			owner.Actions["LightStair"].AddParameter<long>("Temperature", "Temperature", null, null, true, true, "Light Temperature");
+			owner.Actions["LightStair"].AddParameter<long>("Final Temperature", "FinalTemperature", null, null, true, true, "Light Temperature");
+			owner.Actions["LightStair"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
+			owner.Actions["LightStair"].AddParameter<bool>("Night Light", null, null, null, true, true, null);
+			owner.Actions["LightStair"].Create(false, false);
+			owner.Actions["LightStair"].onExecuted += this.executeLightStair;
 		}
 
 		private void linkLight_Colorable()
 		{
 			onConsole?.Invoke("Establishing " + this.device.Name + " hue.");
 
-			anchor.Properties["Saturation"] = new SOLNOTECProperty<double>(anchor.Entity, "Saturation", null, null, null, null, false, true, false);
-			anchor.Properties["Hue"] = new SOLNOTECProperty<double>(anchor.Entity, "Hue", null, null, null, null, false, true, false);
+			owner.Properties["Saturation"] = new SOLNOTECProperty<double>(owner.Entity, "Saturation", null, null, null, null, false, true, false);
+			owner.Properties["Hue"] = new SOLNOTECProperty<double>(owner.Entity, "Hue", null, null, null, null, false, true, false);
 
-			anchor.Actions["LightSaturationLevel"] = new SOLNOTECAction(anchor.Entity, "LightSaturationLevel", null);
-			anchor.Actions["LightSaturationLevel"].AddParameter<double>("Intensity", null, "DelayDuration", null, false, false);
-			anchor.Actions["LightSaturationLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
-			anchor.Actions["LightSaturationLevel"].Create(false, false);
-			anchor.Actions["LightSaturationLevel"].onExecuted += this.executeLightS;
+			owner.Actions["LightSaturationLevel"] = new SOLNOTECAction(owner.Entity, "LightSaturationLevel", null);
+			owner.Actions["LightSaturationLevel"].AddParameter<double>("Intensity", null, "DelayDuration", null, false, false);
+			owner.Actions["LightSaturationLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
+			owner.Actions["LightSaturationLevel"].Create(false, false);
+			owner.Actions["LightSaturationLevel"].onExecuted += this.executeLightS;
 
-			anchor.Actions["LightHueLevel"] = new SOLNOTECAction(anchor.Entity, "LightHueLevel", null);
-			anchor.Actions["LightHueLevel"].AddParameter<double>("Intensity", null, "Ramp Duration", null, false, false);
-			anchor.Actions["LightHueLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
-			anchor.Actions["LightHueLevel"].Create(false, false);
-			anchor.Actions["LightHueLevel"].onExecuted += this.executeLightH;
+			owner.Actions["LightHueLevel"] = new SOLNOTECAction(owner.Entity, "LightHueLevel", null);
+			owner.Actions["LightHueLevel"].AddParameter<double>("Intensity", null, "Ramp Duration", null, false, false);
+			owner.Actions["LightHueLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
+			owner.Actions["LightHueLevel"].Create(false, false);
+			owner.Actions["LightHueLevel"].onExecuted += this.executeLightH;
 
 		}
 
 		private void establishSaturationLevel()
 		{
 			onConsole?.Invoke(string.Format("Updating {0} saturation, Ssdk:{1} isOn:{2} isLicensed:{3} on:{4}",
-				this.device.Name, this.device.Ssdk, this.device.isOn, anchor.isLicensed, this.device.isOn));
+				this.device.Name, this.device.Ssdk, this.device.isOn, owner.isLicensed, this.device.isOn));
 
 			// Hue and saturation are only published while the light is on; the tuning mode
 			// switches to Color either way.
 			if (this.device.isOn)
-				((SOLNOTECProperty<double>)anchor.Properties["Saturation"]).Value = this.device.Ssdk;
+				((SOLNOTECProperty<double>)owner.Properties["Saturation"]).Value = this.device.Ssdk;
 
-			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)anchor.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.Color;
+			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)owner.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.Color;
 		}
 
 		private void establishHueLevel()
 		{
 			onConsole?.Invoke(string.Format("Updating {0} hue {1} {2} {3} {4}",
-				this.device.Name, this.device.Hsdk, this.device.isOn, anchor.isLicensed, this.device.isOn));
+				this.device.Name, this.device.Hsdk, this.device.isOn, owner.isLicensed, this.device.isOn));
 
 			if (this.device.isOn)
-				((SOLNOTECProperty<double>)anchor.Properties["Hue"]).Value = this.device.Hsdk;
+				((SOLNOTECProperty<double>)owner.Properties["Hue"]).Value = this.device.Hsdk;
 
-			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)anchor.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.Color;
+			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)owner.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.Color;
 		}
 
 		#endregion
@@ -306,29 +306,29 @@ namespace SOLNOTEC.SDK.Device
 		{
 			onConsole?.Invoke("Dimmable light " + this.device.Name + " was created.");
 
-			anchor.Properties["LightIntensity"] = new SOLNOTECProperty<double>(anchor.Entity, "LightIntensity", "%", null, null, null, false, true, false);
+			owner.Properties["LightIntensity"] = new SOLNOTECProperty<double>(owner.Entity, "LightIntensity", "%", null, null, null, false, true, false);
 
 			// Create up commands
-			anchor.Actions["LightIntensityLevel"] = new SOLNOTECAction(anchor.Entity, "LightIntensityLevel", null);
-			anchor.Actions["LightIntensityLevel"].AddParameter<double>("Intensity", null, "Intensity Level", null, false, false);
-			anchor.Actions["LightIntensityLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
-			anchor.Actions["LightIntensityLevel"].Create(false, false);
-			anchor.Actions["LightIntensityLevel"].onExecuted += this.executeLightI;
+			owner.Actions["LightIntensityLevel"] = new SOLNOTECAction(owner.Entity, "LightIntensityLevel", null);
+			owner.Actions["LightIntensityLevel"].AddParameter<double>("Intensity", null, "Intensity Level", null, false, false);
+			owner.Actions["LightIntensityLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
+			owner.Actions["LightIntensityLevel"].Create(false, false);
+			owner.Actions["LightIntensityLevel"].onExecuted += this.executeLightI;
 
-			anchor.Actions["LightIntensityDimmerUp"] = new SOLNOTECAction(anchor.Entity, "LightIntensityDimmerUp", null);
-			anchor.Actions["LightIntensityDimmerUp"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
-			anchor.Actions["LightIntensityDimmerUp"].Create(false, false);
-			anchor.Actions["LightIntensityDimmerUp"].onExecuted += this.executeIUp;
+			owner.Actions["LightIntensityDimmerUp"] = new SOLNOTECAction(owner.Entity, "LightIntensityDimmerUp", null);
+			owner.Actions["LightIntensityDimmerUp"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
+			owner.Actions["LightIntensityDimmerUp"].Create(false, false);
+			owner.Actions["LightIntensityDimmerUp"].onExecuted += this.executeIUp;
 
-			anchor.Actions["LightIntensityDimmerDown"] = new SOLNOTECAction(anchor.Entity, "LightIntensityDimmerDown", null);
-			anchor.Actions["LightIntensityDimmerDown"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
-			anchor.Actions["LightIntensityDimmerDown"].Create(false, false);
-			anchor.Actions["LightIntensityDimmerDown"].onExecuted += this.executeIDown;
+			owner.Actions["LightIntensityDimmerDown"] = new SOLNOTECAction(owner.Entity, "LightIntensityDimmerDown", null);
+			owner.Actions["LightIntensityDimmerDown"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
+			owner.Actions["LightIntensityDimmerDown"].Create(false, false);
+			owner.Actions["LightIntensityDimmerDown"].onExecuted += this.executeIDown;
 		}
 
 		private void executeIUp(string name, IDictionary<string, DriverEntityValue> e)
 		{
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			var command = e["Function"].ToString();
@@ -360,7 +360,7 @@ namespace SOLNOTEC.SDK.Device
 
 		private void executeIDown(string name, IDictionary<string, DriverEntityValue> e)
 		{
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			var command = e["Function"].ToString();
@@ -390,14 +390,14 @@ namespace SOLNOTEC.SDK.Device
 
 		public void updateIntensity()
 		{
-			onConsole?.Invoke(string.Format("Updating lightIntensityLevel {0} {1} {2} {3}", this.device.Name, this.device.Isdk, anchor.isLicensed, this.device.isOn));
+			onConsole?.Invoke(string.Format("Updating lightIntensityLevel {0} {1} {2} {3}", this.device.Name, this.device.Isdk, owner.isLicensed, this.device.isOn));
 
 			// While the light is off the published intensity is forced to 0, but the stored level
 			// is kept for the next ramp.
 			if (this.device.isOn)
-				((SOLNOTECProperty<double>)anchor.Properties["LightIntensity"]).Value = this.device.Isdk;
+				((SOLNOTECProperty<double>)owner.Properties["LightIntensity"]).Value = this.device.Isdk;
 			else
-				((SOLNOTECProperty<double>)anchor.Properties["LightIntensity"]).Value = 0;
+				((SOLNOTECProperty<double>)owner.Properties["LightIntensity"]).Value = 0;
 
 			// dimmerRate tracks the last intensity, whether it came from polling or a command, so
 			// a hold ramp continues from the current level.
@@ -409,7 +409,7 @@ namespace SOLNOTEC.SDK.Device
 			try
 			{
 				onConsole?.Invoke(string.Format("Updating {0} LightIntensityLevel {1} {2} {3}", this.device.Name,
-					SOLNOTECAction.getDoubleDisplay(IntensityLevel), SOLNOTECAction.getLongDisplay(TransitionTime), anchor.isLicensed));
+					SOLNOTECAction.getDoubleDisplay(IntensityLevel), SOLNOTECAction.getLongDisplay(TransitionTime), owner.isLicensed));
 
 				// The device values are set before setI so the computation uses the new level and
 				// transition. An absent transition time is sent as 0, meaning immediate.
@@ -438,25 +438,25 @@ namespace SOLNOTEC.SDK.Device
 
 			// This replaces the Power property created in Link, so a switched light starts without
 			// the default Value of true.
-			anchor.Properties["Power"] = new SOLNOTECProperty<bool>(anchor.Entity, "Power", null, null, null, null, false, true, false);
+			owner.Properties["Power"] = new SOLNOTECProperty<bool>(owner.Entity, "Power", null, null, null, null, false, true, false);
 
-			SOLNOTECAction.UI(anchor.Entity, anchor.Actions, "LightPowerOn").onExecuted += this.executeOn;
-			SOLNOTECAction.UI(anchor.Entity, anchor.Actions, "LightPowerOff").onExecuted += this.executeOff;
+			SOLNOTECAction.UI(owner.Entity, owner.Actions, "LightPowerOn").onExecuted += this.executeOn;
+			SOLNOTECAction.UI(owner.Entity, owner.Actions, "LightPowerOff").onExecuted += this.executeOff;
 		}
 
 		private void establishProperty_Power(bool b)
 		{
 			try
 			{
-				onConsole?.Invoke(string.Format("Updating {0} Power level isOn:{1} new:{2} licensed:{3}", this.device.Name, this.device.isOn, b, anchor.isLicensed));
+				onConsole?.Invoke(string.Format("Updating {0} Power level isOn:{1} new:{2} licensed:{3}", this.device.Name, this.device.isOn, b, owner.isLicensed));
 
 				// Power commands are dropped while the light is unavailable or unlicensed. The
 				// Power property is set first, so feedback appears before setOn or setOff reaches
 				// the device.
-				if (((SOLNOTECProperty<bool>)anchor.Properties["Available"]).Value == false || !anchor.isLicensed)
+				if (((SOLNOTECProperty<bool>)owner.Properties["Available"]).Value == false || !owner.isLicensed)
 					return;
 
-				((SOLNOTECProperty<bool>)anchor.Properties["Power"]).Value = b;
+				((SOLNOTECProperty<bool>)owner.Properties["Power"]).Value = b;
 				// A power toggle is always instant; any transition time left from an earlier
 				// command is cleared.
 				this.device.TTsdk = 0;
@@ -486,38 +486,38 @@ namespace SOLNOTEC.SDK.Device
 		{
 			onConsole?.Invoke("Tunable light " + this.device.Name + " was created.");
 
-			anchor.Properties["LightTemperature"] = new SOLNOTECProperty<DriverEntityValueRange>(anchor.Entity, "LightTemperature", null, null, null, null, false, true, false);
+			owner.Properties["LightTemperature"] = new SOLNOTECProperty<DriverEntityValueRange>(owner.Entity, "LightTemperature", null, null, null, null, false, true, false);
 
 			// The range runs from Warm to Cool in steps of 100. The ramp loops use its Minimum,
 			// Maximum and StepSize as their bounds.
 			this.temperatureRange = new DriverEntityValueRange(this.device.Warm, this.device.Cool, 100);
-			((SOLNOTECProperty<DriverEntityValueRange>)anchor.Properties["LightTemperature"]).Value = this.temperatureRange;
+			((SOLNOTECProperty<DriverEntityValueRange>)owner.Properties["LightTemperature"]).Value = this.temperatureRange;
 
-			anchor.Properties["LightTemperatureVal"] = new SOLNOTECProperty<long>(anchor.Entity, "LightTemperatureVal", "LightTemperature", null, "Light Temperature", null, false, true, false);
+			owner.Properties["LightTemperatureVal"] = new SOLNOTECProperty<long>(owner.Entity, "LightTemperatureVal", "LightTemperature", null, "Light Temperature", null, false, true, false);
 
-			anchor.Actions["LightTemperatureLevel"] = new SOLNOTECAction(anchor.Entity, "LightTemperatureLevel", null);
-			anchor.Actions["LightTemperatureLevel"].AddParameter<long>("Temperature", "LightTemperature", null, null, false, false, "Light Temperature");
-			anchor.Actions["LightTemperatureLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
-			anchor.Actions["LightTemperatureLevel"].Create(false, false);
-			anchor.Actions["LightTemperatureLevel"].onExecuted += this.executeLightT;
+			owner.Actions["LightTemperatureLevel"] = new SOLNOTECAction(owner.Entity, "LightTemperatureLevel", null);
+			owner.Actions["LightTemperatureLevel"].AddParameter<long>("Temperature", "LightTemperature", null, null, false, false, "Light Temperature");
+			owner.Actions["LightTemperatureLevel"].AddParameter<long>("Transition Time", null, null, null, true, true, "Light Transition Time");
+			owner.Actions["LightTemperatureLevel"].Create(false, false);
+			owner.Actions["LightTemperatureLevel"].onExecuted += this.executeLightT;
 
 			//temperature
-			anchor.Actions["LightTemperatureRateUp"] = new SOLNOTECAction(anchor.Entity, "LightTemperatureRateUp", null);
-			anchor.Actions["LightTemperatureRateUp"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
-			anchor.Actions["LightTemperatureRateUp"].Create(false, false);
-			anchor.Actions["LightTemperatureRateUp"].onExecuted += this.executeLightTUp;
+			owner.Actions["LightTemperatureRateUp"] = new SOLNOTECAction(owner.Entity, "LightTemperatureRateUp", null);
+			owner.Actions["LightTemperatureRateUp"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
+			owner.Actions["LightTemperatureRateUp"].Create(false, false);
+			owner.Actions["LightTemperatureRateUp"].onExecuted += this.executeLightTUp;
 
-			anchor.Actions["LightTemperatureRateDown"] = new SOLNOTECAction(anchor.Entity, "LightTemperatureRateDown", null);
-			anchor.Actions["LightTemperatureRateDown"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
-			anchor.Actions["LightTemperatureRateDown"].Create(false, false);
-			anchor.Actions["LightTemperatureRateDown"].onExecuted += this.executeLightTDown;
+			owner.Actions["LightTemperatureRateDown"] = new SOLNOTECAction(owner.Entity, "LightTemperatureRateDown", null);
+			owner.Actions["LightTemperatureRateDown"].AddParameter<Definitions.CommandFunction>("Function", null, null, null, false, false);
+			owner.Actions["LightTemperatureRateDown"].Create(false, false);
+			owner.Actions["LightTemperatureRateDown"].onExecuted += this.executeLightTDown;
 		}
 
 		private long OldTemperatureRateUpValue { get; set; }
 
 		private void executeLightTUp(string name, IDictionary<string, DriverEntityValue> e)
 		{
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			var command = e["Function"].ToString();
@@ -548,7 +548,7 @@ namespace SOLNOTEC.SDK.Device
 
 		private void executeLightTDown(string name, IDictionary<string, DriverEntityValue> e)
 		{
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			var command = e["Function"].ToString();
@@ -580,15 +580,15 @@ namespace SOLNOTEC.SDK.Device
 		public void updateTemperature()
 		{
 			onConsole?.Invoke(string.Format("Updating {0} temperature {1} {2} {3} {4} {5} {6} {7}",
-				this.device.Name, this.OldTemperatureRateUpValue, this.device.T, this.device.isOn, this.temperatureRange.Minimum, this.temperatureRange.Maximum, anchor.isLicensed, this.device.isOn));
+				this.device.Name, this.OldTemperatureRateUpValue, this.device.T, this.device.isOn, this.temperatureRange.Minimum, this.temperatureRange.Maximum, owner.isLicensed, this.device.isOn));
 
 			if (this.device.isOn)
-				((SOLNOTECProperty<long>)anchor.Properties["LightTemperatureVal"]).Value = this.device.T;
+				((SOLNOTECProperty<long>)owner.Properties["LightTemperatureVal"]).Value = this.device.T;
 
 			// The ramp loops start from this cached value, so it is refreshed even when the light
 			// is off and the visible property is left unchanged.
 			this.OldTemperatureRateUpValue = this.device.T;
-			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)anchor.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.White;
+			((SOLNOTECProperty<Definitions.LightTunableTuningMode>)owner.Properties["LightTuningMode"]).Value = Definitions.LightTunableTuningMode.White;
 		}
 
 		private void lightSetTVal(long Mode, long? TransitionTime)
@@ -596,7 +596,7 @@ namespace SOLNOTEC.SDK.Device
 			try
 			{
 				onConsole?.Invoke(string.Format("Updating {0} temperature targetT {1} licensed {2}", this.device.Name,
-					SOLNOTECAction.getLongDisplay(TransitionTime), anchor.isLicensed));
+					SOLNOTECAction.getLongDisplay(TransitionTime), owner.isLicensed));
 
 				// The long is narrowed to short before it is stored; values outside the short
 				// range wrap.
@@ -643,7 +643,7 @@ namespace SOLNOTEC.SDK.Device
 
 				// The parameter summary is only logged in testing mode, and it is built before the
 				// license check, so rejected calls are logged too.
-				if (anchor.isTesting)
+				if (owner.isTesting)
 				{
 					var values = "targetIntensity:" + SOLNOTECAction.getDoubleDisplay(targetIntensity)
 						+ " rate:" + SOLNOTECAction.getDoubleDisplay(rate)
@@ -652,21 +652,21 @@ namespace SOLNOTEC.SDK.Device
 						+ " TransitionTime:" + SOLNOTECAction.getLongDisplay(finalTemperature)
 						+ " Hue:" + SOLNOTECAction.getLongDisplay(TransitionTime)
 						+ " Saturation:" + SOLNOTECAction.getBoolDisplay(nightlight)
-						+ " licensed:" + String.Format("{0}", anchor.isLicensed);
+						+ " licensed:" + String.Format("{0}", owner.isLicensed);
 
 					onConsole?.Invoke("Executing " + this.device.Name + " Stair:" + values + ".");
 				}
 
-				if (!anchor.isLicensed)
+				if (!owner.isLicensed)
 					return;
 
-				if (((SOLNOTECProperty<bool>)anchor.Properties["Available"]).Value == false)
+				if (((SOLNOTECProperty<bool>)owner.Properties["Available"]).Value == false)
 					return;
 
 				if (TransitionTime == 0 && finalIntensity == 0 && !this.device.isOn)
 					return;
 
-				using (anchor.Entity.PropertyChangeTracker.StartBatchedUpdate(false)) // Notice the false argument.  
+				using (owner.Entity.PropertyChangeTracker.StartBatchedUpdate(false)) // Notice the false argument.  
 				{
 					// Transition time and intensity are written before any branch, so every path
 					// below sends them with its own device call; a missing intensity keeps the level.
@@ -719,13 +719,13 @@ namespace SOLNOTEC.SDK.Device
 		{
 			try
 			{
-				if (!anchor.isLicensed)
+				if (!owner.isLicensed)
 					return;
 
 				var Hue = SOLNOTECAction.getDouble(e, "Intensity");
 				var TransitionTime = SOLNOTECAction.getLongNull(e, "Transition Time");
 
-				onConsole?.Invoke(string.Format("Updating {0} LightHueLevel {1} {2} {3}", this.device.Name, SOLNOTECAction.getDoubleDisplay(Hue), SOLNOTECAction.getLongDisplay(TransitionTime), anchor.isLicensed));
+				onConsole?.Invoke(string.Format("Updating {0} LightHueLevel {1} {2} {3}", this.device.Name, SOLNOTECAction.getDoubleDisplay(Hue), SOLNOTECAction.getLongDisplay(TransitionTime), owner.isLicensed));
 
 				// Feedback is published before setH, so the shown hue changes even if the device
 				// call throws.
@@ -755,7 +755,7 @@ namespace SOLNOTEC.SDK.Device
 
 		private void executeLightT(string sender, IDictionary<string, DriverEntityValue> e)
 		{
-			if (!anchor.isLicensed)
+			if (!owner.isLicensed)
 				return;
 
 			var Temperature = SOLNOTECAction.getLong(e, "Temperature");
@@ -770,7 +770,7 @@ namespace SOLNOTEC.SDK.Device
 			{
 				// Unlike the hue, saturation and temperature handlers, this one also requires the
 				// light to be available.
-				if (((SOLNOTECProperty<bool>)anchor.Properties["Available"]).Value == false || !anchor.isLicensed)
+				if (((SOLNOTECProperty<bool>)owner.Properties["Available"]).Value == false || !owner.isLicensed)
 					return;
 
 				var intensity = SOLNOTECAction.getDouble(e, "Intensity");
@@ -792,13 +792,13 @@ namespace SOLNOTEC.SDK.Device
 
 			try
 			{
-				if (!anchor.isLicensed)
+				if (!owner.isLicensed)
 					return;
 
 				var Saturation = SOLNOTECAction.getDouble(e, "Intensity");
 				var TransitionTime = SOLNOTECAction.getLongNull(e, "Transition Time");
 
-				onConsole?.Invoke(string.Format("Updating {0} LightSaturationLevel {1} {2} {3}", this.device.Name, SOLNOTECAction.getDoubleDisplay(Saturation), SOLNOTECAction.getLongDisplay(TransitionTime), anchor.isLicensed));
+				onConsole?.Invoke(string.Format("Updating {0} LightSaturationLevel {1} {2} {3}", this.device.Name, SOLNOTECAction.getDoubleDisplay(Saturation), SOLNOTECAction.getLongDisplay(TransitionTime), owner.isLicensed));
 
 				// Feedback is published before setS, matching the hue handler.
 				this.device.Ssdk = Saturation;
