@@ -107,14 +107,14 @@ namespace SOLNOTEC.Gateway
             _properties["motor3v"] = CreateProperty<bool>(new PropertyDefinition("motor3v", "", DevicePropertyType.Bool));
             _properties["motor4v"] = CreateProperty<bool>(new PropertyDefinition("motor4v", "", DevicePropertyType.Bool));
 
-			var _presets = new List<IPropertyAvailableValue>();
+			var presetProperties = new List<IPropertyAvailableValue>();
             // Builds 24 entries, "01" to "24", matching the Min/Max of Store and Recall.
             for (int i = 1; i < 25; i++)
             {
                 var preset = new PropertyAvailableValue<string>(string.Format("{0:00}", i), DevicePropertyType.String, string.Format("Preset{0}", i), string.Format("Preset{0}", i));
-                _presets.Add(preset);
+                presetProperties.Add(preset);
             }
-            _properties["presets"] = CreateProperty<string>( new PropertyDefinition("presets", "", DevicePropertyType.String, _presets));
+            _properties["presets"] = CreateProperty<string>( new PropertyDefinition("presets", "", DevicePropertyType.String, presetProperties));
 
         }
 
@@ -392,18 +392,18 @@ namespace SOLNOTEC.Gateway
 				// A virtual unit takes its channel layout, bus and capability flags from the first
 				// real unit in the gateway list whose zgn is lower than its own. If no such unit
 				// exists, nothing is copied and the unit keeps its own channel set.
-				var _fixture = _owner.Devices.Find(x => !x.isWildCard && _device.zgn > x.zgn);
-				if (_fixture != null)
+				var master = _owner.Devices.Find(x => !x.isWildCard && _device.zgn > x.zgn);
+				if (master != null)
 				{
-					onConsole("TalviVexLightingExtenson Wildcard " + _fixture.Name);
-					_device.Channels = _fixture.Channels;
-					_device.Bus = _fixture.Bus;
-					_device.Device = _fixture.Device;
-					_device.isColor = _fixture.isColor;
-					_device.isCCT = _fixture.isCCT;
-					_device.isRGBW = _fixture.isRGBW;
-					_device.isOn = _fixture.isOn;
-					_device.isCirc = _fixture.isCirc;
+					onConsole("TalviVexLightingExtenson Wildcard " + master.Name);
+					_device.Channels = master.Channels;
+					_device.Bus = master.Bus;
+					_device.Device = master.Device;
+					_device.isColor = master.isColor;
+					_device.isCCT = master.isCCT;
+					_device.isRGBW = master.isRGBW;
+					_device.isOn = master.isOn;
+					_device.isCirc = master.isCirc;
 				}
 			}
 
