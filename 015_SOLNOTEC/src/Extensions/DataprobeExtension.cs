@@ -16,9 +16,9 @@ namespace SOLNOTEC.Extensions
     public class DataprobeExtension : 
         SOLNOTECExtensionCloud
     {
-        private const string ModelNumber = @"Dataprobe";
-        private const string Key = "dp";
-        private const bool DEBUG = false;
+        private const string en = @"Dataprobe";
+        private const string ei = "dp";
+        private const bool et = false;
 
         /// <summary>
         /// Created once per driver instance; spinUp attaches its event handlers to this same
@@ -31,7 +31,7 @@ namespace SOLNOTEC.Extensions
         private const string cUsername = "Username required to login into the Dataprobe iBootPDU8";
         private const string cPassword = "Password required to login into the Dataprobe iBootPDU8";
 
-        public DataprobeExtension() : base(Key,ModelNumber ,DEBUG)
+        public DataprobeExtension() : base(ei,en ,et)
         {
             try
             {
