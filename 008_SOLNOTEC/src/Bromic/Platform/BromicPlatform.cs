@@ -170,13 +170,13 @@ namespace SOLNOTEC.Bromic.Platform
 
                 for (int i = 0; i < _numberRemotes; i++)
                 {
-                    BromicRemoteExtension _bre = new BromicRemoteExtension(string.Format("{0:00}", i), this);
-                    _bre.onExtensionConsole += new sendString(onConsole);
-                    _bre.onExtensionException += new sendException(onException);
-                    _bre.onExtensionDisconnect += new sendIPlatformExt(onDeLink);
-                    _bre.onExtensionSend += new sendString(onSend);
+                    BromicRemoteExtension remote = new BromicRemoteExtension(string.Format("{0:00}", i), this);
+                    remote.onExtensionConsole += new sendString(onConsole);
+                    remote.onExtensionException += new sendException(onException);
+                    remote.onExtensionDisconnect += new sendIPlatformExt(onDeLink);
+                    remote.onExtensionSend += new sendString(onSend);
 
-                    ((GatewayProtocol)this.Protocol).Add(_bre);
+                    ((GatewayProtocol)this.Protocol).Add(remote);
                 }
             }
             catch (Exception ex)
