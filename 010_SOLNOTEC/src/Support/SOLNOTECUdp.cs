@@ -94,8 +94,7 @@ namespace SOLNOTEC.Support {
             onConsole?.Invoke($"SOLNOTECUdp Send String {data}");
             try {
                 // Text goes out as UTF-8.
-                byte[] sendBytes = Encoding.UTF8.GetBytes(data);
-                Send(sendBytes);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception ex) {
                 onException?.Invoke("SOLNOTECUdp Send String", ex);

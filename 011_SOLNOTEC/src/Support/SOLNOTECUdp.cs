@@ -104,8 +104,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("SOLNOTECUdp Send String " + data);
             try
             {
-                byte[] datas = Encoding.UTF8.GetBytes(data);
-                Send(datas);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {

@@ -134,8 +134,7 @@ namespace SOLNOTEC.Support
 
             try
             {
-                byte[] buffer = Encoding.UTF8.GetBytes(data);
-                this.Send(buffer);
+                this.Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {
