@@ -10,13 +10,13 @@ namespace SOLNOTEC.Support
 
         public static void checkDirectory()
         {
-            DirectoryInfo cc = new DirectoryInfo(getSOLNOTECDirectory);
-            if (cc.Exists) return;
+            DirectoryInfo solnotecDirectory = new DirectoryInfo(getSOLNOTECDirectory);
+            if (solnotecDirectory.Exists) return;
 
-            DirectoryInfo tp = new DirectoryInfo(getTPDirectory);
-            if (!tp.Exists) tp.Create();
+            DirectoryInfo tpDirectory = new DirectoryInfo(getTPDirectory);
+            if (!tpDirectory.Exists) tpDirectory.Create();
 
-            if (!cc.Exists) cc.Create();
+            if (!solnotecDirectory.Exists) solnotecDirectory.Create();
         }
     }
 }
