@@ -36,9 +36,9 @@ public class Platform : SOLNOTEC.SDK.Platform.CPLLCSDKPlatform
     public Platform(DriverControllerCreationArgs args, DriverImplementationResources resources) : base(args, resources, Device)
     {
         // Drive the configuration UI from embedded data_driven_configuration.json
-        SetConfigurationController(DataDrivenConfigurationControllerArgs.FromResources(ResourmgmtManager, ConfigurationService, ControllerId));
+        SetConfigurationController(DataDrivenConfigurationControllerArgs.FromResources(getCreationArgs(), getResources(), ControllerId));
 
-        SDKIO = new SOLNOTEC.SDK.CPLLCIO(resourmgmt, _conf);
+        SDKIO = new SOLNOTEC.SDK.CPLLCIO(_attr, _conf);
 
         if(licensed)
         {
