@@ -16,7 +16,7 @@ namespace SOLNOTEC.Support
         /// </summary>
         public Action<string> displayMessage;
         private PCQueue<string> _PCQueue;
-        private FileInfo FileInfo;
+        private FileInfo _FileLogger;
         private bool _FileExists;
         #endregion
         #region Constructor / Destructor
@@ -50,11 +50,11 @@ namespace SOLNOTEC.Support
         {
             get
             {
-                return FileInfo;
+                return _FileLogger;
             }
             set
             {
-                FileInfo = value;
+                _FileLogger = value;
             }
         }
         /// <summary>
