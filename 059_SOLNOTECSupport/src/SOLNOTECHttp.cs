@@ -659,10 +659,10 @@ namespace SOLNOTEC.Support
         /// </summary>
         public byte[] getContentBytes()
         {
-            Task<byte[]> task_ReadAsStringAsync = Response.Content.ReadAsByteArrayAsync();
-            task_ReadAsStringAsync.Wait();
-            byte[] result = task_ReadAsStringAsync.Result;
-            task_ReadAsStringAsync.Dispose();
+            Task<byte[]> task_ReadAsByteArrayAsync = Response.Content.ReadAsByteArrayAsync();
+            task_ReadAsByteArrayAsync.Wait();
+            byte[] result = task_ReadAsByteArrayAsync.Result;
+            task_ReadAsByteArrayAsync.Dispose();
             return result;
         }
 
