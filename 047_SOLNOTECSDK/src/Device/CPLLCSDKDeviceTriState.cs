@@ -255,7 +255,7 @@ namespace SOLNOTEC.SDK.Device
             onConsole?.Invoke($"{CPLLCIO.extra}{Device.Name} enableDisableUI");
             // Enabled shows the full icon UI, with the feedback text as name and icon. Disabled
             // shows an empty page, and state, name and icon are all set to sp_hide.
-            string ui = state ? getIconUI() : createAutoUI();
+            string ui = state ? getIconUI() : createHideUI();
             string enabled = state ? String.Empty : CPLLCIO.sp_hide;
             string name = state ? tristate.getFB() : CPLLCIO.sp_hide;
             // Batched, so the four properties reach the UI as one change and never show a mix of
@@ -290,7 +290,7 @@ namespace SOLNOTEC.SDK.Device
             return sb.ToString();
         }
 
-        private string createAutoUI()
+        private string createHideUI()
         {
             onConsole?.Invoke($"{CPLLCIO.extra}{Device.Name} createHideUi");
 
