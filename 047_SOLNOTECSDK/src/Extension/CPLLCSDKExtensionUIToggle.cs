@@ -480,7 +480,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             // The caption and properties for each tick are batched so the UI receives one change
             // set.
-            using (var Etx = ((BaseDriverEntity)owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (var changeBlock = ((BaseDriverEntity)owner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
                 if (hasUi)
                 {

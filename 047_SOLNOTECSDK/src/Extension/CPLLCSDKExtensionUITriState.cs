@@ -479,7 +479,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void AutoCloseOnOnTimerCountDown(string countdown)
         {
-            using (var Etx = ((BaseDriverEntity)owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (var changeBlock = ((BaseDriverEntity)owner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
                 if (hasUi)
                 {
