@@ -162,11 +162,11 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"[CPLLCSDKExtensionAutoClose: {this.idName} {this.idText} autoclose createUI: includeControlGroup = {includeControlGroup}]");
             // Without a control group the indent shrinks by 3, e.g. 15 becomes 12. The cancel
             // button always sits 3 deeper than the slider.
-            var difference = includeControlGroup ? indent : indent - 3;
-            var withControlGroup = includeControlGroup ? CPLLCSDKUIX.uiControlGroupBegin(difference) : string.Empty;
-            var withoutControlGroup = includeControlGroup ? CPLLCSDKUIX.uiControlGroupEnd(difference) : string.Empty;
-            return withControlGroup + this.autoClose.createUI(difference, true, false) +
-                this.autoCloseCancel.createUI(difference + 3, true,true) + withoutControlGroup; 
+            var subIndent = includeControlGroup ? indent : indent - 3;
+            var groupBegin = includeControlGroup ? CPLLCSDKUIX.uiControlGroupBegin(subIndent) : string.Empty;
+            var groupEnd = includeControlGroup ? CPLLCSDKUIX.uiControlGroupEnd(subIndent) : string.Empty;
+            return groupBegin + this.autoClose.createUI(subIndent, true, false) +
+                this.autoCloseCancel.createUI(subIndent + 3, true,true) + groupEnd; 
             }
 
         //  UI: Will draw the elements from initializeUI
