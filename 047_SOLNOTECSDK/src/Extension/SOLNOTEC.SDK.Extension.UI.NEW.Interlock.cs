@@ -429,20 +429,20 @@ namespace SOLNOTEC.SDK.Extension
             {
 	            string eventActive = establishEventActiveId(i);
 	            string eventInactive = establishEventInactiveId(i);
-                var pTuple = Buttons[i - 1];
-	            string eTextActive = pTuple.Value.text + " is Active";
-	            string eTextInactive = pTuple.Value.text + " is Inactive";
+                var button = Buttons[i - 1];
+	            string eTextActive = button.Value.text + " is Active";
+	            string eTextInactive = button.Value.text + " is Inactive";
 
                 SOLNOTECEvent.Remove(owner.Entity, owner.Events, eventActive);
 
-                if ((pTuple.Value.active) && (hasActive))
+                if ((button.Value.active) && (hasActive))
                 {
                     owner.Events[eventActive] = new SOLNOTECEvent(owner.Entity, eventActive, eTextActive, true);
                 }
 
                 SOLNOTECEvent.Remove(owner.Entity, owner.Events, eventInactive);
 
-                if ((pTuple.Value.active) && (hasInactive))
+                if ((button.Value.active) && (hasInactive))
                 {
                     owner.Events[eventInactive] = new SOLNOTECEvent(owner.Entity, eventInactive, eTextInactive, true);
                 }
