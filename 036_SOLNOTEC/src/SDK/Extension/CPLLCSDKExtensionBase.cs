@@ -836,8 +836,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole(string.Format("CPLLCSDKExtensionBase establishActionsAutoClose {0}  isR:{1} ", Device.hasActions, isRelay));
 
-            SOLNOTECBaseDevice device = Device;
-            ICPLLCAutoOff cuttain = device as ICPLLCAutoOff;
+            ICPLLCAutoOff cuttain = Device as ICPLLCAutoOff;
             if (cuttain == null) return;
 
             _isRelay = isRelay;
@@ -1005,9 +1004,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole(string.Format("CPLLCSDKExtensionBase establishActionsBreezeSpeed {0}", Device.hasActions));
 
-            SOLNOTECBaseDevice Common = Device;
-
-            SOLNOTECFanDevice fan = Common as SOLNOTECFanDevice;
+            SOLNOTECFanDevice fan = Device as SOLNOTECFanDevice;
             if (fan == null || !Device.hasActions) return;
 
             // *** Actions
@@ -1162,9 +1159,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole(string.Format("CPLLCSDKExtensionBase establishActionsSpeed {0}", Device.hasActions));
 
-            SOLNOTECBaseDevice Common = Device;
-
-            SOLNOTECFanDevice fan = Common as SOLNOTECFanDevice;
+            SOLNOTECFanDevice fan = Device as SOLNOTECFanDevice;
             if (fan == null || !Device.hasActions) return;
 
             // *** Actions
