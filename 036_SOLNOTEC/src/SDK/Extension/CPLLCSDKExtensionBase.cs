@@ -851,9 +851,7 @@ namespace SOLNOTEC.SDK.Extension
 
                 SOLNOTECAction.get<long>(Base, "closeAuto", name, cuttain.isMinutes ? "Minutes" : "Seconds", cuttain.isMinutes ? "Minutes" : "Seconds").onExecuted += (a, v) =>
                 {
-                    long _time = SOLNOTECAction.getLong(v, cuttain.isMinutes ? "Minutes" : "Seconds");
-
-                    handleToggle(_isRelay, _time);
+                    handleToggle(_isRelay, SOLNOTECAction.getLong(v, cuttain.isMinutes ? "Minutes" : "Seconds"));
                 };
             }
 
@@ -1016,8 +1014,7 @@ namespace SOLNOTEC.SDK.Extension
                     try
                     {
                         onConsole(string.Format("CPLLCSDKExtensionBase establishActionsSpeed setSpeed"));
-                        long _value = SOLNOTECAction.getLong(v, "Speed");
-                        fan.setFanSpeed(_value);
+                        fan.setFanSpeed(SOLNOTECAction.getLong(v, "Speed"));
                     }
                     catch (Exception ex)
                     {
@@ -1171,8 +1168,7 @@ namespace SOLNOTEC.SDK.Extension
                     try
                     {
                         onConsole(string.Format("CPLLCSDKExtensionBase establishActionsSpeed setSpeed"));
-                        long _value = SOLNOTECAction.getLong(v, "Speed");
-                        fan.setFanSpeed(_value);
+                        fan.setFanSpeed(SOLNOTECAction.getLong(v, "Speed"));
                     }
                     catch (Exception ex)
                     {
