@@ -836,8 +836,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole(string.Format("CPLLCSDKExtensionBase establishActionsAutoClose {0}  isR:{1} ", Device.hasActions, isRelay));
 
-            ICPLLCAutoOff cuttain = Device as ICPLLCAutoOff;
-            if (cuttain == null) return;
+            ICPLLCAutoOff autoOff = Device as ICPLLCAutoOff;
+            if (autoOff == null) return;
 
             _isRelay = isRelay;
 
@@ -847,11 +847,11 @@ namespace SOLNOTEC.SDK.Extension
             {
                 // In relay mode, the action name describes a close followed by an automatic open.
                 // Otherwise it describes an open followed by an automatic close.
-                string name = !isRelay ? cuttain.coverType + " " + cuttain.textOpen + " w/Auto " + cuttain.textClose : cuttain.coverType + " " + cuttain.textClose + " w/Auto " + cuttain.textOpen;
+                string name = !isRelay ? autoOff.coverType + " " + autoOff.textOpen + " w/Auto " + autoOff.textClose : autoOff.coverType + " " + autoOff.textClose + " w/Auto " + autoOff.textOpen;
 
-                SOLNOTECAction.get<long>(Base, "closeAuto", name, cuttain.isMinutes ? "Minutes" : "Seconds", cuttain.isMinutes ? "Minutes" : "Seconds").onExecuted += (a, v) =>
+                SOLNOTECAction.get<long>(Base, "closeAuto", name, autoOff.isMinutes ? "Minutes" : "Seconds", autoOff.isMinutes ? "Minutes" : "Seconds").onExecuted += (a, v) =>
                 {
-                    handleToggle(_isRelay, SOLNOTECAction.getLong(v, cuttain.isMinutes ? "Minutes" : "Seconds"));
+                    handleToggle(_isRelay, SOLNOTECAction.getLong(v, autoOff.isMinutes ? "Minutes" : "Seconds"));
                 };
             }
 
@@ -861,19 +861,19 @@ namespace SOLNOTEC.SDK.Extension
             {
                 SOLNOTECAction.UI(Base, "auto").onExecuted += (a, v) =>
                 {
-                    handleToggle(_isRelay, cuttain.units);
+                    handleToggle(_isRelay, autoOff.units);
                 };
 
                 // *** Actions 
                 SOLNOTECAction.set<long>(Base, "setAutoClose").onExecuted += (a, v) =>
                 {
-                    cuttain.units = SOLNOTECAction.getLong(v, "value");
+                    autoOff.units = SOLNOTECAction.getLong(v, "value");
 
-                    ((SOLNOTECProperty<long>)Properties["autoClose"]).Value = cuttain.units;
+                    ((SOLNOTECProperty<long>)Properties["autoClose"]).Value = autoOff.units;
 
                     // A new auto-close time is saved and restarts the PIN unlock timer, like other
                     // control actions.
-                    nd.updateSaveAutoClose(cuttain.units);
+                    nd.updateSaveAutoClose(autoOff.units);
 
                     Base.timerStart();
                 };
