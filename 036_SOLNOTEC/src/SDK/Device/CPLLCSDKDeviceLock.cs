@@ -83,9 +83,7 @@ namespace SOLNOTEC.SDK.Device
 			{
 				// If registering the enhancer throws, the error is printed to the console and
 				// construction still completes with the owner and device set.
-				SOLNOTEC.SDK.Enhancers.CPLLCSDKEnhancerEntry		e = new SOLNOTEC.SDK.Enhancers.CPLLCSDKEnhancerEntry(_owner.Base.ControllerId);
-
-				_owner.Base.RegisterObjectWithAttributes(e);
+				_owner.Base.RegisterObjectWithAttributes(new SOLNOTEC.SDK.Enhancers.CPLLCSDKEnhancerEntry(_owner.Base.ControllerId));
 
 			}
 			catch (Exception e)
