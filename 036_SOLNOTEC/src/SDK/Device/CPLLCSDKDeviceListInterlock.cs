@@ -268,16 +268,16 @@ namespace SOLNOTEC.SDK.Device
 
             // Disabled shows the yellow secondary icon and the status "^Disabled". Enabled clears
             // the icon and shows the selected label. pinCode follows mainStatus in both cases.
-            string d = state ? enableUI() : disableUI();
-            string c = state ? "" : "icRemoteButtonYellow";
-            string s = state ? _list.getLabel() : "^Disabled";
+            string ui = state ? enableUI() : disableUI();
+            string icon = state ? "" : "icRemoteButtonYellow";
+            string status = state ? _list.getLabel() : "^Disabled";
 
             using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                _owner.Properties["extension:uiDefinition"].Value = d;
-                _owner.Properties["secIcon"].Value = c;
-                _owner.Properties["mainStatus"].Value = s;
-                _owner.Properties["pinCode"].Value = s;
+                _owner.Properties["extension:uiDefinition"].Value = ui;
+                _owner.Properties["secIcon"].Value = icon;
+                _owner.Properties["mainStatus"].Value = status;
+                _owner.Properties["pinCode"].Value = status;
         }
 
     }
