@@ -229,11 +229,11 @@ namespace SOLNOTEC.SDK.Extension
 
             if (useEvents)
             {
-                string temp = CPLLCSDKUIX.cleanIt(Value.uiFeedback);
+                string feedback = CPLLCSDKUIX.cleanIt(Value.uiFeedback);
                 // An example: type "Shade" with feedback "Open" gives "Shade Open Pressed" when
                 // usePress is true, and "Shade is Open" when it is false.
-                string id = $"{_type}{(usePress?"":" is")} {temp}{(usePress?" Pressed":"")}";
-                 _owner.Events[Value.id] = new SOLNOTECEvent(_owner, ceEvent, id, true);
+                string eventLabel = $"{_type}{(usePress?"":" is")} {feedback}{(usePress?" Pressed":"")}";
+                 _owner.Events[Value.id] = new SOLNOTECEvent(_owner, ceEvent, eventLabel, true);
             }
         }
 
