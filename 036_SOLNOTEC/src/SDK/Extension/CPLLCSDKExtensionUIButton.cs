@@ -177,11 +177,11 @@ namespace SOLNOTEC.SDK.Extension
                 onConsole?.Invoke($"[{_type}] {_device.coverType} {Value.text} {usePress}");
 
                 // With ignoreType set, the name starts with a space and no type.
-                string adFunction = $"{(ignoreType?"":_type)} {Value.text}{(usePress?"Press":"")}";
+                string actionName = $"{(ignoreType?"":_type)} {Value.text}{(usePress?"Press":"")}";
 
-                onConsole?.Invoke($"CPLLCSDKXUIButton[{_type}] [{Value.id}] establishActions  {adFunction}");
+                onConsole?.Invoke($"CPLLCSDKXUIButton[{_type}] [{Value.id}] establishActions  {actionName}");
 
-                SOLNOTECAction.SQ(_owner, caUiCommand, adFunction).onExecuted += (a, v) =>
+                SOLNOTECAction.SQ(_owner, caUiCommand, actionName).onExecuted += (a, v) =>
                 {
                     try
                     {
