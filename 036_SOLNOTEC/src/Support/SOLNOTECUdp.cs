@@ -135,8 +135,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("SOLNOTECUdp Send String " + data);
             try
             {
-                byte[] Data = Encoding.UTF8.GetBytes(data);
-                Send(Data, ep);
+                Send(Encoding.UTF8.GetBytes(data), ep);
             }
             catch (Exception e)
             {
@@ -167,8 +166,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke($"SOLNOTECUdp Send String {data}");
             try
             {
-                byte[] Data = Encoding.UTF8.GetBytes(data);
-                SendAsync(Data);
+                SendAsync(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {
