@@ -558,17 +558,17 @@ namespace SOLNOTEC.SDK.Device
 
             // Only the definition for the current state is built. Both state-based expressions are
             // evaluated before any property is written.
-            string u = state ? enableUI() : disableUI();
-            string i = state ? "" : "icRemoteButtonYellow";
-            string f = state ? _toggle.getFB() : "^Disabled";
+            string ui = state ? enableUI() : disableUI();
+            string icon = state ? "" : "icRemoteButtonYellow";
+            string status = state ? _toggle.getFB() : "^Disabled";
             using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                _owner.Properties["extension:uiDefinition"].Value = u;
-                _owner.Properties["secIcon"].Value = i;
-                _owner.Properties["mainStatus"].Value = f;
-                _owner.Properties["pinCode"].Value = f;
+                _owner.Properties["extension:uiDefinition"].Value = ui;
+                _owner.Properties["secIcon"].Value = icon;
+                _owner.Properties["mainStatus"].Value = status;
+                _owner.Properties["pinCode"].Value = status;
             }
-            onConsole?.Invoke("****\n\n\r" + u + "\n\n");
+            onConsole?.Invoke("****\n\n\r" + ui + "\n\n");
         }
 
         /// <summary>
