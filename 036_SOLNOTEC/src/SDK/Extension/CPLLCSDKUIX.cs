@@ -35,7 +35,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public static string uiHeader(bool home = false, bool room = true)
         {
-            string showIt = home ? "#true" : "#false";
+            string showHome = home ? "#true" : "#false";
             string showRm = room ? "#true" : "#false";
 
             return
@@ -44,7 +44,7 @@ namespace SOLNOTEC.SDK.Extension
                                $"{" ",3}xsi:noNamespaceSchemaLocation=\"https://prd-use-rad-assets.azurewebsites.net/ExtensionsSchemaDefinition_v1_0.xsd\" >\r\n" +
                                $"{" ",3}<version ver=\"1.0\" />\r\n" +
                                $"{" ",3}<tile icon=\"{{mainIcon}}\"  status=\"{{mainStatus}}\" action=\"command:toggle\"\r\n" +
-                               $"{" ",6}showinhomepage=\"{showIt}\" showinroompage=\"{showRm}\" secondaryicon=\"{{secIcon}}\"/>\r\n" +
+                               $"{" ",6}showinhomepage=\"{showHome}\" showinroompage=\"{showRm}\" secondaryicon=\"{{secIcon}}\"/>\r\n" +
                                $"{" ",3}<layouts>\r\n";
         }
 
@@ -66,7 +66,7 @@ namespace SOLNOTEC.SDK.Extension
                     tile = false;
             }
 
-            string showIt = home ? "#true" : "#false";
+            string showHome = home ? "#true" : "#false";
             string showRm = room ? "#true" : "#false";
             // With tile off, the tile opens MainPage. With tile on (which implies click), no
             // navigation attribute is written and the tile only toggles.
@@ -84,7 +84,7 @@ namespace SOLNOTEC.SDK.Extension
                                $"{" ",3}xsi:noNamespaceSchemaLocation=\"https://prd-use-rad-assets.azurewebsites.net/ExtensionsSchemaDefinition.xsd\" >\r\n" +
                                $"{" ",3}<version ver=\"2.0\" />\r\n" +
                                $"{" ",3}<tile icon=\"{{mainIcon}}\"  status=\"{{mainStatus}}\" {nav}  {act} \r\n" +
-                               $"{" ",6}showinhomepage=\"{showIt}\" showinroompage=\"{showRm}\"  secondaryicon=\"{{secIcon}}\" />\r\n" +
+                               $"{" ",6}showinhomepage=\"{showHome}\" showinroompage=\"{showRm}\"  secondaryicon=\"{{secIcon}}\" />\r\n" +
                                $"{" ",3}<layouts>\r\n";
         }
 
