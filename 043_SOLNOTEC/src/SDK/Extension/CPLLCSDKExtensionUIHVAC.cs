@@ -21,8 +21,8 @@ namespace SOLNOTEC.SDK.Extension
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;
 
-        private string hvacName_PrVisible;
-        private string hvacName_PrEnable;
+        private string _hvacFB;
+        private string _hvacName;
         private CPLLCSDKExtensionUIPrompts _prompts;
         private IThermostat _thermostat;
         private CPLLCSDKExtensionUIDropDown _modes;
@@ -97,7 +97,7 @@ namespace SOLNOTEC.SDK.Extension
 
             if (hvacDevice.displaySync)
             {
-                var solnotecSdkExtensionUIXSyncHVAC = new CPLLCSDKUIXButton()
+                var syncButton = new CPLLCSDKUIXButton()
                 {
                     active = true,
                     icon = "Sync",
@@ -107,14 +107,14 @@ namespace SOLNOTEC.SDK.Extension
                     noAttributes = true
                 };
 
-                sync = (new CPLLCSDKExtensionUIButton(this.owner, this.device, solnotecSdkExtensionUIXSyncHVAC, tempId));
+                sync = (new CPLLCSDKExtensionUIButton(this.owner, this.device, syncButton, tempId));
                 // The button takes a single ID.
                 tempId++;
             }
         }
 
-        private string hvacFB { get =>  hvacName_PrVisible;  set =>  hvacName_PrVisible = value; }
-        private string hvacName { get =>  hvacName_PrEnable;  set =>  hvacName_PrEnable = value; }
+        private string hvacFB { get =>  _hvacFB;  set =>  _hvacFB = value; }
+        private string hvacName { get =>  _hvacName;  set =>  _hvacName = value; }
 
         public override string Name
         {
@@ -431,20 +431,20 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         // mode
-        private void OnModeSelected(string b)
+        private void OnModeSelected(string mode)
         {
             // A mode choice only changes the thermostat display; the device command is sent from
             // OnModeUpdate.
             try
             {
-                onConsole?.Invoke(string.Format("{0}\t{1}\tHVAC::OnModeSelected: mode = {2}\tisDevice is {3}", "\t\t", Name, b, device.isDevice));
-                thermostat?.setMode(b);
+                onConsole?.Invoke(string.Format("{0}\t{1}\tHVAC::OnModeSelected: mode = {2}\tisDevice is {3}", "\t\t", Name, mode, device.isDevice));
+                thermostat?.setMode(mode);
                 thermostat?.updateUI();
                 onButtonPressed?.Invoke();
             }
             catch (Exception exception)
             {
-                onException?.Invoke("\t\t" + Name + "\tHVAC::OnModeSelected: mode = " + b + "\tRunTime Error", exception);
+                onException?.Invoke("\t\t" + Name + "\tHVAC::OnModeSelected: mode = " + mode + "\tRunTime Error", exception);
             }
         }
 
@@ -452,50 +452,50 @@ namespace SOLNOTEC.SDK.Extension
         /// Sends the mode to the device. This is wired to the drop-down's device-update event,
         /// separately from the selection event.
         /// </summary>
-        private void OnModeUpdate(string b)
+        private void OnModeUpdate(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnModeUpdate: mode = " + b);
-            hvacDevice.sendModeCommand(b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnModeUpdate: mode = " + mode);
+            hvacDevice.sendModeCommand(mode);
         }
 
         // fan mode
 
-        private void OnFanModeSelected(string b)
+        private void OnFanModeSelected(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnFanModeSelected: mode = " + b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnFanModeSelected: mode = " + mode);
             onButtonPressed?.Invoke();
         }
 
-        private void OnFanModeUpdate(string b)
+        private void OnFanModeUpdate(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnFanModeUpdate: mode = " + b);
-            hvacDevice.sendFanCommand(b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnFanModeUpdate: mode = " + mode);
+            hvacDevice.sendFanCommand(mode);
         }
 
         // swing
 
-        private void OnSwingModeSelected(string b)
+        private void OnSwingModeSelected(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSwingModeSelected: mode = " + b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSwingModeSelected: mode = " + mode);
             onButtonPressed?.Invoke();
         }
 
-        private void OnSwingModeUpdate(string b)
+        private void OnSwingModeUpdate(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSwingModeUpdate: mode = " + b);
-            hvacDevice.sendSwingCommand(b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSwingModeUpdate: mode = " + mode);
+            hvacDevice.sendSwingCommand(mode);
         }
 
-        private void OnSmartModeSelected(string b)
+        private void OnSmartModeSelected(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSmartModeSelected: mode = " + b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSmartModeSelected: mode = " + mode);
             onButtonPressed?.Invoke();
         }
 
-        private void OnSmartModeUpdate(string b)
+        private void OnSmartModeUpdate(string mode)
         {
-            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSmartModeUpdate: mode = " + b);
-            hvacDevice.sendSmartCommand(b);
+            onConsole?.Invoke("\t\t" + Name + "\tHVAC::OnSmartModeUpdate: mode = " + mode);
+            hvacDevice.sendSmartCommand(mode);
         }
 
         /// <summary>
