@@ -205,20 +205,20 @@ namespace SOLNOTEC.SDK.Extension
             updateRelayAll(!Value);
         }
 
-        private void updateRelay(bool b, bool e)
+        private void updateRelay(bool state, bool isFeedback)
         {
-            onConsole?.Invoke(string.Format(CFG.cpRELAY_UPDATED, CFG.cfgType, Name, b, e));
+            onConsole?.Invoke(string.Format(CFG.cpRELAY_UPDATED, CFG.cfgType, Name, state, isFeedback));
             onButtonPressed?.Invoke();
 
-            updateRelayAll(b);
+            updateRelayAll(state);
         }
-        private void updateRelayAll(bool b, bool e = false)
+        private void updateRelayAll(bool state, bool isFeedback = false)
         {
             // Used to update relay and actual console (does not actually change value on device, use Handle Toggle instead)
 
             try
             {
-                onConsole?.Invoke(string.Format(CFG.cpRELAY_UPDATING, CFG.cfgType, Name, b, e, Control.useOnlyFeedback, OWNER.isEnabled, OWNER.isLicensed));
+                onConsole?.Invoke(string.Format(CFG.cpRELAY_UPDATING, CFG.cfgType, Name, state, isFeedback, Control.useOnlyFeedback, OWNER.isEnabled, OWNER.isLicensed));
 
                 // A disabled or unlicensed owner skips every step, including saving the value and
                 // sending commands.
@@ -230,8 +230,8 @@ namespace SOLNOTEC.SDK.Extension
                 {
                     // When the control uses only feedback and this call is not feedback, the value
                     // is neither saved nor changed; the UI shows the waiting state until a call
-                    // with e true confirms the new state.
-                    if (Control.useOnlyFeedback == true && e == false)
+                    // with isFeedback true confirms the new state.
+                    if (Control.useOnlyFeedback == true && isFeedback == false)
                     {
                         isWaiting = true;
                         updateUI();
@@ -240,14 +240,14 @@ namespace SOLNOTEC.SDK.Extension
                     else
                     {
                         isWaiting = false;
-                        saveValue(b);
+                        saveValue(state);
                         updateUI();
                         onStateChanged?.Invoke();
                     }
                 }
                 // Runs outside the batched update and even in the waiting branch, so the device
                 // command goes out before feedback arrives.
-                if (b) { handleOn(); }
+                if (state) { handleOn(); }
                 else { handleOff(); }
 
             }
@@ -255,13 +255,13 @@ namespace SOLNOTEC.SDK.Extension
 
         }
 
-        private void saveValue(bool b)
+        private void saveValue(bool state)
         {
             // Follow all the rules
 
-            onConsole?.Invoke(string.Format(CFG.cpRELAY_SAVE, CFG.cfgType, Name, b));
+            onConsole?.Invoke(string.Format(CFG.cpRELAY_SAVE, CFG.cfgType, Name, state));
 
-            Value = b;
+            Value = state;
 
             // Stored as the text true/false constant; retrieveAttributes treats anything else as
             // off.
@@ -410,9 +410,9 @@ namespace SOLNOTEC.SDK.Extension
             if (Control.hasActions)
             {
                 string sqName = string.Format(CFG.sqRLY, id);
-                SOLNOTECAction.SQ(OWNER, sqName, Name + CFG.sqRLY_DESC).onExecuted += sqRLY_UI;
+                SOLNOTECAction.SQ(OWNER, sqName, Name + CFG.sqRLY_DESC).onExecuted += sqToggleExecuted;
             }
-            SOLNOTECAction.UI(OWNER, CFG.sqRLY_UI).onExecuted += cpERASM_OK;
+            SOLNOTECAction.UI(OWNER, CFG.sqRLY_UI).onExecuted += uiToggleExecuted;
 
         }
 
@@ -518,12 +518,12 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>
         /// Sequence action toggles as a press, firing onButtonPressed before the update.
         /// </summary>
-        private void sqRLY_UI(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
+        private void sqToggleExecuted(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
         {
             updateRelay(!Value, false);
         }
 
-        private void cpERASM_OK(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
+        private void uiToggleExecuted(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
         {
             onConsole?.Invoke(string.Format(CFG.cpRELAY_RETRIEVE, CFG.cfgType, Name, Control.hasClick));
             // Clicks are ignored when clicking is off or eaten by the control.
