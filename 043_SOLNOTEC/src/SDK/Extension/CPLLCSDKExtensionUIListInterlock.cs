@@ -25,7 +25,7 @@ namespace SOLNOTEC.SDK.Extension
         private string mSingular;
         private string mCurrent = string.Empty;
         private string mLast = string.Empty;
-        private bool mUI;
+        private bool mInterlockEnabled;
 
         /// <summary>
         /// Button ids run from id upward, one per button, so a count of 10 with id 100 takes ids
@@ -335,7 +335,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // create values list
             buiOwner.Properties[prValues] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(owner: buiOwner, name: prValues);
-            SOLNOTECProperty < IEnumerable < DriverEntityAvailableValue >> name = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)buiOwner.Properties[prValues];
+            SOLNOTECProperty < IEnumerable < DriverEntityAvailableValue >> valuesProperty = (SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>)buiOwner.Properties[prValues];
             List<DriverEntityAvailableValue> newNameValues = new List<DriverEntityAvailableValue>();
 
             // update buttons
@@ -364,7 +364,7 @@ namespace SOLNOTEC.SDK.Extension
                     newNameValues.Add(CPLLCIO.CreateAvailableValue(text, text));
                 }
             }
-            name.Value = newNameValues;
+            valuesProperty.Value = newNameValues;
 
             // retreive saved input number
             currentMode = buiOwner.nd.getString(ioSave);
@@ -408,8 +408,8 @@ namespace SOLNOTEC.SDK.Extension
 
         private bool interlockEnabled
         {
-            get { return mUI; }
-            set { mUI = value; }
+            get { return mInterlockEnabled; }
+            set { mInterlockEnabled = value; }
         }
 
         private static string GetEventTag(int num)
