@@ -166,7 +166,7 @@ namespace SOLNOTEC.SDK.Device
                     pressed = false;
                     if (_triState.Value) _device.setClose(); else _device.setOpen();
                 };
-                _triState.oNStopButtonPressed += () =>
+                _triState.onStopButtonPressed += () =>
                 {
                     pressed = false;
                     if (_device.isDevice) _device.setStop();
@@ -213,7 +213,7 @@ namespace SOLNOTEC.SDK.Device
                         _autoOff?.updateUI(_device.hasAuto, _triState.Value && !_triState.isMoving);
                     }
                 };
-                _triState.oNStopButtonPressed += () =>
+                _triState.onStopButtonPressed += () =>
                 {
                     onConsole?.Invoke(Device + "[" + _device.Name + "]  TriState onTransitionStarted");
                     _lastPressed = true;

@@ -18,7 +18,7 @@ namespace SOLNOTEC.SDK.Extension
         private const string UIX = "CPLLCSDKXUITriState";
         public System.Action<string, string> onStateChanged;
         public System.Action onButtonPressed;
-        public System.Action oNStopButtonPressed;
+        public System.Action onStopButtonPressed;
         public System.Action onTransitionStarted;
         public System.Action onTransitionStoppedOpening;
         public System.Action onTransitionStoppedClosing;
@@ -153,7 +153,7 @@ namespace SOLNOTEC.SDK.Extension
                     onConsole?.Invoke($"{UIX}[{_triStateType}] stopButtonPressed");
                     _timer?.Dispose();
                     _isMoving = false;
-                    oNStopButtonPressed?.Invoke();
+                    onStopButtonPressed?.Invoke();
                     if (Value)
                         onTransitionStoppedClosing?.Invoke();
                     else
