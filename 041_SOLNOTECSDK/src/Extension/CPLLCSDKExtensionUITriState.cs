@@ -399,8 +399,8 @@ namespace SOLNOTEC.SDK.Extension
             var key = "oo" + rss + "Tog";
             // Toggle action keyed "oo" plus the type name with spaces removed, plus "Tog".
             // Executing it behaves like a tile press.
-            var grid = SOLNOTECAction.SQ(_owner.Entity, _owner.Actions, key, _triStateType + " Toggle");
-            grid.onExecuted += (aname, keyValues) =>
+            var toggleAction = SOLNOTECAction.SQ(_owner.Entity, _owner.Actions, key, _triStateType + " Toggle");
+            toggleAction.onExecuted += (aname, keyValues) =>
             {
                 handleToggle();
             };
