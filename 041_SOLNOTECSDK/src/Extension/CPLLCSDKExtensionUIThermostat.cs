@@ -204,9 +204,9 @@ namespace SOLNOTEC.SDK.Extension {
             // The range property is registered before the setpoint properties that refer to it by
             // name.
             _owner.Properties[this.prThermoRangeH] = new SOLNOTECProperty<DriverEntityValueRange>(_owner.Entity, this.prThermoRangeH, null, null, null, null, false, true, false);
-            ((SOLNOTECProperty<DriverEntityValueRange>)_owner.Properties[this.prThermoRangeH]).Value = (DriverEntityValueRange)limitsH;
+            ((SOLNOTECProperty<DriverEntityValueRange>)_owner.Properties[this.prThermoRangeH]).Value = limitsH;
             _owner.Properties[this.prThermoRangeC] = new SOLNOTECProperty<DriverEntityValueRange>(_owner.Entity, this.prThermoRangeC, null, null, null, null, false, true, false);
-            ((SOLNOTECProperty<DriverEntityValueRange>)_owner.Properties[this.prThermoRangeC]).Value = (DriverEntityValueRange)limitsC;
+            ((SOLNOTECProperty<DriverEntityValueRange>)_owner.Properties[this.prThermoRangeC]).Value = limitsC;
             _owner.Properties[this.prThermoIconLeft] = new SOLNOTECProperty<string>(_owner.Entity, this.prThermoIconLeft, null, null, null, null, false, true, false);
             _owner.Properties[this.prThermoIconMode] = new SOLNOTECProperty<string>(_owner.Entity, this.prThermoIconMode, null, null, null, null, false, true, false);
             _owner.Properties[this.prThermoTitle] = new SOLNOTECProperty<string>(_owner.Entity, this.prThermoTitle, null, null, null, null, false, true, false);
