@@ -326,13 +326,12 @@ namespace SOLNOTEC.SDK.Extension {
             // The triple braces produce one literal pair of braces around each name, and {" ",15}
             // pads the line with 15 spaces. temperatureunits is the plain value of _units, so
             // establishProperties must run first.
-            string thermo_ui =
+            return
                    $"{" ",15}<thermostat id=\"{id}\"  toplefticon=\"{{{this.prThermoIconLeft}}}\" title=\"{{{this.prThermoTitle}}}\"\n\r" +
                    $"{" ",20}setpointheat=\"{{{this.prThermoHeat}}}\" setpointcool=\"{{{this.prThermoCool}}}\" setpointauto=\"{{{this.prThermoAuto}}}\"\n\r" +
                    $"{" ",20}heatmodeenabled=\"{{{this.prThermoHeatEnabled}}}\" coolmodeenabled=\"{{{this.prThermoCoolEnabled}}}\" automodeenabled=\"{{{this.prThermoAutoEnabled}}}\"\n\r" +
                    $"{" ",20}currenttemperature=\"{{{this.prThermoValue}}}\" currenttemperaturelabel=\"{{{this.prThermoLabel}}}\" temperatureunits=\"{_units}\"\n\r" +
                    $"{" ",20}modeicon=\"{{{this.prThermoIconMode}}}\"  visible=\"{{{this.prThermoVisible}}}\" />\n\r";
-            return thermo_ui;
         }
 
         /// <summary>

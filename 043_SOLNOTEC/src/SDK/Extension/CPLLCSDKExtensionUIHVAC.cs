@@ -318,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("{0}\t{1}\tHVAC::createUI: indent = {2}\tHasAuto = {3}", "\t\t", Name, indent, device.hasAuto));
             // Null children contribute nothing, because string concatenation treats null as empty,
             // but both button-group wrappers are emitted even when all their members are hidden.
-            string value = thermostat?.createUI(indent) +
+            return thermostat?.createUI(indent) +
                 CPLLCSDKUIX.uiButtonGroupBegin(indent) +
                 modes?.createUI(indent + 3) +
                 fanModes?.createUI(indent + 3) +
@@ -328,8 +328,6 @@ namespace SOLNOTEC.SDK.Extension
                 smartMode?.createUI(indent + 3) +
                 CPLLCSDKUIX.uiButtonGroupEnd(indent) +
                 sync?.createUI(indent);
-
-            return value;
         }
 
         public override void initializeUI()
