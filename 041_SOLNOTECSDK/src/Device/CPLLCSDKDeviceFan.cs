@@ -393,7 +393,7 @@ namespace SOLNOTEC.SDK.Device
                 mStatus = !this._device.isOn ? this._device.uiOpenFeedback : this._device.uiCloseFeedback;
 
                 // The same text goes to both mainStatus and pinCode.
-                string pin = !this._owner.isEnabled ? "^Disabled" : mStatus;
+                string status = !this._owner.isEnabled ? "^Disabled" : mStatus;
                 string sIcon = !this._owner.isEnabled ? "icRemoteButtonYellow" : "";
 
                 using (this._owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
@@ -401,8 +401,8 @@ namespace SOLNOTEC.SDK.Device
                     this._pinCode?.updateUI(true, true);
                     ((SOLNOTECProperty<string>)this._owner.Properties["mainIcon"]).Value = mIcon;
                     ((SOLNOTECProperty<string>)this._owner.Properties["secIcon"]).Value = sIcon;
-                    ((SOLNOTECProperty<string>)this._owner.Properties["mainStatus"]).Value = pin;
-                    ((SOLNOTECProperty<string>)this._owner.Properties["pinCode"]).Value = pin;
+                    ((SOLNOTECProperty<string>)this._owner.Properties["mainStatus"]).Value = status;
+                    ((SOLNOTECProperty<string>)this._owner.Properties["pinCode"]).Value = status;
                     this._onOff.updateUI(true, true);
                     this._breeze.updateUI();
                     // The speed slider is shown only when the device supports set speed; the PIN block shows or
