@@ -108,7 +108,7 @@ namespace SOLNOTEC.SDK
             }
 
             DriverEntityValueType primType = default(DriverEntityValueType);
-            DriverEntityValueType primTypeB = default(DriverEntityValueType);
+            DriverEntityValueType elementType = default(DriverEntityValueType);
 
             // Unknown and any unlisted type leave primType at its default value.
             switch (propType)
@@ -126,11 +126,11 @@ namespace SOLNOTEC.SDK
             // For enums the primitive moves to the secondary slot, and the primary becomes
             // Enumerated.
             if (isEnum) {
-                primTypeB = primType;
+                elementType = primType;
                 primType = DriverEntityValueType.Enumerated;
             }
 
-            DriverEntityTypeDefinition type = new DriverEntityTypeDefinition(primType, primTypeB, null, null, units);
+            DriverEntityTypeDefinition type = new DriverEntityTypeDefinition(primType, elementType, null, null, units);
             // The parameter always gets an empty localized name. typeRef is only supplied through
             // AddEnumParameter in this file.
             DriverEntityParameterDefinition param = new DriverEntityParameterDefinition(friendlyName, typeRef, type, rangeProperty, relativeRange, null, availableValues, optFeat, optParam);
