@@ -149,7 +149,7 @@ namespace SOLNOTEC.SDK
         /// </summary>
         private bool hasReturn = false;
         private bool hasReturn_get() { return hasReturn; }
-        private void hasReturn_set(bool b) { hasReturn = b; }
+        private void hasReturn_set(bool value) { hasReturn = value; }
 
         /// <summary>
         /// Read at every invocation, so whatever is assigned last, including from onExecuted during
@@ -158,11 +158,11 @@ namespace SOLNOTEC.SDK
         public object returnedValue { get; set; }
         private string returnType = null;
         private string returnType_get() { return returnType; }
-        private void returnType_set(string b) { returnType = b; }
+        private void returnType_set(string value) { returnType = value; }
 
         private PropertyTypes _returnType = PropertyTypes.Unknown;
         private PropertyTypes _returnType_get() { return _returnType; }
-        private void _returnType_set(PropertyTypes b) { _returnType = b; }
+        private void _returnType_set(PropertyTypes value) { _returnType = value; }
 
         /// <summary>
         /// returnType is the name placed in the command definition, and T selects the conversion
