@@ -59,21 +59,21 @@ namespace SOLNOTEC.SDK
             PropertyTypes objType = PropertyTypes.Unknown;
             string propType = "";
 
-            string local_t = typeof(T).Name;
+            string typeName = typeof(T).Name;
             bool isArray = false;
             // Array types are detected by name, so int[] becomes "Int32" for the enum lookup and
             // is later wrapped as a List whose element type is the scalar mapping.
-            if (local_t.Contains("[]"))
+            if (typeName.Contains("[]"))
             {
                 isArray = true;
-                local_t = local_t.Replace("[]", "");
+                typeName = typeName.Replace("[]", "");
             }
             try
             {
                 // A type name with no matching PropertyTypes member throws here and falls back to
                 // Unknown, which leaves the value type Void; propType stays empty, so the console
                 // line shows no type.
-                objType = (PropertyTypes)Enum.Parse(typeof(PropertyTypes), local_t);
+                objType = (PropertyTypes)Enum.Parse(typeof(PropertyTypes), typeName);
                 propType = typeof(T).Name;
             }
             catch (Exception) { objType = PropertyTypes.Unknown; }
@@ -129,12 +129,12 @@ namespace SOLNOTEC.SDK
         /// </summary>
         public void Create(bool prog = true, bool translate = false)
         {
-            string local_t = null;
+            string translationKey = null;
             // With translate the name doubles as the localization key; otherwise only the friendly
             // text is used.
             if (translate)
-                local_t = Name;
-            DriverEntityLocalizedString title = new DriverEntityLocalizedString(Friendly, local_t);
+                translationKey = Name;
+            DriverEntityLocalizedString title = new DriverEntityLocalizedString(Friendly, translationKey);
 
             var commandParameters = _parameters?.ToDictionary(x => x.Key, x => x.Value);
             DriverEntityCommandDefinition action = new DriverEntityCommandDefinition(commandParameters, null, null, title);
