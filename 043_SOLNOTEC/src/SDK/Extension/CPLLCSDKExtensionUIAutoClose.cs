@@ -238,11 +238,11 @@ namespace SOLNOTEC.SDK.Extension
 
             // Without a control group the children move three columns left to take the place of
             // the group's own indent.
-            int ui = (includeControlGroup ? indent : indent - 3);
-            return (includeControlGroup ? CPLLCSDKUIX.uiControlGroupBegin(ui) : string.Empty)
-                 + _Slider.createUI(ui, true, false)
-                 + _Button.createUI(ui + 3, true, true)
-                 + (includeControlGroup ? CPLLCSDKUIX.uiControlGroupEnd(ui) : string.Empty);
+            int subIndent = (includeControlGroup ? indent : indent - 3);
+            return (includeControlGroup ? CPLLCSDKUIX.uiControlGroupBegin(subIndent) : string.Empty)
+                 + _Slider.createUI(subIndent, true, false)
+                 + _Button.createUI(subIndent + 3, true, true)
+                 + (includeControlGroup ? CPLLCSDKUIX.uiControlGroupEnd(subIndent) : string.Empty);
         }
 
         public override void initializeUI()
