@@ -167,10 +167,10 @@ namespace SOLNOTEC.SDK.Extension
             SOLNOTECAction.Remove(OWNER, acSliderGet);
             // The get action is registered only for sequences; the set action below is always
             // registered.
-            if (useSQ) { SOLNOTECAction.get<T>(OWNER, acSliderGet, sliderType ?? string.Empty, sliderType, sliderUnits, prSliderRange).onExecuted += cpSLID_OK; }
+            if (useSQ) { SOLNOTECAction.get<T>(OWNER, acSliderGet, sliderType ?? string.Empty, sliderType, sliderUnits, prSliderRange).onExecuted += getActionExecuted; }
 
             SOLNOTECAction.Remove(OWNER, acSliderSet);
-            SOLNOTECAction.set<T>(OWNER, acSliderSet).onExecuted += cpSL_OK;
+            SOLNOTECAction.set<T>(OWNER, acSliderSet).onExecuted += setActionExecuted;
 
         }
 
@@ -178,7 +178,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Single path for incoming values: property, NVRAM copy and onSliderChanged are all
         /// updated in that order.
         /// </summary>
-        private void fbSLIDER(T value)
+        private void handleSliderValue(T value)
         {
             // Show value in console and save in NVRAM
 
@@ -245,7 +245,7 @@ namespace SOLNOTEC.SDK.Extension
             ((SOLNOTECProperty<bool>)OWNER.Properties[prSliderVisible]).Value = visible;
         }
 
-        private void cpSLID_OK(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
+        private void getActionExecuted(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
         {
             // Got an SQ 
 
@@ -253,21 +253,21 @@ namespace SOLNOTEC.SDK.Extension
             {
                 onConsole?.Invoke(CFG.cfgType + sliderType + CFG.erGI);
                 // A missing key throws and is reported through onException without changing Value.
-                fbSLIDER(values[sliderType].GetValue<T>());
+                handleSliderValue(values[sliderType].GetValue<T>());
             }
             catch (Exception ex)
             { onException?.Invoke(CFG.cfgType + sliderType + CFG.erGIX, ex); }
 
         }
 
-        private void cpSL_OK(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
+        private void setActionExecuted(string id, IDictionary<string, Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValue> values)
         {
             // Button action
 
             onConsole?.Invoke(CFG.cfgType + sliderType + CFG.erSIX);
-            // Unlike cpSLID_OK, a missing signal or bad value is not caught here and propagates to
+            // Unlike getActionExecuted, a missing signal or bad value is not caught here and propagates to
             // the caller.
-            fbSLIDER(values[CFG.sqSET_SIGNAL].GetValue<T>());
+            handleSliderValue(values[CFG.sqSET_SIGNAL].GetValue<T>());
         }
 
     }
