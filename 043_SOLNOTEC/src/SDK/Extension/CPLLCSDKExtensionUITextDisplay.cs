@@ -186,7 +186,7 @@ namespace SOLNOTEC.SDK.Extension
             this.establishStatus(hasEnable);
             this.establishVisible(hasVisible);
 
-            var text = CPLLCSDKUIX.uiBeginOfLine("TEXT_DISPLAY", indent) +
+            return CPLLCSDKUIX.uiBeginOfLine("TEXT_DISPLAY", indent) +
                 CPLLCSDKUIX.uiId(prID) +
                 CPLLCSDKUIX.uititle(prText) +
                 (hasLines > 0 ? CPLLCSDKUIX.uiLine1Label(prLine1) : string.Empty) +
@@ -195,8 +195,6 @@ namespace SOLNOTEC.SDK.Extension
                 (establishVisible() ? CPLLCSDKUIX.uiVisible(prVisible) : string.Empty) +
                 (establishStatus() ? CPLLCSDKUIX.uiEnabled(prEnable) : string.Empty) +
                 CPLLCSDKUIX.uiEndofLine(true);
-
-            return text;
         }
 
         #endregion 
