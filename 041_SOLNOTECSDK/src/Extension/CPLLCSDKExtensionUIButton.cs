@@ -135,8 +135,8 @@ namespace SOLNOTEC.SDK.Extension
             _hasActions = hasActions;
 
             // Action label, e.g. noun "Door", text "Open": "Door Open Press".
-            string c = _noun + " " + Value.text + (usePress ? " Press" : "");
-            onConsole?.Invoke($"CPLLCSDKXUIButton[{_noun}] [{Value.id}] establishActions  {c}");
+            string command = _noun + " " + Value.text + (usePress ? " Press" : "");
+            onConsole?.Invoke($"CPLLCSDKXUIButton[{_noun}] [{Value.id}] establishActions  {command}");
 
             // Existing actions are removed first so repeated setup replaces rather than duplicates
             // them.
@@ -145,7 +145,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 // The named action exists only when hasActions is true; the UI action at caCommand
                 // is always registered.
-                SOLNOTECAction.SQ(_owner.Entity, _owner.Actions, caUiCommand, c).onExecuted += (a, v) =>
+                SOLNOTECAction.SQ(_owner.Entity, _owner.Actions, caUiCommand, command).onExecuted += (a, v) =>
                     {
                         onConsole?.Invoke($"CPLLCSDKXUIButton[{_noun}] [{Value.id}] SQ buttonPressed");
                         buttonPressed();
