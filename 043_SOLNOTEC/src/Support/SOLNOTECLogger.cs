@@ -34,7 +34,7 @@ namespace SOLNOTEC.Support
         {
             // Calling Start twice replaces the queue without stopping the old one.
             this.loggerQueue = new PCQueue<string>("Logger",ThreadPriority.Lowest,100);
-            this.loggerQueue.onDequeued += this.Enqueue;
+            this.loggerQueue.onDequeued += this.LogMessage;
         }
 
         public void Stop()
@@ -76,7 +76,7 @@ namespace SOLNOTEC.Support
         /// Runs on the queue thread for each dequeued message, despite its name; the file is opened
         /// and closed per message.
         /// </summary>
-        private void Enqueue(string message)
+        private void LogMessage(string message)
         {
             if (this.writeToFile)
             {
