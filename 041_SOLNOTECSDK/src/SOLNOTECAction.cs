@@ -257,7 +257,7 @@ namespace SOLNOTEC.SDK
             // The single parameter is always named "value", which handlers must use to read the
             // argument.
             actions[name] = new SOLNOTECAction(entity, name, null);
-            actions[name].AddParameter<T>("value");
+            actions[name].AddParameter<T>(ValueKey);
             actions[name].Create(false);
             return actions[name];
         }
