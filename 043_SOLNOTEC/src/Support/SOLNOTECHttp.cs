@@ -818,8 +818,7 @@ namespace SOLNOTEC.Support
 
         public T getContentJSON<T>()
         {
-            string stringResult = this.getContentString();
-            return JsonConvert.DeserializeObject<T>(stringResult, jsonOptions);
+            return JsonConvert.DeserializeObject<T>(this.getContentString(), jsonOptions);
         }
 
         public static string getIPAddress()
