@@ -184,23 +184,23 @@ namespace SOLNOTEC.SDK.Extension
         /// callback share one batch; onDeviceUpdate runs after the batch closes and only for device
         /// owners.
         /// </summary>
-        void onValueChanged(string b)
+        void onValueChanged(string value)
         {
-            onConsole?.Invoke("[" + baseName() + "] " + dropdownType() + " .. drop down value changed (value: " + b + ")");
+            onConsole?.Invoke("[" + baseName() + "] " + dropdownType() + " .. drop down value changed (value: " + value + ")");
 
             if (!parent().isLicensed || !parent().isEnabled)
                 return;
-            _Value = b;
-            CPLLCIO.SaveValue(parent().Base.ConfigurationController, this.dropdownValue(), b ?? string.Empty);
+            _Value = value;
+            CPLLCIO.SaveValue(parent().Base.ConfigurationController, this.dropdownValue(), value ?? string.Empty);
 
             using (parent().Base.PropertyChangeTracker.StartBatchedUpdate())
             {
                 updateUI(true, true);
-                onDropDownSelected?.Invoke(b);
+                onDropDownSelected?.Invoke(value);
             }
 
             if (owner().isDevice)
-                onDeviceUpdate?.Invoke(b);
+                onDeviceUpdate?.Invoke(value);
         }
 
         public override void establishEvents()
