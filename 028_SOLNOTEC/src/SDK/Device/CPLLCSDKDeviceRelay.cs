@@ -167,11 +167,11 @@ namespace SOLNOTEC.SDK.Device
             { if (onException != null) onException(MultiLanguage.Primary["lang9"] + this.device.Name + MultiLanguage.Primary["lang192"], ex); }
         }
 
-        private long _recallValueOne;
-        private long recallValueOne { get { return _recallValueOne; } set { _recallValueOne = value; } }
+        private long _autoTime;
+        private long autoTime { get { return _autoTime; } set { _autoTime = value; } }
 
-        private long _recallValueTwo;
-        private long recallValueTwo { get { return _recallValueTwo; } set { _recallValueTwo = value; } }
+        private long _autoCount;
+        private long autoCount { get { return _autoCount; } set { _autoCount = value; } }
 
         private long _recallValueDelay;
         private long recallValueDelay { get { return _recallValueDelay; } set { _recallValueDelay = value; } }
@@ -329,9 +329,9 @@ namespace SOLNOTEC.SDK.Device
 
                 owner.Base.timerStart();
 
-                // The length is stored before SetTimer runs, since SetTimer reads recallValueTwo
+                // The length is stored before SetTimer runs, since SetTimer reads autoCount
                 // and not the argument.
-                recallValueTwo = TimeValue;
+                autoCount = TimeValue;
 
 
                 // Opening fires the open event and may start the countdown. Closing fires the
@@ -365,19 +365,19 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// Starts the countdown for the open state. It only starts when auto is configured and the
         /// requested length is not zero. In minute mode the length becomes seconds, so 5 minutes
-        /// gives a recallValueOne of 300.
+        /// gives an autoTime of 300.
         /// </summary>
         void SetTimer()
         {
-            if (onConsole != null) onConsole(string.Format("{0}.SetTimer() hasAuto {1} value {2} isMinutes {3} isOn {4}", this.device.Name, device.hasAuto, recallValueTwo, device.isMinutes, device.isOn));
+            if (onConsole != null) onConsole(string.Format("{0}.SetTimer() hasAuto {1} value {2} isMinutes {3} isOn {4}", this.device.Name, device.hasAuto, autoCount, device.isMinutes, device.isOn));
 
             if (!device.hasAuto)
                 return;
 
-            if (recallValueTwo == 0)
+            if (autoCount == 0)
                 return;
 
-            recallValueOne = device.isMinutes ? (recallValueTwo * 60) : recallValueTwo;
+            autoTime = device.isMinutes ? (autoCount * 60) : autoCount;
             autoTimer = new SOLNOTECTimer(autoTimerCountdown, 1, true);
 
 
@@ -391,12 +391,12 @@ namespace SOLNOTEC.SDK.Device
         void autoTimerCountdown()
         {
 
-            var _time = recallValueOne;
+            var _time = autoTime;
             _time--;
 
-            recallValueOne = _time;
+            autoTime = _time;
 
-            if (recallValueOne == 0 || device.isOn == true)
+            if (autoTime == 0 || device.isOn == true)
             {
 
                 if (autoTimer != null) autoTimer.Dispose();
@@ -408,7 +408,7 @@ namespace SOLNOTEC.SDK.Device
 
             // The remaining seconds are shown as a time span. For example, 90 is shown as
             // 00:01:30.
-            TimeSpan t = TimeSpan.FromSeconds(recallValueOne);
+            TimeSpan t = TimeSpan.FromSeconds(autoTime);
             string textValue = string.Format("{0}", t);
 
             ((ICPLLCProperty<string>)owner.Properties["uiButton"]).Value = textValue;
