@@ -199,19 +199,19 @@ namespace SOLNOTEC.SDK.Platform
         {
             // Both counts are narrowed to ushort. Values inside the configured 0 to 20 range are
             // unaffected.
-            ushort widthc = (ushort)_io.getLong(HardCodedStrings.Get(1787275373));
-            ushort widtht = (ushort)_io.getLong(HardCodedStrings.Get(1787275402));
+            ushort lightWildcards = (ushort)_io.getLong(HardCodedStrings.Get(1787275373));
+            ushort motorWildcards = (ushort)_io.getLong(HardCodedStrings.Get(1787275402));
 
-            onConsole(string.Format(HardCodedStrings.Get(1787275672), widthc, widtht));
+            onConsole(string.Format(HardCodedStrings.Get(1787275672), lightWildcards, motorWildcards));
 
             try
             {
-                for (int i = 0; i < widthc; i++)
+                for (int i = 0; i < lightWildcards; i++)
                 {
                     _cscDev.establishWildCard(i + 1, true);
                 }
 
-                for (int i = 0; i < widtht; i++)
+                for (int i = 0; i < motorWildcards; i++)
                 {
                     _cscDev.establishWildCard(i + 1, false);
                 }
