@@ -12,8 +12,8 @@ namespace SOLNOTEC.SDK.Platform
     /// </summary>
     public class CPLLCSDKPairedOutlet : CPLLCSDKPlatformExtension
     {
-        private SOLNOTECRelayDevice triStateDevice;
-        private CPLLCSDKDeviceRelay triStateSDK;
+        private SOLNOTECRelayDevice relayDevice;
+        private CPLLCSDKDeviceRelay relaySDK;
         
         /// <summary>
         /// Every presentation field is set before the relay helper is built, so the helper sees
@@ -22,57 +22,57 @@ namespace SOLNOTEC.SDK.Platform
         public CPLLCSDKPairedOutlet(CPLLCSDKPlatform owner, SOLNOTECRelayDevice device, bool testing = false) : base(owner, device.ID)
         {
             Device = device;
-            triStateDevice = device;
+            relayDevice = device;
             Base = this;
             Entity = this;
 
             isTesting = testing;
-            triStateDevice.debugPrefix = "triStateOutlet";
-            triStateDevice.ui = "Relay";
-            triStateDevice.hasAuto = false;
-            triStateDevice.coverType = "Outlet";
-            triStateDevice.uiTitle = "Outlet";
+            relayDevice.debugPrefix = "triStateOutlet";
+            relayDevice.ui = "Relay";
+            relayDevice.hasAuto = false;
+            relayDevice.coverType = "Outlet";
+            relayDevice.uiTitle = "Outlet";
             // isDevice is set here and not in the sensor or switch.
-            triStateDevice.isDevice = true;
-            triStateDevice.iconClose = "text-closed";
-            triStateDevice.textClose = "Closed";
-            triStateDevice.uiClose = "Closed";
-            triStateDevice.iconOpen = "text-open";
-            triStateDevice.textOpen = "Open";
-            triStateDevice.uiOpen = "Open";
+            relayDevice.isDevice = true;
+            relayDevice.iconClose = "text-closed";
+            relayDevice.textClose = "Closed";
+            relayDevice.uiClose = "Closed";
+            relayDevice.iconOpen = "text-open";
+            relayDevice.textOpen = "Open";
+            relayDevice.uiOpen = "Open";
             // Click, pin, screen and tile-only options are all enabled for the outlet.
-            triStateDevice.hasClick = true;
-            triStateDevice.hasPin = true;
-            triStateDevice.hasScreen = true;
-            triStateDevice.hasTileOnly = true;
-            triStateDevice.isExtension = false;
-            triStateDevice.isMinutes = true;
-            triStateDevice.uiAutoMinutes = "Instant";
-            triStateDevice.uiAutoSeconds = "automatically";
-            triStateDevice.URL = "https://www.vendor.example";
-            triStateDevice.Model = device.Model;
-            triStateDevice.Manufacturer = device.Manufacturer;
-            triStateDevice.Name = device.Name;
+            relayDevice.hasClick = true;
+            relayDevice.hasPin = true;
+            relayDevice.hasScreen = true;
+            relayDevice.hasTileOnly = true;
+            relayDevice.isExtension = false;
+            relayDevice.isMinutes = true;
+            relayDevice.uiAutoMinutes = "Instant";
+            relayDevice.uiAutoSeconds = "automatically";
+            relayDevice.URL = "https://www.vendor.example";
+            relayDevice.Model = device.Model;
+            relayDevice.Manufacturer = device.Manufacturer;
+            relayDevice.Name = device.Name;
 
-            triStateSDK = new CPLLCSDKDeviceRelay(Base, triStateDevice);
+            relaySDK = new CPLLCSDKDeviceRelay(Base, relayDevice);
 
-            triStateSDK.establishAttributes(new DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc(ApplyConfigurationItems));
-            triStateSDK.establishProperties();
+            relaySDK.establishAttributes(new DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc(ApplyConfigurationItems));
+            relaySDK.establishProperties();
         }
 
 
         public override string ToString()
         {
-            return "SOLNOTECBridgeDeviceExtensionPairedLock: " + triStateDevice.Name;
+            return "SOLNOTECBridgeDeviceExtensionPairedLock: " + relayDevice.Name;
         }
 
         /// <summary>
-        /// Only the local reference is replaced. Device and triStateSDK keep the object passed to
+        /// Only the local reference is replaced. Device and relaySDK keep the object passed to
         /// the constructor.
         /// </summary>
         public override void updateDevice(SOLNOTECBaseDevice device)
         {
-            triStateDevice = (SOLNOTECRelayDevice)device;
+            relayDevice = (SOLNOTECRelayDevice)device;
         }
 
         /// <summary>
@@ -84,12 +84,12 @@ namespace SOLNOTEC.SDK.Platform
             onConsole(string.Format("Link isTesting: {0}", isTesting));
             if (isTesting)
             {
-                _name = triStateDevice.Name;
+                _name = relayDevice.Name;
                 nd.onConsole += onConsole;
-                triStateSDK.onConsole += onConsole;
+                relaySDK.onConsole += onConsole;
             }
             nd.onException += onException;
-            triStateSDK.onException += onException;
+            relaySDK.onException += onException;
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole(string.Format("{0} SOLNOTECBridgeDeviceExtensionPairedLock ApplyConfigurationItems {1} {2}", triStateDevice.Name, action, stepId));
+            onConsole(string.Format("{0} SOLNOTECBridgeDeviceExtensionPairedLock ApplyConfigurationItems {1} {2}", relayDevice.Name, action, stepId));
 
             if (stepId == "InitialActionAddStep")
             {
@@ -110,10 +110,10 @@ namespace SOLNOTEC.SDK.Platform
             // only auto is handled before actions and events.
             if (eDict.Count == 0)
             {
-                triStateSDK.handleHasAuto();
-                triStateSDK.establishActions();
-                triStateSDK.establishEvents();
-                triStateSDK.handleInitialization();
+                relaySDK.handleHasAuto();
+                relaySDK.establishActions();
+                relaySDK.establishEvents();
+                relaySDK.handleInitialization();
 
                 // The definition change is raised only after actions, events and initialization
                 // are rebuilt.
@@ -126,12 +126,12 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void onInitialize()
         {
-            triStateSDK.updateUIInitialize();
+            relaySDK.updateUIInitialize();
         }
 
         public override void onUpdate()
         {
-            triStateSDK.updateUI();
+            relaySDK.updateUI();
         }
     }
 }
