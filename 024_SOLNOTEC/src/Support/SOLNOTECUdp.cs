@@ -127,8 +127,7 @@ namespace SOLNOTEC.Support
 
             try
             {
-                byte[] test = Encoding.UTF8.GetBytes(data);
-                Send(test);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception ex)
             {
