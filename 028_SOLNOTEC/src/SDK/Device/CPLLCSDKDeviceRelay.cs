@@ -567,7 +567,7 @@ namespace SOLNOTEC.SDK.Device
             // current state.
             string uiTextStyle = !owner.isEnabled ? device.uiDisabled : styleText;
 
-            string uiTextStyle2 = !owner.isEnabled ? device.iconDisabled : string.Empty;
+            string uiIconColor = !owner.isEnabled ? device.iconDisabled : string.Empty;
 
 
 
@@ -576,7 +576,7 @@ namespace SOLNOTEC.SDK.Device
                 owner.Base.setSections();
 
                 ((SOLNOTECProperty<string>)owner.Properties["textEnabled"]).Value = uiButton;
-                ((SOLNOTECProperty<string>)owner.Properties["uiIconColor"]).Value = uiTextStyle2;
+                ((SOLNOTECProperty<string>)owner.Properties["uiIconColor"]).Value = uiIconColor;
 
                 ((SOLNOTECProperty<string>)owner.Properties["uiButton"]).Value = uiTextStyle;
                 ((SOLNOTECProperty<string>)owner.Properties["uiText"]).Value = uiTextStyle;
