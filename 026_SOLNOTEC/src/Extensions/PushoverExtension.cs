@@ -173,8 +173,8 @@ namespace SOLNOTEC.Extensions
                 _device.onConsole += onConsole;
                 _device.onException += onException; 
                 _device.Link(_userId, _messageTitle, _messageBody, _allowHTML);
-                bool b = getSetting<bool>("isEnabled", true);
-                if(b) ExtensionEnable(); else ExtensionDisable();
+                bool savedEnabled = getSetting<bool>("isEnabled", true);
+                if(savedEnabled) ExtensionEnable(); else ExtensionDisable();
             }
             catch(Exception ex)
             {
