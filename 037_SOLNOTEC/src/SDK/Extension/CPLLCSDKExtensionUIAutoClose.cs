@@ -149,10 +149,10 @@ public class CPLLCSDKExtensionUIAutoClose : CPLLCSDKExtensionUIBase
 	/// <summary>
 	/// set the timeout slider
 	/// </summary>
-	/// <param name="iconName"></param>
-	private void setUiTimer(CPLLCSDKExtensionUISlider<long> iconName)
+	/// <param name="slider"></param>
+	private void setUiTimer(CPLLCSDKExtensionUISlider<long> slider)
 	{
-		uiTimer = iconName;
+		uiTimer = slider;
 	}
 
 	/// <summary>
@@ -166,10 +166,10 @@ public class CPLLCSDKExtensionUIAutoClose : CPLLCSDKExtensionUIBase
 	/// <summary>
 	/// set the reset button
 	/// </summary>
-	/// <param name="iconName"></param>
-	private void setUiReset(CPLLCSDKExtensionUIButton iconName)
+	/// <param name="button"></param>
+	private void setUiReset(CPLLCSDKExtensionUIButton button)
 	{
-		uiReset = iconName;
+		uiReset = button;
 	}
 
 	public override void Dispose()
