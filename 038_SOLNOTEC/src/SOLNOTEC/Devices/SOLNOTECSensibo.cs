@@ -364,8 +364,7 @@ namespace SOLNOTEC.Devices
         {
             // Capitalises only the first character, so "low" becomes "Low". s must be non-null and
             // non-empty, because s[0] throws otherwise.
-            string result = char.ToUpper(s[0]).ToString() + s.Substring(1);
-            return (result);
+            return char.ToUpper(s[0]).ToString() + s.Substring(1);
         }
 
         private bool getDevice(SOLNOTEC.BaseClass.CPLLCHVACDevice device, bool firstime = false)
