@@ -358,7 +358,7 @@ namespace SOLNOTEC.SDK.Extension
                 CPLLCSDKUIX.uiNavigation(prNavigation()) + (string.IsNullOrEmpty(Value.navigationParameters) ? "" : CPLLCSDKUIX.uiNavigationParameters(prNavigationP()))
                 ) : "";
 
-            string r = (
+            return (
                 CPLLCSDKUIX.uiBeginOfLine("statusandbutton", indent) +
                 CPLLCSDKUIX.uiId(Value.id) +
                 CPLLCSDKUIX.uiLabel(prLabel()) +
@@ -371,7 +371,6 @@ namespace SOLNOTEC.SDK.Extension
                 (hasEnable ? CPLLCSDKUIX.uiEnabled(prEnable()) : "") +
                 CPLLCSDKUIX.uiEndofLine(true)
                 );
-            return r;
         }
 
         /// <summary>

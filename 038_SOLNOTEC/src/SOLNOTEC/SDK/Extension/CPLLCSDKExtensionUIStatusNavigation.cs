@@ -256,7 +256,7 @@ namespace SOLNOTEC.SDK.Extension
                 CPLLCSDKUIX.uiNavigation(prNavigation()) + (string.IsNullOrEmpty(Value.navigationParameters) ? "" : CPLLCSDKUIX.uiNavigationParameters(prNavigationP()))
                 ) : "";
 
-            string r = (
+            return (
                 CPLLCSDKUIX.uiBeginOfLine("statusandnavigation", indent) +
                 CPLLCSDKUIX.uiId(Value.id) +
                 CPLLCSDKUIX.uiLabel(prLabel()) +
@@ -267,7 +267,6 @@ namespace SOLNOTEC.SDK.Extension
                 (hasEnable ? CPLLCSDKUIX.uiEnabled(prEnable()) : "") +
                 CPLLCSDKUIX.uiEndofLine(true)
                 );
-            return r;
         }
 
         /// <summary>
