@@ -239,7 +239,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("CPLLCSDKXUIDropDown[" + _dropdownType + "] createUi");
             // The id here must match getAction so the selector button and its action share a name.
-            string response =
+            return
                 CPLLCSDKUIX.uiBeginOfLine("selectorbutton", indent)
                 + CPLLCSDKUIX.uiId((string.Format("dd{0:000}", _id)))
                 + CPLLCSDKUIX.uiLabel(ddLabel())
@@ -247,7 +247,6 @@ namespace SOLNOTEC.SDK.Extension
                 + CPLLCSDKUIX.uiVisible(ddVisible())
                 + CPLLCSDKUIX.uiEnabled(ddEnable())
                 + CPLLCSDKUIX.uiEndofLine(true);
-            return response;
         }
 
         //
