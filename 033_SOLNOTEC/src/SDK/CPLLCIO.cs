@@ -124,9 +124,9 @@ namespace SOLNOTEC.SDK
             addBoolean("programmingClick", "Programming Click", "The SDK Will Request To Click The Current Selected Tile When Complete With Programming Request", click, true, false);
         }
 
-        public void addTileOnly(bool click = false)
+        public void addTileOnly(bool onlyTile = false)
         {
-            addBoolean("programmingTileControl", "Programming Tile Control Only", "The SDK Will Request To Use Tile Control Only For Properties", click, true, false);
+            addBoolean("programmingTileControl", "Programming Tile Control Only", "The SDK Will Request To Use Tile Control Only For Properties", onlyTile, true, false);
         }
 
         public void addFeedback(bool click = false)
