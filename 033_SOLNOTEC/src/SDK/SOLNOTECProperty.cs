@@ -73,8 +73,8 @@ namespace SOLNOTEC.SDK
             Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueType subType = 0;
             string tuning = null;
 
-            Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange rg = null;
-            IEnumerable<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue> am = null;
+            Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange valueRange = null;
+            IEnumerable<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue> availableValues = null;
 
             switch (type)
             {
@@ -120,16 +120,16 @@ namespace SOLNOTEC.SDK
             // when the property is created, and are not refreshed later.
             if (!string.IsNullOrEmpty(range) && this.entity.GetState().PropertyValues.ContainsKey(range))
             {
-                rg = entity.GetState().PropertyValues[range].GetValueAs<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>();
+                valueRange = entity.GetState().PropertyValues[range].GetValueAs<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>();
             }
 
             if (!string.IsNullOrEmpty(avail) && this.entity.GetState().PropertyValues.ContainsKey(avail))
             {
-                am = entity.GetState().PropertyValues[avail].GetValueAsList<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>();
+                availableValues = entity.GetState().PropertyValues[avail].GetValueAsList<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>();
             }
 
             Crestron.DeviceDrivers.EntityModel.Data.DriverEntityPropertyDefinition definition =
-                Crestron.DeviceDrivers.EntityModel.Data.DriverEntityPropertyDefinition.Create(valueType, subType, tuning, description, rg, units, am, range, null, avail);
+                Crestron.DeviceDrivers.EntityModel.Data.DriverEntityPropertyDefinition.Create(valueType, subType, tuning, description, valueRange, units, availableValues, range, null, avail);
 
             Crestron.DeviceDrivers.EntityModel.Data.DriverEntityPropertyMetadata meta =
                 new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityPropertyMetadata(prog, ui, refresh);
