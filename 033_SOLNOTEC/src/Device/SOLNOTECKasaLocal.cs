@@ -152,12 +152,12 @@ namespace SOLNOTEC.Device
                 IPEndPoint e = device.Key;
 
 
-                byte[] h = KasaEncryption.Decrypt(d, 0, d.Length);
+                byte[] decrypted = KasaEncryption.Decrypt(d, 0, d.Length);
 
-                KasaJSONGetInfo dc;
-                dc = Newtonsoft.Json.JsonConvert.DeserializeObject<KasaJSONGetInfo>(Encoding.UTF8.GetString(h, 0, h.Length));
+                KasaJSONGetInfo info;
+                info = Newtonsoft.Json.JsonConvert.DeserializeObject<KasaJSONGetInfo>(Encoding.UTF8.GetString(decrypted, 0, decrypted.Length));
 
-                GetInfo(dc, e.Address.ToString());
+                GetInfo(info, e.Address.ToString());
             }
 
         }
@@ -198,35 +198,35 @@ namespace SOLNOTEC.Device
                     {
                         networkStream.Write(encrypted, 0, encrypted.Length);
 
-                        var i = 0;
-                        var h = new List<byte>();
+                        var messageSize = 0;
+                        var data = new List<byte>();
 
                         do
                         {
                             var recvBytes = new byte[4024];
 
-                            var l = networkStream.Read(recvBytes, 0, recvBytes.Length);
-                            if (l <= 0)
+                            var read = networkStream.Read(recvBytes, 0, recvBytes.Length);
+                            if (read <= 0)
                                 break;
 
                             // The first chunk starts with a 4-byte big-endian length; for example
                             // bytes 00 00 01 2C give a payload of 300 bytes, so reading goes on
                             // until 304 bytes are in.
-                            if (!h.safeAny())
+                            if (!data.safeAny())
                             {
-                                var a = recvBytes.Take(4).ToArray();
+                                var sizeBytes = recvBytes.Take(4).ToArray();
                                 if (BitConverter.IsLittleEndian)
                                 {
-                                    a = a.Reverse().ToArray();
+                                    sizeBytes = sizeBytes.Reverse().ToArray();
                                 }
-                                i = (int)BitConverter.ToUInt32(a, 0);
+                                messageSize = (int)BitConverter.ToUInt32(sizeBytes, 0);
                             }
-                            h.AddRange(recvBytes.Take(l));
+                            data.AddRange(recvBytes.Take(read));
 
                         }
-                        while (h.Count < (long)i + 4);
+                        while (data.Count < (long)messageSize + 4);
 
-                        bytes = h.Skip(4).Take(i).ToArray();
+                        bytes = data.Skip(4).Take(messageSize).ToArray();
                     }
                     tcpClient.Close();
 
