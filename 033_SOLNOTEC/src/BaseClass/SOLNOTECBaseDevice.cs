@@ -24,7 +24,7 @@ namespace SOLNOTEC.BaseClass
 		private bool changed = false;
 		private bool power = false;
 		private bool testing = false;
-		private bool valid = false;
+		private bool remove = false;
 
 		public SOLNOTECBaseDevice()
 		{
@@ -108,13 +108,12 @@ namespace SOLNOTEC.BaseClass
 		}
 
 		/// <summary>
-		/// Backed by the field named valid, which starts false; the name of the property and the
-		/// field differ, so search for both.
+		/// Backed by the field remove, which starts false.
 		/// </summary>
 		public bool doRemove 
 		{
-			get { return valid; }
-			set { valid = value; }
+			get { return remove; }
+			set { remove = value; }
 		}
 
 		/// <summary>
