@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Platform.Base
         /// but the field can hold any SOLNOTECBaseDevice.
         /// </summary>
         internal SOLNOTECBaseDevice OutletDevice() { return cDevice; }
-        internal void OutletDevice(SOLNOTECBaseDevice b) { cDevice = b; }
+        internal void OutletDevice(SOLNOTECBaseDevice device) { cDevice = device; }
 
         #endregion
 
@@ -115,13 +115,13 @@ namespace SOLNOTEC.SDK.Platform.Base
         string offValue;
         string tooltipValue;
         private string LabelValue() { return labelValue; }
-        private void LabelValue(string b) { labelValue = b; }
+        private void LabelValue(string value) { labelValue = value; }
         private string OnValue() { return onValue; }
-        private void OnValue(string b) { onValue = b; }
+        private void OnValue(string value) { onValue = value; }
         private string OffValue() { return offValue; }
-        private void OffValue(string b) { offValue = b; }
+        private void OffValue(string value) { offValue = value; }
         private string TooltipValue() { return tooltipValue; }
-        private void TooltipValue(string b) { tooltipValue = b; }
+        private void TooltipValue(string value) { tooltipValue = value; }
 
         #endregion
 
