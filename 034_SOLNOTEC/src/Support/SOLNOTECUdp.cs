@@ -160,8 +160,7 @@ namespace SOLNOTEC.Support
 			onConsole?.Invoke("[SOLNOTECUdp] [UDPSend] Sending: " + data);
 			try
 			{
-				Byte[] bytes = Encoding.UTF8.GetBytes(data);
-				this.Send(bytes, ep);
+				this.Send(Encoding.UTF8.GetBytes(data), ep);
 			}
 			catch (Exception ex)
 			{
@@ -202,8 +201,7 @@ namespace SOLNOTEC.Support
 			onConsole?.Invoke("[SOLNOTECUdp] [UDPSend] Sending: " + data);
 			try
 			{
-				Byte[] bytes = Encoding.UTF8.GetBytes(data);
-				this.SendAsync(bytes);
+				this.SendAsync(Encoding.UTF8.GetBytes(data));
 			}
 			catch (Exception ex)
 			{

@@ -104,8 +104,7 @@ namespace SOLNOTEC.Support {
         public void Send(string data, IPEndPoint ep) {
             onConsole?.Invoke($"{nameof(SOLNOTECUdp)} Send {data}");
             try {
-                byte[] dataBytes = Encoding.UTF8.GetBytes(data);
-                this.Send(dataBytes, ep);
+                this.Send(Encoding.UTF8.GetBytes(data), ep);
             }
             catch (Exception ex) {
                 onException?.Invoke($"{nameof(SOLNOTECUdp)} Exception", ex);
@@ -131,8 +130,7 @@ namespace SOLNOTEC.Support {
         public void SendAsync(string data) {
             onConsole?.Invoke($"{nameof(SOLNOTECUdp)} Send {data}");
             try {
-                byte[] dataBytes = Encoding.UTF8.GetBytes(data);
-                this.SendAsync(dataBytes);
+                this.SendAsync(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception ex) {
                 onException?.Invoke($"{nameof(SOLNOTECUdp)} Exception", ex);

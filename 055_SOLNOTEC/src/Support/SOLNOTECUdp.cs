@@ -115,8 +115,7 @@ namespace SOLNOTEC.Support
             onConsole?.Invoke("SOLNOTECUdp Send String " + data);
             try
             {
-                byte[] dataBytes = Encoding.UTF8.GetBytes(data);
-                Send(dataBytes);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch(Exception ex)
             {
