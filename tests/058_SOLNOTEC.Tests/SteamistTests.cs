@@ -108,7 +108,7 @@ public class SteamistTests : IDisposable
 
         Assert.True(TestSupport.WaitFor(() => host.Events.Count == 2, 5));
         Assert.Equal("Steam Is Off", host.Events[1]);
-        Assert.Equal(0, _steamist.Memory);
+        Assert.True(TestSupport.WaitFor(() => _steamist.Memory == 0, 5));
     }
 
     [Fact]
