@@ -123,8 +123,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // Actions
             this.acStop = isDefault ? "acStop" : "stop:" + output + ":acStop";
-            // This key is stored in acuiStop, but establishStopActions registers the hidden UI
-            // action under the literal "stop:", not under this key.
+            // establishStopActions registers the hidden UI action under this key.
             this.acuiStop = isDefault ? "acLblStop" : "stop:" + output + ":acLblStop";
 
             // Events
@@ -282,10 +281,10 @@ namespace SOLNOTEC.SDK.Extension
             }
 
             // #2 Register Actions - Hidden
-            SOLNOTEC.BaseClass.SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, "stop:");
+            SOLNOTEC.BaseClass.SOLNOTECAction.Remove(_owner.Entity, _owner.Actions, this.acuiStop);
             if (this._device.hasStop == true && this._device.hasActions == true)
             {
-                SOLNOTEC.BaseClass.SOLNOTECAction.UI(_owner.Entity, _owner.Actions, "stop:")
+                SOLNOTEC.BaseClass.SOLNOTECAction.UI(_owner.Entity, _owner.Actions, this.acuiStop)
                   .onExecuted += this.handleUIStop;
             }
         }
