@@ -888,9 +888,7 @@ namespace SOLNOTEC.SDK.Device
 
                         if (_device.hasCCTRamp)
                         {
-                            // The lower action calls the same native up ramp as raise; only the
-                            // timed fallback steps downward.
-                            _device.setCCTUp();
+                            _device.setCCTDown();
                         }
                         else
                         {
