@@ -192,10 +192,10 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke("[" + QSType + "_CU] Creating User Interface");
 
-            // The id is zero-padded to three digits, so id 7 becomes "007". The slider and the
-            // field share that id.
-            var idSlider = string.Format("{0:000}", QSid);
-            var idField = string.Format("{0:000}", QSid);
+            // The id is zero-padded to three digits after a prefix, so id 7 gives the slider
+            // "sl007" and the field "fd007".
+            var idSlider = string.Format("sl{0:000}", QSid);
+            var idField = string.Format("fd{0:000}", QSid);
 
             var slider_visible = useSlider ? CPLLCSDKUIX.uiBeginOfLine("slider", indent + 3) + CPLLCSDKUIX.uiId(idSlider) + CPLLCSDKUIX.uiLabel(prSliderLabel) + CPLLCSDKUIX.uiValue(prSliderValue) + CPLLCSDKUIX.uiVisible(prSliderVisible) + CPLLCSDKUIX.uiEnabled(prSliderEnable) + CPLLCSDKUIX.uiEndofLine(true) : string.Empty;
             var field_visible = CPLLCSDKUIX.uiBeginOfLine("field", indent + 3) + CPLLCSDKUIX.uiId(idField) + CPLLCSDKUIX.uiLabel(prSliderLabel) + CPLLCSDKUIX.uiValue(prSliderValue) + CPLLCSDKUIX.uiVisible(prSliderVisible) + CPLLCSDKUIX.uiEnabled(prSliderEnable) + CPLLCSDKUIX.uiFormat("%4.1d") + CPLLCSDKUIX.uiEndofLine(true);
