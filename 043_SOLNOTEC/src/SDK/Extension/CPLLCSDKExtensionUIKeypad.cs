@@ -27,10 +27,10 @@ namespace SOLNOTEC.SDK.Extension
             this.device = device;
             coverType = this.device.coverType;
             this.id = id;
-            // All five keys share base_id, so visibility, enable, command and event all use one
-            // name.
-            prVisible = $"{base_id}";
-            prEnable = $"{base_id}";
+            // Visibility and enable take base_id with a V or E suffix; the command, UI command and
+            // event share base_id itself.
+            prVisible = $"{base_id}V";
+            prEnable = $"{base_id}E";
             caUiCommand = $"{base_id}";
             caCommand = $"{base_id}";
             ceEvent = $"{base_id}";
