@@ -67,9 +67,9 @@ namespace SOLNOTEC.Support {
       DirectoryInfo log = new DirectoryInfo(SOLNOTECFile.getSOLNOTECLogger);
       if (!log.Exists) log.Create();
 
-      // The file name is built from the assembly name and the current local time, as produced by
-      // DateTime.ToString.
-      string fileName = String.Format(@"{0}{1}_{2}.log", SOLNOTECFile.getSOLNOTECLogger, assemblyInfo[0], DateTime.Now);
+      // The file name is built from the assembly name and the current local time in a fixed
+      // format, so it holds no '/' or ':'.
+      string fileName = String.Format(@"{0}{1}_{2:yyyyMMdd_HHmmss}.log", SOLNOTECFile.getSOLNOTECLogger, assemblyInfo[0], DateTime.Now);
       this.logFile = new FileInfo(fileName);
     }
 
