@@ -698,9 +698,8 @@ namespace SOLNOTEC.SDK.Extension
                     this.setFlagValues(true, false, false);
                     break;
 
-                // Keeps cool above heat by raising cool by exactly 1, not by setting it to heat +
-                // 1. With heat 22 and cool 22, cool becomes 23. With heat 22 and cool 20, cool
-                // becomes 21, which is still below heat. Value is left unchanged in this mode.
+                // Keeps cool above heat by setting it to heat + 1. With heat 22 and cool 20, cool
+                // becomes 23. Value is left unchanged in this mode.
                 case "deautoie":
                     switch (this.getHeatSetpoint())
                     {
@@ -709,7 +708,7 @@ namespace SOLNOTEC.SDK.Extension
                             var tC = (long)(object)this.getCoolSetpoint();
                             if (tH >= tC)
                             {
-                                tC++;
+                                tC = tH + 1;
                                 this.setCoolSetpoint((T)Convert.ChangeType(tC, typeof(T)));
 
                                 CPLLCIO.SaveValue(this.getOwner().Base.ConfigurationController, this.getIdAttrCoolingSetpoint(), $"{this.getCoolSetpoint()}");
@@ -723,7 +722,7 @@ namespace SOLNOTEC.SDK.Extension
                             var tC2 = (double)(object)this.getCoolSetpoint();
                             if (tH2 >= tC2)
                             {
-                                tC2++;
+                                tC2 = tH2 + 1;
                                 this.setCoolSetpoint((T)Convert.ChangeType(tC2, typeof(T)));
 
                                 CPLLCIO.SaveValue(this.getOwner().Base.ConfigurationController, this.getIdAttrCoolingSetpoint(), $"{this.getCoolSetpoint()}");
