@@ -129,6 +129,7 @@ public class TekmarTests : IDisposable
     public void SnowMeltModeMeltsAndRaisesItsEvents()
     {
         var zone = start().Child("0003");
+        Assert.True(shows(zone, "mainStatus", "^TOff|34°F"));
         Assert.Equal(new[] { "off", "melt", "storm", "idle" }, zone.Values("Mode"));
 
         zone.Operation("Mode", "melt");

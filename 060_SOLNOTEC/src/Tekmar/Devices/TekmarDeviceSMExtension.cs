@@ -347,6 +347,7 @@ namespace SOLNOTEC.Tekmar.Devices
                     case tkmMode.Off:
                         Icon = "icGenericDeviceOff";
                         status = "^Off";
+                        statusTime = $"^TOff|{tempUnit}";
                         break;
                     case tkmMode.Cool:
                         Icon = "icCoolingRegular";
