@@ -297,8 +297,8 @@ namespace SOLNOTEC.Tekmar.Devices
             onConsole($"onUpdate I:{_initializing} X:{_hasError} SP:{_showPin} SCK:{_showCheck} SS:{_showSave} SC:{_showControls} D:{_device}");
 
             // Nothing is pushed to the panel while initializing, after an error, or when
-            // unlicensed. Connect clears _initializing before calling onUpdate, so the first
-            // refresh happens there.
+            // unlicensed. _initializing is still false when Connect calls onUpdate (only onBegin
+            // sets it), so the first refresh happens there.
             if (_initializing || _hasError || !isLicensed)
                 return;
 
