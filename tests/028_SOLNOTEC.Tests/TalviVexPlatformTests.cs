@@ -147,4 +147,14 @@ public class TalviVexPlatformTests : IDisposable
         cs.getDevice(kitchen);
         Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120 && kitchen.T == 3000, 5));
     }
+
+    [Fact]
+    public void RepliesAreStillReadAfterTheWelcomeComesAgainOnAReconnect()
+    {
+        Assert.True(link());
+        var kitchen = device<CsLight>("12");
+        cs.sendRx("!Welcome to distributed controller;\r\n");
+        cs.getDevice(kitchen);
+        Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120, 5));
+    }
 }

@@ -343,7 +343,9 @@ namespace SOLNOTEC.Device.TalviVex{
                     case '!':
                         #region Command
                         // Marks the end of login. Position is queried for every motor channel
-                        // known so far, then Link is released.
+                        // known so far, then Link is released. A welcome sent again after an
+                        // auto-reconnect finds Link gone, so only the first one meets it at the
+                        // barrier.
                         if (command.StartsWith("!Welcome to distributed controller")) {
                             foreach (var device in Devices) {
                                 if (device is CsLight) { continue; }
@@ -353,7 +355,7 @@ namespace SOLNOTEC.Device.TalviVex{
                                 }
                             }
                             onEnd?.Invoke();
-                            barrier.SignalAndWait();
+                            if (barrier.CurrentPhaseNumber == 0) { barrier.SignalAndWait(); }
                             return;
                         }
                         else if (command.Contains("CommandFailure")) {
