@@ -96,6 +96,7 @@ public class FloValveTests : IDisposable
 
         host.Do("caaway");
         Assert.Equal("away", _cloud.Mode);
+        Assert.Equal("away", member(member(host.Entity, "_keeper"), "Mode").ToString());
         host.Do("cahome");
         Assert.Equal("home", _cloud.Mode);
         Assert.Equal(new[] { "ceaway: Mode Away", "cehome: Mode Home" }, host.Events.Skip(host.Events.Count - 2));

@@ -429,7 +429,7 @@ namespace SOLNOTEC.Device.FlobyBelratia
 					switch (_restClientv2.Response.StatusCode)
 					{
 						case HttpStatusCode.OK:
-							State       = (FbyMState)Enum.Parse(typeof(FbyMState), response.valve.target.ToLower(), true);
+							Mode        = (FbyMModes)Enum.Parse(typeof(FbyMModes), response.systemMode.target.ToLower(), true);
 							// Changed is true while the valve has not yet reached its requested
 							// target, for example target "closed" with lastKnown "open".
 							Changed     = response.valve.target != response.valve.lastKnown;
