@@ -194,6 +194,21 @@ public class HebrewCalendarTests : IDisposable
     }
 
     [Fact]
+    public void AnUnreachableServiceEndsTheLoadAfterItsTries()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        var calendar = new HebCal { url = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}", zipcode = "38555" };
+        free.Stop();
+        calendar.Link();
+        var load = new System.Threading.Thread(() => calendar.establishEntries()) { IsBackground = true };
+        load.Start();
+        Assert.True(load.Join(TimeSpan.FromSeconds(10)));
+        Assert.Empty(calendar.Entries);
+        calendar.UnLink();
+    }
+
+    [Fact]
     public void EachNewDayMovesTheTileOnAndTheFirstOfAMonthFetchesAThird()
     {
         var host = start();

@@ -282,12 +282,12 @@ namespace SOLNOTEC.Device
         }
         /// <summary>
         /// Loops until the service answers OK (returns data) or NotFound (returns null after
-        /// reporting the location). Any other status or an exception causes an immediate retry with
-        /// no delay.
+        /// reporting the location). Any other status or an exception causes an immediate retry, up
+        /// to the 5 tries the request gives getJSON; after the last it returns null, as on NotFound.
         /// </summary>
         HebCalJSON retrieveHebCal(int year, int month)
         {
-            while (true)
+            for (int tries = 0; tries < 5; tries++)
                 try
                 {
                     string path = $"/hebcal?v=1&cfg=json&year={year}&month={month}&d=on";
@@ -340,6 +340,7 @@ namespace SOLNOTEC.Device
                 {
                     onException?.Invoke("retrieveHebCal", e);
                 }
+            return null;
         }
         
         /// <summary>
