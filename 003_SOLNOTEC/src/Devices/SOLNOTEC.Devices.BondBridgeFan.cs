@@ -72,7 +72,7 @@ namespace SOLNOTEC.Devices
 		public override void setFanDirection(bool direction)
 		{
 			// false selects forward and true selects reverse, matching speedDirection, which the
-			// state update sets true when the hub reports direction 1.
+			// state update sets true when the hub reports direction -1.
 			if (!direction)
 				fanForwardSet();
 			else
@@ -210,7 +210,7 @@ namespace SOLNOTEC.Devices
 			isOn = state.power == 1;
 
 			// direction
-			speedDirection = state.direction == 1;
+			speedDirection = state.direction == -1;
 
 			// speed
 			speedCurrent = state.speed;
@@ -330,20 +330,17 @@ namespace SOLNOTEC.Devices
 
 		private void fanDirectionFWD()
 		{
-			// The guard and the sent argument do not agree with the state update. When
-			// speedDirection is true, which the state update sets from direction 1, a forward
-			// request returns without sending. Otherwise it sends argument 1 and leaves
-			// speedDirection false.
-			if (speedDirection) return;
+			// A forward request returns without sending while speedDirection is already false
+			// (forward, as the state update sets it from direction 1).
+			if (!speedDirection) return;
 			speedDirection = false;
 			Owner.httpSendDeviceCommand(this, IBBActions.SetDirection, new JSONBondBridgeArgument() { argument = 1 });
 		}
 
 		private void fanDirectionRVS()
 		{
-			// The reverse path mirrors that: it returns while speedDirection is false. When it
-			// does send -1, it leaves speedDirection true.
-			if (!speedDirection) return;
+			// The reverse path mirrors that: it returns while speedDirection is already true.
+			if (speedDirection) return;
 			speedDirection = true;
 			Owner.httpSendDeviceCommand(this, IBBActions.SetDirection, new JSONBondBridgeArgument() { argument = -1 });
 		}
