@@ -121,7 +121,7 @@ public class KasaPlatformTests : IClassFixture<KasaLabelPlatform>
         cover.Do("enabled");
         var count = cover.Events.Count;
         cover.Do("setBu022");
-        Assert.True(TestSupport.WaitFor(() => cover.Events.Skip(count).Contains("cover1 bu020: rollershade is Off")));
+        Assert.True(TestSupport.WaitFor(() => cover.Events.Skip(count).Contains("cover1 bu022: rollershade is On")));
         Assert.Equal("icPowerOff", cover.Prop("mainIcon"));
         Assert.Equal("False", cover.Prop("bu022E"));
         Assert.Equal("True", cover.Prop("bu020E"));

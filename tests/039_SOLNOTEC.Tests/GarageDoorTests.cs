@@ -53,6 +53,16 @@ public class GarageDoorTests
     }
 
     [Fact]
+    public void EachTravelEndsWithTheEventOfTheSideReached()
+    {
+        var host = start();
+        host.Do("setBu020");
+        Assert.True(TestSupport.WaitFor(() => host.Events.Last() == "bu020: garageDoor is Off", 3));
+        host.Do("setBu022");
+        Assert.True(TestSupport.WaitFor(() => host.Events.Last() == "bu022: garageDoor is On", 3));
+    }
+
+    [Fact]
     public void StopHaltsTheDoorWhileItMoves()
     {
         var host = start();

@@ -262,19 +262,19 @@ namespace SOLNOTEC.SDK.Extension
                     onStateChanged?.Invoke(getIcon(), getFB());
 
                     // Value true starts the timed closing transition, because startTransition uses
-                    // the close seconds, yet the events fired here are opening and opened. Event
-                    // names therefore cannot be assumed from the button names.
+                    // the close seconds. Moving, it fires _ceOpening, which is labelled with the open
+                    // button's moving text (the closing text); at rest it fires closed, as feedback does.
                     if (state)
                         if (_isMoving)
                             triggerOpening();
                         else
-                            triggerOpened();
+                            triggerClosed();
 
                     else
                     if (_isMoving)
                         triggerClosing();
                     else
-                        triggerClosed();
+                        triggerOpened();
                 }
             }
             catch (Exception e)
