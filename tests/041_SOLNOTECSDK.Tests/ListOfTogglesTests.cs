@@ -4,7 +4,10 @@ using System.Reflection;
 using System.Threading;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
+using SOLNOTEC.BaseClass;
 using SOLNOTEC.License;
+using SOLNOTEC.SDK;
+using SOLNOTEC.SDK.Extension;
 using Xunit;
 
 public class ListOfTogglesTests
@@ -124,6 +127,21 @@ public class ListOfTogglesTests
         host.Do("bu012");
         Assert.Equal("pinUnlocked: Pin UnLocked", host.Events.Last());
         Assert.Equal("False", host.Prop("pin010V"));
+    }
+
+    [Fact]
+    public void OpenCloseStopBlockRaisesTheEventOfTheSideAPressSettlesOn()
+    {
+        // 036's open/close/stop block, built here, on this tile: open 200, stop 201, close 202; no travel time.
+        var host = start();
+        var gate = new SOLNOTECTriStateDevice { coverType = "Gate", transitionOpen = 0, transitionClose = 0 };
+        var ocs = new CPLLCSDKExtensionUIOCS(host.Entity as ICPLLCOwner, gate, CPLLCSDKUIX.closeButton(gate), CPLLCSDKUIX.openButton(gate), CPLLCSDKUIX.stopButton(gate), 200);
+        ocs.establishProperties();
+        ocs.establishEvents();
+        ocs.handleToggle();
+        Assert.StartsWith("bu202: ", host.Events.Last());
+        ocs.handleToggle();
+        Assert.StartsWith("bu200: ", host.Events.Last());
     }
 
     [Fact]

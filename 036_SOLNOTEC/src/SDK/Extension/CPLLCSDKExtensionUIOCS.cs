@@ -281,12 +281,12 @@ namespace SOLNOTEC.SDK.Extension
                         if (state)
                         {
                             if (isMoving) triggerOpening();
-                            else triggerOpened();
+                            else triggerClosed();
                         }
                         else
                         {
                             if (isMoving) triggerClosing();
-                            else triggerClosed();
+                            else triggerOpened();
                         }
 
                         if (!_device.useOnlyFeedback)
