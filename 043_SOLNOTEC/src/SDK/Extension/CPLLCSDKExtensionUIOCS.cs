@@ -388,14 +388,14 @@ namespace SOLNOTEC.SDK.Extension
                             if (isMoving)
                                 triggerOpening();
                             else
-                                triggerStopped();
+                                triggerOpen();
                         }
                         else
                         {
                             if (isMoving)
                                 triggerClosing();
                             else
-                                triggerOpen();
+                                triggerStopped();
                         }
 
                         //If you dont depend on Feedback (Manual), UPDATE Save IO
