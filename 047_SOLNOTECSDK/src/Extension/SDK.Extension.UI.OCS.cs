@@ -661,7 +661,7 @@ namespace SOLNOTEC.SDK.Extension
                             }
                             else
                             {
-                                Enable_Fired();
+                                Disable_Fired();
                             }
                         }
                         else
@@ -672,7 +672,7 @@ namespace SOLNOTEC.SDK.Extension
                             }
                             else
                             {
-                                Disable_Fired();
+                                Enable_Fired();
                             }
                         }
 
