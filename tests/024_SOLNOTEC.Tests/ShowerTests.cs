@@ -80,7 +80,8 @@ public class ShowerTests : IDisposable
         Assert.Equal(new[] { "Off", "Adjusting", "Ready" }, host.Events);
         Assert.Equal("shower_set_settings", (string)commands.Last["data"]["action"]);
         Assert.Equal("Evening", (string)commands.Last["data"]["params"]["title"]);
-        Assert.Equal("Evening", TestSupport.Prop(host, cj(-979994498)));
+        // The screen is redrawn after the event is raised.
+        Assert.True(TestSupport.WaitFor(() => TestSupport.Prop(host, cj(-979994498)) == "Evening"));
     }
 
     [Fact]

@@ -142,7 +142,8 @@ public class TekmarTests : IDisposable
     [Fact]
     public void OverviewListsTheZonesAndDrivesTheSelectedOne()
     {
-        var overview = start().Child("Overview");
+        var host = start();
+        var overview = host.Child("Overview");
         Assert.Equal("th553 0002", overview.Properties["DL01"]);
         Assert.Equal((ushort)2, overview.Properties["DP01"]);
         Assert.Equal(false, overview.Properties["DV03"]);
@@ -155,6 +156,8 @@ public class TekmarTests : IDisposable
         overview.Command("on");
 
         Assert.True(TestSupport.WaitFor(() => _gateway.Zones[2].Mode == 1 && _gateway.Zones[1].Fan == 100));
+        // The gateway's report of the new mode has reached the driver.
+        Assert.True(shows(host.Child("0002"), "modes", "Heat"));
         overview.Command("select", "2");
         Assert.True(shows(overview, "heatI", "icCheckboxOn"));
     }
