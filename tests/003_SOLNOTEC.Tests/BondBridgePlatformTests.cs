@@ -110,6 +110,17 @@ public class BondBridgePlatformTests : System.IDisposable
     }
 
     [Fact]
+    public void AFansUpLightTurnsOffByItselfNotByTogglingTheLight()
+    {
+        lock (bridge.Devices) bridge.Devices["cf000001"].Actions.AddRange(new[] { "TurnUpLightOn", "TurnUpLightOff", "SetUpLightBrightness" });
+        start();
+        select("cf000001.uplight");
+        device.Do("lightDimmer:setLevel", new Dictionary<string, string> { { "level", "0" }, { "transitionTime", "0" } });
+        Assert.True(received("cf000001 TurnUpLightOff"), string.Join("|", bridge.Received));
+        Assert.Equal(0, state("cf000001", "light"));
+    }
+
+    [Fact]
     public void PushedStateReachesThePairedDevice()
     {
         bridge.StartBpup();

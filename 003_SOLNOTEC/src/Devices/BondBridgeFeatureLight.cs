@@ -175,8 +175,7 @@ namespace SOLNOTEC.Devices
             else this.channelOn = false;
             this.isOn = false;
             this.Isdk = 0;
-            // Up and down lights have no explicit off action, so they are sent ToggleLight.
-            Owner.setAction(this, featureAction(@"TurnLightOff", @"ToggleLight", @"ToggleLight"));
+            Owner.setAction(this, featureAction(@"TurnLightOff", @"TurnUpLightOff", @"TurnDownLightOff"));
         }
 
         public void setToggle()
