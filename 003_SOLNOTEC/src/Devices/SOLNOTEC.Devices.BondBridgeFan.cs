@@ -138,9 +138,8 @@ namespace SOLNOTEC.Devices
 		// sets speed from the given value
 		public override void setFanSpeed(double percentage)
 		{
-			// The cast drops the fraction, so 66.7 becomes speed 66, and the value goes to the hub
-			// as a raw speed, not a percentage of speedMax.
-			fanSpeedSet((int)percentage);
+			// The percentage is scaled to speedMax, so 66.7 of a three-speed fan is speed 2.
+			fanSpeedSet((int)Math.Round(percentage * speedMax / 100));
 		}
 
 		// set the light on
