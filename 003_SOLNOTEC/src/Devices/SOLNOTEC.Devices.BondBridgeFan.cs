@@ -352,9 +352,9 @@ namespace SOLNOTEC.Devices
 
 		private void fanSpeedSet(int p)
 		{
-			// A request equal to the cached speed is dropped, so repeating a speed the hub never
-			// applied sends nothing.
-			if (p == speedCurrent) return;
+			// A request equal to the cached speed is dropped while the fan is on, so repeating a
+			// speed the hub never applied sends nothing.
+			if (p == speedCurrent && isOn) return;
 			speedCurrent = p;
 			isOn = true;
 			Owner.httpSendDeviceCommand(this, IBBActions.SetSpeed, new JSONBondBridgeArgument() { argument = p });
@@ -363,9 +363,9 @@ namespace SOLNOTEC.Devices
 		private void fanSpeedIncrease()
 		{
 			if (speedCurrent == speedMax) return;
-			// speedCurrent is updated before fanSpeedSet, so fanSpeedSet sees an equal value and
-			// returns without sending. As written, increase and decrease only change local state;
-			// neither is called in this class.
+			// speedCurrent is updated before fanSpeedSet, so fanSpeedSet sees an equal value and,
+			// while the fan is on, returns without sending. As written, increase and decrease then
+			// only change local state; neither is called in this class.
 			int s = speedCurrent + 1;
 			speedCurrent = s;
 			fanSpeedSet(s);
