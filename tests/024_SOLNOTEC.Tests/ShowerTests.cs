@@ -6,6 +6,7 @@ using System.Text;
 using CrestronHome;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Devices;
+using SOLNOTEC.Device.UbyBelratia;
 using SOLNOTEC.Extensions;
 using Xunit;
 using static SOLNOTEC.Extensions.t;
@@ -136,6 +137,21 @@ public class ShowerTests : IDisposable
 
         Assert.True(TestSupport.WaitFor(() => host.Events.Contains("Ready")));
         Assert.Single(commands.Actions);
+    }
+
+    [Fact]
+    public void AFailedChannelSignatureEndsThePushConnectInsteadOfHanging()
+    {
+        var pusher = new Pusher { SocketUrl = _cloud.SocketUrl };
+        // Nothing answers the signature's POST.
+        pusher.Initialize(new getCredentials { app_key = ShowerCloud.AppKey, channel = ShowerCloud.Channel }, "http://127.0.0.1:1/pusher/auth",
+            new gsRoot { presets = new List<gsPreset>(), outlets = new List<gsOutlet>() });
+
+        var connect = System.Threading.Tasks.Task.Run(() => pusher.Connect());
+
+        Assert.True(TestSupport.WaitFor(() => connect.IsCompleted));
+        Assert.IsType<InvalidOperationException>(connect.Exception.InnerException);
+        pusher.Dispose();
     }
 
     [Fact]

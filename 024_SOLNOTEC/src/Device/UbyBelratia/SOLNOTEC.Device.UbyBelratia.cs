@@ -254,14 +254,16 @@ namespace SOLNOTEC.Device.UbyBelratia
 			_solnotecWS.onMessageReceived += Event_OnMessage;
 			_solnotecWS.onClosed += Event_OnClosed;
 
-			// Connect() blocks until the handler for "pusher:connection_established" has fetched
-			// the auth token and signalled. Subscribe therefore has a token once Connect returns.
-			// The post-phase action reports the connection as up. The barrier stands before the
-			// socket opens, so an early "connection_established" finds it.
+			// Connect() blocks until the handler for "pusher:connection_established" has tried to
+			// fetch the auth token and signalled; without a token it throws, so Subscribe has one
+			// once Connect returns. The post-phase action reports the connection as up. The barrier
+			// stands before the socket opens, so an early "connection_established" finds it.
+			_authorization = null;
 			_waitForUpdate = new Barrier(2, x => { onConnectionChanged?.Invoke(true); } );
 			_solnotecWS.Link(url);
 			_solnotecWS.Open();
 			_waitForUpdate.SignalAndWait();
+			if (string.IsNullOrEmpty(_authorization)) throw new InvalidOperationException("PUSH: Connect... no channel authorization");
 
 			// The cached values are reset so the first "pioneer_updated" raises each change
 			// callback. The placeholder name is reported as changed unless a preset title equals
@@ -416,9 +418,9 @@ namespace SOLNOTEC.Device.UbyBelratia
 					_socket_id = sid.socket_id;
 					onConsole?.Invoke("\nPUSH: authorizePioneer... Pusher Socket Id: " + _socket_id + "\n");
 					// The auth token must be stored before the signal, because Subscribe uses it
-					// as soon as Connect returns.
-					authorizePusher();
-					_waitForUpdate.SignalAndWait();
+					// as soon as Connect returns; a failed POST still signals, leaving none.
+					try { authorizePusher(); }
+					finally { _waitForUpdate.SignalAndWait(); }
 					break;
 
 				case "pusher:subscription_succeeded":
