@@ -155,6 +155,23 @@ public class ShowerTests : IDisposable
     }
 
     [Fact]
+    public void ASecondSignInOrPushConnectStillControlsTheShower()
+    {
+        var shower = new UbyBelratia { CloudUrl = _cloud.Url.TrimEnd('/'), SocketUrl = _cloud.SocketUrl };
+        shower.Link(ShowerCloud.Email, ShowerCloud.Password, ShowerCloud.Serial);
+
+        // Disconnect, then Connect and Subscribe again, as the push channel reconnects.
+        var pusher = (Pusher)typeof(UbyBelratia).GetProperty("Pusher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shower);
+        pusher.Disconnect();
+        pusher.Connect();
+        pusher.Subscribe();
+        shower.turnOn(1);
+
+        Assert.True(TestSupport.WaitFor(() => commands.Actions.Length == 1));
+        shower.Dispose();
+    }
+
+    [Fact]
     public void RefreshReadsTheShowerAgain()
     {
         var host = start();

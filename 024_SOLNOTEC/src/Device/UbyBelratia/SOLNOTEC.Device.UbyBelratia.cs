@@ -149,9 +149,6 @@ namespace SOLNOTEC.Device.UbyBelratia
 
 		public Pusher()
 		{
-			// Subscribe() waits here until the "pusher:subscription_succeeded" message arrives.
-			// Once both sides have signalled, onSubscription is raised.
-			_waitForPresets = new Barrier(2, x => { onSubscription?.Invoke(); });
 			Names = new List<string>();
 			Presets = new List<Preset>();
 			_systemOutlets = new List<gsOutlet>();
@@ -260,6 +257,10 @@ namespace SOLNOTEC.Device.UbyBelratia
 			// stands before the socket opens, so an early "connection_established" finds it.
 			_authorization = null;
 			_waitForUpdate = new Barrier(2, x => { onConnectionChanged?.Invoke(true); } );
+			// Subscribe() waits here until the "pusher:subscription_succeeded" message arrives.
+			// Once both sides have signalled, onSubscription is raised. Made on each Connect, as
+			// Disconnect disposes it.
+			_waitForPresets = new Barrier(2, x => { onSubscription?.Invoke(); });
 			_solnotecWS.Link(url);
 			_solnotecWS.Open();
 			_waitForUpdate.SignalAndWait();
