@@ -158,7 +158,9 @@ public class ShowerTests : IDisposable
     public void ASecondSignInOrPushConnectStillControlsTheShower()
     {
         var shower = new UbyBelratia { CloudUrl = _cloud.Url.TrimEnd('/'), SocketUrl = _cloud.SocketUrl };
+        shower.Link(ShowerCloud.Email, ShowerCloud.Password, "SN9999");
         shower.Link(ShowerCloud.Email, ShowerCloud.Password, ShowerCloud.Serial);
+        Assert.False(shower.hasErrors);
 
         // Disconnect, then Connect and Subscribe again, as the push channel reconnects.
         var pusher = (Pusher)typeof(UbyBelratia).GetProperty("Pusher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shower);

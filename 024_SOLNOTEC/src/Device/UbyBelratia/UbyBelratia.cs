@@ -69,7 +69,7 @@ namespace SOLNOTEC.Device.UbyBelratia
 
         /// <summary>
         /// Once set to anything but none, getShower, getCredentials and establishPusher return
-        /// early, and only the last error set is kept.
+        /// early until the next Link clears it, and only the last error set is kept.
         /// </summary>
         public eErrors Errors { get; set; }
         public bool hasErrors => Errors != eErrors.none;
@@ -108,6 +108,7 @@ namespace SOLNOTEC.Device.UbyBelratia
             Email = email;
             Password = password;
             Serial = serial;
+            Errors = eErrors.none;
             if (String.IsNullOrEmpty(Email))
             {
                 onInvalidLogin?.Invoke();
