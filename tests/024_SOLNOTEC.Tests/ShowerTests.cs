@@ -6,6 +6,7 @@ using System.Text;
 using CrestronHome;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Devices;
+using SOLNOTEC.Device.UbyBelratia;
 using SOLNOTEC.Extensions;
 using Xunit;
 using static SOLNOTEC.Extensions.t;
@@ -136,6 +137,40 @@ public class ShowerTests : IDisposable
 
         Assert.True(TestSupport.WaitFor(() => host.Events.Contains("Ready")));
         Assert.Single(commands.Actions);
+    }
+
+    [Fact]
+    public void AFailedChannelSignatureEndsThePushConnectInsteadOfHanging()
+    {
+        var pusher = new Pusher { SocketUrl = _cloud.SocketUrl };
+        // Nothing answers the signature's POST.
+        pusher.Initialize(new getCredentials { app_key = ShowerCloud.AppKey, channel = ShowerCloud.Channel }, "http://127.0.0.1:1/pusher/auth",
+            new gsRoot { presets = new List<gsPreset>(), outlets = new List<gsOutlet>() });
+
+        var connect = System.Threading.Tasks.Task.Run(() => pusher.Connect());
+
+        Assert.True(TestSupport.WaitFor(() => connect.IsCompleted));
+        Assert.IsType<InvalidOperationException>(connect.Exception.InnerException);
+        pusher.Dispose();
+    }
+
+    [Fact]
+    public void ASecondSignInOrPushConnectStillControlsTheShower()
+    {
+        var shower = new UbyBelratia { CloudUrl = _cloud.Url.TrimEnd('/'), SocketUrl = _cloud.SocketUrl };
+        shower.Link(ShowerCloud.Email, ShowerCloud.Password, "SN9999");
+        shower.Link(ShowerCloud.Email, ShowerCloud.Password, ShowerCloud.Serial);
+        Assert.False(shower.hasErrors);
+
+        // Disconnect, then Connect and Subscribe again, as the push channel reconnects.
+        var pusher = (Pusher)typeof(UbyBelratia).GetProperty("Pusher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shower);
+        pusher.Disconnect();
+        pusher.Connect();
+        pusher.Subscribe();
+        shower.turnOn(1);
+
+        Assert.True(TestSupport.WaitFor(() => commands.Actions.Length == 1));
+        shower.Dispose();
     }
 
     [Fact]
