@@ -140,6 +140,19 @@ public class TalviVexPlatformTests : IDisposable
     }
 
     [Fact]
+    public void AMotorsChannelsKeepTheirOwnerAtNodeZeroAndTakeTheirOwnFeedback()
+    {
+        Assert.True(link());
+        cs.sendRx("!31.CommandFailure=2,Bus,Motor,mono,Fixed;\r\n!31.NAME=Patio;\r\n!31A.A.INFO.Zone=6.1.1;\r\n!31B.B.INFO.Zone=6.1.2;\r\n!6.1.1.Actuator.Position=30;\r\n");
+        Func<string, ICsDevice> find = id => cs.Devices.Find(d => d?.ID == id);
+        Assert.True(TestSupport.WaitFor(() => ((CsMotor)find("31A"))?.Position == 30, 5));
+        var owner = find("31");
+        Assert.Same(owner, find("31A").Owner);
+        Assert.Same(owner, find("31B").Owner);
+        Assert.Equal("6.1.0", owner.Address);
+    }
+
+    [Fact]
     public void StatusQueriesAreAnsweredIntoTheDevice()
     {
         Assert.True(link());

@@ -531,16 +531,14 @@ namespace SOLNOTEC.Device.TalviVex{
                         }
                     }
 
-                    // The owner is replaced with a fresh object carrying this channel's zone and
-                    // group, and node 0. Its Address is still copied from the channel's full
-                    // address.
+                    // The owner takes the first addressed channel's zone and group, and node 0,
+                    // as its Address; isAdded keeps its other channels from doing it again.
                     if (device.Owner != null && !((ICsDevice)device.Owner).isAdded) {
-                        device.Owner = (device.Device) ? (SOLNOTECBaseDevice)new CsLight() : (SOLNOTECBaseDevice)new CsMotor();
                         var owner = (ICsDevice)device.Owner;
                         owner.Zone = device.Zone;
                         owner.Group = device.Group;
                         owner.Node = 0;
-                        owner.Address = $"{device.Zone}.{device.Group}.{device.Node}";
+                        owner.Address = $"{owner.Zone}.{owner.Group}.{owner.Node}";
                         owner.isAdded = true;
                         onConsole?.Invoke(string.Format("Adding Wildcard: {0} : {1} : {2} : [Device({3}) : numChn({4})]", device.Owner.Address, owner.ID, device.Owner.Name, device.Device, device.numChannels));
 
