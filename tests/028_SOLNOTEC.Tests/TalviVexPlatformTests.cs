@@ -150,6 +150,8 @@ public class TalviVexPlatformTests : IDisposable
         Assert.Same(owner, find("31A").Owner);
         Assert.Same(owner, find("31B").Owner);
         Assert.Equal("6.1.0", owner.Address);
+        // The owner stands for its channels: it is announced, they are not.
+        lock (added) Assert.Equal(new[] { "31" }, added.Select(d => d.ID).Where(id => id.StartsWith("31")));
     }
 
     [Fact]

@@ -451,8 +451,8 @@ namespace SOLNOTEC.Device.TalviVex{
                     device.Channels.Add(channel);
 
                     var motor = channel as CsMotor;
-                    // A motor channel reports one channel. process_Feedback uses this count to
-                    // decide which motors to announce.
+                    // A motor channel reports one channel, so one announced on its own is driven
+                    // as a single motor.
                     if (motor != null) { motor.numChannels = 1; }
 
                     var existing = Devices.Find(x => { return x.ID == channel.ID; });
@@ -542,9 +542,9 @@ namespace SOLNOTEC.Device.TalviVex{
                         owner.isAdded = true;
                         onConsole?.Invoke(string.Format("Adding Wildcard: {0} : {1} : {2} : [Device({3}) : numChn({4})]", device.Owner.Address, owner.ID, device.Owner.Name, device.Device, device.numChannels));
 
-                        // A replacement owner is announced only for motors that do not have
-                        // exactly one channel.
-                        if ((!device.Device) && (device.numChannels != 1)) {
+                        // A motor's owner is announced unless it has exactly one channel; that
+                        // channel is announced below instead.
+                        if ((!device.Device) && (owner.numChannels != 1)) {
                             onConsole?.Invoke(string.Format("adding wildCard owner : {0}", device.Owner));
                             onAdd?.Invoke(device.Owner);
                         }
