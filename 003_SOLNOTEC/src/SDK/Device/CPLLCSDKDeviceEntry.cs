@@ -242,6 +242,7 @@ namespace SOLNOTEC.SDK.Device
 
         CrestronConsole.PrintLine("addUser creating User");
         var driverUser = new EntryUserManagementUser(user_id, userName, isEnabled, masterSchedule);
+        driverUser.cardCode = keyCode;
         CrestronConsole.PrintLine("addUser created User");
 
         // Dictionary.Add throws on a duplicate key. Each call makes a fresh GUID, so keys stay

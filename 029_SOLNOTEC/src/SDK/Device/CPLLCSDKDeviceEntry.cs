@@ -291,6 +291,7 @@ namespace SOLNOTEC.SDK.Device
                     CrestronConsole.PrintLine($"&&&& {ccEntryAddUser}{name}:****:{enabled}:{strGuid}");
                     CrestronConsole.PrintLine($"&&&GG&&&");
                     var user = new EntryUserManagementUser(strGuid, name, enabled, schedule);
+                    user.Pin = pin;
                     CrestronConsole.PrintLine($"&&&HH&&&");
                     _users.Add(strGuid, user);
                     // The list index assumes _users and the property list grow together; nothing

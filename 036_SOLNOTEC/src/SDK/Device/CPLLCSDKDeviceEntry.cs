@@ -247,12 +247,12 @@ namespace SOLNOTEC.SDK.Device
                     // The caller never supplies the id. A new GUID is made for each call, so each
                     // user gets a distinct key and the same name can be added twice.
                     var id = Guid.NewGuid().ToString();
-                    // The pin is written as "****" so it never reaches the console. The pin is
-                    // read but not stored in the user object.
+                    // The pin is written as "****" so it never reaches the console.
                     CrestronConsole.PrintLine(String.Format("&&&& {0}{1}:{2}:{3}:{4}", ccEntryAddUser, name, "****", enabled, id));
 
                     CrestronConsole.PrintLine("&&&GG&&&");
                     Definitions.EntryUserManagementUser user = new Definitions.EntryUserManagementUser(id, name, enabled, schedule);
+                    user.Pin = pin;
                     CrestronConsole.PrintLine("&&&HH&&&");
                     // Dictionary.Add throws on a duplicate key. The outer catch would then report
                     // it and leave no returned value set.

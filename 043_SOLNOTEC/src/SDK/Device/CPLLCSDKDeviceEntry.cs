@@ -304,11 +304,11 @@ namespace SOLNOTEC.SDK.Device
                 // and the Add below does not throw for duplicates.
                 userId = Guid.NewGuid().ToString();
                 // The pin is only masked as four asterisks, or empty when absent; the pin value
-                // itself is never printed or stored in the user.
+                // itself is never printed.
                 CrestronConsole.PrintLine(string.Format(Prompts.handleActionExecutedAddUser_debug6, SOLNOTECDefinitions.ACTION_addUser, _name, string.IsNullOrEmpty(_pin) ? string.Empty : "****", _enabled, userId));
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug7);
-                // The pin is not passed into the user, so it is read only for the masked log.
                 SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser user = new SOLNOTEC.SDK.SOLNOTECDefinitions.EntryUserManagementUser(userId, _name, _enabled, _schedule);
+                user.Pin = _pin;
                 CrestronConsole.PrintLine(Prompts.handleActionExecutedAddUser_debug8);
                 _users.Add(userId, user);
                 // The new user's index is the count minus one, which matches the list position
