@@ -137,7 +137,10 @@ namespace SOLNOTEC.SDK
 							CrestronConsole.PrintLine($"&&&002&&&&" );
                         break;
                     case PropertyTypes.Entries:
-                        dev = owner.Base.getDriverEntity<T>( (IEnumerable<KeyValuePair<string, T>>)(object)value );
+                        // T here is the dictionary type itself, so its pairs are taken with their
+                        // values as they are rather than as values of T.
+                        var entries = (IDictionary)(object)value;
+                        dev = owner.Base.getDriverEntity<object>( entries.Keys.Cast<string>().Select(k => new KeyValuePair<string, object>(k, entries[k])) );
                         break;
                 }
             }

@@ -187,9 +187,10 @@ namespace SOLNOTEC.SDK
 
                         break;
                     case PropertyTypes.Entries:
-                        // This is the same cast through object. It requires value to already be a
-                        // sequence of string-keyed pairs of T.
-                        IEnumerable<KeyValuePair<string, T>> entryValues = (IEnumerable<KeyValuePair<string, T>>)(object)value;
+                        // T here is the dictionary type itself, so its pairs are taken with their
+                        // values as they are rather than as values of T.
+                        var entries = (IDictionary)(object)value;
+                        IEnumerable<KeyValuePair<string, object>> entryValues = entries.Keys.Cast<string>().Select(k => new KeyValuePair<string, object>(k, entries[k]));
                         driverEntityValue = owner.Base.getDriverEntity(entryValues);
                         break;
                 }
