@@ -129,19 +129,34 @@ public class ListOfTogglesTests
         Assert.Equal("False", host.Prop("pin010V"));
     }
 
+    // 036's open/close/stop block, built here, on this tile (open 200, stop 201, close 202), its travel times in seconds.
+    static CPLLCSDKExtensionUIOCS gateBlock(EntityHost host, long open, long close)
+    {
+        var gate = new SOLNOTECTriStateDevice { coverType = "Gate", transitionOpen = open, transitionClose = close };
+        var ocs = new CPLLCSDKExtensionUIOCS(host.Entity as ICPLLCOwner, gate, CPLLCSDKUIX.closeButton(gate), CPLLCSDKUIX.openButton(gate), CPLLCSDKUIX.stopButton(gate), 200);
+        ocs.establishProperties();
+        ocs.establishAttributes();
+        return ocs;
+    }
+
     [Fact]
     public void OpenCloseStopBlockRaisesTheEventOfTheSideAPressSettlesOn()
     {
-        // 036's open/close/stop block, built here, on this tile: open 200, stop 201, close 202; no travel time.
         var host = start();
-        var gate = new SOLNOTECTriStateDevice { coverType = "Gate", transitionOpen = 0, transitionClose = 0 };
-        var ocs = new CPLLCSDKExtensionUIOCS(host.Entity as ICPLLCOwner, gate, CPLLCSDKUIX.closeButton(gate), CPLLCSDKUIX.openButton(gate), CPLLCSDKUIX.stopButton(gate), 200);
-        ocs.establishProperties();
+        var ocs = gateBlock(host, 0, 0);
         ocs.establishEvents();
         ocs.handleToggle();
         Assert.StartsWith("bu202: ", host.Events.Last());
         ocs.handleToggle();
         Assert.StartsWith("bu200: ", host.Events.Last());
+    }
+
+    [Fact]
+    public void OpenCloseStopBlockSavesItsStateWhereItReadsItAtStart()
+    {
+        var host = start();
+        gateBlock(host, 0, 0).handleToggle();
+        Assert.Equal("on", host.Items.First(i => i.Id == "202ocsSave").CurrentValue);
     }
 
     [Fact]

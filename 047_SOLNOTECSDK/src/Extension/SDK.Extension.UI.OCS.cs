@@ -694,7 +694,8 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// Each change is stored immediately as "on" or "off" under ioOnOffSave.
+        /// Each change is stored immediately as "on" or "off" under the "has fields" entry, which
+        /// retrieveAttributes reads back into Value.
         /// </summary>
         private void setValue(bool b)
         {
@@ -706,7 +707,7 @@ namespace SOLNOTEC.SDK.Extension
 
             CPLLCIO.SaveValue(
                 owner().Base.ConfigurationController,
-                ioOnOffSave,
+                extP_hasFields(),
                 Value ? "on" : "off");
         }
 
@@ -933,8 +934,8 @@ namespace SOLNOTEC.SDK.Extension
                 this.idNumber(), b);
         }
         /// <summary>
-        /// The "has fields" entry is always stored as "off". retrieveAttributes reads it back into
-        /// Value. The label, icon and text fields are added only when the device prompts for them.
+        /// The "has fields" entry holds the saved state, "off" at first. retrieveAttributes reads it
+        /// back into Value. The label, icon and text fields are added only when the device prompts for them.
         /// </summary>
         public override void establishAttributes()
         {

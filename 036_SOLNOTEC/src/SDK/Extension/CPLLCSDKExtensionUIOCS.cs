@@ -309,7 +309,7 @@ namespace SOLNOTEC.SDK.Extension
 
             Value = state;
 
-            CPLLCIO.SaveValue(_owner.Base.ConfigurationController, ioOnOffSave, Value ? "on" : "off");
+            CPLLCIO.SaveValue(_owner.Base.ConfigurationController, getSave(), Value ? "on" : "off");
         }
 
         /// <summary>

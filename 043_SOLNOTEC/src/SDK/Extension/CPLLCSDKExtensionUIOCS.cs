@@ -419,7 +419,7 @@ namespace SOLNOTEC.SDK.Extension
             this.onConsole?.Invoke($"___CONTROL___[{getControlName()}]:setState: saveState[{state}]\n");
 
             Value = state;
-            CPLLCIO.SaveValue(owner.Base.ConfigurationController, ioOnOffSave, Value ? "on" : "off");
+            CPLLCIO.SaveValue(owner.Base.ConfigurationController, TEXT_controlName, Value ? "on" : "off");
         }
         #endregion
         private int savedStep
