@@ -152,6 +152,17 @@ public class ListOfTogglesTests
     }
 
     [Fact]
+    public void OpenCloseStopBlockTakesAStateSetWhileItTravels()
+    {
+        var ocs = gateBlock(start(), 0, 60);
+        ocs.handleToggle();
+        Assert.True(ocs.isMoving);
+        ocs.setState(false);
+        Assert.False(ocs.isMoving);
+        Assert.False(ocs.Value);
+    }
+
+    [Fact]
     public void OpenCloseStopBlockSavesItsStateWhereItReadsItAtStart()
     {
         var host = start();

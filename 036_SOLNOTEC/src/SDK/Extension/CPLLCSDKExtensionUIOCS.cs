@@ -195,13 +195,14 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// The timer is disposed, but a non-feedback call while moving is still dropped by
-        /// manageState.
+        /// The timer is disposed and the move ended, so manageState takes a non-feedback call made
+        /// while moving too.
         /// </summary>
         public void setState(bool state, bool isFeedback = false)
         {
             onConsole?.Invoke(string.Format("{0}[{1}] setState {2}:{3}", UIX, _OCSStateType, state, isFeedback));
             _timer?.Dispose();
+            isMoving = false;
             manageState(state, isFeedback);
         }
 
@@ -214,7 +215,7 @@ namespace SOLNOTEC.SDK.Extension
 
         /// <summary>
         /// Central state machine. A non-feedback request is dropped while moving, so only feedback
-        /// can interrupt a running transition. The feedback path always clears moving and waiting
+        /// (or setState, which ends the move first) can interrupt a running transition. The feedback path always clears moving and waiting
         /// and commits the state. The normal path may start a timed transition, and it commits
         /// Value only when the device does not rely solely on feedback.
         /// </summary>

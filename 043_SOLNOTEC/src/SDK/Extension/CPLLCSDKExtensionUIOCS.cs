@@ -300,6 +300,7 @@ namespace SOLNOTEC.SDK.Extension
 
             //If it was moving before, stop moving
             getUITimer()?.Dispose();
+            isMoving = false;
 
             setState(state, isFeedback, false);
         }
