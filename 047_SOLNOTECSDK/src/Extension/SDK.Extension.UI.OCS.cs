@@ -545,6 +545,8 @@ namespace SOLNOTEC.SDK.Extension
 
             moveTimer?.Dispose();
 
+            isMoving = false;
+
             toggle(state, isFeedback, false);
         }
 
