@@ -53,8 +53,7 @@ namespace SOLNOTEC.SDK.Device
 
 				CPLLCSDKUIXButton close = closeButton(_device);
 				CPLLCSDKUIXButton open = openButton(_device);
-				// Stop gets its own button, but onStateChanged has no stop case, so a stop state
-				// sends no command.
+				// Stop gets its own button; a stop press sends setStop (see Link).
 				CPLLCSDKUIXButton stop = stopButton(_device);
 
 				if (_device.hasEnableDisable) { _enabled = new CPLLCSDKExtensionUIEnableDisable(_owner); }
@@ -137,6 +136,9 @@ namespace SOLNOTEC.SDK.Device
 					onConsole?.Invoke($"CPLLCSDKDeviceTriState[{_device.Name}]  TriState onButtonPressed");
 					_pinCode?.timerExtend();
 				};
+				// A stop press leaves the block resting open: the state change it raises sends setStop.
+				var stopped = false;
+				_triState.onStopButtonPressed += () => stopped = true;
 				// Icon and status are always published; the device command below needs isDevice.
 				_triState.onStateChanged += (i, s) =>
 				{
@@ -150,6 +152,8 @@ namespace SOLNOTEC.SDK.Device
 
 					if (!_device.isDevice)
 						return;
+
+					if (stopped) { stopped = false; _device.setStop(); return; }
 
 					// Opening and Opened both send setOpen, and Closing and Closed both send
 					// setClose. Any other type sends nothing.

@@ -24,6 +24,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public Action<string, string> onStateChanged;
         public Action onButtonPressed;
+        public Action onStopButtonPressed;
         public CPLLCSDKExtensionUIButton Button { get; set; }
 
         private string _triStateType { get; set; }
@@ -211,6 +212,7 @@ namespace SOLNOTEC.SDK.Extension
 
                     _lastPressed = 0;
                     _autoOff?.cancelTimer();
+                    onStopButtonPressed?.Invoke();
                 };
                 _ocs.onStateChanged += ()  =>
                 {
