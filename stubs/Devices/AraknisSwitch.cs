@@ -1,6 +1,7 @@
 // Stand-in for an Araknis PoE network switch (005): an SSH server on 127.0.0.1 (Microsoft.DevTunnels.Ssh) whose shell
-// is the switch's CLI. The SSH layer lets any client in; the CLI then asks `Username: ` and `Password: ` and answers a
-// wrong pair with `Authentication Failed`. After login the prompt is `<model># `; it answers `terminal length 0`,
+// is the switch's CLI. The SSH layer lets any client in (RefuseSsh refuses every login there); the CLI then asks
+// `Username: ` and `Password: ` and answers a wrong pair with `Authentication Failed`. After login the prompt is
+// `<model># `; it answers `terminal length 0`,
 // `show int giga 1-N status` (the description in columns 5..23 of each port's line), `show poe` (four header lines,
 // then the admin state in columns 12..20), and `config` / `int giga N` / `poe state enable|disable` / `desc <name>` /
 // `end`, keeping each port's description and PoE state in memory. Typed characters are echoed, the password is not.
@@ -31,6 +32,7 @@ namespace Devices
         public string Model { get; set; } = "AN-310-SW-8";
         public string Username { get; set; } = "araknis";
         public string Password { get; set; } = "araknis";
+        public bool RefuseSsh { get; set; }
         /// <summary>Port 1 first.</summary>
         public List<SwitchPort> Ports { get; } = new[] { "Camera Front", "Camera Back", "Access Point", "Doorbell", "Keypad Hall", "Touch Panel", "Uplink", "Spare" }
             .Select((name, i) => new SwitchPort { Description = name, Poe = i < 6 }).ToList();
@@ -50,7 +52,7 @@ namespace Devices
             configuration.KeyExchangeAlgorithms.Add(SshAlgorithms.KeyExchange.DHGroup14Sha256);
             _server = new SshServer(configuration, new System.Diagnostics.TraceSource("AraknisSwitch"));
             _server.Credentials = new SshServerCredentials(new[] { SshAlgorithms.PublicKey.RsaWithSha512.GenerateKeyPair() });
-            _server.SessionAuthenticating += (s, e) => e.AuthenticationTask = Task.FromResult(new ClaimsPrincipal());
+            _server.SessionAuthenticating += (s, e) => e.AuthenticationTask = Task.FromResult(RefuseSsh ? null : new ClaimsPrincipal());
             _server.ChannelRequest += (s, e) => e.IsAuthorized = true;
             _server.ChannelOpening += (s, e) => new Shell(this, e.Channel);
             _server.AcceptSessionsAsync(Port, IPAddress.Loopback);

@@ -137,6 +137,18 @@ public class AraknisLoginTests : AraknisTests
     }
 
     [Fact]
+    public void ALoginRefusedBySshShowsInvalidLoginAndAnAddressWithoutSshInvalidDevice()
+    {
+        _switch.RefuseSsh = true;
+        Assert.Equal("^InvalidLogin", TestSupport.Prop(start(), "mainStatus"));
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        listener.AcceptTcpClientAsync().ContinueWith(t => t.Result.Close());
+        Assert.Equal("^InvalidDevice", TestSupport.Prop(start("ipAddress", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), "mainStatus"));
+        listener.Stop();
+    }
+
+    [Fact]
     public void NoSwitchAtTheAddressShowsInvalidDeviceAndARefreshTriesAgain()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

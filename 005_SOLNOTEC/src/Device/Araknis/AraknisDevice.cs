@@ -1,5 +1,6 @@
 using SOLNOTEC.Support;
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -167,8 +168,16 @@ namespace SOLNOTEC.Device.Araknis
                 onInvalidIPAddress?.Invoke();
                 onException?.Invoke("Araknis Reconnect", se);
             }
+            catch (SshAuthenticationException ae)
+            {
+                _failed = true;
+                onInvalidLogin?.Invoke();
+                onException?.Invoke("Araknis Reconnect", ae);
+            }
             catch (Exception ex)
             {
+                _failed = true;
+                onInvalidIPAddress?.Invoke();
                 onException?.Invoke("Araknis Reconnection", ex);
             }
         }
