@@ -110,6 +110,18 @@ public class AutonomicFavoritesTests : IDisposable
     }
 
     [Fact]
+    public void NextAndPrevWithNoRowsSendNothing()
+    {
+        _mms.Favorites.Clear();
+        _mms.Playlists.Clear();
+        var host = start("instance", "Player_Z");
+        var sent = _mms.Received.Count;
+        host.Operation("Prev");
+        host.Operation("Next");
+        Assert.Equal(sent, _mms.Received.Count);
+    }
+
+    [Fact]
     public void ExecuteCommandSendsTheNamedStringAndThePlayStateShows()
     {
         var host = start("c01Name", "Pause", "c01Command", "Pause", "c02Name", "Half", "c03Name", "Go", "c03Command", "play");

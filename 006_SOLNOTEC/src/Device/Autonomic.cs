@@ -210,7 +210,8 @@ namespace SOLNOTEC.Device
         {
             onConsole?.Invoke("Next");
             // With nothing recalled yet, or when the current guid isn't found (FindIndex gives -1),
-            // Next starts at index 0. An empty Display throws.
+            // Next starts at index 0. With an empty Display there is nothing to step to.
+            if (Display.Count == 0) return;
             int i = string.IsNullOrEmpty(CurrentGuid) ? -1 : Display.FindIndex(x => x.Guid == CurrentGuid);
             int n = (i == Display.Count - 1) ? 0 : i + 1;
             Recall(Display[n]);
@@ -219,6 +220,7 @@ namespace SOLNOTEC.Device
         public void Prev()
         {
             onConsole?.Invoke("Prev");
+            if (Display.Count == 0) return;
             int i = string.IsNullOrEmpty(CurrentGuid) ? 0 : Display.FindIndex(x => x.Guid == CurrentGuid);
             // Wraps around: from the first entry, or from a guid that isn't found, Prev moves to
             // the last entry.
