@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -114,5 +117,17 @@ public class YeeLightProTests : IDisposable
         host.Apply();
         Assert.Equal("3 lights", host.Prop("status"));
         Assert.Equal("Porch", host.Prop("light3:name"));
+    }
+
+    [Fact]
+    public void AGatewayThatNeverAnswersTheBrowseIsShownAsNoGateway()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        string address = "127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port;
+        var starting = Task.Run(() => start(address));
+        Assert.True(starting.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal("No gateway at " + address, starting.Result.Prop("status"));
+        silent.Stop();
     }
 }

@@ -30,7 +30,7 @@ namespace SOLNOTEC.Device.YeeLightPro
         private PCQueue<string> sendHandler = new PCQueue<string>("sendHandler", ThreadPriority.Normal);
         /// <summary>
         /// Two participants: Link waits here until onBrowse has added every device, so Link returns
-        /// only after discovery has finished.
+        /// only after discovery has finished, or gives up after 10 seconds.
         /// </summary>
         private Barrier syncAdd = new Barrier(2);
         private List<IYLPro> _devices = new List<IYLPro>();
@@ -55,8 +55,9 @@ namespace SOLNOTEC.Device.YeeLightPro
 
         #region Connection Methods
         /// <summary>
-        /// Returns false if the TCP link fails or something throws. Every call adds the handlers
-        /// again, so calling it twice delivers each event twice.
+        /// Returns false if the TCP link fails, no browse reply is handled within 10 seconds, or
+        /// something throws. Every call adds the handlers again, so calling it twice delivers each
+        /// event twice.
         /// </summary>
         public bool Link(string ipAddress, bool testing = false)
         {
@@ -87,9 +88,8 @@ namespace SOLNOTEC.Device.YeeLightPro
                 browse.id = ++Request;
                 browse.method = "browse";
                 this.sendTx(browse);
-                // Blocks until the browse reply has been processed; if no reply comes, this call
-                // never returns.
-                this.syncAdd.SignalAndWait();
+                // Blocks until the browse reply has been processed, or 10 seconds without one.
+                if (!this.syncAdd.SignalAndWait(10000)) return false;
 
                 return true;
             }
@@ -209,8 +209,9 @@ namespace SOLNOTEC.Device.YeeLightPro
             }
             this.onEnd?.Invoke();
             // Releases the Link call waiting at the barrier. This runs on the receive queue
-            // thread, so no other message is handled until Link has also reached the barrier.
-            this.syncAdd.SignalAndWait();
+            // thread, so no other message is handled until Link has also reached the barrier (or
+            // for 10 seconds, once Link has given up).
+            this.syncAdd.SignalAndWait(10000);
             this.onConsole?.Invoke($"End Instanciate: {Devices.Count}");
         }
         private void onNotice(YLPResponse response)
