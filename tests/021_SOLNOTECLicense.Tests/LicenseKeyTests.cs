@@ -20,8 +20,8 @@ public class LicenseKeyTests
 
         Assert.True(expired.Wait(5000));
         Assert.False(key.isLicensed);
-        lock (ErrorLog.Entries)
-            Assert.Contains("Error: SOLNOTEC License expired for 021_SOLNOTECLICENSE.TESTS", ErrorLog.Entries);
+        // The expiry is raised before it is logged, so the log line is waited for.
+        Assert.True(SpinWait.SpinUntil(() => { lock (ErrorLog.Entries) return ErrorLog.Entries.Contains("Error: SOLNOTEC License expired for 021_SOLNOTECLICENSE.TESTS"); }, 5000));
     }
 
     [Fact]
