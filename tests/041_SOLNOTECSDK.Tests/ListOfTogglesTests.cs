@@ -71,7 +71,8 @@ public class ListOfTogglesTests
         var host = start();
         host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
         Assert.True(TestSupport.WaitFor(() => host.Prop("bu100L").StartsWith("Lamp (Off in 00:0")));
-        Assert.StartsWith("Off in 00:0", host.Prop("tg100S"));
+        // Each tick sets the list label first and the page status just after, on the timer's thread.
+        Assert.True(TestSupport.WaitFor(() => host.Prop("tg100S").StartsWith("Off in 00:0")));
         // Started again, the countdown still runs once a second.
         host.Do("ac103oo", new Dictionary<string, string> { { "Minutes", "1" } });
         Thread.Sleep(3500);
