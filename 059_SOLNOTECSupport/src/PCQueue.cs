@@ -47,8 +47,9 @@ namespace SOLNOTEC.Support
                 try
                 {
                     // An exception thrown by a handler is reported and the loop goes on to the
-                    // next item.
-                    onDequeued?.Invoke(_queue.Take());
+                    // next item. Take comes first, so the thread waits there even with no handler.
+                    var item = _queue.Take();
+                    onDequeued?.Invoke(item);
                 }
                 catch (ThreadAbortException) 
                 {

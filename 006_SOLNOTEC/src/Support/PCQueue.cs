@@ -85,7 +85,8 @@ namespace SOLNOTEC.Support
                 try
                 {
                     // Take blocks while the queue is empty, so an idle worker costs no CPU.
-                    onDequeued?.Invoke(_queue.Take());
+                    var item = _queue.Take();
+                    onDequeued?.Invoke(item);
                 }
                 catch (ThreadAbortException) { }
                 catch (Exception ex)

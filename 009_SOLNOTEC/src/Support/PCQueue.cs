@@ -52,7 +52,8 @@ namespace SOLNOTEC.Support
                 {
                     // Take blocks until an item arrives. If onDequeued is unset, the item is still
                     // removed and dropped.
-                    onDequeued?.Invoke(_queue.Take());
+                    var item = _queue.Take();
+                    onDequeued?.Invoke(item);
                 }
                 catch (ThreadAbortException) { }
                 catch (Exception e)
