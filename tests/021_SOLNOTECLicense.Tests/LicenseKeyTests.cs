@@ -21,7 +21,7 @@ public class LicenseKeyTests
         Assert.True(expired.Wait(5000));
         Assert.False(key.isLicensed);
         // The expiry is raised before it is logged, so the log line is waited for.
-        Assert.True(SpinWait.SpinUntil(() => { lock (ErrorLog.Entries) return ErrorLog.Entries.Contains("Error: SOLNOTEC License expired for 021_SOLNOTECLICENSE.TESTS"); }, 5000));
+        Assert.True(TestSupport.WaitFor(() => { lock (ErrorLog.Entries) return ErrorLog.Entries.Contains("Error: SOLNOTEC License expired for 021_SOLNOTECLICENSE.TESTS"); }, 5));
     }
 
     [Fact]
