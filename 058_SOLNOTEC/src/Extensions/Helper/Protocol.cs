@@ -3,9 +3,6 @@ using Crestron.RAD.Common.Transports;
 
 namespace SOLNOTEC.Extensions.Helper
 {
-    /// Protocol Custom Messenger for Drivers
-    public delegate void AttributeChanged<T>(string key, T value);
-    
     /// Protocol Transport for Steamist Driver
     public class Protocol : Crestron.RAD.Common.BasicDriver.ABaseDriverProtocol
     {
