@@ -158,6 +158,19 @@ public class AutonomicFavoritesTests : IDisposable
     }
 
     [Fact]
+    public void ConnectingAgainAfterNoServerSendsEachCommandOnce()
+    {
+        var port = _mms.Port;
+        _mms.Dispose();
+        var host = start();
+        Assert.Equal("^InvalidAddress", TestSupport.Prop(host, "mainStatus"));
+        _mms = AutonomicMms.Start(port);
+        host.Connect();
+        Assert.True(TestSupport.WaitFor(() => row(host, "EV", 4) == "True"));
+        Assert.Equal(1, _mms.Received.Count(line => line == "BrowseInstances"));
+    }
+
+    [Fact]
     public void ALostServerShowsTheSpinnerAndTheSetupIsSentAgainOnReconnect()
     {
         var host = start();

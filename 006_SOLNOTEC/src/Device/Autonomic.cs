@@ -86,18 +86,21 @@ namespace SOLNOTEC.Device
             try
             {
                 onBegin?.Invoke();
-                // The handlers are added with +=, so a second Link without UnLink makes each
-                // received or sent item be handled twice.
-                _Rx.onDequeued += parseRx;
-                _Rx.onException += onException;
-                _Tx.onDequeued += sendTx;
-                _Tx.onException += onException;
+                // The handlers are set, not added, so a second Link (after a failed connect) still
+                // handles each received or sent item once.
+                _Rx.onDequeued = parseRx;
+                _Rx.onException = onException;
+                _Tx.onDequeued = sendTx;
+                _Tx.onException = onException;
                 _instance = instance;
                 _username = username;
                 _password = password;
                 _host = host;
                 _ipAddress = ipAddress;
                 _ipPort = ipPort;
+                // A client left by an earlier Link is unlinked, so it keeps neither its socket nor
+                // its reconnect.
+                _client?.UnLink();
                 _client = new SOLNOTECTcp
                 {
                     autoReconnect = true
