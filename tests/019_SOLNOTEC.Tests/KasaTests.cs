@@ -125,6 +125,21 @@ public class KasaTests : IDisposable
     }
 
     [Fact]
+    public void PollingBringsTheBrightnessOfAWhiteBulb()
+    {
+        var bulb = _cloud.Device("8006G1");
+        bulb.Online = true;
+        bulb.OnOff = 1;
+        bulb.LightBrightness = 80;
+        var host = start(settings(poll: "1"));
+        Assert.Equal((short)80, host.Child("8006G1").Properties["int"]);
+
+        bulb.LightBrightness = 40;
+
+        Assert.True(TestSupport.WaitFor(() => Equals(host.Child("8006G1").Properties["int"], (short)40), 4));
+    }
+
+    [Fact]
     public void ExpiredLicenceShowsOnEveryTileAndRefusesCommands()
     {
         var host = start();

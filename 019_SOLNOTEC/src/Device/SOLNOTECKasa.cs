@@ -518,9 +518,9 @@ namespace SOLNOTEC.Device
                                             int  bri = li.Brightness;
                                             int  tmp = li.ColorTemp;
 
-                                            // On/off is compared first. The colour and temperature
-                                            // checks below only run while no change has been found
-                                            // yet.
+                                            // On/off is compared first. The colour, brightness and
+                                            // temperature checks below only run while no change has
+                                            // been found yet.
                                             li.isOn = (l.system.get_sysinfo.light_state.on_off == 1);
                                             li.hasChanged = (lisOn != li.isOn);
 
@@ -529,10 +529,13 @@ namespace SOLNOTEC.Device
                                             li.Brightness = l.system.get_sysinfo.light_state.brightness;
 
                                             // Hue, saturation and brightness are always stored.
-                                            // They count as a change only on lights that report
-                                            // colour support.
+                                            // They count as a change on lights that report colour
+                                            // support; brightness also on dimmable ones.
                                             if ((!li.hasChanged) && li.hasColor)
                                                 if ((hue != li.Hue) || (sat != li.Saturation) || (bri != li.Brightness))
+                                                    li.hasChanged = true;
+                                            if ((!li.hasChanged) && li.isDimmable)
+                                                if (bri != li.Brightness)
                                                     li.hasChanged = true;
 
                                             li.ColorTemp = l.system.get_sysinfo.light_state.color_temp;
