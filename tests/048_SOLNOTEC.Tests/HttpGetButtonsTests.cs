@@ -155,4 +155,17 @@ public class HttpGetButtonsTests : IDisposable
             Assert.Equal("/lamp?on=1", other.Requests.Single().Path);
         }
     }
+
+    [Fact]
+    public void APortThatCannotBeLinkedIsRefusedAndTheNewButtonsStillPublished()
+    {
+        var host = start(settings());
+        var changed = false;
+        host.Entity.DefinitionChanged += () => changed = true;
+        host.Set("IPIDTag", "80800");
+        host.Set("command3_Msg", "Fan|icFan|/fan");
+        Assert.False(host.Apply());
+        Assert.Equal("Invalid URL", host.Errors["Wildcard"].Message);
+        Assert.True(changed);
+    }
 }

@@ -119,6 +119,19 @@ public class HttpPostButtonsTests : IDisposable
     }
 
     [Fact]
+    public void AnAddressThatCannotBeLinkedIsRefusedAndTheNewButtonsStillPublished()
+    {
+        var host = start(settings());
+        var changed = false;
+        host.Entity.DefinitionChanged += () => changed = true;
+        host.Set("AuthorizationURL", "127.0.0.1:80800");
+        host.Set("Command2", "Fan|icFan|/fan");
+        Assert.False(host.Apply());
+        Assert.Equal("Invalid URL", host.Errors["Wildcard"].Message);
+        Assert.True(changed);
+    }
+
+    [Fact]
     public void SwitchingSslAloneRebuildsTheLink()
     {
         var host = start(settings());

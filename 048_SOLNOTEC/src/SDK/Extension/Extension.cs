@@ -404,9 +404,9 @@ namespace SOLNOTEC.SDK.Extension
                     // Standard Link
                     if (!SOLNOTECHttp.Link(HttpClient, url, 180, @"application/json"))
                     {
-                        // On a failed link this returns null at once, skipping
-                        // RaiseDefinitionChangedEvent, onEnd and clearing FirstBatchCall.
-                        return null;
+                        // A failed link is reported as an invalid URL; the rebuilt buttons are
+                        // still published and the apply still ends.
+                        invalidURL();
                     }
 
                     // Headers are cleared before being added so repeated applies do not duplicate

@@ -410,11 +410,11 @@ namespace SOLNOTEC.SDK.Extension
                     string address = linkType + "://" + authURL;
                     onConsole("Setting the URL at " + address);
 
-                    // If the link fails, the method returns straight away, which skips the
-                    // definition-changed event and leaves establishing set to true.
+                    // A link that fails is reported as an invalid URL; the rebuilt buttons are
+                    // still published and the apply still ends.
                     if (!httpHelper.Link(httpClient, address, 180, "application/json"))
                     {
-                        return null;
+                        invalidURL();
                     }
 
                     httpHelper.ClearDefaultHeaders();
