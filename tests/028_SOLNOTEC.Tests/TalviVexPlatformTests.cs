@@ -164,6 +164,28 @@ public class TalviVexPlatformTests : IDisposable
     }
 
     [Fact]
+    public void ADissolveReplyLeavesTheColourAsItIs()
+    {
+        Assert.True(link());
+        var kitchen = device<CsLight>("12");
+        cs.getColor(kitchen);
+        Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120, 5));
+        int count;
+        lock (updated) count = updated.Count;
+        cs.getDissolve2(kitchen);
+        Assert.True(TestSupport.WaitFor(() => { lock (updated) return updated.Count > count; }, 5));
+        Assert.Equal(30, kitchen.H);
+        Assert.Equal(120, kitchen.I);
+
+        // A light not yet addressed takes the same reply by its ID.
+        cs.sendRx("!14.CommandFailure=0,Bus,Device,color,Tunable;\r\n!14.Tunable.D=40.90.200;\r\n!14.Tunable.Dis2=5;\r\n!14.NAME=Porch;\r\n");
+        Assert.True(TestSupport.WaitFor(() => cs.Devices.Find(d => d?.ID == "14")?.Name == "Porch", 5));
+        var porch = (CsLight)cs.Devices.Find(d => d?.ID == "14");
+        Assert.Equal(40, porch.H);
+        Assert.Equal(200, porch.I);
+    }
+
+    [Fact]
     public void RepliesAreStillReadAfterTheWelcomeComesAgainOnAReconnect()
     {
         Assert.True(link());

@@ -571,7 +571,8 @@ namespace SOLNOTEC.Device.TalviVex{
                         parmRGBW(lights, parms, PARM + 1);
                         return;
                     }
-                    if (parms[PARM + 1].StartsWith("D")) {
+                    // Only "D=" is the hue/saturation reply; "D2" and "Dis2" start with 'D' too.
+                    if (parms[PARM + 1].StartsWith("D=")) {
                         parmHS(lights, parms, PARM + 1);
                         return;
                     }
@@ -653,7 +654,7 @@ namespace SOLNOTEC.Device.TalviVex{
             if (parms[3].StartsWith("Tunable")) {
                 var lights = (CsLight)d;
                 // An RGBW light rejects HS data. In that case the update below is skipped.
-                if (parms[4].StartsWith("D") && !parmHS(lights, parms, 4)) {
+                if (parms[4].StartsWith("D=") && !parmHS(lights, parms, 4)) {
                     return;
                 }
                 if (parms[4].StartsWith("VALUE")) {
