@@ -164,6 +164,15 @@ public class TalviVexPlatformTests : IDisposable
     }
 
     [Fact]
+    public void AValueReplyUpdatesAnAddressedLight()
+    {
+        Assert.True(link());
+        var hall = device<CsLight>("13");
+        cs.sendRx("!3.2.2.Tunable.VALUE=150;\r\n");
+        Assert.True(TestSupport.WaitFor(() => hall.I == 150 && hall.isOn, 5));
+    }
+
+    [Fact]
     public void ADissolveReplyLeavesTheColourAsItIs()
     {
         Assert.True(link());

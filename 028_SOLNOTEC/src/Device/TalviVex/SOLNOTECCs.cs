@@ -653,11 +653,12 @@ namespace SOLNOTEC.Device.TalviVex{
             #region buisness logic
             if (parms[3].StartsWith("Tunable")) {
                 var lights = (CsLight)d;
-                // An RGBW light rejects HS data. In that case the update below is skipped.
+                // An RGBW light rejects HS data, and a colour light that is not RGBW rejects
+                // VALUE data. In that case the update below is skipped.
                 if (parms[4].StartsWith("D=") && !parmHS(lights, parms, 4)) {
                     return;
                 }
-                if (parms[4].StartsWith("VALUE")) {
+                if (parms[4].StartsWith("VALUE") && !parmRGBW(lights, parms, 4)) {
                     return;
                 }
                 if (parms[4].StartsWith("HSV")) {
