@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -79,6 +82,27 @@ public class TalviVexPlatformTests : IDisposable
         Assert.True(link("wrong"));
         Assert.True(invalid);
         Assert.Empty(added);
+    }
+
+    [Fact]
+    public void LinkStopsWaitingForAControllerThatNeverWelcomes()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var port = ((IPEndPoint)silent.LocalEndpoint).Port;
+            var linked = Task.Run(() => cs.Link("127.0.0.1", TalviVexDistributed.User, TalviVexDistributed.Password, port));
+            Assert.True(TestSupport.WaitFor(() => linked.IsCompleted, 20));
+            Assert.True(linked.Result);
+
+            // A welcome that comes after Link stopped waiting still ends the login, and replies are read on.
+            var ended = false;
+            cs.onEnd += () => ended = true;
+            cs.sendRx("!Welcome to distributed controller;\r\n!14.CommandFailure=0,Bus,Device,mono,Fixed;\r\n");
+            Assert.True(TestSupport.WaitFor(() => ended && cs.Devices.Exists(d => d?.ID == "14"), 5));
+        }
+        finally { silent.Stop(); }
     }
 
     [Fact]

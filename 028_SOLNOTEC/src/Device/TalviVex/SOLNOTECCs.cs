@@ -8,7 +8,8 @@ namespace SOLNOTEC.Device.TalviVex{
     /// <summary>
     /// Client for the controller's line-based TCP protocol. Commands go out through one send queue
     /// and replies come in through one receive queue, each handled on its own worker thread. A
-    /// two-party barrier keeps Link blocked until the receive side reaches the end of login.
+    /// two-party barrier keeps Link blocked until the receive side reaches the end of login, or
+    /// for 10 seconds.
     /// </summary>
     public partial class SOLNOTECCs : SOLNOTECBaseActions, IDisposable {
         #region Constants
@@ -59,7 +60,7 @@ namespace SOLNOTEC.Device.TalviVex{
         /// <summary>
         /// Two participants: the thread inside Link, and the receive thread once it sees the
         /// welcome line or gives up on login. Each SignalAndWait needs the other side to arrive, or
-        /// it blocks.
+        /// it blocks; Link waits 10 seconds, then leaves so the receive thread passes alone.
         /// </summary>
         private Barrier barrier = new Barrier(2);
         #endregion
@@ -87,9 +88,9 @@ namespace SOLNOTEC.Device.TalviVex{
         #endregion
 
         /// <summary>
-        /// Blocks the caller until login finishes or is rejected, because of the barrier wait
-        /// below. It returns false only when the transport itself fails to link. A rejected login,
-        /// or an exception after linking, still returns true.
+        /// Blocks the caller until login finishes or is rejected, or for 10 seconds, because of the
+        /// barrier wait below. It returns false only when the transport itself fails to link. A
+        /// rejected or unfinished login, or an exception after linking, still returns true.
         /// </summary>
         public bool Link(string ip, string username, string password, int port = 23, bool testing = false) {
             #region default
@@ -122,8 +123,9 @@ namespace SOLNOTEC.Device.TalviVex{
                 else { establish_Send(string.Empty); }
                 onConsole?.Invoke("Register: Send: Login");
                 // The matching SignalAndWait calls are in establish_Recv: the welcome line, or the
-                // fifth failed prompt.
-                barrier.SignalAndWait();
+                // fifth failed prompt. Without either in 10 seconds, Link leaves the barrier, so a
+                // welcome that comes later passes it alone.
+                if (!barrier.SignalAndWait(10000)) { barrier.RemoveParticipant(); }
             }
             catch (Exception e) { onException?.Invoke("Link", e); }
             #endregion
