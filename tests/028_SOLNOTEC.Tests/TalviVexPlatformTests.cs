@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Crestron.RAD.Common.BasicDriver;
 using CrestronHome;
 using Devices;
@@ -79,6 +82,27 @@ public class TalviVexPlatformTests : IDisposable
         Assert.True(link("wrong"));
         Assert.True(invalid);
         Assert.Empty(added);
+    }
+
+    [Fact]
+    public void LinkStopsWaitingForAControllerThatNeverWelcomes()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var port = ((IPEndPoint)silent.LocalEndpoint).Port;
+            var linked = Task.Run(() => cs.Link("127.0.0.1", TalviVexDistributed.User, TalviVexDistributed.Password, port));
+            Assert.True(TestSupport.WaitFor(() => linked.IsCompleted, 20));
+            Assert.True(linked.Result);
+
+            // A welcome that comes after Link stopped waiting still ends the login, and replies are read on.
+            var ended = false;
+            cs.onEnd += () => ended = true;
+            cs.sendRx("!Welcome to distributed controller;\r\n!14.CommandFailure=0,Bus,Device,mono,Fixed;\r\n");
+            Assert.True(TestSupport.WaitFor(() => ended && cs.Devices.Exists(d => d?.ID == "14"), 5));
+        }
+        finally { silent.Stop(); }
     }
 
     [Fact]
@@ -161,6 +185,37 @@ public class TalviVexPlatformTests : IDisposable
         var kitchen = device<CsLight>("12");
         cs.getDevice(kitchen);
         Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120 && kitchen.T == 3000, 5));
+    }
+
+    [Fact]
+    public void AValueReplyUpdatesAnAddressedLight()
+    {
+        Assert.True(link());
+        var hall = device<CsLight>("13");
+        cs.sendRx("!3.2.2.Tunable.VALUE=150;\r\n");
+        Assert.True(TestSupport.WaitFor(() => hall.I == 150 && hall.isOn, 5));
+    }
+
+    [Fact]
+    public void ADissolveReplyLeavesTheColourAsItIs()
+    {
+        Assert.True(link());
+        var kitchen = device<CsLight>("12");
+        cs.getColor(kitchen);
+        Assert.True(TestSupport.WaitFor(() => kitchen.H == 30 && kitchen.I == 120, 5));
+        int count;
+        lock (updated) count = updated.Count;
+        cs.getDissolve2(kitchen);
+        Assert.True(TestSupport.WaitFor(() => { lock (updated) return updated.Count > count; }, 5));
+        Assert.Equal(30, kitchen.H);
+        Assert.Equal(120, kitchen.I);
+
+        // A light not yet addressed takes the same reply by its ID.
+        cs.sendRx("!14.CommandFailure=0,Bus,Device,color,Tunable;\r\n!14.Tunable.D=40.90.200;\r\n!14.Tunable.Dis2=5;\r\n!14.NAME=Porch;\r\n");
+        Assert.True(TestSupport.WaitFor(() => cs.Devices.Find(d => d?.ID == "14")?.Name == "Porch", 5));
+        var porch = (CsLight)cs.Devices.Find(d => d?.ID == "14");
+        Assert.Equal(40, porch.H);
+        Assert.Equal(200, porch.I);
     }
 
     [Fact]
